@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+
+using UnityEngine;
+
+namespace Melvezo
+{
+	/// <summary>
+	/// Holds messages until their due time, ordered by that time.
+	/// </summary>
+	public class DelayedMessageQueue
+	{
+		public struct DispatchArguments
+		{
+			public float time;
+			public MessageBase message;
+			public object sender;
+			public object receiver;
+		}
+
+		PriorityQueue<float, DispatchArguments> cachedQueuing = new PriorityQueue<float, DispatchArguments>();
+
+		public void Enqueue(float delay, MessageBase message, object sender = null, object receiver = null)
+		{
+			var args = new DispatchArguments();
+			// The due time is counted from GameSystem.instance.playTime, while Dispatch compares
+			// against TimeEx.timeFromGameStart.
+			args.time = GameSystem.instance.playTime + delay;
+			args.message = message;
+			args.sender = sender;
+			args.receiver = receiver;
+
+			cachedQueuing.Enqueue(args.time, args);
+		}
+
+		public void EnqueueAt(float time, MessageBase message, object sender = null, object receiver = null)
+		{
+			var args = new DispatchArguments();
+			args.time = time;
+			args.message = message;
+			args.sender = sender;
+			args.receiver = receiver;
+
+			cachedQueuing.Enqueue(args.time, args);
+		}
+
+		public void Dispatch()
+		{
+			var now = TimeEx.timeFromGameStart;
+			while (cachedQueuing.Count > 0)
+			{
+				var args = cachedQueuing.PeekValue();
+				// The queue is ordered by due time, so the first entry not yet due ends the loop.
+				if (now < args.time)
+				{
+					break;
+				}
+
+				// Dispatches before dequeuing, so the entry is still at the front while its
+				// handlers run.
+				GameSystem.Dispatch(args.message, args.sender, args.receiver);
+				cachedQueuing.Dequeue();
+			}
+		}
+	}
+}

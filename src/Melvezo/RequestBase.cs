@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Melvezo
+{
+/// <summary>
+/// リクエストとして使用されるメッセージ。
+/// </summary>
+public class RequestBase : MessageBase
+{
+}
+}

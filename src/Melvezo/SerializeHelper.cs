@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+
+namespace Melvezo
+{
+    public class SerializeHelper
+    {
+        public static void Serialize( BinaryWriter bw, Type type )
+        {
+            bw.Write( type.FullName );
+        }
+
+        public static void Deserialize( BinaryReader br, out Type type )
+        {
+            string temp = br.ReadString();
+            // Type.GetType with a full name but no assembly name resolves only types in the
+            // calling assembly or mscorlib; otherwise type is null.
+            type = Type.GetType( temp );
+        }
+    }
+
+}

@@ -1,0 +1,55 @@
+using System;
+using UnityEngine;
+using Melvezo;
+using Logger = Melvezo.Logger;
+
+public class NGUILogView : MonoBehaviour {
+    UITextList mTextList;
+    UILabel mTemplate;
+   
+    /// <summary>
+    /// Both the text list and its template are required; without either no listener is added.
+    /// </summary>
+    void Awake(){
+        mTextList = GetComponent<UITextList>();
+		if ( mTextList == null )
+			return;
+
+        mTemplate = mTextList.mTemplate;
+		if ( mTemplate == null )
+			return;
+
+        // Replays lines already stored and caps the list at the logger's limit.
+        StorageLogger logger = DebugSystem.Instance.FindLogger<StorageLogger>();
+        if( logger != null ){
+            mTextList.Maximum = logger.Limit;
+            for( int i = 0 ; i < logger.mBuffer.Count ; ++i ){
+                mTextList.Add( logger.mBuffer[i] );
+            }
+        }
+		
+		DebugSystem.Instance.AddListener( new NGUILogger(this) );
+	}
+	
+	class NGUILogger : Logger.IListener {
+		NGUILogView ngui;
+		
+		public NGUILogger( NGUILogView v ){
+			ngui = v;
+		}
+		
+	    /// <summary>
+	    /// Only the message text is shown; source, level and type are dropped.
+	    /// </summary>
+	    public void Log( LogSource source, LogLevel level, object type, string message ){
+	        ngui.mTextList.Add( message );
+	    }
+	    
+		public void LogException( LogSource source, object type, Exception ex ){
+	        ngui.mTextList.Add( ex.ToString() );
+	    }
+	    
+		public void Cleanup(){
+		}
+	}
+}

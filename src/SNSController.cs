@@ -1,0 +1,566 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Melvezo;
+using WaterToss;
+using WaterToss.Model;
+
+public class SNSController : Module
+{
+	/// <summary>
+	/// Facebook is the first value, so a Linked or Registered message created without snsType set
+	/// reports Facebook.
+	/// </summary>
+	public enum SNS
+	{
+		Facebook,
+		Twitter,
+		WelsaRa
+	}
+
+	public class RequestLinkFacebook : MessageBase{ }
+	public class RequestLinkTwitter : MessageBase
+	{
+		public bool withWelsaRa;
+	}
+	public class Registered : MessageBase
+	{
+		public SNS snsType;
+	};
+	public class AskUnlinkPopup : MessageBase
+	{
+		public SNS snsType;
+	};
+	public class RequestChangeName : MessageBase
+	{
+		public SNS snsType;
+		public string sns_id;
+	}
+	public class Linked : MessageBase
+	{
+		public SNS snsType;
+		public bool success;
+	};
+	public class DontShowSnsUi : MessageBase
+	{
+	}
+	
+	[Injection] FBController fb;
+	[Injection] TwitterController tw;
+	bool facebookChangeNameRequested = false;
+	WelsaRaController btController;
+
+	public bool isLinkingFacebook
+	{
+		get;
+		set;
+	}
+	public bool isLinkingTwitter
+	{
+		get;
+		set;
+	}
+
+	public WelsaRaController BT
+	{
+		get
+		{
+			if(btController == null)
+				btController = GameSystem.FindModule<WelsaRaController>();
+			return btController;
+		}
+	}
+	
+	// methods
+	public override void OnRegistered()
+	{
+		base.OnRegistered();
+	}
+	
+	public override void Update()
+	{
+		base.Update();
+	}
+	
+	[Handler]
+	void Handler_IAPController_Initialized(IAPController.Initialized m)
+	{
+		InitSnsPlugins();
+	}
+
+	[Handler]
+	void Handler_LoginController_LoginFinished(LoginController.LoginFinished m)
+	{
+		if(!m.newlyLogIn)
+			return;
+
+		if(!LocaleConfig.isGlobal)
+			return;
+
+		InitSnsPlugins();
+	}
+	
+	[Handler]
+	void Handler_FacebookLoginRequest(RequestLinkFacebook m)
+	{
+		isLinkingFacebook = true;
+		fb.Login();
+	}
+	
+	[Handler]
+	public void Handler_FB_Initialized(FBController.Initialized m)
+	{
+		// Mirrors the SDK's init result into the saved account flag, so a failed init shows as not
+		// connected.
+		Account.isFacebookConnected = m.success;
+	}
+	
+	[Handler]
+	public void Handler_FB_LoggedIn(FBController.LoggedIn m)
+	{
+		Account.isFacebookConnected = m.isLoggedIn;
+		if (!m.isLoggedIn)
+		{
+			// A bare Linked has snsType Facebook and success false, so Handler_Linked ends the
+			// Facebook linking state.
+			GameSystem.Dispatch(new Linked());
+		}
+	}
+	
+	[Handler]
+	void Handler_FBController_UserInformationFetched(FBController.UsersFetched m)
+	{
+		if (!m.isSuccess)
+		{
+			GameSystem.Dispatch(new Linked());
+			return;
+		}
+		
+		// The Facebook ID is already on this player, so no server link is needed; only local info
+		// and the friend list are refreshed.
+		if (Player.me.facebookId_ == fb.me.ID)
+		{
+			UpdateFacebookInfoes();
+			
+			FindAllSnsFriends(SNS.Facebook);
+		}
+		else if(BT != null && BT.snsType == WelsaRaConstants.Provider.Facebook)
+			Cloud.ForceLinkFacebook.CallAsync(fb.me.ID);
+		else
+			Cloud.LinkFacebook.CallAsync(fb.me.ID);
+	}
+	
+	[Handler]
+	public void Handler_ForceLinkFacebook_Response(Cloud.ForceLinkFacebook.Response r)
+	{
+		if (r.success && r.userFlag >= 0)
+		{
+			UpdateFacebookInfoes();
+			RequestUpdateSNSInfoes(SNS.Facebook, fb.me.Name);
+		}
+		else
+			GameSystem.Dispatch(new Linked());
+	}
+	
+	[Handler("AskUnlinkPopup_Facebook")]
+	void Handler_PopupController_AskUnlinkPopup_Facebook(PopupController.ClosedPopupMessage m)
+	{
+		if(m.isYes)
+		{
+			Cloud.ForceLinkFacebook.CallAsync(fb.me.ID);
+		}
+		else
+		{
+			FB.Logout();
+			GameSystem.Dispatch(new Linked());
+		}
+	}
+	
+	[Handler("AskUnlinkPopup_Twitter")]
+	void Handler_PopupController_AskUnlinkPopup_Twitter(PopupController.ClosedPopupMessage m)
+	{
+		if(m.isYes)
+		{
+			Cloud.ForceLinkTwitter.CallAsync(tw.me.ID);
+		}
+		else
+		{
+			Twitter.API.Logout();
+			GameSystem.Dispatch(new Linked{snsType = SNS.Twitter});
+		}
+	}
+	
+	[Handler]
+	public void Handler_QuerySnsUsers_Response(Cloud.QuerySnsUsers.Response r)
+	{
+		// The server echoes back the snsType that FindAllSnsFriends set on the call, so Linked is
+		// reported for the network that started the query.
+		SNS snsType = (SNS)r.snsType;
+		
+		if (r.failed)
+		{
+			GameSystem.Dispatch(new Linked{snsType = snsType});
+		}
+		else
+		{
+			for (int i = 0; i < r.users.Count; ++i)
+			{
+				Person person = Player.AddOrUpdatePerson(r.users[i], true);
+				UpdateSnsImageUrl(person);
+				
+				// 친구추가.
+				string uid = person.facebookId_;
+				string kid = person.kakaoId_;
+				string tid = person.twitterId_;
+				
+				// The checks run in order WelsaRa, Facebook, Twitter, so a person who is a friend
+				// on several networks goes into only the first matching list.
+				if (!kid.IsNullOrEmpty() && BT != null && BT.friends.ContainsKey(kid))
+					Player.kakaoFriends.AddIfNotExist(person.pid);
+				else if (!uid.IsNullOrEmpty() && fb.friends.ContainsKey(uid))
+					Player.facebookFriends.AddIfNotExist(person.pid);
+				else if (!tid.IsNullOrEmpty() && tw.friends.ContainsKey(tid))
+					Player.twitterFriends.AddIfNotExist(person.pid);
+			}
+			
+			// Friend lists, save and the success notice come only after every returned user has
+			// been merged.
+			Player.RefreshActiveFriends(true);
+			GameSystem.Dispatch(new StorageController.RequestSave());
+			GameSystem.Dispatch(new Linked { snsType = snsType, success = true });
+		}
+	}
+	
+	/// <summary>
+	/// Early priority makes this run before other Registered handlers, so the SNS IDs are stored
+	/// before they react.
+	/// </summary>
+	[Handler(HandlerPriority.Early)]
+	void Handler_Registered(Registered m)
+	{
+		string snsId= string.Empty;
+		switch (m.snsType)
+		{
+		case SNS.Facebook:
+			UpdateFacebookInfoes();
+			snsId = Account.myFacebookName;
+			break;
+		case SNS.Twitter:
+			UpdateTwitterInfoes();
+			snsId = tw.me.Name;
+			break;
+		case SNS.WelsaRa:
+			snsId = Account.myKakaoId;
+			break;
+		}
+		
+		RequestUpdateSNSInfoes(m.snsType, snsId);
+	}
+	
+	[Handler]
+	public void Handler_LinkFacebook_Response(Cloud.LinkFacebook.Response r)
+	{
+		if (r.failed)
+			GameSystem.Dispatch(new Linked());
+		else if (r.userFlag >= 0)
+		{
+			Registered m = new Registered();
+			GameSystem.Dispatch(m);
+		}
+		else if (r.userFlag == -1)
+			GameSystem.Dispatch(new AskUnlinkPopup(), "AskUnlinkPopup_Facebook", this);
+		else
+			GameSystem.Dispatch(new Linked());
+	}
+	
+	[Handler("Facebook", HandlerPriority.Early)]
+	public void Handler_ChangeNickname_Response_FromFacebook(Cloud.ChangeNickname.Response r)
+	{
+		// Cleared first, even on failure, so a later link can request a name change again.
+		facebookChangeNameRequested = false;
+		if(!r.success || r.userFlag < 0)
+			return;
+
+		FindAllSnsFriends(SNS.Facebook);
+	}
+	
+	[Handler]
+	public void Handler_ChangeName(RequestChangeName m)
+	{
+		// A rename already in flight, or no social name to use, skips straight to the friend
+		// search so linking still completes.
+		if(facebookChangeNameRequested || m.sns_id.IsNullOrEmpty())
+		{
+			FindAllSnsFriends(m.snsType);
+			return;
+		}
+
+		Cloud.Call call = Cloud.ChangeNickname.CallAsync(m.sns_id, true);
+		call.param.nickname = m.snsType.ToString();
+		// Set after the call so that RequestUpdateSNSInfoes and Handler_ChangeName do not start a
+		// second rename before the response arrives.
+		facebookChangeNameRequested = true;
+	}
+	
+	[Handler("Facebook")]
+	public void Handler_ChangeNickname_Facebook(Cloud.ChangeNickname.Response r)
+	{
+		if(r.success && r.userFlag >= 0)
+			FindAllSnsFriends(SNS.Facebook);
+	}
+	
+	[Handler("Twitter")]
+	public void Handler_ChangeNickname_Twitter(Cloud.ChangeNickname.Response r)
+	{
+		if(r.success && r.userFlag >= 0)
+			FindAllSnsFriends(SNS.Twitter);
+	}
+	
+	[Handler("WelsaRa")]
+	public void Handler_ChangeNickname_WelsaRa(Cloud.ChangeNickname.Response r)
+	{
+		if(r.success && r.userFlag >= 0)
+			FindAllSnsFriends(SNS.WelsaRa);
+	}
+
+	/// <summary>
+	/// Initial priority clears the linking flags and stores the account info before other Linked
+	/// handlers read them.
+	/// </summary>
+	[Handler(HandlerPriority.Initial)]
+	public void Handler_Linked(Linked m)
+	{
+		switch (m.snsType)
+		{
+		case SNS.Facebook:
+			isLinkingFacebook = false;
+			if(m.success)
+				UpdateFacebookInfoes();
+			else
+				Account.isFacebookConnected = false;
+			break;
+		case SNS.Twitter:
+			isLinkingTwitter = false;
+			if(m.success)
+				UpdateTwitterInfoes();
+			else
+				Account.isTwitterConnected = false;
+			break;
+		}
+		
+		if(m.success)
+		{
+			UnityEngine.Debug.Log("SNS Linked : " + m.snsType);
+			UpdateSnsImageUrl(Player.me);
+		}
+	}
+	
+	[Handler]
+	void Handler_TwitterLoginRequest(RequestLinkTwitter m)
+	{
+		// Ignores repeat requests while a Twitter login is still running.
+		if(isLinkingTwitter)
+			return;
+
+		isLinkingTwitter = true;
+		tw.Login(m.withWelsaRa);
+	}
+	
+	[Handler]
+	public void Handler_TwitterController_Authenticated(Twitter.Authenticated m)
+	{
+		// A login started outside RequestLinkTwitter still counts as a link in progress.
+		if(m.isNewLogIn)
+			isLinkingTwitter = true;
+	}
+	
+	[Handler]
+	public void Handler_TwitterController_Completed(TwitterController.Completed m)
+	{
+		if(!m.isSuccess)
+		{
+			GameSystem.Dispatch(new Linked{snsType = SNS.Twitter});
+			return;
+		}
+		
+		if (Player.me.twitterId_ == tw.me.ID)
+		{
+			UpdateTwitterInfoes();
+			
+			FindAllSnsFriends(SNS.Twitter);
+		}
+		else
+			Cloud.LinkTwitter.CallAsync(tw.me.ID);
+	}
+	
+	[Handler]
+	public void Handler_LinkTwitter_Response(Cloud.LinkTwitter.Response r)
+	{
+		if (r.failed)
+			GameSystem.Dispatch(new Linked{snsType = SNS.Twitter});
+		else if (r.userFlag >= 0)
+		{
+			Registered m = new Registered();
+			m.snsType = SNS.Twitter;
+			GameSystem.Dispatch(m);
+		}
+		else if (r.userFlag == -1)
+			GameSystem.Dispatch(new AskUnlinkPopup{snsType = SNS.Twitter}, "AskUnlinkPopup_Twitter", this);
+		else
+			GameSystem.Dispatch(new Linked{snsType = SNS.Twitter});
+	}
+	
+	[Handler]
+	public void Handler_ForceLinkTwitter_Response(Cloud.ForceLinkTwitter.Response r)
+	{
+		if (r.success && r.userFlag >= 0)
+		{
+			UpdateTwitterInfoes();
+			RequestUpdateSNSInfoes(SNS.Twitter, tw.me.Name);
+		}
+		else
+			GameSystem.Dispatch(new Linked {snsType = SNS.Twitter});
+	}
+	
+	[Handler("SNSUIController/AskDontShowAgain", HandlerPriority.Early)]
+	public void Handler_PopupController_AskDontShowAgain(PopupController.ClosedPopupMessage m)
+	{
+		if(m.isYes)
+		{
+			Player.dontAskWhoIsThere = true;
+			GameSystem.Dispatch(new StorageController.RequestSave());
+		}
+	}
+	
+	[Handler]
+	public void Handler_Cloud_AccountDeleted(Cloud.DropOutAccount.Response r)
+	{
+		if(!r.success)
+			return;
+		
+		fb.Logout();
+		tw.Logout();
+	}
+
+	void InitSnsPlugins()
+	{
+		// In the editor only Twitter is initialised, and the stored connection flags are left as
+		// they are.
+		if(Application.isEditor)
+		{
+			tw.Init(true);
+			return;
+		}
+
+		Person me = Player.me;
+		
+		// 페이스북
+		if(me.facebookId_.IsNullOrEmpty() && Account.isFacebookConnected)
+		{
+			fb.Init(false);
+			Account.isFacebookConnected = false;
+			Account.myFacebookName = string.Empty;
+		}
+		else
+			fb.Init(true);
+		
+		// 트위터
+		if(me.twitterId_.IsNullOrEmpty() && Account.isTwitterConnected)
+		{
+			tw.Init(false);
+			Account.isTwitterConnected = false;
+		}
+		else
+			tw.Init(true);
+	}
+	
+	void FindAllSnsFriends(SNS snsType)
+	{
+		List<string> facebookList = new List<string>(fb.friends.Count);
+		if(Account.isFacebookConnected)
+		{
+			foreach(KeyValuePair<string, FBController.User> user in fb.friends)
+			{
+				// The player's own entry is left out so the server is asked only about other
+				// users.
+				if(user.Value != fb.me)
+					facebookList.Add(user.Key);
+			}
+		}
+		
+		List<string> twitterList = new List<string>(tw.friends.Count);
+		if(Account.isTwitterConnected)
+		{
+			foreach(KeyValuePair<string, TwitterController.User> user in tw.friends)
+			{
+				if(user.Value != tw.me)
+					twitterList.Add(user.Key);
+			}
+		}
+
+		List<string> welsaraList = new List<string> ();
+		if(Account.isKakaoConnected)
+		{
+			foreach(KeyValuePair<string, WelsaRaController.User> user in BT.friends)
+			{
+				if(user.Value != BT.me)
+					welsaraList.Add(user.Key);
+			}
+		}
+		
+		// With no friends on any network there is nothing to query, so success is reported right
+		// away and no QuerySnsUsers response will follow.
+		if(facebookList.Count == 0 && twitterList.Count == 0 && welsaraList.Count == 0)
+		{
+			GameSystem.Dispatch(new Linked{snsType = snsType, success = true});
+			return;
+		}
+
+		Cloud.Call call = Cloud.QuerySnsUsers.CallAsync(facebookList, twitterList, welsaraList);
+		// Set on the call so the response can tell which network started the search.
+		call.param.snsType = snsType;
+	}
+	
+	// help method
+	void UpdateFacebookInfoes()
+	{
+		Account.isFacebookConnected = true;
+		Account.myFacebookName = fb.me.Name;
+		Player.me.facebookId_ = fb.me.ID;
+	}
+	
+	void UpdateTwitterInfoes()
+	{
+		Account.isTwitterConnected = true;
+		Player.me.twitterId_ = tw.me.ID;
+	}
+	
+	void RequestUpdateSNSInfoes(SNS snsType, string snsId)
+	{
+		// A player who already has a name keeps it; only an empty name is replaced by the social
+		// name.
+		if (!facebookChangeNameRequested && Player.me.name_.IsNullOrEmpty())
+		{
+			RequestChangeName m = new RequestChangeName()
+			{
+				snsType = snsType, sns_id = snsId
+			};
+			GameSystem.Dispatch(m);
+		}
+		else
+			FindAllSnsFriends(snsType);
+	}
+	
+	void UpdateSnsImageUrl(Person p)
+	{
+		// A WelsaRa friend's own image is used only when WelsaRa did not sign in through another
+		// provider; otherwise Facebook builds a 120x120 picture URL from the ID, and Twitter needs
+		// the user among the loaded friends.
+		if(!p.kakaoId_.IsNullOrEmpty() && BT != null && BT.friends.ContainsKey(p.kakaoId_) 
+		   && BT.snsType == WelsaRaConstants.Provider.None)
+			p.UpdateImageUrl(btController.friends[p.kakaoId_].imageUrl_);
+		else if(!p.facebookId_.IsNullOrEmpty())
+			p.UpdateImageUrl(FBController.FullPictureUrl(p.facebookId_, 120, 120));
+		else if(!p.twitterId_.IsNullOrEmpty() && tw.friends.ContainsKey(p.twitterId_))
+			p.UpdateImageUrl(tw.friends[p.twitterId_].profileImageUrl);
+	}
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+using WaterToss;
+using WaterToss.GameData;
+using WaterToss.Model;
+
+/// <summary>
+/// Button holding one Collection value; nothing else happens in this class.
+/// </summary>
+public class UICollectionCell : MonoBehaviour
+{
+    public UIButton button;
+    
+    public UISprite backgroundTexture;
+    private Collection m_collection;
+    
+    public Collection collection {
+        get {
+            return this.m_collection;
+        }
+        set {
+            this.m_collection = value;
+        }
+    }
+}
