@@ -319,7 +319,7 @@ public class CollectionUIController : SlidingPanelUIController
 
 		int seed = UnityEngine.Random.seed;
 
-		if (GameSystem.Variables.GetBool("SideStage"))
+		if (GameSystem.Config.GetBool("SideStage"))
 		{
 			// Side cities are added first. Cities whose IsSideStage is false are skipped in
 			// AddStamps.

@@ -46,7 +46,7 @@ public class DevCommandController : Module
     [Handler(KeyCode.F11)]
     public void Hander_F11(KeyDowned _)
     {
-        if (GameSystem.Settings.GetBool("DebugMenu"))
+        if (GameSystem.Config.GetBool("DebugMenu"))
         {
             // The F11 key-down and key-up handlers are paired and both check the same DebugMenu
             // setting, so a push is normally followed by a release.
@@ -57,7 +57,7 @@ public class DevCommandController : Module
     [Handler(KeyCode.F11)]
     public void Hander_F11(KeyUpped _)
     {
-        if (GameSystem.Settings.GetBool("DebugMenu"))
+        if (GameSystem.Config.GetBool("DebugMenu"))
         {
             ForceRecorder.Release();
         }
@@ -95,12 +95,12 @@ public class DevCommandController : Module
 		// The capture call writes the file later, not on return, so the file is polled for once
 		// per frame.
 		while (!File.Exists (fileName))
-            yield return WaitFor.ONE_FRAME;
+            yield return WaitFor.IdleFrame;
 
         // The file can exist before it is fully written, so two more frames pass before it is
         // read.
-        yield return WaitFor.ONE_FRAME;
-        yield return WaitFor.ONE_FRAME;
+        yield return WaitFor.IdleFrame;
+        yield return WaitFor.IdleFrame;
 
         var ss = new DevCommandManager.Screenshot
         {

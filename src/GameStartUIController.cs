@@ -571,7 +571,7 @@ public class GameStartUIController : Module
 
 	private IEnumerator ShowCICoroutine()
 	{
-		yield return WaitFor.None;
+		yield return WaitFor.IdleFrame;
 		// The logo stays on screen for kLogoViewTime seconds, one frame after the state change.
 		yield return WaitFor.Seconds(kLogoViewTime);
 

@@ -983,10 +983,10 @@ public class MapController : Module
     private void PrepareStages()
     {
         int stageLimit = 999999;
-        bool stageLimitExist = GameSystem.Configuration.Contain("StageLimit") && !GameSystem.Configuration["StageLimit"].IsNullOrEmpty();
+        bool stageLimitExist = GameSystem.Config.Contain("StageLimit") && !GameSystem.Config["StageLimit"].IsNullOrEmpty();
         if (stageLimitExist == true)
         {
-            stageLimit = GameSystem.Configuration.GetInt("StageLimit");
+            stageLimit = GameSystem.Config.GetInt("StageLimit");
         }
         for (int i = 0; i < Stages.childCount; ++i)
         {
@@ -1002,7 +1002,7 @@ public class MapController : Module
             {
                 UnityEngine.Object.Destroy(child.gameObject);
             }
-            else if (isSideStage == true && GameSystem.Configuration.GetBool("SideStage") == false)
+            else if (isSideStage == true && GameSystem.Config.GetBool("SideStage") == false)
             {
                 UnityEngine.Object.Destroy(child.gameObject);
             }
@@ -1317,7 +1317,7 @@ public class MapController : Module
             AirplaneVehicle.gameObject.SetActive(true);
             AirplaneVehicle.Locate(CurrentLocationStage.StageNumber, CurrentLocationStage.IsBoarding);
         }
-        if (GameSystem.Configuration.GetBool("SideStage") == true)
+        if (GameSystem.Config.GetBool("SideStage") == true)
         {
             MapVehicle mapVehicle2 = MapVehicle.Instantiate(MapVehicle.VehicleType.Balloon, Vehicles);
             if (mapVehicle2 != null)
@@ -1386,7 +1386,7 @@ public class MapController : Module
                 IdleMessageController.Enqueue(new IdleMessage_MoveVehicle(), null, null);
             }
         }
-        if (GameSystem.Configuration.GetBool("SideStage") != true)
+        if (GameSystem.Config.GetBool("SideStage") != true)
             return;
 
         if (!(BalloonVehicle == null))
@@ -1622,9 +1622,9 @@ public class MapController : Module
             Region region2 = RegionListProp[j];
             // Checking stops at the first region that goes past the stage limit, since the regions
             // after it were trimmed out by PrepareStages.
-            if(GameSystem.Configuration.Contain("StageLimit") && !GameSystem.Configuration["StageLimit"].IsNullOrEmpty())
+            if(GameSystem.Config.Contain("StageLimit") && !GameSystem.Config["StageLimit"].IsNullOrEmpty())
             {
-                int stageLimit = GameSystem.Configuration.GetInt("StageLimit");
+                int stageLimit = GameSystem.Config.GetInt("StageLimit");
                 if (stageLimit < region2.Core.StartStage || stageLimit < region2.Core.EndStage)
                 {
                     break;

@@ -1036,7 +1036,7 @@ public class MapHudController : Melvezo.Module
         // Region buttons need both the "SideStage" setting and the tower level allowing the side
         // stage. Otherwise both stay hidden. The "to" button shows only while the main stage is
         // viewed, and the "from" button only while South East Asia is viewed.
-        if (GameSystem.settings.GetBool("SideStage") && Model.stageGenerator.IsCanSouthEastAsiaStage(WaterToss.Model.heart.heightTowerLevel))
+        if (GameSystem.Config.GetBool("SideStage") && Model.stageGenerator.IsCanSouthEastAsiaStage(WaterToss.Model.heart.heightTowerLevel))
         {
             MapUIController.ViewingRegion region = m_MapUIController.GetViewingRegion();
 

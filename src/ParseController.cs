@@ -210,7 +210,7 @@ public class ParseController : Melvezo.Module
     {
         InitializeParseComponent();
 
-        string clientVersion = Melvezo.GameSystem.instance[ "Version" ];
+        string clientVersion = Melvezo.GameSystem.Config[ "Version" ];
         Cloud.ReportCrash.CallAsync( UserClass.GetUserObjectId(), clientVersion, "Report", _code, LocaleConfig.ReportMode );
     }    
 

@@ -467,7 +467,7 @@ public class SettingUIController : SlidingPanelUIController
 
         if (LocaleConfig.CurrentLanguage != LocaleConfig.LanguageType.TW)
         {
-            if (GameSystem.GlobalValue.GetBool("DebugMenu"))
+            if (GameSystem.Config.GetBool("DebugMenu"))
                 Cloud.IntroduceFriends.CallAsync();
         }
 	}
@@ -478,7 +478,7 @@ public class SettingUIController : SlidingPanelUIController
 		MasterAudio.PlaySound( "ButtonPressed" );
 		Application.OpenURL ( Model.MessagePack.Format( 893560130u ) );
 
-        if (GameSystem.GlobalValue.GetBool("DebugMenu"))
+        if (GameSystem.Config.GetBool("DebugMenu"))
             Cloud.Dev_AddManyFriends.CallAsync();
 	}
 
@@ -522,7 +522,7 @@ public class SettingUIController : SlidingPanelUIController
 				builder.Append( Model.Player.Profile.PlayerKey );
 			}
 			builder.Append( "&P2=" );
-			builder.Append( GameSystem.GlobalValue[ "Version" ] );
+			builder.Append( GameSystem.Config[ "Version" ] );
 			builder.Append( "&P3=" );
 			// Spaces become underscores so device and OS names stay single tokens in the query
 			// string.
@@ -543,7 +543,7 @@ public class SettingUIController : SlidingPanelUIController
 		MasterAudio.PlaySound( "ButtonPressed" );
 		Application.OpenURL( "http://credits.example/ringtoss/#ringtossCredit" );
 
-        if (GameSystem.GlobalValue.GetBool("DebugMenu"))
+        if (GameSystem.Config.GetBool("DebugMenu"))
             Model.CurrentCharacter.Level += 5;
 	}
 
@@ -684,13 +684,13 @@ public class SettingUIController : SlidingPanelUIController
 
         // Non-retail builds show the variant after the version, for example "1.2.0 Debug"; retail
         // shows the version alone.
-        if (GameSystem.GlobalValue["Variant"] != "Retail")
+        if (GameSystem.Config["Variant"] != "Retail")
         {
-            m_AppVersionLabel.text = GameSystem.GlobalValue["Version"] + ' ' + GameSystem.GlobalValue["Variant"];
+            m_AppVersionLabel.text = GameSystem.Config["Version"] + ' ' + GameSystem.Config["Variant"];
         }
         else
         {
-            m_AppVersionLabel.text = GameSystem.GlobalValue["Version"];
+            m_AppVersionLabel.text = GameSystem.Config["Version"];
         }
 
 		// Game Center buttons follow the current authentication; a later login message enables
@@ -882,7 +882,7 @@ public class SettingUIController : SlidingPanelUIController
 		UnityEngine.Object.Destroy( m_Set_Language_KR );
 		UnityEngine.Object.Destroy( m_Set_Language_TW );
 		bool useAchive = LocaleConfig.IsAvailableGameCenter;
-		bool isDebugMenu = GameSystem.GlobalValue.GetBool( "DebugMenu" );
+		bool isDebugMenu = GameSystem.Config.GetBool( "DebugMenu" );
 		m_EN_GameCenter_Button.SetActive( useAchive );
 		// Without Game Center its button is hidden and the help and restore buttons move up 100
 		// units to fill the space.
@@ -905,7 +905,7 @@ public class SettingUIController : SlidingPanelUIController
 		m_Set_Language_TW.SetActive( true );
 		UnityEngine.Object.Destroy( m_Set_Language_KR );
 		UnityEngine.Object.Destroy( m_Set_Language_EN );
-		bool isDebugMenu = GameSystem.GlobalValue.GetBool( "DebugMenu" );
+		bool isDebugMenu = GameSystem.Config.GetBool( "DebugMenu" );
 		m_TW_ResetDataButton.SetActive( isDebugMenu );
 	}
 

@@ -238,7 +238,7 @@ public class SyncController : Module
         var records = Model.fnt.jtg;
         var recordList = records.ToList();
 
-        if (!GameSystem.ࡳ.GetBool("SideStage"))
+        if (!GameSystem.Config.GetBool("SideStage"))
         {
             recordList.RemoveAll(record => record.fjo >= 5000);
         }

@@ -70,7 +70,7 @@ namespace Melvezo
         private bool _isMoveNext = false;
         /// <summary>
         /// Absolute wake time on the TimeEx.now clock, set when the task yields
-        /// WaitForInternal.WaitTime.
+        /// WaitForInternal.time.
         /// </summary>
         private float _awakeTime = 0.0f;
         private ChoreSignal _signal = null;
@@ -255,7 +255,7 @@ namespace Melvezo
                 // has not, the task goes back to waiting on it.
                 if(this.signal != null)
                 {
-                    if(this.signal.isTriggered == false)
+                    if(this.signal.IsDone == false)
                     {
                         UnityEngine.Debug.LogError("Chore.StepExecute(): Executed while Signal is not triggered: " + this.signal.GetType().Name);
                         this.isMoveNext = false;
@@ -297,11 +297,11 @@ namespace Melvezo
                     continue;
                 }
 
-                if(current == WaitForInternal.WaitTime)
+                if(current == WaitForInternal.time)
                 {
                     // The yielded value is the shared WaitTime instance, so its Value is read
                     // right away, before another task can overwrite it.
-                    this.awakeTime = TimeEx.now + WaitForInternal.WaitTime.Value;
+                    this.awakeTime = TimeEx.now + WaitForInternal.time.Value;
                     this.isMoveNext = false;
                     return Chore.YieldType.Time;
                 }
@@ -311,7 +311,7 @@ namespace Melvezo
                 {
                     // A signal that has already triggered does not suspend the task; it continues
                     // in the same step.
-                    if(this.signal.isTriggered == false)
+                    if(this.signal.IsDone == false)
                     {
                         this.isMoveNext = false;
                         return Chore.YieldType.Event;
@@ -323,13 +323,13 @@ namespace Melvezo
                     }
                 }
 
-                if(current == WaitFor.FixedUpdate)
+                if(current == WaitFor.AwakeFrame)
                 {
                     this.isMoveNext = false;
                     return YieldType.FixedUpdate;
                 }
 
-                if(current == WaitFor.OnDisplaying)
+                if(current == WaitFor.LateUpdateFrame)
                 {
                     this.isMoveNext = false;
                     return YieldType.OnDisplaying;

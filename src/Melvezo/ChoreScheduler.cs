@@ -157,7 +157,7 @@ namespace Melvezo
 
         public void Trigger(ChoreSignal signal)
         {
-            if(signal.syncTrigger == true)
+            if(signal.IsGoodTill == true)
             {
                 this.TriggerSync(signal);
                 return;
@@ -244,7 +244,7 @@ namespace Melvezo
                 case Chore.YieldType.Event:
                     // Sync signals use the locked map, because they may be triggered from another
                     // thread.
-                    if(chore.signal.syncTrigger == true)
+                    if(chore.signal.IsGoodTill == true)
                     {
                         this.WaitSignalSync(chore);
                     }
@@ -327,7 +327,7 @@ namespace Melvezo
             lock(this.syncSignalChoreMapLock)
             {
                 // 待ってる間にトリガーしてたらすりぬける
-                if(chore.signal.isTriggered == true)
+                if(chore.signal.IsDone == true)
                 {
                     this.syncSignaledChoreTemp.Add(chore);
                 }

@@ -553,7 +553,7 @@ namespace Melvezo
                 }
 
                 task.update = true;
-                task.beginTime = TimeEx.TimeSinceStartup;
+                task.beginTime = TimeEx.currentTime;
                 // Stand-by loads stop short of activation until Apply sets allowSceneActivation.
                 task.async.allowSceneActivation = (task.call.standBy == false);
                 currentScene = task.call.sceneName;
@@ -562,7 +562,7 @@ namespace Melvezo
             {
                 if (task.async.isDone)
                 {
-                    float seconds = TimeEx.TimeSinceStartup - task.beginTime;
+                    float seconds = TimeEx.currentTime - task.beginTime;
                     if (task.call.cbFinish != null)
                     {
                         task.call.cbFinish(task.call.sceneName, true, seconds);

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using System.Include.Xml;
+using System.Xml;
 
 namespace Melvezo
 {
@@ -27,15 +27,15 @@ namespace Melvezo
 
             // Commands are registered before the watcher, and Cleanup unregisters in the reverse
             // order, so the watcher is always released first.
-            GameSystem.ࡔ.RegisterMethods(devCommandManager);
-            GameSystem.ࡔ.RegisterMethods(watcher);
+            GameSystem.s_instance.RegisterMethods(devCommandManager);
+            GameSystem.s_instance.RegisterMethods(watcher);
         }
         
 
         public static void Cleanup()
         {
-            GameSystem.ࡔ.UnregisterMethods(watcher);
-            GameSystem.ࡔ.UnregisterMethods(devCommandManager);
+            GameSystem.s_instance.UnregisterMethods(watcher);
+            GameSystem.s_instance.UnregisterMethods(devCommandManager);
             // The logger is torn down last, after both unregister calls, so failures reported
             // during unregistration still reach it.
             logger   .Cleanup();

@@ -22,9 +22,8 @@ namespace Melvezo
 		public void Enqueue(float delay, MessageBase message, object sender = null, object receiver = null)
 		{
 			var args = new DispatchArguments();
-			// The due time is counted from GameSystem.instance.playTime, while Dispatch compares
-			// against TimeEx.timeFromGameStart.
-			args.time = GameSystem.instance.playTime + delay;
+			// The due time is counted on the TimeEx.now clock that Dispatch compares against.
+			args.time = TimeEx.now + delay;
 			args.message = message;
 			args.sender = sender;
 			args.receiver = receiver;
@@ -45,7 +44,7 @@ namespace Melvezo
 
 		public void Dispatch()
 		{
-			var now = TimeEx.timeFromGameStart;
+			var now = TimeEx.now;
 			while (cachedQueuing.Count > 0)
 			{
 				var args = cachedQueuing.PeekValue();

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Include.Xml;
+using System.Xml;
 using System.Reflection;
 using UnityEngine;
 
@@ -418,13 +418,13 @@ namespace Melvezo
                 if (inputModule != null)
                 {
                     inputModule.RegisterDownKey(cmd.keyCode);
-                    GameSystem.ࡔ.RegisterHandler<InputModule.KeyDowned>(keyDownHandler, cmd.keyCode);
+                    GameSystem.s_instance.RegisterHandler<InputModule.KeyDowned>(keyDownHandler, cmd.keyCode);
                 }
             }
 
             if (!cmd.clickPath.IsNullOrEmpty())
             {
-                GameSystem.ࡔ.RegisterHandler<UIEEventDispatcher.Clicked>(clickHandler, cmd.clickPath);
+                GameSystem.s_instance.RegisterHandler<UIEEventDispatcher.Clicked>(clickHandler, cmd.clickPath);
             }
 
             commands.Add(cmd);
@@ -501,13 +501,13 @@ namespace Melvezo
                 InputModule inputModule = GameSystem.FindModule<InputModule>();
                 if (inputModule != null)
                 {
-                    GameSystem.ࡔ.UnregisterHandler<InputModule.KeyDowned>(keyDownHandler, cmd.keyCode);
+                    GameSystem.s_instance.UnregisterHandler<InputModule.KeyDowned>(keyDownHandler, cmd.keyCode);
                 }
             }
 
             if (!cmd.clickPath.IsNullOrEmpty())
             {
-                GameSystem.ࡔ.UnregisterHandler<UIEEventDispatcher.Clicked>(clickHandler, cmd.clickPath);
+                GameSystem.s_instance.UnregisterHandler<UIEEventDispatcher.Clicked>(clickHandler, cmd.clickPath);
             }
 
             // Removal is announced after the handlers are detached, so no key or click reaches the

@@ -35,7 +35,7 @@ namespace Melvezo {
 			// The return of DoDispatch is ignored. Only the handled flag set by a handler counts,
 			// so a query with handlers that never set it still returns false.
 			DoDispatch(dataMessage, requestObject, dispatchId, DispatchDirection.Both);
-			return dataMessage.handled;
+			return dataMessage.Success;
 		}
 
 		public bool Request<T>(T request, Action<T> reply) where T : RequestBase {
@@ -65,7 +65,7 @@ namespace Melvezo {
 		public bool Reply<T>(T reply) where T : RequestBase {
 			// A reply is routed by the requestObject that the request dispatch stored on the
 			// message, so it must be the same instance that went through Request.
-			return DoDispatch(reply, reply.requestObject, null, DispatchDirection.Reply);
+			return DoDispatch(reply, reply.Subject, null, DispatchDirection.Reply);
 		}
 
 		public bool CancelReplyHandler<T>(T filter, Action<T> action) where T : RequestBase {
@@ -357,7 +357,7 @@ namespace Melvezo {
 		public void DumpDispatchStack() {
 			Debug.Log("Dispatcher.DumpDispatchStack(): " + dispatchStack.Count);
 			foreach (var msg in dispatchStack) {
-				Debug.Log("  " + msg.GetType().Name + " / " + msg.requestObject + " / " + msg.dispatchFilter);
+				Debug.Log("  " + msg.GetType().Name + " / " + msg.Subject + " / " + msg.Property);
 			}
 		}
 
@@ -394,8 +394,8 @@ namespace Melvezo {
 
 				// The routing context lives on the message itself, so re-dispatching the same
 				// instance overwrites requestObject and dispatchFilter from the earlier call.
-				msg.requestObject = requestObject;
-				msg.dispatchFilter = dispatchId;
+				msg.Subject = requestObject;
+				msg.Property = dispatchId;
 				dispatchStack.Push(msg);
 				var result = handlerGroup.Handle(msg, direction);
 				dispatchStack.Pop();

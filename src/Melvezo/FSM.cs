@@ -219,7 +219,7 @@ namespace Melvezo
       Dispatcher dispatcher = dispatcherDictionary.GetOrDefault(currentState);
       if (dispatcher != null)
       {
-        dispatcher.Dispatch(msg, msg.cooperator, msg.state);
+        dispatcher.Dispatch(msg, msg.Subject, msg.Property);
       }
 
       return false;
@@ -244,7 +244,7 @@ namespace Melvezo
           continue;
         }
 
-        if (GameSystem.dispatcher.Register(attr.MessageType, fsmInputDelegate, attr.Cooperator, attr.Priority) == false)
+        if (GameSystem.s_instance.Register(attr.MessageType, fsmInputDelegate, attr.Cooperator, attr.Priority) == false)
         {
           Debug.LogError("FSM.RegisterFSMInput(): Failed To Register: " + type.Name);
         }
@@ -265,7 +265,7 @@ namespace Melvezo
         if (attr.MessageType_IsValid == false)
           continue;
 
-        GameSystem.dispatcher.Unregister(attr.MessageType, fsmInputDelegate, attr.Cooperator, attr.Priority);
+        GameSystem.s_instance.Unregister(attr.MessageType, fsmInputDelegate, attr.Cooperator, attr.Priority);
       }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using UnityEngine;
 
 
 
@@ -142,7 +143,7 @@ public abstract class ChoreSignal {
         // the coroutine.
         this.IsDone = true;
         this.IsCancelled = true;
-        GameSystem.m_scheduler.Trigger( this );
+        GameSystem.Scheduler.Trigger( this );
     }
 
     //-------------------------------------------------------------------------
@@ -153,7 +154,7 @@ public abstract class ChoreSignal {
         // Triggering only marks the wait done; IsCancelled stays false, which lets callers tell a
         // completion from a cancel.
         this.IsDone = true;
-        GameSystem.m_scheduler.Trigger( this );
+        GameSystem.Scheduler.Trigger( this );
     }
 }
 
@@ -538,9 +539,8 @@ public class WaitForTime : System.Collections.IEnumerator {
     private float   expiredTime;
 
     public WaitForTime( float seconds ) {
-        // The deadline comes from TimeEx.devclock but MoveNext compares against
-        // realtimeSinceStartup, so both must use the same time base for the delay to be exact.
-        this.expiredTime = TimeEx.devclock + seconds;
+        // The deadline and MoveNext both use realtimeSinceStartup.
+        this.expiredTime = UnityEngine.Time.realtimeSinceStartup + seconds;
     }
 
     public bool MoveNext() {
@@ -581,4 +581,172 @@ public class WaitForMessage<T> : WaitForEnumerator {
 
 
 
+}
+
+namespace Melvezo {
+//-----------------------------------------------------------------------------
+/// <summary>
+/// The framework's hub: the module registry, the message dispatcher with its delayed and
+/// cross-thread queues, the chore scheduler and the configuration. InitialExecution drives its
+/// frame phases.
+/// </summary>
+public static class GameSystem {
+    public static Dispatcher            s_instance;
+    public static ChoreScheduler        Scheduler;
+    public static Config                Config;
+    public static SyncMessageQueue      MessageQueue;
+    public static MessageSerializer     Serializer;
+    public static Pool                  ChoreListPool;
+    public static SyncPool              PooledChoreListInstance;
+
+    static InitialExecution             s_execution;
+    static ModuleManager                s_modules;
+    static DelayedMessageQueue          s_delayed;
+
+    //-------------------------------------------------------------------------
+    public static void Initialize(InitialExecution execution) {
+        s_execution             = execution;
+        s_instance              = new Dispatcher();
+        Scheduler               = new ChoreScheduler();
+        Config                  = new Config();
+        MessageQueue            = new SyncMessageQueue();
+        Serializer              = new MessageSerializer();
+        ChoreListPool           = new Pool();
+        PooledChoreListInstance = new SyncPool();
+        s_modules               = new ModuleManager();
+        s_delayed               = new DelayedMessageQueue();
+        Scheduler.Initialize();
+    }
+
+    /// <summary>
+    /// Unregisters every module, latest first.
+    /// </summary>
+    public static void Cleanup() {
+        if( s_modules == null ) {
+            return;
+        }
+        for( int i = s_modules.updateList.Count - 1; i >= 0; --i ) {
+            var info = s_modules.updateList[i];
+            if( !info.removeCheck ) {
+                UnregisterModule( info.module );
+            }
+        }
+    }
+
+    public static MonoBehaviour AllocateCoroutineProcessor() {
+        return s_execution.AllocateCoroutineProcessor();
+    }
+
+    //-------------------------------------------------------------------------
+    // Modules
+    //-------------------------------------------------------------------------
+    /// <summary>
+    /// Fills the module's [Injection] and [SceneInjection] fields, adds it to the update list,
+    /// registers its [Handler] methods, then calls OnRegistered.
+    /// </summary>
+    public static void RegisterModule(IModule module, ModulePriority priority = ModulePriority.Default) {
+        SceneInjector.Inject( module );
+        SceneInjector.InjectModule( module, s_modules.updateList );
+        s_modules.Add( module, (int)priority );
+        s_instance.RegisterMethods( module );
+        module.OnRegistered();
+    }
+
+    public static void UnregisterModule(IModule module) {
+        module.OnUnregistering();
+        s_instance.UnregisterMethods( module );
+        s_modules.Remove( module );
+    }
+
+    public static T FindModule<T>() where T : class, IModule {
+        return s_modules.Find<T>();
+    }
+
+    /// <summary>
+    /// A view's [Handler] methods receive only the messages sent with its model as filter.
+    /// </summary>
+    public static void RegisterObject(object view, object model) {
+        s_instance.RegisterMethods( view, model );
+    }
+
+    public static void UnregisterObject(object view, object model) {
+        s_instance.UnregisterMethods( view, model );
+    }
+
+    //-------------------------------------------------------------------------
+    // Messages
+    //-------------------------------------------------------------------------
+    /// <summary>
+    /// Sends the message now to the handlers of its type; those registered with this filter run
+    /// before the unfiltered ones.
+    /// </summary>
+    public static bool Dispatch(MessageBase message, object filter = null, object sender = null) {
+        return s_instance.Dispatch( message, filter, sender );
+    }
+
+    public static bool Dispatch<T>(T message, object filter = null, object sender = null) where T : MessageBase {
+        return s_instance.Dispatch( message, filter, sender );
+    }
+
+    /// <summary>
+    /// Sends the message once the given seconds of game time have passed.
+    /// </summary>
+    public static void ReserveDispatch(float delay, MessageBase message, object filter = null, object sender = null) {
+        s_delayed.Enqueue( delay, message, filter, sender );
+    }
+
+    /// <summary>
+    /// Safe from any thread: the message is sent on the main thread at the next Update.
+    /// </summary>
+    public static void ReserveSyncDispatch(MessageBase message, object filter = null, object sender = null) {
+        MessageQueue.Enqueue( message, filter, sender );
+    }
+
+    public static bool Request<T>(T request, Action<T> reply) where T : RequestBase {
+        return s_instance.Request( request, reply );
+    }
+
+    public static bool Request<T>(T request, object requestObject) where T : RequestBase {
+        return s_instance.Request( request, requestObject );
+    }
+
+    public static bool Reply<T>(T reply) where T : RequestBase {
+        return s_instance.Reply( reply );
+    }
+
+    //-------------------------------------------------------------------------
+    // Frame phases, called by InitialExecution and LastExecution
+    //-------------------------------------------------------------------------
+    public static void BeginFixedUpdate() {
+        Scheduler.FixedUpdate();
+        s_modules.FixedUpdate();
+    }
+
+    public static void EndFixedUpdate() {
+    }
+
+    public static void Update() {
+        MessageQueue.DispatchAll();
+        s_delayed.Dispatch();
+        Scheduler.PreUpdate();
+        Scheduler.Update();
+        s_modules.Update();
+    }
+
+    public static void LastUpdate() {
+        s_modules.LastUpdate();
+    }
+
+    public static void LateUpdate() {
+        s_modules.LateUpdate();
+    }
+
+    public static void EndFrame() {
+        Scheduler.EndFrame();
+    }
+
+    public static void OnDisplaying() {
+        Scheduler.OnDisplaying();
+    }
+}
 }

@@ -264,10 +264,10 @@ public class HandlerGroup <T>
 		bool	aborted = false;
 
 		// fileter 일치루틴.
-		if ( _message.Filter != null )
+		if ( _message.Subject != null )
 		{
 			List< HandlerInfo > handlers =
-				filterToHandlerInfoes.GetOrDefault( _message.Filter );
+				filterToHandlerInfoes.GetOrDefault( _message.Subject );
 
 			if ( handlers != null )
 			for ( int i = 0; i < handlers.Count; ++i )

@@ -25,9 +25,9 @@ public class WaitForMessages<T1,T2> : WaitForEnumerator{
 	public WaitForMessages(object a, object b){
 		name1 = a;
 		name2 = b;
-		GameSystem.MessageBox.RegisterHandler( new Action<T1>(Handler1), name1,
+		GameSystem.s_instance.RegisterHandler( new Action<T1>(Handler1), name1,
 		                                     HandlerPriority.Default, DispatchDirection.Both, true );
-		GameSystem.MessageBox.RegisterHandler( new Action<T2>(Handler2), name2,
+		GameSystem.s_instance.RegisterHandler( new Action<T2>(Handler2), name2,
 		                                     HandlerPriority.Default, DispatchDirection.Both, true );	
 	}
 	
@@ -37,14 +37,14 @@ public class WaitForMessages<T1,T2> : WaitForEnumerator{
 	void Handler1(T1 a){
 		Msg1 = a;
 		IsCompleted = true;
-		GameSystem.MessageBox.UnregisterHandler<T2>( new Action<T2>(Handler2), name2,
+		GameSystem.s_instance.UnregisterHandler<T2>( new Action<T2>(Handler2), name2,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
 	}
 	
 	void Handler2(T2 a){
 		Msg2 = a;
 		IsCompleted = true;
-		GameSystem.MessageBox.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
+		GameSystem.s_instance.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
 	}
 }
@@ -67,11 +67,11 @@ public class WaitForMessages<T1,T2,T3> : WaitForEnumerator{
 		name1 = a;
 		name2 = b;
 		name3 = c;		
-		GameSystem.MessageBox.RegisterHandler( new Action<T1>(Handler1), name1,
+		GameSystem.s_instance.RegisterHandler( new Action<T1>(Handler1), name1,
 		                                     HandlerPriority.Default, DispatchDirection.Both, true );
-		GameSystem.MessageBox.RegisterHandler( new Action<T2>(Handler2), name2,
+		GameSystem.s_instance.RegisterHandler( new Action<T2>(Handler2), name2,
 		                                     HandlerPriority.Default, DispatchDirection.Both, true );
-		GameSystem.MessageBox.RegisterHandler( new Action<T3>(Handler3), name3,
+		GameSystem.s_instance.RegisterHandler( new Action<T3>(Handler3), name3,
 		                                     HandlerPriority.Default, DispatchDirection.Both, true );
 	}
 	
@@ -82,9 +82,9 @@ public class WaitForMessages<T1,T2,T3> : WaitForEnumerator{
 		Msg1 = a;
 		IsCompleted = true;
 		
-		GameSystem.MessageBox.UnregisterHandler<T2>( new Action<T2>(Handler2), name2,
+		GameSystem.s_instance.UnregisterHandler<T2>( new Action<T2>(Handler2), name2,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
-		GameSystem.MessageBox.UnregisterHandler<T3>( new Action<T3>(Handler3), name3,
+		GameSystem.s_instance.UnregisterHandler<T3>( new Action<T3>(Handler3), name3,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
 	}
 	
@@ -92,9 +92,9 @@ public class WaitForMessages<T1,T2,T3> : WaitForEnumerator{
 		Msg2 = a;
 		IsCompleted = true;
 		
-		GameSystem.MessageBox.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
+		GameSystem.s_instance.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
-		GameSystem.MessageBox.UnregisterHandler<T3>( new Action<T3>(Handler3), name3,
+		GameSystem.s_instance.UnregisterHandler<T3>( new Action<T3>(Handler3), name3,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
 	}
 	
@@ -102,9 +102,9 @@ public class WaitForMessages<T1,T2,T3> : WaitForEnumerator{
 		Msg3 = a;
 		IsCompleted = true;
 		
-		GameSystem.MessageBox.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
+		GameSystem.s_instance.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
-		GameSystem.MessageBox.UnregisterHandler<T2>( new Action<T2>(Handler2), name2,
+		GameSystem.s_instance.UnregisterHandler<T2>( new Action<T2>(Handler2), name2,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
 	}
 }
@@ -148,7 +148,7 @@ public class WaitForMessages : IEnumerator {
 		entry.Priority = priority;
 		mTypeInfo.Add( entry );
 		
-		GameSystem.MessageBox.Register( entry.Type, new Action<MessageBase>(Handler), name, priority,
+		GameSystem.s_instance.Register( entry.Type, new Action<MessageBase>(Handler), name, priority,
 		                                ChoreScheme.Multiple, DispatchDirection.Both, true );
 	}
 	
@@ -157,7 +157,7 @@ public class WaitForMessages : IEnumerator {
 	/// 12.
 	/// </summary>
 	public void Expire( float time ){
-		mExpireTime = TimeEx.time + time;
+		mExpireTime = TimeEx.now + time;
 		if( time == 0f )
 			mExpireTime = 0f;
 	}
@@ -165,7 +165,7 @@ public class WaitForMessages : IEnumerator {
 	public bool MoveNext(){
 		// An expiry of zero or below means the wait never times out.
 		if( mExpireTime > 0f ){
-			if( GameSystem.LastFrameInfo.CurrentTime >= mExpireTime ){
+			if( TimeEx.now >= mExpireTime ){
 				mIsCompleted = true;
 				IsExpired = true;
 				// Passing null skips no entry, so every registered type is unregistered on
@@ -194,7 +194,7 @@ public class WaitForMessages : IEnumerator {
 			// Entries whose type equals the skipped type are left registered.
 			if( entry.Type == type ) continue;
 			
-			GameSystem.MessageBox.Unregister( entry.Type, new Action<MessageBase>(Handler), entry.Name, entry.Priority,
+			GameSystem.s_instance.Unregister( entry.Type, new Action<MessageBase>(Handler), entry.Name, entry.Priority,
 			                                  ChoreScheme.Multiple, DispatchDirection.Both );
 		}
 		mTypeInfo.Clear();

@@ -173,7 +173,7 @@ namespace Melvezo {
 					this.Client = client;
 					this.openedMsg.RemoteAddr = this.RemoteAddress;
 
-					float currTick = TimeEx.Tick1msec;
+					float currTick = TimeEx.currentTime;
 					this.HeartBeatTime = currTick;
 					this.AliveCheckTime = currTick;
 					this.closeReason = string.Empty;
@@ -219,7 +219,7 @@ namespace Melvezo {
 				}
 
 				try {
-					this.HeartBeatTime = TimeEx.Tick1msec;
+					this.HeartBeatTime = TimeEx.currentTime;
 
 					int bodyLength = (int)packet.Length;
 
@@ -389,10 +389,10 @@ namespace Melvezo {
 		// Processing
 
 		IEnumerator ProcessingChore() {
-			yield return WaitFor.EndOfFrame;
+			yield return WaitFor.LateUpdateFrame;
 
 			while(true) {
-				float currTick = TimeEx.Tick1msec;
+				float currTick = TimeEx.currentTime;
 
 				lock(this.syncRoot) {
 					switch(this.state) {
@@ -438,7 +438,7 @@ namespace Melvezo {
 
 				DispatchMessages();		// dispatch messages received
 
-				yield return WaitFor.EndOfFrame;
+				yield return WaitFor.LateUpdateFrame;
 			}
 		}
 

@@ -132,7 +132,7 @@ namespace Melvezo {
 
 		IEnumerator AnnouceChore() {
 			while(true) {
-				yield return WaitFor.EndOfFrame;
+				yield return WaitFor.LateUpdateFrame;
 
 				Announce();
 			}

@@ -1,5 +1,5 @@
 using System;
-using System.Include.Xml;
+using System.Xml;
 using System.Reflection;
 
 namespace Melvezo

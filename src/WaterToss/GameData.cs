@@ -611,7 +611,7 @@ namespace WaterToss
 
 		public void Load()
 		{
-			string locale = GameSystem.settings["Locale"];
+			string locale = GameSystem.Config["Locale"];
 
 			TextAsset textAsset = Resources.Load("WaterTossTable_retail") as TextAsset;
 			if (!IsLoaded(textAsset)) {
@@ -688,7 +688,7 @@ namespace WaterToss
 
 			// With the SideStage setting off, both side tables stay empty, FindCity returns null
 			// for side stage numbers, and GetFirstSideStageNumber returns 0.
-			if (GameSystem.settings.GetBool("SideStage")) {
+			if (GameSystem.Config.GetBool("SideStage")) {
 				List<object> sideCity = dict["sideCity"] as List<object>;
 				foreach (Dictionary<string, object> tableRow in sideCity) {
 					var dataInstance = new SideCity(tableRow);

@@ -874,7 +874,7 @@ namespace WaterToss
 
                 // This goes through the Heart setter, which caps 100 at HEART_MAX (29) unless the
                 // loaded count is already higher.
-                if (GameSystem.settings.GetBool("DebugMenu") && GameSystem.settings.GetBool("Heart24"))
+                if (GameSystem.Config.GetBool("DebugMenu") && GameSystem.Config.GetBool("Heart24"))
                 {
                     this.Heart = MAX_HEART_COUNT;
                 }

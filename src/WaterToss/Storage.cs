@@ -32,7 +32,7 @@ namespace WaterToss {
 		public override bool Save ()
 		{
 			// Nothing is saved until a device id exists; the caller gets false.
-			if (string.IsNullOrEmpty (GameSystem.inst [GameDataKey.deviceId]) == true) {
+			if (string.IsNullOrEmpty (GameSystem.Config [GameDataKey.deviceId]) == true) {
 				return false;
 			}
 			if (base.Save () == false) {
