@@ -16,7 +16,7 @@ public class ModeController : FSMModule
     /// <summary>
     /// Start state of the machine.
     /// </summary>
-    public override System.Enum itc { get { return State.Initializing; } }
+    public override System.Enum initialState { get { return State.Initializing; } }
 
     public void Switch(ModeController.State newState)
     {

@@ -16,7 +16,7 @@ namespace Melvezo
         /// <summary>
         /// Start is returned here, and the machine's first state is Start.
         /// </summary>
-        public override Enum itc
+        public override Enum initialState
         {
             get { return SampleFSMModule.State.Start; }
         }
