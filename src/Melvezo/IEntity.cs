@@ -13,7 +13,7 @@ namespace Melvezo
         /// <summary>
         /// 컨테이너 객체
         /// </summary>
-        IEntityContainer Container { get; }
+        IEntityContainer EntityContainer { get; }
 
         /// <summary>
         /// Update입니다.

@@ -16,7 +16,7 @@ namespace Melvezo
         /// <summary>
         /// 등록된 핸들러의 개수
         /// </summary>
-        int Count { get; }
+        int HandlersCount { get; }
         bool Handle(MessageBase msg, DispatchDirection direction);
 
         bool Register(object handler, object filter, int priority, ChoreScheme scheme, DispatchDirection direction, bool once);

@@ -44,7 +44,7 @@ namespace Melvezo
         /// <summary>
         /// Every LateModule has priority 3000 unless a subclass overrides it.
         /// </summary>
-        public virtual int priority
+        public virtual int Order
         {
             get { return 3000; }
         }

@@ -52,7 +52,7 @@ namespace Melvezo
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Property,AllowMultiple=false)]
+	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple=false)]
 	public class ReplyAttribute : Attribute
 	{
 		public ReplyAttribute()

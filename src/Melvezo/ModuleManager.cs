@@ -332,7 +332,7 @@ namespace Melvezo
         private void AddLateUpdateModule(object module)
         {
             // Only modules that also implement ILateUpdate join the late list. Their order comes
-            // from LateUpdatePriority, not from the priority passed to Add.
+            // from Order, not from the priority passed to Add.
             var lateUpdateModule = module as ILateUpdate;
             if (lateUpdateModule == null)
             {
@@ -342,7 +342,7 @@ namespace Melvezo
             var info = new LateUpdateModuleInfo();
             info.module = lateUpdateModule;
             info.name = module.GetType().Name;
-            info.priority = lateUpdateModule.LateUpdatePriority;
+            info.priority = lateUpdateModule.Order;
             lateUpdateList.InsertOrAdd(info, (a) => { return a.priority > info.priority; });
 
             dirty = true;

@@ -32,7 +32,7 @@ namespace Melvezo.StateMachine_p1
         /// Stop toggles the state, so walking switches to running.
         /// </summary>
         public override void Stop() {
-            Context.SwitchTo(Sample_Run.itg);
+            Context.SwitchTo(Sample_Run.Instance);
         }
     }
 
@@ -49,7 +49,7 @@ namespace Melvezo.StateMachine_p1
         /// the two states.
         /// </summary>
         public override void Stop() {
-            Context.SwitchTo(Sample_Walk.itg);
+            Context.SwitchTo(Sample_Walk.Instance);
         }
     }
     }
