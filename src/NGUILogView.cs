@@ -20,15 +20,15 @@ public class NGUILogView : MonoBehaviour {
 			return;
 
         // Replays lines already stored and caps the list at the logger's limit.
-        StorageLogger logger = DebugSystem.Instance.FindLogger<StorageLogger>();
+        StorageLogger logger = DebugSystem.logger.FindLogger<StorageLogger>();
         if( logger != null ){
-            mTextList.Maximum = logger.Limit;
+            mTextList.Maximum = logger.LoggingSize;
             for( int i = 0 ; i < logger.mBuffer.Count ; ++i ){
                 mTextList.Add( logger.mBuffer[i] );
             }
         }
 		
-		DebugSystem.Instance.AddListener( new NGUILogger(this) );
+		DebugSystem.logger.AddListener( new NGUILogger(this) );
 	}
 	
 	class NGUILogger : Logger.IListener {

@@ -100,7 +100,7 @@ public class WaterTossExecution : InitialExecution
 		}
 
 		// Every log type is passed on to the debug system, not only exceptions.
-		DebugSystem.Instance.UnityLogCallback(condition, stackTrace, type);
+		DebugSystem.logger.UnityLogCallback(condition, stackTrace, type);
 	}
 
 	void ReportStacktrace(String condition, String stackTrace)
@@ -292,7 +292,7 @@ public class WaterTossExecution : InitialExecution
 
 	static void ConfigureDebugSystem()
 	{
-		var system = DebugSystem.Instance;
+		var system = DebugSystem.logger;
 		// Console output and log capture both follow the DebugMenu flag.
 		system.EnableUnityLogToConsole = GameSystem.Config.GetBool("DebugMenu");
 		system.EnableLogCapture = GameSystem.Config.GetBool("DebugMenu");

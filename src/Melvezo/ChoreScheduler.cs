@@ -78,7 +78,7 @@ namespace Melvezo
                     this.fixedQueue.queueCount +
                     this.updateQueue.queueCount +
                     this.fumenQueue.queueCount +
-                    this.sleepQueue.count +
+                    this.sleepQueue.Count +
                     this.findSleepChoreTemp.Count +
                     this.GetSignalMapChoreCount() +
                     this.GetSyncSignalMapChoreCount() +
@@ -273,7 +273,7 @@ namespace Melvezo
         {
             var now = this.now;
 
-            while(this.sleepQueue.count > 0)
+            while(this.sleepQueue.Count > 0)
             {
                 var chore = this.sleepQueue.PeekValue();
 

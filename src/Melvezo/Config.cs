@@ -157,9 +157,9 @@ public class Config
 	/// <param name="isOverwrite">isOverwrite == true means all KeyValue pair of asset's will replace current one</param>
 	public void Load(ConfigAsset asset, bool isOverwrite = false)
 	{
-		for(int i=0; i < asset.keyValue.Count; i++)
+		for(int i=0; i < asset.valueList.Count; i++)
 		{
-			var kv = asset.keyValue[i];
+			var kv = asset.valueList[i];
 			// Either the caller's flag or the entry's own isOverwrite flag replaces an existing
 			// value; otherwise an existing key wins.
 			if (isOverwrite || kv.isOverwrite) {

@@ -295,7 +295,7 @@ namespace Melvezo
         public static UnityLogger Register()
         {
             var logger = new UnityLogger();
-            DebugSystem.Logger.AddListener(logger);
+            DebugSystem.logger.AddListener(logger);
             return logger;
         }
 
@@ -363,7 +363,7 @@ namespace Melvezo
         public static StorageLogger Register(int size = 200)
         {
             var logger = new StorageLogger(size);
-            DebugSystem.Logger.AddListener(logger);
+            DebugSystem.logger.AddListener(logger);
             return logger;
         }
         public void Log(LogSource source, LogLevel level, object channel, string message)
@@ -464,7 +464,7 @@ namespace Melvezo
             }
 
             var logger = new FileLogger(path, autoFlush);
-            DebugSystem.Logger.AddListener(logger);
+            DebugSystem.logger.AddListener(logger);
             return logger;
         }
 
@@ -618,7 +618,7 @@ namespace Melvezo
         public static MessageLogger Register()
         {
             var logger = new MessageLogger();
-            DebugSystem.Logger.AddListener(logger);
+            DebugSystem.logger.AddListener(logger);
             return logger;
         }
 

@@ -371,7 +371,7 @@ namespace Melvezo
                 Command cmd = commands[i];
                 // Every command bound to the pressed key runs, not just the first; Invoke with
                 // null args only succeeds for commands with no parameters.
-                if (kd.bbs.Equals(cmd.keyCode))
+                if (kd.Subject.Equals(cmd.keyCode))
                 {
                     Invoke(cmd, null);
                 }
@@ -383,7 +383,7 @@ namespace Melvezo
             for (int i = 0; i < commands.Count; ++i)
             {
                 Command cmd = commands[i];
-                if (click.bbs.Equals(cmd.clickPath))
+                if (click.Subject.Equals(cmd.clickPath))
                 {
                     // LastClicked is set before the call so the command can read which click
                     // triggered it.

@@ -179,14 +179,14 @@ public class ChoreSignalMessage<T> : ChoreSignal {
     public ChoreSignalMessage(object name, int priority) {
         this.name       = name;
         this.priority   = priority;
-        GameSystem.s_instance.RegisterHandler<T>( this.Handler, this.name, this.priority );
+        GameSystem.s_instance.RegisterHandler<T>( this.Handler, this.name, (HandlerPriority)this.priority );
     }
 
     //--------------------------------------------------------------------------
     public override void Cancel() {
         // Unregister with the same name and priority used to register, or the handler will not be
         // found.
-        GameSystem.s_instance.UnregisterHandler<T>( this.Handler, this.name, this.priority );
+        GameSystem.s_instance.UnregisterHandler<T>( this.Handler, this.name, (HandlerPriority)this.priority );
         base.Cancel();
     }
 

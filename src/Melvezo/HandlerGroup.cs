@@ -137,13 +137,13 @@ public class HandlerGroup <T>
 			case ChoreScheme.Single:
 				// Single starts a new chore only when none is running, so messages that arrive
 				// while one runs are dropped.
-				if ( chore == null || chore.IsDone )
+				if ( chore == null || chore.isDone )
 					chore = Chore.Execute( choreHandler, _message );
 				break;
 			// SingleReboot cancels the chore still running and starts over with the newest
 			// message.
 			case ChoreScheme.SingleReboot:
-				if ( chore != null && chore.IsDone == false )
+				if ( chore != null && chore.isDone == false )
 					chore.Cancel();
 				chore = Chore.Execute( choreHandler, _message );
 				break;

@@ -12,11 +12,11 @@ namespace Melvezo
     protected abstract void Deserialize(JsonTextReader reader);
 
     /// <summary>
-    /// Overwrites any existing file at STORAGE_PATH and returns true whenever no exception escapes.
+    /// Overwrites any existing file at FilePath and returns true whenever no exception escapes.
     /// </summary>
     public override bool Save()
     {
-      using (JsonTextWriter writer = new JsonTextWriter(new StreamWriter(STORAGE_PATH)))
+      using (JsonTextWriter writer = new JsonTextWriter(new StreamWriter(FilePath)))
       {
         Serialize(writer);
         writer.Close();
@@ -29,7 +29,7 @@ namespace Melvezo
     {
       // The text is only used to tell a missing file from an empty one; parsing reopens the file
       // as a stream.
-      string jsonText = ResourcesEx.LoadTextFromHDD(STORAGE_PATH);
+      string jsonText = ResourcesEx.LoadTextFromHDD(FilePath);
 
       if (jsonText == null) // 파일이 없다.
       {
@@ -41,7 +41,7 @@ namespace Melvezo
         return false;
       }
 
-      using (StreamReader streamReader = new StreamReader(STORAGE_PATH))
+      using (StreamReader streamReader = new StreamReader(FilePath))
       {
         using (JsonTextReader reader = new JsonTextReader(streamReader))
         {

@@ -97,7 +97,7 @@ namespace Melvezo
             return null;
 
             // Id first, then payload. ToMessage reads them back in the same order.
-            Packet packet = DebugSystem.PacketPool.Spawn(128);
+            Packet packet = DebugSystem.packetPool.Spawn(128);
             packet.Writer.Write(id);
             GameSystem.Serializer.Serialize(packet.Writer, message);
             return packet;

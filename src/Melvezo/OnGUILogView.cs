@@ -55,7 +55,7 @@ public class OnGUILogView : MonoBehaviour {
 	void LogWindow_Function(int windowID){
 		// Looks up the logger lazily and retries each frame until it is found.
 		if( Logger == null ){			
-			Logger = DebugSystem.Instance.FindLogger<StorageLogger>();
+			Logger = DebugSystem.logger.FindLogger<StorageLogger>();
 			if( Logger == null )
 				return;
 		}
@@ -66,8 +66,8 @@ public class OnGUILogView : MonoBehaviour {
         if( maxContentLine <= 0 )
             return;
 		
-		for( int i = 0 ; i < maxContentLine && i < Logger.mBuffer.Count ; ++i ){
-			string logMsg = Logger.mBuffer.GetLatestLine(i);
+		for( int i = 0 ; i < maxContentLine && i < Logger.Logs.EnableCount ; ++i ){
+			string logMsg = Logger.Logs.GetLatestLine(i);
             
             // Line i counts back from the newest, so the newest is drawn at the bottom.
             int contentY = Height - Padding - LineHeight * (i + 1);

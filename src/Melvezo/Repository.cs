@@ -36,7 +36,7 @@ public class Repository : MonoBehaviour, IFirstAwake {
 	void Awake(){
 		if( NotRepository ){
 			if( Instance == null ){ // Executed AssetBundle case
-				if( !ApplicationEx.isPlaying ){
+				if( !Application.isPlaying ){
 					Debug.LogWarning("Repository.Awake(): Can't fine the Repository to combine: " + name);
 				}
 				return;
@@ -152,8 +152,8 @@ public class Repository : MonoBehaviour, IFirstAwake {
 		// ObjectList members are added recursively under their own names.
 		ObjectList optional = obj as ObjectList;
 		if( optional != null ){
-			for( int i = 0 ; i < optional.anims.Count ; ++i ){
-				Object elem = optional.anims[i];
+			for( int i = 0 ; i < optional.objList.Count ; ++i ){
+				Object elem = optional.objList[i];
 				AddName( elem );
 			}
 		}

@@ -36,14 +36,14 @@ public class WaitForMessages<T1,T2> : WaitForEnumerator{
 	/// </summary>
 	void Handler1(T1 a){
 		Msg1 = a;
-		IsCompleted = true;
+		isMsgReceived = true;
 		GameSystem.s_instance.UnregisterHandler<T2>( new Action<T2>(Handler2), name2,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
 	}
 	
 	void Handler2(T2 a){
 		Msg2 = a;
-		IsCompleted = true;
+		isMsgReceived = true;
 		GameSystem.s_instance.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
 	}
@@ -80,7 +80,7 @@ public class WaitForMessages<T1,T2,T3> : WaitForEnumerator{
 	/// </summary>
 	void Handler1(T1 a){
 		Msg1 = a;
-		IsCompleted = true;
+		isMsgReceived = true;
 		
 		GameSystem.s_instance.UnregisterHandler<T2>( new Action<T2>(Handler2), name2,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
@@ -90,7 +90,7 @@ public class WaitForMessages<T1,T2,T3> : WaitForEnumerator{
 	
 	void Handler2(T2 a){
 		Msg2 = a;
-		IsCompleted = true;
+		isMsgReceived = true;
 		
 		GameSystem.s_instance.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
@@ -100,7 +100,7 @@ public class WaitForMessages<T1,T2,T3> : WaitForEnumerator{
 	
 	void Handler3(T3 a){
 		Msg3 = a;
-		IsCompleted = true;
+		isMsgReceived = true;
 		
 		GameSystem.s_instance.UnregisterHandler<T1>( new Action<T1>(Handler1), name1,
 		                                     HandlerPriority.Default, DispatchDirection.Both );
@@ -222,7 +222,7 @@ public class WaitForTweening : WaitForEnumerator{
 	}
 	
 	void OnFinished(){
-		IsCompleted = true;
+		isMsgReceived = true;
 	}
 }
 

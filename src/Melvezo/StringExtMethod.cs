@@ -52,7 +52,7 @@ namespace Melvezo
 			return defaultValue;
 		}
 
-		public static int ToInt(this string str, int defaultValue)
+		public static int ToInt(this string str, int defaultValue = 0)
 		{
 			int result;
 			if (int.TryParse(str, out result))
@@ -61,7 +61,7 @@ namespace Melvezo
 			return defaultValue;
 		}
 
-		public static float ToFloat(this string str, float defaultValue)
+		public static float ToFloat(this string str, float defaultValue = 0f)
 		{
 			float result;
 			// Parsing uses the current culture, so the decimal separator follows the device

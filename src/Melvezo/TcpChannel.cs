@@ -230,7 +230,7 @@ namespace Melvezo {
 					this.NetworkStream.BeginWrite(headerBytes, 0, headerBytes.Length, Handler_WriteHeader, packet);
 
 					// body
-					byte[] bodyBytes = packet.Buffer;
+					byte[] bodyBytes = packet.RawBuffer;
 					this.NetworkStream.BeginWrite(bodyBytes, 0, bodyLength, Handler_WriteBody, packet);
 
 					this.sendingPackets.Add(packet);		// for check..
@@ -269,7 +269,7 @@ namespace Melvezo {
 
 					var packet = result.AsyncState as Packet;
 					this.sendingPackets.Remove(packet);
-					DebugSystem.ThePacketPool.Despawn(packet);
+					DebugSystem.packetPool.Despawn(packet);
 				} catch(Exception e) {
 					Debug.LogException(e);
 					this.state = State.Closing;
@@ -460,20 +460,20 @@ namespace Melvezo {
 			if
 				(this.receivingPacket!=null)
 			{
-				DebugSystem.ThePacketPool.Despawn(this.receivingPacket);
+				DebugSystem.packetPool.Despawn(this.receivingPacket);
 				this.receivingPacket = null;
 			}
 			this.HeartBeatTime = 0f;
 			this.AliveCheckTime = 0f;
 			if
-				(this.processingChore!=null && this.processingChore.IsIdle==false)
+				(this.processingChore!=null && this.processingChore.state!=Chore.StateType.Ready)
 			{
 					this.processingChore.Reset();
 			}
 			this.gotHeartBeat = false;
 
 			for(int idx=0; idx<this.sendingPackets.Count; idx++) {
-				DebugSystem.ThePacketPool.Despawn(this.sendingPackets[idx]);
+				DebugSystem.packetPool.Despawn(this.sendingPackets[idx]);
 			}
 			this.sendingPackets.Clear();
 			this.receivedPackets.Clear();
@@ -495,10 +495,10 @@ namespace Melvezo {
 			int bodyLength = this.bodyLength;
 			this.bytesRead = 0;
 
-			this.receivingPacket = DebugSystem.ThePacketPool.Spawn(bodyLength);
+			this.receivingPacket = DebugSystem.packetPool.Spawn(bodyLength);
 			this.receivingPacket.SetLength(bodyLength);
 
-			this.receivingBuffer = this.receivingPacket.Buffer;
+			this.receivingBuffer = this.receivingPacket.RawBuffer;
 
 			this.NetworkStream.BeginRead(
 				this.receivingBuffer, 0, bodyLength,
@@ -543,7 +543,7 @@ namespace Melvezo {
 			for(int idx=0; idx<this.pendingPackets.Count; idx++) {
 				this.receivedMsg.ThePacket = this.pendingPackets[idx];
 				GameSystem.Dispatch(this.receivedMsg, (object)this.Name ?? this, this);
-				DebugSystem.ThePacketPool.Despawn(this.receivedMsg.ThePacket);
+				DebugSystem.packetPool.Despawn(this.receivedMsg.ThePacket);
 			}
 			this.pendingPackets.Clear();
 		}

@@ -78,7 +78,7 @@ namespace Melvezo {
 			string errString = null;
 			try
 			{
-				this.client.EndConnect(asyncChore.AsyncResult);
+				this.client.EndConnect(asyncChore.IAsyncResult);
 			}
 			catch(Exception e)
 			{

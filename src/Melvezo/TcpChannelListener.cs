@@ -104,7 +104,7 @@ namespace Melvezo {
 			Exception exception = null; // SUCCESS
 			IPHostEntry hostInfo = null;
 			try {
-				hostInfo = Dns.EndGetHostEntry(asyncChore.AsyncResult);
+				hostInfo = Dns.EndGetHostEntry(asyncChore.IAsyncResult);
 				this.Address = hostInfo.AddressList[0];
 
 				this.Port = port;

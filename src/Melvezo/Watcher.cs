@@ -191,7 +191,7 @@ namespace Melvezo
 			{
 				for (var i = 0; i < g.fields.Count; ++i)
 				{
-					if (g.fields[i].field == field)
+					if (g.fields[i].name == field)
 					{
 						return g.fields[i];
 					}
@@ -208,7 +208,7 @@ namespace Melvezo
 			for (var i = 0; i < devVariables.Count; i++)
 			{
 				var devVariable = devVariables[i];
-				if (devVariable.shortName == name)
+				if (devVariable.name == name)
 				{
 					return devVariable;
 				}
@@ -231,9 +231,9 @@ namespace Melvezo
 		{
 			// Unknown keys are skipped with a warning, so saved settings for variables that are no
 			// longer registered do not stop the rest from loading.
-			for (var i = 0; i < configAsset.keysAndValues.Count; ++i)
+			for (var i = 0; i < configAsset.valueList.Count; ++i)
 			{
-				var keyValue = configAsset.keysAndValues[i];
+				var keyValue = configAsset.valueList[i];
 				var variable = FindVariable(keyValue.key);
 				if (variable == null)
 				{
@@ -241,7 +241,7 @@ namespace Melvezo
 					continue;
 				}
 
-				variable.referencer.value = keyValue.value;
+				variable.reference.StringValue = keyValue.value;
 			}
 
 			// Lists once after all values are applied rather than once per key.
@@ -277,7 +277,7 @@ namespace Melvezo
 			}
 
 			// Unlike Load, this does not list the variables again afterwards.
-			variable.referencer.value = args[1];
+			variable.reference.StringValue = args[1];
 		}
 
 		bool IsStaticClass(Type classType)

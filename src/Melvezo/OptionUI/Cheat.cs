@@ -211,19 +211,19 @@ namespace Melvezo.OptionUI
             selfTriggered = true;
 
             if (uiToggle != null && variable != null)
-            uiToggle.value = variable.IsOn;
+            uiToggle.value = variable.Toggled;
 
             selfTriggered = false;
         }
 
         public T Get()
         {
-            return variable.Variable;
+            return variable.Value;
         }
 
         public void Set(T value)
         {
-            variable.Variable = value;
+            variable.Value = value;
         }
 
         public bool ToggleValue()
@@ -260,7 +260,7 @@ namespace Melvezo.OptionUI
                 selfTriggered = true;
 
                 if (variable != null)
-                variable.IsOn = current;
+                variable.Toggled = current;
 
                 selfTriggered = false;
             }
