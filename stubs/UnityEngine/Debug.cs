@@ -1,0 +1,43 @@
+// Stand-in for UnityEngine.Debug: log lines go to the registered log callback and to stdout ([Log] ...); WATERTOSS_QUIET_LOG=1 silences stdout.
+using System;
+
+namespace UnityEngine
+{
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    public static partial class Debug
+    {
+        static bool inCallback;
+
+        public static void Log(object message) { Write(LogType.Log, message); }
+        public static void Log(object message, Object context) { Write(LogType.Log, message); }
+        public static void LogWarning(object message) { Write(LogType.Warning, message); }
+        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+        public static void LogError(object message) { Write(LogType.Error, message); }
+        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
+        public static void LogException(Exception exception) { LogException(exception, null); }
+        public static void LogException(Exception exception, Object context)
+        {
+            Emit(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
+        }
+
+        static void Write(LogType type, object message)
+        {
+            string text = message == null ? "Null" : message.ToString();
+            var cb = Application.logCallback;
+            Emit(type, text, cb != null && !inCallback ? new System.Diagnostics.StackTrace(2, true).ToString() : "");
+        }
+
+        static void Emit(LogType type, string text, string stackTrace)
+        {
+            if (Environment.GetEnvironmentVariable("WATERTOSS_QUIET_LOG") != "1")
+                Console.WriteLine("[" + (type == LogType.Log ? "Log" : type.ToString()) + "] " + text);
+            var cb = Application.logCallback;
+            if (cb == null || inCallback) return;
+            inCallback = true;
+            try { cb(text, stackTrace, type); }
+            catch (Exception e) { Console.WriteLine("[Exception] in log callback: " + e); }
+            finally { inCallback = false; }
+        }
+    }
+}

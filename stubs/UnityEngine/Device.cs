@@ -1,0 +1,57 @@
+// Stand-in for UnityEngine.Screen, SleepTimeout, SystemInfo and Profiler: a 1280x720 screen on this machine, memory figures from the GC.
+using System;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+    public static partial class Screen
+    {
+        public static int width { get; private set; } = 1280;
+        public static int height { get; private set; } = 720;
+        public static float dpi { get { return 160f; } }
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
+        internal static void Reset() { width = 1280; height = 720; sleepTimeout = SleepTimeout.SystemSetting; }
+    }
+
+    public sealed partial class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public sealed partial class SystemInfo
+    {
+        static string uid;
+        public static string deviceModel { get { return "WaterToss Player (" + RuntimeInformation.OSArchitecture + ")"; } }
+        public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
+        public static bool supportsVibration { get { return false; } }
+        /// <summary>Stable per machine and user: a hash of the machine and user names.</summary>
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                if (uid == null)
+                    using (var sha = SHA1.Create())
+                        uid = Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant();
+                return uid;
+            }
+        }
+    }
+
+    public sealed partial class Profiler
+    {
+        public static uint GetMonoHeapSize() { return Clamp(GC.GetGCMemoryInfo().HeapSizeBytes); }
+        public static uint GetMonoUsedSize() { return Clamp(GC.GetTotalMemory(false)); }
+        public static uint GetTotalAllocatedMemory() { return Clamp(GC.GetTotalMemory(false)); }
+        public static uint GetTotalReservedMemory() { return Clamp(Environment.WorkingSet); }
+        public static int GetRuntimeMemorySize(Object o)
+        {
+            var t = o as Texture;
+            return t != null ? t.width * t.height * 4 : 0;
+        }
+        static uint Clamp(long v) { return (uint)Math.Min(v, uint.MaxValue); }
+    }
+}

@@ -1,0 +1,133 @@
+// Stand-in for UnityEngine.MonoBehaviour and coroutines: lifecycle flags, StartCoroutine and the yield instructions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public partial class MonoBehaviour : Behaviour
+    {
+        [NonSerialized] internal bool awoken, started, live;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new ArgumentNullException("routine");
+            if (go == null || !go.activeInHierarchy || destroyed)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            var co = new Coroutine(this, routine, null);
+            EngineLoop.coroutines.Add(co);
+            co.Advance();
+            return co;
+        }
+        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            MethodInfo m = Messages.Find(GetType(), methodName, true);
+            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            var co = StartCoroutine(e);
+            if (co != null) co.methodName = methodName;
+            return co;
+        }
+        public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineLoop.coroutines) if (c.owner == this && c.root == routine) c.Stop(); }
+        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.Stop(); }
+        public void StopCoroutine(string methodName) { foreach (var c in EngineLoop.coroutines) if (c.owner == this && c.methodName == methodName) c.Stop(); }
+        public void StopAllCoroutines() { foreach (var c in EngineLoop.coroutines) if (c.owner == this) c.Stop(); }
+    }
+
+    public partial class YieldInstruction { }
+    public sealed partial class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
+    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
+    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
+
+    /// <summary>A running coroutine: a stack of nested enumerators and what the top one waits for.</summary>
+    public sealed partial class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour owner;
+        internal readonly IEnumerator root;
+        internal string methodName;
+        internal bool done;
+        readonly List<IEnumerator> stack = new List<IEnumerator>();
+        object wait;
+        int waitFrame;
+        float waitUntil;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName) { this.owner = owner; root = routine; stack.Add(routine); }
+
+        internal void Stop() { done = true; stack.Clear(); }
+
+        /// <summary>Which frame phase may resume this coroutine now (0 update, 1 fixed, 2 end of frame).</summary>
+        internal bool Ready(int phase)
+        {
+            if (done) return false;
+            if (wait is WaitForFixedUpdate) return phase == 1;
+            if (wait is WaitForEndOfFrame) return phase == 2;
+            if (phase != 0) return false;
+            if (wait is Coroutine) return ((Coroutine)wait).done;
+            if (wait is AsyncOperation) return ((AsyncOperation)wait).isDone;
+            if (wait is WWW) return ((WWW)wait).isDone;
+            if (wait is WaitForSeconds) return Time.frameCount > waitFrame && Time.time >= waitUntil;
+            return Time.frameCount > waitFrame;
+        }
+
+        internal void Advance()
+        {
+            wait = null;
+            while (stack.Count > 0 && !done)
+            {
+                IEnumerator e = stack[stack.Count - 1];
+                bool moved;
+                try { moved = e.MoveNext(); }
+                catch (Exception ex) { Debug.LogException(ex); Stop(); return; }
+                if (!moved) { stack.RemoveAt(stack.Count - 1); continue; }
+                object cur = e.Current;
+                if (cur is IEnumerator) { stack.Add((IEnumerator)cur); continue; }
+                wait = cur;
+                waitFrame = Time.frameCount;
+                if (cur is WaitForSeconds) waitUntil = Time.time + ((WaitForSeconds)cur).seconds;
+                return;
+            }
+            done = true;
+        }
+    }
+
+    /// <summary>Finds and calls the messages the engine sends by name (any access, inherited, 0 or 1 parameter).</summary>
+    internal static class Messages
+    {
+        static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
+        const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        internal static MethodInfo Find(Type type, string name, bool allowOneArg)
+        {
+            MethodInfo m;
+            if (cache.TryGetValue((type, name), out m)) return m;
+            for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var mi in t.GetMethods(All))
+                    if (mi.Name == name && mi.GetParameters().Length <= 1 && !mi.IsGenericMethodDefinition) { m = mi; if (mi.GetParameters().Length == 0) break; }
+            cache[(type, name)] = m;
+            return m;
+        }
+
+        internal static void Send(MonoBehaviour mb, string name, object arg = null)
+        {
+            MethodInfo m = Find(mb.GetType(), name, true);
+            if (m != null) Invoke(mb, m, m.GetParameters().Length == 0 ? null : new[] { arg });
+        }
+
+        internal static void Invoke(MonoBehaviour mb, MethodInfo m, object[] args)
+        {
+            try
+            {
+                object r = m.Invoke(mb, args);
+                var e = r as IEnumerator;
+                if (e != null && mb.go != null && mb.go.activeInHierarchy) mb.StartCoroutine(e);
+            }
+            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
+            catch (Exception ex) { Debug.LogException(ex); }
+        }
+    }
+}
