@@ -27,8 +27,32 @@ namespace UnityEngine
         static bool inFrame, quitRequested;
         static string foundRoot;
 
-        /// <summary>Player commands by name (the rest of the line is the argument); the player dispatches to these.</summary>
-        public static readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>
+        /// Player commands by name (the argument is the rest of the line); the player dispatches stdin lines to these.
+        /// Filled at first use with every static void M(string) marked [EngineLoop.Command("name")] in the game
+        /// assembly; entries may also be added directly.
+        /// </summary>
+        public static readonly Dictionary<string, Action<string>> Commands = FindCommands();
+
+        /// <summary>Marks a static void M(string args) as the player command NAME.</summary>
+        [AttributeUsage(AttributeTargets.Method)]
+        public sealed class CommandAttribute : Attribute
+        {
+            public readonly string Name;
+            public CommandAttribute(string name) { Name = name; }
+        }
+
+        static Dictionary<string, Action<string>> FindCommands()
+        {
+            var d = new Dictionary<string, Action<string>>(StringComparer.OrdinalIgnoreCase);
+            foreach (var t in typeof(EngineLoop).Assembly.GetTypes())
+                foreach (var m in t.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    var a = (CommandAttribute)Attribute.GetCustomAttribute(m, typeof(CommandAttribute));
+                    if (a != null) d[a.Name] = (Action<string>)Delegate.CreateDelegate(typeof(Action<string>), m);
+                }
+            return d;
+        }
 
         public static bool IsQuitting { get; private set; }
         public static bool HasQuit { get; private set; }

@@ -70,7 +70,7 @@ namespace UnityEngine
             if (wait is Coroutine) return ((Coroutine)wait).done;
             if (wait is AsyncOperation) return ((AsyncOperation)wait).isDone;
             if (wait is WWW) return ((WWW)wait).isDone;
-            if (wait is WaitForSeconds) return Time.frameCount > waitFrame && Time.time >= waitUntil;
+            if (wait is WaitForSeconds) return Time.frameCount > waitFrame && Time.time >= waitUntil - 1e-5f;
             return Time.frameCount > waitFrame;
         }
 
@@ -92,6 +92,9 @@ namespace UnityEngine
                 return;
             }
             done = true;
+            // A coroutine waiting on this one resumes right away, in the same frame.
+            foreach (var co in EngineLoop.coroutines.ToArray())
+                if (co.wait == this && !co.done && co.owner && co.owner.go.activeInHierarchy) co.Advance();
         }
     }
 
