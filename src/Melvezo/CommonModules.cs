@@ -734,6 +734,8 @@ namespace Melvezo
             public byte[] data;
             public Dictionary<string, string> headers;
             public Callback cbCompleted;
+            public object userData;
+            public object receiver;
         }
 
         public class DownloadRequest : WebRequest

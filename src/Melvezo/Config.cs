@@ -160,9 +160,9 @@ public class Config
 		for(int i=0; i < asset.valueList.Count; i++)
 		{
 			var kv = asset.valueList[i];
-			// Either the caller's flag or the entry's own isOverwrite flag replaces an existing
+			// Either the caller's flag or the entry's own overload flag replaces an existing
 			// value; otherwise an existing key wins.
-			if (isOverwrite || kv.isOverwrite) {
+			if (isOverwrite || kv.overload) {
 				dictionary.AddOrUpdate(kv.key, kv.value);
 			}	else {
 				dictionary.AddIfNotExist(kv.key, kv.value);

@@ -15,6 +15,8 @@ namespace Melvezo
 
         private string name;    // __name
         public List<string> Files = new List<string>();    // List
+        public int m_index;    // the file being downloaded
+        public bool IsCompleted;    // the last download finished with every file
         private DateTime lastUpdateTime;    // lastUpdateTime
 
         public DLC(string dlcName, string baseUrl)

@@ -119,7 +119,7 @@ namespace Melvezo
 			// This callback always belongs to the task at the head of the queue, since only that
 			// task is ever started.
 			DLCDownloadTask task = m_tasks[0];
-			if (!downloadTask.Result)
+			if (!downloadTask.IsSuccess)
 			{
 				FinishDownload(false);
 				return;
@@ -127,7 +127,7 @@ namespace Melvezo
 
 			// An unchanged list file on an already initialized pack counts as success without
 			// fetching any content files.
-			if (downloadTask.IsOldFile && task.dlc.IsInitialized)
+			if (downloadTask.AlreadyDownloaded && task.dlc.IsLoaded)
 			{
 				FinishDownload(true);
 				return;
@@ -137,7 +137,7 @@ namespace Melvezo
 			task.dlc.Load(true);
 			// An empty list after reload is logged but still reported as success, so the pack is
 			// marked completed with no files.
-			if (task.dlc.m_files.Count == 0)
+			if (task.dlc.Files.Count == 0)
 			{
 				Debug.LogError("DLCModule.ListFileDownloaded(): ListFile is Empty. Something Wrong");
 				FinishDownload(true);
@@ -156,7 +156,7 @@ namespace Melvezo
 		{
 			DLCDownloadTask task = m_tasks[0];
 
-			if (!downloadTask.Result)
+			if (!downloadTask.IsSuccess)
 			{
 				FinishDownload(false);
 				return;
@@ -164,9 +164,9 @@ namespace Melvezo
 
 			// The last index means every file has arrived; only then is the pack marked
 			// initialized.
-			if (task.dlc.m_index == task.dlc.m_files.Count - 1)
+			if (task.dlc.m_index == task.dlc.Files.Count - 1)
 			{
-				task.dlc.IsInitialized = true;
+				task.dlc.IsLoaded = true;
 				FinishDownload(true);
 				return;
 			}
@@ -177,7 +177,7 @@ namespace Melvezo
             // Cur counts files already done, one-based; with four files, finishing index 1 reports
             // Cur 2 of Total 4.
             progmsg.Cur = task.dlc.m_index + 1;
-            progmsg.Total = task.dlc.m_files.Count;
+            progmsg.Total = task.dlc.Files.Count;
             GameSystem.Dispatch(progmsg);
 
             // 下载下一个文件
@@ -223,7 +223,7 @@ namespace Melvezo
             dlc.Load(false);
 
             // 已经下载过
-			if (dlc.IsInitialized && dlc.IsCompleted)
+			if (dlc.IsLoaded && dlc.IsCompleted)
 			{
 				return dlc;
 			}
@@ -256,7 +256,7 @@ namespace Melvezo
 			}
 
             // 下载列表文件
-            DownloadTask.Execute(task.dlc.ListFileLocalPath, task.dlc.ListFileWebPath, ListFileDownloaded);
+            DownloadTask.Execute(task.dlc.LocalListPath, task.dlc.WebListPath, ListFileDownloaded);
 
             // 标记为已开始
 			task.started = true;

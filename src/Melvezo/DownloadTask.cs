@@ -53,16 +53,16 @@ namespace Melvezo
                 ? new HTTPRequest(WebUri, HTTPMethods.Head, HeadCallback)
                 : new HTTPRequest(WebUri, HTTPMethods.Get, GetCallback);
 
-            webRequest.ࠨ = true;
+            webRequest.DisableCache = true;
             webRequest.Send();
         }
 
         private void HeadCallback(HTTPRequest request, HTTPResponse response)
         {
             var headRequest = request;
-            if (response == null || response.ࡤ != 200 || headRequest.iis != null)
+            if (response == null || response.StatusCode != 200 || headRequest.Exception != null)
             {
-                Debug.Log("DownloadTask.HeadCallback(): " + (response != null ? response.ࡤ : 0) + " / " + headRequest.iis + " / " + RetryCount);
+                Debug.Log("DownloadTask.HeadCallback(): " + (response != null ? response.StatusCode : 0) + " / " + headRequest.Exception + " / " + RetryCount);
                 if (RetryCount <= MaxRetryCount)
                 {
                     RetryCount++;
@@ -94,9 +94,9 @@ namespace Melvezo
         {
 
             var getRequest = request;
-            if (response == null || response.ࡤ != 200 || getRequest.iis != null)
+            if (response == null || response.StatusCode != 200 || getRequest.Exception != null)
             {
-                Debug.Log("DownloadTask.GetCallback(): " + (response != null ? response.ࡤ : 0) + " / " + getRequest.iis + " / " + RetryCount);
+                Debug.Log("DownloadTask.GetCallback(): " + (response != null ? response.StatusCode : 0) + " / " + getRequest.Exception + " / " + RetryCount);
 
                 if (RetryCount <= MaxRetryCount)
                 {
@@ -114,7 +114,7 @@ namespace Melvezo
             FileSize = response.GetContentLength();
 
             PathEx.AssureDirectory(LocalPath);
-            File.WriteAllBytes(LocalPath, response.ࢦ);
+            File.WriteAllBytes(LocalPath, response.Data);
             Helper.SetNoBackupFlag(LocalPath);
 
             try

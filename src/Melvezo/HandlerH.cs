@@ -12,7 +12,7 @@ namespace Melvezo {
 				Debug.LogError( "HandlerH: Can't find the UIEventListener(" + go.name + ")" );
 				return;
 			}
-			listener.EventListener += handler;
+			listener.onClick += handler;
 		}
 
 		public static void OnClick( UIEventListener.VoidDelegate handler, string nameOfChild, string tag, bool includeInactive = false ) {
@@ -21,7 +21,7 @@ namespace Melvezo {
 				Debug.LogError( "HandlerH: Can't find the UIEventListener(" + nameOfChild + " / " + tag + ")" );
 				return;
 			}
-			listener.EventListener += handler;
+			listener.onClick += handler;
 		}
 		/// <summary>
 		/// Works like OnClick, but subscribes to enable changes on a UIELayer.
@@ -32,7 +32,7 @@ namespace Melvezo {
 				Debug.LogError( "HandlerH: Can't find the UIELayer(" + nameOfChild + " / " + tag + ")" );
 				return;
 			}
-			listener.EventEnabledChanged += handler;
+			listener.onEnableDelegate += handler;
 		}
 	}
 }
