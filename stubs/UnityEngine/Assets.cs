@@ -35,8 +35,7 @@ namespace UnityEngine
     public sealed partial class Texture2D : Texture
     {
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        Texture2D() { }
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        internal Texture2D() { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; this.format = format; }
 
         /// <summary>Takes the size from a PNG (IHDR) or JPEG (SOFn) header; the pixels are not decoded.</summary>
@@ -86,8 +85,7 @@ namespace UnityEngine
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get; set; }
 
-        Material() { }
-        public Material(Shader shader) { this.shader = shader; }
+        internal Material() { }
         public Material(Material source)
         {
             name = source.name; shader = source.shader; renderQueue = source.renderQueue; mainTextureOffset = source.mainTextureOffset;

@@ -5,7 +5,6 @@ namespace UnityEngine
 
     public sealed partial class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         public int priority { get; set; } = 128;

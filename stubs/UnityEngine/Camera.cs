@@ -10,12 +10,12 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
+        float aspect { get { return (float)Screen.width / Screen.height; } }
 
         /// <summary>The first enabled camera tagged MainCamera on an active object.</summary>
         public static Camera main
         {
-            get { foreach (var c in EngineLoop.Components<Camera>()) if (c.enabled && c.CompareTag("MainCamera")) return c; return null; }
+            get { foreach (var c in EngineLoop.Components<Camera>()) if (c.enabled && c.gameObject.CompareTag("MainCamera")) return c; return null; }
         }
 
         // Half extents of the view at distance z along the camera's forward.
@@ -38,10 +38,6 @@ namespace UnityEngine
         {
             Vector3 v = WorldToViewportPoint(position);
             return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
         }
         /// <summary>A ray from the near plane through the screen point.</summary>
         public Ray ScreenPointToRay(Vector3 position)

@@ -10,28 +10,26 @@ namespace UnityEngine
         static bool inCallback;
 
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogException(Exception exception) { LogException(exception, null); }
-        public static void LogException(Exception exception, Object context)
+        public static void LogException(Exception exception)
         {
-            Emit(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
+            string trace = exception.StackTrace ?? "";
+            string top = trace.Split('\n')[0].Trim();
+            Emit(LogType.Exception, exception.GetType().Name + ": " + exception.Message, trace, top.Length > 0 ? " (" + top + ")" : "");
         }
 
         static void Write(LogType type, object message)
         {
             string text = message == null ? "Null" : message.ToString();
             var cb = Application.logCallback;
-            Emit(type, text, cb != null && !inCallback ? new System.Diagnostics.StackTrace(2, true).ToString() : "");
+            Emit(type, text, cb != null && !inCallback ? new System.Diagnostics.StackTrace(2, false).ToString() : "", "");
         }
 
-        static void Emit(LogType type, string text, string stackTrace)
+        static void Emit(LogType type, string text, string stackTrace, string where)
         {
             if (Environment.GetEnvironmentVariable("WATERTOSS_QUIET_LOG") != "1")
-                Console.WriteLine("[" + (type == LogType.Log ? "Log" : type.ToString()) + "] " + text);
+                Console.WriteLine("[" + type + "] " + text + where);
             var cb = Application.logCallback;
             if (cb == null || inCallback) return;
             inCallback = true;

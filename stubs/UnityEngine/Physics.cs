@@ -17,7 +17,6 @@ namespace UnityEngine
     {
         [SerializeField] bool m_Enabled = true;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public bool isTrigger { get; set; }
         /// <summary>World-space axis-aligned bounds of the collider's shape.</summary>
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
@@ -67,8 +66,7 @@ namespace UnityEngine
         [NonSerialized] Vector3 pendingForce, pendingVelocity;
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
+        [SerializeField] float mass = 1f;
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public RigidbodyConstraints constraints { get; set; }
@@ -87,7 +85,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>One fixed step: forces, gravity and drag change the velocity, which moves the body (frozen axes stay).</summary>
+        /// <summary>One fixed step: forces and gravity change the velocity, which moves the body (frozen axes stay).</summary>
         internal static void Step(IEnumerable<Rigidbody> bodies, float dt)
         {
             foreach (var rb in bodies)
@@ -95,7 +93,6 @@ namespace UnityEngine
                 if (rb.isKinematic) { rb.pendingForce = rb.pendingVelocity = Vector3.zero; continue; }
                 Vector3 v = rb.velocity + rb.pendingVelocity + rb.pendingForce * dt;
                 if (rb.useGravity) v += Physics.gravity * dt;
-                v = v * Math.Max(0f, 1f - rb.drag * dt);
                 var c = rb.constraints;
                 if ((c & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
                 if ((c & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;

@@ -28,7 +28,7 @@ namespace UnityEngine
         public Material[] materials { get { Instance(); return m_Materials.ToArray(); } set { sharedMaterials = value; } }
         void Instance()
         {
-            if (m_Materials.Length == 0) m_Materials = new Material[] { new Material((Shader)null) { name = name } };
+            if (m_Materials.Length == 0) m_Materials = new Material[] { new Material { name = name } };
             if (instanced) return;
             instanced = true;
             for (int i = 0; i < m_Materials.Length; i++)
@@ -65,16 +65,12 @@ namespace UnityEngine
         public float emissionRate { get; set; } = 10f;
         public float time { get; set; }
         public bool isPlaying { get { return playing; } }
-        public bool isPaused { get { return paused; } }
 
-        public void Play() { Play(true); }
-        public void Play(bool withChildren) { Each(withChildren, p => { if (!p.playing && !p.paused) p.time = 0f; p.playing = true; p.paused = false; }); }
-        public void Stop() { Stop(true); }
-        public void Stop(bool withChildren) { Each(withChildren, p => { p.playing = p.paused = false; p.time = 0f; }); }
-        public void Pause() { Pause(true); }
-        public void Pause(bool withChildren) { Each(withChildren, p => { if (p.playing) { p.playing = false; p.paused = true; } }); }
-        public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { }
+        public void Play(bool withChildren = true) { Each(withChildren, p => { if (!p.playing && !p.paused) p.time = 0f; p.playing = true; p.paused = false; }); }
+        public void Stop(bool withChildren = true) { Each(withChildren, p => { p.playing = p.paused = false; p.time = 0f; }); }
+        public void Pause(bool withChildren = true) { Each(withChildren, p => { if (p.playing) { p.playing = false; p.paused = true; } }); }
+        /// <summary>Removes the live particles (none are simulated here).</summary>
+        public void Clear(bool withChildren = true) { }
 
         void Each(bool withChildren, Action<ParticleSystem> a)
         {
