@@ -6,6 +6,7 @@ namespace UnityEngine
     public partial class Component : Object
     {
         [NonSerialized] internal GameObject go;
+        [NonSerialized] internal bool companion;
 
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go != null ? go.transform : null; } }

@@ -132,7 +132,7 @@ namespace UnityEngine
             suspendAwake = buildingAsset = 0;
             inFrame = quitRequested = false; IsQuitting = HasQuit = false;
             Time.Reset(); Input.Reset(); Screen.Reset(); Resources.Reset();
-            Application.logCallback = null; Application.loadedLevelName = ""; Application.OpenedURLs.Clear();
+            Application.logCallback = null; Application.loadedLevelName = ""; Application.OpenedURLs.Clear(); AndroidJavaObject.Calls.Clear();
             foundRoot = null;
         }
 

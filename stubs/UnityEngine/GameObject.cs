@@ -53,8 +53,13 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (type == typeof(Transform)) return trans;
+            // A component the engine added along with another (below) is handed out once instead of a second one.
+            foreach (var x in components) if (x.companion && x.GetType() == type) { x.companion = false; return x; }
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
+            // As Unity's required components: particle systems and text meshes come with their renderer.
+            Type needs = c is ParticleSystem ? typeof(Renderer) : c is TextMesh ? typeof(MeshRenderer) : null;
+            if (needs != null && GetComponent(needs) == null) { var r = (Component)Activator.CreateInstance(needs, true); r.companion = true; Attach(r); }
             if (EngineLoop.suspendAwake == 0 && activeInHierarchy) EngineLoop.Wake(c);
             return c;
         }
@@ -132,7 +137,7 @@ namespace UnityEngine
             {
                 var mb = c as MonoBehaviour;
                 if (mb == null || !Live(mb)) continue;
-                MethodInfo m = Messages.Find(mb.GetType(), methodName, true);
+                MethodInfo m = Messages.Find(mb.GetType(), methodName);
                 if (m == null) continue;
                 any = true;
                 Messages.Invoke(mb, m, m.GetParameters().Length == 0 ? null : new[] { value });

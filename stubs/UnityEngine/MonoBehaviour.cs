@@ -26,7 +26,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            MethodInfo m = Messages.Find(GetType(), methodName, true);
+            MethodInfo m = Messages.Find(GetType(), methodName);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
             var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
             var co = StartCoroutine(e);
@@ -104,7 +104,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static MethodInfo Find(Type type, string name, bool allowOneArg)
+        internal static MethodInfo Find(Type type, string name)
         {
             MethodInfo m;
             if (cache.TryGetValue((type, name), out m)) return m;
@@ -115,10 +115,16 @@ namespace UnityEngine
             return m;
         }
 
-        internal static void Send(MonoBehaviour mb, string name, object arg = null)
+        /// <summary>An engine message: without an argument only a parameterless method is called; with one, either form.</summary>
+        internal static void Send(MonoBehaviour mb, string name) { Send(mb, name, null, false); }
+        internal static void Send(MonoBehaviour mb, string name, object arg) { Send(mb, name, arg, true); }
+        static void Send(MonoBehaviour mb, string name, object arg, bool hasArg)
         {
-            MethodInfo m = Find(mb.GetType(), name, true);
-            if (m != null) Invoke(mb, m, m.GetParameters().Length == 0 ? null : new[] { arg });
+            MethodInfo m = Find(mb.GetType(), name);
+            if (m == null) return;
+            bool takesArg = m.GetParameters().Length == 1;
+            if (takesArg && !hasArg) return;
+            Invoke(mb, m, takesArg ? new[] { arg } : null);
         }
 
         internal static void Invoke(MonoBehaviour mb, MethodInfo m, object[] args)
