@@ -62,7 +62,12 @@ namespace UnityEngine
         static int BigEndian(byte[] d, int at) { return d[at] << 24 | d[at + 1] << 16 | d[at + 2] << 8 | d[at + 3]; }
     }
 
-    public partial class Font : Object { }
+    public partial class Font : Object
+    {
+        Material mat;
+        /// <summary>The font's material (a blank one made on first use when none was set).</summary>
+        public Material material { get { return mat ?? (mat = new Material { name = name }); } set { mat = value; } }
+    }
     public partial class AudioClip : Object { }
     public partial class PhysicMaterial : Object { }
 
