@@ -34,6 +34,7 @@ namespace UnityEngine
     internal static class Views
     {
         static Dictionary<string, List<Type>> types;
+        static int scannedAssemblies;
 
         internal static GameObject BuildPrefab(string file)
         {
@@ -122,10 +123,12 @@ namespace UnityEngine
 
         static Type ResolveType(string name, string at)
         {
-            if (types == null)
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            if (types == null || scannedAssemblies != assemblies.Length)
             {
                 types = new Dictionary<string, List<Type>>();
-                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                scannedAssemblies = assemblies.Length;
+                foreach (var asm in assemblies)
                 {
                     Type[] all;
                     try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types.Where(x => x != null).ToArray(); }
