@@ -1,0 +1,93 @@
+// Stand-in for PathologicalGames' SpawnPool: clones prefab templates on Spawn, and keeps despawned instances (inactive, under the pool) for reuse.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace PathologicalGames
+{
+    public class SpawnPool : MonoBehaviour
+    {
+        // Registered under this name (the object's name when empty).
+        public string poolName = "";
+        // Templates besides the pool's own children (which are templates too, kept inactive).
+        public List<Transform> templates = new List<Transform>();
+        public readonly PrefabsDict prefabs = new PrefabsDict();
+
+        readonly Dictionary<Transform, Stack<Transform>> despawned = new Dictionary<Transform, Stack<Transform>>();
+        readonly Dictionary<Transform, Transform> spawned = new Dictionary<Transform, Transform>();
+
+        void Awake()
+        {
+            if (string.IsNullOrEmpty(poolName)) poolName = gameObject.name;
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                Transform t = transform.GetChild(i);
+                t.gameObject.SetActive(false);
+                prefabs.Set(t);
+            }
+            foreach (Transform t in templates) if (t != null) prefabs.Set(t);
+            PoolManager.Pools.Add(this);
+        }
+
+        void OnDestroy() { PoolManager.Pools.Remove(this); }
+
+        public Transform Spawn(Transform prefab) { return Spawn(prefab, prefab.position, prefab.rotation, transform); }
+        public Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot) { return Spawn(prefab, pos, rot, transform); }
+
+        // Reuses a despawned instance of prefab, or clones it; the instance is placed under parent and activated.
+        public Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot, Transform parent)
+        {
+            if (prefab == null) return null;
+            prefabs.Set(prefab);
+            Stack<Transform> free;
+            Transform inst = null;
+            if (despawned.TryGetValue(prefab, out free))
+                while (free.Count > 0 && inst == null) inst = free.Pop();
+            if (inst == null)
+            {
+                inst = ((GameObject)Object.Instantiate(prefab.gameObject)).transform;
+                inst.name = prefab.name;
+            }
+            inst.parent = parent;
+            inst.position = pos;
+            inst.rotation = rot;
+            spawned[inst] = prefab;
+            inst.gameObject.SetActive(true);
+            return inst;
+        }
+
+        public ParticleSystem Spawn(ParticleSystem prefab, Vector3 pos, Quaternion rot)
+        {
+            if (prefab == null) return null;
+            ParticleSystem ps = Spawn(prefab.transform, pos, rot).GetComponent<ParticleSystem>();
+            ps.Play();
+            return ps;
+        }
+
+        // Deactivates an instance this pool spawned and keeps it for the next Spawn of its prefab.
+        public void Despawn(Transform instance)
+        {
+            Transform prefab;
+            if (instance == null || !spawned.TryGetValue(instance, out prefab))
+            {
+                Debug.LogError("SpawnPool " + poolName + ": " + (instance != null ? instance.name : "null") + " was not spawned by this pool");
+                return;
+            }
+            spawned.Remove(instance);
+            instance.gameObject.SetActive(false);
+            instance.parent = transform;
+            Stack<Transform> free;
+            if (!despawned.TryGetValue(prefab, out free)) despawned[prefab] = free = new Stack<Transform>();
+            free.Push(instance);
+        }
+    }
+
+    // The pool's prefabs by name.
+    public class PrefabsDict
+    {
+        readonly Dictionary<string, Transform> byName = new Dictionary<string, Transform>();
+
+        public Transform this[string name] { get { return byName[name]; } }
+        public bool TryGetValue(string name, out Transform prefab) { return byName.TryGetValue(name, out prefab); }
+        internal void Set(Transform prefab) { byName[prefab.name] = prefab; }
+    }
+}
