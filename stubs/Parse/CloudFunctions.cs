@@ -1,0 +1,303 @@
+// Stand-in for the game's Parse cloud code (the server is not rebuilt): answers each function that
+// src/Cloud/Call.cs calls from the request and from an in-memory store of what the players sent before.
+// Replies carry "Code" (0 or more: success; below 0: the game-logic refusals the client tells apart).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Parse
+{
+    public static class CloudFunctions
+    {
+        sealed class Player
+        {
+            public readonly ParseUser User = new ParseUser();   // the row the client reads (Me/Person fields)
+            public string Password, Session;
+            public long Gold, Mileage;                          // summed from the records the player sent
+            public readonly HashSet<DateTime> LoginDays = new HashSet<DateTime>();
+            public readonly Dictionary<string, object> Items = new Dictionary<string, object>();
+            public readonly Dictionary<string, object> Sent = new Dictionary<string, object>();   // achievements, invites, reports...
+            public readonly Dictionary<long, ParseObject> Clears = new Dictionary<long, ParseObject>();
+            public string Id { get { return (string)User["Id"]; } }
+            public string Get(string key) { object v; return User.fields.TryGetValue(key, out v) ? v as string : null; }
+            public List<object> List(string key) { return (List<object>)User[key]; }
+        }
+
+        static readonly List<Player> players = new List<Player>();
+        static readonly Dictionary<string, (Player player, string password)> transfers = new Dictionary<string, (Player, string)>();
+        static readonly List<Dictionary<string, object>> crashReports = new List<Dictionary<string, object>>();
+        static Player current;   // the signed-in player of this client (Parse's session)
+
+        /// <summary>Runs one cloud function; an unknown name fails as Parse's "Invalid function".</summary>
+        public static Dictionary<string, object> Call(string name, Dictionary<string, object> p)
+        {
+            Func<Dictionary<string, object>, Dictionary<string, object>> function;
+            if (!Table.TryGetValue(name, out function))
+                throw new ParseException(ParseException.ErrorCode.ScriptFailed, "Invalid function: \"" + name + "\"");
+            return function(p);
+        }
+
+        /// <summary>Forgets every player, record and report (a fresh server).</summary>
+        public static void Reset()
+        {
+            players.Clear(); transfers.Clear(); crashReports.Clear(); current = null;
+        }
+
+        static readonly Dictionary<string, Func<Dictionary<string, object>, Dictionary<string, object>>> Table =
+            new Dictionary<string, Func<Dictionary<string, object>, Dictionary<string, object>>>
+        {
+            ["IsOnline"] = p => Reply(0),
+            ["ReportCrash"] = p => { crashReports.Add(p); return Reply(0); },
+            ["RegisterUser"] = p =>
+            {
+                // A device that already has an account gets -1 and that account's session token.
+                var known = players.Find(o => o.Get("DeviceId") == Str(p, "DeviceId"));
+                if (known != null) { current = known; return Reply(-1, "Result", known.Session); }
+                var me = new Player { Password = Str(p, "Password"), Session = Guid.NewGuid().ToString("N") };
+                me.User.ObjectId = Guid.NewGuid().ToString("N").Substring(0, 10);
+                me.User.CreatedAt = DateTime.UtcNow;
+                me.User["Id"] = NewCode();
+                Keep(p, me, "DeviceId", "EulaTime", "Version", "Device", "Referer", "CalsariaId", "CalsariaAccessToken", "CalsariaDeviceId");
+                me.User["Friends"] = new List<object>();
+                me.User["IgnoredFriends"] = new List<object>();
+                me.User["HeartSentTime"] = new Dictionary<string, object>();
+                me.User["MaxStage"] = new Dictionary<string, object> { ["Stage"] = 0L };
+                players.Add(me);
+                current = me;
+                return Reply(0, "Result", me.User);
+            },
+            ["PreLogin"] = p =>
+            {
+                string calsaria = Str(p, "CalsariaId");
+                var me = string.IsNullOrEmpty(calsaria) ? players.Find(o => o.Get("DeviceId") == Str(p, "DeviceId"))
+                                                        : players.Find(o => o.Get("CalsariaId") == calsaria);
+                if (me == null || me.Password != Str(p, "Password")) return Reply(-1);
+                current = me;
+                return Reply(0, "Result", me.Session);
+            },
+            ["LoginEx"] = p =>
+            {
+                var me = Caller(p);
+                var now = DateTime.UtcNow;
+                bool firstToday = me.LoginDays.Add(now.Date);
+                int combo = 0;
+                while (me.LoginDays.Contains(now.Date.AddDays(-combo))) combo++;
+                bool deviceChanged = me.Get("DeviceId") != Str(p, "DeviceId");
+                Keep(p, me, "DeviceId", "Version", "Heart", "GMTModifier", "Language", "Device");
+                me.User["DailyCombo"] = (long)combo;
+                me.User["AccPlayDay"] = (long)me.LoginDays.Count;
+                return Reply(0, "Result", now, "NowTime", now, "AccPlayDay", me.LoginDays.Count, "DailyCombo", combo,
+                    "DailyLogin", firstToday, "AttendanceTable", new List<object>(), "AccMileage", me.Mileage,
+                    "Mileage", me.Mileage, "Gold", me.Gold, "Items", me.Items, "HeartSentTime", me.User["HeartSentTime"],
+                    "ItemInfoes", new List<object>(), "EventInfoes", new List<object>(), "DeviceChanged", deviceChanged);
+            },
+            ["ChangeNickname"] = p =>
+            {
+                var me = Caller(p);
+                string name = Str(p, "Nickname");
+                // -1: the name is taken by another player (unless the client asks to skip the check).
+                if (!Equals(p.GetValueOrDefault("SkipCheck"), true) && players.Any(o => o != me && o.Get("Name") == name)) return Reply(-1);
+                me.User["Name"] = name;
+                return Reply(0, "Name", name);
+            },
+            ["UploadAchievement"] = p =>
+            {
+                var me = Caller(p);
+                foreach (var key in new[] { "Achievement", "Collection", "Costume", "Misc" })
+                {
+                    var sent = p.GetValueOrDefault(key) as Dictionary<string, object>;
+                    if (sent == null) continue;
+                    if (!(me.Sent.GetValueOrDefault(key) is Dictionary<string, object> kept)) me.Sent[key] = kept = new Dictionary<string, object>();
+                    foreach (var kv in sent) kept[kv.Key] = kv.Value;
+                }
+                return Reply(0, "Mileage", me.Mileage, "RewardItems", new Dictionary<string, object>());
+            },
+            ["DropOutAccount"] = p =>
+            {
+                var me = Caller(p);
+                players.Remove(me);
+                foreach (var o in players) { o.List("Friends").Remove(me.Id); o.List("IgnoredFriends").Remove(me.Id); }
+                current = null;
+                return Reply(0);
+            },
+            ["RequestAccountTransfer"] = p =>
+            {
+                var me = Caller(p);
+                string code = NewCode();
+                transfers[code] = (me, Str(p, "Password"));
+                return Reply(0, "TransferCode", code);
+            },
+            ["ReceiveAccountTransfer"] = p =>
+            {
+                // -1: no such code, a wrong password, or the account is gone.
+                (Player player, string password) t;
+                if (!transfers.TryGetValue(Str(p, "TransferCode") ?? "", out t) || t.password != Str(p, "Password") || !players.Contains(t.player))
+                    return Reply(-1);
+                transfers.Remove(Str(p, "TransferCode"));
+                string device = Str(p, "DeviceId");
+                if (device != null)
+                {
+                    foreach (var o in players) if (o.Get("DeviceId") == device) o.User["DeviceId"] = null;
+                    t.player.User["DeviceId"] = device;
+                }
+                current = t.player;
+                return Reply(0);
+            },
+            ["RegisterNpsn"] = p => { Keep(p, Caller(p), "Npsn"); return Reply(0); },
+            ["RegisterCalsariaId"] = p => { Keep(p, Caller(p), "CalsariaId", "CalsariaAccessToken", "CalsariaDeviceId"); return Reply(0); },
+            ["BindCalsariaGuestToSns"] = p =>
+            {
+                var me = Caller(p);
+                string sns = Str(p, "CalsariaSnsId");
+                // 1: the portal account already belongs to another player.
+                if (players.Any(o => o != me && o.Get("CalsariaId") == sns)) return Reply(1);
+                me.User["CalsariaId"] = sns;
+                Keep(p, me, "CalsariaAccessToken", "CalsariaDeviceId", "CalsariaSnsType");
+                return Reply(0);
+            },
+            ["RefreshCalsariaPoint"] = p =>
+            {
+                var me = Caller(p);
+                return Reply(0, "CalsariaPoint", me.Sent.GetValueOrDefault("CalsariaPoint") ?? 0L, "Gem", me.Sent.GetValueOrDefault("Gem") ?? 0L);
+            },
+            ["InviteWelsaraFriends"] = p =>
+            {
+                var me = Caller(p);
+                if (!(me.Sent.GetValueOrDefault("Invited") is List<object> invited)) me.Sent["Invited"] = invited = new List<object>();
+                AddNew(invited, ListOf(p, "WelsaraFriendIds"));
+                return Reply(0);
+            },
+            ["RecordStageClears"] = p =>
+            {
+                var me = Caller(p);
+                var now = DateTime.UtcNow;
+                var records = ListOf(p, "Records").OfType<Dictionary<string, object>>().ToList();
+                foreach (var r in records)
+                {
+                    long stage = Num(r, "Stage");
+                    me.Gold += Num(r, "Gold");
+                    me.Mileage += Num(r, "Mileage");
+                    ParseObject clear;
+                    if (!me.Clears.TryGetValue(stage, out clear))
+                    {
+                        clear = new ParseObject("StageClear") { ObjectId = Guid.NewGuid().ToString("N").Substring(0, 10), CreatedAt = now };
+                        clear["Id"] = me.Id;
+                        clear["Stage"] = stage;
+                        clear["FirstClearTime"] = r.GetValueOrDefault("Timestamp") as DateTime? ?? now;
+                        me.Clears[stage] = clear;
+                    }
+                    // A stage keeps its best clear: the most stars and the shortest time.
+                    if (!clear.fields.ContainsKey("Star") || Num(r, "Star") > Num(clear.fields, "Star")) clear["Star"] = Num(r, "Star");
+                    if (!clear.fields.ContainsKey("Time") || Convert.ToDouble(r.GetValueOrDefault("Time")) < Convert.ToDouble(clear["Time"]))
+                        clear["Time"] = r.GetValueOrDefault("Time");
+                }
+                me.User["MaxStage"] = new Dictionary<string, object> { ["Stage"] = me.Clears.Keys.DefaultIfEmpty(0L).Max() };
+                return Reply(0, "Gold", me.Gold, "Mileage", me.Mileage, "Items", me.Items, "AcceptCount", records.Count);
+            },
+            ["QueryStageClear"] = p => Reply(0, "StageClears", Caller(p).Clears.Values.ToList()),
+            ["QueryFriendsStageClear"] = p =>
+            {
+                Caller(p);
+                var ids = ListOf(p, "Ids");
+                long stage = Num(p, "Stage");
+                return Reply(0, "StageClears", players.Where(o => ids.Contains(o.Id) && o.Clears.ContainsKey(stage)).Select(o => o.Clears[stage]).ToList());
+            },
+            ["AddFriend"] = p =>
+            {
+                var me = Caller(p);
+                // The pin is the friend code, the player's Id; -1: no other player has it.
+                var friend = players.Find(o => o != me && o.Id == Str(p, "Pin"));
+                if (friend == null) return Reply(-1);
+                AddNew(me.List("Friends"), new List<object> { friend.Id });
+                var card = new ParseUser { ObjectId = friend.User.ObjectId, CreatedAt = friend.User.CreatedAt };
+                foreach (var key in new[] { "Id", "Name", "MaxStage", "FacebookId", "TwitterId", "CalsariaId" })
+                    if (friend.User.fields.ContainsKey(key)) card[key] = friend.User[key];
+                return Reply(0, "Result", me.List("Friends"), "Friend", card);
+            },
+            ["AddFriends"] = p =>
+            {
+                var me = Caller(p);
+                AddNew(me.List("Friends"), ListOf(p, "Ids").Where(id => players.Any(o => o != me && Equals(o.Id, id))));
+                return Reply(0, "Friends", me.List("Friends"));
+            },
+            ["RemoveFriends"] = p =>
+            {
+                var me = Caller(p);
+                var ids = ListOf(p, "Ids");
+                var removed = ids.Where(id => me.List("Friends").Remove(id)).ToList();
+                return Reply(0, "FriendIds", me.List("Friends"), "RemovedIds", removed, "InvalidIds", ids.Except(removed).ToList());
+            },
+            ["AddIgnoredFriends"] = p =>
+            {
+                var me = Caller(p);
+                AddNew(me.List("IgnoredFriends"), ListOf(p, "Ids"));
+                return Reply(0, "IgnoredFriends", me.List("IgnoredFriends"));
+            },
+            ["RemoveIgnoredFriends"] = p =>
+            {
+                var me = Caller(p);
+                foreach (var id in ListOf(p, "Ids")) me.List("IgnoredFriends").Remove(id);
+                return Reply(0, "IgnoredFriends", me.List("IgnoredFriends"));
+            },
+            ["Dev_AddManyFriends"] = p =>
+            {
+                var me = Caller(p);
+                AddNew(me.List("Friends"), players.Where(o => o != me).Select(o => (object)o.Id));
+                return Reply(0, "Friends", me.List("Friends"));
+            },
+            ["LinkFacebook"] = p => Link(p, "FacebookId", false),
+            ["ForceLinkFacebook"] = p => Link(p, "FacebookId", true),
+            ["LinkTwitter"] = p => Link(p, "TwitterId", false),
+            ["ForceLinkTwitter"] = p => Link(p, "TwitterId", true),
+        };
+
+        /// <summary>Links an SNS id to the caller; -1 when another player holds it, unless forced (then it moves).</summary>
+        static Dictionary<string, object> Link(Dictionary<string, object> p, string key, bool force)
+        {
+            var me = Caller(p);
+            string id = Str(p, key);
+            var others = players.Where(o => o != me && o.Get(key) == id).ToList();
+            if (others.Count > 0 && !force) return Reply(-1);
+            foreach (var o in others) o.User.fields.Remove(key);
+            me.User[key] = id;
+            return Reply(0, "TotalMileage", me.Mileage);
+        }
+
+        static Player Caller(Dictionary<string, object> p)
+        {
+            if (current == null || !players.Contains(current)) current = players.Find(o => o.Get("DeviceId") == Str(p, "DeviceId") && Str(p, "DeviceId") != null);
+            if (current == null) throw new ParseException(ParseException.ErrorCode.InvalidSessionToken, "No player is signed in");
+            return current;
+        }
+
+        static Dictionary<string, object> Reply(int code, params object[] pairs)
+        {
+            var reply = new Dictionary<string, object> { ["Code"] = code };
+            for (int i = 0; i < pairs.Length; i += 2) reply[(string)pairs[i]] = pairs[i + 1];
+            return reply;
+        }
+
+        static void Keep(Dictionary<string, object> p, Player me, params string[] keys)
+        {
+            foreach (var key in keys) if (p.ContainsKey(key)) me.User[key] = p[key];
+        }
+
+        static void AddNew(List<object> list, IEnumerable<object> items)
+        {
+            foreach (var item in items) if (!list.Contains(item)) list.Add(item);
+        }
+
+        static string Str(Dictionary<string, object> p, string key) { return p.GetValueOrDefault(key) as string; }
+        static long Num(Dictionary<string, object> p, string key) { return Convert.ToInt64(p.GetValueOrDefault(key) ?? 0L); }
+        static List<object> ListOf(Dictionary<string, object> p, string key) { return p.GetValueOrDefault(key) as List<object> ?? new List<object>(); }
+
+        /// <summary>A new nine-digit code (player Id / friend code, transfer code), unused so far.</summary>
+        static string NewCode()
+        {
+            string code;
+            do code = Random.Shared.Next(100000000, 1000000000).ToString();
+            while (code == "321654987" || players.Any(o => o.Id == code) || transfers.ContainsKey(code));
+            return code;
+        }
+    }
+}
