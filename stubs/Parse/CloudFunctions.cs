@@ -51,7 +51,7 @@ namespace Parse
             ["RegisterUser"] = p =>
             {
                 // A device that already has an account gets -1 and that account's session token.
-                var known = players.Find(o => o.Get("DeviceId") == Str(p, "DeviceId"));
+                var known = Holder("DeviceId", Str(p, "DeviceId"));
                 if (known != null) { current = known; return Reply(-1, "Result", known.Session); }
                 var me = new Player { Password = Str(p, "Password"), Session = Guid.NewGuid().ToString("N") };
                 me.User.ObjectId = Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -69,8 +69,7 @@ namespace Parse
             ["PreLogin"] = p =>
             {
                 string calsaria = Str(p, "CalsariaId");
-                var me = string.IsNullOrEmpty(calsaria) ? players.Find(o => o.Get("DeviceId") == Str(p, "DeviceId"))
-                                                        : players.Find(o => o.Get("CalsariaId") == calsaria);
+                var me = string.IsNullOrEmpty(calsaria) ? Holder("DeviceId", Str(p, "DeviceId")) : Holder("CalsariaId", calsaria);
                 if (me == null || me.Password != Str(p, "Password")) return Reply(-1);
                 current = me;
                 return Reply(0, "Result", me.Session);
@@ -96,7 +95,7 @@ namespace Parse
                 var me = Caller(p);
                 string name = Str(p, "Nickname");
                 // -1: the name is taken by another player (unless the client asks to skip the check).
-                if (!Equals(p.GetValueOrDefault("SkipCheck"), true) && players.Any(o => o != me && o.Get("Name") == name)) return Reply(-1);
+                if (!Equals(p.GetValueOrDefault("SkipCheck"), true) && Holder("Name", name, me) != null) return Reply(-1);
                 me.User["Name"] = name;
                 return Reply(0, "Name", name);
             },
@@ -135,7 +134,7 @@ namespace Parse
                     return Reply(-1);
                 transfers.Remove(Str(p, "TransferCode"));
                 string device = Str(p, "DeviceId");
-                if (device != null)
+                if (!string.IsNullOrEmpty(device))
                 {
                     foreach (var o in players) if (o.Get("DeviceId") == device) o.User["DeviceId"] = null;
                     t.player.User["DeviceId"] = device;
@@ -150,7 +149,7 @@ namespace Parse
                 var me = Caller(p);
                 string sns = Str(p, "CalsariaSnsId");
                 // 1: the portal account already belongs to another player.
-                if (players.Any(o => o != me && o.Get("CalsariaId") == sns)) return Reply(1);
+                if (Holder("CalsariaId", sns, me) != null) return Reply(1);
                 me.User["CalsariaId"] = sns;
                 Keep(p, me, "CalsariaAccessToken", "CalsariaDeviceId", "CalsariaSnsType");
                 return Reply(0);
@@ -206,7 +205,7 @@ namespace Parse
             {
                 var me = Caller(p);
                 // The pin is the friend code, the player's Id; -1: no other player has it.
-                var friend = players.Find(o => o != me && o.Id == Str(p, "Pin"));
+                var friend = Holder("Id", Str(p, "Pin"), me);
                 if (friend == null) return Reply(-1);
                 AddNew(me.List("Friends"), new List<object> { friend.Id });
                 var card = new ParseUser { ObjectId = friend.User.ObjectId, CreatedAt = friend.User.CreatedAt };
@@ -256,18 +255,24 @@ namespace Parse
         {
             var me = Caller(p);
             string id = Str(p, key);
-            var others = players.Where(o => o != me && o.Get(key) == id).ToList();
-            if (others.Count > 0 && !force) return Reply(-1);
-            foreach (var o in others) o.User.fields.Remove(key);
+            var other = Holder(key, id, me);
+            if (other != null && !force) return Reply(-1);
+            if (other != null) other.User.fields.Remove(key);
             me.User[key] = id;
             return Reply(0, "TotalMileage", me.Mileage);
         }
 
         static Player Caller(Dictionary<string, object> p)
         {
-            if (current == null || !players.Contains(current)) current = players.Find(o => o.Get("DeviceId") == Str(p, "DeviceId") && Str(p, "DeviceId") != null);
+            if (current == null || !players.Contains(current)) current = Holder("DeviceId", Str(p, "DeviceId"));
             if (current == null) throw new ParseException(ParseException.ErrorCode.InvalidSessionToken, "No player is signed in");
             return current;
+        }
+
+        /// <summary>The player (other than except) whose field key holds value; none for an empty value.</summary>
+        static Player Holder(string key, string value, Player except = null)
+        {
+            return string.IsNullOrEmpty(value) ? null : players.Find(o => o != except && o.Get(key) == value);
         }
 
         static Dictionary<string, object> Reply(int code, params object[] pairs)

@@ -13,14 +13,20 @@ namespace Parse
         public static Task<T> CallFunctionAsync<T>(string name, IDictionary<string, object> parameters)
         {
             var done = new TaskCompletionSource<T>();
-            object request;
-            try { request = Wire(parameters ?? new Dictionary<string, object>()); }
-            catch (Exception e) { done.SetException(e); return done.Task; }
+            // The parameters are encoded now, as they are sent; the answer (or the failure) comes in a later frame.
+            Dictionary<string, object> request = null;
+            Exception failure = null;
+            try { request = (Dictionary<string, object>)Wire(parameters ?? new Dictionary<string, object>()); }
+            catch (Exception e) { failure = e; }
 
             MainThreadPump.Ensure();
             MainThreadPump.Post(() =>
             {
-                try { done.SetResult((T)ParseConvert.To(Wire(CloudFunctions.Call(name, (Dictionary<string, object>)request)), typeof(T))); }
+                try
+                {
+                    if (failure != null) throw failure;
+                    done.SetResult((T)ParseConvert.To(Wire(CloudFunctions.Call(name, request)), typeof(T)));
+                }
                 catch (Exception e) { done.SetException(e); }
             });
             return done.Task;
