@@ -120,14 +120,14 @@ static class PlayerCommands
         {
             if (!panel.enabled) continue;
             sb.Append("panel ").Append(PathOf(panel.transform)).Append('\n');
-            List(panel.transform, 1, sb);
+            List(panel.transform, 0, sb);
         }
         return sb.ToString();
     }
 
     static void List(Transform t, int depth, StringBuilder sb)
     {
-        string pad = new string(' ', depth * 2);
+        string pad = new string(' ', Mathf.Max(1, depth) * 2);
         GameObject go = t.gameObject;
         UILabel label = go.GetComponent<UILabel>();
         if (label != null && label.enabled) sb.Append(pad).Append("label ").Append(t.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');

@@ -30,7 +30,14 @@ public class UISpriteData
 public class UIAtlas : MonoBehaviour
 {
     public List<UISpriteData> spriteList = new List<UISpriteData>();
-    public Texture texture;
+    [SerializeField] Texture mTexture;
+
+    // The atlas image: a blank placeholder texture of the atlas's name unless one is set.
+    public Texture texture
+    {
+        get { if (mTexture == null) mTexture = Resources.Load(name, typeof(Texture)) as Texture; return mTexture; }
+        set { mTexture = value; }
+    }
 
     public UISpriteData GetSprite(string spriteName)
     {

@@ -1,4 +1,5 @@
 // Stand-in for PathologicalGames' SpawnPool: clones prefab templates on Spawn, and keeps despawned instances (inactive, under the pool) for reuse.
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,6 +15,7 @@ namespace PathologicalGames
 
         readonly Dictionary<Transform, Stack<Transform>> despawned = new Dictionary<Transform, Stack<Transform>>();
         readonly Dictionary<Transform, Transform> spawned = new Dictionary<Transform, Transform>();
+        readonly Dictionary<Transform, int> spawnCount = new Dictionary<Transform, int>();
 
         void Awake()
         {
@@ -51,6 +53,8 @@ namespace PathologicalGames
             inst.position = pos;
             inst.rotation = rot;
             spawned[inst] = prefab;
+            int n;
+            spawnCount[inst] = spawnCount.TryGetValue(inst, out n) ? n + 1 : 1;
             inst.gameObject.SetActive(true);
             return inst;
         }
@@ -60,7 +64,17 @@ namespace PathologicalGames
             if (prefab == null) return null;
             ParticleSystem ps = Spawn(prefab.transform, pos, rot).GetComponent<ParticleSystem>();
             ps.Play();
+            StartCoroutine(DespawnWhenDone(ps, spawnCount[ps.transform]));
             return ps;
+        }
+
+        // A spawned particle system goes back to the pool once none of its systems plays any more
+        // (unless it was despawned, or despawned and spawned again, meanwhile).
+        IEnumerator DespawnWhenDone(ParticleSystem ps, int spawnNumber)
+        {
+            do yield return null;
+            while (ps != null && System.Array.Exists(ps.GetComponentsInChildren<ParticleSystem>(true), p => p.isPlaying));
+            if (ps != null && spawned.ContainsKey(ps.transform) && spawnCount[ps.transform] == spawnNumber) Despawn(ps.transform);
         }
 
         // Deactivates an instance this pool spawned and keeps it for the next Spawn of its prefab.
