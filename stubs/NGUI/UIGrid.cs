@@ -12,7 +12,6 @@ public class UIGrid : MonoBehaviour
     public float cellWidth = 200f;
     public float cellHeight = 200f;
     public bool sorted;
-    public bool hideInactive = true;
     public bool repositionNow;
     public OnReposition onReposition;
 
@@ -32,7 +31,7 @@ public class UIGrid : MonoBehaviour
         for (int i = 0; i < transform.childCount; i++)
         {
             Transform t = transform.GetChild(i);
-            if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
+            if (t.gameObject.activeSelf) list.Add(t);
         }
         if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
 

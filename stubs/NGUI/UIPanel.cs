@@ -4,7 +4,6 @@ using UnityEngine;
 public class UIPanel : UIRect
 {
     [SerializeField] float mAlpha = 1f;
-    public int depth;
     public int renderQueue = 3000;
     // Clip rectangle: center x, y and size z, w in the panel's units; a zero size means no clipping.
     public Vector4 baseClipRegion;
