@@ -43,6 +43,7 @@ namespace UnityEngine
             set { dataDir = value; }
         }
 
+        /// <summary>As in Unity 4, one handler: registering replaces the previous one (null removes it).</summary>
         public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
         public static void OpenURL(string url) { OpenedURLs.Add(url); Console.WriteLine("OpenURL: " + url); }
         public static void Quit() { EngineLoop.RequestQuit(); }

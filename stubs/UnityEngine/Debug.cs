@@ -22,18 +22,23 @@ namespace UnityEngine
         static void Write(LogType type, object message)
         {
             string text = message == null ? "Null" : message.ToString();
-            var cb = Application.logCallback;
-            Emit(type, text, cb != null && !inCallback ? new System.Diagnostics.StackTrace(2, false).ToString() : "", "");
+            bool wanted = (Application.logCallback != null || EngineLoop.Logged != null) && !inCallback;
+            Emit(type, text, wanted ? new System.Diagnostics.StackTrace(2, false).ToString() : "", "");
         }
 
         static void Emit(LogType type, string text, string stackTrace, string where)
         {
             if (Environment.GetEnvironmentVariable("WATERTOSS_QUIET_LOG") != "1")
                 Console.WriteLine("[" + type + "] " + text + where);
-            var cb = Application.logCallback;
-            if (cb == null || inCallback) return;
+            if (inCallback) return;
             inCallback = true;
-            try { cb(text, stackTrace, type); }
+            try
+            {
+                var observer = EngineLoop.Logged;
+                if (observer != null) observer(text, stackTrace, type);
+                var cb = Application.logCallback;
+                if (cb != null) cb(text, stackTrace, type);
+            }
             catch (Exception e) { Console.WriteLine("[Exception] in log callback: " + e); }
             finally { inCallback = false; }
         }

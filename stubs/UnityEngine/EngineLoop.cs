@@ -54,6 +54,9 @@ namespace UnityEngine
             return d;
         }
 
+        /// <summary>Sees every log message (as Application.RegisterLogCallback's one handler does), for the player and tests.</summary>
+        public static Application.LogCallback Logged;
+
         public static bool IsQuitting { get; private set; }
         public static bool HasQuit { get; private set; }
 
@@ -132,7 +135,7 @@ namespace UnityEngine
             suspendAwake = buildingAsset = 0;
             inFrame = quitRequested = false; IsQuitting = HasQuit = false;
             Time.Reset(); Input.Reset(); Screen.Reset(); Resources.Reset();
-            Application.logCallback = null; Application.loadedLevelName = ""; Application.OpenedURLs.Clear(); AndroidJavaObject.Calls.Clear();
+            Application.logCallback = null; Logged = null; Application.loadedLevelName = ""; Application.OpenedURLs.Clear(); AndroidJavaObject.Calls.Clear();
             foundRoot = null;
         }
 
