@@ -39,14 +39,14 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className) { }
     }
 
-    public partial class AndroidJNI
+    public static partial class AndroidJNI
     {
         public static IntPtr GetStaticMethodID(IntPtr clazz, string name, string sig) { AndroidJavaObject.Record("JNI.GetStaticMethodID(" + name + ", " + sig + ")"); return IntPtr.Zero; }
         public static void CallStaticVoidMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { AndroidJavaObject.Record("JNI.CallStaticVoidMethod(" + (args == null ? 0 : args.Length) + " args)"); }
         public static IntPtr NewStringUTF(string bytes) { return IntPtr.Zero; }
     }
 
-    public partial class AndroidJNIHelper
+    public static partial class AndroidJNIHelper
     {
         public static IntPtr ConvertToJNIArray(Array array) { return IntPtr.Zero; }
     }

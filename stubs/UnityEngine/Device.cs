@@ -16,13 +16,13 @@ namespace UnityEngine
         internal static void Reset() { width = 1280; height = 720; sleepTimeout = SleepTimeout.SystemSetting; }
     }
 
-    public sealed partial class SleepTimeout
+    public static partial class SleepTimeout
     {
         public const int NeverSleep = -1;
         public const int SystemSetting = -2;
     }
 
-    public sealed partial class SystemInfo
+    public static partial class SystemInfo
     {
         static string uid;
         public static string deviceModel { get { return "WaterToss Player (" + RuntimeInformation.OSArchitecture + ")"; } }
@@ -41,7 +41,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed partial class Profiler
+    public static partial class Profiler
     {
         public static uint GetMonoHeapSize() { return Clamp(GC.GetGCMemoryInfo().HeapSizeBytes); }
         public static uint GetMonoUsedSize() { return Clamp(GC.GetTotalMemory(false)); }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's immediate-mode GUI (GUI, GUIStyle, GUIContent): nothing is drawn; sizes are estimated from text length and font size.
 namespace UnityEngine
 {
-    public partial class GUI
+    public static partial class GUI
     {
         public delegate void WindowFunction(int id);
         public static void Label(Rect position, string text) { }

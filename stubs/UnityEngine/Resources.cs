@@ -18,7 +18,7 @@ namespace UnityEngine
     /// An untyped Load of a .txt file gives a prefab when the file's first line is a comment starting
     /// with "# view", else a TextAsset. Loads are cached until UnloadAsset/UnloadUnusedAssets.
     /// </summary>
-    public sealed partial class Resources
+    public static partial class Resources
     {
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
