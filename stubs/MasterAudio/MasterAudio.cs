@@ -1,0 +1,189 @@
+// Stand-in for Master Audio's MasterAudio: finds sound groups by name among its children and keeps their play, mute, pause, volume and fade state (no sound device).
+using System.Collections.Generic;
+using UnityEngine;
+
+public class MasterAudio : MonoBehaviour
+{
+    public enum AudioLocation { Clip, ResourceFile }
+    public enum EventSoundFunctionType { PlaySound, GroupControl, BusControl, PlaylistControl, CustomEventControl, GlobalControl }
+    public enum PlaylistCommand { None, PlaySong, Stop, Pause, Resume, FadeToVolume, Mute, Unmute }
+    public enum SoundGroupCommand { None, FadeToVolume, FadeOutAllOfSound, FadeOutSoundGroupOfTransform, StopAllOfSound, Mute, Unmute, Pause, Unpause }
+    public enum BusCommand { None, FadeToVolume, Mute, Unmute, Pause, Unpause, Stop }
+    public enum CustomEventCommand { None, FireEvent }
+    public enum GlobalCommand { None, PauseMixer, UnpauseMixer, StopMixer, MuteEverything, UnmuteEverything }
+    public enum CustomEventReceiveMode { Always, WhenDistanceLessThan, WhenDistanceMoreThan, Never }
+
+    /// <summary>Groups routed to this bus (MasterAudioGroup.busName) are music: starting a different one is logged as a music switch.</summary>
+    public string musicBusName = "Music";
+    /// <summary>Buses are made on first use by the name a group or a fade gives.</summary>
+    public List<GroupBus> groupBuses = new List<GroupBus>();
+
+    static MasterAudio instance;
+    static readonly HashSet<string> reportedMissing = new HashSet<string>();
+    readonly List<GroupFadeInfo> groupFades = new List<GroupFadeInfo>();
+    readonly List<BusFadeInfo> busFades = new List<BusFadeInfo>();
+    string lastMusic;
+
+    /// <summary>The live MasterAudio object (the one that woke first, else the first one found), or null when none is loaded.</summary>
+    public static MasterAudio Instance
+    {
+        get
+        {
+            if (instance == null) instance = (MasterAudio)FindObjectOfType(typeof(MasterAudio));
+            return instance;
+        }
+    }
+
+    public static MasterAudio AudioInstance { get { return Instance; } }
+
+    /// <summary>The music group playing now (see musicBusName), or null.</summary>
+    public string CurrentMusic
+    {
+        get
+        {
+            var g = GrabGroup(lastMusic);
+            return g != null && g.ActiveVoices > 0 ? lastMusic : null;
+        }
+    }
+
+    void Awake()
+    {
+        if (instance == null) instance = this;
+    }
+
+    /// <summary>The group object named sType among this object's children, or null.</summary>
+    public static MasterAudioGroup GrabGroup(string sType)
+    {
+        var ma = Instance;
+        if (ma == null || string.IsNullOrEmpty(sType)) return null;
+        var t = ma.transform.Find(sType);
+        return t != null ? t.GetComponent<MasterAudioGroup>() : null;
+    }
+
+    /// <summary>The bus of that name, made on first use; null for no bus.</summary>
+    public static GroupBus GrabBusByName(string busName)
+    {
+        var ma = Instance;
+        if (ma == null || string.IsNullOrEmpty(busName)) return null;
+        foreach (var b in ma.groupBuses) if (b.busName == busName) return b;
+        var bus = new GroupBus { busName = busName };
+        ma.groupBuses.Add(bus);
+        return bus;
+    }
+
+    /// <summary>Starts a free variation of the group: volumePercentage scales the variation's volume, pitch replaces it, delay holds the start.
+    /// Nothing plays when the group is missing or muted, or when all its variations are busy.</summary>
+    public static PlaySoundResult PlaySound(string sType, float volumePercentage = 1f, float? pitch = null, float delay = 0f)
+    {
+        var result = new PlaySoundResult();
+        var group = GrabGroup(sType);
+        if (group == null)
+        {
+            if (reportedMissing.Add(sType ?? "")) Debug.LogWarning("MasterAudio: no sound group named '" + sType + "'");
+            return result;
+        }
+        result.GroupExists = true;
+        if (group.isMuted) return result;
+        var variation = group.FreeVariation();
+        if (variation == null) return result;
+        variation.Play(volumePercentage, pitch, delay);
+        result.SoundPlayed = true;
+        result.Variation = variation;
+
+        var ma = Instance;
+        if (!string.IsNullOrEmpty(group.busName) && group.busName == ma.musicBusName && sType != ma.lastMusic)
+        {
+            Debug.Log("MasterAudio: music " + (ma.lastMusic ?? "(none)") + " -> " + sType);
+            ma.lastMusic = sType;
+        }
+        return result;
+    }
+
+    /// <summary>Plays like PlaySound without handing back the variation; true when it played.</summary>
+    public static bool PlaySoundAndForget(string sType)
+    {
+        return PlaySound(sType).SoundPlayed;
+    }
+
+    public static void StopAllOfSound(string sType)
+    {
+        var g = GrabGroup(sType);
+        if (g != null) foreach (var v in g.Variations) v.Stop();
+    }
+
+    /// <summary>Silences the group: its playing variations stop and it plays nothing until unmuted.</summary>
+    public static void MuteGroup(string sType)
+    {
+        var g = GrabGroup(sType);
+        if (g == null) return;
+        g.isMuted = true;
+        foreach (var v in g.Variations) v.Stop();
+    }
+
+    public static void UnmuteGroup(string sType)
+    {
+        var g = GrabGroup(sType);
+        if (g != null) g.isMuted = false;
+    }
+
+    public static void PauseSoundGroup(string sType)
+    {
+        var g = GrabGroup(sType);
+        if (g != null) foreach (var v in g.Variations) v.Pause();
+    }
+
+    public static void UnpauseSoundGroup(string sType)
+    {
+        var g = GrabGroup(sType);
+        if (g != null) foreach (var v in g.Variations) v.Unpause();
+    }
+
+    /// <summary>Moves the group's volume linearly to newVolume over fadeTime seconds (at once for 0).</summary>
+    public static void FadeSoundGroupToVolume(string sType, float newVolume, float fadeTime)
+    {
+        var g = GrabGroup(sType);
+        if (g == null) return;
+        var ma = Instance;
+        ma.groupFades.RemoveAll(f => f.group == g);
+        if (fadeTime <= 0f) { g.groupMasterVolume = newVolume; return; }
+        ma.groupFades.Add(new GroupFadeInfo { group = g, groupName = sType, targetVolume = newVolume, time = fadeTime });
+    }
+
+    /// <summary>Moves the bus's volume linearly to newVolume over fadeTime seconds (at once for 0).</summary>
+    public static void FadeBusToVolume(string busName, float newVolume, float fadeTime)
+    {
+        var bus = GrabBusByName(busName);
+        if (bus == null) return;
+        var ma = Instance;
+        ma.busFades.RemoveAll(f => f.bus == bus);
+        if (fadeTime <= 0f) { bus.volume = newVolume; return; }
+        ma.busFades.Add(new BusFadeInfo { bus = bus, busName = busName, targetVolume = newVolume, time = fadeTime });
+    }
+
+    void Update()
+    {
+        float dt = Time.deltaTime;
+        foreach (var f in groupFades)
+        {
+            if (f.group == null) { f.IsFading = false; continue; }
+            f.group.groupMasterVolume = Step(f.group.groupMasterVolume, f.targetVolume, ref f.time, dt);
+            if (f.time <= 0f) { f.IsFading = false; if (f.fadeEndAction != null) f.fadeEndAction(); }
+        }
+        groupFades.RemoveAll(f => !f.IsFading);
+        foreach (var f in busFades)
+        {
+            f.bus.volume = Step(f.bus.volume, f.targetVolume, ref f.time, dt);
+            if (f.time <= 0f) { f.isFading = false; if (f.fadeEndAction != null) f.fadeEndAction(); }
+        }
+        busFades.RemoveAll(f => !f.isFading);
+    }
+
+    /// <summary>One frame of a linear fade with timeLeft seconds to go.</summary>
+    static float Step(float current, float target, ref float timeLeft, float dt)
+    {
+        if (dt >= timeLeft) { timeLeft = 0f; return target; }
+        float next = current + (target - current) * dt / timeLeft;
+        timeLeft -= dt;
+        return next;
+    }
+}
