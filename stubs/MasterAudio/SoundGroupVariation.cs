@@ -29,7 +29,7 @@ public class SoundGroupVariation : MonoBehaviour
         }
     }
 
-    /// <summary>True from PlaySound (its delay included) until the clip's length has played, it is stopped or faded out; false while paused.</summary>
+    /// <summary>True from PlaySound (its delay included) until the clip's length has played (never, when the AudioSource loops), it is stopped or faded out; false while paused.</summary>
     public bool isPlaying { get { return playing && !paused; } }
 
     public bool IsPaused { get { return playing && paused; } }
@@ -93,7 +93,11 @@ public class SoundGroupVariation : MonoBehaviour
             delayLeft = 0f;
         }
         elapsed += dt * Mathf.Abs(playPitch);
-        if (elapsed >= clipLength) { Stop(); return false; }
+        if (elapsed >= clipLength)
+        {
+            if (!VarAudio.loop || clipLength <= 0f) { Stop(); return false; }
+            elapsed %= clipLength;
+        }
         if (fading)
         {
             fadeElapsed += dt;
