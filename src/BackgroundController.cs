@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 public class BackgroundController : Module
 {
@@ -91,17 +91,17 @@ public class BackgroundController : Module
 	public bool isDone_Background
 	{
 		// Each part counts as ready once its download set has a manifest.
-		get{ return m_resourcesBackground.hasManifest; }
+		get{ return m_resourcesBackground.IsLoaded; }
 	}
 
 	public bool isDone_Tutorial
 	{
-		get{ return m_resourcesTutorial.hasManifest; }
+		get{ return m_resourcesTutorial.IsLoaded; }
 	}
 
 	public bool isDone_Costume
 	{
-		get{ return m_resourcesCostume.hasManifest; }
+		get{ return m_resourcesCostume.IsLoaded; }
 	}
 
 	public bool isDone
@@ -143,11 +143,11 @@ public class BackgroundController : Module
 	[Handler]
 	public void Handler_DownloadCompleted(DLCModule.DownloadCompleted completed)
 	{
-		if (!completed.success)
+		if (!completed.Result)
 			return;
 
 		// Only the background set carries a list to reparse after download.
-		if (m_resourcesBackground == completed.dlc)
+		if (m_resourcesBackground == completed.Dlc)
 		{
 			ParseBackgroundListFile();
 		}
@@ -163,10 +163,10 @@ public class BackgroundController : Module
 		}
 
 		Texture2D _scratchTexture = null;
-		City _city = Model.m_gameData.FindCity(stageStart.stageNumber);
-		if (_city != null && !string.IsNullOrEmpty(_city.scratch))
+		City _city = Model.Data.FindCity(stageStart.stageNumber);
+		if (_city != null && !string.IsNullOrEmpty(_city.glassScratchImageName))
 		{
-			_scratchTexture = GetScratchTexture(_city.scratch);
+			_scratchTexture = GetScratchTexture(_city.glassScratchImageName);
 		}
 		// Falls back to the built-in GlassScratch texture when the city has no scratch or it fails
 		// to load.
@@ -239,7 +239,7 @@ public class BackgroundController : Module
 			if (_backgroundIdx >= 1000)
 				_fileName = string.Format("Background{0:D4}.png", _backgroundIdx);
 
-			string _path = Path.Combine(m_resourcesBackground.folder, _fileName);
+			string _path = Path.Combine(m_resourcesBackground.LocalPath, _fileName);
 
 			if (File.Exists(_path))
 			{
@@ -301,7 +301,7 @@ public class BackgroundController : Module
 		}
 
 		// A missing file returns the shared not-found texture, which is not cached or counted.
-		return Model.m_texContainer.NotFoundTexture();
+		return Model.ResInfo.NotFoundTexture();
 	}
 
 	public void RemoveCachedCostume(string costumeId, string ownerId)
@@ -371,12 +371,12 @@ public class BackgroundController : Module
 	{
 		m_backgroundList.Clear();
 
-		if (!m_resourcesBackground.hasManifest)
+		if (!m_resourcesBackground.IsLoaded)
 			return;
 
-		for (int _i = 0; _i < m_resourcesBackground.fileNames.Count; ++_i)
+		for (int _i = 0; _i < m_resourcesBackground.Files.Count; ++_i)
 		{
-			string _fileName = m_resourcesBackground.fileNames[_i];
+			string _fileName = m_resourcesBackground.Files[_i];
 			int _number = ParseStageNumber(_fileName);
 			m_backgroundList.Add(_number);
 		}
@@ -441,7 +441,7 @@ public class BackgroundController : Module
 	void LoadDLCSet()
 	{
 		m_resourcesBackground = m_dlcModule.Load("Background", false);
-		if (m_resourcesBackground.hasManifest)
+		if (m_resourcesBackground.IsLoaded)
 			ParseBackgroundListFile();
 
 		m_resourcesTutorial = m_dlcModule.Load("Tutorial", false);

@@ -1,10 +1,10 @@
 using System.Collections;
 using System.IO;
 using Melvezo;
-using Melvezo.InputModule;
-using Melvezo.UIEEventDispatcher;
+using static Melvezo.InputModule;
+using static Melvezo.UIEEventDispatcher;
 using UnityEngine;
-using WaterToss.Model;
+using static WaterToss.Model;
 
 public class DevCommandController : Module
 {
@@ -35,7 +35,7 @@ public class DevCommandController : Module
     [DevCommand("WaterTank"), KeyBind(KeyCode.F8)]
     public void Dev_WaterTankReset()
     {
-        WaterTankModel.Reset();
+        WaterToss.Model.WaterTank.Reset();
     }
 
     [Handler(KeyCode.F9)]
@@ -50,7 +50,7 @@ public class DevCommandController : Module
         {
             // The F11 key-down and key-up handlers are paired and both check the same DebugMenu
             // setting, so a push is normally followed by a release.
-            WaterTankModel.ForceRecord = ForceRecorder.Push();
+            WaterToss.Model.WaterTank.ForceRecord = ForceRecorder.Push();
         }
     }
 
@@ -104,8 +104,8 @@ public class DevCommandController : Module
 
         var ss = new DevCommandManager.Screenshot
         {
-            Category = "Screenshot",
-            bytes = ResourcesEx.LoadBinaryFromHDD(fileName),
+            fileName = fileBaseName,
+            data = ResourcesEx.LoadBinaryFromHDD(fileName),
         };
         GameSystem.Dispatch(ss);
     }
@@ -152,14 +152,14 @@ public class DevCommandController : Module
     public void Dev_TimeUp()
     {
         // Sets the stage timer to five seconds rather than zero.
-        StageTimer.RemainingTime = 5f;
+        WaterToss.Model.StageInfo.remainTime = 5f;
     }
 
     [ClickBind("MainMenu_Panel/B07_Button")]
     [DevCommand("Stage")]
     public void Dev_Add5Heart()
     {
-        StageProgress.Tickets += 5;
+        WaterToss.Model.GameInfo.Heart += 5;
     }
 
     [DevCommand("Stage")]
@@ -189,14 +189,14 @@ public class DevCommandController : Module
     {
         // The offset is relative to the next stage; for example, with NextStage 4 and relative 3,
         // the next stage is set to 7.
-        ForceAdvanceStage(StageProgress.NextStage + relative);
+        ForceAdvanceStage(WaterToss.Model.GameInfo.NextStage + relative);
     }
 
     [DevCommand("Stage")]
     [ClickBind("MainMenu_Panel/B36_Button")]
     public void Dev_ClearAllStage()
     {
-        ForceAdvanceStage(StageProgress.BiasStage);
+        ForceAdvanceStage(WaterToss.Model.GameInfo.MaximumPlayableStageCount);
     }
 
     [Handler]
@@ -208,11 +208,11 @@ public class DevCommandController : Module
     private void UpdateWaterObjectDrag()
     {
         // Applies the current FluidOption drag values to every body that is already in the tank.
-        for(var i = 0; i < WaterTankModel.Sources.Count; i++)
+        for(var i = 0; i < WaterToss.Model.WaterTank.tokenInfos.Count; i++)
         {
-            var token = WaterTankModel.Sources[i];
-            token.Body.drag = FluidOption.Drag;
-            token.Body.angularDrag = FluidOption.AngularDrag;
+            var token = WaterToss.Model.WaterTank.tokenInfos[i];
+            token.body.drag = FluidOption.ObjectDrag;
+            token.body.angularDrag = FluidOption.ObjectAngularDrag;
         }
     }
 
@@ -222,8 +222,8 @@ public class DevCommandController : Module
     /// </summary>
     private void ForceAdvanceStage(int n)
     {
-        StageProgress.ForceSetNextStage(n);
-        StageProgress.ForceGenerateClearRecord();
+        WaterToss.Model.GameInfo.ForceSetNextStage(n);
+        WaterToss.Model.GameInfo.ForceGenerateClearRecord();
 
         var mapController = GameSystem.FindModule<MapController>();
         // The map refresh is skipped when no MapController module is registered.
@@ -236,7 +236,7 @@ public class DevCommandController : Module
 
         GameSystem.Dispatch(new StorageController.RequestSave
         {
-            force = true,
+            saveNow = true,
         });
     }
 }

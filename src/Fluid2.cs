@@ -44,9 +44,9 @@ public class Fluid2 {
     /// each of them must be set.
     /// </summary>
     public Fluid2(int gridWidth, int gridHeight) {
-        stepCount = Fluids2Option.jqo.jqg;
+        stepCount = Fluids2Option.instance.STEP;
 
-        iterations = Fluids2Option.jqo.ࠃ;
+        iterations = Fluids2Option.instance.ITER;
         currentStep = 0;
         timeStep = 0.1f;
 
@@ -146,19 +146,19 @@ public class Fluid2 {
 
 
     /// <summary>
-    /// Side walls widen as y rises: by jqn cells in the lowest band, one cell more in the middle
+    /// Side walls widen as y rises: by BORDER cells in the lowest band, one cell more in the middle
     /// band, and two more above it. Those cells count as blocked whatever the obstacle array holds.
     /// </summary>
     public bool GetObstacle(int x, int y) {
-        if (y <= height * Fluids2Option.jqo.ࡍ) {
-            if (x < Fluids2Option.jqo.jqn) return true;
-            if (x > width - 1 - Fluids2Option.jqo.jqn) return true;
-        } else if (y <= height * Fluids2Option.jqo.ࢬ) {
-            if (x < Fluids2Option.jqo.jqn + 1) return true;
-            if (x > width - 1 - Fluids2Option.jqo.jqn - 1) return true;
+        if (y <= height * Fluids2Option.instance.PUMP) {
+            if (x < Fluids2Option.instance.BORDER) return true;
+            if (x > width - 1 - Fluids2Option.instance.BORDER) return true;
+        } else if (y <= height * Fluids2Option.instance.BASE) {
+            if (x < Fluids2Option.instance.BORDER + 1) return true;
+            if (x > width - 1 - Fluids2Option.instance.BORDER - 1) return true;
         } else {
-            if (x < Fluids2Option.jqo.jqn + 2) return true;
-            if (x > width - 1 - Fluids2Option.jqo.jqn - 2) return true;
+            if (x < Fluids2Option.instance.BORDER + 2) return true;
+            if (x > width - 1 - Fluids2Option.instance.BORDER - 2) return true;
         }
 
 
@@ -405,16 +405,16 @@ public class Fluid2 {
         simulator.Project(velocityX, velocityY, velocityXPrev, velocityYPrev, obstacleFlags);
     }
     /// <summary>
-    /// Damping by jqj and ࡔ is applied once per full cycle, here at its last step.
+    /// Damping by DIFF and VIS is applied once per full cycle, here at its last step.
     /// </summary>
     public void Update_3_3() {
         simulator.Diffuse(0, densityPrev, density, obstacleFlags);                   //Density...
         simulator.Advect(0, density, densityPrev, velocityX, velocityY, timeStep, obstacleFlags);
 
         //Postprocess
-        MultiplyField(density, (1 - Fluids2Option.jqo.jqj));
-        MultiplyField(velocityX, (1 - Fluids2Option.jqo.ࡔ));
-        MultiplyField(velocityY, (1 - Fluids2Option.jqo.ࡔ));
+        MultiplyField(density, (1 - Fluids2Option.instance.DIFF));
+        MultiplyField(velocityX, (1 - Fluids2Option.instance.VIS));
+        MultiplyField(velocityY, (1 - Fluids2Option.instance.VIS));
         PostUpdate();
     }
 
@@ -465,9 +465,9 @@ public class Fluid2 {
     }
 
     public void ProcessAttenuation() {
-        MultiplyField(density, 1 - Fluids2Option.jqo.jqj);
-        MultiplyField(velocityX, 1 - Fluids2Option.jqo.ࡔ);
-        MultiplyField(velocityY, 1 - Fluids2Option.jqo.ࡔ);
+        MultiplyField(density, 1 - Fluids2Option.instance.DIFF);
+        MultiplyField(velocityX, 1 - Fluids2Option.instance.VIS);
+        MultiplyField(velocityY, 1 - Fluids2Option.instance.VIS);
     }
 
     public void Update_OLD(float deltaTime) {

@@ -79,13 +79,13 @@ public abstract class GameItemBase
 		if (IsUnlimitedStageItem())
 			return GameItemState.Ok;
 		
-		if ( !Model.itemMallService.IsItemUnlocked(this.data))
+		if ( !Model.GameInfo.IsItemUnlocked(this.data))
 			return GameItemState.Cant;
 		if ( !Model.Instance.CanItemUse)
 			return GameItemState.Cant;
 		if ( GetItemCount() == 0)
 			return GameItemState.ZeroCount;
-		if ( this.data.isUnlimited)		// 무제한인 아이템은 상점 화살표 표시X
+		if ( this.data.IsUnlimited)		// 무제한인 아이템은 상점 화살표 표시X
 			return GameItemState.Ok;
 		
 		return GameItemState.Ok;
@@ -211,10 +211,10 @@ public abstract class GameItemBase
 	{
 		GameInfo.ItemInfo itemInfo;
 		// An item missing from the mall's list counts as zero instead of failing.
-		if (!Model.itemMallService.items.TryGetValue(this.data.clientId, out itemInfo))
+		if (!Model.GameInfo.DictionaryReadOnlyItemInfo.TryGetValue(this.data.eID, out itemInfo))
 			return 0;
 
-		return itemInfo.count;
+		return itemInfo.Count;
 	}
 
 	protected void DecreaseItemCount()
@@ -223,13 +223,13 @@ public abstract class GameItemBase
 		if (IsUnlimitedStageItem())	//에피소드(스테이지) 전용 무한 아이템일 경우
 			return;
 		
-		Model.itemMallService.DecreaseItemCount(this.data);
+		Model.GameInfo.DecreaseItemCount(this.data);
 		int itemCount = GetItemCount();
 		
 		if (this.countLabel != null)
 			this.countLabel.text = GetItemCountText(itemCount);
 
-		bool isItemUnlocked = Model.itemMallService.IsItemUnlocked(this.data);
+		bool isItemUnlocked = Model.GameInfo.IsItemUnlocked(this.data);
 		if (this.shopSprite != null)
 			this.shopSprite.gameObject.SetActive( isItemUnlocked && (itemCount == 0) );
 	}
@@ -240,7 +240,7 @@ public abstract class GameItemBase
 	/// <returns></returns>
 	protected bool IsUnlimitedStageItem()
 	{
-		return (Model.Instance.episodeItemClientId == this.data.clientId);
+		return (Model.Instance.episodeItemClientId == this.data.eID);
 	}
 
 	/// <summary>
@@ -248,7 +248,7 @@ public abstract class GameItemBase
 	/// </summary>
 	void UpdateItemData()
 	{
-		GameData.Item unlimitedItem = Model.itemMallService.GetUnlimitedItem(this.data);
+		GameData.Item unlimitedItem = Model.GameInfo.GetUnlimitedItem(this.data);
 
 		// When the mall offers an unlimited variant it replaces the data, so later count and
 		// clientId lookups use that item.
@@ -264,7 +264,7 @@ public abstract class GameItemBase
 	/// </param>
 	private string GetItemCountText(int itemCount)
 	{
-		if (this.data.isUnlimited || IsUnlimitedStageItem())
+		if (this.data.IsUnlimited || IsUnlimitedStageItem())
 			return "∞";
 		else
 			return itemCount.ToString();
@@ -312,7 +312,7 @@ public abstract class GameItemBase
 		int itemCount = GetItemCount();
 
 		// Locked Sprite
-		bool isItemUnlocked = Model.itemMallService.IsItemUnlocked(this.data);
+		bool isItemUnlocked = Model.GameInfo.IsItemUnlocked(this.data);
 
 		// 개수가 없으면 버튼을 없애버린다.
 		bool isUnlimitedStageItem = IsUnlimitedStageItem();

@@ -8,7 +8,7 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 	const string CLOCK_EFFECT = "Effect_Ring_ItemTimer_01";
 	
 	
-	public GameItem_TimeBonus() : base(Model.allData.TimeBonus, CLOCK_ICON, CLOCK_EFFECT)
+	public GameItem_TimeBonus() : base(Model.Data.TimeBonus, CLOCK_ICON, CLOCK_EFFECT)
 	{
 	}
 	public GameItemDurationType DurationType
@@ -26,12 +26,12 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 		if (state != GameItemState.Ok)
 			return state;
 		
-		if (Model.Instance.isStageCleared)
+		if (Model.StageInfo.isClearAnimationPlayed)
 			return GameItemState.StageCleared;
 		
 		// Refuses use with under 3 seconds of crucial time left, so the bonus cannot be spent as
 		// the round is ending.
-		if (Model.Instance.CrucialTimeRemained < 3f)
+		if (Model.StageInfo.remainTime < 3f)
 			return GameItemState.Cant;
 		
 		return GameItemState.Ok;
@@ -40,7 +40,7 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 	{
 		base.Reset();
 		
-		Model.Instance.isBonusTimeMode = false;
+		Model.StageInfo.isTimeExpandAnimation = false;
 	}
 	public override void Begin(WaterTank level)
 	{
@@ -53,11 +53,11 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 			timeGauge.gameObject.SetActive(true);
 			// Passing true arms the gauge's red glow and sound 5 seconds before it runs out; e.g.
 			// a 2 second buff gives a 12 second gauge that glows at 7 seconds elapsed.
-			timeGauge.Start(DURATION + BuffEffectBuffer.Instance.TimeBonusDurationIncreasement, true);
+			timeGauge.Start(DURATION + BuffEffectBuffer.g_BuffEffectBuffer.ClockDurationValue, true);
 			FadeOutButton();
 			DecreaseItemCount();
 			
-			Model.Instance.isBonusTimeMode = true;
+			Model.StageInfo.isTimeExpandAnimation = true;
 			Model.Instance.isItemUsedInThisEpisode = true;
 		}
 	}
@@ -78,7 +78,7 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 		if (this.timeGauge != null && timeGauge.isRunning == false)
 		{
 			this.timeGauge.gameObject.SetActive(false);
-			Model.Instance.isBonusTimeMode = false;
+			Model.StageInfo.isTimeExpandAnimation = false;
 		}
 	}
 	GameData.Item IGameItem.ItemData

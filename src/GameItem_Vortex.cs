@@ -26,7 +26,7 @@ public class GameItem_Vortex : GameItemBase, IGameItem
 	int indicatorCount = 0;
 	bool isBuffedByPuzzle = false;
 
-	public GameItem_Vortex() : base(Model.allData.Vortex, VORTEX_ICON, VORTEX_INDICATOR)
+	public GameItem_Vortex() : base(Model.Data.Vortex, VORTEX_ICON, VORTEX_INDICATOR)
 	{	
 		this.vortexPrefab = Repository.FindComponentOf<ParticleSystem>(VORTEX_EFFECT);		
 	}
@@ -80,11 +80,11 @@ public class GameItem_Vortex : GameItemBase, IGameItem
 	{
 		// Counts fingers down minus fingers up, so only the first press starts the vortex and
 		// release of the last finger ends it.
-		this.indicatorCount += evt.isPressed ? 1 : -1;
+		this.indicatorCount += evt.isDown ? 1 : -1;
 
 		// 화면에 놓을 수 있는 상태면 실행한다.
 		if (hit.collider != null && hit.collider.name == "FrameBoxInput" &&
-			evt.isPressed && this.indicatorCount == 1)
+			evt.isDown && this.indicatorCount == 1)
 		{
 			MasterAudio.PlaySound(VORTEX_SOUND);
 			this.isVortexMode = true;
@@ -103,7 +103,7 @@ public class GameItem_Vortex : GameItemBase, IGameItem
 			if (this.timeGauge != null)
 			{
 				this.timeGauge.gameObject.SetActive(true);
-				this.timeGauge.Start(VORTEX_EFFECT_DURATION + BuffEffectBuffer.Instance.VortexDurationIncreasement);
+				this.timeGauge.Start(VORTEX_EFFECT_DURATION + BuffEffectBuffer.g_BuffEffectBuffer.VortexDurationValue);
 			}
 
 			DecreaseItemCount();
@@ -153,7 +153,7 @@ public class GameItem_Vortex : GameItemBase, IGameItem
 		}
 
 		Vector3 actuatorPos = this.vortexPos;		
-		actuatorPos.y += TempVariable.Instance.vortexYOffset;
+		actuatorPos.y += GraphicOption.vortexYOffset;
 
 		for (int i = 0; i < level.tokenInfos.Count; i ++)
 		{
@@ -175,7 +175,7 @@ public class GameItem_Vortex : GameItemBase, IGameItem
 			
 			// The pull is capped at vortexMaxForce per unit and scaled by dt*40; at 60 fps and a
 			// 0.8 cap each step adds at most about 0.53 velocity.
-			Vector3 force = Vector3.ClampMagnitude(diff, TempVariable.Instance.vortexMaxForce) * dt * 40f;
+			Vector3 force = Vector3.ClampMagnitude(diff, GraphicOption.vortexMaxForce) * dt * 40f;
 			rigidbody.AddForce(force, ForceMode.VelocityChange);
 		}
 

@@ -25,6 +25,13 @@ public class Gyro
 	public Vector3 accelP { get { return this.accel; } private set { this.accel = value; } }
 	public Vector3 accelFilterP { get { return this.accelFilter; } private set { this.accelFilter = value; } }
 
+	/// <summary>
+	/// Tilted past 30 degrees the water climbs the side of the tank; past 60 degrees it reaches
+	/// the top.
+	/// </summary>
+	public bool touchingWater { get { return Mathf.Abs(this.gravity.x) > 0.5f * this.gravity.magnitude; } }
+	public bool touchingWaterMuch { get { return Mathf.Abs(this.gravity.x) > 0.866f * this.gravity.magnitude; } }
+
 	public void Detect()
 	{
 		DetectByAccelerometer();
@@ -32,7 +39,7 @@ public class Gyro
 		// gravity into accel.
 		DetectByGyro();
 
-		if (Model.winInfo.similationType == WaterTank.SimulationType.Pinball)
+		if (Model.StageInfo.type == WaterTank.SimulationType.Pinball)
 		{
 			// Pinball ignores depth tilt and uses unit-length gravity, dropping the actuatorRadius
 			// scaling.
@@ -103,7 +110,7 @@ public class Gyro
 		}
 		else
 		{
-			float filter = TempVariable.instance.accelFilter;
+			float filter = TempVariable.SET_4.accelSensitivity;
 
 			float invFilter = 1 - filter;
 

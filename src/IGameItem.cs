@@ -1,5 +1,4 @@
 using Melvezo;
-using WaterToss.Category;
 using UnityEngine;
 
 public interface IGameItem
@@ -11,7 +10,7 @@ public interface IGameItem
     GameItemState IsUsable(WaterTank tank);
 
     void Reset();
-    bool IsExpired { get; }
+    bool isFinished { get; }
 
     /// <summary>
     /// Begin and End bracket an item's use on a tank; End also receives whether the use was

@@ -21,7 +21,7 @@ public class ModeController : FSMModule
     public void Switch(ModeController.State newState)
     {
         // Switching to the current state is a no-op, so Entered and Leaving do not rerun.
-        if ((ModeController.State)this.CurrentState != newState)
+        if ((ModeController.State)this.state != newState)
         {
             SwitchTo(newState);
         }

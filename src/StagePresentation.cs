@@ -112,7 +112,7 @@ public class StagePresentation : Melvezo.Module
     // 스테이지 API
     #region Messages
     [Melvezo.Handler]
-    void Handler_WaterTank(WaterToss.View.WaterTossController.StageStarted msg)
+    void Handler_WaterTank(WaterTossController.StageStarted msg)
     {
         m_IsStageStarted = true;
 
@@ -120,16 +120,16 @@ public class StagePresentation : Melvezo.Module
     }
 
     [Melvezo.Handler]
-    void Handler_WaterTank(WaterToss.View.WaterTossController.StageFinished msg)
+    void Handler_WaterTank(WaterTossController.StageFinished msg)
     {
         // A failed stage clears the flag, which stops the pump-hole checks and updates until the
         // next StageStarted.
-        m_IsStageStarted = msg.IsSuccess;
+        m_IsStageStarted = msg.clear;
 
-        if (msg.IsSuccess == true)
+        if (msg.clear == true)
         {
             // 스테이지 클리어 연출
-            monoBehaviour.StartCoroutine( Coroutine_StageCleared() );
+            componentProc.StartCoroutine( Coroutine_StageCleared() );
         }
     }
 
@@ -216,10 +216,10 @@ public class StagePresentation : Melvezo.Module
 
                     WaterToss.GameData.Collection c;
                     // 해당 컬렉션이 존재하나?
-                    if( WaterToss.Model.GameTable.collections.TryGetValue(token.collectionID, out c) == true)
+                    if( WaterToss.Model.Data.collectionTable.TryGetValue(token.collectionID, out c) == true)
                     {
                         // 트레일 파티클 보여주기
-                        ParticleSystem ps = m_Particle_CollectionGet[ Mathf.Clamp(c.itemNo-1 , 0, m_Particle_CollectionGet.Length-1) ];
+                        ParticleSystem ps = m_Particle_CollectionGet[ Mathf.Clamp(c.dropLevel-1 , 0, m_Particle_CollectionGet.Length-1) ];
 
                         SpawnParticle(ps, token.transform.position);
                     }
@@ -397,7 +397,7 @@ public class StagePresentation : Melvezo.Module
 
         // The hint is scheduled only when the shortest moving-token life is between 0 and 5
         // seconds, and it runs until one second past that deadline.
-        float deadlineOfLife = WaterToss.Model.InGameInfo.GetMinMovingTokenLife();
+        float deadlineOfLife = WaterToss.Model.WaterTank.GetMinMovingTokenLife();
 
         // 펌프홀 등장 시간 설정
         if (0 < deadlineOfLife && deadlineOfLife < 5f)
@@ -480,10 +480,10 @@ public class StagePresentation : Melvezo.Module
     // 골드 가이드 스테이지
     bool CanControlGoldMarker()
     {
-        int difficultyID = WaterToss.Model.Player.sid;
+        int difficultyID = WaterToss.Model.StageInfo.stageId;
 
-        if (WaterToss.Model.GameTable.IsGoldGuideStage(difficultyID) ||
-            WaterToss.Model.GameTable.IsBlockGoldStage(difficultyID))
+        if (WaterToss.Model.Data.IsGoldGuideStage(difficultyID) ||
+            WaterToss.Model.Data.IsBlockGoldStage(difficultyID))
         {
             return false;
         }

@@ -34,6 +34,15 @@ public class TempVariable : UnityEngine.MonoBehaviour
 
     #region classes
 
+    // 펌프 버튼 관련: push travel, hold after release, way back, and how long a push chain lasts.
+    public static class ShipParams
+    {
+        public static float pumpPushTime = 0.5f;
+        public static float pumpDelayTime = 0.2f;
+        public static float pumpBackTime = 0.5f;
+        public static float pumpEffectTime = 1.0f;
+    }
+
     [System.Serializable]
     public class Set2
     {

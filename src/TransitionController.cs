@@ -163,12 +163,12 @@ public class TransitionController : Module
             // recomputed after the label is filled.
             triviaBGSprite.height = 140;
             UILabel areaName = triviaBGSprite.transform.FindChildComponent<UILabel>("AreaName_Label");
-            if (!string.IsNullOrEmpty(mapStageSetup.data.trivia1))
+            if (!string.IsNullOrEmpty(mapStageSetup.Info.triviaText))
             {
                 areaName.text = MapController.GetStageName(stageIndex);
                 triviaBGSprite.height = 260;
                 UILabel triviaLabel = triviaBGSprite.transform.FindChildComponent<UILabel>("Trivia_Label");
-                if (string.IsNullOrEmpty(mapStageSetup.data.trivia1))
+                if (string.IsNullOrEmpty(mapStageSetup.Info.triviaText))
                 {
                     Debug.LogError(mapStageSetup.name + "번 스테이지가 주요 스테이지인데 트리비아1이 비어있습니다.");
                 }

@@ -78,13 +78,13 @@ public class WaterTossController : Module
   public override void Update()
   {
     // Heart counts update even while play is disabled.
-    WaterToss.Model.PlayerInfo.UpdateHeartCount();
+    WaterToss.Model.GameInfo.UpdateHeartCount();
 
     if (!enabled)
     { return; }
 
-    WaterToss.Model.gyroModel.Detect();
-    WaterToss.Model.StageModel.Update(Time.deltaTime);
+    WaterToss.Model.Gyro.Detect();
+    WaterToss.Model.StageInfo.Update(Time.deltaTime);
 
     UpdateItem(Time.deltaTime);
 
@@ -126,11 +126,11 @@ public class WaterTossController : Module
     showcaseObject = null;
 
     // Cache.
-    gyroModel = WaterToss.Model.gyroModel;
-    waterTankModel = WaterToss.Model.waterTankModel;
+    gyroModel = WaterToss.Model.Gyro;
+    waterTankModel = WaterToss.Model.WaterTank;
     waterTankModel.Initialize();
 
-    pumpButtonModel = WaterToss.Model.pumpButtonModel;
+    pumpButtonModel = WaterToss.Model.PumpButton;
     pumpButtonModel.Initialize();
   } // func.
 
@@ -161,13 +161,13 @@ public class WaterTossController : Module
   [Handler("StagesScene")]
   public void Handler_StageScene_Loaded(LoadedEntity.Loaded e)
   {
-    LoadStages(e.gameobject);
+    LoadStages(e.LoadedObject);
   } // func.
 
   [Handler("StageBasesScene")]
   public void Handler_StageBasesScene_Loaded(LoadedEntity.Loaded e)
   {
-    LoadStageBases(e.gameobject);
+    LoadStageBases(e.LoadedObject);
   } // func.
 
   [Handler]
@@ -185,7 +185,7 @@ public class WaterTossController : Module
   [Handler]
   public void Handler_SelectStageUIController_StageStart(SelectStageUIController.StartStage e)
   {
-    SetupStage(e.stage_no, e.city_block, e.is_special, e.items);
+    SetupStage(e.stageNumber, e.immediateStart, e.bonusTime, e.items);
 
     // block_stage is true whenever the tank set up any tokens for this stage.
     GameSystem.Dispatch(new StageStarted { mode = waterTankModel.mode, block_stage = 0 < waterTankModel.tokens.Count });
@@ -208,7 +208,7 @@ public class WaterTossController : Module
   [Handler]
   public void Handler_StageTimeOver(WaterToss.StageInfo.TimeOvering e)
   {
-    var bonus = WaterToss.Model.PlayerInfo.GetUnlimitedItem(WaterToss.Model.BalanceData.timeBonusItemSid);
+    var bonus = WaterToss.Model.GameInfo.GetUnlimitedItem(WaterToss.Model.Data.TimeBonus);
     // When time runs out, a TimeBonus is spent only if the player holds the unlimited time-bonus
     // item.
     if (bonus != null)
@@ -234,9 +234,9 @@ public class WaterTossController : Module
   public void Handler_InitialExecution_Paused(InitialExecution.Paused e)
   {
     // Tank pause and resume here only happen when the previous mode state is not Game.
-    if ((!controller.previous_state.Equals(ModeController.State.Game)))
+    if ((!controller.prevState.Equals(ModeController.State.Game)))
     {
-      if (e.is_paused)
+      if (e.pause)
       {
         waterTankModel.Pause();
       }
@@ -297,7 +297,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/AskRestartPopup")]
   void Handler_SettingUI_Panel_AskRestartPopup_Closing(PopupController.ClosingPopupMessage e)
   {
-    if (e.decision_on)
+    if (e.m_isClose)
     {
       // 1. 종료 팝업창 - 다시하기 하면 시작 팝업창 뜨도록.
       GameSystem.Dispatch(new UIController.GameStopped());
@@ -310,14 +310,14 @@ public class WaterTossController : Module
   {
     // On restart, the matching start popup reopens for the same stage. Pinball uses its own
     // selection message, with no restart flag.
-    if (e.is_decision_on)
+    if (e.m_isClose)
     {
       // 시작 팝업창.
-      if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
+      if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
       {
         SelectPinballUIController.SelectStage c = new SelectPinballUIController.SelectStage
         {
-          stage_no = WaterToss.Model.StageModel.stageNo
+          StageNo = WaterToss.Model.StageInfo.stageId
         };
 
         GameSystem.Dispatch(c);
@@ -326,9 +326,9 @@ public class WaterTossController : Module
       {
         SelectStageUIController.SelectStage c = new SelectStageUIController.SelectStage
         {
-          stage_no = WaterToss.Model.StageModel.stageNo
+          stageNumber = WaterToss.Model.StageInfo.stageId
           ,
-          restart = true
+          immediateStart = true
         };
 
         GameSystem.Dispatch(c);
@@ -387,11 +387,11 @@ public class WaterTossController : Module
   {
     if (e.by_harvester)
     {
-      WaterToken token = e.token as WaterToken;
+      WaterToken token = e.waterToken as WaterToken;
       if (token != null)
       {
-        WaterToss.Model.StageModel.point += token.point;
-        GameSystem.Dispatch(new WaterToss.StageInfo.HarvestedPointChanged { fuel = token.point });
+        WaterToss.Model.StageInfo.harvestedPoint += token.point;
+        GameSystem.Dispatch(new WaterToss.StageInfo.HarvestedPointChanged { point = token.point });
       }
     }
   } // func.
@@ -443,7 +443,7 @@ public class WaterTossController : Module
   {
     foreach (var kv in items)
     {
-      if (kv.Value.ItemData.item_sid == e.item_sid)
+      if (kv.Value.ItemData.eID == e.item_id)
       {
         kv.Value.Reset();
       }
@@ -468,14 +468,14 @@ public class WaterTossController : Module
     bool result = Physics.Raycast(ray, out h, 50.0f, layer_mask);
 
     // 손을 뗐는데 컬라이더 밖이면 강제 release한다.
-    if (result == false && pumpButtonModel.isPumping == true && s.is_on == false)
+    if (result == false && pumpButtonModel.pressing == true && s.is_on == false)
     {
       pumpButtonModel.Release();
     }
 
     // An active follower item can take the touch first. When it returns true, the frame box and
     // pump handling below are skipped.
-    if (follower != null && follower.IsExpired == false)
+    if (follower != null && follower.isFinished == false)
     {
       if (follower.ProcessInput(waterTankModel, s, h) == true)
       {
@@ -548,10 +548,10 @@ public class WaterTossController : Module
     if (s_root == null)
     { return; }
 
-    WaterToss.GameData.City d = WaterToss.Model.BalanceData.FindCity(stage_no);
-    if (!string.IsNullOrEmpty(d.stageBaseName))
+    WaterToss.GameData.City d = WaterToss.Model.Data.FindCity(stage_no);
+    if (!string.IsNullOrEmpty(d.baseName))
     {
-      hCityBlockRoot = hStageBaseTemplateRoot.FindChild(d.stageBaseName);
+      hCityBlockRoot = hStageBaseTemplateRoot.FindChild(d.baseName);
       if (hCityBlockRoot != null)
       {
         hCityBlockRoot.gameObject.SetActive(true);
@@ -572,9 +572,9 @@ public class WaterTossController : Module
     isProcessingStageClear = false;
     processingClearStage = 0.0f;
 
-    WaterToss.Model.StageModel.Setup(stage_no, d, city_block, special_stage);
+    WaterToss.Model.StageInfo.Setup(stage_no, d, city_block, special_stage);
 
-    if(d.stageMode == WaterTank.SimulationType.Pinball)
+    if(d.simulationType == WaterTank.SimulationType.Pinball)
     {
       int bonus_count;
       int bonus_level;
@@ -585,13 +585,13 @@ public class WaterTossController : Module
         out multiplier);
       // Only Pinball stages get a score multiplier from the map. Other modes keep whatever
       // scoreCalibrator Setup leaves.
-      WaterToss.Model.StageModel.scoreCalibrator = multiplier;
+      WaterToss.Model.StageInfo.mileageRatioIncreaseTimeBonus = multiplier;
     }
-    WaterToss.Model.PlayerInfo.SetupStage(stage_no);
+    WaterToss.Model.GameInfo.SetupStage(stage_no);
 
-    pumpButtonModel.PrepareStage(d.stageMode);
+    pumpButtonModel.PrepareStage(d.simulationType);
 
-    waterTankModel.SetupStage(d.stageMode, hStageRoot, hCityBlockRoot);
+    waterTankModel.SetupStage(d.simulationType, hStageRoot, hCityBlockRoot);
     waterRenderer.SetupStage(d);
 
     // 아이템 초기화.
@@ -654,12 +654,12 @@ public class WaterTossController : Module
 
   void CheckStageClear()
   {
-    if (WaterToss.Model.StageModel.stageClear) // 이미 스테이지 클리어.
+    if (WaterToss.Model.StageInfo.isClearAnimationPlayed) // 이미 스테이지 클리어.
     { return; }
 
-    if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Normal)
+    if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
     {
-      if (WaterToss.Model.StageModel.failed)
+      if (WaterToss.Model.StageInfo.isFillMode)
       {
         return;
       }
@@ -682,7 +682,7 @@ public class WaterTossController : Module
     if (waterTankModel.CheckClearCondition())
     {
       // 도시 블록 스테이지일 때.
-      if (WaterToss.Model.BalanceData.IsBlockGoldStage(WaterToss.Model.StageModel.stageNo) == true)
+      if (WaterToss.Model.Data.IsBlockGoldStage(WaterToss.Model.StageInfo.stageId) == true)
       {
         waterTankModel.CreateInvisibleToken();
       }
@@ -693,7 +693,7 @@ public class WaterTossController : Module
 
   void ProcessRemainedTokens()
   {
-    if (!WaterToss.Model.StageModel.stageClear
+    if (!WaterToss.Model.StageInfo.isClearAnimationPlayed
       || !isProcessingStageClear)
     { return; }
 
@@ -729,14 +729,14 @@ public class WaterTossController : Module
     isProcessingStageClear = true;
     processingClearStage = Time.timeSinceLevelLoad;
 
-    WaterToss.Model.StageModel.stageClear = true;
+    WaterToss.Model.StageInfo.isClearAnimationPlayed = true;
 
     bool new_rec = false;
     bool new_badge = false;
 
     // 0. 시간은?
     float clear_time = 0.0f;
-    if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
+    if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
     {
       // Pinball stages have no timed clear, so the fixed 999 is stored and reported as their clear
       // time.
@@ -744,19 +744,19 @@ public class WaterTossController : Module
     }
     else
     {
-      clear_time = WaterToss.Model.StageModel.clearTime;
+      clear_time = WaterToss.Model.StageInfo.overTime;
     }
 
     // 1.
-    WaterToss.Model.PlayerInfo.SetStageClear(
-      WaterToss.Model.StageModel.stageNo
+    WaterToss.Model.GameInfo.SetStageClear(
+      WaterToss.Model.StageInfo.stageId
       , clear_time
-      , WaterToss.Model.StageModel.score
+      , WaterToss.Model.StageInfo.achievedStar
       , out new_rec
       , out new_badge
     );
 
-    WaterToss.Model.StageModel.newRec = new_rec;
+    WaterToss.Model.StageInfo.newRec = new_rec;
 
     // 2.
     StageFinished c = new StageFinished
@@ -767,9 +767,9 @@ public class WaterTossController : Module
     };
 
     // 3. Save datas.
-    GameSystem.Dispatch(new StorageController.RequestSave { is_force = true });
+    GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
 
-    if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
+    if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
     {
       // In Pinball the finished message is held back 5 seconds. Normal stages dispatch it at once.
       GameSystem.ReserveDispatch(5.0f, c);
@@ -836,7 +836,7 @@ public class WaterTossController : Module
     if (enabled == false)
     { return; }
 
-    if (WaterToss.Model.StageModel.finished || WaterToss.Model.StageModel.failed)
+    if (WaterToss.Model.StageInfo.isClearAnimationPlayed || WaterToss.Model.StageInfo.isFillMode)
     { return; }
 
     if (items.ContainsKey(type) == false)
@@ -845,7 +845,7 @@ public class WaterTossController : Module
 
     // Only one FixedLength item can be active at a time. Pressing the active item's button again
     // ends it early through End with true and consumes nothing new.
-    if (item.region == GameItemDurationType.FixedLength)
+    if (item.DurationType == GameItemDurationType.FixedLength)
     {
       if (follower == item)  // 붙잡고 있는 팔로우(동작 중)인 아이템.
       {
@@ -860,7 +860,7 @@ public class WaterTossController : Module
     #region 아이템 갯수가 소진된 경우
     // Items that are not Able, for example when none are left, are ignored without sound or
     // message.
-    if (item.IsUsable(waterTankModel) != GameItemState.Able)
+    if (item.IsUsable(waterTankModel) != GameItemState.Ok)
     {
       return;
     }
@@ -892,13 +892,13 @@ public class WaterTossController : Module
 
     // FixedLength items stay as follower until UpdateItem sees them expire. Other items end in the
     // same call that began them.
-    if (item.region == GameItemDurationType.FixedLength)
+    if (item.DurationType == GameItemDurationType.FixedLength)
     {
       follower = item;
     }
     else
     {
-      item.End(waterTankModel);
+      item.End(waterTankModel, false);
     }
 
     // Every successful use triggers a save through Handler_UsedItem.
@@ -919,9 +919,9 @@ public class WaterTossController : Module
 
       // Each item updates every frame whether active or not. Only the current follower is ended on
       // expiry.
-      if ((follower == t_item) && (follower.IsExpired == true))
+      if ((follower == t_item) && (follower.isFinished == true))
       {
-        follower.End(waterTankModel);
+        follower.End(waterTankModel, false);
         follower = null;
       }
     }
@@ -995,57 +995,57 @@ public class WaterTossController : Module
 
   void UpdatePointStats()
   {
-    if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
+    if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
     {
       // In Pinball the raw points are kept in tempPoint and point is replaced by the mileage
       // value. In Normal, tempPoint receives the already bonused points instead.
-      WaterToss.Model.StageModel.tempPoint = WaterToss.Model.StageModel.point;
-      WaterToss.Model.StageModel.point = WaterToss.Model.StageModel.ConvertPointToMileage(WaterToss.Model.StageModel.point);
+      WaterToss.Model.StageInfo.addPoint = WaterToss.Model.StageInfo.harvestedPoint;
+      WaterToss.Model.StageInfo.harvestedPoint = WaterToss.Model.StageInfo.ConvertPointToMileage(WaterToss.Model.StageInfo.harvestedPoint);
     }
-    else if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Normal)
+    else if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
     {
-      int token = WaterToss.Model.StageModel.point;
+      int token = WaterToss.Model.StageInfo.harvestedPoint;
       // coinBonus is a percent, e.g. a bonus of 20 gives 1.2, so 157 points become
       // FloorToInt(188.4) = 188.
-      var adjustCoin = (1.0f + (WaterToss.DayEffect.Current.coinBonus * 0.01f));
-      WaterToss.Model.StageModel.point = Mathf.FloorToInt(token*adjustCoin);
-      WaterToss.Model.StageModel.tempPoint = WaterToss.Model.StageModel.point;
+      var adjustCoin = (1.0f + (WaterToss.DayEffect.Instance.GoldIncreasePercent * 0.01f));
+      WaterToss.Model.StageInfo.harvestedPoint = Mathf.FloorToInt(token*adjustCoin);
+      WaterToss.Model.StageInfo.addPoint = WaterToss.Model.StageInfo.harvestedPoint;
     }
-    WaterToss.Model.PlayerInfo.UpdatePointStats(
-      WaterToss.Model.StageModel.stageMode
-      , WaterToss.Model.StageModel.point
-      , WaterToss.Model.StageModel.respawn
-      , WaterToss.Model.StageModel.newRec
+    WaterToss.Model.GameInfo.UpdatePointStats(
+      WaterToss.Model.StageInfo.type
+      , WaterToss.Model.StageInfo.harvestedPoint
+      , waterTankModel.respawn
+      , WaterToss.Model.StageInfo.newRec
     );
 
     // Normal stages report point and real clear time with mileage 0. Pinball reports mileage with
     // point 0 and clear time 999.
     StageClearRecord scr = new StageClearRecord()
     {
-      stage_no = WaterToss.Model.StageModel.stageNo
+      stage_no = WaterToss.Model.StageInfo.stageId
       ,
-      score = WaterToss.Model.StageModel.score
+      score = WaterToss.Model.StageInfo.achievedStar
       ,
-      point = (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Normal)
-                                        ? WaterToss.Model.StageModel.point
+      point = (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
+                                        ? WaterToss.Model.StageInfo.harvestedPoint
                                         : 0
       ,
-      mileage = (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
-                                        ? WaterToss.Model.StageModel.point
+      mileage = (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
+                                        ? WaterToss.Model.StageInfo.harvestedPoint
                                         : 0
       ,
-      clear_time = (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Normal)
-                                        ? WaterToss.Model.StageModel.clearTime
+      clear_time = (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
+                                        ? WaterToss.Model.StageInfo.overTime
                                         : 999.0f
       ,
-      user_level = WaterToss.Model.PlayerInfo.Profile.level
+      user_level = WaterToss.Model.CurrentCharacter.Level
       ,
-      records = WaterToss.Model.PlayerInfo.Log.records
+      records = WaterToss.Model.GameInfo.localRecord.UsedItems
     };
     GameSystem.Dispatch(scr);
 
     // Point stats are reset after the record is dispatched, so handlers see the final values.
-    WaterToss.Model.StageModel.ClearPointStats();
+    WaterToss.Model.StageInfo.ClearPointStats();
   } // proc.
 
 
