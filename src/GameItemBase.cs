@@ -81,11 +81,11 @@ public abstract class GameItemBase
 		
 		if ( !Model.GameInfo.IsItemUnlocked(this.data))
 			return GameItemState.Cant;
-		if ( !Model.Instance.CanItemUse)
+		if ( !Model.StageInfo.CanItemUse)
 			return GameItemState.Cant;
 		if ( GetItemCount() == 0)
 			return GameItemState.ZeroCount;
-		if ( this.data.IsUnlimited)		// 무제한인 아이템은 상점 화살표 표시X
+		if ( this.data.isInfinity)		// 무제한인 아이템은 상점 화살표 표시X
 			return GameItemState.Ok;
 		
 		return GameItemState.Ok;
@@ -211,7 +211,7 @@ public abstract class GameItemBase
 	{
 		GameInfo.ItemInfo itemInfo;
 		// An item missing from the mall's list counts as zero instead of failing.
-		if (!Model.GameInfo.DictionaryReadOnlyItemInfo.TryGetValue(this.data.eID, out itemInfo))
+		if (!Model.GameInfo.DictionaryReadOnlyItemInfo.TryGetValue(this.data.id, out itemInfo))
 			return 0;
 
 		return itemInfo.Count;
@@ -240,7 +240,7 @@ public abstract class GameItemBase
 	/// <returns></returns>
 	protected bool IsUnlimitedStageItem()
 	{
-		return (Model.Instance.episodeItemClientId == this.data.eID);
+		return (Model.Data.FindCity(Model.StageInfo.stageId).unlimitedItemId == this.data.id);
 	}
 
 	/// <summary>
@@ -264,7 +264,7 @@ public abstract class GameItemBase
 	/// </param>
 	private string GetItemCountText(int itemCount)
 	{
-		if (this.data.IsUnlimited || IsUnlimitedStageItem())
+		if (this.data.isInfinity || IsUnlimitedStageItem())
 			return "∞";
 		else
 			return itemCount.ToString();
@@ -330,7 +330,7 @@ public abstract class GameItemBase
 
 			if (!isUnlimitedStageItem)
 			{
-				if ( !isItemUnlocked || itemCount == 0 || !Model.Instance.CanItemUse )
+				if ( !isItemUnlocked || itemCount == 0 || !Model.StageInfo.CanItemUse )
 				{
 					FadeOutButton();
 				}
@@ -348,7 +348,7 @@ public abstract class GameItemBase
 			UISprite lockSprite = lockTransform.GetComponent<UISprite>();
 			if (lockSprite != null)
 			{
-				lockSprite.gameObject.SetActive(!isUnlimitedStageItem && (!isItemUnlocked || !Model.Instance.CanItemUse));
+				lockSprite.gameObject.SetActive(!isUnlimitedStageItem && (!isItemUnlocked || !Model.StageInfo.CanItemUse));
 			}
 		}
 		// Time Gauge

@@ -19,7 +19,7 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 	{	
 		// Checked before the base rules so a second use in the same episode reports OneTimeUsed
 		// even when the item is otherwise out of stock or locked.
-		if (Model.Instance.isItemUsedInThisEpisode)
+		if (Model.StageInfo.isItemUsedInThisEpisode)
 			return GameItemState.OneTimeUsed;
 		
 		GameItemState state = base.IsUsable(level);
@@ -58,7 +58,7 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 			DecreaseItemCount();
 			
 			Model.StageInfo.isTimeExpandAnimation = true;
-			Model.Instance.isItemUsedInThisEpisode = true;
+			Model.StageInfo.isItemUsedInThisEpisode = true;
 		}
 	}
 	public override void End(WaterTank level, bool killed)

@@ -443,7 +443,7 @@ public class WaterTossController : Module
   {
     foreach (var kv in items)
     {
-      if (kv.Value.ItemData.eID == e.item_id)
+      if (kv.Value.ItemData.id == e.item_id)
       {
         kv.Value.Reset();
       }
@@ -1040,7 +1040,7 @@ public class WaterTossController : Module
       ,
       user_level = WaterToss.Model.CurrentCharacter.Level
       ,
-      records = WaterToss.Model.GameInfo.localRecord.UsedItems
+      records = WaterToss.Model.GameInfo.localRecord.missionArriveCityMap
     };
     GameSystem.Dispatch(scr);
 

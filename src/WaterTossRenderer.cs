@@ -28,7 +28,7 @@ public class WaterTossRenderer : Module
 
         if (tank.hintGoal != null && tank.hintToken != null)
         {
-            Debug.DrawLine(tank.hintToken.transform.position, tank.hintGoal.transform.position, Color.yellow);
+            Debug.DrawLine(tank.hintToken.transform.position, tank.hintGoal.transform.position, Color.red);
         }
 
         if (!showFluidVelocity)
