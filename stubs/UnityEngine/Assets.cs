@@ -35,8 +35,7 @@ namespace UnityEngine
     public sealed partial class Texture2D : Texture
     {
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        Texture2D() { }
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        internal Texture2D() { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; this.format = format; }
 
         /// <summary>Takes the size from a PNG (IHDR) or JPEG (SOFn) header; the pixels are not decoded.</summary>
@@ -63,7 +62,12 @@ namespace UnityEngine
         static int BigEndian(byte[] d, int at) { return d[at] << 24 | d[at + 1] << 16 | d[at + 2] << 8 | d[at + 3]; }
     }
 
-    public partial class Font : Object { }
+    public partial class Font : Object
+    {
+        Material mat;
+        /// <summary>The font's material (a blank one made on first use when none was set).</summary>
+        public Material material { get { return mat ?? (mat = new Material { name = name }); } set { mat = value; } }
+    }
     public partial class AudioClip : Object { }
     public partial class PhysicMaterial : Object { }
 
@@ -86,8 +90,7 @@ namespace UnityEngine
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get; set; }
 
-        Material() { }
-        public Material(Shader shader) { this.shader = shader; }
+        internal Material() { }
         public Material(Material source)
         {
             name = source.name; shader = source.shader; renderQueue = source.renderQueue; mainTextureOffset = source.mainTextureOffset;
