@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 using UnityEngine;
 using static WaterToss.GameInfo;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 public class AudioController : Module
 {

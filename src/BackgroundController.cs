@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 public class BackgroundController : Module
 {

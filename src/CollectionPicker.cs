@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 using UnityEngine;
 
 public class CollectionPicker

@@ -3,8 +3,8 @@ using UnityEngine;
 
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using static WaterToss.GameInfo;
 
 
 using System.Collections.Generic;

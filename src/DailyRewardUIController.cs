@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
 using WaterToss;
-using WaterToss.Localization;
-using WaterToss.Model;
+using static WaterToss.Localization;
+using WaterToss;
 
 /***********************************************************************
  * 

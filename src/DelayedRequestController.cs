@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Batches queued friend actions and runs them as two server chains. Hearts: shares, then ignore,

@@ -4,7 +4,7 @@ using Melvezo;
 using Melvezo.InputModule;
 using Melvezo.UIEEventDispatcher;
 using UnityEngine;
-using WaterToss.Model;
+using WaterToss;
 
 public class DevCommandController : Module
 {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Melvezo;
 using WaterToss;
-using WaterToss.Model;
-using WaterToss.Localization;
+using WaterToss;
+using static WaterToss.Localization;
 
 /***********************************************************************
  * 친구 목록 UI 컨트롤러 입니다.

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
-using WaterToss.Model;
+using WaterToss;
 using TcpClientImplementation.OnClient.ServerProvide;
 using SampleClassLibrary.Protocol.OnTcpClient;
 using SampleClassLibrary.Protocol.OnLobbyClient;

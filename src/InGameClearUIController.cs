@@ -5,7 +5,7 @@ using UnityEngine;
 using WaterTank;
 using WaterToss;
 using WaterToss.Controllers;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// Stage-clear overlay: prepares its widgets when a stage is cleared, plays stamp, stars, rank-up

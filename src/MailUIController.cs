@@ -5,8 +5,7 @@ using Melvezo;
 using UICommon;
 using Cloud;
 using WaterToss;
-using WaterToss.Model;
-using Person = WaterToss.Person;
+using WaterToss;
 
 /// <summary>
 /// Panel for received gift tickets: lists mails, tracks which are checked, and claims them,

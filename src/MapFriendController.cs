@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Melvezo;
-using WaterToss.Model;
+using WaterToss;
 using WaterToss;
 using Cloud;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using Melvezo;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// Keeps one best-score marker per cleared stage, keyed by stage number, parented under the map's

@@ -5,8 +5,8 @@ using System;
 
 using Parse;
 using Cloud;
-using WaterToss.Model;
-using WaterToss.GameInfo;
+using WaterToss;
+using static WaterToss.GameInfo;
 
 public class ParseController : Melvezo.Module
 {

@@ -4,9 +4,8 @@ using System.Collections.Generic;
 using Melvezo;
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.GameInfo;
-using Cloud = WaterToss.Cloud;
+using static WaterToss.GameData;
+using static WaterToss.GameInfo;
 using Localization = WaterToss.Localization.Tag;
 
 /// <summary>

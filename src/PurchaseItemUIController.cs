@@ -6,8 +6,8 @@ using System.Text;
 using UnityEngine;
 using NetServ.Net.Json;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.GameData;
+using WaterToss;
 
 public class PurchaseItemUIController : SlidingPanelUIController
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Melvezo;
 using WaterToss;
-using WaterToss.Model;
+using WaterToss;
 
 public class SNSController : Module
 {

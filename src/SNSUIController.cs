@@ -1,7 +1,7 @@
 using UnityEngine;
 using Melvezo.UIHandlerBridge;
 using Melvezo;
-using WaterToss.Model;
+using WaterToss;
 
 public class SNSUIController : SlidingPanelUIController
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Melvezo.UIHandlerBridge;
 using Melvezo;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// Panel for a bonus stage: shows reward bonus, stars, gold and hearts, then starts play once the

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 using Melvezo;
 using UnityEngine;
 

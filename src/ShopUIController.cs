@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using Melvezo;
 using Cloud;
-using WaterToss.Model;
+using WaterToss;
 using Cash;
 using Parse;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using Melvezo;
 using UnityEngine;
 using WaterToss;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// Diary panel that slides in and shows the day's effect, an attendance calendar with stamps, and a

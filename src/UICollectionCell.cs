@@ -1,7 +1,7 @@
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.GameData;
+using WaterToss;
 
 /// <summary>
 /// Button holding one Collection value; nothing else happens in this class.

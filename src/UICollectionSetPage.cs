@@ -4,7 +4,7 @@ using System.Linq;
 using Melvezo;
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 
 /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 
 /// <summary>

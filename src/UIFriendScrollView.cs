@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// List of friends showing name and profile picture, sorted by kakaoMessageTime.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// Mailbox list with check boxes. The checked state is kept per Mail outside the rows, so it

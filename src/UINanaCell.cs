@@ -1,5 +1,5 @@
 using UnityEngine;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Holds the references for one costume cell. The premium effect is a pooled object, set and

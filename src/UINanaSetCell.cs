@@ -1,9 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.Model;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using WaterToss;
+using static WaterToss.GameInfo;
 
 /// <summary>
 /// One row of the costume grid. It shows costumes from startIndex, each with its number label,

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// List for sending hearts or asking permission, chosen by m_type. Rows are stamped once done.

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// List of messenger friends to share with; rows are stamped once a share was sent or while the

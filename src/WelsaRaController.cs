@@ -5,7 +5,7 @@ using Melvezo;
 using MiniJSON;
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 using WaterToss.GlobalData;
 
 public class WelsaRaController : Module, WelsaRa.WelsaRaInterface

@@ -1,7 +1,7 @@
 namespace WaterToss
 {
 	using Melvezo;
-	using Localization;
+	using static Localization;
 	using MiniJSON;
 	using System;
 	using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Mail = WaterToss.Mail;
 
 namespace WaterToss
 {
@@ -171,7 +170,7 @@ namespace WaterToss
         /**
          * Mail list
          */
-        public List<global::WaterToss.Mail> Mails = new List<global::WaterToss.Mail>();
+        public List<global::Mail> Mails = new List<global::Mail>();
 
         /**
          * メール数
