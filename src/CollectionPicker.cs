@@ -18,7 +18,7 @@ public class CollectionPicker
     {
         var stageNo = stage;
         Collection picked = null;
-        var candidates = Model.ࡾ.fle.Values.Where(collection => collection.fmb <= stageNo && stageNo <= collection.fmc && collection.fmd == 0).ToList();
+        var candidates = Model.Data.collectionTable.Values.Where(collection => collection.dropStageBegin <= stageNo && stageNo <= collection.dropStageEnd && collection.dropLevel == 0).ToList();
 
         if (0 < candidates.Count)
         {
@@ -26,7 +26,7 @@ public class CollectionPicker
             for (var i = 0; i < candidates.Count; i++)
             {
                 var candidate = candidates[i];
-                if (!Model.fnt.jtd.ContainsKey(candidate.ࡑ))
+                if (!Model.GameInfo.DictReadOnlyCollectionInfo.ContainsKey(candidate.id))
                 {
                     allOwned = false;
                     break;
@@ -46,8 +46,8 @@ public class CollectionPicker
             for (var i = 0; i < GradeProbabilities.Length; i++)
             {
                 var probability = GradeProbabilities[i];
-                probability += BuffEffectBuffer.jpi.ࡋ;
-                probability += DayEffect.ࠏ.GetCollectionIncrease(i + 1);
+                probability += BuffEffectBuffer.g_BuffEffectBuffer.CollectionDropProbabilityValue;
+                probability += DayEffect.Instance.GetCollectionIncrease(i + 1);
                 if (roll <= probability)
                 {
                     grade = i + 1;
@@ -62,7 +62,7 @@ public class CollectionPicker
                 return null;
             }
 
-            candidates = Model.ࡾ.fle.Values.Where(collection => collection.fmb <= stageNo && stageNo <= collection.fmc && collection.fmd == grade).ToList();
+            candidates = Model.Data.collectionTable.Values.Where(collection => collection.dropStageBegin <= stageNo && stageNo <= collection.dropStageEnd && collection.dropLevel == grade).ToList();
             if (candidates.Count == 0)
             {
                 return null;
@@ -108,7 +108,7 @@ public class CollectionPicker
         if (grade == 0)
             return null;
 
-        candidates = Model.ࡾ.fle.Values.Where(collection => collection.fmd == grade).ToList();
+        candidates = Model.Data.collectionTable.Values.Where(collection => collection.dropLevel == grade).ToList();
 
         if (candidates.Count == 0)
             return null;

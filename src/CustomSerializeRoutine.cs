@@ -51,20 +51,20 @@ public class CustomSerializeRoutine {
 	/// and every description must be set.
 	/// </summary>
 	public static void Serialize( BinaryWriter writer, DevCommandManager.CommandAdded message ) {
-		writer.Write( message.Path );
-		writer.Write( message.Help );
+		writer.Write( message.name );
+		writer.Write( message.description );
 
-		int typeListSize = message.ParameterList.Count;
+		int typeListSize = message.paramTypes.Count;
 		writer.Write( typeListSize );
 		for( int i=0; typeListSize > i; ++i ) {
-			Type type = message.ParameterList[ i ];
+			Type type = message.paramTypes[ i ];
 			SerializeHelper.Serialize( writer, type );
 		}
 
-		int descListsize = message.DescList.Count;
+		int descListsize = message.paramNames.Count;
 		writer.Write( descListsize );
 		for( int i=0; descListsize > i; ++i ) {
-			string desc = message.DescList[ i ];
+			string desc = message.paramNames[ i ];
 			writer.Write( desc );
 		}
 	}
@@ -75,42 +75,42 @@ public class CustomSerializeRoutine {
 	public static MessageBase Deserialize( BinaryReader reader, DevCommandManager.CommandAdded _ ) {
 		DevCommandManager.CommandAdded message = new DevCommandManager.CommandAdded();
 		
-		message.Path = reader.ReadString();
-		message.Help = reader.ReadString();
+		message.name = reader.ReadString();
+		message.description = reader.ReadString();
 
 		int size = ReadCount( reader );
-		message.ParameterList = new List<Type>();
+		message.paramTypes = new List<Type>();
 		for( int i=0; size > i; ++i ) {
 			Type v = null;
 			SerializeHelper.Deserialize( reader, out v );
-			message.ParameterList.Add( v );
+			message.paramTypes.Add( v );
 		}
 		
 		size = ReadCount( reader );
-		message.DescList = new List<string>();
+		message.paramNames = new List<string>();
 		for( int i=0; size > i; ++i ) {
 			string v = null;
 			v = reader.ReadString();
-			message.DescList.Add( v );
+			message.paramNames.Add( v );
 		}
 		return message;
 	}
 
 	public static void Serialize( BinaryWriter writer, DevCommandManager.CommandRemoved message ) {
-		writer.Write( message.Path );
+		writer.Write( message.name );
 	}
 	public static MessageBase Deserialize( BinaryReader reader, DevCommandManager.CommandRemoved _ ) {
 		return new DevCommandManager.CommandRemoved() {
-			Path = reader.ReadString(),
+			name = reader.ReadString(),
 		};
 	}
 
 	public static void Serialize( BinaryWriter writer, DevCommandManager.ExecuteCommandLine message ) {
-		writer.Write( message.CommandLine );
+		writer.Write( message.commandLine );
 	}
 	public static MessageBase Deserialize( BinaryReader reader, DevCommandManager.ExecuteCommandLine _ ) {
 		return new DevCommandManager.ExecuteCommandLine() {
-			CommandLine = reader.ReadString(),
+			commandLine = reader.ReadString(),
 		};
 	}
 
@@ -119,16 +119,16 @@ public class CustomSerializeRoutine {
 	/// ReadCount and ReadByteArray.
 	/// </summary>
 	public static void Serialize( BinaryWriter writer, DevCommandManager.Screenshot message ) {
-		writer.Write( message.FileName );
-		int size = message.Bytes.Length;
+		writer.Write( message.fileName );
+		int size = message.data.Length;
 		writer.Write( size );
-		writer.Write( message.Bytes );
+		writer.Write( message.data );
 	}
 	public static MessageBase Deserialize( BinaryReader reader, DevCommandManager.Screenshot _ ) {
 		DevCommandManager.Screenshot message = new DevCommandManager.Screenshot();
-		message.FileName = reader.ReadString();
+		message.fileName = reader.ReadString();
 		int size = ReadCount( reader );
-		message.Bytes = ReadByteArray( reader, size );
+		message.data = ReadByteArray( reader, size );
 		return message;
 	}
 	#endregion
@@ -139,37 +139,37 @@ public class CustomSerializeRoutine {
 	/// logs.
 	/// </summary>
 	public static void Serialize( BinaryWriter writer, MessageLogger.Log log ) {
-		writer.Write( ( int )log.LogSource );
-		writer.Write( ( int )log.LogLevel );
-		writer.Write( log.Level );
+		writer.Write( ( int )log.Source );
+		writer.Write( ( int )log.Level );
+		writer.Write( log.StackTrace );
 		writer.Write( log.Message );
-		writer.Write( log.Time );
+		writer.Write( log.Silence );
 	}
 	public static MessageBase Deserialize( BinaryReader reader, MessageLogger.Log _ ) {
 		return new MessageLogger.Log() {
-			LogSource = (LogSource)reader.ReadInt32(),
-			LogLevel = (LogLevel)reader.ReadInt32(),
-			Level = reader.ReadString(),
+			Source = (LogSource)reader.ReadInt32(),
+			Level = (LogLevel)reader.ReadInt32(),
+			StackTrace = reader.ReadString(),
 			Message = reader.ReadString(),
-			Time = reader.ReadString(),
+			Silence = reader.ReadString(),
 		};
 	}
 
 	/// <summary>
-	/// Same layout as Log without LogLevel and Level; the reader must follow this order.
+	/// Source, Message, StackTrace, then the channel text; the reader must follow this order.
 	/// </summary>
 	public static void Serialize( BinaryWriter writer, MessageLogger.Exception message ) {
-		writer.Write( ( int )message.LogSource );
+		writer.Write( ( int )message.Source );
 		writer.Write( message.Message );
 		writer.Write( message.StackTrace );
-		writer.Write( message.Time );
+		writer.Write( message.Silence );
 	}
 	public static MessageBase Deserialize( BinaryReader reader, MessageLogger.Exception _ ) {
 		return new MessageLogger.Exception() {
-			LogSource = (LogSource)reader.ReadInt32(),
+			Source = (LogSource)reader.ReadInt32(),
 			Message = reader.ReadString(),
 			StackTrace = reader.ReadString(),
-			Time = reader.ReadString(),
+			Silence = reader.ReadString(),
 		};
 	}
 
@@ -180,23 +180,23 @@ public class CustomSerializeRoutine {
 	/// ApplicationVersion is a string and SourceVersion an Int32; both sides must keep this order.
 	/// </summary>
 	public static void Serialize( BinaryWriter writer, MessageProtocol.Version message ) {
-		writer.Write( message.ApplicationVersion );
-		writer.Write( message.SourceVersion );
+		writer.Write( message.Name );
+		writer.Write( message.Number );
 	}
 	public static MessageBase Deserialize( BinaryReader reader, MessageProtocol.Version _ ) {
 		return new MessageProtocol.Version() {
-			ApplicationVersion = reader.ReadString(),
-			SourceVersion = reader.ReadInt32(),
+			Name = reader.ReadString(),
+			Number = reader.ReadInt32(),
 		};
 	}
 	public static void Serialize( BinaryWriter writer, MessageProtocol.VersionResponse message ) {
-		writer.Write( message.Succeed );
-		writer.Write( message.ApplicationVersion );
+		writer.Write( message.Matched );
+		writer.Write( message.Name );
 	}
 	public static MessageBase Deserialize( BinaryReader reader, MessageProtocol.VersionResponse _ ) {
 		return new MessageProtocol.VersionResponse() {
-			Succeed = reader.ReadBoolean(),
-			ApplicationVersion = reader.ReadString(),
+			Matched = reader.ReadBoolean(),
+			Name = reader.ReadString(),
 		};
 	}
 
@@ -207,55 +207,55 @@ public class CustomSerializeRoutine {
 	/// Count as Int32, then each path as a length-prefixed string.
 	/// </summary>
 	public static void Serialize( BinaryWriter writer, Watcher.VariablesListed message ) {
-		int size = message.PathList.Count;
+		int size = message.variables.Count;
 		writer.Write( size );
 		for( int i=0; size > i; ++i ) {
-			string path = message.PathList[i];
+			string path = message.variables[i];
 			writer.Write( path );
 		}
 	}
 	public static MessageBase Deserialize( BinaryReader reader, Watcher.VariablesListed _ ) {
 		Watcher.VariablesListed message = new Watcher.VariablesListed();
 		int size = ReadCount( reader );
-		message.PathList = new List<string>();
+		message.variables = new List<string>();
 		for( int i=0; size > i; ++i ) {
 			string path = null;
 			path = reader.ReadString();
-			message.PathList.Add( path );
+			message.variables.Add( path );
 		}
 		return message;
 	}
 
 	public static void Serialize( BinaryWriter writer, Watcher.ExecuteCommandLine message ) {
-		writer.Write( message.Commandline );
+		writer.Write( message.commandLine );
 	}
 	public static MessageBase Deserialize( BinaryReader reader, Watcher.ExecuteCommandLine _ ) {
 		return new Watcher.ExecuteCommandLine() {
-			Commandline = reader.ReadString(),
+			commandLine = reader.ReadString(),
 		};
 	}
 	#endregion
 
 	#region Watcher/Variable
 	/// <summary>
-	/// Int, Float and Str are written whatever Type says, so every entry has the same layout.
+	/// Every value field is written whatever VariableType says, so every entry has the same layout.
 	/// </summary>
 	public static void Serialize( BinaryWriter writer, ReportVariable.Serialized data ) {
-		writer.Write( data.Path );
-		writer.Write( ( int )data.Type );
-		writer.Write( data.ReadOnly );
-		writer.Write( data.Int );
-		writer.Write( data.Float );
-		writer.Write( data.Str );
+		writer.Write( data.FullName );
+		writer.Write( ( int )data.VariableType );
+		writer.Write( data.BoolValue );
+		writer.Write( data.IntValue );
+		writer.Write( data.FloatValue );
+		writer.Write( data.StringValue );
 	}
 	public static ReportVariable.Serialized Deserialize( BinaryReader reader, ReportVariable.Serialized _ ) {
 		return new ReportVariable.Serialized() {
-			Path = reader.ReadString(),
-			Type = (ReportVariable.VarType)reader.ReadInt32(),
-			ReadOnly = reader.ReadBoolean(),
-			Int = reader.ReadInt32(),
-			Float = reader.ReadSingle(),
-			Str = reader.ReadString(),
+			FullName = reader.ReadString(),
+			VariableType = (ReportVariable.VarType)reader.ReadInt32(),
+			BoolValue = reader.ReadBoolean(),
+			IntValue = reader.ReadInt32(),
+			FloatValue = reader.ReadSingle(),
+			StringValue = reader.ReadString(),
 		};
 	}
 	/// <summary>
@@ -263,12 +263,12 @@ public class CustomSerializeRoutine {
 	/// position.
 	/// </summary>
 	public static void Serialize( BinaryWriter writer, Watcher.Reporting message ) {
-		writer.Write( message.Index );
+		writer.Write( message.frame );
 
-		int size = message.ReportList.Count;
+		int size = message.messages.Count;
 		writer.Write(size);
 		for( int i=0; size > i; ++i ) {
-			var var = message.ReportList[ i ];
+			var var = message.messages[ i ];
 			bool isNull = ( null == var ); 
 			writer.Write( false == isNull );
 			if( false == isNull ) {
@@ -278,9 +278,9 @@ public class CustomSerializeRoutine {
 	}
 	public static MessageBase Deserialize( BinaryReader reader, Watcher.Reporting _ ) {
 		Watcher.Reporting message = new Watcher.Reporting();
-		message.Index = reader.ReadInt32();
+		message.frame = reader.ReadInt32();
 		int size = ReadCount( reader );
-		message.ReportList = new List<ReportVariable.Serialized>();
+		message.messages = new List<ReportVariable.Serialized>();
 		for( int i=0; size > i; ++i ) {
 			ReportVariable.Serialized var = null;
 
@@ -290,7 +290,7 @@ public class CustomSerializeRoutine {
 				var = Deserialize( reader, var );
 			}
 
-			message.ReportList.Add( var );
+			message.messages.Add( var );
 		}
 		return message;
 	}

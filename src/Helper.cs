@@ -242,7 +242,7 @@ public static class Helper
 	public static string MakeDeviceId()
 	{
 		// On iOS the id is stored in the keychain so the same value is returned on later launches.
-		if (ApplicationEx.IsIOS == true)
+		if (ApplicationEx.isIPhone == true)
 		{
 			string str = NativeCall.GetUUIDFromKeychain();
 			if (string.IsNullOrEmpty(str) == true)
@@ -301,15 +301,15 @@ public static class Helper
     {
         // AdNum must be at least nine characters; it is split into three groups of three, e.g.
         // "123456789" gives "123", "456" and "789".
-        string splitResultA = Model.TrcData.AdNum.Substring(0, 3);
-        string splitResultB = Model.TrcData.AdNum.Substring(3, 3);
-        string splitResultC = Model.TrcData.AdNum.Substring(6, 3);
+        string splitResultA = Model.UserInfo.MyId.Substring(0, 3);
+        string splitResultB = Model.UserInfo.MyId.Substring(3, 3);
+        string splitResultC = Model.UserInfo.MyId.Substring(6, 3);
 
-        text = Model.NoticeFormat.Format(2390849998u, new object[]
+        text = Model.Localization.Format(2390849998u, new object[]
         {
-            Model.TrcData.BundleInfo.bundle_disable_id,
+            Model.UserInfo.MyNameToString,
             splitResultA, splitResultB, splitResultC,
-            Model.TrcData.AdNum
+            Model.UserInfo.MyId
         });
 
         url = string.Empty;

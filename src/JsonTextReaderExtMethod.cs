@@ -12,7 +12,7 @@ public static class JsonTextReaderExtMethod
     /// </summary>
     public static bool FindProperty(this JsonTextReader self, string _find_name, bool _is_in_this_levle = true)
     {
-        int find_level = self.CurrentLevel;
+        int find_level = self.Depth;
         bool is_finded_proper = false;
 
         do
@@ -42,11 +42,11 @@ public static class JsonTextReaderExtMethod
             else if (self.TokenType == JsonToken.StartObject)
             {
                 if (is_finded_proper == false)
-                    find_level = self.CurrentLevel;
+                    find_level = self.Depth;
             }
             else if (self.TokenType == JsonToken.EndObject)
             {
-                if ((is_finded_proper == true) && (find_level >= self.CurrentLevel))
+                if ((is_finded_proper == true) && (find_level >= self.Depth))
                     break;
             }             
         } while (self.Read() == true);
@@ -142,7 +142,7 @@ public static class JsonTextReaderExtMethod
     /// </summary>
     static bool FindObjectKey(JsonTextReader self, string _find_key)
     {
-        int start_object_level = self.CurrentLevel;
+        int start_object_level = self.Depth;
         bool is_finded_proper = false;
 
         while (true)
@@ -165,7 +165,7 @@ public static class JsonTextReaderExtMethod
             }
             else if (self.TokenType == JsonToken.StartObject)
             {
-                start_object_level = self.CurrentLevel;
+                start_object_level = self.Depth;
                 if (self.Read() == false)
                     break;
             }
@@ -177,7 +177,7 @@ public static class JsonTextReaderExtMethod
                     else
                         continue;
 
-                if (start_object_level >= self.CurrentLevel)
+                if (start_object_level >= self.Depth)
                     break;
                 else
                     if (self.Read() == false)

@@ -12,8 +12,8 @@ public class LanguageController : Melvezo.Module
     {
         // The model is marked dirty before the language changes, and Load runs last so data
         // reloads in the new language.
-        WaterToss.Model.g_instance.DATA_DIRTY = true;
-        LocaleConfig.Language = msg.value;
+        WaterToss.Model.Localization.Active = true;
+        LocaleConfig.CurrentLanguageType = msg.language;
         Melvezo.GameSystem.Dispatch(new StorageController.RequestLanguageSave());
 
         WaterToss.Model.Load();
@@ -23,15 +23,15 @@ public class LanguageController : Melvezo.Module
     public void Handler_PopupController_AskDontShowAgain(PopupController.ClosedPopupMessage msg)
     {
         // Only a confirmed popup whose caller is an AskChangeLanguage applies the change.
-        if (msg.ok == true)
+        if (msg.m_isClose == true)
         {
-            var askChangeLanguageMessage = msg.caller as SettingUIController.AskChangeLanguage;
+            var askChangeLanguageMessage = msg.m_popupMsg as SettingUIController.AskChangeLanguage;
             if (askChangeLanguageMessage == null)
             {
                 return;
             }
-            LocaleConfig.Language = askChangeLanguageMessage.language;
-            WaterToss.Model.g_instance.DATA_DIRTY = true;
+            LocaleConfig.CurrentLanguageType = askChangeLanguageMessage.language;
+            WaterToss.Model.Localization.Active = true;
 
             SaveAndExit();
         }

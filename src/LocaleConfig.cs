@@ -37,6 +37,33 @@ public class LocaleConfig
     public static bool UseDifferentLanguage;
     public static LanguageType[] AvailableLanguages;
 
+    /// <summary>
+    /// The locale code from config ("KR", "US", "TW"), as reported with crash logs.
+    /// </summary>
+    public static string Locale;
+    public static bool IsJapan;
+    public static bool IsNGUI = true;
+    /// <summary>
+    /// When set, the map and its friend markers are built on LoginController.PrepareSync instead
+    /// of on registration.
+    /// </summary>
+    public static bool delayInit;
+    public static bool isLowEnd;
+    public static bool isStandalone;
+    public static bool UseFacebookUrl;
+    public static bool IsIntroduceSupported;
+    public static bool UseTutorialIntroduceFriendPassFakeData;
+
+    /// <summary>
+    /// Game Center is offered only in the US build on iOS.
+    /// </summary>
+    public static bool IsAvailableGameCenter { get { return IsIOSBuild && IsUSLocale; } }
+
+    /// <summary>
+    /// Every share but the TW one carries its link apart from the text.
+    /// </summary>
+    public static bool SupportShareLink { get { return !IsTwLocale; } }
+
     public static string GAME_NAME
     {
         get
@@ -398,6 +425,20 @@ public class LocaleConfig
         }
     }
 
+    public static string ParseAppId { get { return "YOUR_PARSE_APP_ID"; } }
+    public static string ParseDotnetKey { get { return "YOUR_PARSE_DOTNET_KEY"; } }
+    public static string GooglePublicKey { get { return "YOUR_GOOGLE_PUBLIC_KEY"; } }
+    public static string adjustToken { get { return "YOUR_ADJUST_APP_TOKEN"; } }
+    public static string adjustApiKey { get { return "YOUR_ADJUST_API_KEY"; } }
+    public static string GameID { get { return "YOUR_GAME_ID"; } }
+    public static string BeePostCustomKey { get { return "YOUR_BEEPOST_CUSTOM_KEY"; } }
+    public static string BeePostParameter { get { return "YOUR_BEEPOST_PARAMETER"; } }
+    public static string CallbackPath { get { return "YOUR_TWITTER_CALLBACK_PATH"; } }
+    public static string AccessToken { get { return "YOUR_TWITTER_ACCESS_TOKEN"; } }
+    public static string AccessTokenSecret { get { return "YOUR_TWITTER_ACCESS_TOKEN_SECRET"; } }
+    public static string TwitterId { get { return "YOUR_TWITTER_ID"; } }
+    public static string ScreenName { get { return "YOUR_TWITTER_SCREEN_NAME"; } }
+
     public static string BT_USER_STATUS__G_KEY
     {
         get
@@ -429,10 +470,12 @@ public class LocaleConfig
         IsAndroidBuild = !IsIOSBuild;
         IsDevServer = Melvezo.GameSystem.Config.GetBool("DevServer");
         IsDebugMenu = Melvezo.GameSystem.Config.GetBool("DebugMenu");
-        // Matching is exact and case-sensitive; a missing or unknown locale leaves all three
+        // Matching is exact and case-sensitive; a missing or unknown locale leaves all the
         // locale flags false.
         string locale = Melvezo.GameSystem.Config["Locale"];
+        Locale = locale;
         IsKRLocale = (locale == "KR");
+        IsJapan = (locale == "JP");
         IsUSLocale = (locale == "US");
         IsTwLocale = (locale == "TW");
         IsUseCalsariaPayment = Melvezo.GameSystem.Config.GetBool("CalsariaPayment");

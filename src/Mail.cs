@@ -41,7 +41,7 @@ public class Mail
 		this.createTime = (parseObj.CreatedAt != null) ? parseObj.CreatedAt.Value : DateTime.MinValue;
 		this.type = parseObj.GetOrDefault<string>("Type");
 		// When the sender is not found, the person with id "321654987" is used in its place.
-		this.sender = Model.fns.FindPerson(senderId) ?? Model.fns.FindPerson("321654987");
+		this.sender = Model.UserInfo.FindPerson(senderId) ?? Model.UserInfo.FindPerson("321654987");
 	}
 }
 
@@ -82,7 +82,7 @@ public class HeartMail : Mail
 
 		// The type is not stored, so it is restored here as "heart".
 		mail.type = "heart";
-		mail.sender = Model.fns.FindPerson(mail.senderId) ?? Model.fns.FindPerson("321654987");
+		mail.sender = Model.UserInfo.FindPerson(mail.senderId) ?? Model.UserInfo.FindPerson("321654987");
 		return mail;
 	}
 }

@@ -34,7 +34,7 @@ public class Me : Person
 	{
 		Me me = new Me();
 
-		me.UserId = obj.GetOrDefault<string>("Id");
+		me.Id = obj.GetOrDefault<string>("Id");
 		me.UpdateFrom(obj);
 
 		return me;
@@ -48,7 +48,7 @@ public class Me : Person
 	{
 		writer.WriteStartObject("UserData");
 
-		writer.WriteKeyValue("Id", UserId);
+		writer.WriteKeyValue("Id", Id);
 		writer.WriteKeyValue("Name", Name);
 		writer.WriteKeyValue("MaxStage", MaxStage);
 		writer.WriteKeyValue("ImageUrl", ImageUrl);
@@ -101,7 +101,7 @@ public class Me : Person
 		string name = string.Empty;
 		string imageUrl = string.Empty;
 
-		jsonReader.FindObject("Id", out me.UserId);
+		jsonReader.FindObject("Id", out me.Id);
 		jsonReader.FindObject("Name", out name);
 		jsonReader.FindObject("MaxStage", out me.MaxStage);
 		jsonReader.FindObject("ImageUrl", out imageUrl);

@@ -1,5 +1,5 @@
 using Melvezo;
-using Melvezo.WebModule;
+using static Melvezo.WebModule;
 using Newtonsoft.Json;
 using Parse;
 using System;
@@ -68,7 +68,7 @@ public class Person
 				// used instead.
 				if (this.Id.IsNullOrEmpty() || this.Id.Length < 6)
 				{
-					this.DisplayName = WaterToss.Model.fns.ࢬ;
+					this.DisplayName = WaterToss.Model.UserInfo.MyNameNull;
 				}
 				else
 				{
@@ -189,9 +189,9 @@ public class Person
 				this.isDownloading = true;
 				DownloadRequest message = new DownloadRequest
 				{
-					bev = this.ImageUrl,
-					bey = this.ImageUrl.GetHashCode() + ".png",
-					bew = new WebRequest.Callback(this.DownloadFinished)
+					url = this.ImageUrl,
+					cacheFileName = this.ImageUrl.GetHashCode() + ".png",
+					cbCompleted = new WebRequest.Callback(this.DownloadFinished)
 				};
 				GameSystem.Dispatch(message, null, null);
 			}
@@ -222,7 +222,7 @@ public class Person
 
 	private Texture2D DefaultTexture(string id)
 	{
-		if (LocaleConfig.ࡊ)
+		if (LocaleConfig.IsTwLocale)
 		{
 			return this.CalsariaGuestTexture();
 		}

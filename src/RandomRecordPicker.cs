@@ -19,15 +19,15 @@ public class RandomRecordPicker
     {
         pickedUpList.Clear();
 
-        if (Model.friendStageRecords.RecordsDic.ContainsKey(stageID))
+        if (Model.UserInfo.RecordsSet.ContainsKey(stageID))
         {
-            var records = Model.friendStageRecords.RecordsDic[stageID];
+            var records = Model.UserInfo.RecordsSet[stageID];
 
             // This changes the shared list in the model itself, not a copy.
-            records.RemoveAll(record => record.userName.IsNullOrEmpty());
+            records.RemoveAll(record => record.recordId.IsNullOrEmpty());
 
             // Fastest times come first.
-            records.Sort((a, b) => a.milliSeconds.CompareTo(b.milliSeconds));
+            records.Sort((a, b) => a.time.CompareTo(b.time));
 
             int recordCount = records.Count;
             int realCount = Mathf.Min(recordCount, count);

@@ -18,6 +18,8 @@ public class StageRecord
 	public DateTime firstClearTm;
 	public DateTime	lastPlayTime;
 	public int		replayCount;
+	public int		EarnedGold;
+	public int		EarnedMileage;
 
 	public Dictionary<string, int>	missionArriveCityMap;
 

@@ -76,20 +76,20 @@ public class StorageController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_RequestIAPSave(StorageController.RequestIAPSave msg)
     {
-        WaterToss.Model.Product.Save();
+        WaterToss.Model.IAPStorage.Save();
     }
 
     // 언어 관련 세이브
     [Melvezo.Handler]
     public void Handler_RequestIAPSave(StorageController.RequestLanguageSave msg)
     {
-        WaterToss.Model.Language.Save();
+        WaterToss.Model.LanguageStorage.Save();
     }
 
     [Melvezo.Handler]
     public void Handler_RequestCalsariaBindingSave(StorageController.RequestCalsariaBindingSave msg)
     {
-        WaterToss.Model.CalsariaBinding.Save();
+        WaterToss.Model.RestoreStorage.Save();
     }
 
     [Melvezo.Handler]
@@ -117,7 +117,7 @@ public class StorageController : Melvezo.Module
         }
         else
         {
-            WaterToss.Model.Prefs.Save();
+            WaterToss.Model.Storage.Save();
 
             // init flag
             m_isSaveRequested = false;

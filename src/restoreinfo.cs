@@ -15,13 +15,13 @@ public class RestoreInfo
 		// throw.
 		if (reader.FindObject<string>("CurrentBindingProvider", out value))
 		{
-			// Writes to Model.fny rather than this instance's field.
-			WaterToss.Model.fny.CurrentProvider = (WelsaRaConstants.Provider)Enum.Parse(typeof(WelsaRaConstants.Provider), value);
+			// Writes to Model.RestoreInfo rather than this instance's field.
+			WaterToss.Model.RestoreInfo.CurrentProvider = (WelsaRaConstants.Provider)Enum.Parse(typeof(WelsaRaConstants.Provider), value);
 		}
 	}
 
 	public void Serialize(JsonTextWriter writer)
 	{
-		writer.WriteKeyValue<string>("CurrentBindingProvider", WaterToss.Model.fny.CurrentProvider.ToString());
+		writer.WriteKeyValue<string>("CurrentBindingProvider", WaterToss.Model.RestoreInfo.CurrentProvider.ToString());
 	}
 }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 
 /// <summary>
-/// Social login state, with Twitter credentials kept on the shared Twitter.jvo object.
+/// Social login state, with Twitter credentials kept on the shared Twitter.Instance object.
 /// </summary>
 public class SNSInfo
 {
@@ -28,12 +28,12 @@ public class SNSInfo
 			{
 				// Token fields are read straight into the shared Twitter instance, replacing what
 				// it held.
-				Twitter twitter = Twitter.jvo;
+				Twitter twitter = Twitter.Instance;
 				reader.FindObject<bool>("TwitterLogged", out this.TwitterLogged);
-				reader.FindObject<string>("AccessToken", out twitter.ࡰ);
-				reader.FindObject<string>("AccessTokenSecret", out twitter.fzc);
-				reader.FindObject<string>("Id", out twitter.fzd);
-				reader.FindObject<string>("ScreenName", out twitter.ࡗ);
+				reader.FindObject<string>("AccessToken", out twitter.access_token);
+				reader.FindObject<string>("AccessTokenSecret", out twitter.access_token_secret);
+				reader.FindObject<string>("Id", out twitter.twitter_id);
+				reader.FindObject<string>("ScreenName", out twitter.screen_name);
 			}
 			if (reader.FindProperty("WelsaRaInfoes", true))
 			{
@@ -51,12 +51,12 @@ public class SNSInfo
 		writer.WriteKeyValue<bool>("FacebookLogged", this.FacebookLogged);
 		writer.WriteKeyValue<string>("FacebookName", this.FacebookName);
 		writer.WriteStartObject("TwitterInfoes");
-		Twitter twitter = Twitter.jvo;
+		Twitter twitter = Twitter.Instance;
 		writer.WriteKeyValue<bool>("TwitterLogged", this.TwitterLogged);
-		writer.WriteKeyValue<string>("AccessToken", twitter.ࡰ);
-		writer.WriteKeyValue<string>("AccessTokenSecret", twitter.fzc);
-		writer.WriteKeyValue<string>("Id", twitter.fzd);
-		writer.WriteKeyValue<string>("ScreenName", twitter.ࡗ);
+		writer.WriteKeyValue<string>("AccessToken", twitter.access_token);
+		writer.WriteKeyValue<string>("AccessTokenSecret", twitter.access_token_secret);
+		writer.WriteKeyValue<string>("Id", twitter.twitter_id);
+		writer.WriteKeyValue<string>("ScreenName", twitter.screen_name);
 		writer.WriteStartObject("WelsaRaInfoes");
 		writer.WriteKeyValue<bool>("WelsaRaLogged", this.WelsaRaLogged);
 	}

@@ -121,7 +121,7 @@ namespace WaterToss
 				return string.Empty;
 			}
 
-			return Model.LanguageTable.Format(hashKey, val);
+			return Model.Localization.Format(hashKey, val);
 		}
 
 		#endregion

@@ -170,7 +170,7 @@ namespace WaterToss
 				}
 
 				// Formats the summed total, not the per-stack value.
-				var description = Model.LanguageTable.Format(hashKey, kvp.Value);
+				var description = Model.Localization.Format(hashKey, kvp.Value);
 				
 				if (index != 0)
 				{

@@ -118,13 +118,13 @@ namespace WaterToss
             switch (this.kind)
             {
                 case DayEffectType.ThreeStarTimeReduced:
-                    return Model.stringContainer.Format(1443284643U);
+                    return Model.Localization.Format(1443284643U);
                 case DayEffectType.PinballStageOpen:
-                    return Model.stringContainer.Format(1834419041U);
+                    return Model.Localization.Format(1834419041U);
                 case DayEffectType.GoldIncreased:
-                    return Model.stringContainer.Format(2573322721U);
+                    return Model.Localization.Format(2573322721U);
                 case DayEffectType.CollectionDroprateIncreased:
-                    return Model.stringContainer.Format(1773466894U);
+                    return Model.Localization.Format(1773466894U);
                 default:
                     return string.Empty;
             }
@@ -135,13 +135,13 @@ namespace WaterToss
             switch (this.kind)
             {
                 case DayEffectType.ThreeStarTimeReduced:
-                    return Model.stringContainer.Format(1361792016U);
+                    return Model.Localization.Format(1361792016U);
                 case DayEffectType.PinballStageOpen:
-                    return Model.stringContainer.Format(1065215332U);
+                    return Model.Localization.Format(1065215332U);
                 case DayEffectType.GoldIncreased:
-                    return Model.stringContainer.Format(2554011126U);
+                    return Model.Localization.Format(2554011126U);
                 case DayEffectType.CollectionDroprateIncreased:
-                    return Model.stringContainer.Format(2605246560U);
+                    return Model.Localization.Format(2605246560U);
                 default:
                     {
                         // With no effect active, the text depends on login: the second string is
@@ -150,17 +150,17 @@ namespace WaterToss
                         GameSystem.Dispatch(query);
                         if (!query.Handled || !query.IsMigration)
                         {
-                            return Model.stringContainer.Format(923425052U);
+                            return Model.Localization.Format(923425052U);
                         }
 
-                        return Model.stringContainer.Format(2332979802U);
+                        return Model.Localization.Format(2332979802U);
                     }
             }
         }
 
         public string GetSpriteName()
         {
-            return Model.dayEffectSheet.GetSpriteName(this.kind);
+            return Model.ResInfo.GetSpriteName(this.kind);
         }
     }
 }

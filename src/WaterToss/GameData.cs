@@ -136,7 +136,7 @@ namespace WaterToss
 			public Item(Dictionary<string, object> table)
 			{
 				id = ToInt32(table["id"]);
-				name = Model.localization.Format(Tag.Table, (string)table["name"]);
+				name = Model.Localization.Format(Tag.Table, (string)table["name"]);
 				serverName = (string)table["name_for_server"];
 				spriteName = (string)table["sprite_name"];
 			}
@@ -174,7 +174,7 @@ namespace WaterToss
 			public Collection(Dictionary<string, object> table)
 			{
 				id = ToInt32(table["id"]);
-				name = Model.localization.Format(Tag.Table, (string)table["name"]);
+				name = Model.Localization.Format(Tag.Table, (string)table["name"]);
 				spriteName = (string)table["sprite_name"];
 				description = (string)table["description"];
 				exceptionLocale = (string)table["exception_locale"];
@@ -207,7 +207,7 @@ namespace WaterToss
 			public CollectionSet(Dictionary<string, object> table)
 			{
 				id = ToInt32(table["id"]);
-				name = Model.localization.Format(Tag.Table, (string)table["name"]);
+				name = Model.Localization.Format(Tag.Table, (string)table["name"]);
 				difficulty = ToInt32(table["difficulty"]);
 				sortIndex = ToInt32(table["sort_index"]);
 				exceptionLocale = (string)table["exception_locale"];
@@ -244,7 +244,7 @@ namespace WaterToss
 			public Nana(Dictionary<string, object> table)
 			{
 				id = ToInt32(table["id"]);
-				name = Model.localization.Format(Tag.Table, (string)table["name"]);
+				name = Model.Localization.Format(Tag.Table, (string)table["name"]);
 				resourceName = (string)table["resource_name"];
 				sortIndex = ToInt32(table["sort_index"]);
 				exceptionLocale = (string)table["exception_locale"];
@@ -324,6 +324,14 @@ namespace WaterToss
 
 			public Vector2 tutorialFocusPosition;
 
+			public int minPerfectStarCount;
+
+			public int fGarbbageCount;
+
+			public float tossableHorizontalSpeed;
+
+			public Vector2 tossableParaboraSpeedAmongAngle;
+
 			public float tutorialFocusTime;
 
 			public bool hasCostume
@@ -342,13 +350,13 @@ namespace WaterToss
 			{
 				stageNumber = ToInt32(table["stageNum"]);
 				costumeId = ToInt32(table["costumeId"]);
-				name = Model.localization.Format(Tag.Table, (string)table["name"]);
+				name = Model.Localization.Format(Tag.Table, (string)table["name"]);
 				isMajorCity = !string.IsNullOrEmpty((string)table["majorCity"]);
 				hasTicketPointCity = !string.IsNullOrEmpty((string)table["ticketPoint"]);
 				canIntroduceFriendStage = !string.IsNullOrEmpty((string)table["introduceFriend"]);
-				countryName = Model.localization.Format(Tag.Table, (string)table["countryName"]);
-				trivia = Model.localization.Format(Tag.Table, (string)table["trivia"]);
-				tutorialDescription = Model.localization.Format(Tag.Table, (string)table["tutorialDesc"]);
+				countryName = Model.Localization.Format(Tag.Table, (string)table["countryName"]);
+				trivia = Model.Localization.Format(Tag.Table, (string)table["trivia"]);
+				tutorialDescription = Model.Localization.Format(Tag.Table, (string)table["tutorialDesc"]);
 				tutorialImage = ToInt32(table["tutorialImage"]);
 				glassScratchImageName = (string)table["glassScratchImageName"];
 				rank3Limit = ToInt32(table["rank3Limit"]);
@@ -356,6 +364,10 @@ namespace WaterToss
 				unlimitedItemId = ToInt32(table["unlimitedItemId"]);
 				tutorialFocusPosition = ParseVector2((string)table["tutorialFocusPoint"]);
 				tutorialFocusTime = ToSingle(table["tutorialFocusPointTime"]);
+				minPerfectStarCount = ToInt32(table["minPerfectStarCount"]);
+				fGarbbageCount = ToInt32(table["garbageCount"]);
+				tossableHorizontalSpeed = ToSingle(table["tossableHorizontalSpeed"]);
+				tossableParaboraSpeedAmongAngle = ParseVector2((string)table["tossableParaboraSpeed"]);
 
 				// Only the exact string "Pinball" selects the pinball defaults. Any other value,
 				// including empty, uses the default simulation.
@@ -447,7 +459,7 @@ namespace WaterToss
 			public Region(Dictionary<string, object> table)
 			{
 				id = ToInt32(table["id"]);
-				name = Model.localization.Format(Tag.Table, (string)table["name"]);
+				name = Model.Localization.Format(Tag.Table, (string)table["name"]);
 				stageFrom = ToInt32(table["stageFrom"]);
 				stageTo = ToInt32(table["stageTo"]);
 			}
@@ -848,7 +860,7 @@ namespace WaterToss
 
 				return true;
 			} else {
-				return Model.user.titleLevel < Model.user.titleMaxLevel - 1;
+				return Model.GameInfo.NextStage < Model.GameInfo.MaximumPlayableStageCount - 1;
 			}
 
 		}
@@ -949,7 +961,7 @@ namespace WaterToss
 		{
 			// This counts ticket points on the stages before cityStageNumber. For stage 1 it
 			// counts nothing, so only a held ticket passes here.
-			if (Model.user.ticket.leftCount > 0 || GetTicketPointCount(cityStageNumber - 1) > 1) {
+			if (Model.GameInfo.Unlocked_FishPass > 0 || GetTicketPointCount(cityStageNumber - 1) > 1) {
 				return true;
 			} 
 			// FindCity is reached only when the count is exactly 1, which needs cityStageNumber -

@@ -548,7 +548,7 @@ namespace WaterToss
 
         public void RemoveClearRecordsWhenCheated(StageRecord beginRecord)
         {
-            int stageNumber = beginRecord.StageNumber;
+            int stageNumber = beginRecord.stage;
 
             foreach (var pair in this.dictClearRecordInfo.ToList())
             {
@@ -559,9 +559,9 @@ namespace WaterToss
             }
 
             // Math.Min with 1 gives at most 1, and the NextStage setter raises anything below 1 to
-            // 1, so progress restarts at stage 1. This writes to Model.game rather than to this
+            // 1, so progress restarts at stage 1. This writes to Model.GameInfo rather than to this
             // instance.
-            Model.game.NextStage = System.Math.Min(stageNumber, 1);
+            Model.GameInfo.NextStage = System.Math.Min(stageNumber, 1);
 
             // Removes the given record and every unsynced record queued after it. If it is not in
             // the list, nothing is removed.
@@ -676,7 +676,7 @@ namespace WaterToss
                 if (key == "SharkCount")
                 {
                     var		value = System.Convert.ToInt32(pair.Value);
-                    Model.game.ForceSetSharkCount(value);
+                    Model.GameInfo.ForceSetSharkCount(value);
                 }
             }
         }
@@ -689,7 +689,7 @@ namespace WaterToss
 
                 if (value == "Review")
                 {
-                    Model.services.IsWriteReview = true;
+                    Model.UserInfo.HasReviewEvent = true;
                 }
             }
         }
@@ -698,7 +698,7 @@ namespace WaterToss
         {
             foreach (var pair in dict)
             {
-                int itemId = Model.masterData.ItemServerNameToId(pair.Key);
+                int itemId = Model.Data.ItemServerNameToId(pair.Key);
                 if (itemId == -1)
                 {
                     continue;
@@ -707,18 +707,18 @@ namespace WaterToss
 				// Server counts are added to the local count. A name that has no local entry
 				// starts from the server count.
 				int		count = 0;
-                if (Model.game.DictionaryReadOnlyItemInfo.ContainsKey(itemId))
+                if (Model.GameInfo.DictionaryReadOnlyItemInfo.ContainsKey(itemId))
                 {
                     var		value = System.Convert.ToInt32(pair.Value);
-                    count = Model.game.DictionaryReadOnlyItemInfo[itemId].Count + value;
+                    count = Model.GameInfo.DictionaryReadOnlyItemInfo[itemId].Count + value;
                     var info = new ItemInfo(count);
-                    Model.game.AddOrUpdate(itemId, info);
+                    Model.GameInfo.AddOrUpdate(itemId, info);
                 }
                 else
                 {
                     var		value = System.Convert.ToInt32(pair.Value);
                     var info = new ItemInfo(value);
-                    Model.game.AddOrUpdate(itemId, info);
+                    Model.GameInfo.AddOrUpdate(itemId, info);
                 }
             }
         }
@@ -727,7 +727,7 @@ namespace WaterToss
         {
             foreach (var pair in dict)
             {
-                int		itemId = Model.masterData.ItemServerNameToId(pair.Key);
+                int		itemId = Model.Data.ItemServerNameToId(pair.Key);
                 if (itemId == -1)
                 {
                     continue;
@@ -738,7 +738,7 @@ namespace WaterToss
                 // in a game in progress.
                 value = GetEffectiveItemCount(value, itemId, pair.Key);
                 var		info = new ItemInfo(value);
-                Model.game.AddOrUpdate(itemId, info);
+                Model.GameInfo.AddOrUpdate(itemId, info);
             }
         }
 
@@ -746,7 +746,7 @@ namespace WaterToss
         {
             foreach (var pair in dict)
             {
-                int itemId = Model.masterData.ItemServerNameToId(pair.Key);
+                int itemId = Model.Data.ItemServerNameToId(pair.Key);
                 if (itemId == -1)
                 {
                     continue;
@@ -756,13 +756,13 @@ namespace WaterToss
                 // Takes the smaller of the server and local counts. An item missing locally counts
                 // as 0, so it is stored as 0.
                 int localCount = 0;
-                if (Model.game.DictionaryReadOnlyItemInfo.ContainsKey(itemId))
+                if (Model.GameInfo.DictionaryReadOnlyItemInfo.ContainsKey(itemId))
                 {
-                    localCount = Model.game.DictionaryReadOnlyItemInfo[itemId].Count;
+                    localCount = Model.GameInfo.DictionaryReadOnlyItemInfo[itemId].Count;
                 }
                 int minCount = Mathf.Min(value, localCount);
                 var info = new ItemInfo(minCount);
-                Model.game.AddOrUpdate(itemId, info);
+                Model.GameInfo.AddOrUpdate(itemId, info);
             }
         }
 
@@ -778,9 +778,9 @@ namespace WaterToss
             // side region, or -1 when there are no regions.
             if (sideStage == 0)
             {
-                if (Model.masterData.listSideStageRegions.Count > 0)
+                if (Model.Data.sideCityTable_StartEndPairs.Count > 0)
                 {
-                    sideStage = Model.masterData.listSideStageRegions[0][0];
+                    sideStage = Model.Data.sideCityTable_StartEndPairs[0][0];
                 }
                 else
                 {
@@ -794,9 +794,9 @@ namespace WaterToss
         {
             // Side stages are tracked in their own list. Main stages count as cleared when they
             // lie below NextStage.
-            if (Model.masterData.IsSideStageNumber(stageNumber))
+            if (Model.Data.IsSideStageNumber(stageNumber))
             {
-                return Model.game.ReadyonlyClearedSideStages.Contains(stageNumber);
+                return Model.GameInfo.ReadyonlyClearedSideStages.Contains(stageNumber);
             }
             else
             {
@@ -905,15 +905,15 @@ namespace WaterToss
 					for (var i = 0; i < count; ++i)
 					{
 						var		record = new StageRecord();
-						JsonTextReaderExtMethod.FindObject(json, "Id", out record.UserId);
+						JsonTextReaderExtMethod.FindObject(json, "Id", out record.recordId);
                         // Every loaded clear record is given the current user id.
-                        if (record.UserId != Model.services.UserId)
+                        if (record.recordId != Model.UserInfo.MyId)
                         {
-                            record.UserId = Model.services.UserId;
+                            record.recordId = Model.UserInfo.MyId;
                         }
-                        JsonTextReaderExtMethod.FindObject(json, "Number", out record.StageNumber);
-						JsonTextReaderExtMethod.FindObject(json, "Time", out record.Time);
-                        JsonTextReaderExtMethod.FindObject(json, "Star", out record.Star);
+                        JsonTextReaderExtMethod.FindObject(json, "Number", out record.stage);
+						JsonTextReaderExtMethod.FindObject(json, "Time", out record.time);
+                        JsonTextReaderExtMethod.FindObject(json, "Star", out record.star);
                         JsonTextReaderExtMethod.FindObject(json, "EarnedGold", out record.EarnedGold);
                         JsonTextReaderExtMethod.FindObject(json, "EarnedMileage", out record.EarnedMileage);
 
@@ -926,7 +926,7 @@ namespace WaterToss
 						{
 							time_binary = DateTime.FromBinary(long.Parse(time_string));
 						}
-						record.Timestamp = time_binary;
+						record.lastPlayTime = time_binary;
 
                         time_binary = DateTime.MinValue;
                         time_string = string.Empty;
@@ -935,10 +935,10 @@ namespace WaterToss
                         {
                             time_binary = DateTime.FromBinary(long.Parse(time_string));
                         }
-                        record.FirstClearTime = time_binary;
+                        record.firstClearTm = time_binary;
 
-                        JsonTextReaderExtMethod.FindObject(json, "TryCount", out record.TryCount);
-                        record.UsedItems = new Dictionary<string, int>();
+                        JsonTextReaderExtMethod.FindObject(json, "TryCount", out record.replayCount);
+                        record.missionArriveCityMap = new Dictionary<string, int>();
 			            if (JsonTextReaderExtMethod.FindProperty(json, "UsedItems"))
 			            {
                             int	usedItemsCount = 0;
@@ -952,20 +952,20 @@ namespace WaterToss
                                     int usedItemCount = 0;
                                     JsonTextReaderExtMethod.FindObject(json, "Id", out issuedItemType);
                                     JsonTextReaderExtMethod.FindObject(json, "Count", out usedItemCount);
-                                    record.UsedItems.AddIfNotExist(issuedItemType, usedItemCount);
+                                    record.missionArriveCityMap.AddIfNotExist(issuedItemType, usedItemCount);
                                 }
                             }
                         }
 
                         // Bad stage numbers are skipped only after every field has been read, so
                         // the reader stays lined up with the next record.
-                        if (record.StageNumber <= 0)
+                        if (record.stage <= 0)
                         {
-                            Debug.Log( "Deserialize - ClearRecord Stage 0 Error - " + record.StageNumber );
+                            Debug.Log( "Deserialize - ClearRecord Stage 0 Error - " + record.stage );
                             continue;
                         }
 
-						this.dictClearRecordInfo.AddOrUpdate(record.StageNumber, record);
+						this.dictClearRecordInfo.AddOrUpdate(record.stage, record);
 					}
 				}
 			}
@@ -1102,13 +1102,13 @@ namespace WaterToss
 
                 // Rebuilds set progress from the loaded collections: the number of owned members
                 // of each set. A complete set registers its buff.
-                foreach (var setKeyValue in Model.masterData.dictCollectionSets)
+                foreach (var setKeyValue in Model.Data.collectionSetTable)
                 {
                     GameData.CollectionSet setInfo = setKeyValue.Value;
                     int setValue = 0;
-                    for (int i = 0; i < setInfo.ListCollectionStage.Count; ++i)
+                    for (int i = 0; i < setInfo.collectionList.Count; ++i)
                     {
-                        if (this.dictCollectionInfo.ContainsKey(setInfo.ListCollectionStage[i].CollectionId) == false)
+                        if (this.dictCollectionInfo.ContainsKey(setInfo.collectionList[i].id) == false)
                         {
                             continue;
                         }
@@ -1118,8 +1118,8 @@ namespace WaterToss
                     if (0 < setValue)
                     {
                         this.dictCollectionSetInfo.Add(setKeyValue.Key, new CollectionSetInfo(setValue));
-                        if (setInfo.ListCollectionStage.Count == setValue)
-                            BuffEffectBuffer.buffEffectValues.Add(setInfo.eBuffType, 0);
+                        if (setInfo.collectionList.Count == setValue)
+                            BuffEffectBuffer.g_BuffEffectBuffer.Add(setInfo.effectType, 0);
                     }
                 }
             }
@@ -1188,10 +1188,10 @@ namespace WaterToss
                     for (int i = 0; i < count; ++i)
                     {
                         var record = new StageRecord();
-                        JsonTextReaderExtMethod.FindObject(json, "Id", out record.UserId);
-                        JsonTextReaderExtMethod.FindObject(json, "Number", out record.StageNumber);
-                        JsonTextReaderExtMethod.FindObject(json, "Time", out record.Time);
-                        JsonTextReaderExtMethod.FindObject(json, "Star", out record.Star);
+                        JsonTextReaderExtMethod.FindObject(json, "Id", out record.recordId);
+                        JsonTextReaderExtMethod.FindObject(json, "Number", out record.stage);
+                        JsonTextReaderExtMethod.FindObject(json, "Time", out record.time);
+                        JsonTextReaderExtMethod.FindObject(json, "Star", out record.star);
                         JsonTextReaderExtMethod.FindObject(json, "EarnedGold", out record.EarnedGold);
                         JsonTextReaderExtMethod.FindObject(json, "EarnedMileage", out record.EarnedMileage);
 
@@ -1204,7 +1204,7 @@ namespace WaterToss
                         {
                             time_binary = DateTime.FromBinary(long.Parse(time_string));
                         }
-                        record.Timestamp = time_binary;
+                        record.lastPlayTime = time_binary;
 
                         time_binary = DateTime.MinValue;
                         time_string = string.Empty;
@@ -1213,10 +1213,10 @@ namespace WaterToss
                         {
                             time_binary = DateTime.FromBinary(long.Parse(time_string));
                         }
-                        record.FirstClearTime = time_binary;
+                        record.firstClearTm = time_binary;
 
-                        JsonTextReaderExtMethod.FindObject(json, "TryCount", out record.TryCount);
-                        record.UsedItems = new Dictionary<string, int>();
+                        JsonTextReaderExtMethod.FindObject(json, "TryCount", out record.replayCount);
+                        record.missionArriveCityMap = new Dictionary<string, int>();
 
                         if (JsonTextReaderExtMethod.FindProperty(json, "UsedItems"))
                         {
@@ -1231,14 +1231,14 @@ namespace WaterToss
                                     int usedItemCount = 0;
                                     JsonTextReaderExtMethod.FindObject(json, "Id", out issuedItemType);
                                     JsonTextReaderExtMethod.FindObject(json, "Count", out usedItemCount);
-                                    record.UsedItems.AddIfNotExist(issuedItemType, usedItemCount);
+                                    record.missionArriveCityMap.AddIfNotExist(issuedItemType, usedItemCount);
                                 }
                             }
                         }
 
-                        if (record.StageNumber <= 0)
+                        if (record.stage <= 0)
                         {
-                            Debug.Log("Deserialize - UnsyncedRecords Stage 0 Error - " + record.StageNumber);
+                            Debug.Log("Deserialize - UnsyncedRecords Stage 0 Error - " + record.stage);
                             continue;
                         }
 
@@ -1349,21 +1349,21 @@ namespace WaterToss
 				json.WriteStartObject();
 
 				StageRecord value = item.Value;
-				JsonTextWriterExtMethod.WriteKeyValue(json, "Id", value.UserId);
-				JsonTextWriterExtMethod.WriteKeyValue(json, "Number", value.StageNumber);
-				JsonTextWriterExtMethod.WriteKeyValue(json, "Time", value.Time);
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Star", value.Star);
+				JsonTextWriterExtMethod.WriteKeyValue(json, "Id", value.recordId);
+				JsonTextWriterExtMethod.WriteKeyValue(json, "Number", value.stage);
+				JsonTextWriterExtMethod.WriteKeyValue(json, "Time", value.time);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Star", value.star);
 				JsonTextWriterExtMethod.WriteKeyValue(json, "EarnedGold", value.EarnedGold);
                 JsonTextWriterExtMethod.WriteKeyValue(json, "EarnedMileage", value.EarnedMileage);
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Timestamp", value.Timestamp.ToBinary().ToString());
-                JsonTextWriterExtMethod.WriteKeyValue(json, "FirstClearTime", value.FirstClearTime.ToBinary().ToString());
-                JsonTextWriterExtMethod.WriteKeyValue(json, "TryCount", value.TryCount);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Timestamp", value.lastPlayTime.ToBinary().ToString());
+                JsonTextWriterExtMethod.WriteKeyValue(json, "FirstClearTime", value.firstClearTm.ToBinary().ToString());
+                JsonTextWriterExtMethod.WriteKeyValue(json, "TryCount", value.replayCount);
                 JsonTextWriterExtMethod.WriteStartObject(json, "UsedItems");
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Count", value.UsedItems.Count);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Count", value.missionArriveCityMap.Count);
                 JsonTextWriterExtMethod.WriteStartArray(json, "UsedItem");
-                for (int i = 0; i < value.UsedItems.Count; ++i)
+                for (int i = 0; i < value.missionArriveCityMap.Count; ++i)
                 {
-                    var pair = value.UsedItems.ElementAt(i);
+                    var pair = value.missionArriveCityMap.ElementAt(i);
                     json.WriteStartObject();
                     JsonTextWriterExtMethod.WriteKeyValue(json, "Id", pair.Key);
                     JsonTextWriterExtMethod.WriteKeyValue(json, "Count", pair.Value);                                    
@@ -1383,21 +1383,21 @@ namespace WaterToss
             foreach (var value in this.ReadOnlyLocalRecords)
             {
                 json.WriteStartObject();
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Id", value.UserId);
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Number", value.StageNumber);
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Time", value.Time);
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Star", value.Star);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Id", value.recordId);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Number", value.stage);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Time", value.time);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Star", value.star);
                 JsonTextWriterExtMethod.WriteKeyValue(json, "EarnedGold", value.EarnedGold);
                 JsonTextWriterExtMethod.WriteKeyValue(json, "EarnedMileage", value.EarnedMileage);
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Timestamp", value.Timestamp.ToBinary().ToString());
-                JsonTextWriterExtMethod.WriteKeyValue(json, "FirstClearTime", value.FirstClearTime.ToBinary().ToString());
-                JsonTextWriterExtMethod.WriteKeyValue(json, "TryCount", value.TryCount);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Timestamp", value.lastPlayTime.ToBinary().ToString());
+                JsonTextWriterExtMethod.WriteKeyValue(json, "FirstClearTime", value.firstClearTm.ToBinary().ToString());
+                JsonTextWriterExtMethod.WriteKeyValue(json, "TryCount", value.replayCount);
                 JsonTextWriterExtMethod.WriteStartObject(json, "UsedItems");
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Count", value.UsedItems.Count);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Count", value.missionArriveCityMap.Count);
                 JsonTextWriterExtMethod.WriteStartArray(json, "UsedItem");
-                for (int i = 0; i < value.UsedItems.Count; ++i)
+                for (int i = 0; i < value.missionArriveCityMap.Count; ++i)
                 {
-                    var pair = value.UsedItems.ElementAt(i);
+                    var pair = value.missionArriveCityMap.ElementAt(i);
                     json.WriteStartObject();
                     JsonTextWriterExtMethod.WriteKeyValue(json, "Id", pair.Key);
                     JsonTextWriterExtMethod.WriteKeyValue(json, "Count", pair.Value);                                    
@@ -1516,32 +1516,32 @@ namespace WaterToss
             // A record is created and, for main stages, queued as unsynced before play starts, and
             // a file save is requested. An attempt that is never finished still leaves this entry.
             localRecord = new StageRecord();
-            localRecord.UserId = Model.services.UserId;
-            localRecord.StageNumber = stageNumber;
+            localRecord.recordId = Model.UserInfo.MyId;
+            localRecord.stage = stageNumber;
             // 999 is only a starting time. SetStageClear overwrites it with the real clear time.
-            localRecord.Time = 999.0f;
-            localRecord.Timestamp = System.DateTime.UtcNow;
-            localRecord.UsedItems.Clear();
-            localRecord.FirstClearTime = System.DateTime.UtcNow;
+            localRecord.time = 999.0f;
+            localRecord.lastPlayTime = System.DateTime.UtcNow;
+            localRecord.missionArriveCityMap.Clear();
+            localRecord.firstClearTm = System.DateTime.UtcNow;
 
             StageRecord checkRecord = null;
             // A stage already cleared keeps its stored try count. Otherwise the frontier counter
             // above is used.
-            if (Model.game.DictReadOnlyClearRecordInfo.TryGetValue(stageNumber, out checkRecord))
+            if (Model.GameInfo.DictReadOnlyClearRecordInfo.TryGetValue(stageNumber, out checkRecord))
             {
-                localRecord.TryCount = checkRecord.TryCount;
+                localRecord.replayCount = checkRecord.replayCount;
             }
             else
             {
-                localRecord.TryCount = this.stageTryInfo.tryCount;
+                localRecord.replayCount = this.stageTryInfo.tryCount;
             }
 
-            if (!Model.masterData.IsSideStageNumber(stageNumber))
+            if (!Model.Data.IsSideStageNumber(stageNumber))
             {
                 this.listLocalRecords.Add(localRecord);
             }
 
-            GameSystem.Dispatch<StorageController.RequestSave>(new StorageController.RequestSave() { includeFileSaving = true });
+            GameSystem.Dispatch<StorageController.RequestSave>(new StorageController.RequestSave() { saveNow = true });
         }
 
         public void			SetStageClear(int stageNumber, float time, int star, out bool isFirstClear, out bool isNewRecord)
@@ -1556,24 +1556,24 @@ namespace WaterToss
             // This is the same object SetupStage added to the unsynced list, so these changes also
             // appear in the pending upload.
             StageRecord record = localRecord;
-            record.StageNumber = stageNumber;
-            record.Time = time;
-            record.Star = star;
+            record.stage = stageNumber;
+            record.time = time;
+            record.star = star;
             record.EarnedGold = 0;
             record.EarnedMileage = 0;
-            record.FirstClearTime = System.DateTime.UtcNow;
-            record.UsedItems = localRecord.UsedItems;
+            record.firstClearTm = System.DateTime.UtcNow;
+            record.missionArriveCityMap = localRecord.missionArriveCityMap;
 
             var prevRecord = this.dictClearRecordInfo.GetOrDefault(stageNumber);
             if (prevRecord != null)
             {
                 // On a repeat clear the stored record keeps the best time and the most stars. Only
                 // the used items are replaced by this run.
-                var prevTime = prevRecord.Time;
+                var prevTime = prevRecord.time;
                 isNewRecord = (time < prevTime);
-                prevRecord.Time = Math.Min(time, prevTime);
-                prevRecord.Star = Math.Max(prevRecord.Star, star);
-                prevRecord.UsedItems = localRecord.UsedItems;
+                prevRecord.time = Math.Min(time, prevTime);
+                prevRecord.star = Math.Max(prevRecord.star, star);
+                prevRecord.missionArriveCityMap = localRecord.missionArriveCityMap;
             }
             else
             {
@@ -1589,7 +1589,7 @@ namespace WaterToss
             }
 
             // Pinball clears never report a new record, even when the time improved.
-            if ( Model.stage.gameModeType == WaterTank.SimulationType.Pinball )
+            if ( Model.StageInfo.type == WaterTank.SimulationType.Pinball )
                 isNewRecord = false;
         }
 
@@ -1671,17 +1671,17 @@ namespace WaterToss
         {
             var recentClearedStage = this.NextStage - 1;
             var stampCount = 0;
-            for (int i = 0; i < Model.masterData.listCities.Count; ++i)
+            for (int i = 0; i < Model.Data.cityTable.Count; ++i)
             {
-                var cityData = Model.masterData.listCities[i];
+                var cityData = Model.Data.cityTable[i];
                 // Assumes the city list is in stage order. The count stops at the first city
                 // beyond the last cleared stage. Example: NextStage 10 counts stamped cities up to
                 // stage 9.
-                if (cityData.StageNumber > recentClearedStage)
+                if (cityData.stageNumber > recentClearedStage)
                 {
                     break;
                 }
-                if (cityData.StampExists)
+                if (cityData.hasCostume)
                 {
                     ++stampCount;
                 }
@@ -1691,19 +1691,19 @@ namespace WaterToss
 
         public int GetMaxStampCount()
         {
-            var max = Model.masterData.listCities.FindAll(x => x.StampExists).Count;
+            var max = Model.Data.cityTable.FindAll(x => x.hasCostume).Count;
             return max;
         }
 
         public int GetCollectionsCount()
         {
             // Only collections with a count above zero count as owned.
-            return this.DictReadOnlyCollectionInfo.iValues.Count(item => item.IsAcquired > 0);
+            return this.DictReadOnlyCollectionInfo.Values.Count(item => item.IsAcquired > 0);
         }
 
         public int GetMaxCollectionCount()
         {
-            return Model.masterData.dictCollections.Count;
+            return Model.Data.collectionTable.Count;
         }
 
         public int GetCollectionSetCount()
@@ -1712,11 +1712,11 @@ namespace WaterToss
             foreach (var item in this.DictReadOnlyCollectionSetInfo)
             {
                 GameData.CollectionSet infoSet;
-                if (!Model.masterData.dictCollectionSets.TryGetValue(item.Key, out infoSet))
+                if (!Model.Data.collectionSetTable.TryGetValue(item.Key, out infoSet))
                     continue;
 
                 // A set counts only when every one of its members is owned.
-                if (infoSet.ListCollectionStage.Count == item.Value.CompleteCount)
+                if (infoSet.collectionList.Count == item.Value.CompleteCount)
                     count++;
             }
             return count;
@@ -1724,17 +1724,17 @@ namespace WaterToss
 
         public int GetMaxCollectionSetCount()
         {
-            return Model.masterData.dictCollectionSets.Count;
+            return Model.Data.collectionSetTable.Count;
         }
 
         public int GetCostumeCount()
         {
-            return DictReadyonlyCostumeInfo.iValues.Count(item => item.State == CostumeInfo.CostumeState.Acquired);
+            return DictReadyonlyCostumeInfo.Values.Count(item => item.State == CostumeInfo.CostumeState.Acquired);
         }
 
         public int GetMaxCostumeCount()
         {
-            return Model.masterData.listCostumeInfo.Count;
+            return Model.Data.costumeTable.Count;
         }
 
         // ------------------------------------------------------------------------
@@ -1775,31 +1775,31 @@ namespace WaterToss
             }
 
             GameData.Collection collectionInfo;
-            if (Model.masterData.dictCollections.TryGetValue(keyValue, out collectionInfo))
+            if (Model.Data.collectionTable.TryGetValue(keyValue, out collectionInfo))
             {
                 // Recounts every set this collection belongs to. Set id 0 marks an empty slot. A
                 // set that was already complete is skipped, so its buff is not registered a second
                 // time.
-                int setCount = collectionInfo.ListCollectionSetId.Length;
+                int setCount = collectionInfo.setIds.Length;
                 for (int i = 0; i < setCount; ++i)
                 {
-                    int setId = collectionInfo.ListCollectionSetId[i];
+                    int setId = collectionInfo.setIds[i];
                     if (setId == 0)
                         continue;
                     GameData.CollectionSet setInfo;
-                    if (!Model.masterData.dictCollectionSets.TryGetValue(setId, out setInfo))
+                    if (!Model.Data.collectionSetTable.TryGetValue(setId, out setInfo))
                         continue;
 
                     CollectionSetInfo prevSetInfo;
                     if (this.dictCollectionSetInfo.TryGetValue(setId, out prevSetInfo))
                     {
-                        if (prevSetInfo.CompleteCount == setInfo.ListCollectionStage.Count)
+                        if (prevSetInfo.CompleteCount == setInfo.collectionList.Count)
                             continue;
                     }
                     int setValue = 0;
-                    for (int j = 0; j < setInfo.ListCollectionStage.Count; ++j)
+                    for (int j = 0; j < setInfo.collectionList.Count; ++j)
                     {
-                        if (this.dictCollectionInfo.ContainsKey(setInfo.ListCollectionStage[j].CollectionId) == false)
+                        if (this.dictCollectionInfo.ContainsKey(setInfo.collectionList[j].id) == false)
                         {
                             continue;
                         }
@@ -1809,8 +1809,8 @@ namespace WaterToss
                     if (0 < setValue)
                     {
                         this.dictCollectionSetInfo.AddOrUpdate( setId, new CollectionSetInfo(setValue) );
-                        if (setInfo.ListCollectionStage.Count == setValue)
-                            BuffEffectBuffer.buffEffectValues.Add(setInfo.eBuffType, 0);
+                        if (setInfo.collectionList.Count == setValue)
+                            BuffEffectBuffer.g_BuffEffectBuffer.Add(setInfo.effectType, 0);
                     }
                     else
                     {
@@ -1837,15 +1837,15 @@ namespace WaterToss
 
             // Costume buffs are registered only on the acquired state, and only when the master
             // data lists an effect for this id. listCostumeInfo is indexed by costume id.
-            if ( itemValue.State == CostumeInfo.CostumeState.Acquired && Model.masterData.HasEffect(keyValue) == true )
+            if ( itemValue.State == CostumeInfo.CostumeState.Acquired && Model.Data.HasEffect(keyValue) == true )
             {
-                for ( int i = 0; i < Model.masterData.listCostumeInfo[keyValue].ListBuffEffectTypes.Length; ++i )
+                for ( int i = 0; i < Model.Data.costumeTable[keyValue].effects.Length; ++i )
                 {
-                    BuffEffectType type = Model.masterData.listCostumeInfo[keyValue].ListBuffEffectTypes[i];
-                    float value = Model.masterData.listCostumeInfo[keyValue].ListBuffEffectValues[i];
-                    if ( type != BuffEffectType.none )
+                    BuffEffectType type = Model.Data.costumeTable[keyValue].effects[i];
+                    float value = Model.Data.costumeTable[keyValue].effectParams[i];
+                    if ( type != BuffEffectType.None )
                     {
-                        BuffEffectBuffer.buffEffectValues.Add( type, value );
+                        BuffEffectBuffer.g_BuffEffectBuffer.Add( type, value );
                     }
                 }
             }
@@ -1856,7 +1856,7 @@ namespace WaterToss
         public void AddOrUpdate(int keyValue, StageRecord itemValue, bool excludeFromLocalRecords)
         {
             // A side stage clear is also added to the cleared side stage list.
-            if (Model.masterData.IsSideStageNumber( keyValue ))
+            if (Model.Data.IsSideStageNumber( keyValue ))
             {
                 this.clearedSideStages.AddIfNotExist(keyValue);
             }
@@ -1909,8 +1909,8 @@ namespace WaterToss
                 return false;
             // Unlimited item ids sit 100 above their base ids (see GetUnlimitedItem). Unlock keys
             // are 1000100 plus the base id. Example: unlimited id 107 maps to key 1000107.
-            int id = item.eID;
-            if (item.IsUnlimited)
+            int id = item.id;
+            if (item.isInfinity)
                 id -= 100;
             return dictAchievementInfo.ContainsKey(1000100 + id);
         }
@@ -1921,7 +1921,7 @@ namespace WaterToss
                 return;
 
             // Uses eID as it is, without the unlimited offset that IsItemUnlocked subtracts.
-            int id = 1000100 + item.eID;
+            int id = 1000100 + item.id;
             if (!dictAchievementInfo.ContainsKey(id))
                 dictAchievementInfo.Add(id, new AchievementInfo());
         }
@@ -1932,7 +1932,7 @@ namespace WaterToss
                 return 0;
 
             ItemInfo item;
-            if (dictItemInfo.TryGetValue(information.eID, out item))
+            if (dictItemInfo.TryGetValue(information.id, out item))
             {
                 return item.Count;
             }
@@ -1947,20 +1947,20 @@ namespace WaterToss
             ItemInfo item;
             // Needs a positive count. Unlimited items keep their count, but the use is still
             // recorded on the current stage record.
-            if (dictItemInfo.TryGetValue(information.eID, out item) && 0 < item.Count)
+            if (dictItemInfo.TryGetValue(information.id, out item) && 0 < item.Count)
             {
-                if (!information.IsUnlimited)
+                if (!information.isInfinity)
                 {
-                    AddOrUpdate(information.eID, new ItemInfo(item.Count - 1));
+                    AddOrUpdate(information.id, new ItemInfo(item.Count - 1));
                 }
 
-                if (this.localRecord.UsedItems.ContainsKey(information.stringKey))
+                if (this.localRecord.missionArriveCityMap.ContainsKey(information.serverName))
                 {
-                    this.localRecord.UsedItems[information.stringKey]++;
+                    this.localRecord.missionArriveCityMap[information.serverName]++;
                 }
                 else
                 {
-                    this.localRecord.UsedItems.Add(information.stringKey, 1);
+                    this.localRecord.missionArriveCityMap.Add(information.serverName, 1);
                 }
             }
             else
@@ -1973,13 +1973,13 @@ namespace WaterToss
         {
             if (item == null)
                 return null;
-            if (item.IsUnlimited)
+            if (item.isInfinity)
                 return item;
 
             // The unlimited version exists only if an item with id + 100 is owned.
-            int id = item.eID + 100;
+            int id = item.id + 100;
             if (dictItemInfo.ContainsKey(id))
-                return Model.masterData.listItems[id];
+                return Model.Data.itemTable[id];
 
             return null;
         }
@@ -1995,15 +1995,15 @@ namespace WaterToss
                     continue;
 
                 record = new StageRecord();
-                record.UserId = Model.services.UserId;
-                record.StageNumber = i;
-                record.Time = 99f;
-                record.Star = 1;
-                record.FirstClearTime = DateTime.UtcNow;
-                record.TryCount = 1;
+                record.recordId = Model.UserInfo.MyId;
+                record.stage = i;
+                record.time = 99f;
+                record.star = 1;
+                record.firstClearTm = DateTime.UtcNow;
+                record.replayCount = 1;
                 record.EarnedGold = 0;
                 record.EarnedMileage = 0;
-                record.UsedItems = new Dictionary<string, int>();
+                record.missionArriveCityMap = new Dictionary<string, int>();
 
                 this.dictClearRecordInfo.Add(i, record);
             }
@@ -2018,7 +2018,7 @@ namespace WaterToss
         {
             foreach (var item in dictClearRecordInfo)
             {
-                item.Value.UserId = Model.services.UserId;
+                item.Value.recordId = Model.UserInfo.MyId;
             }
         }
 
@@ -2029,9 +2029,9 @@ namespace WaterToss
 
         public bool IsPlayableStage(int stageNumber)
         {
-            if (Model.masterData.IsSideStageNumber(stageNumber))
+            if (Model.Data.IsSideStageNumber(stageNumber))
             {
-                if ( Model.masterData.IsCanSouthEastAsiaStage(NextStage) && Model.masterData.GetFirstSideStageNumber() == stageNumber)
+                if ( Model.Data.IsCanSouthEastAsiaStage(NextStage) && Model.Data.GetFirstSideStageNumber() == stageNumber)
                 {
                     return true;
                 }
@@ -2054,10 +2054,10 @@ namespace WaterToss
             }
 
             var passedCityStage = this.NextStage - 1;
-            var city = Model.masterData.FindCity(passedCityStage);
+            var city = Model.Data.FindCity(passedCityStage);
             // If the last cleared main stage is a benefit city without a passed ticket, play is
             // capped at that city's stage.
-            if ( city != null && city.Benefit == true && !Model.game.DictReadyonlyPassedTicket.ContainsKey( passedCityStage ) )
+            if ( city != null && city.hasTicketPointCity == true && !Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey( passedCityStage ) )
             {
                 return stageNumber <= passedCityStage;
             }
@@ -2068,16 +2068,16 @@ namespace WaterToss
         public int GetEffectiveItemCount(GameData.Item information)
         {
             int count = 0;
-            if (!this.DictionaryReadOnlyItemInfo.ContainsKey(information.eID))
+            if (!this.DictionaryReadOnlyItemInfo.ContainsKey(information.id))
             {
                 count = 0;
             }
             else
             {
-                count = this.DictionaryReadOnlyItemInfo[information.eID].Count;
+                count = this.DictionaryReadOnlyItemInfo[information.id].Count;
             }
 
-            return GetEffectiveItemCount(count, information.eID, information.stringKey);
+            return GetEffectiveItemCount(count, information.id, information.serverName);
         }
 
         public int GetEffectiveItemCount(int itemCount, int itemId, string stringKey)
@@ -2085,9 +2085,9 @@ namespace WaterToss
             ModeController modeController = GameSystem.FindModule<ModeController>();
             // During a game, uses already recorded on the current stage record are taken off the
             // count given.
-            if (modeController != null && modeController.CurrentState.Equals(ModeController.State.Game))
+            if (modeController != null && modeController.state.Equals(ModeController.State.Game))
             {
-                Dictionary<string, int> usedItems = Model.game.localRecord.UsedItems;
+                Dictionary<string, int> usedItems = Model.GameInfo.localRecord.missionArriveCityMap;
                 if (usedItems.ContainsKey(stringKey))
                 {
                     int usedItemCount = usedItems[stringKey];
@@ -2102,7 +2102,7 @@ namespace WaterToss
 
         private void UpdateClearStage(int stageNumber)
         {
-            if (Model.masterData.IsSideStageNumber(stageNumber))
+            if (Model.Data.IsSideStageNumber(stageNumber))
             {
                 // Sorting only happens on a new entry. nextSideStage advances only when the next
                 // stage number exists as a city.
@@ -2110,7 +2110,7 @@ namespace WaterToss
                 {
                     this.clearedSideStages.Sort((x, y) => x - y);
 
-                    if (Model.masterData.FindCity(stageNumber + 1) != null)
+                    if (Model.Data.FindCity(stageNumber + 1) != null)
                     {
                         this.nextSideStage = stageNumber + 1;
                     }
@@ -2125,9 +2125,9 @@ namespace WaterToss
 
         private bool IsFirstClear(int stageNumber)
         {
-            if (Model.masterData.IsSideStageNumber(stageNumber))
+            if (Model.Data.IsSideStageNumber(stageNumber))
             {
-                return !Model.game.clearedSideStages.Contains(stageNumber);
+                return !Model.GameInfo.clearedSideStages.Contains(stageNumber);
             }
             else
             {

@@ -31,7 +31,7 @@ namespace WaterToss
 		private static readonly Regex HEX = new Regex("^[0-9A-Fa-f]+$", RegexOptions.Compiled);
 		public bool Active;
 
-		public string CurrencyString { get { return GetCurrencyString(LocaleConfig.CurrentLanguage); } }
+		public string CurrencyString { get { return GetCurrencyString(LocaleConfig.CurrentLanguageType); } }
 
 		private UIFont KRFontB;
 		private UIFont KRFontBL;
@@ -55,7 +55,7 @@ namespace WaterToss
 		/// </summary>
 		public void Initialize()
 		{
-			LocaleConfig.LanguageType language = LocaleConfig.CurrentLanguage;
+			LocaleConfig.LanguageType language = LocaleConfig.CurrentLanguageType;
 
 			foreach (Tag value in Enum.GetValues(typeof(Tag)))
 			{
@@ -81,7 +81,7 @@ namespace WaterToss
 				string language;
 				if (jsonReader.FindObject("Language", out language))
 				{
-					LocaleConfig.CurrentLanguage = (LocaleConfig.LanguageType)Enum.Parse(typeof(LocaleConfig.LanguageType), language);
+					LocaleConfig.CurrentLanguageType = (LocaleConfig.LanguageType)Enum.Parse(typeof(LocaleConfig.LanguageType), language);
 				}
 			}
 		}
@@ -94,7 +94,7 @@ namespace WaterToss
 		{
 			writer.WriteStartObject("LanguageInfo");
 			writer.WriteKeyValue("IsLanguageSelected", Active);
-			writer.WriteKeyValue("Language", LocaleConfig.CurrentLanguage.ToString());
+			writer.WriteKeyValue("Language", LocaleConfig.CurrentLanguageType.ToString());
 		}
 
 
@@ -120,7 +120,7 @@ namespace WaterToss
 
 			// Korean text goes through KoreanFormatter.MyFormatter; every other language uses the
 			// default formatting.
-			if (LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.KR)
+			if (LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.KR)
 				return string.Format(KoreanFormatter.MyFormatter, localizationData.text, args);
 			else
 				return string.Format(localizationData.text, args);
@@ -208,7 +208,7 @@ namespace WaterToss
 			foreach (var value in LocalizationDatas)
 				value.Clear();
 
-			string lang_code = LocaleConfig.CurrentLanguage.ToString();
+			string lang_code = LocaleConfig.CurrentLanguageType.ToString();
 
 			var pairs = Json.Deserialize(s_data.text) as Dictionary<string, object>;
 			var languages = pairs["Localization"] as List<object>;
@@ -283,7 +283,7 @@ namespace WaterToss
 			{
 				// Outside the editor the cached objects are edited in place; objects holding no
 				// UILabel are skipped.
-				foreach (var pair in Repository.Instance.Cache)
+				foreach (var pair in Repository.Instance.DatabaseByName)
 				{
 					GameObject go = pair.Value as GameObject;
 
@@ -321,26 +321,26 @@ namespace WaterToss
 		}
 
 		/// <summary>
-		/// Day names come from the Tag.None table through Model.fob.
+		/// Day names come from the Tag.None table through Model.Localization.
 		/// </summary>
 		public string GetDayOfWeek(DayOfWeek dayOfWeek)
 		{
 			switch (dayOfWeek)
 			{
 				case DayOfWeek.Monday:
-					return Model.fob.Format(334015706);
+					return Model.Localization.Format(334015706);
 				case DayOfWeek.Tuesday:
-					return Model.fob.Format(334011738);
+					return Model.Localization.Format(334011738);
 				case DayOfWeek.Wednesday:
-					return Model.fob.Format(334016806);
+					return Model.Localization.Format(334016806);
 				case DayOfWeek.Thursday:
-					return Model.fob.Format(333990005);
+					return Model.Localization.Format(333990005);
 				case DayOfWeek.Friday:
-					return Model.fob.Format(333993238);
+					return Model.Localization.Format(333993238);
 				case DayOfWeek.Saturday:
-					return Model.fob.Format(334011758);
+					return Model.Localization.Format(334011758);
 				case DayOfWeek.Sunday:
-					return Model.fob.Format(334015554);
+					return Model.Localization.Format(334015554);
 				default:
 					return string.Empty;
 			}
@@ -358,7 +358,7 @@ namespace WaterToss
 			{
 				// The path is the base font name plus "_" and the language, for example
 				// "Font_B_JP".
-				string preloadFontBPath = KR_FONT_B + "_" + LocaleConfig.CurrentLanguage;
+				string preloadFontBPath = KR_FONT_B + "_" + LocaleConfig.CurrentLanguageType;
 
 				GameObject fontPrefab = Resources.Load(preloadFontBPath) as GameObject;
 
@@ -373,7 +373,7 @@ namespace WaterToss
 
 			if (!PreloadFontBL)
 			{
-				string preloadFontBLPath = KR_FONT_BL + "_" + LocaleConfig.CurrentLanguage;
+				string preloadFontBLPath = KR_FONT_BL + "_" + LocaleConfig.CurrentLanguageType;
 
 				GameObject fontPrefab = Resources.Load(preloadFontBLPath) as GameObject;
 
@@ -417,7 +417,7 @@ namespace WaterToss
 			Dictionary<string, GameObject> newLabelInstances = new Dictionary<string, GameObject>();
 
 			//replace and override to instance
-			foreach (var pair in Repository.Instance.Cache)
+			foreach (var pair in Repository.Instance.DatabaseByName)
 			{
 				GameObject go = pair.Value as GameObject;
 
@@ -465,7 +465,7 @@ namespace WaterToss
 				UILabel label = child.GetComponent<UILabel>();
 				if (label != null)
 				{
-					if (LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.TH)
+					if (LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.TH)
 					{
 						// Thai text is enlarged by 1.3, for example size 20 becomes 26; calling
 						// this twice on the same labels scales them twice.
@@ -514,7 +514,7 @@ namespace WaterToss
 					textMesh.font = KRFontBL.replacement.dynamicFont;
 					textMesh.renderer.material = KRFontBL.replacement.dynamicFont.material;
 
-					if (LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.TH)
+					if (LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.TH)
 					{
 						textMesh.fontSize = (int)(textMesh.fontSize * TH_FONT_SIZE_MULTIPLIER);
 					}
@@ -526,7 +526,7 @@ namespace WaterToss
 		private void ReplaceNGUISprites(Transform tr, UIAtlas lanAtlas = null)
 		{
 			// Korean uses the original atlases, so nothing is swapped.
-			if (LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.KR)
+			if (LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.KR)
 				return;
 
 			if (tr == null)
@@ -534,7 +534,7 @@ namespace WaterToss
 
 			if (lanAtlas == null)
 			{
-				string atlasPath = "Localization_" + LocaleConfig.CurrentLanguage.ToString();
+				string atlasPath = "Localization_" + LocaleConfig.CurrentLanguageType.ToString();
 
 				lanAtlas = Resources.Load(atlasPath, typeof(UIAtlas)) as UIAtlas;
 				if (lanAtlas == null)

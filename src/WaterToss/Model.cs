@@ -44,7 +44,7 @@ namespace WaterToss
 
             // Load runs here only on the old language path or once Localization is ready;
             // otherwise Initialize returns without loading any store.
-            if (!LocaleConfig.IsNewMultiLanguage || Localization.IsReady)
+            if (!LocaleConfig.UseDifferentLanguage || Localization.Active)
             {
                 Load();
             }

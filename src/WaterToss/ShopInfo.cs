@@ -74,7 +74,7 @@ namespace WaterToss
 		{
 			get
 			{
-				return this.itemInfoMap.GetOrDefault(Model.instPlayerData.ticket.defaultTicket);
+				return this.itemInfoMap.GetOrDefault(ITEM_TICKET);
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace WaterToss
 		public int GetPermitPrice(int waitCount)
 		{
 			int price = (int)this.ticketItem.price;
-			int pointCount = Model.instPlayerData.GetTicketPointCount(waitCount);
+			int pointCount = Model.Data.GetTicketPointCount(waitCount);
 			if (pointCount == 1) {
 				return 0;
 			}
@@ -225,10 +225,10 @@ namespace WaterToss
 				this.itemInfoMap.AddOrUpdate(info.itemId, info);
 			}
 			// The list sent here may be empty.
-			if(LocaleConfig.isIAPRequestForKorea == false)
+			if(LocaleConfig.IsKRLocale == false)
 			{
 				IAPController.RequestInit evt = new IAPController.RequestInit();
-				evt.itemStoreIds = googleStorIDlist;
+				evt.all_product_codes = googleStorIDlist;
 				GameSystem.Dispatch(evt);
 			}
 		}
@@ -240,7 +240,7 @@ namespace WaterToss
 		public bool CheckAvailableProduct(ShopItemInfo info, bool showPopupMsg = true) {
 			if (info == null) {
 				if (showPopupMsg) {
-					if (Model.instpr.isLoggedIn == false) {
+					if (Model.UserInfo.HasMyUserInfo == false) {
 						GameSystem.Dispatch(new PopupController.NotLoggedIn());
 					} else {
 						GameSystem.Dispatch(new PopupController.CurrenlyUnavailable());

@@ -133,21 +133,21 @@ namespace WaterToss {
 			this.stageId					= stageId;
 			this.type						= cityGameData.simulationType;
 			if (isBonusStage == false) {
-				this.maxTime				= cityGameData.simulationTime;
-				this.maxTime				+= BuffEffectBuffer.current.stageTimeAddSecondByBonusPackageItem;
+				this.maxTime				= cityGameData.timeLimit;
+				this.maxTime				+= BuffEffectBuffer.g_BuffEffectBuffer.StageTimeLimitValue;
 			}
 			else {
 				// Bonus stages add to the maxTime already held rather than to the city's
-				// simulationTime.
+				// timeLimit.
 				this.maxTime				+= 3;
-				this.maxTime				+= BuffEffectBuffer.current.bonusStageTimeAddSecondwodEffect;
+				this.maxTime				+= BuffEffectBuffer.g_BuffEffectBuffer.StageRetryTimeBonusValue;
 			}
 
-			this.greatTime					= cityGameData.greatTime;
+			this.greatTime					= cityGameData.rank3Limit;
 			// Computed before the day bonus is added to greatTime, so that bonus does not move
 			// perfectTime. Example: maxTime 60 with greatTime 20 gives 40.
 			this.perfectTime				= (this.maxTime + this.greatTime) * 0.5f;
-			this.greatTime += DayEffect.current.additionalGreatTime;
+			this.greatTime += DayEffect.Instance.ReduceThreeStarTime;
 
 			// Applied after perfectTime, so for Pinball, perfectTime still uses the earlier
 			// maxTime.
@@ -156,7 +156,7 @@ namespace WaterToss {
 			}
 
 			this.remainTime					= this.maxTime;
-			this.backgroundTheme			= cityGameData.background;
+			this.backgroundTheme			= cityGameData.baseName;
 			this.starPerfect				= cityGameData.minPerfectStarCount;
 			this.fillMode					= false;
 			this.isAD						= false;

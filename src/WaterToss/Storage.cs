@@ -15,7 +15,7 @@ namespace WaterToss {
 
 		// Properties
 
-		public override string path {
+		public override string FileName {
 			get { return "WaterTossStorage.json"; }
 		}
 
@@ -32,7 +32,7 @@ namespace WaterToss {
 		public override bool Save ()
 		{
 			// Nothing is saved until a device id exists; the caller gets false.
-			if (string.IsNullOrEmpty (GameSystem.Config [GameDataKey.deviceId]) == true) {
+			if (string.IsNullOrEmpty (Model.UserInfo.DeviceId) == true) {
 				return false;
 			}
 			if (base.Save () == false) {
@@ -43,13 +43,13 @@ namespace WaterToss {
 
 		public string GetRawContent ()
 		{
-			return this.filePath.LoadTextFromHDD (); 
+			return ResourcesEx.LoadTextFromHDD (this.FilePath); 
 		}
 
 		public void Delete ()
 		{
 			// File.Delete does not throw when the file is absent.
-			System.IO.File.Delete (this.filePath);
+			System.IO.File.Delete (this.FilePath);
 		}
 
 		// Private Methods
@@ -61,12 +61,12 @@ namespace WaterToss {
 			writer.WriteStartObject("Storage");
 
 			// This order must match Deserialize.
-			Model.instpr.Serialize (writer);
-			Model.instgcData.Serialize (writer);
-			Model.instCityUI.Serialize (writer);
-			Model.instbfData.Serialize (writer);
-			Model.instdyData.Serialize (writer);
-			Model.instavData.Serialize (writer);
+			Model.UserInfo.Serialize (writer);
+			Model.GameInfo.Serialize (writer);
+			Model.OptionInfo.Serialize (writer);
+			Model.ServerInfo.Serialize (writer);
+			Model.IAPInfo.Serialize (writer);
+			Model.SNSInfo.Serialize (writer);
 
 			writer.WriteEndObject ();
 			writer.WriteEndObject ();
@@ -76,12 +76,12 @@ namespace WaterToss {
 		{
 			if(reader.FindProperty("Storage"))
 			{
-				Model.instpr.Deserialize (reader);
-				Model.instgcData.Deserialize (reader);
-				Model.instCityUI.Deserialize (reader);
-				Model.instbfData.Deserialize (reader);
-				Model.instdyData.Deserialize (reader);
-				Model.instavData.Deserialize (reader);
+				Model.UserInfo.Deserialize (reader);
+				Model.GameInfo.Deserialize (reader);
+				Model.OptionInfo.Deserialize (reader);
+				Model.ServerInfo.Deserialize (reader);
+				Model.IAPInfo.Deserialize (reader);
+				Model.SNSInfo.Deserialize (reader);
 			}
 		}
 	} // ~ Storage	
@@ -98,7 +98,7 @@ namespace WaterToss {
 
 		// Properties
 
-		public override string path {
+		public override string FileName {
 			get { return "WaterTossIAPStorage.json"; }
 		}
 
@@ -108,7 +108,7 @@ namespace WaterToss {
 		{
 			writer.WriteStartObject ();
 			writer.WriteStartObject("Storage");
-			Model.instShopInfo.Serialize (writer);
+			Model.ShopInfo.Serialize (writer);
 			writer.WriteEndObject ();
 		} // ~Serialize ()
 
@@ -116,7 +116,7 @@ namespace WaterToss {
 		{
 			if(reader.FindProperty("Storage"))
 			{
-				Model.instShopInfo.Deserialize (reader);
+				Model.ShopInfo.Deserialize (reader);
 			}
 		}
 	} // ~ IAPStorage	
@@ -130,7 +130,7 @@ namespace WaterToss {
 
 		// Properties
 
-		public override string path {
+		public override string FileName {
 			get { return "WaterTossLanguageStorage.json"; }
 		}
 
@@ -139,25 +139,25 @@ namespace WaterToss {
 		protected override void Serialize (JsonTextWriter writer)
 		{
 			// Without a locale resource, nothing is written or read.
-			if (LocaleConfig.hasLocaleResource == false) {
+			if (LocaleConfig.UseDifferentLanguage == false) {
 				return;
 			}
 
 			writer.WriteStartObject ();
 			writer.WriteStartObject("Storage");
-			Model.instlc.Serialize (writer);
+			Model.Localization.Serialize (writer);
 			writer.WriteEndObject ();
 		} // ~Serialize ()
 
 		protected override void Deserialize (JsonTextReader reader)
 		{
-			if (LocaleConfig.hasLocaleResource == false) {
+			if (LocaleConfig.UseDifferentLanguage == false) {
 				return;
 			}
 
 			if(reader.FindProperty("Storage"))
 			{
-				Model.instlc.Deserialize (reader);
+				Model.Localization.Deserialize (reader);
 			}
 		}
 	} // ~ LanguageStorage	
@@ -171,7 +171,7 @@ namespace WaterToss {
 
 		// Properties
 
-		public override string path {
+		public override string FileName {
 			get { return "WaterTossRestoreStorage.json"; }
 		}
 
@@ -181,23 +181,23 @@ namespace WaterToss {
 		{
 			// This file is used only on the Korea IAP path, the same flag under which ShopInfo
 			// skips the IAP init.
-			if (LocaleConfig.isIAPRequestForKorea == false) {
+			if (LocaleConfig.IsKRLocale == false) {
 				return;
 			}
 			writer.WriteStartObject ();
 			writer.WriteStartObject("Storage");
-			Model.instCityStage.Serialize (writer);
+			Model.RestoreInfo.Serialize (writer);
 			writer.WriteEndObject ();
 		} // ~Serialize ()
 
 		protected override void Deserialize (JsonTextReader reader)
 		{
-			if (LocaleConfig.isIAPRequestForKorea == false) {
+			if (LocaleConfig.IsKRLocale == false) {
 				return;
 			}
 			if(reader.FindProperty("Storage"))
 			{
-				Model.instCityStage.Deserialize (reader);
+				Model.RestoreInfo.Deserialize (reader);
 			}
 		}
 	} // ~ RestoreStorage	

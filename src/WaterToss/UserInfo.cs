@@ -117,7 +117,7 @@ namespace WaterToss
 		public string MyNameNull {
 			get {
 				// The name shown when no player data has been loaded comes from the text table.
-				return Model.Texts.Format(3732683797u, new object[0]);
+				return Model.Localization.Format(3732683797u, new object[0]);
 			}
 		}
    
@@ -298,13 +298,13 @@ namespace WaterToss
             if ( myMe == null ) {
                 return DateTime.MinValue;
             }
-            if ( myMe.WelsaRaHeartSentTimes == null ) {
+            if ( myMe.heartSentTimeById == null ) {
                 return DateTime.MinValue;
             }
-            if ( !myMe.WelsaRaHeartSentTimes.ContainsKey ( _UserId ) ) {
+            if ( !myMe.heartSentTimeById.ContainsKey ( _UserId ) ) {
                 return DateTime.MinValue;
             }
-            return myMe.WelsaRaHeartSentTimes[_UserId];
+            return myMe.heartSentTimeById[_UserId];
         }
 
 		public DateTime GetWelsaRaShareSentTime ( string _UserId ) 
@@ -411,11 +411,11 @@ namespace WaterToss
                 // Facebook or Twitter friends listed in FriendsForceViewedById are left out;
                 // friends from neither list are always active.
                 if(IsFacebookFriend(friend.Id)) {
-                    if(myMe.FriendsForceViewedById.Contains(friend.Id)) {
+                    if(myMe.ignoredFriendIds.Contains(friend.Id)) {
                         continue;
                     }
                 } else if (IsTwitterFriend(friend.Id)) {
-                    if(myMe.FriendsForceViewedById.Contains(friend.Id)) {
+                    if(myMe.ignoredFriendIds.Contains(friend.Id)) {
                         continue;
                     }
                 }
@@ -477,8 +477,8 @@ namespace WaterToss
             // then Facebook, Twitter and inviter ids with AddIfNotExist, so an id found in several
             // lists is kept once and no duplicate-key exception is thrown. MyMe must be non-null
             // here or this loop throws.
-            for(int i=0; i<MyMe.Friends.Count; i++) {
-                string id = MyMe.Friends[i];
+            for(int i=0; i<MyMe.friendIds.Count; i++) {
+                string id = MyMe.friendIds[i];
                 Person person = FindPerson(id);
                 if(person == null) {
                     UnityEngine.Debug.LogError("UserInfo.SerializePersons(): No such Person: " + id);
@@ -541,7 +541,7 @@ namespace WaterToss
          */
         public AttendanceInfo GetCurrentAttendatance()
         {
-            var infoes = Model.AttendanceData.Infoes;
+            var infoes = Model.ServerInfo.Attendances;
             // Attendance counts from 1: 0 and 1 both map to the first entry, and values at or past
             // the table size stick to the last. For a table of 7, Attendance 3 gives infoes[2] and
             // 9 gives infoes[6]. An empty table throws.
@@ -572,13 +572,13 @@ namespace WaterToss
                     return true;
                 }
             } else {
-                if(LocaleConfig.IsAmerica && !MyId.StartsWith("3")) {
+                if(LocaleConfig.IsUSLocale && !MyId.StartsWith("3")) {
                     return true;
                 }
-                if(LocaleConfig.IsKorea && !MyId.StartsWith("4")) {
+                if(LocaleConfig.IsKRLocale && !MyId.StartsWith("4")) {
                     return true;
                 }
-                if(LocaleConfig.IsWorld && !MyId.StartsWith("5")) {
+                if(LocaleConfig.IsTwLocale && !MyId.StartsWith("5")) {
                     return true;
                 }
             }
@@ -637,8 +637,8 @@ namespace WaterToss
                 // saved Persons list held it; SerializeFriendsList skips MyId when saving so a
                 // round trip does not put it there.
                 OtherPersons.Add ( myMe.Id, myMe );
-                for ( var i=0; i<myMe.Friends.Count; i++ ) { 
-                    string id = myMe.Friends[i];
+                for ( var i=0; i<myMe.friendIds.Count; i++ ) { 
+                    string id = myMe.friendIds[i];
                     Person person = FindPerson(id);
                     if ( person != null )
                     {
@@ -670,9 +670,9 @@ namespace WaterToss
                         if(_Reader.FindProperty("Records", true)) {
                             for(var j = 0; j < record_count; ++j) {
                                 var record = new StageConciseRecord();
-                                _Reader.FindObject("Id", out record.UserId );
-                                _Reader.FindObject("Stage", out record.StageIndex);
-                                _Reader.FindObject("Time", out record.Score);
+                                _Reader.FindObject("Id", out record.recordId );
+                                _Reader.FindObject("Stage", out record.stage);
+                                _Reader.FindObject("Time", out record.time);
                                 recordSet.Add( record );
                                 // The same list instance is stored again for each record, so the
                                 // stage key is set even though only the last call matters; a stage
@@ -701,7 +701,7 @@ namespace WaterToss
             _Reader.FindObject ( "SNSDisconnectAnnounced", out SNSDisconnectAnnounced );
             
             //Welsara playercontact
-            if ( LocaleConfig.IsWorld ) {
+            if ( LocaleConfig.IsTwLocale ) {
                 // The share-time block is read and written only in the World locale, so saves from
                 // other locales carry no such block.
                 if( _Reader.FindProperty ( "WelsaRaShareSentTimes", true ) )
@@ -804,13 +804,13 @@ namespace WaterToss
                     var record = recordSet.Value[i];
                     // The player's own record is left out of the save so that a fresh score
                     // replaces it after loading, rather than a stale stored one.
-                    if ( record.UserId == Model.UserInfo.MyId ) {
+                    if ( record.recordId == Model.UserInfo.MyId ) {
                         continue;
                     }
                     _Writer.WriteStartObject ( );
-                    _Writer.WriteKeyValue ( "Id", record.UserId );
-                    _Writer.WriteKeyValue ( "Stage", record.StageIndex );
-                    _Writer.WriteKeyValue ( "Time", record.Score );
+                    _Writer.WriteKeyValue ( "Id", record.recordId );
+                    _Writer.WriteKeyValue ( "Stage", record.stage );
+                    _Writer.WriteKeyValue ( "Time", record.time );
                     _Writer.WriteEndObject ();
                 }
                 _Writer.WriteEndArray ( );
@@ -839,7 +839,7 @@ namespace WaterToss
             _Writer.WriteKeyValue ( "Attendance", Attendance );
             _Writer.WriteKeyValue ( "SNSDisconnectAnnounced", SNSDisconnectAnnounced );
             
-            if ( LocaleConfig.IsWorld ) {
+            if ( LocaleConfig.IsTwLocale ) {
                 _Writer.WriteStartObject ( "WelsaRaShareSentTimes" );
                 _Writer.WriteKeyValue( "Count", WelsaRaShareSentTimes.Count );
                 _Writer.WriteStartArray("SentTime");

@@ -10,26 +10,26 @@ namespace WaterToss
 	{
 		public static void BuildCondition(GameData.Nana condition, out string conditionText)
 		{
-			// Stays "???" when the condition is null or carries neither fmn nor a handled fmo sale
+			// Stays "???" when the condition is null or carries neither an achievement reward nor a handled shop sale
 			// type.
 			conditionText = "???";
 			if (condition == null)
 			{
 				return;
 			}
-			if (condition.fmn != null)
+			if (condition.achievementReward != null)
 			{
-				conditionText = AchievementController.GetConditionText(condition.fmn);
+				conditionText = AchievementController.GetConditionText(condition.achievementReward);
 			}
-			else if (condition.fmo != null)
+			else if (condition.shopSale != null)
 			{
-				switch (condition.fmo.fne)
+				switch (condition.shopSale.type)
 				{
 				case GameData.ShopSaleType.Mileage:
-					conditionText = Model.fob.Format(4024710780u, new object[0]);
+					conditionText = Model.Localization.Format(4024710780u, new object[0]);
 					break;
 				case GameData.ShopSaleType.PremiumPeriod:
-					conditionText = Model.fob.Format(2062443334u, new object[0]);
+					conditionText = Model.Localization.Format(2062443334u, new object[0]);
 					break;
 				}
 			}
@@ -43,16 +43,16 @@ namespace WaterToss
 			{
 				return;
 			}
-			// An acquired costume reports 100 even when the condition has no fmn to measure.
-			if (costume.ࢹ == GameInfo.CostumeInfo.CostumeState.Acquired)
+			// An acquired costume reports 100 even when the condition has no achievement reward to measure.
+			if (costume.State == GameInfo.CostumeInfo.CostumeState.Acquired)
 			{
-				rateText = Model.fob.Format(2360936772u, new object[0]);
+				rateText = Model.Localization.Format(2360936772u, new object[0]);
 				rate = 100;
 				return;
 			}
-			if (condition.fmn != null)
+			if (condition.achievementReward != null)
 			{
-				AchievementController.GetAchievementRate(condition.fmn, out rateText, out rate);
+				AchievementController.GetAchievementRate(condition.achievementReward, out rateText, out rate);
 			}
 		}
 	}

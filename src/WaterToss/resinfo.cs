@@ -88,31 +88,31 @@ namespace WaterToss
 			}
 			// The first positive field in this order decides the icon, so a mail with several
 			// rewards shows only one of them.
-			if (mail.ࡄ > 0)
+			if (mail.cash > 0)
 			{
 				return "gem1";
 			}
-			if (mail.ࢱ > 0)
+			if (mail.mileage > 0)
 			{
 				return "mileage";
 			}
-			if (mail.fgc > 0)
+			if (mail.magnet > 0)
 			{
 				return "magnet";
 			}
-			if (mail.fgd > 0)
+			if (mail.vortex > 0)
 			{
 				return "vortex";
 			}
-			if (mail.ࠁ > 0)
+			if (mail.clock > 0)
 			{
 				return "clock";
 			}
-			if (mail.fge > 0)
+			if (mail.gold > 0)
 			{
 				return "star";
 			}
-			if (mail.fgf > 0)
+			if (mail.bstaff > 0)
 			{
 				return "blue_staff";
 			}
