@@ -4,7 +4,7 @@ using Melvezo;
 using static Melvezo.InputModule;
 using static Melvezo.UIEEventDispatcher;
 using UnityEngine;
-using static WaterToss.Model;
+using WaterToss;
 
 public class DevCommandController : Module
 {
