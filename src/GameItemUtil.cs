@@ -9,19 +9,12 @@ public static class GameItemUtil
     const float RAY_DISTANCE = 50.0f;
 
     /// <summary>
-    /// The finger (or the mouse button) held on the screen now, or null when none is.
+    /// The touch still held on the screen (pressed on a widget), or null when the finger is up.
     /// </summary>
     public static UICamera.MouseOrTouch GetInput()
     {
-        if (0 < Input.touchCount)
-        {
-            return UICamera.GetTouch(Input.GetTouch(0).fingerId);
-        }
-        if (Input.GetMouseButton(0))
-        {
-            return UICamera.GetMouse(0);
-        }
-        return null;
+        UICamera.MouseOrTouch touch = UICamera.currentTouch;
+        return (touch != null && touch.pressed != null) ? touch : null;
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ public class ModeController : FSMModule
         // サウンドを止めるにあたってしばらく待つ。
         Melvezo.InputModule.RequestSetSleepTimeout rssEv = new Melvezo.InputModule.RequestSetSleepTimeout();
         // Sleep returns to the system setting 30 seconds after leaving the title, not at once.
-        rssEv.SleepTimeout = UnityEngine.SleepTimeout.SystemSetting;
+        rssEv.value = UnityEngine.SleepTimeout.SystemSetting;
         Melvezo.GameSystem.ReserveDispatch(30f, rssEv, null, null);
     }
 

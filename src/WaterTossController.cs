@@ -38,6 +38,10 @@ public class WaterTossController : Module
     public bool   clear;
     public bool   new_record;
     public bool   new_badge;
+    /// <summary>
+    /// A run of a normal stage, cleared or not; pinball runs are not tries at the stage.
+    /// </summary>
+    public bool   isTryClearMode;
   }
 
   public class StageClearRecord : MessageBase
@@ -153,7 +157,7 @@ public class WaterTossController : Module
   {
     // touchCount counts presses minus releases, so it can drift if a release is missed.
     // ProcessInput only reads it as a lower bound.
-    touchCount += (e.is_on ? 1 : -1);
+    touchCount += (e.isDown ? 1 : -1);
 
     ProcessTouch(e);
   } // func.
@@ -220,14 +224,14 @@ public class WaterTossController : Module
   [Handler]
   public void Handler_StageTimeOver(WaterToss.StageInfo.TimeOvered s)
   {
-    GameSystem.Dispatch(new StageFinished());
+    GameSystem.Dispatch(new StageFinished { isTryClearMode = WaterToss.Model.StageInfo.type != WaterTank.SimulationType.Pinball });
   }
 
   [Handler("Map")]
   public void Handler_Map(UIELayerManager.Showed e)
   {
     // Play runs only while the Map layer is hidden.
-    enabled = !e.state;
+    enabled = !e.isVisible;
   }
 
   [Handler]
@@ -349,7 +353,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/Item_Magnet_Button")]
   public void Handler_UI_Panel_Item_Magnet_Button(UIEEventDispatcher.Pressed e)
   {
-    if (e.is_on)
+    if (e.isDown)
     {
       UseItem(GameItemType.Magnet);
     }
@@ -358,7 +362,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/Item_Vortex_Button")]
   public void Handler_UI_Panel_Item_Vortex_Button(UIEEventDispatcher.Pressed e)
   {
-    if (e.is_on)
+    if (e.isDown)
     {
       UseItem(GameItemType.Vortex);
     }
@@ -367,7 +371,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/Item_TimeBonus_Button")]
   public void Handler_UI_Panel_Item_TimeBonus_Button(UIEEventDispatcher.Pressed e)
   {
-    if (e.is_on)
+    if (e.isDown)
     {
       UseItem(GameItemType.TimeBonus);
     }
@@ -376,7 +380,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/Item_BlueStaff_Button")]
   public void Handler_UI_Panel_Item_BlueStaff_Button(UIEEventDispatcher.Pressed e)
   {
-    if (e.is_on)
+    if (e.isDown)
     {
       UseItem(GameItemType.BlueStaff);
     }
@@ -399,7 +403,7 @@ public class WaterTossController : Module
   [Handler("StageClearUI")]
   public void Handler_StageClearUI_Enabled(UIELayerManager.Showed e)
   {
-    if (!e.state)
+    if (!e.isVisible)
     {
       ProcessStageCleanUp();
     }
@@ -408,7 +412,7 @@ public class WaterTossController : Module
   [Handler("StageFailedUI")]
   public void Handler_StageFailedUI_Enabled(UIELayerManager.Showed e)
   {
-    if (!e.state)
+    if (!e.isVisible)
     {
       ProcessStageCleanUp();
     }
@@ -423,7 +427,7 @@ public class WaterTossController : Module
   [Handler("UI")]  // 스테이지 갔다 오면 아이템 리셋
   public void Hander_UI(UIELayerManager.Showed e)
   {
-    if (e.state)
+    if (e.isVisible)
     {
       foreach (var kv in items)
       {
@@ -468,7 +472,7 @@ public class WaterTossController : Module
     bool result = Physics.Raycast(ray, out h, 50.0f, layer_mask);
 
     // 손을 뗐는데 컬라이더 밖이면 강제 release한다.
-    if (result == false && pumpButtonModel.pressing == true && s.is_on == false)
+    if (result == false && pumpButtonModel.pressing == true && s.isDown == false)
     {
       pumpButtonModel.Release();
     }
@@ -489,7 +493,7 @@ public class WaterTossController : Module
     if (result == false)
     { return; }
 
-    if (h.collider.name == "FrameBoxInput" && s.is_on)
+    if (h.collider.name == "FrameBoxInput" && s.isDown)
     {
       Vibration.Play(95);
 
@@ -519,7 +523,7 @@ public class WaterTossController : Module
 
     if (h.collider.name == "WaterRingTossButton")
     {
-      if (s.is_on == true)
+      if (s.isDown == true)
       {
         waterTankModel.waterRingForceRatio = pumpButtonModel.Push();
       }
@@ -763,7 +767,8 @@ public class WaterTossController : Module
     {
       clear = true,
       new_record = new_rec,
-      new_badge = new_badge
+      new_badge = new_badge,
+      isTryClearMode = WaterToss.Model.StageInfo.type != WaterTank.SimulationType.Pinball
     };
 
     // 3. Save datas.
