@@ -87,15 +87,14 @@ public class Fluid2Simulator
 
     /// <summary>
     /// Makes (u, v) free of divergence: solves the pressure p from the divergence div (both scratch
-    /// fields) and takes its gradient off the velocity. The divergence takes forward differences and
-    /// the gradient backward ones, so together they make the same 5-point Laplacian the solve uses.
+    /// fields) and takes its gradient off the velocity.
     /// </summary>
     public void Project(float[] u, float[] v, float[] p, float[] div, int[] flags)
     {
         for (int y = 0; y < height; y++) {
             for (int x = 0; x < width; x++) {
                 int i = Index(x, y);
-                div[i] = -(u[i + 1] - u[i] + v[i + stride] - v[i]);
+                div[i] = -0.5f * (u[i + 1] - u[i - 1] + v[i + stride] - v[i - stride]);
                 p[i] = 0;
             }
         }
@@ -103,12 +102,15 @@ public class Fluid2Simulator
         SetBoundary(0, p, flags);
 
         for (int k = 0; k < iterations; k++) {
-            for (int y = 0; y < height; y++) {
-                for (int x = 0; x < width; x++) {
-                    int i = Index(x, y);
-                    if ((flags[i] & 1) == 0) {
-                        float solved = (div[i] + p[i - 1] + p[i + 1] + p[i - stride] + p[i + stride]) * 0.25f;
-                        p[i] += OVER_RELAXATION * (solved - p[i]);
+            // Red cells, then black ones: the sweep has no direction to lean the flow toward.
+            for (int parity = 0; parity < 2; parity++) {
+                for (int y = 0; y < height; y++) {
+                    for (int x = (y + parity) & 1; x < width; x += 2) {
+                        int i = Index(x, y);
+                        if ((flags[i] & 1) == 0) {
+                            float solved = (div[i] + p[i - 1] + p[i + 1] + p[i - stride] + p[i + stride]) * 0.25f;
+                            p[i] += OVER_RELAXATION * (solved - p[i]);
+                        }
                     }
                 }
             }
@@ -119,8 +121,8 @@ public class Fluid2Simulator
             for (int x = 0; x < width; x++) {
                 int i = Index(x, y);
                 if ((flags[i] & 1) == 0) {
-                    u[i] -= p[i] - p[i - 1];
-                    v[i] -= p[i] - p[i - stride];
+                    u[i] -= 0.5f * (p[i + 1] - p[i - 1]);
+                    v[i] -= 0.5f * (p[i + stride] - p[i - stride]);
                 }
             }
         }
@@ -150,11 +152,13 @@ public class Fluid2Simulator
 
     void Relax(float[] x, float[] x0, int[] flags)
     {
-        for (int y = 0; y < height; y++) {
-            for (int xi = 0; xi < width; xi++) {
-                int i = Index(xi, y);
-                if ((flags[i] & 1) == 0) {
-                    x[i] = (x0[i] + DIFFUSION * (x[i - 1] + x[i + 1] + x[i - stride] + x[i + stride])) / (1 + 4 * DIFFUSION);
+        for (int parity = 0; parity < 2; parity++) {
+            for (int y = 0; y < height; y++) {
+                for (int xi = (y + parity) & 1; xi < width; xi += 2) {
+                    int i = Index(xi, y);
+                    if ((flags[i] & 1) == 0) {
+                        x[i] = (x0[i] + DIFFUSION * (x[i - 1] + x[i + 1] + x[i - stride] + x[i + stride])) / (1 + 4 * DIFFUSION);
+                    }
                 }
             }
         }
