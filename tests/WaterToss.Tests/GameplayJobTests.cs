@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using Melvezo;
+using UnityEngine;
+using Xunit;
+
+namespace WaterToss.Tests
+{
+    /// <summary>
+    /// The gameplay jobs through the game's own joins: the booted game, its stage packs and
+    /// controllers, the player's touches, keys and clicks.
+    /// </summary>
+    public class GameplayJobTests
+    {
+        class Finished : Module
+        {
+            public readonly List<WaterTossController.StageFinished> finished = new List<WaterTossController.StageFinished>();
+            public readonly List<int> halves = new List<int>();
+            public int started;
+            [Handler] void Started(WaterTossController.StageStarted m) { started++; }
+            [Handler] void Done(WaterTossController.StageFinished m) { finished.Add(m); }
+            [Handler] void Half(WaterTank.PinballSpentHalfGold m) { halves.Add(m.gold); }
+        }
+
+        static Finished Play(int stage)
+        {
+            World.StartGame();
+            World.Frames(120);
+            var finished = new Finished();
+            GameSystem.RegisterModule(finished);
+            Input.SetAcceleration(new Vector3(0f, -1f, 0f));
+            GameSystem.FindModule<LoadingController>().LoadStage(stage);
+            World.Frames(10);
+            GameSystem.Dispatch(new SelectStageUIController.StartStage { stageNumber = stage, items = new List<GameItemType>() });
+            World.Frames(2);
+            return finished;
+        }
+
+        static void Touch(string path, int frames)
+        {
+            EngineLoop.Commands["touch"](path + " " + frames);
+        }
+
+        static Transform Ring()
+        {
+            return Model.WaterTank.tokenInfos[0].token.transform;
+        }
+
+        [Fact]
+        public void J31_starting_a_stage_clones_its_template_into_the_tank_and_enters_the_game()
+        {
+            var heard = Play(1);
+
+            Assert.Equal(1, heard.started);
+            Assert.Equal(ModeController.State.Game, (ModeController.State)GameSystem.FindModule<ModeController>().state);
+            Assert.Equal(1, Model.StageInfo.stageId);
+            Assert.Single(Model.WaterTank.tokenInfos);
+            Assert.StartsWith("Stage001", GameObject.Find("3DRoot/StageRoot").transform.GetChild(GameObject.Find("3DRoot/StageRoot").transform.childCount - 1).name);
+        }
+
+        [Fact]
+        public void J32_pumping_carries_the_ring_onto_the_pole_and_the_stage_clears()
+        {
+            var heard = Play(1);
+
+            Touch("3DRoot/WaterRingTossButton", 30);
+            World.Frames(400);
+
+            Assert.Single(heard.finished);
+            Assert.True(heard.finished[0].clear);
+            Assert.True(Model.StageInfo.isClearAnimationPlayed);
+        }
+
+        [Fact]
+        public void J32_time_running_out_fails_the_stage()
+        {
+            var heard = Play(1);
+
+            Model.StageInfo.remainTime = 0.5f;
+            World.Frames(60);
+
+            Assert.Single(heard.finished);
+            Assert.False(heard.finished[0].clear);
+        }
+
+        [Fact]
+        public void J33_a_pinball_stage_clears_when_every_ball_has_left_the_table()
+        {
+            var heard = Play(10);
+            Assert.Equal(WaterTank.SimulationType.Pinball, Model.WaterTank.mode);
+
+            // Tilted left, then right: the balls roll past the shark into the pockets.
+            Input.SetAcceleration(new Vector3(-1f, -1f, 0f));
+            World.Frames(900);
+            Input.SetAcceleration(new Vector3(1f, -1f, 0f));
+            World.Frames(900);
+            World.Frames(400);
+
+            Assert.Empty(Model.WaterTank.tokenInfos);
+            Assert.NotEmpty(heard.halves);
+            Assert.Single(heard.finished);
+            Assert.True(heard.finished[0].clear);
+        }
+
+        [Fact]
+        public void J34_the_time_bonus_holds_the_clock_for_its_gauge_then_it_runs_again()
+        {
+            Play(1);
+            GameData.Item bonus = Model.Data.TimeBonus;
+            Model.GameInfo.UnlockItem(bonus);
+            Model.GameInfo.AddOrUpdate(bonus.id, new GameInfo.ItemInfo(2));
+
+            GameSystem.Dispatch(new UIEEventDispatcher.Pressed { isDown = true }, "UI_Panel/Item_TimeBonus_Button");
+            float held = Model.StageInfo.remainTime;
+            World.Frames(300);
+
+            Assert.Equal(1, Model.GameInfo.GetItemCount(bonus));
+            Assert.Equal(held, Model.StageInfo.remainTime);
+
+            World.Frames(600);
+            Assert.True(Model.StageInfo.remainTime < held);
+        }
+
+        [Fact]
+        public void J35_the_pause_window_stops_the_tokens_and_continue_resumes_them()
+        {
+            Play(1);
+            Touch("3DRoot/WaterRingTossButton", 20);
+
+            EngineLoop.Commands["click"]("UIRoot/UI_Panel/Pause_Button");
+            World.Frames(30);
+            Vector3 paused = Ring().position;
+            World.Frames(60);
+            Assert.Equal(paused, Ring().position);
+            Assert.True(Model.WaterTank.tokenInfos[0].body.isKinematic);
+
+            GameSystem.Dispatch(new UIController.ClosedPauseWindow { is_resume = true });
+            World.Frames(60);
+            Assert.NotEqual(paused, Ring().position);
+        }
+
+        [Fact]
+        public void J36_the_pump_hole_hint_shows_while_a_gold_piece_runs_out_of_life()
+        {
+            Play(6);
+            GameObject hint = GameObjectEx.Find("UIRoot", "Tutorial_PumpHole");
+            World.Frames(600);
+            Assert.False(hint.activeSelf);
+
+            // The gold piece lasts 30 s: with less than 5 s left the hint comes up.
+            World.Frames(1000);
+
+            Assert.True(hint.activeSelf);
+        }
+
+        [Fact]
+        public void J76_F8_puts_the_tank_back_as_the_stage_began()
+        {
+            Play(1);
+            Vector3 start = Ring().position;
+            Touch("3DRoot/WaterRingTossButton", 20);
+            Assert.NotEqual(start, Ring().position);
+
+            Input.SimulateKey(KeyCode.F8);
+            World.Frames(1);
+
+            Assert.Equal(start, Ring().position);
+        }
+    }
+}
