@@ -21,7 +21,7 @@ public class ModeController : FSMModule
     public void Switch(ModeController.State newState)
     {
         // Switching to the current state is a no-op, so Entered and Leaving do not rerun.
-        if ((ModeController.State)this.CurrentState != newState)
+        if ((ModeController.State)this.state != newState)
         {
             SwitchTo(newState);
         }
@@ -59,7 +59,7 @@ public class ModeController : FSMModule
         // サウンドを止めるにあたってしばらく待つ。
         Melvezo.InputModule.RequestSetSleepTimeout rssEv = new Melvezo.InputModule.RequestSetSleepTimeout();
         // Sleep returns to the system setting 30 seconds after leaving the title, not at once.
-        rssEv.SleepTimeout = UnityEngine.SleepTimeout.SystemSetting;
+        rssEv.value = UnityEngine.SleepTimeout.SystemSetting;
         Melvezo.GameSystem.ReserveDispatch(30f, rssEv, null, null);
     }
 

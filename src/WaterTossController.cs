@@ -38,6 +38,10 @@ public class WaterTossController : Module
     public bool   clear;
     public bool   new_record;
     public bool   new_badge;
+    /// <summary>
+    /// A run of a normal stage, cleared or not; pinball runs are not tries at the stage.
+    /// </summary>
+    public bool   isTryClearMode;
   }
 
   public class StageClearRecord : MessageBase
@@ -78,13 +82,13 @@ public class WaterTossController : Module
   public override void Update()
   {
     // Heart counts update even while play is disabled.
-    WaterToss.Model.PlayerInfo.UpdateHeartCount();
+    WaterToss.Model.GameInfo.UpdateHeartCount();
 
     if (!enabled)
     { return; }
 
-    WaterToss.Model.gyroModel.Detect();
-    WaterToss.Model.StageModel.Update(Time.deltaTime);
+    WaterToss.Model.Gyro.Detect();
+    WaterToss.Model.StageInfo.Update(Time.deltaTime);
 
     UpdateItem(Time.deltaTime);
 
@@ -126,11 +130,11 @@ public class WaterTossController : Module
     showcaseObject = null;
 
     // Cache.
-    gyroModel = WaterToss.Model.gyroModel;
-    waterTankModel = WaterToss.Model.waterTankModel;
+    gyroModel = WaterToss.Model.Gyro;
+    waterTankModel = WaterToss.Model.WaterTank;
     waterTankModel.Initialize();
 
-    pumpButtonModel = WaterToss.Model.pumpButtonModel;
+    pumpButtonModel = WaterToss.Model.PumpButton;
     pumpButtonModel.Initialize();
   } // func.
 
@@ -153,7 +157,7 @@ public class WaterTossController : Module
   {
     // touchCount counts presses minus releases, so it can drift if a release is missed.
     // ProcessInput only reads it as a lower bound.
-    touchCount += (e.is_on ? 1 : -1);
+    touchCount += (e.isDown ? 1 : -1);
 
     ProcessTouch(e);
   } // func.
@@ -161,13 +165,13 @@ public class WaterTossController : Module
   [Handler("StagesScene")]
   public void Handler_StageScene_Loaded(LoadedEntity.Loaded e)
   {
-    LoadStages(e.gameobject);
+    LoadStages(e.LoadedObject);
   } // func.
 
   [Handler("StageBasesScene")]
   public void Handler_StageBasesScene_Loaded(LoadedEntity.Loaded e)
   {
-    LoadStageBases(e.gameobject);
+    LoadStageBases(e.LoadedObject);
   } // func.
 
   [Handler]
@@ -185,7 +189,7 @@ public class WaterTossController : Module
   [Handler]
   public void Handler_SelectStageUIController_StageStart(SelectStageUIController.StartStage e)
   {
-    SetupStage(e.stage_no, e.city_block, e.is_special, e.items);
+    SetupStage(e.stageNumber, e.immediateStart, e.bonusTime, e.items);
 
     // block_stage is true whenever the tank set up any tokens for this stage.
     GameSystem.Dispatch(new StageStarted { mode = waterTankModel.mode, block_stage = 0 < waterTankModel.tokens.Count });
@@ -208,7 +212,7 @@ public class WaterTossController : Module
   [Handler]
   public void Handler_StageTimeOver(WaterToss.StageInfo.TimeOvering e)
   {
-    var bonus = WaterToss.Model.PlayerInfo.GetUnlimitedItem(WaterToss.Model.BalanceData.timeBonusItemSid);
+    var bonus = WaterToss.Model.GameInfo.GetUnlimitedItem(WaterToss.Model.Data.TimeBonus);
     // When time runs out, a TimeBonus is spent only if the player holds the unlimited time-bonus
     // item.
     if (bonus != null)
@@ -220,23 +224,23 @@ public class WaterTossController : Module
   [Handler]
   public void Handler_StageTimeOver(WaterToss.StageInfo.TimeOvered s)
   {
-    GameSystem.Dispatch(new StageFinished());
+    GameSystem.Dispatch(new StageFinished { isTryClearMode = WaterToss.Model.StageInfo.type != WaterTank.SimulationType.Pinball });
   }
 
   [Handler("Map")]
   public void Handler_Map(UIELayerManager.Showed e)
   {
     // Play runs only while the Map layer is hidden.
-    enabled = !e.state;
+    enabled = !e.isVisible;
   }
 
   [Handler]
   public void Handler_InitialExecution_Paused(InitialExecution.Paused e)
   {
     // Tank pause and resume here only happen when the previous mode state is not Game.
-    if ((!controller.previous_state.Equals(ModeController.State.Game)))
+    if ((!controller.prevState.Equals(ModeController.State.Game)))
     {
-      if (e.is_paused)
+      if (e.pause)
       {
         waterTankModel.Pause();
       }
@@ -297,7 +301,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/AskRestartPopup")]
   void Handler_SettingUI_Panel_AskRestartPopup_Closing(PopupController.ClosingPopupMessage e)
   {
-    if (e.decision_on)
+    if (e.m_isClose)
     {
       // 1. 종료 팝업창 - 다시하기 하면 시작 팝업창 뜨도록.
       GameSystem.Dispatch(new UIController.GameStopped());
@@ -310,14 +314,14 @@ public class WaterTossController : Module
   {
     // On restart, the matching start popup reopens for the same stage. Pinball uses its own
     // selection message, with no restart flag.
-    if (e.is_decision_on)
+    if (e.m_isClose)
     {
       // 시작 팝업창.
-      if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
+      if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
       {
         SelectPinballUIController.SelectStage c = new SelectPinballUIController.SelectStage
         {
-          stage_no = WaterToss.Model.StageModel.stageNo
+          StageNo = WaterToss.Model.StageInfo.stageId
         };
 
         GameSystem.Dispatch(c);
@@ -326,9 +330,9 @@ public class WaterTossController : Module
       {
         SelectStageUIController.SelectStage c = new SelectStageUIController.SelectStage
         {
-          stage_no = WaterToss.Model.StageModel.stageNo
+          stageNumber = WaterToss.Model.StageInfo.stageId
           ,
-          restart = true
+          immediateStart = true
         };
 
         GameSystem.Dispatch(c);
@@ -349,7 +353,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/Item_Magnet_Button")]
   public void Handler_UI_Panel_Item_Magnet_Button(UIEEventDispatcher.Pressed e)
   {
-    if (e.is_on)
+    if (e.isDown)
     {
       UseItem(GameItemType.Magnet);
     }
@@ -358,7 +362,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/Item_Vortex_Button")]
   public void Handler_UI_Panel_Item_Vortex_Button(UIEEventDispatcher.Pressed e)
   {
-    if (e.is_on)
+    if (e.isDown)
     {
       UseItem(GameItemType.Vortex);
     }
@@ -367,7 +371,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/Item_TimeBonus_Button")]
   public void Handler_UI_Panel_Item_TimeBonus_Button(UIEEventDispatcher.Pressed e)
   {
-    if (e.is_on)
+    if (e.isDown)
     {
       UseItem(GameItemType.TimeBonus);
     }
@@ -376,7 +380,7 @@ public class WaterTossController : Module
   [Handler("UI_Panel/Item_BlueStaff_Button")]
   public void Handler_UI_Panel_Item_BlueStaff_Button(UIEEventDispatcher.Pressed e)
   {
-    if (e.is_on)
+    if (e.isDown)
     {
       UseItem(GameItemType.BlueStaff);
     }
@@ -387,11 +391,11 @@ public class WaterTossController : Module
   {
     if (e.by_harvester)
     {
-      WaterToken token = e.token as WaterToken;
+      WaterToken token = e.waterToken as WaterToken;
       if (token != null)
       {
-        WaterToss.Model.StageModel.point += token.point;
-        GameSystem.Dispatch(new WaterToss.StageInfo.HarvestedPointChanged { fuel = token.point });
+        WaterToss.Model.StageInfo.harvestedPoint += token.point;
+        GameSystem.Dispatch(new WaterToss.StageInfo.HarvestedPointChanged { point = token.point });
       }
     }
   } // func.
@@ -399,7 +403,7 @@ public class WaterTossController : Module
   [Handler("StageClearUI")]
   public void Handler_StageClearUI_Enabled(UIELayerManager.Showed e)
   {
-    if (!e.state)
+    if (!e.isVisible)
     {
       ProcessStageCleanUp();
     }
@@ -408,7 +412,7 @@ public class WaterTossController : Module
   [Handler("StageFailedUI")]
   public void Handler_StageFailedUI_Enabled(UIELayerManager.Showed e)
   {
-    if (!e.state)
+    if (!e.isVisible)
     {
       ProcessStageCleanUp();
     }
@@ -423,7 +427,7 @@ public class WaterTossController : Module
   [Handler("UI")]  // 스테이지 갔다 오면 아이템 리셋
   public void Hander_UI(UIELayerManager.Showed e)
   {
-    if (e.state)
+    if (e.isVisible)
     {
       foreach (var kv in items)
       {
@@ -443,7 +447,7 @@ public class WaterTossController : Module
   {
     foreach (var kv in items)
     {
-      if (kv.Value.ItemData.item_sid == e.item_sid)
+      if (kv.Value.ItemData.id == e.item_id)
       {
         kv.Value.Reset();
       }
@@ -468,14 +472,14 @@ public class WaterTossController : Module
     bool result = Physics.Raycast(ray, out h, 50.0f, layer_mask);
 
     // 손을 뗐는데 컬라이더 밖이면 강제 release한다.
-    if (result == false && pumpButtonModel.isPumping == true && s.is_on == false)
+    if (result == false && pumpButtonModel.pressing == true && s.isDown == false)
     {
       pumpButtonModel.Release();
     }
 
     // An active follower item can take the touch first. When it returns true, the frame box and
     // pump handling below are skipped.
-    if (follower != null && follower.IsExpired == false)
+    if (follower != null && follower.isFinished == false)
     {
       if (follower.ProcessInput(waterTankModel, s, h) == true)
       {
@@ -489,7 +493,7 @@ public class WaterTossController : Module
     if (result == false)
     { return; }
 
-    if (h.collider.name == "FrameBoxInput" && s.is_on)
+    if (h.collider.name == "FrameBoxInput" && s.isDown)
     {
       Vibration.Play(95);
 
@@ -519,7 +523,7 @@ public class WaterTossController : Module
 
     if (h.collider.name == "WaterRingTossButton")
     {
-      if (s.is_on == true)
+      if (s.isDown == true)
       {
         waterTankModel.waterRingForceRatio = pumpButtonModel.Push();
       }
@@ -548,10 +552,10 @@ public class WaterTossController : Module
     if (s_root == null)
     { return; }
 
-    WaterToss.GameData.City d = WaterToss.Model.BalanceData.FindCity(stage_no);
-    if (!string.IsNullOrEmpty(d.stageBaseName))
+    WaterToss.GameData.City d = WaterToss.Model.Data.FindCity(stage_no);
+    if (!string.IsNullOrEmpty(d.baseName))
     {
-      hCityBlockRoot = hStageBaseTemplateRoot.FindChild(d.stageBaseName);
+      hCityBlockRoot = hStageBaseTemplateRoot.FindChild(d.baseName);
       if (hCityBlockRoot != null)
       {
         hCityBlockRoot.gameObject.SetActive(true);
@@ -572,9 +576,9 @@ public class WaterTossController : Module
     isProcessingStageClear = false;
     processingClearStage = 0.0f;
 
-    WaterToss.Model.StageModel.Setup(stage_no, d, city_block, special_stage);
+    WaterToss.Model.StageInfo.Setup(stage_no, d, city_block, special_stage);
 
-    if(d.stageMode == WaterTank.SimulationType.Pinball)
+    if(d.simulationType == WaterTank.SimulationType.Pinball)
     {
       int bonus_count;
       int bonus_level;
@@ -585,13 +589,13 @@ public class WaterTossController : Module
         out multiplier);
       // Only Pinball stages get a score multiplier from the map. Other modes keep whatever
       // scoreCalibrator Setup leaves.
-      WaterToss.Model.StageModel.scoreCalibrator = multiplier;
+      WaterToss.Model.StageInfo.mileageRatioIncreaseTimeBonus = multiplier;
     }
-    WaterToss.Model.PlayerInfo.SetupStage(stage_no);
+    WaterToss.Model.GameInfo.SetupStage(stage_no);
 
-    pumpButtonModel.PrepareStage(d.stageMode);
+    pumpButtonModel.PrepareStage(d.simulationType);
 
-    waterTankModel.SetupStage(d.stageMode, hStageRoot, hCityBlockRoot);
+    waterTankModel.SetupStage(d.simulationType, hStageRoot, hCityBlockRoot);
     waterRenderer.SetupStage(d);
 
     // 아이템 초기화.
@@ -654,12 +658,12 @@ public class WaterTossController : Module
 
   void CheckStageClear()
   {
-    if (WaterToss.Model.StageModel.stageClear) // 이미 스테이지 클리어.
+    if (WaterToss.Model.StageInfo.isClearAnimationPlayed) // 이미 스테이지 클리어.
     { return; }
 
-    if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Normal)
+    if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
     {
-      if (WaterToss.Model.StageModel.failed)
+      if (WaterToss.Model.StageInfo.isFillMode)
       {
         return;
       }
@@ -682,7 +686,7 @@ public class WaterTossController : Module
     if (waterTankModel.CheckClearCondition())
     {
       // 도시 블록 스테이지일 때.
-      if (WaterToss.Model.BalanceData.IsBlockGoldStage(WaterToss.Model.StageModel.stageNo) == true)
+      if (WaterToss.Model.Data.IsBlockGoldStage(WaterToss.Model.StageInfo.stageId) == true)
       {
         waterTankModel.CreateInvisibleToken();
       }
@@ -693,7 +697,7 @@ public class WaterTossController : Module
 
   void ProcessRemainedTokens()
   {
-    if (!WaterToss.Model.StageModel.stageClear
+    if (!WaterToss.Model.StageInfo.isClearAnimationPlayed
       || !isProcessingStageClear)
     { return; }
 
@@ -729,14 +733,14 @@ public class WaterTossController : Module
     isProcessingStageClear = true;
     processingClearStage = Time.timeSinceLevelLoad;
 
-    WaterToss.Model.StageModel.stageClear = true;
+    WaterToss.Model.StageInfo.isClearAnimationPlayed = true;
 
     bool new_rec = false;
     bool new_badge = false;
 
     // 0. 시간은?
     float clear_time = 0.0f;
-    if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
+    if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
     {
       // Pinball stages have no timed clear, so the fixed 999 is stored and reported as their clear
       // time.
@@ -744,32 +748,33 @@ public class WaterTossController : Module
     }
     else
     {
-      clear_time = WaterToss.Model.StageModel.clearTime;
+      clear_time = WaterToss.Model.StageInfo.overTime;
     }
 
     // 1.
-    WaterToss.Model.PlayerInfo.SetStageClear(
-      WaterToss.Model.StageModel.stageNo
+    WaterToss.Model.GameInfo.SetStageClear(
+      WaterToss.Model.StageInfo.stageId
       , clear_time
-      , WaterToss.Model.StageModel.score
+      , WaterToss.Model.StageInfo.achievedStar
       , out new_rec
       , out new_badge
     );
 
-    WaterToss.Model.StageModel.newRec = new_rec;
+    WaterToss.Model.StageInfo.newRec = new_rec;
 
     // 2.
     StageFinished c = new StageFinished
     {
       clear = true,
       new_record = new_rec,
-      new_badge = new_badge
+      new_badge = new_badge,
+      isTryClearMode = WaterToss.Model.StageInfo.type != WaterTank.SimulationType.Pinball
     };
 
     // 3. Save datas.
-    GameSystem.Dispatch(new StorageController.RequestSave { is_force = true });
+    GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
 
-    if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
+    if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
     {
       // In Pinball the finished message is held back 5 seconds. Normal stages dispatch it at once.
       GameSystem.ReserveDispatch(5.0f, c);
@@ -836,7 +841,7 @@ public class WaterTossController : Module
     if (enabled == false)
     { return; }
 
-    if (WaterToss.Model.StageModel.finished || WaterToss.Model.StageModel.failed)
+    if (WaterToss.Model.StageInfo.isClearAnimationPlayed || WaterToss.Model.StageInfo.isFillMode)
     { return; }
 
     if (items.ContainsKey(type) == false)
@@ -845,7 +850,7 @@ public class WaterTossController : Module
 
     // Only one FixedLength item can be active at a time. Pressing the active item's button again
     // ends it early through End with true and consumes nothing new.
-    if (item.region == GameItemDurationType.FixedLength)
+    if (item.DurationType == GameItemDurationType.FixedLength)
     {
       if (follower == item)  // 붙잡고 있는 팔로우(동작 중)인 아이템.
       {
@@ -860,7 +865,7 @@ public class WaterTossController : Module
     #region 아이템 갯수가 소진된 경우
     // Items that are not Able, for example when none are left, are ignored without sound or
     // message.
-    if (item.IsUsable(waterTankModel) != GameItemState.Able)
+    if (item.IsUsable(waterTankModel) != GameItemState.Ok)
     {
       return;
     }
@@ -892,13 +897,13 @@ public class WaterTossController : Module
 
     // FixedLength items stay as follower until UpdateItem sees them expire. Other items end in the
     // same call that began them.
-    if (item.region == GameItemDurationType.FixedLength)
+    if (item.DurationType == GameItemDurationType.FixedLength)
     {
       follower = item;
     }
     else
     {
-      item.End(waterTankModel);
+      item.End(waterTankModel, false);
     }
 
     // Every successful use triggers a save through Handler_UsedItem.
@@ -919,9 +924,9 @@ public class WaterTossController : Module
 
       // Each item updates every frame whether active or not. Only the current follower is ended on
       // expiry.
-      if ((follower == t_item) && (follower.IsExpired == true))
+      if ((follower == t_item) && (follower.isFinished == true))
       {
-        follower.End(waterTankModel);
+        follower.End(waterTankModel, false);
         follower = null;
       }
     }
@@ -995,57 +1000,57 @@ public class WaterTossController : Module
 
   void UpdatePointStats()
   {
-    if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
+    if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
     {
       // In Pinball the raw points are kept in tempPoint and point is replaced by the mileage
       // value. In Normal, tempPoint receives the already bonused points instead.
-      WaterToss.Model.StageModel.tempPoint = WaterToss.Model.StageModel.point;
-      WaterToss.Model.StageModel.point = WaterToss.Model.StageModel.ConvertPointToMileage(WaterToss.Model.StageModel.point);
+      WaterToss.Model.StageInfo.addPoint = WaterToss.Model.StageInfo.harvestedPoint;
+      WaterToss.Model.StageInfo.harvestedPoint = WaterToss.Model.StageInfo.ConvertPointToMileage(WaterToss.Model.StageInfo.harvestedPoint);
     }
-    else if (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Normal)
+    else if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
     {
-      int token = WaterToss.Model.StageModel.point;
+      int token = WaterToss.Model.StageInfo.harvestedPoint;
       // coinBonus is a percent, e.g. a bonus of 20 gives 1.2, so 157 points become
       // FloorToInt(188.4) = 188.
-      var adjustCoin = (1.0f + (WaterToss.DayEffect.Current.coinBonus * 0.01f));
-      WaterToss.Model.StageModel.point = Mathf.FloorToInt(token*adjustCoin);
-      WaterToss.Model.StageModel.tempPoint = WaterToss.Model.StageModel.point;
+      var adjustCoin = (1.0f + (WaterToss.DayEffect.Instance.GoldIncreasePercent * 0.01f));
+      WaterToss.Model.StageInfo.harvestedPoint = Mathf.FloorToInt(token*adjustCoin);
+      WaterToss.Model.StageInfo.addPoint = WaterToss.Model.StageInfo.harvestedPoint;
     }
-    WaterToss.Model.PlayerInfo.UpdatePointStats(
-      WaterToss.Model.StageModel.stageMode
-      , WaterToss.Model.StageModel.point
-      , WaterToss.Model.StageModel.respawn
-      , WaterToss.Model.StageModel.newRec
+    WaterToss.Model.GameInfo.UpdatePointStats(
+      WaterToss.Model.StageInfo.type
+      , WaterToss.Model.StageInfo.harvestedPoint
+      , waterTankModel.respawn
+      , WaterToss.Model.StageInfo.newRec
     );
 
     // Normal stages report point and real clear time with mileage 0. Pinball reports mileage with
     // point 0 and clear time 999.
     StageClearRecord scr = new StageClearRecord()
     {
-      stage_no = WaterToss.Model.StageModel.stageNo
+      stage_no = WaterToss.Model.StageInfo.stageId
       ,
-      score = WaterToss.Model.StageModel.score
+      score = WaterToss.Model.StageInfo.achievedStar
       ,
-      point = (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Normal)
-                                        ? WaterToss.Model.StageModel.point
+      point = (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
+                                        ? WaterToss.Model.StageInfo.harvestedPoint
                                         : 0
       ,
-      mileage = (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Pinball)
-                                        ? WaterToss.Model.StageModel.point
+      mileage = (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball)
+                                        ? WaterToss.Model.StageInfo.harvestedPoint
                                         : 0
       ,
-      clear_time = (WaterToss.Model.StageModel.stageMode == WaterTank.SimulationType.Normal)
-                                        ? WaterToss.Model.StageModel.clearTime
+      clear_time = (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
+                                        ? WaterToss.Model.StageInfo.overTime
                                         : 999.0f
       ,
-      user_level = WaterToss.Model.PlayerInfo.Profile.level
+      user_level = WaterToss.Model.CurrentCharacter.Level
       ,
-      records = WaterToss.Model.PlayerInfo.Log.records
+      records = WaterToss.Model.GameInfo.localRecord.missionArriveCityMap
     };
     GameSystem.Dispatch(scr);
 
     // Point stats are reset after the record is dispatched, so handlers see the final values.
-    WaterToss.Model.StageModel.ClearPointStats();
+    WaterToss.Model.StageInfo.ClearPointStats();
   } // proc.
 
 
