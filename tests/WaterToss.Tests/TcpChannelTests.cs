@@ -1,0 +1,48 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Melvezo;
+using Xunit;
+
+namespace WaterToss.Tests
+{
+    public class TcpChannelTests
+    {
+        static void FramesUntil(System.Func<bool> done)
+        {
+            for (int i = 0; i < 500 && !done(); i++)
+            {
+                World.Frames(1);
+                Thread.Sleep(2);
+            }
+        }
+
+        [Fact]
+        public void Channels_carry_framed_packets_over_loopback()
+        {
+            World.StartView("Main : Melvezo.InitialExecution\n");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            TcpChannel client = null;
+            byte[] received = null;
+            GameSystem.s_instance.RegisterHandler<TcpChannelConnector.Connected>(m => client = m.TheChannel, "client");
+            GameSystem.s_instance.RegisterHandler<TcpChannel.Received>(m => received = m.ThePacket.Data, "server");
+
+            new TcpChannelConnector("client").InitiateConnect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            var server = new TcpChannel("server");
+            server.Open(listener.AcceptTcpClient());
+            FramesUntil(() => client != null);
+            var packet = new Packet();
+            packet.Writer.Write("hello");
+            packet.Writer.Write(42);
+            Assert.True(client.Send(packet));
+            FramesUntil(() => received != null);
+            listener.Stop();
+
+            var reader = new BinaryReader(new MemoryStream(received));
+            Assert.Equal("hello", reader.ReadString());
+            Assert.Equal(42, reader.ReadInt32());
+        }
+    }
+}

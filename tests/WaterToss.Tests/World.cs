@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace WaterToss.Tests
+{
+    /// <summary>
+    /// Starts the engine stand-in afresh, as the player does, on the game's own views or on a view
+    /// written for a test; keeps saves in a folder of their own.
+    /// </summary>
+    static class World
+    {
+        /// <summary>Loads a view given as text (the view format of Assets/Scenes) and runs its first frame.</summary>
+        public static void StartView(string view)
+        {
+            string root = Path.Combine(Path.GetTempPath(), "watertoss-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "Assets", "Scenes"));
+            Directory.CreateDirectory(Path.Combine(root, "src"));
+            File.WriteAllText(Path.Combine(root, "Assets", "Scenes", "Test.txt"), view);
+            Start("Test", root);
+        }
+
+        /// <summary>Starts the game from its boot view, Assets/Scenes/Main.txt.</summary>
+        public static void StartGame(string data = null)
+        {
+            Start("Main", null, data);
+        }
+
+        static void Start(string scene, string root, string data = null)
+        {
+            Environment.SetEnvironmentVariable("WATERTOSS_QUIET_LOG", "1");
+            Environment.SetEnvironmentVariable("WATERTOSS_ROOT", root);
+            EngineLoop.Reset();
+            Application.persistentDataPath = data ?? NewDataFolder();
+            EngineLoop.LoadFirstScene(scene);
+            EngineLoop.Frame();
+        }
+
+        public static string NewDataFolder()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "watertoss-data-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            return data;
+        }
+
+        public static void Frames(int n)
+        {
+            EngineLoop.Frames(n);
+        }
+    }
+}
