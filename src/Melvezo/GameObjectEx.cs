@@ -4,8 +4,8 @@ using UnityEngine;
 namespace Melvezo
 {
     /// <summary>
-    /// Finds scene objects by a path of names: the first name is a root object, each next one a
-    /// direct child or, failing that, any descendant of that name.
+    /// Finds scene objects by a path of names: the first name is a root object (or, when no root has
+    /// it, any object), each next one a direct child or, failing that, any descendant of that name.
     /// </summary>
     public static class GameObjectEx
     {
@@ -20,11 +20,8 @@ namespace Melvezo
             Transform current = null;
             foreach (var t in Resources.FindObjectsOfTypeAll<Transform>())
             {
-                if (t.parent == null && t.name == path[0])
-                {
+                if (t.name == path[0] && (current == null || t.parent == null))
                     current = t;
-                    break;
-                }
             }
             for (int i = 1; current != null && i < path.Length; ++i)
                 current = current.Find(path[i]) ?? current.FindChildByName(path[i]);
