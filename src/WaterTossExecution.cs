@@ -15,7 +15,7 @@ public class WaterTossExecution : InitialExecution
 	{
 		var t = new Timer();
 		base.Awake();
-		Debug.Log("WaterTossExecution.Awake(): " + String.Format("{0:F3}s Elapsed", t.Seconds));
+		Debug.Log("WaterTossExecution.Awake(): " + String.Format("{0:F3}s Elapsed", t.Elapsed));
 	}
 
 	protected override void InitializeSystem()
