@@ -25,6 +25,14 @@ namespace Melvezo
         /// channel is stored under Null.Value by ConfigureChannel.
         /// </summary>
         public Dictionary<object, bool>  Silences = new Dictionary<object, bool>();
+        /// <summary>
+        /// Whether UnityLogger echoes entries to the engine console.
+        /// </summary>
+        public bool EnableUnityLogToConsole = true;
+        /// <summary>
+        /// Whether engine log output is taken in through UnityLogCallback.
+        /// </summary>
+        public bool EnableLogCapture = true;
 
         //--------
         // Private Variables
@@ -243,6 +251,8 @@ namespace Melvezo
         /// </summary>
         public void UnityLogCallback(string message, string stackTrace, LogType type)
         {
+            if (!EnableLogCapture)
+                return;
             switch (type)
             {
                 case LogType.Error:
@@ -305,6 +315,8 @@ namespace Melvezo
             // UnityLogCallback again.
             if (source == LogSource.Unity)
             return;
+            if (!DebugSystem.logger.EnableUnityLogToConsole)
+                return;
 
             switch (level)
             {
