@@ -1,4 +1,5 @@
 using Melvezo;
+using Newtonsoft.Json;
 using Parse;
 using System;
 using System.Collections.Generic;

@@ -44,6 +44,7 @@ namespace WaterToss
         private DateTime                        lastPlayTime;
         private List<DateTime>                  listHeartChargeTimes = new List<DateTime>();
         public  StageTryInfo                    stageTryInfo = new StageTryInfo();
+        public  int                             ViewedCollectionLv = 0;
 
         public class HeartCreated : MessageBase { }
 		public class HeartChanged : MessageBase { }

@@ -25,6 +25,11 @@ namespace WaterToss
 
         public static Localization Localization = new Localization();
 
+        /// <summary>
+        /// Identifies this run of the game in crash reports.
+        /// </summary>
+        public static readonly string SessionId = System.Guid.NewGuid().ToString();
+
         public class Loaded : MessageBase { }
 
         public static Gyro Gyro = new Gyro();

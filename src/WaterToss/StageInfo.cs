@@ -26,6 +26,7 @@ namespace WaterToss {
 		public bool						isTimeWarning;
 		public bool						isRewardAdExpendTime;
 		public bool						isReplayUsed;
+		public bool						newRec;
 		public int						nearlyPlayCount;
 		public int						addPoint;
 		public int						harvestedPoint;
@@ -70,6 +71,14 @@ namespace WaterToss {
 				}
 				return result;
 			}
+		}
+
+		/// <summary>
+		/// Items can be used only while the stage runs: not cleared and not timed out.
+		/// </summary>
+		public bool CanItemUse
+		{
+			get { return !this.isClearAnimationPlayed && !this.isTimeOvered; }
 		}
 
 		public float overTime
