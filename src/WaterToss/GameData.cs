@@ -635,8 +635,19 @@ namespace WaterToss
 
 			// reload를 대비하기 위해서라도, 먼저 정리해준다.
 			achievementTable.Clear();
+			achievementTable_byType.Clear();
+			itemTable.Clear();
 			collectionTable.Clear();
+			collectionSetTable.Clear();
 			costumeTable.Clear();
+			cityTable.Clear();
+			sideCityTable.Clear();
+			sideCityTable_StartEndPairs.Clear();
+			regionTable.Clear();
+			shopSaleTable.Clear();
+			gameCenterLeaderboardTable.Clear();
+			gameCenterAchievementTable.Clear();
+			gameCenterAchievementTable_byType.Clear();
 
 			Dictionary<string, object> dict = Json.Deserialize(textData) as Dictionary<string, object>;
 
