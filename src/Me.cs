@@ -122,10 +122,8 @@ public class Me : Person
 
 			if (jsonReader.FindProperty("Friend"))
 			{
-				// Steps past the array start, so the loop reads the items and the Read after the
-				// loop consumes the array end.
-				jsonReader.Read();
-
+				// FindProperty leaves the reader on the array start, so each Read in the loop moves
+				// onto the next item and the Read after the loop consumes the array end.
 				for (int i = 0; i < count; ++i)
 				{
 					var read = jsonReader.Read();
@@ -151,8 +149,6 @@ public class Me : Person
 
 			if (jsonReader.FindProperty("IgnoredFriend"))
 			{
-				jsonReader.Read();
-
 				for (int i = 0; i < count; ++i)
 				{
 					var read = jsonReader.Read();

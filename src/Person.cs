@@ -137,7 +137,7 @@ public class Person
 		reader.FindObject<string>("Id", out person.Id);
 		// Read into the field so the Name setter runs once below, after Id is known.
 		reader.FindObject<string>("Name", out person.name);
-		reader.FindObject<int>("MaxStage", out person.MaxStage);
+		reader.FindObject("MaxStage", out person.MaxStage);
 		reader.FindObject<string>("ImageUrl", out value);
 		reader.FindObject<string>("FacebookId", out person.FacebookId);
 		reader.FindObject<string>("TwitterId", out person.TwitterId);

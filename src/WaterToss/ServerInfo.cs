@@ -83,7 +83,7 @@ namespace WaterToss
 			{
 				this.Attendances.Clear();
 				int num = 0;
-				reader.FindObject<int>("Count", out num);
+				reader.FindObject("Count", out num);
 				if (reader.FindProperty("Attendance", true))
 				{
 					// The saved Count decides how many entries are read, so it must match what
@@ -92,10 +92,10 @@ namespace WaterToss
 					{
 						AttendanceInfo attendanceInfo = new AttendanceInfo();
 						int num2 = 0;
-						reader.FindObject<int>("Type", out num2);
+						reader.FindObject("Type", out num2);
 						attendanceInfo.Type = (AttendanceType)num2;
 						int num3 = 0;
-						reader.FindObject<int>("Count", out num3);
+						reader.FindObject("Count", out num3);
 						attendanceInfo.Count = num3;
 						this.Attendances.Add(attendanceInfo);
 					}

@@ -795,9 +795,9 @@ namespace WaterToss
             _Writer.WriteStartObject ( );
             foreach ( var recordSet in RecordsSet ) {
                 _Writer.WriteKeyValue ( "Stage", recordSet.Key );
-                // Count is the full list size, including the player's own record that is skipped
-                // below, so the written Count can be one more than the records actually written.
-                _Writer.WriteKeyValue ( "Count", recordSet.Value.Count );
+                // Count leaves out the player's own record, which is skipped below, so the reader
+                // reads exactly the records written.
+                _Writer.WriteKeyValue ( "Count", recordSet.Value.Count ( record => record.recordId != Model.UserInfo.MyId ) );
                 _Writer.WriteStartArray ( "Records" );
                 //プレイヤーだけは新しいの入れる
                 for(var i = 0; i < recordSet.Value.Count; ++i) {

@@ -181,7 +181,7 @@ namespace WaterToss
 				reader.FindObject<bool>("PushMessageTicket", out flag);
 				this.PushMessageTicket = flag;
 				// Writes straight to the field, skipping CostumeSelectionChanged.
-				reader.FindObject<int>("SelectedCostumeId", out this.selectedCostumeId);
+				reader.FindObject("SelectedCostumeId", out this.selectedCostumeId);
 			}
 		}
 
