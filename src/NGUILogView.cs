@@ -15,16 +15,16 @@ public class NGUILogView : MonoBehaviour {
 		if ( mTextList == null )
 			return;
 
-        mTemplate = mTextList.mTemplate;
+        mTemplate = mTextList.textLabel;
 		if ( mTemplate == null )
 			return;
 
         // Replays lines already stored and caps the list at the logger's limit.
         StorageLogger logger = DebugSystem.logger.FindLogger<StorageLogger>();
         if( logger != null ){
-            mTextList.Maximum = logger.LoggingSize;
-            for( int i = 0 ; i < logger.mBuffer.Count ; ++i ){
-                mTextList.Add( logger.mBuffer[i] );
+            mTextList.paragraphHistory = logger.LoggingSize;
+            for( int i = 0 ; i < logger.Logs.EnableCount ; ++i ){
+                mTextList.Add( logger.Logs[i] );
             }
         }
 		

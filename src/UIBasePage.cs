@@ -137,10 +137,10 @@ public class UIBasePage
 		{
 			flag2 = false;
 		}
-		buttonToHome.Enabled = flag;
-		buttonLeft.Enabled = flag;
-		buttonRight.Enabled = flag2;
-		buttonToLast.Enabled = flag2;
+		buttonToHome.isTurnOff = flag;
+		buttonLeft.isTurnOff = flag;
+		buttonRight.isTurnOff = flag2;
+		buttonToLast.isTurnOff = flag2;
 		label.text = string.Format("{0}/{1}", page, pageCount);
 	}
 

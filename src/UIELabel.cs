@@ -19,9 +19,9 @@ public class UIELabel : UILabel
     private void UpdateUIEAnchor()
     {
         // Only the left anchor is positioned; the other three sides only log an error.
-        if (uiEAnchorLeft.target)
+        if (leftAnchor.target)
         {
-            UILabel target = uiEAnchorLeft.target.GetComponent<UILabel>();
+            UILabel target = leftAnchor.target.GetComponent<UILabel>();
             if (target != null)
             {
                 //Correction display panel offset
@@ -30,22 +30,22 @@ public class UIELabel : UILabel
                 var pos = myTransform.localPosition;
                 // The label's x is set to the target's x plus its width plus the offset: a target
                 // at 10, 40 wide, offset 5, gives 55.
-                pos.x = Targettransform.localPosition.x + (target.relativeSize.x) + uiEAnchorLeft.relativeOffset;
+                pos.x = Targettransform.localPosition.x + (target.relativeSize.x) + leftAnchor.absolute;
 
                 myTransform.localPosition = pos;
                 // The label is snapped to whole pixels after moving, so the text stays sharp.
                 MakePixelPerfect();
             }
         }
-        if (uiEAnchorBottom.target)
+        if (bottomAnchor.target)
         {
             Debug.LogError(name + " / UIEAnchor.OnAnchor().bottomAnchor is not implemented.");
         }
-        if (uiEAnchorRight.target)
+        if (rightAnchor.target)
         {
             Debug.LogError(name + " / UIEAnchor.OnAnchor().rightAnchor is not implemented.");
         }
-        if (uiEAnchorTop.target)
+        if (topAnchor.target)
         {
             Debug.LogError(name + " / UIEAnchor.OnAnchor().topAnchor is not implemented.");
         }

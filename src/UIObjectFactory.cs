@@ -11,7 +11,7 @@ public static class UIObjectFactory
     public static List<Transform> CreateLanguageButtons(string notifyMethodName, float distance)
     {
         var list = new List<Transform>();
-        LocaleConfig.LanguageType[] languages = LocaleConfig.supportedLanguages;
+        LocaleConfig.LanguageType[] languages = LocaleConfig.AvailableLanguages;
 
         // 버튼 갯수가 하나일 때는 중앙에 위치 시킴.
         if (languages.Length == 1)
@@ -77,8 +77,8 @@ public static class UIObjectFactory
         {
             // Attach EventDelegate Mouse Click to LanguageSelect
             var eventDispatcher = buttonPrefab.GetComponent<Melvezo.UIEEventDispatcher>();
-            eventDispatcher.autoEvent = false;  // 이거 안해주면 이벤트가 두번 생겨서 아마 버튼 눌리면 확 넘어갈 듯.
-            eventDispatcher.functionName = notifyMethodName;
+            eventDispatcher.addParentId = false;  // 이거 안해주면 이벤트가 두번 생겨서 아마 버튼 눌리면 확 넘어갈 듯.
+            eventDispatcher.id = notifyMethodName;
         }
 
         return buttonPrefab;

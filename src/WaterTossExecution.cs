@@ -54,13 +54,13 @@ public class WaterTossExecution : InitialExecution
 		base.InitializeModule();
 
 		// Layers are made visible while modules register and hidden again once all are in.
-		UIELayerManager.SetAllVisible(true, include_debug_layer: true);
+		UIELayerManager.SetAllVisible(true);
 		this.ConfigureInputModules();
 		this.ConfigureNetworkModules();
 		this.ConfigureLogicModules();
 		this.ConfigureViewModules();
 		this.ConfigurePersonalDevModules();
-		UIELayerManager.SetAllVisible(false, include_debug_layer: true);
+		UIELayerManager.SetAllVisible(false);
 	}
 
 	private void InstallLogHandler()
@@ -80,7 +80,7 @@ public class WaterTossExecution : InitialExecution
 		if (type == LogType.Exception)
 		{
 			// A null Instance means the exception came before the screens were set up.
-			if (UIELayerManager.Instance != null)
+			if (UIELayerManager.instance != null)
 			{
 				if (GameSystem.Config.GetBool("DebugMenu"))
 				{

@@ -17,6 +17,10 @@ public class UIELayerManager : MonoBehaviour, IFirstAwake
 	/// </summary>
 	public static UIELayerManager instance;
 	public bool editing;
+	/// <summary>
+	/// Filter of the messages that the in-game modules take (WaterTossController pauses on them).
+	/// </summary>
+	public const string GROUP_IN_GAME = "InGame";
 	public class Showing : MessageBase { public bool isVisible; }
 	public class Showed : MessageBase { public bool isVisible; }
 
