@@ -175,7 +175,7 @@ public class UIELayerManager : MonoBehaviour, IFirstAwake
 	public static GameObject FindGameObject(string layerId)
 	{
 		var id = layerId;
-		var uiPanel = instance.layerQueue.Find(c => c.id == id);
+		var uiPanel = Find(id);
 		if (uiPanel != null)
 			return uiPanel.gameObject;
 
@@ -240,7 +240,7 @@ public class UIELayerManager : MonoBehaviour, IFirstAwake
 		if (instance == null)
 			return;
 
-		var uiPanel = instance.layerQueue.Find(c => c.id == id);
+		var uiPanel = Find(id);
 		if (uiPanel == null)
 			return;
 
@@ -273,6 +273,13 @@ public class UIELayerManager : MonoBehaviour, IFirstAwake
 			var layer = instance.layerQueue[i];
 			if (layer.id == id)
 				return layer;
+		}
+		// The panels of a UI scene loaded later are handed to the root after the last pass; they
+		// join the queue on the first lookup that misses.
+		if (instance.gameObject.GetComponentsInChildren<UIELayer>(true).Length != instance.layerQueue.Count)
+		{
+			Reposition();
+			return Find(id);
 		}
 		return null;
 	}

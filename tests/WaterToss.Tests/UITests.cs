@@ -36,19 +36,33 @@ namespace WaterToss.Tests
 
     public class UITests
     {
-        const string View =
+        const string Boot =
             "Main : Melvezo.InitialExecution\n" +
             "UIRoot : UIRoot, Melvezo.UIELayerManager\n" +
-            "-UIRoot/Shop_Panel : UIPanel, Melvezo.UIELayer(id=Shop; hierarchyOrder=20)\n" +
-            "UIRoot/Shop_Panel/Background_Sprite : UISprite, BoxCollider, Melvezo.UIEEventDispatcher(id=SlidingPanel/Background_Input; addParentId=false)\n" +
-            "UIRoot/Shop_Panel/Window\n" +
-            "UIRoot/Shop_Panel/Window/Title_Label : UILabel(text=Shop)\n" +
-            "UIRoot/Shop_Panel/Buy_Button : UISprite, BoxCollider, Melvezo.UIEEventDispatcher\n" +
             "-UIRoot/InputBlock_Panel : UIPanel, Melvezo.UIELayer(id=InputBlock; hierarchyOrder=85)\n";
+
+        // A UI scene loaded later, as LoadingController loads the UIPanel_* scenes: its panel goes to UIRoot.
+        const string ShopScene =
+            "UIPanel_Shop : LoadedEntity(HandOver=true; TargetPath=UIRoot; Dispatch=false)\n" +
+            "-UIPanel_Shop/Shop_Panel : UIPanel, Melvezo.UIELayer(id=Shop; hierarchyOrder=20)\n" +
+            "UIPanel_Shop/Shop_Panel/Background_Sprite : UISprite, BoxCollider, Melvezo.UIEEventDispatcher(id=SlidingPanel/Background_Input; addParentId=false)\n" +
+            "UIPanel_Shop/Shop_Panel/Window\n" +
+            "UIPanel_Shop/Shop_Panel/Window/Title_Label : UILabel(text=Shop)\n" +
+            "UIPanel_Shop/Shop_Panel/Buy_Button : UISprite, BoxCollider, Melvezo.UIEEventDispatcher\n";
+
+        static void LoadShopScene()
+        {
+            World.StartView(Boot);
+            File.WriteAllText(Path.Combine(EngineLoop.ProjectRoot, "Assets", "Scenes", "UIPanel_Shop.txt"), ShopScene);
+            var loader = new SceneLoadModule();
+            GameSystem.RegisterModule(loader);
+            loader.Load("UIPanel_Shop");
+            World.Frames(5);
+        }
 
         static ShopScreen Start()
         {
-            World.StartView(View);
+            LoadShopScene();
             var shop = new ShopScreen();
             GameSystem.RegisterModule(shop);
             return shop;
@@ -100,7 +114,7 @@ namespace WaterToss.Tests
         [Fact]
         public void A_tween_runs_over_game_time_and_its_end_resumes_the_chore_waiting_for_it()
         {
-            World.StartView(View);
+            LoadShopScene();
             UIELayerManager.SetVisible("Shop", true);
             GameObject window = GameObjectEx.Find("UIRoot", "Shop_Panel/Window");
             var log = new List<string>();
