@@ -56,7 +56,7 @@ public class IdleMessageController : Melvezo.Module
     [Melvezo.Handler("Map")]
     public void Handler_Map_UIELayerManager_Showed(Melvezo.UIELayerManager.Showed msg)
     {
-        bOpenedMap = msg.value;
+        bOpenedMap = msg.isVisible;
     }
 
     [Melvezo.Handler]
@@ -91,7 +91,7 @@ public class IdleMessageController : Melvezo.Module
 
     private bool CanProcessIdleMessages()
     {
-        if (mapController != null && mapController.mapNodeSelection.isSelectionState == true)
+        if (mapController != null && Melvezo.GameSystem.FindModule<MapUIController>().IsLockedMap == true)
         {
             return false;
         }
@@ -112,15 +112,15 @@ public class IdleMessageController : Melvezo.Module
         // transition layers.
         if (m_topLayer != null)
         {
-            int order = m_topLayer.GetComponent<Melvezo.UIELayer>().order;
-            foreach(var item in Melvezo.UIELayerManager.set.items)
+            int order = m_topLayer.GetComponent<Melvezo.UIELayer>().hierarchyOrder;
+            foreach(var item in Melvezo.UIELayerManager.instance.layerQueue)
             {
                 if (item.gameObject.activeSelf == false)
                 {
                     continue;
                 }
 
-                if (item.order < order)
+                if (item.hierarchyOrder < order)
                 {
                     continue;
                 }
@@ -148,7 +148,7 @@ public class IdleMessageController : Melvezo.Module
         {
             iCycleIndex = iCycleIndex + 1;
             bInProcess = true;
-            monoBehaviour.StartCoroutine(Coroutine_ProcessIdleMessages(iCycleIndex));
+            componentProc.StartCoroutine(Coroutine_ProcessIdleMessages(iCycleIndex));
         }
 
         if (CanProcessIdleMessages() == true)
@@ -177,7 +177,7 @@ public class IdleMessageController : Melvezo.Module
                 if (0 < listRequest.Count)
                 {
                     var req = listRequest.Dequeue();
-                    Melvezo.GameSystem.Dispatch(req.message, req.sender, req.dispatchContext);
+                    Melvezo.GameSystem.Dispatch(req.message, req.Subject, req.Property);
                 }
             }
 

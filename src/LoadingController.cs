@@ -272,8 +272,8 @@ public class LoadingController : Module
 	{
 		// Unlike the other handlers, this one does not return on failure. The sound flag is set
 		// either way, so progress moves past the audio fifth.
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_Audioes_LoadCompleted():  FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_Audioes_LoadCompleted():  FAIL: " + message.sceneName );
 		}
 		
 		IsLoadedSoundes = true;
@@ -283,8 +283,8 @@ public class LoadingController : Module
 	[Handler( "NanaAnimations" )]
 	public void Handler_NanaAnimations_LoadCompleted( SceneLoadModule.LoadCompleted t_message )
 	{
-		if( !t_message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_NanaAnimations_LoadCompleted(): FAIL: " + t_message.SceneName );
+		if( !t_message.success ) {
+			Debug.LogError( "LoadingController.Handler_NanaAnimations_LoadCompleted(): FAIL: " + t_message.sceneName );
 			return;
 		}
 		
@@ -295,8 +295,8 @@ public class LoadingController : Module
 	[Handler( "MapRoot" )]
 	public void Handler_MapRoot_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_MapRoot_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_MapRoot_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -320,8 +320,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_Map" )]
 	public void Handler_UIPanel_Map_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_UIPanel_Map_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_UIPanel_Map_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -336,8 +336,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_Stage" )]
 	public void Handler_UIPanel_Stage_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_UIPanel_Stage_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_UIPanel_Stage_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -354,8 +354,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_Gameplay" )]
 	public void Handler_UIPanel_Gameplay_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_UIPanel_Gameplay_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_UIPanel_Gameplay_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -372,8 +372,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_Popup" )]
 	public void Handler_UIPanel_Popup_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_UIPanel_Popup_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_UIPanel_Popup_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -386,8 +386,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_Item" )]
 	public void Handler_UIPanel_Item_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_UIPanel_Item_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_UIPanel_Item_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -405,8 +405,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_Friend" )]
 	public void Handler_UIPanel_Friend_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_UIPanel_Friend_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_UIPanel_Friend_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -421,8 +421,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_Introduce" )]
 	public void Handler_UIPanel_Introduce_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_UIPanel_Introduce_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_UIPanel_Introduce_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -435,8 +435,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_Setting" )]
 	public void Handler_UIPanel_Setting_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_UIPanel_Setting_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_UIPanel_Setting_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -450,8 +450,8 @@ public class LoadingController : Module
 	[Handler( "Stages" )]
 	public void Handler_Stages_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_Stages_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_Stages_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -462,8 +462,8 @@ public class LoadingController : Module
 	[Handler( "StageBases" )]
 	public void Handler_StageBases_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_StageBases_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_StageBases_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -473,16 +473,17 @@ public class LoadingController : Module
 		LoadingProgress = CalculateLoadingProgress( 0.0f );
 	}
 	
+	[Handler( "Audioes" )]
 	public void Handler_Audioes_LoadProgress( SceneLoadModule.LoadProgress message )
 	{
-		LoadingProgress = CalculateLoadingProgress( message.Progress );
+		LoadingProgress = CalculateLoadingProgress( message.progress );
 	}
 	
 	[Handler( "UIPanel_Account" )]
 	public void Handler_Account_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_Account_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_Account_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -500,8 +501,8 @@ public class LoadingController : Module
 	[Handler( "UIPanel_WelsaRaShare" )]
 	public void Handler_Share_LoadCompleted( SceneLoadModule.LoadCompleted message )
 	{
-		if( !message.Succeeded ) {
-			Debug.LogError( "LoadingController.Handler_Share_LoadCompleted(): FAIL: " + message.SceneName );
+		if( !message.success ) {
+			Debug.LogError( "LoadingController.Handler_Share_LoadCompleted(): FAIL: " + message.sceneName );
 			return;
 		}
 		
@@ -522,7 +523,7 @@ public class LoadingController : Module
 		// Backgroud, Tutorial, Costume 3개의 DLC가 다운로드된 상태이어야
 		// 다운로드가 완료된다.
 		//================================================================//
-		int seed = ( ( m_DLCTutorial.HasDLC ? 1 : 0 ) + ( m_DLCBackground.HasDLC ? 1 : 0 ) );
+		int seed = ( ( m_DLCTutorial.IsLoaded ? 1 : 0 ) + ( m_DLCBackground.IsLoaded ? 1 : 0 ) );
 		
 		// Background and Tutorial that already have their DLC each count a full third. The pack
 		// being downloaded adds its byte fraction to the last third. For example, with one pack
@@ -530,13 +531,13 @@ public class LoadingController : Module
 		// must be nonzero.
 		DownloadProgress =
 				( 1.0f / 3.0f ) * seed +
-				( 1.0f / 3.0f ) * ( ( float )message.CurrentSize / ( float )message.TotalSize );
+				( 1.0f / 3.0f ) * ( ( float )message.Cur / ( float )message.Total );
 	}
 	
 	[Handler]
 	public void Handler_DownloadCompleted( DLCModule.DownloadCompleted message )
 	{
-		if( !message.Succeeded ) {
+		if( !message.Result ) {
 			Debug.LogError(  "LoadingController.Handler_DownloadCompleted(): FAIL:" );
 			
 			// On a failed download, progress is still set to 1 and IsLoadAllDLC is still set to
@@ -548,7 +549,7 @@ public class LoadingController : Module
 		
 		// This is checked again because one completed download may leave other packs still
 		// missing. In that case progress stays at its last value.
-		IsLoadAllDLC = m_DLCBackground.HasDLC && m_DLCTutorial.HasDLC && m_DLCCostume.HasDLC;
+		IsLoadAllDLC = m_DLCBackground.IsLoaded && m_DLCTutorial.IsLoaded && m_DLCCostume.IsLoaded;
 		if( IsLoadAllDLC ) {
 			DownloadProgress = 1.0f;
 		}			
@@ -557,17 +558,17 @@ public class LoadingController : Module
 	[Handler]
 	public void Handler_Completed( SceneLoadModule.LoadCompleted message )
 	{
-		if( message.Succeeded ) {
+		if( message.success ) {
 			return;
 		}
 		
-		Debug.LogError( "LoadingController.Handler_Completed(): FAIL: " + message.SceneName + " / " + message.SceneResourcePath );
+		Debug.LogError( "LoadingController.Handler_Completed(): FAIL: " + message.sceneName + " / " + message.sceneName );
 	}
 	
 	[Handler]
 	public void Handler_LoadStandBy( SceneLoadModule.LoadStandBy message )
 	{
-		Debug.Log( "LoadingController.Handler_LoadStandBy(): " + message.ObjectPath );
+		Debug.Log( "LoadingController.Handler_LoadStandBy(): " + message.sceneName );
 	}
 	
 	/// <summary>
@@ -630,7 +631,7 @@ public class LoadingController : Module
 		SceneLoadModule.Load( "UIPanel_Setting", ( int )Priority.Normal, false );
 		
 		// 스테이지
-		LoadStage( Model.CurrentUser.StageNumber );
+		LoadStage( Model.GameInfo.NextStage );
 		
 		// 숨겨진 스테이지
 		if( Melvezo.GameSystem.Config.GetBool( "SideStage" ) )
@@ -668,7 +669,7 @@ public class LoadingController : Module
 	{
 		// Side stages are checked before the range check because their numbers need not lie in 1
 		// to StageCountMax.
-		if( Model.StageInfo.IsSideStageNumber( stageNumber ) )
+		if( Model.Data.IsSideStageNumber( stageNumber ) )
 		{
 			return true;
 		}
@@ -832,7 +833,7 @@ public class LoadingController : Module
 		m_DLCCostume = DLCModule.Load( "Costume", isCheckVersion );
 		
 		// Only true when all three packs report HasDLC.
-		IsLoadAllDLC = m_DLCBackground.HasDLC && m_DLCTutorial.HasDLC && m_DLCCostume.HasDLC;
+		IsLoadAllDLC = m_DLCBackground.IsLoaded && m_DLCTutorial.IsLoaded && m_DLCCostume.IsLoaded;
 	}
 	
 	private void ClearDLCs()
@@ -912,7 +913,7 @@ public class LoadingController : Module
 	
 	private bool IsIntroduceRequired()
 	{
-		return LocaleConfig.IsIntroduceSupported && Model.CurrentUser.StageNumber == 1;
+		return LocaleConfig.IsIntroduceSupported && Model.GameInfo.NextStage == 1;
 	}
 	
 	private void LoadMapStages()

@@ -114,7 +114,7 @@ public class MapCloudController : Module
     [Melvezo.Handler("Map")]
     public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed evt)
     {
-        CloudLayer.gameObject.SetActive(evt.Show);
+        CloudLayer.gameObject.SetActive(evt.isVisible);
     }
     private CloudGroup CreateCloudGroup(int kind, int trial)
     {

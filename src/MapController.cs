@@ -207,21 +207,21 @@ public class MapController : Module
     {
         get
         {
-            int maxOpenStage = Model.GameInfo.OpenStageNumber - 1;
+            int maxOpenStage = Model.GameInfo.NextStage - 1;
             // MainStageList is indexed from 0 by stage number minus 1, so this reads stage
             // maxOpenStage.
-            if (maxOpenStage >= 1 && MainStageList[maxOpenStage - 1].Setup.BoardingPoint)
+            if (maxOpenStage >= 1 && MainStageList[maxOpenStage - 1].Setup.hasTicketPoint)
             {
-                if (Model.GameInfo.CityClearLog.ContainsKey(maxOpenStage) == true)
+                if (Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(maxOpenStage) == true)
                 {
                     // The result is capped at one below the total stage count, so the location
                     // never goes past the second-to-last main stage.
-                    int currentMaxOpenStage = Math.Min(Model.GameInfo.MaxOpenStageNumber - 1, Model.GameInfo.OpenStageNumber);
+                    int currentMaxOpenStage = Math.Min(Model.GameInfo.MaximumPlayableStageCount - 1, Model.GameInfo.NextStage);
                     return new MapVehicle.StageLocate(currentMaxOpenStage, false);
                 }
                 return new MapVehicle.StageLocate(maxOpenStage, true);
             }
-            int nextMaxOpenStage = Math.Min(Model.GameInfo.MaxOpenStageNumber - 1, Model.GameInfo.OpenStageNumber);
+            int nextMaxOpenStage = Math.Min(Model.GameInfo.MaximumPlayableStageCount - 1, Model.GameInfo.NextStage);
             return new MapVehicle.StageLocate(nextMaxOpenStage, false);
         }
     }
@@ -232,9 +232,9 @@ public class MapController : Module
         {
             // CurrentLocationStage is worked out again on every access, so the two reads here can
             // differ if game state changes in between.
-            if (CurrentLocationStage.IsBoarding)
+            if (CurrentLocationStage.HasTicketPoint)
             {
-                Stage stage = GetStage(CurrentLocationStage.StageNumber);
+                Stage stage = GetStage(CurrentLocationStage.Stage);
                 Transform ticketPointTransform = stage.Root.FindChildByName("TicketPoint");
                 // This uses the world position, unlike EndPointPosition, which returns the local
                 // position in the Stages space. It also assumes the stage exists and has a
@@ -243,7 +243,7 @@ public class MapController : Module
             }
             else
             {
-                return GetStageTransform(CurrentLocationStage.StageNumber).position;
+                return GetStageTransform(CurrentLocationStage.Stage).position;
             }
         }
     }
@@ -254,9 +254,9 @@ public class MapController : Module
         {
             // This returns zero instead of throwing when the stage is missing, unlike
             // EndPointLocation.
-            if (CurrentLocationStage.IsBoarding)
+            if (CurrentLocationStage.HasTicketPoint)
             {
-                Stage stage = GetStage(CurrentLocationStage.StageNumber);
+                Stage stage = GetStage(CurrentLocationStage.Stage);
                 if (stage == null)
                 {
                     return Vector3.zero;
@@ -266,7 +266,7 @@ public class MapController : Module
             }
             else
             {
-                Transform stage = GetStageTransform(CurrentLocationStage.StageNumber);
+                Transform stage = GetStageTransform(CurrentLocationStage.Stage);
                 if (stage == null)
                 {
                     return Vector3.zero;
@@ -340,7 +340,7 @@ public class MapController : Module
 
         public string CodeName
         {
-            get { return Core != null ? Core.Code : string.Empty; }
+            get { return Core != null ? Core.name : string.Empty; }
         }
 
     }
@@ -374,10 +374,10 @@ public class MapController : Module
         for (int i = 0; i < stageList.Count; ++i)
         {
             MapStageSetup setup = stageList[i].Setup;
-            if (prevCityCodeName != setup.City.Code)
+            if (prevCityCodeName != setup.Info.countryLabelText)
             {
-                prevCityCodeName = setup.City.Code;
-                areaKind = (areaKind == MapStageSetup.AreaKind.Blue) ? MapStageSetup.AreaKind.Yellow : MapStageSetup.AreaKind.Blue;
+                prevCityCodeName = setup.Info.countryLabelText;
+                areaKind = (areaKind == MapStageSetup.AreaKind.Blue) ? MapStageSetup.AreaKind.Red : MapStageSetup.AreaKind.Blue;
             }
             setup.SetStageAreaColor(areaKind);
         }
@@ -389,7 +389,7 @@ public class MapController : Module
     /// </summary>
     public override void OnRegistered()
     {
-        if (LocaleConfig.Prepared == false)
+        if (LocaleConfig.delayInit == false)
         {
             Init();
         }
@@ -403,7 +403,7 @@ public class MapController : Module
     [Handler]
     public void Handler_LoginController_PrepareSync(LoginController.PrepareSync message)
     {
-        if (LocaleConfig.Prepared == false)
+        if (LocaleConfig.delayInit == false)
             return;
 
         Init();
@@ -497,7 +497,7 @@ public class MapController : Module
 
     public List<Stage> GetMajorCities()
     {
-        return MainStageList.FindAll(stage => stage.Setup.Kind.Equals(MapStageSetup.StageKind.Major));
+        return MainStageList.FindAll(stage => stage.Setup.Type.Equals(MapStageSetup.StageKind.Major));
     }
 
     /// <summary>
@@ -512,10 +512,10 @@ public class MapController : Module
         rangeOfCountSum = 1;
         clearStarsSum = 0;
         bonusRatio = 1f;
-        List<Stage> stageList = MainStageList.FindAll(p => p.Setup.Kind == MapStageSetup.StageKind.Pinball && currentStageNumber >= p.Setup.Index);
+        List<Stage> stageList = MainStageList.FindAll(p => p.Setup.Type == MapStageSetup.StageKind.Pinball && currentStageNumber >= p.Setup.Number);
         // The list is sorted by index in descending order, so element 0 is the latest pinball
         // stage in range and element 1 is the one before it.
-        stageList.Sort((x, y) => y.Setup.Index.CompareTo(x.Setup.Index));
+        stageList.Sort((x, y) => y.Setup.Number.CompareTo(x.Setup.Number));
         if (stageList.Count == 0)
         {
             return;
@@ -542,17 +542,17 @@ public class MapController : Module
         for (int i = start; i <= end; i++)
         {
             StageRecord record;
-            if (Model.GameInfo.recordDictionary.TryGetValue(i, out record))
+            if (Model.GameInfo.DictReadOnlyClearRecordInfo.TryGetValue(i, out record))
             {
                 num3++;
-                num4 += record.ClearStar;
+                num4 += record.star;
             }
         }
         // Three stars is the maximum for each stage in the range.
         rangeOfCountSum = count * 3;
         clearStarsSum = num4;
         bonusRatio = Mathf.Pow((float)(num4 - num3) / (float)(2 * count), 2f) + 1f;
-        bonusRatio += BuffEffectBuffer.Instance.OccupationEffect * 0.01f;
+        bonusRatio += BuffEffectBuffer.g_BuffEffectBuffer.GoldDoubleProbabilityValue * 0.01f;
         bonusRatio = (float)Math.Round(bonusRatio, 2);
     }
 
@@ -571,10 +571,10 @@ public class MapController : Module
         MapStageSetup mapStageSetup = stage.Setup;
         if (stage.City != null)
         {
-            return string.Format("{0}-{1}", mapStageSetup.City.Code, stage.City.Name);
+            return string.Format("{0}-{1}", mapStageSetup.Info.countryLabelText, stage.City.name);
         }
         // Stages without city data are named from their number with an "E" prefix.
-        return string.Format("{0}-E{1}", mapStageSetup.City.Code, stageNumber);
+        return string.Format("{0}-E{1}", mapStageSetup.Info.countryLabelText, stageNumber);
     }
 
     public void UpdateAllRegions()
@@ -587,16 +587,16 @@ public class MapController : Module
         Stage stage = GetStage(stageNumber);
         // A stage is shown when it is playable or when it is the last main stage. Pinball stages,
         // forced opening, and friends present on the stage can change this below.
-        bool flag = Model.GameInfo.IsPlayableStage(stageNumber) || stageNumber == Model.GameInfo.MaxOpenStageNumber;
-        if (stage.Setup.Kind == MapStageSetup.StageKind.Pinball)
+        bool flag = Model.GameInfo.IsPlayableStage(stageNumber) || stageNumber == Model.GameInfo.MaximumPlayableStageCount;
+        if (stage.Setup.Type == MapStageSetup.StageKind.Pinball)
         {
             flag = true;
             // For a side pinball stage, the following stages up to its segment end are checked.
             // Another pinball stage among them hides this one, so only the last pinball stage in a
             // segment is shown.
-            if (Model.GameData.IsSideStageNumber(stageNumber))
+            if (Model.Data.IsSideStageNumber(stageNumber))
             {
-                int[] startAndEndIndices = Model.GameData.GetStartAndEndIndices(stageNumber);
+                int[] startAndEndIndices = Model.Data.GetStartAndEndIndices(stageNumber);
                 if (startAndEndIndices == null)
                 {
                     flag = false;
@@ -606,7 +606,7 @@ public class MapController : Module
                     for (int i = stageNumber; i < startAndEndIndices[1]; i++)
                     {
                         Stage stage2 = GetStage(i + 1);
-                        if (stage2 != null && stage2.Setup.Kind == MapStageSetup.StageKind.Pinball)
+                        if (stage2 != null && stage2.Setup.Type == MapStageSetup.StageKind.Pinball)
                         {
                             flag = false;
                             break;
@@ -614,11 +614,11 @@ public class MapController : Module
                     }
                 }
             }
-            else if (stageNumber >= Model.GameInfo.OpenStageNumber)
+            else if (stageNumber >= Model.GameInfo.NextStage)
             {
-                for (int j = Model.GameInfo.OpenStageNumber; j < stageNumber; j++)
+                for (int j = Model.GameInfo.NextStage; j < stageNumber; j++)
                 {
-                    if (MainStageList[j - 1].Setup.Kind == MapStageSetup.StageKind.Pinball)
+                    if (MainStageList[j - 1].Setup.Type == MapStageSetup.StageKind.Pinball)
                     {
                         flag = false;
                         break;
@@ -628,13 +628,13 @@ public class MapController : Module
             if (flag)
             {
                 bool flag2 = true;
-                if (!Model.GameData.IsSideStageNumber(stageNumber))
+                if (!Model.Data.IsSideStageNumber(stageNumber))
                 {
                     // Gold is shown only on the first pinball stage at or after the open stage. A
                     // later one that passes this check shows the plain label instead.
-                    for (int k = stageNumber - 1; k >= Model.GameInfo.OpenStageNumber && k >= 1; --k)
+                    for (int k = stageNumber - 1; k >= Model.GameInfo.NextStage && k >= 1; --k)
                     {
-                        if (MainStageList[k - 1].Setup.Kind == MapStageSetup.StageKind.Pinball)
+                        if (MainStageList[k - 1].Setup.Type == MapStageSetup.StageKind.Pinball)
                         {
                             flag2 = false;
                             break;
@@ -645,7 +645,7 @@ public class MapController : Module
                 {
                     stage.Setup.gameObject.SetActive(true);
                     stage.Setup.StartPinballStageAnimation();
-                    stage.Setup.SetGoldText(string.Format("{0:n0}G", Model.GameInfo.PinballGoldBuffer));
+                    stage.Setup.SetGoldText(string.Format("{0:n0}G", Model.GameInfo.Gold));
                 }
                 else
                 {
@@ -663,9 +663,9 @@ public class MapController : Module
             flag = true;
         }
         stage.Setup.UpdateStage(flag, use);
-        if (Model.GameData.IsSideStageNumber(stageNumber))
+        if (Model.Data.IsSideStageNumber(stageNumber))
         {
-            string stageLabel = Model.GameData.GetStageLabel(stageNumber);
+            string stageLabel = Model.Data.GetStageLabel(stageNumber);
             if (!StringExtMethod.IsNullOrEmpty(stageLabel))
             {
                 stage.Setup.SetStageLabel(stageLabel);
@@ -681,11 +681,11 @@ public class MapController : Module
     public void UpdateTicketPointState(int currentStageNumber, bool open)
     {
         Stage stage = GetStage(currentStageNumber);
-        if (stage.Setup.BoardingPoint == true)
+        if (stage.Setup.hasTicketPoint == true)
         {
             GameObject ticketPoint = stage.Root.gameObject.FindChildByName("TicketPoint", false);
             // Ticket points are shown only for boarding stages the player has reached.
-            if (currentStageNumber <= Model.GameInfo.OpenStageNumber)
+            if (currentStageNumber <= Model.GameInfo.NextStage)
             {
                 ticketPoint.SetActive(true);
                 MapTicketPointSetup ticketPointSetup = ticketPoint.GetComponent<MapTicketPointSetup>();
@@ -700,9 +700,9 @@ public class MapController : Module
 
     public void UpdateNextPinballStageState(bool isShowcaseProgress)
     {
-        for (int i = Model.GameInfo.OpenStageNumber; i <= MainStageList.Count; ++i)
+        for (int i = Model.GameInfo.NextStage; i <= MainStageList.Count; ++i)
         {
-            if (MainStageList[i - 1].Setup.Kind == MapStageSetup.StageKind.Pinball)
+            if (MainStageList[i - 1].Setup.Type == MapStageSetup.StageKind.Pinball)
             {
                 UpdateStageState(i, false, false);
                 break;
@@ -736,7 +736,7 @@ public class MapController : Module
     /// </summary>
     public void GetAreaInfoFromStage(int stageNumber, out int totalCountOut, out int clearCountOut, out int gainedStarOut, out int maxStarOut)
     {
-        string areaCodeName = MainStageList[stageNumber - 1].Setup.City.Code;
+        string areaCodeName = MainStageList[stageNumber - 1].Setup.Info.countryLabelText;
         totalCountOut = 0;
         clearCountOut = 0;
         gainedStarOut = 0;
@@ -750,7 +750,7 @@ public class MapController : Module
 
         while (true)
         {
-            if (currentIndex < 0 || currentIndex >= MainStageList.Count || MainStageList[currentIndex].Setup.City.Code != areaCodeName)
+            if (currentIndex < 0 || currentIndex >= MainStageList.Count || MainStageList[currentIndex].Setup.Info.countryLabelText != areaCodeName)
             {
                 if (forwardSearch == true)
                 {
@@ -764,16 +764,16 @@ public class MapController : Module
                 continue;
             }
 
-            if (MainStageList[currentIndex].Setup.Kind != MapStageSetup.StageKind.Pinball)
+            if (MainStageList[currentIndex].Setup.Type != MapStageSetup.StageKind.Pinball)
             {
                 starStageCount++;
-                if (Model.GameInfo.recordDictionary.ContainsKey(currentIndex + 1))
+                if (Model.GameInfo.DictReadOnlyClearRecordInfo.ContainsKey(currentIndex + 1))
                 {
-                    gainedStarOut += Model.GameInfo.recordDictionary[currentIndex + 1].ClearStar;
+                    gainedStarOut += Model.GameInfo.DictReadOnlyClearRecordInfo[currentIndex + 1].star;
                 }
             }
 
-            if (currentIndex + 1 < Model.GameInfo.OpenStageNumber)
+            if (currentIndex + 1 < Model.GameInfo.NextStage)
             {
                 clearCountOut++;
             }
@@ -802,7 +802,7 @@ public class MapController : Module
             return false;
         }
 
-        areaName = GetStage(nearestStageNumberOut).Setup.City.Code;
+        areaName = GetStage(nearestStageNumberOut).Setup.Info.countryLabelText;
         int maxClearCountOut = 0;
         int clearCountOut2 = 0;
         int gainedStar = 0;
@@ -831,7 +831,7 @@ public class MapController : Module
         }
         else
         {
-            areaInfo = Model.LocaleStringDatabase.Format(3292453239u, new object[] { percentage }) + string.Format("\r\n★ {0}/{1}", gainedStar, goalStep);
+            areaInfo = Model.Localization.Format(3292453239u, new object[] { percentage }) + string.Format("\r\n★ {0}/{1}", gainedStar, goalStep);
         }
         return true;
     }
@@ -846,7 +846,7 @@ public class MapController : Module
         int num = -1;
         // Only reached main stages are searched, from newest to oldest. A side stage is checked
         // only if no main stage is close enough.
-        for (int i = Mathf.Min(Model.GameInfo.MaxOpenStageNumber - 2, Model.GameInfo.OpenStageNumber - 1); i >= 0; i--)
+        for (int i = Mathf.Min(Model.GameInfo.MaximumPlayableStageCount - 2, Model.GameInfo.NextStage - 1); i >= 0; i--)
         {
             location.z = MainStageList[i].Root.localPosition.z;
             float sqrMagnitude = (MainStageList[i].Root.localPosition - location).sqrMagnitude;
@@ -860,11 +860,11 @@ public class MapController : Module
         {
             return num;
         }
-        if (Model.GameData.OpenSubwayRoutes.Count > 0)
+        if (Model.Data.sideCityTable_StartEndPairs.Count > 0)
         {
-            for (int j = 0; j < Model.GameData.OpenSubwayRoutes.Count; ++j)
+            for (int j = 0; j < Model.Data.sideCityTable_StartEndPairs.Count; ++j)
             {
-                int k = Model.GameData.OpenSubwayRoutes[j][0];
+                int k = Model.Data.sideCityTable_StartEndPairs[j][0];
                 int l = k;
                 // The upper bound is the next side stage, so the same bound applies to every open
                 // route however far it started.
@@ -896,7 +896,7 @@ public class MapController : Module
     {
         foreach (Region region in RegionListProp)
         {
-            if (region.Core.StartStage <= stageNumber && stageNumber <= region.Core.EndStage)
+            if (region.Core.stageFrom <= stageNumber && stageNumber <= region.Core.stageTo)
             {
                 goalCountOut = region.StageCount;
                 clearCountOut = region.ClearStageCount;
@@ -923,7 +923,7 @@ public class MapController : Module
 
     public void GetNearestAreaInfoWithStage(int stageNumber, out string areaName, out int nearestRateOut, out int gainedStarOut)
     {
-        areaName = MainStageList[stageNumber - 1].Setup.City.Code;
+        areaName = MainStageList[stageNumber - 1].Setup.Info.countryLabelText;
         int num = 0;
         int num2 = 0;
         int num3 = 0;
@@ -964,7 +964,7 @@ public class MapController : Module
         for (int j = 0; j < removedPathList.Count; ++j)
         {
             MapPath.Path path = removedPathList[j];
-            Helper.DespawnPooledPrefabObject("UI", path.Root.gameObject);
+            Helper.DespawnPooledPrefabObject("UI", path.Container.gameObject);
         }
     }
 
@@ -996,8 +996,8 @@ public class MapController : Module
                 continue;
             }
             MapStageSetup mapStageSetup = child.GetComponent<MapStageSetup>();
-            int stageIndex = mapStageSetup.Index;
-            bool isSideStage = Model.GameData.IsSideStageNumber(stageIndex);
+            int stageIndex = mapStageSetup.Number;
+            bool isSideStage = Model.Data.IsSideStageNumber(stageIndex);
             if (isSideStage == false && stageLimitExist == true && stageIndex > stageLimit + 1)
             {
                 UnityEngine.Object.Destroy(child.gameObject);
@@ -1012,7 +1012,7 @@ public class MapController : Module
                 RemoveEditorPath(stage);
             }
         }
-        Model.GameInfo.MaxOpenStageNumber = MainStageList.Count;
+        Model.GameInfo.MaximumPlayableStageCount = MainStageList.Count;
         SortStages(MainStageList);
         SortStages(SideStageList);
 
@@ -1066,14 +1066,14 @@ public class MapController : Module
         bool flag = false;
         if (isSideStage)
         {
-            int[] startAndEndIndices = Model.GameData.GetStartAndEndIndices(stageList[b].StageNumber);
+            int[] startAndEndIndices = Model.Data.GetStartAndEndIndices(stageList[b].StageNumber);
             if (startAndEndIndices != null && a < b && b <= startAndEndIndices[1])
             {
                 DeployPathSegment(stageList, a, false, isSideStage, b, false, isSideStage, ref removedPathList, true);
                 flag = true;
             }
         }
-        if (stageList[a].Setup.BoardingPoint)
+        if (stageList[a].Setup.hasTicketPoint)
         {
             DeployPathSegment(stageList, a, true, isSideStage, a + 1, false, isSideStage, ref removedPathList, false);
             // After a boarding leg from the ticket point to the next stage, the following segment
@@ -1081,7 +1081,7 @@ public class MapController : Module
             a++;
             flag = true;
         }
-        if (stageList[b].Setup.BoardingPoint && b + 1 != Model.GameInfo.OpenStageNumber)
+        if (stageList[b].Setup.hasTicketPoint && b + 1 != Model.GameInfo.NextStage)
         {
             DeployPathSegment(stageList, a, false, isSideStage, b, true, isSideStage, ref removedPathList, false);
             flag = true;
@@ -1093,7 +1093,7 @@ public class MapController : Module
                 DeployPathSegment(stageList, a, false, isSideStage, b, false, isSideStage, ref removedPathList, false);
                 flag = true;
             }
-            if (stageList[b].Setup.BoardingPoint)
+            if (stageList[b].Setup.hasTicketPoint)
             {
                 DeployPathSegment(stageList, b, false, isSideStage, b, true, isSideStage, ref removedPathList, false);
                 flag = true;
@@ -1115,21 +1115,21 @@ public class MapController : Module
         {
             return true;
         }
-        if (b == Model.GameInfo.OpenStageNumber - 1)
+        if (b == Model.GameInfo.NextStage - 1)
         {
             return true;
         }
         // Every stage within 10 after the open stage gets its own segment, so nearby paths follow
         // each stage.
-        if (b >= Model.GameInfo.OpenStageNumber && b < Model.GameInfo.OpenStageNumber + PATH_DEPLOY_RANGE)
+        if (b >= Model.GameInfo.NextStage && b < Model.GameInfo.NextStage + PATH_DEPLOY_RANGE)
         {
             return true;
         }
-        if (stageList[a].Setup.BoardingPoint)
+        if (stageList[a].Setup.hasTicketPoint)
         {
             return true;
         }
-        if (stageList[b].Setup.BoardingPoint)
+        if (stageList[b].Setup.hasTicketPoint)
         {
             return true;
         }
@@ -1146,11 +1146,11 @@ public class MapController : Module
         // and on again, which restarts the object before it goes back into the live list.
         for (int i = 0; i < count; i++)
         {
-            if (removedPathList[i].Root.gameObject.name == text)
+            if (removedPathList[i].Container.gameObject.name == text)
             {
-                removedPathList[i].Mat.Color.a = alpha;
-                removedPathList[i].Root.gameObject.SetActive(false);
-                removedPathList[i].Root.gameObject.SetActive(true);
+                removedPathList[i].Spline.param.value = alpha;
+                removedPathList[i].Container.gameObject.SetActive(false);
+                removedPathList[i].Container.gameObject.SetActive(true);
                 MapPathList.Add(removedPathList[i]);
                 removedPathList.RemoveAt(i);
                 return;
@@ -1202,7 +1202,7 @@ public class MapController : Module
         // reachable zooms (the return above stops anything under 0.4) it stays 1.
         float zoomSwitchingFactor = 1f - Mathf.Clamp((0.5f - MapCamera.zoomFactor) / (0.5f - 0.4f), 0f, 1f);
         BGOffsetX += Time.deltaTime;
-        float num = BGOffsetX * TempVariable.Instance.BG_moveSpeed * zoomSwitchingFactor;
+        float num = BGOffsetX * TempVariable.SET_4.BG_moveSpeed * zoomSwitchingFactor;
         // Elapsed time builds up until the scroll step reaches 0.02 / zoom, so the texture offset
         // moves in coarser steps instead of every frame.
         if (num < 0.02f / MapCamera.zoomFactor)
@@ -1234,7 +1234,7 @@ public class MapController : Module
         {
             // Fog is cleared only for stages up to the current location. prevStageCount records
             // how far this went so RefreshMainStages can continue from there.
-            if (i + 1 > CurrentLocationStage.StageNumber)
+            if (i + 1 > CurrentLocationStage.Stage)
             {
                 break;
             }
@@ -1315,7 +1315,7 @@ public class MapController : Module
             AirplaneVehicle = mapVehicle;
             AirplaneVehicle.Offset = MAP_VEHICLE_OFFSET;
             AirplaneVehicle.gameObject.SetActive(true);
-            AirplaneVehicle.Locate(CurrentLocationStage.StageNumber, CurrentLocationStage.IsBoarding);
+            AirplaneVehicle.Locate(CurrentLocationStage.Stage, CurrentLocationStage.HasTicketPoint);
         }
         if (GameSystem.Config.GetBool("SideStage") == true)
         {
@@ -1326,7 +1326,7 @@ public class MapController : Module
                 BalloonVehicle.Offset = MAP_VEHICLE_OFFSET;
                 // The balloon appears only once side stages can be reached from the current open
                 // stage.
-                if (Model.GameData.IsCanSouthEastAsiaStage(Model.GameInfo.OpenStageNumber) == true)
+                if (Model.Data.IsCanSouthEastAsiaStage(Model.GameInfo.NextStage) == true)
                 {
                     BalloonVehicle.gameObject.SetActive(true);
                     BalloonVehicle.Locate(Model.GameInfo.GetNextSideStage(), false);
@@ -1344,26 +1344,26 @@ public class MapController : Module
         switch (p_targetVehicle)
         {
             case MapVehicle.VehicleType.Airplane:
-                if (AirplaneVehicle.IsTransiting == false)
+                if (AirplaneVehicle.IsMoving == false)
                 {
                     // At a boarding stage the airplane must match the exact location, including
                     // the ticket point state. Otherwise it only needs to have reached the highest
                     // accessible stage.
-                    if (MainStageList[AirplaneVehicle.MoveGoalLocate.StageNumber - 1].Setup.BoardingPoint == true)
+                    if (MainStageList[AirplaneVehicle.DestinationPosition.Stage - 1].Setup.hasTicketPoint == true)
                     {
-                        return !AirplaneVehicle.MoveGoalLocate.IsSame(CurrentLocationStage);
+                        return !AirplaneVehicle.DestinationPosition.IsSame(CurrentLocationStage);
                     }
 
                     // Capped at one below the last main stage, matching CurrentLocationStage.
-                    int maxaccess = Math.Min(Model.GameInfo.OpenStageNumber, Model.GameInfo.MaxOpenStageNumber - 1);
-                    return AirplaneVehicle.MoveGoalLocate.StageNumber < maxaccess;
+                    int maxaccess = Math.Min(Model.GameInfo.NextStage, Model.GameInfo.MaximumPlayableStageCount - 1);
+                    return AirplaneVehicle.DestinationPosition.Stage < maxaccess;
                 }
                 break;
             case MapVehicle.VehicleType.Balloon:
-                if (BalloonVehicle.IsTransiting == false)
+                if (BalloonVehicle.IsMoving == false)
                 {
                     int nextSideStage = Model.GameInfo.GetNextSideStage();
-                    return BalloonVehicle.MoveGoalLocate.StageNumber < nextSideStage;
+                    return BalloonVehicle.DestinationPosition.Stage < nextSideStage;
                 }
                 break;
         }
@@ -1372,12 +1372,12 @@ public class MapController : Module
 
     private void UpdateVehicles()
     {
-        if (!(AirplaneVehicle == null) && 0 < Model.GameInfo.OpenStageNumber)
+        if (!(AirplaneVehicle == null) && 0 < Model.GameInfo.NextStage)
         {
-            if (!AirplaneVehicle.Root.activeSelf)
+            if (!AirplaneVehicle.GameObject.activeSelf)
             {
-                AirplaneVehicle.Root.SetActive(true);
-                AirplaneVehicle.Locate(CurrentLocationStage.StageNumber, CurrentLocationStage.IsBoarding);
+                AirplaneVehicle.GameObject.SetActive(true);
+                AirplaneVehicle.Locate(CurrentLocationStage.Stage, CurrentLocationStage.HasTicketPoint);
             }
             if (NeedMoveVehicle(MapVehicle.VehicleType.Airplane))
             {
@@ -1391,11 +1391,11 @@ public class MapController : Module
 
         if (!(BalloonVehicle == null))
         {
-            if (Model.GameData.IsCanSouthEastAsiaStage(CurrentLocationStage.StageNumber) == true)
+            if (Model.Data.IsCanSouthEastAsiaStage(CurrentLocationStage.Stage) == true)
             {
-                if (!BalloonVehicle.Root.activeSelf)
+                if (!BalloonVehicle.GameObject.activeSelf)
                 {
-                    BalloonVehicle.Root.SetActive(true);
+                    BalloonVehicle.GameObject.SetActive(true);
                     BalloonVehicle.Locate(Model.GameInfo.GetNextSideStage(), false);
                 }
                 if (NeedMoveVehicle(MapVehicle.VehicleType.Balloon))
@@ -1419,11 +1419,11 @@ public class MapController : Module
     {
         // The start is the current stage number, which as an index is the stage after it. The
         // first pinball stage from there gets the updated gold text.
-        for (int i = CurrentLocationStage.StageNumber; i < MainStageList.Count; i++)
+        for (int i = CurrentLocationStage.Stage; i < MainStageList.Count; i++)
         {
-            if (MainStageList[i].Setup.Kind == MapStageSetup.StageKind.Pinball)
+            if (MainStageList[i].Setup.Type == MapStageSetup.StageKind.Pinball)
             {
-                MainStageList[i].Setup.SetGoldText(string.Format("{0:n0}G", Model.GameInfo.PinballGoldBuffer));
+                MainStageList[i].Setup.SetGoldText(string.Format("{0:n0}G", Model.GameInfo.Gold));
                 break;
             }
         }
@@ -1436,11 +1436,11 @@ public class MapController : Module
     [Handler(HandlerPriority.Late)]
     private void Handler_StageCleared(WaterTossController.StageFinished message)
     {
-        if (message.IsWaterTossClear == false)
+        if (message.clear == false)
         {
             return;
         }
-        Stage targetStage = GetStage(Model.ServerStageRecord.Stage);
+        Stage targetStage = GetStage(Model.StageInfo.stageId);
         if (targetStage != null)
         {
             UpdateRegion(targetStage.Region);
@@ -1459,17 +1459,17 @@ public class MapController : Module
         switch (message.VehicleType)
         {
             case MapVehicle.VehicleType.Airplane:
-                int stageNumber = Math.Min(Model.GameInfo.OpenStageNumber, Model.GameInfo.MaxOpenStageNumber - 1);
-                if (AirplaneVehicle.MoveGoalLocate.StageNumber < stageNumber)
+                int stageNumber = Math.Min(Model.GameInfo.NextStage, Model.GameInfo.MaximumPlayableStageCount - 1);
+                if (AirplaneVehicle.DestinationPosition.Stage < stageNumber)
                 {
-                    if (AirplaneVehicle.IsTransiting == false)
+                    if (AirplaneVehicle.IsMoving == false)
                     {
                         // OpenStageNumber - 2 is the index of the stage just before the open one.
                         // If it is a boarding point whose city is not cleared, the airplane stops
                         // at that stage's ticket point.
-                        if (MainStageList[Model.GameInfo.OpenStageNumber - 1 - 1].Setup.BoardingPoint == true)
+                        if (MainStageList[Model.GameInfo.NextStage - 1 - 1].Setup.hasTicketPoint == true)
                         {
-                            if (Model.GameInfo.CityClearLog.ContainsKey(stageNumber - 1) == true)
+                            if (Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(stageNumber - 1) == true)
                             {
                                 AirplaneVehicle.StartMove(stageNumber, false, 6.5f);
                             }
@@ -1486,7 +1486,7 @@ public class MapController : Module
                 }
                 break;
             case MapVehicle.VehicleType.Balloon:
-                if (BalloonVehicle.IsTransiting == false)
+                if (BalloonVehicle.IsMoving == false)
                 {
                     int nextSideStage = Model.GameInfo.GetNextSideStage();
                     BalloonVehicle.StartMove(nextSideStage, false, 6.5f);
@@ -1512,8 +1512,8 @@ public class MapController : Module
     [Handler((object)"Map")]
     public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed message)
     {
-        ActivateMapParts(message.isShowed);
-        UpdateParticles(message.isShowed);
+        ActivateMapParts(message.isVisible);
+        UpdateParticles(message.isVisible);
     }
 
     private void UpdateParticles(bool isShow)
@@ -1526,7 +1526,7 @@ public class MapController : Module
         if (isShow)
         {
             Vector3 vector = Vector3.zero;
-            if (Model.GameInfo.StageNumber == 0)
+            if (Model.GameInfo.NextStage == 0)
             {
                 vector = EndPointLocation;
             }
@@ -1534,13 +1534,13 @@ public class MapController : Module
             {
                 // StageNumber + 1 - 1 is the index of the stage after the current one, so the
                 // effect marks the next stage to play.
-                int idx = Model.GameInfo.StageNumber + 1 - 1;
+                int idx = Model.GameInfo.NextStage + 1 - 1;
                 if (0 <= idx && idx < MainStageList.Count)
                 {
                     vector = MainStageList[idx].tk2dSpriteProp.transform.position;
                     // If the previous stage is a boarding point whose city is not cleared, the
                     // effect moves to that stage's ticket point.
-                    if (idx > 0 && MainStageList[idx - 1].Setup.BoardingPoint && !Model.GameInfo.CityClearLog.ContainsKey(idx))
+                    if (idx > 0 && MainStageList[idx - 1].Setup.hasTicketPoint && !Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(idx))
                     {
                         GameObject ticketPoint = MainStageList[idx - 1].Setup.gameObject.FindChildByName("TicketPoint", false);
                         vector = MainStageList[idx - 1].Root.position + ticketPoint.transform.localPosition;
@@ -1571,7 +1571,7 @@ public class MapController : Module
     private void PrepareRegionsAndCitiesFromStage(List<Stage> stageList, bool isSideStage = false)
     {
         int targetIndex = -1;
-        List<KeyValuePair<int, WaterToss.GameData.Region>> list = Model.GameData.regionDictionary.ToList();
+        List<KeyValuePair<int, WaterToss.GameData.Region>> list = Model.Data.regionTable.ToList();
         int num;
         if (isSideStage)
         {
@@ -1589,10 +1589,10 @@ public class MapController : Module
             // Each stage is matched to the region whose range holds its index. Regions are created
             // in list order, so a new Region starts only when the matched region changes between
             // neighbouring stages. If a region's stages are not contiguous, it is added twice.
-            int num2 = list.FindIndex((KeyValuePair<int, WaterToss.GameData.Region> p) => p.Value.StartStage <= mapStageSetup.Index && mapStageSetup.Index <= p.Value.EndStage);
+            int num2 = list.FindIndex((KeyValuePair<int, WaterToss.GameData.Region> p) => p.Value.stageFrom <= mapStageSetup.Number && mapStageSetup.Number <= p.Value.stageTo);
             if (num2 == -1)
             {
-                Debug.LogError(string.Format("MapController.PrepareRegions() : invalid region found. StageNumber = {0}", mapStageSetup.Index));
+                Debug.LogError(string.Format("MapController.PrepareRegions() : invalid region found. StageNumber = {0}", mapStageSetup.Number));
             }
             else
             {
@@ -1606,15 +1606,15 @@ public class MapController : Module
                     RegionListProp.Add(region);
                     region.RegionName = list[num2].Key;
                     region.Core = list[num2].Value;
-                    region.StageCount = region.Core.EndStage - region.Core.StartStage + 1;
+                    region.StageCount = region.Core.stageTo - region.Core.stageFrom + 1;
                     UpdateRegion(region);
                 }
                 // The stage gets the most recently added region, which is the one just matched.
                 stage.Region = RegionListProp[RegionListProp.Count - 1];
-                mapStageSetup.City.Code = stage.Region.CodeName;
-                mapStageSetup.City.GraphicResource = stage.City.GraphicResource;
-                mapStageSetup.City.Name = stage.City.Name;
-                mapStageSetup.City.Description = stage.City.Description;
+                mapStageSetup.Info.countryLabelText = stage.Region.CodeName;
+                mapStageSetup.Info.dotExcelKey = stage.City.baseName;
+                mapStageSetup.Info.cityLabelText = stage.City.name;
+                mapStageSetup.Info.triviaText = stage.City.trivia;
             }
         }
         for (int j = 0; j < RegionListProp.Count; ++j)
@@ -1625,24 +1625,24 @@ public class MapController : Module
             if(GameSystem.Config.Contain("StageLimit") && !GameSystem.Config["StageLimit"].IsNullOrEmpty())
             {
                 int stageLimit = GameSystem.Config.GetInt("StageLimit");
-                if (stageLimit < region2.Core.StartStage || stageLimit < region2.Core.EndStage)
+                if (stageLimit < region2.Core.stageFrom || stageLimit < region2.Core.stageTo)
                 {
                     break;
                 }
             }
-            Stage stage2 = GetStage(region2.Core.StartStage);
-            Stage stage3 = GetStage(region2.Core.EndStage);
+            Stage stage2 = GetStage(region2.Core.stageFrom);
+            Stage stage3 = GetStage(region2.Core.stageTo);
             if (stage2 == null || stage2.Region != region2)
             {
-                Debug.LogError(string.Format("MapController.PrepareRegions() : invalid region stagefrom value. name = {0}", region2.Core.StartStage));
+                Debug.LogError(string.Format("MapController.PrepareRegions() : invalid region stagefrom value. name = {0}", region2.Core.stageFrom));
             }
             if (stage3 == null || stage3.Region != region2)
             {
-                Debug.LogError(string.Format("MapController.PrepareRegions() : invalid region stageto value. name = {0}", region2.Core.EndStage));
+                Debug.LogError(string.Format("MapController.PrepareRegions() : invalid region stageto value. name = {0}", region2.Core.stageTo));
             }
-            if (region2.Core.EndStage < region2.Core.StartStage)
+            if (region2.Core.stageTo < region2.Core.stageFrom)
             {
-                Debug.LogError(string.Format("MapController.PrepareRegions() : invalid region stage count. name = {0}", region2.Core.Code));
+                Debug.LogError(string.Format("MapController.PrepareRegions() : invalid region stage count. name = {0}", region2.Core.name));
             }
         }
     }
@@ -1678,7 +1678,7 @@ public class MapController : Module
         regionInfo.GoalStep = 0;
         regionInfo.GainedStar = 0;
 
-        for (int index = regionInfo.Core.StartStage; index <= regionInfo.Core.EndStage; index++)
+        for (int index = regionInfo.Core.stageFrom; index <= regionInfo.Core.stageTo; index++)
         {
             Stage stage = GetStage(index);
             if (stage == null)
@@ -1686,22 +1686,22 @@ public class MapController : Module
                 continue;
             }
 
-            if (index < Model.GameInfo.OpenStageNumber)
+            if (index < Model.GameInfo.NextStage)
             {
                 regionInfo.ClearStageCount++;
             }
-            else if (Model.GameInfo.subwayStageList.Contains(index))
+            else if (Model.GameInfo.ReadyonlyClearedSideStages.Contains(index))
             {
                 regionInfo.ClearStageCount++;
             }
 
-            if (stage.Setup.Kind != MapStageSetup.StageKind.Pinball)
+            if (stage.Setup.Type != MapStageSetup.StageKind.Pinball)
             {
                 regionInfo.GoalStep += 3;
                 StageRecord record;
-                if (Model.GameInfo.recordDictionary.TryGetValue(index, out record))
+                if (Model.GameInfo.DictReadOnlyClearRecordInfo.TryGetValue(index, out record))
                 {
-                    regionInfo.GainedStar += record.ClearStar;
+                    regionInfo.GainedStar += record.star;
                 }
             }
         }
@@ -1716,12 +1716,12 @@ public class MapController : Module
         stage.Setup = stageRoot.GetComponent<MapStageSetup>();
         // The list is chosen by stage number, because side stage numbers use a separate range (see
         // IsSideStage).
-        stage.City = Model.GameData.FindCity(stageNumber);
-        if (stage.Setup.Kind == MapStageSetup.StageKind.Major)
+        stage.City = Model.Data.FindCity(stageNumber);
+        if (stage.Setup.Type == MapStageSetup.StageKind.Major)
         {
             stage.Setup.AddMajorStageNameLabel();
         }
-        if (Model.GameData.IsSideStageNumber(stageNumber))
+        if (Model.Data.IsSideStageNumber(stageNumber))
         {
             SideStageList.Add(stage);
         }
@@ -1767,21 +1767,21 @@ public class MapController : Module
         // This starts at the last refreshed stage rather than the one after it, so that stage is
         // updated again. It also needs prevStageCount to be at least 1, because GetStage(0)
         // returns null.
-        for (int i = prevStageCount; i <= CurrentLocationStage.StageNumber; i++)
+        for (int i = prevStageCount; i <= CurrentLocationStage.Stage; i++)
         {
             UpdateStageState(i, false, false);
             UpdateTicketPointState(i, false);
             UpdateFog(i);
         }
         UpdateNextPinballStageState(false);
-        prevStageCount = CurrentLocationStage.StageNumber;
+        prevStageCount = CurrentLocationStage.Stage;
     }
 
     private void RefreshSideStages()
     {
-        if (Model.GameData.IsCanSouthEastAsiaStage(Model.GameInfo.OpenStageNumber) == true)
+        if (Model.Data.IsCanSouthEastAsiaStage(Model.GameInfo.NextStage) == true)
         {
-            int overOpenStage = Model.GameData.GetFirstSideStageNumber();
+            int overOpenStage = Model.Data.GetFirstSideStageNumber();
             if (overOpenStage > 0)
             {
                 UpdateStageState(overOpenStage, false, false);
@@ -1789,7 +1789,7 @@ public class MapController : Module
                 UpdateFog(overOpenStage);
             }
         }
-        ReadOnlyCollection<int> subwayStageList = Model.GameInfo.subwayStageList;
+        ReadOnlyCollection<int> subwayStageList = Model.GameInfo.ReadyonlyClearedSideStages;
         int totalFetusCount = subwayStageList.Count;
         // Side stages are refreshed only when the subway list length has changed since the last
         // call. Each entry opens the stage right after it.

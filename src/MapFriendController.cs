@@ -72,8 +72,8 @@ public class MapFriendController : Module
 	{
 		foreach (List<UIMapFriendInfoObject> list in friendsObjects.Values) {
 			foreach (UIMapFriendInfoObject obj in list) {
-				if (obj.friend == msg.person) {
-					obj.UpdateLoadedImage(msg.person.GetProfileTexture());
+				if (obj.Person == msg.Profile) {
+					obj.UpdateLoadedImage(msg.Profile.GetProfileTexture());
 					break;
 				}
 			}
@@ -83,18 +83,18 @@ public class MapFriendController : Module
 	[Handler("Map")]
 	public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed msg)
 	{
-		friendsRoot.gameObject.SetActive(msg.hasFocus);
+		friendsRoot.gameObject.SetActive(msg.isVisible);
 	}
 	
 	[Handler("Refresh")]
 	void Handler_QueryStatus(QueryStatusEx.Response msg)
 	{
-		if (!msg.success) {
+		if (!msg.hasNoError) {
 			return;
 		}
 		
 		// A full refresh clears all avatars and rebuilds them from the friend list.
-		AddFriendObjects(Initializer.friendInfo.friends, true);
+		AddFriendObjects(Model.UserInfo.ActiveFriends, true);
 	}
 
 	[Handler]
@@ -104,24 +104,24 @@ public class MapFriendController : Module
 		if (!hasInited) {
 			return;
 		}
-		if (msg.added!=null && 0<msg.added.Count) {
-			AddFriendObjects(msg.added);
+		if (msg.Add!=null && 0<msg.Add.Count) {
+			AddFriendObjects(msg.Add);
 		}
-		if (msg.removed!=null && 0<msg.removed.Count) {
-			RemoveFriendObjects(msg.removed);
+		if (msg.Del!=null && 0<msg.Del.Count) {
+			RemoveFriendObjects(msg.Del);
 		}
 	}
 
 	[Handler]
 	public void Handler_MapUIController_ScreenPressed(MapUIController.PressedMapObject msg)
 	{
-		string name = msg.collider.name;
+		string name = msg.m_pressed_target.name;
 		if (name.StartsWith("MapFriend")) {
 			string tmp = name.Substring(9);
 			int id = tmp.ToInt(1);
 			
 			if (CanStartFriendAnimation(id)) {
-				monoBehaviour.StartCoroutine(StartFriendAnimation(id));
+				componentProc.StartCoroutine(StartFriendAnimation(id));
 			}
 		}
 	}
@@ -158,7 +158,7 @@ public class MapFriendController : Module
 			return;
 		}
 		
-		if (stage.stageSpriteTransform == null) {
+		if (stage.Root == null) {
 			return;
 		}
 		
@@ -175,7 +175,7 @@ public class MapFriendController : Module
 			return;
 		}
 
-		AddFriendObjects(Initializer.friendInfo.friends);
+		AddFriendObjects(Model.UserInfo.ActiveFriends);
 
 		hasInited = true;
 	}
@@ -188,7 +188,7 @@ public class MapFriendController : Module
 		foreach (Person p in persons) {
 			// A friend stands on the stage after their rank, capped at the last rank; e.g. rank 3
 			// gives stage 4.
-			int stageId = Math.Min(p.rank + 1, Achievement.Ranks.Count);
+			int stageId = Math.Min(p.MaxStage + 1, Model.GameInfo.MaximumPlayableStageCount);
 			
 			GameObject go = Helper.SpawnPooledPrefabObject("UI", "MapFriendInfo_Prefab", "MapController.AddFriendsObjects()");
 			go.transform.parent = friendsRoot;
@@ -197,7 +197,7 @@ public class MapFriendController : Module
 			go.name = "MapFriend" + stageId.ToString();
 			
 			UIMapFriendInfoObject obj = go.GetComponent<UIMapFriendInfoObject> ();
-			obj.friend = p;
+			obj.Person = p;
 			
 			List<UIMapFriendInfoObject> list;
 			if(friendsObjects.ContainsKey(stageId))
@@ -227,16 +227,16 @@ public class MapFriendController : Module
 	void RemoveFriendObjects(List<Person> persons) {
 		foreach (Person p in persons) {
 			foreach (KeyValuePair<int, List<UIMapFriendInfoObject>> kvp in friendsObjects) {
-				UIMapFriendInfoObject obj = kvp.Value.Find(x => x.friend.userId == p.userId);
+				UIMapFriendInfoObject obj = kvp.Value.Find(x => x.Person.Id == p.Id);
 				if (obj != null) {
 					Helper.DespawnPooledPrefabObject("UI", obj.gameObject);
 					
 					kvp.Value.Remove(obj);
 					
 					// Stages above the player's rank are redrawn once a friend avatar leaves them.
-					if (kvp.Key > WaterToss.Model.Achievement.currentRank) {
+					if (kvp.Key > WaterToss.Model.GameInfo.NextStage) {
 						MapController.Stage stage = mapController.GetStage(kvp.Key);
-						stage.stageAnimator.UpdateStage(false, false);
+						stage.Setup.UpdateStage(false, false);
 					}
 					
 					UpdatePos(kvp.Key);
@@ -254,12 +254,12 @@ public class MapFriendController : Module
 				Helper.DespawnPooledPrefabObject("UI", obj.gameObject);
 			}
 			
-			if (kvp.Key > WaterToss.Model.Achievement.currentRank) {
+			if (kvp.Key > WaterToss.Model.GameInfo.NextStage) {
 				MapController.Stage stage = mapController.GetStage(kvp.Key);
 				if (stage == null) {
 					return;
 				}
-				stage.stageAnimator.UpdateStage(false, false);
+				stage.Setup.UpdateStage(false, false);
 			}
 		}
 		friendsObjects.Clear();
@@ -331,13 +331,13 @@ public class MapFriendController : Module
 	
 	Vector3 GetDefaultFriendPos(MapController.Stage stage, int index)
 	{
-		Vector3 defaultPos = stage.stageSpriteTransform.localPosition;
+		Vector3 defaultPos = stage.Root.localPosition;
 		
 		defaultPos.y += baseUpperOffset;
 		
-		if (stage.stageAnimator.baseKind == MapStageSetup.StageKind.Pinball) {
+		if (stage.Setup.Type == MapStageSetup.StageKind.Pinball) {
 			defaultPos.y += baseUpperOffsetForPinball;
-		}else if (Achievement.Ranks.ContainsKey(stage.stageId)) {
+		}else if (Model.GameInfo.DictReadOnlyClearRecordInfo.ContainsKey(stage.StageNumber)) {
 			defaultPos.y += baseUpperOffsetForSmallItem;
 		}
 				
@@ -348,7 +348,7 @@ public class MapFriendController : Module
 		
 		// Only spread groups get the wider offsets; folded and moving groups use the compact
 		// spacing.
-		if (stateInfo.ContainsKey(stage.stageId) && stateInfo[stage.stageId] == State.Spreaded) {
+		if (stateInfo.ContainsKey(stage.StageNumber) && stateInfo[stage.StageNumber] == State.Spreaded) {
 			defaultPos.x += friendAddOffsetX * xEntry;
 			defaultPos.y += friendAddOffsetY * yEntry;
 		}

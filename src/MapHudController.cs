@@ -129,7 +129,7 @@ public class MapHudController : Melvezo.Module
 
         UpdateInfo();
 
-        if (LocaleConfig.isSouthEastAsia)
+        if (LocaleConfig.IsTwLocale)
         {
             UpdateSEAsiaButton();
         }
@@ -167,9 +167,9 @@ public class MapHudController : Melvezo.Module
     /// </summary>
     [Melvezo.Handler("Map")]
     public void Handler_UIELayerManager_Enabled(UIELayerManager.Showed msg) {
-        if (msg.isReadyToUse)
+        if (msg.isVisible)
         {
-            RepositionHeartsUI(Model.heart.currentHeart);
+            RepositionHeartsUI(Model.GameInfo.Heart);
             UpdateMoneyStatus();
             UpdateMessageStatus();
             UpdateButtonState();
@@ -226,7 +226,7 @@ public class MapHudController : Melvezo.Module
     /// </summary>
     [Melvezo.Handler]
     public void Handler_SNSController_Linked(SNSController.Linked _event) {
-        if (!_event.hasSNS)
+        if (!_event.success)
         {
             return;
         }
@@ -245,7 +245,7 @@ public class MapHudController : Melvezo.Module
         MasterAudio.PlaySound("ButtonPressed");
 
         SlidingPanelUIController.OpenPanel e = new SlidingPanelUIController.OpenPanel();
-        e.targetName = "TicketUI";
+        e.panelName = "TicketUI";
         GameSystem.Dispatch(e);
     }
 
@@ -260,7 +260,7 @@ public class MapHudController : Melvezo.Module
         MasterAudio.PlaySound("ButtonPressed");
 
         SlidingPanelUIController.OpenPanel e = new SlidingPanelUIController.OpenPanel();
-        e.targetName = "CollectionUI";
+        e.panelName = "CollectionUI";
         GameSystem.Dispatch(e);
     }
 
@@ -275,7 +275,7 @@ public class MapHudController : Melvezo.Module
         MasterAudio.PlaySound("ButtonPressed");
 
         SlidingPanelUIController.OpenPanel e = new SlidingPanelUIController.OpenPanel();
-        e.targetName = "TravelDiaryUI";
+        e.panelName = "TravelDiaryUI";
         GameSystem.Dispatch(e);
     }
 
@@ -312,7 +312,7 @@ public class MapHudController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_WaterTank(WaterTossController.StageFinished msg)
     {
-        if (!msg.hasWon)
+        if (!msg.clear)
         {
             return;
         }
@@ -322,7 +322,7 @@ public class MapHudController : Melvezo.Module
 
     [Melvezo.Handler]
     private void Handler_ParseController_CashPurchased(ParseController.CashPurchased _event) {
-        if (!_event.isSuccess)
+        if (!_event.success)
         {
             return;
         }
@@ -331,7 +331,7 @@ public class MapHudController : Melvezo.Module
 
     [Melvezo.Handler]
     private void Handler_ParseController_ItemPurchased(ParseController.ItemPurchased _event) {
-        if (!_event.isSuccess)
+        if (!_event.success)
         {
             return;
         }
@@ -348,7 +348,7 @@ public class MapHudController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_Cloud_RefreshCalsariaPoint(Cloud.RefreshCalsariaPoint.Response _response)
     {
-        if (!_response.isSuccess)
+        if (!_response.hasNoError)
         {
             return;
         }
@@ -365,7 +365,7 @@ public class MapHudController : Melvezo.Module
     /// </summary>
     [Melvezo.Handler]
     private void Handler_MessageUsed(ParseController.MessagesUsed msg) {
-        if(!msg.isSuccess) {
+        if(!msg.success) {
             return;
         }
 
@@ -375,7 +375,7 @@ public class MapHudController : Melvezo.Module
 
     [Melvezo.Handler]
     private void Handler_MessageUsed(Cloud.UseMessages.Response msg) {
-        if (!msg.isSuccess)
+        if (!msg.hasNoError)
         {
             return;
         }
@@ -386,7 +386,7 @@ public class MapHudController : Melvezo.Module
 
     [Melvezo.Handler]
     private void Handler_QueryStatus_Response(Cloud.QueryStatusEx.Response response) {
-        if (!response.isSuccess) {
+        if (!response.hasNoError) {
             return;
         }
 
@@ -414,7 +414,7 @@ public class MapHudController : Melvezo.Module
 
         MasterAudio.PlaySound("ButtonPressed");
         SlidingPanelUIController.OpenPanel e = new SlidingPanelUIController.OpenPanel();
-        e.targetName = "SNSUI";
+        e.panelName = "SNSUI";
         GameSystem.Dispatch(e);
     }
     [Melvezo.Handler("Map_Panel/SaveStorage_Button")]
@@ -437,7 +437,7 @@ public class MapHudController : Melvezo.Module
         }
         MasterAudio.PlaySound("ButtonPressed");
         SlidingPanelUIController.OpenPanel e = new SlidingPanelUIController.OpenPanel();
-        e.targetName = "SettingUI";
+        e.panelName = "SettingUI";
         GameSystem.Dispatch(e);
     }
     [Melvezo.Handler("Map_Panel/Shop_Button")]
@@ -451,7 +451,7 @@ public class MapHudController : Melvezo.Module
         MasterAudio.PlaySound("ButtonPressed");
 
         SlidingPanelUIController.OpenPanel e = new SlidingPanelUIController.OpenPanel();
-        e.targetName = "ShopUI";
+        e.panelName = "ShopUI";
         GameSystem.Dispatch(e);
     }
 
@@ -466,9 +466,9 @@ public class MapHudController : Melvezo.Module
             return;
         }
 
-        ShopItemInfo product = Model.shop.HeartProduct;
+        ShopItemInfo product = Model.ShopInfo.FindByType("heart");
 
-        if (!Model.shop.CheckAvailableProduct(product, true))
+        if (!Model.ShopInfo.CheckAvailableProduct(product, true))
         {
             return;
         }
@@ -476,7 +476,7 @@ public class MapHudController : Melvezo.Module
         MasterAudio.PlaySound("ButtonPressed");
 
         PurchaseItemUIController.RequestOpen openRequest = new PurchaseItemUIController.RequestOpen();
-        openRequest._PlayerItemInfo = product;
+        openRequest.shopItemInfo = product;
         GameSystem.Dispatch(openRequest);
     }
 
@@ -499,7 +499,7 @@ public class MapHudController : Melvezo.Module
     private void Handler_PopupController_ExitGamePopup(PopupController.ClosedPopupMessage _event)
     {
         // Cancelling the exit popup leaves the game running. Only OK quits.
-        if (!_event.isOK)
+        if (!_event.m_isClose)
         {
             return;
         }
@@ -525,12 +525,12 @@ public class MapHudController : Melvezo.Module
     [Melvezo.Handler(Melvezo.HandlerPriority.Early)]
     private void Handler_IdleMessageController_RequestNickName(MapVehicle.Arrived msg)
     {
-        if (Model.idle.isSendingNickNameTicket)
+        if (Model.UserInfo.RequestedNickName)
         {
             return;
         }
 
-        if (Model.heart.heightTowerLevel < 2)
+        if (Model.GameInfo.NextStage < 2)
         {
             return;
         }
@@ -540,12 +540,12 @@ public class MapHudController : Melvezo.Module
             return;
         }
 
-        if (Model.idle.m_MyUserInfo == null)
+        if (Model.UserInfo.MyMe == null)
         {
             return;
         }
 
-        if (Model.idle.m_MyUserInfo.nickname.IsNullOrEmpty())
+        if (Model.UserInfo.MyMe.Name.IsNullOrEmpty())
         {
             // The prompt is not opened while the send-ticket or friend UI is showing. It waits for
             // a later arrival.
@@ -557,8 +557,8 @@ public class MapHudController : Melvezo.Module
             // Both flags are set before dispatching. isSendingNickNameTicket blocks repeat
             // prompts, and shouldRequestNickName lets the "SetMyNamePopup" close handler know that
             // this prompt is the one being answered.
-            Model.idle.isSendingNickNameTicket = true;
-            Model.idle.shouldRequestNickName = true;
+            Model.UserInfo.RequestedNickName = true;
+            Model.UserInfo.RequestedNickName = true;
 
             GameSystem.Dispatch(new SendTicketUIController.OpenSendTicketUI());
         }
@@ -569,11 +569,11 @@ public class MapHudController : Melvezo.Module
     {
         // The flag is cleared on close so that the reminder fires at most once for each prompt.
         // Declining the prompt dispatches NickNameReminder.
-        if (Model.idle.shouldRequestNickName)
+        if (Model.UserInfo.RequestedNickName)
         {
-            Model.idle.shouldRequestNickName = false;
+            Model.UserInfo.RequestedNickName = false;
 
-            if (!msg.isOK)
+            if (!msg.m_isClose)
             {
                 GameSystem.Dispatch(new NickNameReminder());
             }
@@ -612,7 +612,7 @@ public class MapHudController : Melvezo.Module
 
         // On failure the indicator stays visible but switches to the failed sprite. On success it
         // is hidden.
-        if (!_event.isSuccess) {
+        if (!_event.RespondHearts) {
             f_MailBoxSprite.cachedGameObject.SetActive(false);
             f_MailBoxFailedSprite.cachedGameObject.SetActive(true);
             return;
@@ -623,7 +623,7 @@ public class MapHudController : Melvezo.Module
 
     [Melvezo.Handler]
     private void Handler_IsOnline(Cloud.IsOnline.Response response) {
-        if (!response.isSuccess) {
+        if (!response.hasNoError) {
             UpdateButtonState();
         }
     }
@@ -635,7 +635,7 @@ public class MapHudController : Melvezo.Module
     [Melvezo.Handler("SNSUIController/AskDontShowAgain")]
     public void Handler_PopupController_AskDontShowAgain(PopupController.ClosedPopupMessage message)
     {
-        if (message.isOK)
+        if (message.m_isClose)
         {
             UpdateButtonState();
         }
@@ -672,7 +672,7 @@ public class MapHudController : Melvezo.Module
         bool shouldUpdateButtonState = false;
         bool shouldRepositionButtons = false;
 
-        int currentHeart = Model.heart.currentHeart;
+        int currentHeart = Model.GameInfo.Heart;
         if (m_nCurrentHeartCount != currentHeart) {
             UpdateHeartsStatus(currentHeart);
 
@@ -691,7 +691,7 @@ public class MapHudController : Melvezo.Module
 
         // Seconds are shown as mm:ss. For example, 125 seconds gives "02:05".
         if (currentHeart < 5) {
-            int leftSeconds = (int)Model.heart.leftDuration.TotalSeconds;
+            int leftSeconds = (int)Model.GameInfo.TimeToNextHeart.TotalSeconds;
 
             if (m_nCurrentTicketRemainTime != leftSeconds) {
                 f_LabelRemainTime.text = string.Format("{0:D02}:{1:D02}", leftSeconds / 60, leftSeconds % 60);
@@ -701,7 +701,7 @@ public class MapHudController : Melvezo.Module
         }
 
         #region update collection
-        int collectioncount = Model.heart.CollectionCount;
+        int collectioncount = Model.GameInfo.GetCollectionsCount();
         if (m_nCurrentCollectionCount != collectioncount) {
             if (collectioncount <= 0) {
                 f_CollectionCount.SetActive(false);
@@ -716,7 +716,7 @@ public class MapHudController : Melvezo.Module
         // Hearts are repositioned only after UpdateHeartsStatus has run, because the layout reads
         // which sprites and the buy button are active.
         if (shouldUpdateButtonState) {
-            RepositionHeartsUI(Model.heart.currentHeart);
+            RepositionHeartsUI(Model.GameInfo.Heart);
         }
 
         if (shouldRepositionButtons) {
@@ -832,8 +832,8 @@ public class MapHudController : Melvezo.Module
 
     private void UpdateMoneyStatus()
     {
-        int gemCount = Model.heart.gemCount;
-        int mileageCount = Model.heart.waterTankMileCount;
+        int gemCount = Model.GameInfo.gem;
+        int mileageCount = Model.GameInfo.Mileage;
         int starCount = m_MapController.GetTotalGainedStarCount();
 
         // "n0" adds group separators with no decimals. For example, 12345 shows as "12,345" in an
@@ -856,9 +856,9 @@ public class MapHudController : Melvezo.Module
     {
         // Runs only when the waiting-ticket count changes. A count of zero or less hides the
         // message button.
-        if (m_nCurrentMessageCount != Model.idle.waitingTicketSize)
+        if (m_nCurrentMessageCount != Model.UserInfo.MailCount)
         {
-            m_nCurrentMessageCount = Model.idle.waitingTicketSize;
+            m_nCurrentMessageCount = Model.UserInfo.MailCount;
 
             if (m_nCurrentMessageCount <= 0)
             {
@@ -873,7 +873,7 @@ public class MapHudController : Melvezo.Module
 
             // The button shake plays on every change, including when the button has just been
             // hidden.
-            behaviour.StartCoroutine(Coroutine_MessageButtonTween());
+            componentProc.StartCoroutine(Coroutine_MessageButtonTween());
         }
     }
 
@@ -922,8 +922,8 @@ public class MapHudController : Melvezo.Module
         f_IndicatorObject.SetActive(loggingVisible);
 
         f_LoginButton.gameObject.SetActive(loginVisible);
-        f_LoginButton.interactable = loginInteractable;
-        f_FriendButton.interactable = friendInteractable;
+        f_LoginButton.isEnabled = loginInteractable;
+        f_FriendButton.isEnabled = friendInteractable;
 
         RepositionButtons();
     }
@@ -1001,7 +1001,7 @@ public class MapHudController : Melvezo.Module
                 fb = true;
             }
 
-            if (!Twitter.instance.isAuthed || !Twitter.instance.IsAuthed())
+            if (!Twitter.Instance.IsAuthed() || !Twitter.Instance.IsAuthed())
             {
                 tw = true;
             }
@@ -1009,7 +1009,7 @@ public class MapHudController : Melvezo.Module
 
         // The SNS button is shown only while the Facebook ask has not been visited and at least
         // one network is unlinked.
-        bool show = !Model.idle.isVisitedAskFB && (fb || tw);
+        bool show = !Model.UserInfo.DontShowSnsLogin && (fb || tw);
 
         f_SNSButton.gameObject.SetActive(show);
     }
@@ -1036,7 +1036,7 @@ public class MapHudController : Melvezo.Module
         // Region buttons need both the "SideStage" setting and the tower level allowing the side
         // stage. Otherwise both stay hidden. The "to" button shows only while the main stage is
         // viewed, and the "from" button only while South East Asia is viewed.
-        if (GameSystem.Config.GetBool("SideStage") && Model.stageGenerator.IsCanSouthEastAsiaStage(WaterToss.Model.heart.heightTowerLevel))
+        if (GameSystem.Config.GetBool("SideStage") && Model.Data.IsCanSouthEastAsiaStage(WaterToss.Model.GameInfo.NextStage))
         {
             MapUIController.ViewingRegion region = m_MapUIController.GetViewingRegion();
 

@@ -31,14 +31,14 @@ public class MapInfoController : Melvezo.Module
         base.OnRegistered ();
         // stage objectを配置し、starを貼る。
         AddMyStarsObjects (true);
-        WaterToss.Model.DataManager.UpdateRefreshStatusTime ();
+        WaterToss.Model.ServerInfo.UpdateRefreshStatusTime ();
     }
 
     [Handler("Map")]
     public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed ev)
     {
         // Markers follow the Map layer's visibility, so they hide with the map screen.
-        transMyStars.gameObject.SetActive (ev.Visible);
+        transMyStars.gameObject.SetActive (ev.isVisible);
     }
 
     [Handler]
@@ -56,24 +56,24 @@ public class MapInfoController : Melvezo.Module
     void Handler_StageCleared(WaterTossController.StageFinished ev)
     {
         // A failed stage never creates or changes a marker.
-        if (!ev.Clear) return;
+        if (!ev.clear) return;
 
         StageRecord record;
-        if (!Model.data.Records.TryGetValue(Model.data.CurrentStage, out record))
+        if (!Model.GameInfo.DictReadOnlyClearRecordInfo.TryGetValue(Model.StageInfo.stageId, out record))
         {
-            Debug.LogWarning ("MapController.Handler_StageCleared() : clear record not found : stage " + Model.data.CurrentStage);
+            Debug.LogWarning ("MapController.Handler_StageCleared() : clear record not found : stage " + Model.StageInfo.stageId);
             return;
         }
 
         // A first clear needs a new marker before the score update, or the update would find no
         // key and return.
-        if (ev.FirstClear)
+        if (ev.new_record)
         {
-            AddMyStarObject(Model.data.CurrentStage, record);
+            AddMyStarObject(Model.StageInfo.stageId, record);
         }
         // Runs after the add, so the stored score only grows; a lower replay score never lowers
         // it.
-        UpdateMyStarObject(Model.data.CurrentStage, record);
+        UpdateMyStarObject(Model.StageInfo.stageId, record);
     }
 
     void AddMyStarObject (int key, StageRecord val)
@@ -82,24 +82,24 @@ public class MapInfoController : Melvezo.Module
         MapController.Stage mapFrame = ctrlMap.GetStage (key);
         if (mapFrame == null) return;
         // PINBALLは対象外
-        if (mapFrame.Setup.StageType == MapStageSetup.StageKind.Pinball) return;
+        if (mapFrame.Setup.Type == MapStageSetup.StageKind.Pinball) return;
 
         // 生成
         GameObject infoObject = Helper.SpawnPooledPrefabObject("UI", "MapStarInfo_Prefab", "MapController.AddMyStarObject()");
         infoObject.transform.parent = transMyStars;
         // プレハブのコピー元対象が非表示の場合ローカル位置情報を移してきてしまうので行わない
         // DemoDataで101が見えない原因
-        bool isMapPosObjectActive = mapFrame.FlagPos.gameObject.activeSelf;
+        bool isMapPosObjectActive = mapFrame.Root.gameObject.activeSelf;
         // The flag's position is read even when the flag is inactive, and the marker copies the
         // flag's active state instead of being hidden outright.
-        Vector3 pos = mapFrame.FlagPos.localPosition;
+        Vector3 pos = mapFrame.Root.localPosition;
         pos.y += AddPosY;
         infoObject.transform.localPosition = pos;
 
         infoObject.SetActive(isMapPosObjectActive);
 
         UIMapStarInfoObject infoCompo = infoObject.GetComponent<UIMapStarInfoObject>();
-        infoCompo.MyScore = val.Score;
+        infoCompo.StarCount = val.star;
         // AddOrUpdate keeps the map valid if a marker already exists for this stage.
         mapMyStarObjects.AddOrUpdate (key, infoCompo);
 
@@ -115,8 +115,8 @@ public class MapInfoController : Melvezo.Module
     {
         // Stages without a marker are ignored; no marker is created here.
         if (!mapMyStarObjects.ContainsKey (key)) return;
-        int maxScore = mapMyStarObjects[key].MyScore;
-        mapMyStarObjects [key].MyScore = Math.Max (maxScore, val.Score);
+        int maxScore = mapMyStarObjects[key].StarCount;
+        mapMyStarObjects [key].StarCount = Math.Max (maxScore, val.star);
     }
 
     void AddMyStarsObjects (bool reset = false)
@@ -133,7 +133,7 @@ public class MapInfoController : Melvezo.Module
 
         // 削除しやすいように値を保持しておく。
         var tempRecords = new Dictionary<int,StageRecord> ();
-        foreach (var record in Model.data.Records)
+        foreach (var record in Model.GameInfo.DictReadOnlyClearRecordInfo)
         {
             if (mapMyStarObjects.ContainsKey (record.Key)) continue;
             // Stage keys of zero or below are never given a marker.
@@ -154,15 +154,15 @@ public class MapInfoController : Melvezo.Module
 
             // プレハブのコピー元対象が非表示の場合ローカル位置情報を移してきてしまうので行わない
             // DemoDataで101が見えない原因
-            bool isMapPosObjectActive = mapFrame.FlagPos.gameObject.activeSelf;
-            Vector3 pos = mapFrame.FlagPos.localPosition;
+            bool isMapPosObjectActive = mapFrame.Root.gameObject.activeSelf;
+            Vector3 pos = mapFrame.Root.localPosition;
             pos.y += AddPosY;
             infoObject.transform.localPosition = pos;
 
             infoObject.SetActive(isMapPosObjectActive);
 
             UIMapStarInfoObject infoCompo = infoObject.GetComponent<UIMapStarInfoObject>();
-            infoCompo.MyScore = kv.Value.Score;
+            infoCompo.StarCount = kv.Value.star;
             mapMyStarObjects.Add (kv.Key, infoCompo);
         }
     }

@@ -87,14 +87,14 @@ public static class MapPath
 
             // 출발 스테이지의 티켓 포인트 찍기
             if (i == from && isFromTicketPoint) {
-                GameObject ticketPointObject = tempStage.container.gameObject.FindChildByName("TicketPoint", false);
+                GameObject ticketPointObject = tempStage.Root.gameObject.FindChildByName("TicketPoint", false);
                 if (ticketPointObject != null) {
                     MapTicketPointSetup ticketPointSetup = ticketPointObject.GetComponent<MapTicketPointSetup>();
                     curve.points[0]= new RageSplinePoint
                     (
-                        ( tempStage.container.localPosition + ticketPointObject.transform.localPosition ) + ticketPointSetup.PositionOffset,
-                        ticketPointSetup.TailRotation,
-                        ticketPointSetup.TipRotation,
+                        ( tempStage.Root.localPosition + ticketPointObject.transform.localPosition ) + ticketPointSetup.PathToNextStageLocation,
+                        ticketPointSetup.InTangent,
+                        ticketPointSetup.OutTangent,
                         TICKETPOINT_TAIL_WIDTH
                     );
                 }
@@ -109,9 +109,9 @@ public static class MapPath
             // 스테이지 지점 찍기
             curve.points[i - from] = new RageSplinePoint
             (
-                ( tempStage.container.localPosition + tempStage.setup.PathPositionOffset ),
-                tempStage.setup.PathTipRotation, 
-                tempStage.setup.PathTailRotation,
+                ( tempStage.Root.localPosition + tempStage.Setup.PathPositionOffset ),
+                tempStage.Setup.PathTipRotation, 
+                tempStage.Setup.PathTailRotation,
                 TICKETPOINT_TAIL_WIDTH
             );
 
@@ -119,15 +119,15 @@ public static class MapPath
             if (i == to && isToTicketPoint) {
                 // If the end stage has no "TicketPoint" child, the last slot stays null while the
                 // array still counts it.
-                GameObject ticketPointObject = tempStage.container.gameObject.FindChildByName("TicketPoint", false);
+                GameObject ticketPointObject = tempStage.Root.gameObject.FindChildByName("TicketPoint", false);
                 if (ticketPointObject != null) {
                     MapTicketPointSetup ticketPointSetup = ticketPointObject.GetComponent<MapTicketPointSetup>();
                     // The index to - from + 1 is the extra slot reserved by the array size above.
                     curve.points[to - from + 1]= new RageSplinePoint
                     (
-                        ( tempStage.container.localPosition + ticketPointObject.transform.localPosition ) + ticketPointSetup.PositionOffset,
-                        ticketPointSetup.TailRotation, 
-                        ticketPointSetup.TipRotation,
+                        ( tempStage.Root.localPosition + ticketPointObject.transform.localPosition ) + ticketPointSetup.PathToNextStageLocation,
+                        ticketPointSetup.InTangent, 
+                        ticketPointSetup.OutTangent,
                         TICKETPOINT_TAIL_WIDTH
                     );
                 }
@@ -144,17 +144,17 @@ public static class MapPath
 
         curve.points[0] = new RageSplinePoint
         (
-            from.container.localPosition + from.setup.PathPositionOffset,
-            from.setup.PathTipRotation,
-            from.setup.PathTailRotation,
+            from.Root.localPosition + from.Setup.PathPositionOffset,
+            from.Setup.PathTipRotation,
+            from.Setup.PathTailRotation,
             TICKETPOINT_TAIL_WIDTH
         );
 
         curve.points[1] = new RageSplinePoint
         (
-            to.container.localPosition + to.setup.PathPositionOffset,
-            to.setup.PathTipRotation,
-            to.setup.PathTailRotation,
+            to.Root.localPosition + to.Setup.PathPositionOffset,
+            to.Setup.PathTipRotation,
+            to.Setup.PathTailRotation,
             TICKETPOINT_TAIL_WIDTH
         );
     }
@@ -167,18 +167,18 @@ public static class MapPath
         {
             // For side stages the path animates when the next level has a side-stage entry, or
             // when limit + 2 is still below the last cleared stage number.
-            hasLife = Model.ReadOnlyInfo.SideStagesWithLevel.ContainsKey(limit + 1) || limit + 1 + 1 < Model.ReadOnlyInfo.LastClearStageNumber;
+            hasLife = Model.GameInfo.ReadyonlyClearedSideStages.Contains(limit + 1) || limit + 1 + 1 < Model.GameInfo.NextStage;
         }
         else if (isNormalStage && isLastStage) // 만약 출발 스테이지가 지역의 마지막 일반 스테이지이고 또한 주머니를 가지고 있다면 주머니의 마지막 인덱스를 찾아준다.
         {
             MapController.Stage tempStage = _stages[limit];
-            hasLife = Model.ReadOnlyInfo.SideStages.Contains(tempStage.number);
+            hasLife = Model.GameInfo.ReadyonlyClearedSideStages.Contains(tempStage.StageNumber);
         }
         else
         {
             // This is true when stage index limit + 1 is at most LastClearStageNumber - 1. For
             // example, limit 3 with LastClearStageNumber 5 gives 4 <= 4, so it is true.
-            hasLife = (limit + 1) <= Model.ReadOnlyInfo.LastClearStageNumber - 1;
+            hasLife = (limit + 1) <= Model.GameInfo.NextStage - 1;
         }
 
         return hasLife;
@@ -199,7 +199,7 @@ public static class MapPath
         if (isSideStages)
         {
             MapController.Stage tempStage = stages[i];
-            int[] range = Model.WOStage.GetStartAndEndIndices(tempStage.number);
+            int[] range = Model.Data.GetStartAndEndIndices(tempStage.StageNumber);
             if (range == null)
             {
                 // A side stage with no start/end range is drawn at the faded floor alpha.
@@ -209,7 +209,7 @@ public static class MapPath
             int selectedSideStagesRangeEndIndex = range[0];
             // This keeps the last listed side stage that falls inside the range, not the largest
             // one. If none match, it stays at range[0].
-            foreach (int sideStageLobbyNumber in Model.ReadOnlyInfo.SideStages)
+            foreach (int sideStageLobbyNumber in Model.GameInfo.ReadyonlyClearedSideStages)
             {
                 if (sideStageLobbyNumber >= range[0] && sideStageLobbyNumber <= range[1])
                 {
@@ -217,13 +217,13 @@ public static class MapPath
                 }
             }
 
-            sindex = tempStage.number;
+            sindex = tempStage.StageNumber;
             eindex = selectedSideStagesRangeEndIndex;
         }
         else
         {
             sindex = i + 1;
-            eindex = Model.ReadOnlyInfo.LastClearStageNumber - 1;
+            eindex = Model.GameInfo.NextStage - 1;
         }
 
         // A path up to the reached end is opaque. Past it, the path fades by distance.

@@ -69,7 +69,7 @@ public class MapStageSetup : MonoBehaviour
         {
             // Each ticket point beyond the first adds 2 hours to a base of 8, capped at 24. With 3
             // ticket points that is 8 + 4 = 12 hours, and 9 or more give 24.
-            int extraHours = (WaterToss.Model.WOStage.GetTicketPointCount(Number) - 1) * 2;
+            int extraHours = (WaterToss.Model.Data.GetTicketPointCount(Number) - 1) * 2;
             int hours = System.Math.Min(8 + extraHours, 24);
             return new System.TimeSpan(hours, 0, 0);
         }
@@ -173,8 +173,8 @@ public class MapStageSetup : MonoBehaviour
             MapTicketPointSetup ticketSetup = ticketPointObject.GetComponent<MapTicketPointSetup>();
 
             data.PositionOffset = ticketT.localPosition;
-            data.AngleTip = ticketSetup.TipRotation;
-            data.AngleTail = ticketSetup.TailRotation;
+            data.AngleTip = ticketSetup.OutTangent;
+            data.AngleTail = ticketSetup.InTangent;
 
             result.TicketData = data;
         }
@@ -216,8 +216,8 @@ public class MapStageSetup : MonoBehaviour
             MapTicketPointSetup ticketPointSetup = ticketPoint.GetComponent<MapTicketPointSetup>();
 
             ticketPoint.transform.localPosition = ticketData.PositionOffset;
-            ticketPointSetup.TipRotation = ticketData.AngleTip;
-            ticketPointSetup.TailRotation = ticketData.AngleTail;
+            ticketPointSetup.OutTangent = ticketData.AngleTip;
+            ticketPointSetup.InTangent = ticketData.AngleTail;
             // Sprites are refreshed only after the offsets and rotations are applied, so they draw
             // from the loaded values.
             ticketPointSetup.UpdateSprite(false);
@@ -413,7 +413,7 @@ public class MapStageSetup : MonoBehaviour
     public string FindStageSpriteName(bool isPressed)
     {
         // 최종 스테이지는 스프라이트가 고정이다.
-        if( this.Number == Model.ReadOnlyInfo.LastStageNumber )
+        if( this.Number == Model.GameInfo.MaximumPlayableStageCount )
         {
             return "UnderConstructionStage";
         }
@@ -422,7 +422,7 @@ public class MapStageSetup : MonoBehaviour
         {
             // Here "cleared" means the stage is not playable, and that state picks the Uncleared
             // sprites.
-            bool isCleared = Model.ReadOnlyInfo.IsPlayableStage(this.Number) == false;
+            bool isCleared = Model.GameInfo.IsPlayableStage(this.Number) == false;
             if (isCleared)
             {
                 if (isPressed)
@@ -463,7 +463,7 @@ public class MapStageSetup : MonoBehaviour
         }
         else if( this.Type == MapStageSetup.StageKind.Major )
         {
-            bool isCleared = Model.ReadOnlyInfo.IsPlayableStage(this.Number) == false;
+            bool isCleared = Model.GameInfo.IsPlayableStage(this.Number) == false;
             if( isCleared )
             {
                 if (isPressed)
@@ -503,7 +503,7 @@ public class MapStageSetup : MonoBehaviour
         }
         else if (this.Type == MapStageSetup.StageKind.Pinball)
         {
-            bool isDiabled = this.Type == MapStageSetup.StageKind.Pinball && Model.ReadOnlyInfo.IsPlayableStage(this.Number) == false;
+            bool isDiabled = this.Type == MapStageSetup.StageKind.Pinball && Model.GameInfo.IsPlayableStage(this.Number) == false;
             if (isDiabled)
             {
                 if (isPressed)
@@ -538,7 +538,7 @@ public class MapStageSetup : MonoBehaviour
     public Vector3 FindStageNumberLabelOffset(bool isPressed)
     {
         /// [중요] 최종 스테이지는 출력을 이동시킨다.
-        if (this.Number == Model.ReadOnlyInfo.LastStageNumber)
+        if (this.Number == Model.GameInfo.MaximumPlayableStageCount)
         {
 			// The last stage's number is pushed far off-screen instead of being hidden.
 			return new Vector3(0, -10000.0f, 0);
@@ -605,7 +605,7 @@ public class MapStageSetup : MonoBehaviour
     public Color FindStageNumberColor()
     {
         // 최종 스테이지는 출력하지 않는다.
-        if (this.Number == Model.ReadOnlyInfo.LastStageNumber)
+        if (this.Number == Model.GameInfo.MaximumPlayableStageCount)
         {
             // Zero alpha hides the last stage's number.
             return new Color(0, 0, 0, 0);
@@ -739,12 +739,12 @@ public class MapStageSetup : MonoBehaviour
 
         // A side stage still listed in SideStages, or any stage below the last cleared number,
         // shows the disabled label. Otherwise the enabled label with gold is shown.
-        if( WaterToss.Model.WOStage.IsSideStageNumber(Number) && WaterToss.Model.ReadOnlyInfo.SideStages.Contains(Number) )
+        if( WaterToss.Model.Data.IsSideStageNumber(Number) && WaterToss.Model.GameInfo.ReadyonlyClearedSideStages.Contains(Number) )
         {
             _label_disabled.SetActive(true);
             _label_enabled.SetActive(false);
         }
-        else if( Number < WaterToss.Model.ReadOnlyInfo.LastClearStageNumber )
+        else if( Number < WaterToss.Model.GameInfo.NextStage )
         {
             _label_disabled.SetActive(true);
             _label_enabled.SetActive(false);

@@ -20,7 +20,7 @@ public class MapTicketPointSetup : MonoBehaviour
                 MapStageSetup p = gameObject.transform.parent.GetComponent<MapStageSetup>();
 
                 if (null != p)
-                    return p.StageNumber;
+                    return p.Number;
             }
 
             // -1 when the parent has no stage setup. This never matches a real stage in the
@@ -85,10 +85,10 @@ public class MapTicketPointSetup : MonoBehaviour
 
     public string FindSpriteName(bool isTouchDown)
     {
-        bool invalid = WaterToss.Model.StageProgress.UsedTicketPoints.ContainsKey(StageNumber);
+        bool invalid = WaterToss.Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(StageNumber);
         // The marker is disabled once its ticket is used, or once play has opened past the next
         // stage. For example, a marker on stage 5 is disabled when LastOpenedStage is 7.
-        invalid = invalid || ((StageNumber + 1) < WaterToss.Model.StageProgress.LastOpenedStage);
+        invalid = invalid || ((StageNumber + 1) < WaterToss.Model.GameInfo.NextStage);
         if (invalid)
         {
             return "TicketStageButton2_Disabled";

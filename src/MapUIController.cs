@@ -150,11 +150,11 @@ public class MapUIController : Module
             get
             {
                 if(m_stage_type == StageType.PinballPrev)
-                    return Model.m_table.Format(1451711872u);
+                    return Model.Localization.Format(1451711872u);
                 else if(m_stage_type == StageType.PinballNext)
-                    return Model.m_table.Format(1223376107u);
+                    return Model.Localization.Format(1223376107u);
                 else if(m_stage_type == StageType.Normal)
-                    return Model.m_table.Format(2071663673u);
+                    return Model.Localization.Format(2071663673u);
                 return string.Empty;
             }
         }
@@ -237,10 +237,10 @@ public class MapUIController : Module
     int m_cache_near_stage_number;
 
 
-	Vector2 m_virtual_leftbottom { get { return MapController.ms_leftbottom + (ms_view_center + ms_view_margin) * m_map_controller.m_package_scale; } }
-	Vector2 m_virtual_righttop { get { return MapController.ms_righttop - (ms_view_center + ms_view_margin) * m_map_controller.m_package_scale; } }
-	Vector2 m_real_lefttop { get { return m_virtual_leftbottom + ms_where_ami_gap*m_map_controller.m_package_scale; } }
-	Vector2 m_real_rightbottom { get { return m_virtual_righttop - ms_where_ami_gap*m_map_controller.m_package_scale; } }
+	Vector2 m_virtual_leftbottom { get { return MapController.MapCoord_WorldMin + (ms_view_center + ms_view_margin) * m_map_controller.jse; } }
+	Vector2 m_virtual_righttop { get { return MapController.MapCoord_WorldMax - (ms_view_center + ms_view_margin) * m_map_controller.jse; } }
+	Vector2 m_real_lefttop { get { return m_virtual_leftbottom + ms_where_ami_gap*m_map_controller.jse; } }
+	Vector2 m_real_rightbottom { get { return m_virtual_righttop - ms_where_ami_gap*m_map_controller.jse; } }
 
     static float easeOutBack(float start, float end, float value)
     {
@@ -297,9 +297,9 @@ public class MapUIController : Module
 
             if(m_time <= 0)
             {
-                if(m_map_controller.m_airplane == null || !m_map_controller.m_airplane.isPlaying)
+                if(m_map_controller.AirplaneVehicle == null || !m_map_controller.AirplaneVehicle.IsMoving)
                 {
-                    if(m_map_controller.m_boat == null || !m_map_controller.m_boat.isPlaying)
+                    if(m_map_controller.BalloonVehicle == null || !m_map_controller.BalloonVehicle.IsMoving)
                         return;
                 }
             }
@@ -320,8 +320,8 @@ public class MapUIController : Module
                 interpolate_advance_delta = 1.0f;
                 
                 var destination = new Vector3(
-                    vehicle.m_position.x + vehicle.m_approach.x, 
-                    vehicle.m_position.y + vehicle.m_approach.y,
+                    vehicle.hover_pos_.x + vehicle.Offset.x, 
+                    vehicle.hover_pos_.y + vehicle.Offset.y,
                     m_map_root.localPosition.z);
 
                 m_map_root.localPosition = destination;
@@ -334,8 +334,8 @@ public class MapUIController : Module
                 interpolate_advance_delta = Mathf.Clamp(interpolate_advance_delta, 0, 1);
             
                 var destination = new Vector3(
-                    vehicle.m_position.x + vehicle.m_approach.x, 
-                    vehicle.m_position.y + vehicle.m_approach.y,
+                    vehicle.hover_pos_.x + vehicle.Offset.x, 
+                    vehicle.hover_pos_.y + vehicle.Offset.y,
                     m_map_root.localPosition.z);
             
                 interpolate_advance_delta = easeOutBack(0, 1, interpolate_advance_delta);
@@ -352,7 +352,7 @@ public class MapUIController : Module
         {
             MapVehicle vehicle = m_map_controller.GetVehicle(m_cached_vehicle_type);
 
-            if(vehicle != null && vehicle.isPlaying)
+            if(vehicle != null && vehicle.IsMoving)
             {
                 m_start_vehicle_pos = m_map_root.localPosition;
                 m_time = ms_time_for_stop + ms_time_for_fadeout;
@@ -362,7 +362,7 @@ public class MapUIController : Module
         public void Started(MapVehicle.VehicleType type)
         {
             MapVehicle vehicle = m_map_controller.GetVehicle(type);
-            m_map_root.localPosition = new Vector3(vehicle.m_position.x + vehicle.m_approach.x, vehicle.m_position.y + vehicle.m_approach.y, m_map_root.localPosition.z);
+            m_map_root.localPosition = new Vector3(vehicle.hover_pos_.x + vehicle.Offset.x, vehicle.hover_pos_.y + vehicle.Offset.y, m_map_root.localPosition.z);
             m_start_vehicle_pos = m_map_root.localPosition;
             m_time = 0;
 
@@ -589,7 +589,7 @@ public class MapUIController : Module
 
 	public override void Update()
 	{
-		if(m_map_panel.m_gameObject.activeSelf == false || !m_initialized)
+		if(m_map_panel.gameObject.activeSelf == false || !m_initialized)
 			return;
 
 		UpdateZoomAndScroll();
@@ -602,13 +602,13 @@ public class MapUIController : Module
 	private bool m_initialized = false;
 	public override void OnRegistered()
 	{
-		if(!LocaleConfig.ms_use_zlocale)
+		if(!LocaleConfig.delayInit)
 			Init();
 	}
 	[Handler(HandlerPriority.Late)]
 	public void Handler_LoginController_PrepareSync(LoginController.PrepareSync message)
 	{
-        if(LocaleConfig.ms_use_zlocale)
+        if(LocaleConfig.delayInit)
             Init();
     }
 
@@ -617,8 +617,8 @@ public class MapUIController : Module
     Handler_StageCleared(
         WaterTossController.StageFinished message)
     {
-        if(message.m_first && message.m_is_clear) {
-            if(Model.m_stage_info.IsLastStage(Model.m_play.m_current_stage_number)) {
+        if(message.new_record && message.clear) {
+            if(Model.Data.IsLastStage(Model.StageInfo.stageId)) {
                 m_stage_button_lock.Lock("Stage First Clear Lock");
             }
         }
@@ -639,7 +639,7 @@ public class MapUIController : Module
 		// Tracks how many fingers are on the collider: +1 on press, -1 on release. Touch counts
 		// cannot be trusted to balance, so the count is reset to zero on pause and when the Map
 		// layer is shown.
-		m_tap_count += message.m_pressed ? 1 : -1;
+		m_tap_count += message.isDown ? 1 : -1;
 
 		m_is_touching = m_tap_count > 0;
 
@@ -656,7 +656,7 @@ public class MapUIController : Module
         // Only a press or release with almost no drag (below m_scroll_gap in total since the last
         // release) counts as a tap on a map object, and only when no pinch is running and no stage
         // lock is held.
-        if(m_last_touch_position.magnitude < TempVariable.ms_instance.m_scroll_gap &&
+        if(m_last_touch_position.magnitude < TempVariable.SET_4.m_scroll_gap &&
             !has_event_call_timer_started_before && 
             !m_map_pinch && 
             m_lock_stage <= 0) {
@@ -666,7 +666,7 @@ public class MapUIController : Module
                 GameSystem.Dispatch(
                     new PressedMapObject { 
                         m_pressed_target = trans,
-                        m_pressed = message.m_pressed,
+                        m_pressed = message.isDown,
                     });
             }
 
@@ -679,12 +679,12 @@ public class MapUIController : Module
         if (m_tap_count > 0)
             m_finger_velocity = Vector2.zero;
 
-		if (!message.m_pressed && m_tap_count == 0)
+		if (!message.isDown && m_tap_count == 0)
 		{
 			const float t_frame_rate = 4.5f;
 			// Flings scale with zoom: at the default zoom of 0.5 the gain is 1/4.5 (about 0.222),
 			// and at zoom 1.0 it is half of that, so a zoomed-out map does not coast too far.
-			float gain = 1f / t_frame_rate / (m_map_controller.m_zoom / 0.5f);
+			float gain = 1f / t_frame_rate / (m_map_controller.zoom / 0.5f);
 
 			m_finger_velocity = CalculateLastDragVelocity() * gain;
 
@@ -753,29 +753,29 @@ public class MapUIController : Module
                     // stage needs ticketing.
                     if(number != 1)
                     {
-                        bool is_cleared_stage = Model.m_user.IsClearedStage(number);
+                        bool is_cleared_stage = Model.GameInfo.IsClearedStage(number);
                         if(is_cleared_stage)
                         {
-                            bool is_pinball = m_map_controller.GetStage(number).m_setting.m_kind == MapStageSetup.StageKind.Pinball;
-                            if(is_pinball && !DayEffect.User.m_is_night)
+                            bool is_pinball = m_map_controller.GetStage(number).Setup.Type == MapStageSetup.StageKind.Pinball;
+                            if(is_pinball && !DayEffect.Instance.IsPinballOpen)
                                 is_stage_selectable = false;
                         }
 
-                        bool is_unlocked_stage = Model.m_user.IsPlayableStage(number);
+                        bool is_unlocked_stage = Model.GameInfo.IsPlayableStage(number);
                         if(!is_unlocked_stage)
                             is_stage_selectable = false;
 
                         // Only the newest unlocked stage is behind a ticket; m_max_unlocked is at
                         // least 2 here, so prev_number is at least 1.
-                        bool is_ticketing_ui = (number == Model.m_user.m_max_unlocked);
+                        bool is_ticketing_ui = (number == Model.GameInfo.NextStage);
                         if(is_ticketing_ui)
                         {
                             int prev_number = number - 1;
 
-                            bool prev_stage_ticketable = m_map_controller.GetStage(prev_number).m_setting.m_need_ticketing;
+                            bool prev_stage_ticketable = m_map_controller.GetStage(prev_number).Setup.hasTicketPoint;
                             if(prev_stage_ticketable)
                             {
-                                bool ticket_passed = Model.m_user.m_passed_tickets.ContainsKey(prev_number);
+                                bool ticket_passed = Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(prev_number);
                                 if(!ticket_passed)
                                     is_stage_selectable = false;
                             }
@@ -788,7 +788,7 @@ public class MapUIController : Module
                         var message = new StageSelected();
                         message.m_stage_num = number;
 
-                        if(Model.m_user.m_max_unlocked == 1)
+                        if(Model.GameInfo.NextStage == 1)
                             m_stage_start_help.SetActive(false);
 
                         // The map is locked for 1.5s after a selection so a second tap cannot
@@ -800,7 +800,7 @@ public class MapUIController : Module
                         MasterAudio.PlaySound("Effect_Fireworks2");
 
                         var request_message = new IdleMessageController.RequestEnqueue {
-                            m_message = message
+                            message = message
                         };
                         GameSystem.ReserveDispatch(ms_select_bgm_play_delay, request_message);
 
@@ -817,16 +817,16 @@ public class MapUIController : Module
                         // Stages that are beyond reach or still locked get a "not yet" message;
                         // cleared pinball stages earlier on the path get one of their own; other
                         // earlier stages stay silent.
-                        if(number >= Model.m_user.m_max_unlocked) {
+                        if(number >= Model.GameInfo.NextStage) {
 
-                            if(m_map_controller.GetStageTransform(number).gameObject.GetComponent<MapStageSetup>().m_kind == MapStageSetup.StageKind.Pinball) {
+                            if(m_map_controller.GetStageTransform(number).gameObject.GetComponent<MapStageSetup>().Type == MapStageSetup.StageKind.Pinball) {
                                 GameSystem.Dispatch(new DisabledStageClicked(DisabledStageClicked.StageType.PinballNext));    
                             } else {
                                 GameSystem.Dispatch(new DisabledStageClicked(DisabledStageClicked.StageType.Normal));
                             }
 
                         }
-                        else if(number < Model.m_user.m_max_unlocked && m_map_controller.GetStageTransform(number).gameObject.GetComponent<MapStageSetup>().m_kind == MapStageSetup.StageKind.Pinball) {
+                        else if(number < Model.GameInfo.NextStage && m_map_controller.GetStageTransform(number).gameObject.GetComponent<MapStageSetup>().Type == MapStageSetup.StageKind.Pinball) {
                             
                             GameSystem.Dispatch(new DisabledStageClicked(DisabledStageClicked.StageType.PinballPrev));    
                         }
@@ -856,11 +856,11 @@ public class MapUIController : Module
             // Only the ticket point of the stage just before the newest unlocked stage responds,
             // and only while its ticket has not been passed.
             if(tp != null && 
-               tp.m_number == Model.m_user.m_max_unlocked - 1 && 
-               !Model.m_user.m_passed_tickets.Contains(tp.m_number)) 
+               tp.StageNumber == Model.GameInfo.NextStage - 1 && 
+               !Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(tp.StageNumber)) 
             {
                 if(!pressed) {
-                    m_center_stage_camera_manager.Start(tp.m_number, true, CenterStageCameraManager.Easing.EaseOutBack);
+                    m_center_stage_camera_manager.Start(tp.StageNumber, true, CenterStageCameraManager.Easing.EaseOutBack);
 
                     Vibration.Play(VibrationLevel.Low);
 
@@ -874,16 +874,16 @@ public class MapUIController : Module
 
                     // The server check flag is set when more than one local record is waiting, so
                     // the loading indicator can show that a server round trip is pending.
-                    bool need_server_check = Model.m_user.GetCountLocalRecord() > 1;
+                    bool need_server_check = Model.GameInfo.GetCountLocalRecord() > 1;
 
                     // Before check stage, must do sync
-                    m_query_stage_number = tp.m_number;
-                    GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator { m_show = true, m_need_server_check = need_server_check });
+                    m_query_stage_number = tp.StageNumber;
+                    GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator { mShowIndicator = true, mShowDescription = need_server_check });
                     SyncController.RequestSync request = new SyncController.RequestSync();
                     GameSystem.Dispatch(request, "NeedTicket", this);
                 }
 
-                int number = tp.m_number;
+                int number = tp.StageNumber;
                 if(number > 0)
                 {
                     if(pressed)
@@ -922,8 +922,8 @@ public class MapUIController : Module
 		if (!m_map_pinch)
 		{
 			// The drag amount is negated so the map moves with the finger, not the opposite way.
-			RecordDrag(-message.m_amount_per_delta);
-			MoveCamera(-message.m_amount_per_delta);
+			RecordDrag(-message.delta);
+			MoveCamera(-message.delta);
 		}
 	}
 	[Handler("Map_Panel/Screen_Collider")]
@@ -932,7 +932,7 @@ public class MapUIController : Module
         m_vehicle_camera_manager.Interrupted();
 		m_camera_zoom_manager.Interrupted();
 
-		Zoom(message.m_scroll_delta_y);
+		Zoom(message.delta);
 	}
 
     [Handler]
@@ -941,7 +941,7 @@ public class MapUIController : Module
     Handler_NeedTicketUIController_Permitted(
         NeedTicketUIController.Permitted message)
     {
-        Model.m_user.AddPassedTicket(m_map_controller.m_picked_airplane.m_approach_to_stage);
+        Model.GameInfo.AddPassedTicket(m_map_controller.AirplaneVehicle.CurrentPosition.Stage);
         m_map_controller.DeployPath();
         m_map_controller.RefreshStageActiveStatus();
     }
@@ -949,7 +949,7 @@ public class MapUIController : Module
 	[Handler("Map")]
 	public void Handler_Map_UIELayerManager_Showing(UIELayerManager.Showing message)
 	{
-		if(message.m_showing)
+		if(message.isVisible)
 		{
             m_map_controller.RefreshStageActiveStatus();
         }
@@ -964,7 +964,7 @@ public class MapUIController : Module
 	[Handler("Map")]
 	public void Handler_UIELayerManager_Enabled(UIELayerManager.Showed message)
 	{
-		if(message.m_mode)
+		if(message.isVisible)
 		{
 			m_tap_count = 0;
             
@@ -972,7 +972,7 @@ public class MapUIController : Module
 
             GameSystem.ReserveDispatch(0.5f, new UnlockStageButton("Map Layer On"));
 
-			int prev_max_stage = System.Math.Min(Model.m_user.m_max_unlocked, Model.m_user.m_max_stage);
+			int prev_max_stage = System.Math.Min(Model.GameInfo.NextStage, Model.GameInfo.MaximumPlayableStageCount);
             UpdateAreaInfo(true);
 
             m_map_controller.UpdateNextPinballStageState(true);
@@ -981,12 +981,12 @@ public class MapUIController : Module
 
             m_map_camera.gameObject.SetActive(true);
 
-            m_stage_start_help.SetActive(Model.m_user.m_max_unlocked == 1);
+            m_stage_start_help.SetActive(Model.GameInfo.NextStage == 1);
 
             if(m_stage_start_help.activeSelf) {
-                m_stage_start_text_1.text = Model.m_table.Format(3538533443u);
-                m_stage_start_text_2.text = Model.m_table.Format(514015711u);
-                m_stage_start_text_3.text = Model.m_table.Format(3720671906u);
+                m_stage_start_text_1.text = Model.Localization.Format(3538533443u);
+                m_stage_start_text_2.text = Model.Localization.Format(514015711u);
+                m_stage_start_text_3.text = Model.Localization.Format(3720671906u);
             }
 
             ShowShopEvent();
@@ -1010,11 +1010,11 @@ public class MapUIController : Module
 
         if(m_shop_event_sprite.activeSelf == true) {
             var alpha = TweenAlpha.Begin(m_shop_event_sprite, ms_time_of_shopevent_view_second, 1);
-            alpha.m_delay = 0;
-            alpha.m_from = 1.0f;
-            alpha.m_to = 0.0f;
+            alpha.delay = 0;
+            alpha.from = 1.0f;
+            alpha.to = 0.0f;
     
-            EventDelegate.Add(alpha.m_callback_on_finish, delegate() {
+            EventDelegate.Add(alpha.onFinished, delegate() {
                 m_shop_event_sprite.SetActive(false);
             }, true);
         }
@@ -1025,24 +1025,24 @@ public class MapUIController : Module
     {
         m_system_message_controller.ShowWaitingIndicator(false, false);
 
-        if(!message.m_permitted)
+        if(!message.success)
         {
             GameSystem.Dispatch(new PopupController.NetworkFailed());
             return;
         }
 
-        var stage = m_map_controller.GetStage(message.m_target);
-        var access_limit = stage.m_setting.m_accessable_latency;
+        var stage = m_map_controller.GetStage(message.stageIndex);
+        var access_limit = stage.Setup.TimeConstraint;
 
         NeedTicketUIController.OpenNeedTicketUI open_message = 
             new NeedTicketUIController.OpenNeedTicketUI
             {
-                m_target_stage_num = message.m_target, 
-                m_using_ticket = message.m_using_ticket, 
-                m_rejoin = message.m_is_rejoining,
-                m_played_stage_count = message.m_played_count,
-                m_total_stage_count = message.m_total_count,
-                m_access_limit = access_limit,
+                stageno = message.stageIndex, 
+                current = message.joinTime, 
+                dateget = message.publishTime,
+                permitpersons = message.friendIds,
+                currentpersonid = message.requestInterval,
+                tickettime = access_limit,
             };
         GameSystem.Dispatch(open_message);
     }
@@ -1072,7 +1072,7 @@ public class MapUIController : Module
     [Handler]
     public void Handler_MapUIController_StageSelected(StageSelected message)
     {
-        if(!Model.m_user.IsPlayableStage(message.m_stage_num))
+        if(!Model.GameInfo.IsPlayableStage(message.m_stage_num))
             return;
 
         var stage = m_map_controller.GetStage(message.m_stage_num);
@@ -1080,11 +1080,11 @@ public class MapUIController : Module
         if(stage == null)
             return;
 
-        if(stage.m_setting.m_kind == MapStageSetup.StageKind.Pinball) {
-            SelectPinballUIController.SelectStage select = new SelectPinballUIController.SelectStage(){ m_stage_num = message.m_stage_num };
+        if(stage.Setup.Type == MapStageSetup.StageKind.Pinball) {
+            SelectPinballUIController.SelectStage select = new SelectPinballUIController.SelectStage(){ StageNo = message.m_stage_num };
             GameSystem.Dispatch(select);
         } else {
-            SelectStageUIController.SelectStage select = new SelectStageUIController.SelectStage { m_target_stage_num = message.m_stage_num };
+            SelectStageUIController.SelectStage select = new SelectStageUIController.SelectStage { stageNumber = message.m_stage_num };
             GameSystem.Dispatch(select);
         }
     }
@@ -1094,34 +1094,34 @@ public class MapUIController : Module
 	{
         m_vehicle_camera_manager.Arrived();
 
-		if(message.m_is_boat)
+		if(message.HasTicketPoint)
 		{
             if(UIELayerManager.GetVisible("Map") && !UIELayerManager.GetVisible("NeedTicketUI"))
             {
                 // Boat arrival at a stage before m_max_stage goes through the same login, sync and
                 // permit steps as tapping a ticket point. Each step is queued in the idle queue so
                 // it waits for other popups to finish.
-                if(message.m_stage_num < Model.m_user.m_max_stage)
+                if(message.ToStage < Model.GameInfo.MaximumPlayableStageCount)
                 {
                     if(!m_login_controller.m_is_logged_in)
                     {
                         var caming_soon_message = new NotLoggedWhenTicketPopup();
                         GameSystem.ReserveDispatch(0, new IdleMessageController.RequestEnqueue{
-                            m_message = caming_soon_message,
+                            message = caming_soon_message,
                         });
                     }
                     else
                     {
-                        bool need_server_check = Model.m_user.GetCountLocalRecord() > 1;
+                        bool need_server_check = Model.GameInfo.GetCountLocalRecord() > 1;
                         
                         GameSystem.ReserveDispatch(0, new IdleMessageController.RequestEnqueue{
-                            m_message = new SystemMessageController.ShowLoadingIndicator { m_show = true, m_need_server_check = need_server_check },
+                            message = new SystemMessageController.ShowLoadingIndicator { mShowIndicator = true, mShowDescription = need_server_check },
                         });
 
                         // Before check stage, must do sync
-                        m_query_stage_number = message.m_stage_num;
+                        m_query_stage_number = message.ToStage;
                         GameSystem.ReserveDispatch(0, new IdleMessageController.RequestEnqueue{
-                            m_message = new SyncController.RequestSync(),
+                            message = new SyncController.RequestSync(),
                         }, "NeedTicket", this);
                     }
                 }
@@ -1130,14 +1130,14 @@ public class MapUIController : Module
         else if(UIELayerManager.GetVisible("Map") && !UIELayerManager.GetVisible("SelectStageUI"))
         {
             // Plane arrival opens a stage only if it has been reached or is the next side stage.
-            if(message.m_stage_num < Model.m_user.m_max_stage || message.m_stage_num == Model.m_user.GetNextSideStage())
+            if(message.ToStage < Model.GameInfo.MaximumPlayableStageCount || message.ToStage == Model.GameInfo.GetNextSideStage())
             {
                 var stage_message = new StageSelected {
-                    m_stage_num = message.m_stage_num
+                    m_stage_num = message.ToStage
                 };
 
                 GameSystem.ReserveDispatch(0, new IdleMessageController.RequestEnqueue {
-                    m_message = stage_message,
+                    message = stage_message,
                 });
             }
         }
@@ -1146,7 +1146,7 @@ public class MapUIController : Module
 	[Handler]
     public void Handler_MapVehicleStarted(MapVehicle.Started message)
     {
-        m_vehicle_camera_manager.Started(message.m_type);
+        m_vehicle_camera_manager.Started(message.VehicleType);
     }
 
     [Handler("NeedTicket")]
@@ -1154,15 +1154,15 @@ public class MapUIController : Module
     {
         // A failed sync is reported as a denied permit, so the waiting indicator closes and the
         // network failure popup follows from the same path as a real denial.
-        if(!message.m_success)
+        if(!message.Success)
         {
             m_system_message_controller.ShowWaitingIndicator(false, false);
-            ParseController.StagePermitted permitted = new ParseController.StagePermitted{ m_permitted = false };
+            ParseController.StagePermitted permitted = new ParseController.StagePermitted{ success = false };
             GameSystem.Dispatch(permitted);
             return;
         }
 
-        ParseController.QueryStagePermit query = new ParseController.QueryStagePermit { m_target = m_query_stage_number };
+        ParseController.QueryStagePermit query = new ParseController.QueryStagePermit { stageIndex = m_query_stage_number };
         GameSystem.Dispatch(query);
     }
 
@@ -1182,7 +1182,7 @@ public class MapUIController : Module
         m_map_layer = 1 << LayerMask.NameToLayer("Map");
 
 		// Start position
-		MoveCameraTo(m_map_controller.UnitToPixelCoord((Vector2)m_map_controller.m_pinned_stage_position));
+		MoveCameraTo(m_map_controller.UnitToPixelCoord((Vector2)m_map_controller.EndPointPosition));
         
         // The managers store the current map root position as their start, so they are set up
         // after the camera has moved to the pinned stage.
@@ -1194,7 +1194,7 @@ public class MapUIController : Module
         UpdateAreaInfo(true);
 
 		// Clamped so the highlighted stage never goes past the last stage that exists.
-		int stage_number = System.Math.Min(Model.m_user.m_max_unlocked, Model.m_user.m_max_stage);
+		int stage_number = System.Math.Min(Model.GameInfo.NextStage, Model.GameInfo.MaximumPlayableStageCount);
 		m_map_controller.UpdateStageState(stage_number, false, false);
 
 
@@ -1223,11 +1223,11 @@ public class MapUIController : Module
                 string stage_blank = string.Empty;
 
                 if(m_map_controller.GetNearestAreaInfo(out stages, out area_name, out stage_blank)) {
-                    if(m_area_name_label.m_text != area_name)
-                        m_area_name_label.m_text = area_name;
+                    if(m_area_name_label.text != area_name)
+                        m_area_name_label.text = area_name;
 
-                    if(m_area_percent_and_star.m_text != stage_blank)
-                        m_area_percent_and_star.m_text = stage_blank;
+                    if(m_area_percent_and_star.text != stage_blank)
+                        m_area_percent_and_star.text = stage_blank;
 
                     update_colored = true;
                 } else {
@@ -1242,18 +1242,18 @@ public class MapUIController : Module
                     // When the area banner is hidden it fades in over 0.5s and then stays visible
                     // at least 2s after the last movement before it fades out.
                     if(!binder_obj.activeSelf) {
-                        binder_obj.GetComponent<UIWidget>().m_alpha = 0.0f;
+                        binder_obj.GetComponent<UIWidget>().alpha = 0.0f;
                         
                         m_colored_area_time = ms_time_of_colored_area_minimum_second;
 
                         var gray_to_color = TweenAlpha.Begin(binder_obj, ms_time_of_fade_gray_to_color, 0.0f);
                         gray_to_color.gameObject.SetActive(true);
-                        gray_to_color.m_from = 0.0f;
-                        gray_to_color.m_to = 1.0f;
-                        gray_to_color.m_delay = 0;
-                        gray_to_color.m_method = UITweener.Method.EaseIn;
+                        gray_to_color.from = 0.0f;
+                        gray_to_color.to = 1.0f;
+                        gray_to_color.delay = 0;
+                        gray_to_color.method = UITweener.Method.EaseIn;
 
-                        EventDelegate.Add(gray_to_color.m_callback_on_finish, delegate() {
+                        EventDelegate.Add(gray_to_color.onFinished, delegate() {
                             m_colored_area_time = ms_time_of_colored_area_minimum_second;
                         }, true);
                     }
@@ -1276,16 +1276,16 @@ public class MapUIController : Module
                         var color_to_gray = binder_obj.GetComponent<TweenAlpha>();
                         // The EaseOut check keeps the fade-out from restarting every frame while
                         // it is already running.
-                        if(color_to_gray.m_method != UITweener.Method.EaseOut) {
+                        if(color_to_gray.method != UITweener.Method.EaseOut) {
 
-                            binder_obj.GetComponent<UIWidget>().m_alpha = 1.0f;
+                            binder_obj.GetComponent<UIWidget>().alpha = 1.0f;
                             color_to_gray = TweenAlpha.Begin(binder_obj, ms_time_of_fade_color_to_gray, 0.0f);
-                            color_to_gray.m_from = 1.0f;
-                            color_to_gray.m_to = 0.0f;
-                            color_to_gray.m_delay = 0;
-                            color_to_gray.m_method = UITweener.Method.EaseOut;
+                            color_to_gray.from = 1.0f;
+                            color_to_gray.to = 0.0f;
+                            color_to_gray.delay = 0;
+                            color_to_gray.method = UITweener.Method.EaseOut;
     
-                            EventDelegate.Add(color_to_gray.m_callback_on_finish, delegate() {
+                            EventDelegate.Add(color_to_gray.onFinished, delegate() {
                                 color_to_gray.gameObject.SetActive(false);
                             }, true);
                         }
@@ -1326,12 +1326,12 @@ public class MapUIController : Module
 
     public void MoveToStage()
     {
-        m_center_stage_camera_manager.Start(m_map_controller.m_pinned_stage_position, CenterStageCameraManager.Easing.EaseOutCubic);
+        m_center_stage_camera_manager.Start(m_map_controller.EndPointPosition, CenterStageCameraManager.Easing.EaseOutCubic);
     }
 
     public void MoveToSideStage()
     {
-        var t = m_map_controller.GetStageTransform(Model.m_user.GetNextSideStage());
+        var t = m_map_controller.GetStageTransform(Model.GameInfo.GetNextSideStage());
         if(t == null)
             return;
 
@@ -1353,7 +1353,7 @@ public class MapUIController : Module
                 Vector2 current = before - (t0.deltaPosition - t1.deltaPosition);
 
                 float offset = before.magnitude - current.magnitude;
-                float zoom = offset * TempVariable.ms_instance.m_zoom_sensitivity;
+                float zoom = offset * TempVariable.SET_4.m_zoom_sensitivity;
                 Zoom(zoom);
             }
         }
@@ -1368,9 +1368,9 @@ public class MapUIController : Module
 
             float scrollspeed = ms_move_coefficient * Time.deltaTime;
 
-            if(m_map_controller.m_zoom < ms_zoom_distance)
+            if(m_map_controller.zoom < ms_zoom_distance)
                 Zoom(scrollspeed);
-            else if(m_map_controller.m_zoom > 1)
+            else if(m_map_controller.zoom > 1)
                 Zoom(-scrollspeed);
         }
 
@@ -1382,7 +1382,7 @@ public class MapUIController : Module
 	{
 		// The history is a sliding window capped at m_max_history samples; the oldest are dropped
 		// first.
-		if (m_touch_history.Count >= TempVariable.ms_instance.m_max_history)
+		if (m_touch_history.Count >= TempVariable.SET_4.m_max_history)
 			m_touch_history.RemoveAt(0);
 
 		var t = new Touch();
@@ -1401,7 +1401,7 @@ public class MapUIController : Module
 		// Only samples from the last m_average_duration seconds count. The sum is divided by the
 		// time since the oldest counted sample, so a finger that paused before lifting gives
 		// little or no fling.
-		float history_min_time = now - TempVariable.ms_instance.m_average_duration;
+		float history_min_time = now - TempVariable.SET_4.m_average_duration;
 		float history_max_time = now;
 
 		for (int i = 0; i < m_touch_history.Count; ++i)
@@ -1432,7 +1432,7 @@ public class MapUIController : Module
         m_center_stage_camera_manager.Update();
         m_camera_zoom_manager.Update();
 		
-        delta *= m_map_controller.m_package_scale;
+        delta *= m_map_controller.jse;
 
 		Vector2 camera_pos = m_map_controller.UnitToPixelCoord(m_map_root.localPosition);
         
@@ -1448,19 +1448,19 @@ public class MapUIController : Module
         // back when no finger is down, and the fling is halved on that axis each frame.
         if(!m_is_touching) {
             if(camera_pos.x < m_real_lefttop.x) {
-                camera_pos.x -= (camera_pos.x - m_real_lefttop.x) * TempVariable.ms_instance.m_scroll_bounceback_power * Time.deltaTime;
+                camera_pos.x -= (camera_pos.x - m_real_lefttop.x) * TempVariable.SET_4.m_scroll_bounceback_power * Time.deltaTime;
                 m_finger_velocity.x *= 0.5f;
             }
             if(m_real_rightbottom.x < camera_pos.x) {
-                camera_pos.x -= (camera_pos.x - m_real_rightbottom.x) * TempVariable.ms_instance.m_scroll_bounceback_power * Time.deltaTime;
+                camera_pos.x -= (camera_pos.x - m_real_rightbottom.x) * TempVariable.SET_4.m_scroll_bounceback_power * Time.deltaTime;
                 m_finger_velocity.x *= 0.5f;
             }
             if(camera_pos.y < m_real_lefttop.y) {
-                camera_pos.y -= (camera_pos.y - m_real_lefttop.y) * TempVariable.ms_instance.m_scroll_bounceback_power * Time.deltaTime;
+                camera_pos.y -= (camera_pos.y - m_real_lefttop.y) * TempVariable.SET_4.m_scroll_bounceback_power * Time.deltaTime;
                 m_finger_velocity.y *= 0.5f;
             }
             if(m_real_rightbottom.y < camera_pos.y) {
-                camera_pos.y -= (camera_pos.y - m_real_rightbottom.y) * TempVariable.ms_instance.m_scroll_bounceback_power * Time.deltaTime;
+                camera_pos.y -= (camera_pos.y - m_real_rightbottom.y) * TempVariable.SET_4.m_scroll_bounceback_power * Time.deltaTime;
                 m_finger_velocity.y *= 0.5f;
             }
         }
@@ -1474,7 +1474,7 @@ public class MapUIController : Module
 		// A scroll of 0.1 multiplies zoom by 1.1; a negative value shrinks it. The result is
 		// always clamped to 0.3–1.2.
 		amount = 1 + amount;
-		m_map_controller.m_zoom = Mathf.Clamp(m_map_controller.m_zoom * amount, ms_zoom_in_scale, ms_zoom_out_scale);
+		m_map_controller.zoom = Mathf.Clamp(m_map_controller.zoom * amount, ms_zoom_in_scale, ms_zoom_out_scale);
 
 		MoveCamera(Vector2.zero);
 	}
@@ -1576,8 +1576,8 @@ public class MapUIController : Module
 
 	UnityEngine.Vector2 GetViewportMyStage()
 	{
-		var trans = m_map_controller.GetStageTransform(Model.m_user.m_max_unlocked);
-        int number = Model.m_user.m_max_unlocked;
+		var trans = m_map_controller.GetStageTransform(Model.GameInfo.NextStage);
+        int number = Model.GameInfo.NextStage;
 
         // While the ticket before the newest stage is still unpassed, the ticket point is the
         // target, not the stage.
@@ -1585,8 +1585,8 @@ public class MapUIController : Module
         {
             number -= 1;
             var stage = m_map_controller.GetStage(number);
-            if(stage.m_setting.m_need_ticketing && !Model.m_user.m_passed_tickets.ContainsKey(number)) {
-                MapTicketPointSetup ticket = stage.m_transform.gameObject.GetComponentInChildren<MapTicketPointSetup>();
+            if(stage.Setup.hasTicketPoint && !Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(number)) {
+                MapTicketPointSetup ticket = stage.Root.gameObject.GetComponentInChildren<MapTicketPointSetup>();
 
                 if(ticket) {
                     trans = ticket.transform;
@@ -1601,7 +1601,7 @@ public class MapUIController : Module
 
 	UnityEngine.Vector2 GetViewportWhereAmI()
 	{
-		Vector2 play = (Vector2)m_ui_camera.mainCamera.WorldToViewportPoint(
+		Vector2 play = (Vector2)UICamera.mainCamera.WorldToViewportPoint(
 			m_position_of_where_amI.position);
 
 		return play;
@@ -1666,7 +1666,7 @@ public class MapUIController : Module
         if(!m_login_controller.m_is_logged_in)
             return;
             
-        var touch_events = Model.m_server_event_settings.FindEvent("ShopButtonTooltip");
+        var touch_events = Model.ServerInfo.FindEvent("ShopButtonTooltip");
         if(touch_events == null)
             return;
 
@@ -1676,20 +1676,20 @@ public class MapUIController : Module
         var text = m_shop_event_sprite.GetChildByName("Text").GetComponent<UILabel>();
         var arrow = m_shop_event_sprite.GetChildByName("Arrow").GetComponent<UISprite>();
 
-        sprite.m_alpha = 1;
-        text.m_alpha = 1;
-        arrow.m_alpha = 1;
+        sprite.alpha = 1;
+        text.alpha = 1;
+        arrow.alpha = 1;
 
         var alpha = TweenAlpha.Begin(m_shop_event_sprite, ms_time_of_shopevent_view_second, 1);
-        alpha.m_delay = ms_time_of_show_shopevent;
-        alpha.m_from = 1.0f;
-        alpha.m_to = 0.0f;
+        alpha.delay = ms_time_of_show_shopevent;
+        alpha.from = 1.0f;
+        alpha.to = 0.0f;
 
-        EventDelegate.Add(alpha.m_callback_on_finish, delegate() {
+        EventDelegate.Add(alpha.onFinished, delegate() {
             m_shop_event_sprite.SetActive(false);
         }, true);
 
-        text.m_text = touch_events.m_tooltip;
+        text.text = touch_events.Message;
         m_shop_event_is_visible = true;
     }
 

@@ -244,7 +244,7 @@ public class MapVehicle : MonoBehaviour
         move_start_time_ = Time.timeSinceLevelLoad;
         // Move speed buffs shorten the trip. For example, 6.5 s with a 30 percent buff gives 6.5 /
         // 1.3 = 5 s.
-        move_total_time_ /= 1f + WaterToss.BuffEffectBuffer.Instance.MoveSpeedPercent * 0.01f;
+        move_total_time_ /= 1f + WaterToss.BuffEffectBuffer.g_BuffEffectBuffer.AirplaneSpeedValue * 0.01f;
 
         switch (Vehicle)
         {
@@ -488,8 +488,8 @@ public class MapVehicle : MonoBehaviour
                 return false;
             }
 
-            inTangent = stagePoint.GetInTangent;
-            outTangent = stagePoint.GetOutTangent;
+            inTangent = stagePoint.PathTipRotation;
+            outTangent = stagePoint.PathTailRotation;
         }
 
         return true;

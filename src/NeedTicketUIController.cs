@@ -175,7 +175,7 @@ public class NeedTicketUIController : SlidingPanelUIController
         base.OnFinishPanelOuterTween();
         // The guide message fires on close only while this stage is not yet in
         // ReceivedCollectionEffect.
-        if (WaterToss.Model.User.ReceivedCollectionEffect.Contains(stageno) == false)
+        if (WaterToss.Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(stageno) == false)
         {
             GameSystem.Dispatch(new CollectionGuideAfterClosed());
         }
@@ -214,7 +214,7 @@ public class NeedTicketUIController : SlidingPanelUIController
     {
         // Order matters: SetTicketInfo runs UpdateTimeInfo, which sets permitedinformation.
         // SetDescriptions and IsContinue both depend on that value.
-        if (e.lightup)
+        if (e.isVisible)
         {
             this.lockbtn.Lock("TicketPoint UI Open");
             this.InitVariables();
@@ -236,7 +236,7 @@ public class NeedTicketUIController : SlidingPanelUIController
         var msg = new SendTicketUIController.OpenSendTicketUI()
         {
             type = SendTicketUIController.Type.Permits,
-            permitlist = this.permitpersons
+            PermitedUIDcodeList = this.permitpersons
         };
         GameSystem.Dispatch(msg);
     }
@@ -246,7 +246,7 @@ public class NeedTicketUIController : SlidingPanelUIController
     {
         var msg = new PurchaseItemUIController.RequestOpen()
         {
-            item = WaterToss.Model.Shop.permitShopItem
+            shopItemInfo = WaterToss.Model.ShopInfo.ticketItem
         };
         MasterAudio.PlaySound("ButtonPressed");
         GameSystem.Dispatch(msg);
@@ -277,12 +277,12 @@ public class NeedTicketUIController : SlidingPanelUIController
     {
         // Purchases not started from a shown purchase flow are ignored. Only a successful one
         // grants passage.
-        if (e.wasSpawn == false)
+        if (e.isRefillPermit == false)
         {
             return;
         }
 
-        if (e.isSuccess)
+        if (e.success)
         {
             GameSystem.Dispatch(new Permitted());
         }
@@ -315,11 +315,11 @@ public class NeedTicketUIController : SlidingPanelUIController
         // have no slot, so they are skipped.
         for (int a = 0; a < this.ownedpersonkeyvalue.Count; a++)
         {
-            if (this.ownedpersonkeyvalue[a].Key == e.person)
+            if (this.ownedpersonkeyvalue[a].Key == e.Profile)
             {
                 if (a < this.permititems.Count)
                 {
-                    this.permititems[a].textureportrait.mainTexture = e.person.GetProfileTexture();
+                    this.permititems[a].textureportrait.mainTexture = e.Profile.GetProfileTexture();
                 }
                 break;
             }
@@ -344,9 +344,9 @@ public class NeedTicketUIController : SlidingPanelUIController
         this.requestButton.enabled = true;
         this.requestIndicatorSprite.gameObject.SetActive(false);
 
-        if (e.success)
+        if (e.RequestSucceeded)
         {
-            foreach (string person in e.personList)
+            foreach (string person in e.NotSendList)
             {
                 // Duplicates are skipped, so repeated responses do not grow the list.
                 if (this.permitpersons.Contains(person) == false)
@@ -375,42 +375,42 @@ public class NeedTicketUIController : SlidingPanelUIController
     private void SetDescriptions()
     {
         // Hours are truncated. For example, 7.9h shows as 7.
-        int hour = (int)this.stageInfo.data.ticketTime.TotalHours;
+        int hour = (int)this.stageInfo.Setup.TimeConstraint.TotalHours;
         // The text names the world of the following stage, falling back to name2 when name is
         // empty.
         var stageinfo = this.mapController.GetStage(stageno + 1);
-        string body = stageinfo.data.world.name;
-        if (string.IsNullOrEmpty(body)) { body = stageinfo.data.world.name2; }
+        string body = stageinfo.Setup.Info.countryLabelText;
+        if (string.IsNullOrEmpty(body)) { body = stageinfo.Setup.Info.cityLabelText; }
 
         if (IsContinue())
         {
-            this.descriptionTopLabel.text = WaterToss.Model.Text.Format(2134870247, body);
-            this.descriptionBottomLabel.text = WaterToss.Model.Text.Format(1672255635);
+            this.descriptionTopLabel.text = WaterToss.Model.Localization.Format(2134870247, body);
+            this.descriptionBottomLabel.text = WaterToss.Model.Localization.Format(1672255635);
         }
         else
         {
-            this.descriptionTopLabel.text = WaterToss.Model.Text.Format(2527633527, body, hour);
+            this.descriptionTopLabel.text = WaterToss.Model.Localization.Format(2527633527, body, hour);
             // Number of passes still missing. For example, with 1 granted this shows 2.
-            this.descriptionBottomLabel.text = WaterToss.Model.Text.Format(2903207860, 3 - this.permitedinformation);
+            this.descriptionBottomLabel.text = WaterToss.Model.Localization.Format(2903207860, 3 - this.permitedinformation);
         }
     }
 
     private void SetTicketInfo()
     {
-        var freeticketitem = WaterToss.Model.Shop.permitShopItem;
+        var freeticketitem = WaterToss.Model.ShopInfo.ticketItem;
 
         if (freeticketitem != null)
         {
             // A price of zero shows the regular cash price struck through alongside the free
             // label.
-            int price = WaterToss.Model.Shop.GetPermitPrice(this.stageno);
+            int price = WaterToss.Model.ShopInfo.GetPermitPrice(this.stageno);
             this.freeLabel.gameObject.SetActive(price == 0);
             this.freeIconEnableLineSprite.gameObject.SetActive(price == 0);
             this.freeIconEventSprite.gameObject.SetActive(price == 0);
 
             if (price == 0)
             {
-                this.costLabel.text = freeticketitem.cash.ToString();
+                this.costLabel.text = freeticketitem.price.ToString();
                 this.freeLabel.text = price.ToString();
             }
             else
@@ -428,7 +428,7 @@ public class NeedTicketUIController : SlidingPanelUIController
         }
 
         // Only friend passes recorded for this stage count toward its slots.
-        this.ownedpersonkeyvalue = WaterToss.Model.Progress.currentCharacter.Where(_ => _.Value == stageno).ToList();
+        this.ownedpersonkeyvalue = WaterToss.Model.UserInfo.ParticipatingEvents.Where(_ => _.Value == stageno).ToList();
 
         UpdateTimeInfo();
     }
@@ -443,7 +443,7 @@ public class NeedTicketUIController : SlidingPanelUIController
     {
         var datetime = this.dateget;
 
-        var tickettime = this.stageInfo.data.ticketTime;
+        var tickettime = this.stageInfo.Setup.TimeConstraint;
 
         // Friend passes fill the lowest slots first; at most three count.
         int length = Math.Min(this.ownedpersonkeyvalue.Count, 3);
@@ -498,12 +498,12 @@ public class NeedTicketUIController : SlidingPanelUIController
         item.statelabel.gameObject.SetActive(false);
 
         item.numberlabel.color = lightedtextcolor;
-        item.numberlabel.text = WaterToss.Model.Text.Format(1414804502, index + 1);
+        item.numberlabel.text = WaterToss.Model.Localization.Format(1414804502, index + 1);
 
         var key = this.ownedpersonkeyvalue[index].Key;
         if (key != null)
         {
-            item.idlabel.text = key.shortName;
+            item.idlabel.text = key.DisplayName;
             item.textureportrait.mainTexture = key.GetProfileTexture();
         }
         else
@@ -520,9 +520,9 @@ public class NeedTicketUIController : SlidingPanelUIController
         item.statelabel.gameObject.SetActive(true);
 
         item.numberlabel.color = lightedtextcolor;
-        item.numberlabel.text = WaterToss.Model.Text.Format(1414804502, index + 1);
+        item.numberlabel.text = WaterToss.Model.Localization.Format(1414804502, index + 1);
         item.statelabel.color = lightedtextcolor;
-        item.statelabel.text = WaterToss.Model.Text.Format(630093276);
+        item.statelabel.text = WaterToss.Model.Localization.Format(630093276);
 
     }
 
@@ -539,19 +539,19 @@ public class NeedTicketUIController : SlidingPanelUIController
         item.statelabel.gameObject.SetActive(true);
 
         item.numberlabel.color = darkedtextcolor;
-        item.numberlabel.text = WaterToss.Model.Text.Format(2737774716, index + 1);
+        item.numberlabel.text = WaterToss.Model.Localization.Format(2737774716, index + 1);
         item.statelabel.color = darkedtextcolor;
         if (Mathf.CeilToInt((float)diff.Days) >= 1)
         {
-            item.statelabel.text = WaterToss.Model.Text.Format(600637342, Mathf.CeilToInt((float)diff.Days), (Mathf.CeilToInt((float)diff.TotalHours) % 24));
+            item.statelabel.text = WaterToss.Model.Localization.Format(600637342, Mathf.CeilToInt((float)diff.Days), (Mathf.CeilToInt((float)diff.TotalHours) % 24));
         }
         else if (Mathf.CeilToInt((float)diff.TotalHours) >= 1)
         {
-            item.statelabel.text = WaterToss.Model.Text.Format(3489772758, Mathf.CeilToInt((float)diff.TotalHours));
+            item.statelabel.text = WaterToss.Model.Localization.Format(3489772758, Mathf.CeilToInt((float)diff.TotalHours));
         }
         else
         {
-            item.statelabel.text = WaterToss.Model.Text.Format(454663877, Mathf.CeilToInt((float)diff.TotalMinutes));
+            item.statelabel.text = WaterToss.Model.Localization.Format(454663877, Mathf.CeilToInt((float)diff.TotalMinutes));
         }
     }
 
@@ -566,7 +566,7 @@ public class NeedTicketUIController : SlidingPanelUIController
             this.requestButton.gameObject.SetActive(false);
             this.continueButton.gameObject.SetActive(true);
             stampSprite.gameObject.SetActive(true);
-            RandomStampMaker.Instance.ApplyRandomStamp(stampSprite);
+            RandomStampMaker.instance.ApplyRandomStamp(stampSprite);
         }
         else
         {

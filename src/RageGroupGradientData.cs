@@ -15,11 +15,11 @@ public class RageGroupGradientData : ScriptableObject
     /// </summary>
     public void AssignGradient(ISplineGradient dependency)
     {
-        dependency.gradientCustomValues = gradientTime;
-        dependency.gradientCustomEndColor = gradientEnd;
-        dependency.gradientCustomDirection = gradientDirection;
-        dependency.gradientCustomScale = gradientScale;
-        dependency.gradientCustomStartColor = gradientStart;
-        dependency.gradientCustomWrapMode = gradientWrapMode;
+        dependency.Angle = gradientTime;
+        dependency.EndColor = gradientEnd;
+        dependency.Offset = gradientDirection;
+        dependency.Scale = gradientScale;
+        dependency.StartColor = gradientStart;
+        dependency.IsEnabled = gradientWrapMode;
     }
 }

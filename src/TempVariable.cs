@@ -138,6 +138,14 @@ public class TempVariable : UnityEngine.MonoBehaviour
         public float maxDist = 6f;
         public float latencyFrameForce = 0.6f;
 
+        // 맵 스크롤, 줌 (MapUIController, MapController)
+        public float m_scroll_gap = 20f;
+        public float m_zoom_sensitivity = 0.003f;
+        public int m_max_history = 10;
+        public float m_average_duration = 0.1f;
+        public float m_scroll_bounceback_power = 5f;
+        public float BG_moveSpeed = 0.1f;
+
         public void CopyFrom(Set4 _set)
         {
             controlSensitivity = _set.controlSensitivity;
@@ -148,6 +156,13 @@ public class TempVariable : UnityEngine.MonoBehaviour
             accelSensitivity = _set.accelSensitivity;
             maxDist = _set.maxDist;
             latencyFrameForce = _set.latencyFrameForce;
+
+            m_scroll_gap = _set.m_scroll_gap;
+            m_zoom_sensitivity = _set.m_zoom_sensitivity;
+            m_max_history = _set.m_max_history;
+            m_average_duration = _set.m_average_duration;
+            m_scroll_bounceback_power = _set.m_scroll_bounceback_power;
+            BG_moveSpeed = _set.BG_moveSpeed;
         }
     }
 
