@@ -683,7 +683,7 @@ public class MapController : Module
         Stage stage = GetStage(currentStageNumber);
         if (stage.Setup.hasTicketPoint == true)
         {
-            GameObject ticketPoint = stage.Root.gameObject.FindChildByName("TicketPoint", false);
+            GameObject ticketPoint = stage.Root.gameObject.FindChildByName("TicketPoint");
             // Ticket points are shown only for boarding stages the player has reached.
             if (currentStageNumber <= Model.GameInfo.NextStage)
             {

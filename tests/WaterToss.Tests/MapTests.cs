@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Melvezo;
+using UnityEngine;
+using Xunit;
+
+namespace WaterToss.Tests
+{
+    /// <summary>
+    /// The world map through the game's own joins: the booted game loads the map scenes, the player
+    /// drags, taps stage markers and HUD buttons; then the rules the map's jobs rest on.
+    /// </summary>
+    public class MapTests
+    {
+        class Heard : Module
+        {
+            public readonly List<MessageBase> all = new List<MessageBase>();
+            [Handler] void A(SelectStageUIController.SelectStage m) { all.Add(m); }
+            [Handler] void B(SlidingPanelUIController.OpenPanel m) { all.Add(m); }
+            [Handler] void C(MapVehicle.Started m) { all.Add(m); }
+            [Handler] void D(MapVehicle.Arrived m) { all.Add(m); }
+            public List<T> Of<T>() { return all.OfType<T>().ToList(); }
+        }
+
+        static MapController map;
+        static Heard heard;
+
+        // From the start the game loads its scenes and opens the map (GameStartUI switches to Map);
+        // the map takes taps 0.5 s after it shows. A later open stage is then set as a cleared
+        // stage leaves it, and the map refreshes its markers as it does when it shows again.
+        static void StartOnMap(int nextStage = 1)
+        {
+            World.StartGame();
+            var mode = GameSystem.FindModule<ModeController>();
+            for (int i = 0; i < 3600 && (ModeController.State)mode.state != ModeController.State.Map; i++)
+                World.Frames(1);
+            map = GameSystem.FindModule<MapController>();
+            heard = new Heard();
+            GameSystem.RegisterModule(heard);
+            World.Frames(60);
+            if (nextStage > 1)
+            {
+                Model.GameInfo.ForceSetNextStage(nextStage);
+                map.RefreshStageActiveStatus();
+            }
+        }
+
+        static void Records(params int[] stars)
+        {
+            for (int i = 0; i < stars.Length; i++)
+                Model.GameInfo.AddOrUpdate(i + 1, new StageRecord { stage = i + 1, star = stars[i] }, true);
+            map.UpdateAllRegions();
+        }
+
+        // A finger on the map's screen collider that drags by delta and lifts.
+        static void Drag(Vector2 delta)
+        {
+            GameObject screen = GameObject.Find("UIRoot/Map_Panel/Screen_Collider");
+            UICamera.currentTouch = new UICamera.MouseOrTouch { pos = new Vector2(5f, 5f), current = screen, pressed = screen };
+            UICamera.Notify(screen, "OnPress", true);
+            UICamera.Notify(screen, "OnDrag", delta);
+            UICamera.Notify(screen, "OnPress", false);
+        }
+
+        // Frames until the vehicle has arrived (at most 15 s), with its x each frame and the frame
+        // its start was heard.
+        static List<float> Fly(MapVehicle vehicle, out int started)
+        {
+            var xs = new List<float>();
+            started = -1;
+            for (int i = 0; i < 900 && heard.Of<MapVehicle.Arrived>().Count == 0; i++)
+            {
+                World.Frames(1);
+                xs.Add(vehicle.transform.localPosition.x);
+                if (started < 0 && heard.Of<MapVehicle.Started>().Count > 0) started = i;
+            }
+            return xs;
+        }
+
+        static void Touch(string path, int frames) { EngineLoop.Commands["touch"](path + " " + frames); }
+        static void Click(string path) { EngineLoop.Commands["click"](path); }
+        static Transform Camera { get { return GameObject.Find("MapRoot/tk2dCamera").transform; } }
+        static Vector3 StagePos(int n) { return map.GetStageTransform(n).localPosition; }
+
+        static void Permit(int stage, double hoursWaited)
+        {
+            var now = DateTime.UtcNow;
+            GameSystem.Dispatch(new ParseController.StagePermitted { success = true, stageIndex = stage, joinTime = now.AddHours(-hoursWaited), publishTime = now, friendIds = new List<object>() });
+            World.Frames(90);
+        }
+
+        static Color SlotColor(string ordinal)
+        {
+            return GameObject.Find("UIRoot/NeedTicketUI_Panel/Window/DescriptionPermit_" + ordinal + "_Label").GetComponent<UILabel>().color;
+        }
+
+        [Fact]
+        public void J11_the_start_loads_the_map_scenes_one_after_another_and_each_registers_its_modules()
+        {
+            StartOnMap();
+
+            var loading = GameSystem.FindModule<LoadingController>();
+            Assert.True(loading.IsLoadedMapRoot && loading.IsLoadedInGameUI && loading.IsLoadedStages);
+            Assert.NotNull(GameSystem.FindModule<MapHudController>());
+            Assert.NotNull(GameSystem.FindModule<NeedTicketUIController>());
+            Assert.NotNull(GameSystem.FindModule<MapInfoController>());
+            Assert.Equal(21, map.GetStageCount());
+            Assert.True(loading.IsStageLoaded(1));
+        }
+
+        [Fact]
+        public void J24_dragging_moves_the_map_and_where_am_i_brings_it_back_to_the_current_stage()
+        {
+            StartOnMap();
+
+            Drag(new Vector2(-300f, 0f));
+            World.Frames(60);
+            Assert.True(Camera.localPosition.x > StagePos(1).x + 0.3f);
+
+            Click("UIRoot/Map_Panel/WhereAmI_Button");
+            World.Frames(60);
+            Assert.Equal(StagePos(1).x, Camera.localPosition.x, 2);
+
+            UICamera.Notify(GameObject.Find("UIRoot/Map_Panel/Screen_Collider"), "OnScroll", 0.1f);
+            Assert.Equal(0.55f, map.zoom, 3);
+        }
+
+        [Fact]
+        public void J25_a_tap_on_a_reached_stage_marker_opens_its_stage_ui_and_a_locked_one_does_not()
+        {
+            StartOnMap();
+
+            Touch("MapRoot/Stages/Stage001", 2);
+            World.Frames(120);
+
+            Assert.Equal(1, heard.Of<SelectStageUIController.SelectStage>().Single().stageNumber);
+            Assert.False(GameObject.Find("MapRoot/Stages").transform.Find("Stage002").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void J26_the_airplane_flies_along_the_path_to_the_open_stage_and_arrives_there()
+        {
+            StartOnMap(3);
+            var airplane = map.AirplaneVehicle;
+
+            int started;
+            List<float> xs = Fly(airplane, out started);
+
+            Assert.Equal(3, heard.Of<MapVehicle.Started>().Single().ToStage);
+            Assert.Equal(3, heard.Of<MapVehicle.Arrived>().Single().ToStage);
+            Assert.Contains(xs, x => x > StagePos(1).x + 1f && x < StagePos(3).x - 1f);
+            Assert.Equal(StagePos(3).x + airplane.Offset.x, airplane.transform.localPosition.x, 3);
+        }
+
+        [Fact]
+        public void J27_at_a_boarding_point_three_passes_let_the_player_continue_past_the_ticket_gate()
+        {
+            StartOnMap(9);
+            int started;
+            Fly(map.AirplaneVehicle, out started);
+            Assert.False(Model.GameInfo.IsPlayableStage(9));
+
+            Permit(8, 25);
+            Assert.True(UIELayerManager.GetVisible("NeedTicketUI"));
+            Click("UIRoot/NeedTicketUI_Panel/Window/Continue_Button");
+            World.Frames(120);
+
+            Assert.True(Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(8));
+            Assert.True(Model.GameInfo.IsPlayableStage(9));
+            Assert.False(UIELayerManager.GetVisible("NeedTicketUI"));
+        }
+
+        [Fact]
+        public void J28_the_hud_buttons_open_their_panels()
+        {
+            StartOnMap();
+
+            Click("UIRoot/Map_Panel/Shop_Button");
+            Click("UIRoot/Map_Panel/Setting_Button");
+            Click("UIRoot/Map_Panel/Collection_Button");
+
+            Assert.Equal(new[] { "ShopUI", "SettingUI", "CollectionUI" }, heard.Of<SlidingPanelUIController.OpenPanel>().Select(m => m.panelName));
+        }
+
+        [Fact]
+        public void J29_a_cleared_stage_gets_its_star_marker_and_moving_the_map_brings_clouds()
+        {
+            StartOnMap(2);
+
+            Model.GameInfo.AddOrUpdate(1, new StageRecord { stage = 1, star = 3 }, true);
+            Model.StageInfo.stageId = 1;
+            GameSystem.Dispatch(new WaterTossController.StageFinished { clear = true, new_record = true });
+            var stars = GameObject.Find("MapRoot/Stars").GetComponentsInChildren<UIMapStarInfoObject>();
+            Assert.Equal(3, stars.Single().StarCount);
+
+            Drag(new Vector2(-400f, 0f));
+            World.Frames(30);
+            Assert.True(GameObject.Find("MapRoot/CloudLayer").transform.childCount > 0);
+        }
+
+        [Fact]
+        public void J30_a_stage_marker_writes_the_stage_asset_it_was_built_from()
+        {
+            StartOnMap();
+
+            MapStageAsset.Data data = GameObject.Find("MapRoot/Stages/Stage008").GetComponent<MapStageSetup>().ToMapStageAsset();
+
+            Assert.Equal(8, data.number);
+            Assert.True(data.hasTicketPoint);
+            Assert.Equal(new Vector3(1.2f, 0.8f, 0f), data.TicketData.PositionOffset);
+            Assert.Equal(new Vector3(-0.2f, 0f, 0f), data.TicketData.AngleTail);
+        }
+
+        [Fact]
+        public void Area_info_counts_the_area_around_a_stage_and_the_nearest_stage_names_its_region()
+        {
+            StartOnMap(4);
+            Records(3, 2, 1);
+
+            int total, clear, gained, max;
+            map.GetAreaInfoFromStage(2, out total, out clear, out gained, out max);
+            Assert.Equal(new[] { 8, 3, 6, 24 }, new[] { total, clear, gained, max });
+
+            int nearest; string area, info;
+            map.SetCameraPos(StagePos(2) + new Vector3(0.1f, 0f, 0f));
+            Assert.True(map.GetNearestAreaInfo(out nearest, out area, out info));
+            Assert.Equal(2, nearest);
+            Assert.EndsWith("\u2605 6/24", info);
+
+            map.SetCameraPos(StagePos(2) + new Vector3(1.2f, 0f, 0f));
+            Assert.Equal(-1, map.GetNearestStageNumber());
+
+            Model.GameInfo.AddPassedTicket(8);
+            Model.GameInfo.ForceSetNextStage(9);
+            Records(3, 3, 3, 3, 3, 3, 3, 3);
+            map.SetCameraPos(StagePos(5));
+            map.GetNearestAreaInfo(out nearest, out area, out info);
+            Assert.Equal("\u2605 PERFECT CLEAR \u2605", info);
+        }
+
+        [Fact]
+        public void Pinball_bonus_grows_with_the_stars_above_one_a_cleared_stage_since_the_last_pinball()
+        {
+            StartOnMap(12);
+            Records(3, 3, 3, 3, 3, 3, 3, 3, 3, 3);
+
+            int range, stars; float ratio;
+            map.GetPinballBonusMultiplier(12, out range, out stars, out ratio);
+
+            Assert.Equal(33, range);
+            Assert.Equal(30, stars);
+            Assert.Equal(1.83f, ratio, 3);
+            map.GetPinballBonusMultiplier(11, out range, out stars, out ratio);
+            Assert.Equal(1f, ratio);
+        }
+
+        [Fact]
+        public void Vehicle_holds_then_follows_the_curve_between_the_stops_and_lands_on_the_ticket_point()
+        {
+            StartOnMap(9);
+            var airplane = map.AirplaneVehicle;
+            float start = StagePos(1).x + airplane.Offset.x;
+
+            int started;
+            List<float> xs = Fly(airplane, out started);
+
+            // The trip holds still for its first 0.8 s (48 frames), then eases along the curve.
+            int moved = xs.FindIndex(x => Mathf.Abs(x - start) > 0.001f);
+            Assert.InRange(moved - started, 46, 52);
+            Assert.Contains(xs, x => x > start + 5f && x < StagePos(8).x - 5f);
+            Vector3 ticket = StagePos(8) + map.GetStageTransform(8).Find("TicketPoint").localPosition;
+            Assert.True(heard.Of<MapVehicle.Arrived>().Single().HasTicketPoint);
+            Assert.Equal(ticket.x + airplane.Offset.x, airplane.transform.localPosition.x, 3);
+        }
+
+        [Fact]
+        public void Ticket_gate_grants_one_pass_per_ticket_time_waited_and_counts_down_the_next()
+        {
+            StartOnMap(9);
+            Color granted = ColorEx.FromInt(82, 126, 132), waiting = ColorEx.FromInt(222, 194, 100);
+
+            Permit(8, 20);
+            Assert.Equal(new[] { granted, granted, waiting }, new[] { SlotColor("1st"), SlotColor("2nd"), SlotColor("3rd") });
+            Assert.False(GameObject.Find("UIRoot/NeedTicketUI_Panel/Window/Continue_Button").activeSelf);
+            Assert.True(GameObject.Find("UIRoot/NeedTicketUI_Panel/Window/Buy_Button").activeSelf);
+
+            Click("UIRoot/NeedTicketUI_Panel/Window/Exit_Button");
+            World.Frames(120);
+            Permit(8, 5);
+            Assert.Equal(new[] { waiting, waiting, waiting }, new[] { SlotColor("1st"), SlotColor("2nd"), SlotColor("3rd") });
+        }
+
+        [Fact]
+        public void Stage_packs_load_on_demand_and_at_most_two_stay_loaded()
+        {
+            World.StartView("Main : Melvezo.InitialExecution\n3DRoot\n3DRoot/Main Camera : Camera\n3DRoot/StageRoot\n");
+            string scenes = Path.Combine(Environment.GetEnvironmentVariable("WATERTOSS_ROOT"), "Assets", "Scenes");
+            for (int pack = 1; pack <= 3; pack++)
+            {
+                string name = string.Format("StagePack{0:D3}", pack);
+                File.WriteAllText(Path.Combine(scenes, name + ".txt"), string.Format(
+                    "{0} : LoadedEntity(HandOver=true; TargetPath=3DRoot/StageRoot)\n{0}/Stage{1:D3}\n{0}/Stage{2:D3}\n", name, pack * 20 - 19, pack * 20));
+            }
+            GameSystem.Config.Add("LoadStagesScene", "true");
+            if (GameSystem.FindModule<SceneLoadModule>() == null) GameSystem.RegisterModule(new SceneLoadModule());
+            var loading = new LoadingController();
+            GameSystem.RegisterModule(loading);
+            Transform root = GameObject.Find("3DRoot/StageRoot").transform;
+
+            Assert.False(loading.LoadStage(1));
+            World.Frames(5);
+            Assert.True(loading.IsStageLoaded(20));
+            loading.LoadStage(21);
+            World.Frames(5);
+            loading.LoadStage(41);
+            World.Frames(5);
+
+            Assert.False(loading.IsStageLoaded(1));
+            Assert.True(loading.IsStageLoaded(40) && loading.IsStageLoaded(60));
+            Assert.Equal(new[] { "Stage021", "Stage040", "Stage041", "Stage060" }, Enumerable.Range(0, root.childCount).Select(i => root.GetChild(i).name).OrderBy(n => n));
+        }
+    }
+}
