@@ -1526,15 +1526,15 @@ public class MapController : Module
         if (isShow)
         {
             Vector3 vector = Vector3.zero;
-            if (Model.GameInfo.NextStage == 0)
+            if (Model.GameInfo.NextStage - 1 == 0)
             {
                 vector = EndPointLocation;
             }
             else
             {
-                // StageNumber + 1 - 1 is the index of the stage after the current one, so the
-                // effect marks the next stage to play.
-                int idx = Model.GameInfo.NextStage + 1 - 1;
+                // The last cleared stage (NextStage - 1) + 1 - 1 is the index of the stage after
+                // it, so the effect marks the next stage to play.
+                int idx = (Model.GameInfo.NextStage - 1) + 1 - 1;
                 if (0 <= idx && idx < MainStageList.Count)
                 {
                     vector = MainStageList[idx].tk2dSpriteProp.transform.position;

@@ -535,7 +535,7 @@ public class MapHudController : Melvezo.Module
             return;
         }
 
-        if (!m_LoginController.isLogin)
+        if (!m_LoginController.IsLoggedIn)
         {
             return;
         }
@@ -904,17 +904,17 @@ public class MapHudController : Melvezo.Module
 
         UpdateSnsButtonState();
 
-        if (m_LoginController.loginStatus == LoginController.Login.None)
+        if (m_LoginController.state == LoginController.Login.None)
         {
             loginVisible = true;
             loginInteractable = true;
         }
-        else if (m_LoginController.loginStatus == LoginController.Login.Logging)
+        else if (m_LoginController.state == LoginController.Login.Logging)
         {
             loginVisible = true;
             loggingVisible = true;
         }
-        else if (m_LoginController.loginStatus == LoginController.Login.Success)
+        else if (m_LoginController.state == LoginController.Login.Success)
         {
             friendInteractable = !m_bFriendsRequesting;
         }
@@ -993,7 +993,7 @@ public class MapHudController : Melvezo.Module
         bool tw = false;
 
         // In the editor, or when logged out, the SNS button is never shown.
-        if (Application.isEditor == false && m_LoginController.isLogin)
+        if (Application.isEditor == false && m_LoginController.IsLoggedIn)
         {
             // FB 혹은 Twitter가 연결되지 않았는지 체크합니다.
             if (m_FBController.isReady == false || m_FBController.isLinked == false)

@@ -866,7 +866,7 @@ public class MapUIController : Module
 
                     // Without a login the camera still centres on the ticket point, but no sync
                     // starts.
-                    if(!m_login_controller.m_is_logged_in)
+                    if(!m_login_controller.IsLoggedIn)
                     {
                         GameSystem.Dispatch(new NotLoggedWhenTicketPopup());
                         return pressed;
@@ -1103,7 +1103,7 @@ public class MapUIController : Module
                 // it waits for other popups to finish.
                 if(message.ToStage < Model.GameInfo.MaximumPlayableStageCount)
                 {
-                    if(!m_login_controller.m_is_logged_in)
+                    if(!m_login_controller.IsLoggedIn)
                     {
                         var caming_soon_message = new NotLoggedWhenTicketPopup();
                         GameSystem.ReserveDispatch(0, new IdleMessageController.RequestEnqueue{
@@ -1169,7 +1169,7 @@ public class MapUIController : Module
     [Handler]
     public void Handler_ParseController_LoginFinished(LoginController.LoginFinished message)
     {
-        if(message.m_is_success)
+        if(message.Success)
             ShowShopEvent();
     }
 
@@ -1663,7 +1663,7 @@ public class MapUIController : Module
         if(m_shop_event_is_visible == true)
             return;
 
-        if(!m_login_controller.m_is_logged_in)
+        if(!m_login_controller.IsLoggedIn)
             return;
             
         var touch_events = Model.ServerInfo.FindEvent("ShopButtonTooltip");
