@@ -65,9 +65,9 @@ public class DebugUIController : Module
     {
         // Writes only when the module reports a new sample, not every frame. Example: 59.94 fps at
         // 1080x1920 shows "59.9" then "1080x1920".
-        if (_labelFPS.enabled && _fpsModule.IsUpdated)
+        if (_labelFPS.enabled && _fpsModule.updated)
         {
-            _labelFPS.text = string.Format("{0}\n{1}x{2}", _fpsModule.RecentFrames.ToString("f1"), Screen.width, Screen.height);
+            _labelFPS.text = string.Format("{0}\n{1}x{2}", _fpsModule.frameRate.ToString("f1"), Screen.width, Screen.height);
         }
     }
     #endregion

@@ -3,10 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
 using WaterToss;
-using TcpClientImplementation.OnClient.ServerProvide;
-using SampleClassLibrary.Protocol.OnTcpClient;
-using SampleClassLibrary.Protocol.OnLobbyClient;
-using Network.Protocol;
 using UnityEngine;
 
 
@@ -120,7 +116,7 @@ public class GameStartUIController : Module
 		// StartLoad and waits for loadedDLC.
 		_loading.LoadDLC();
 
-        if(LocaleConfig.IsWelsaRa)
+        if(LocaleConfig.IsTwLocale)
 		{
 			welsaRaController = GameSystem.FindModule<WelsaRaController>();
 		}
@@ -129,9 +125,9 @@ public class GameStartUIController : Module
 	[Handler ("GameStartUI")]
 	public void Handler_GameStartUI_Layer_Enabled(UIELayerManager.Showed message)
 	{
-		if ( message.visible )
+		if ( message.isVisible )
 		{
-            if(LocaleConfig.IsWelsaRa)
+            if(LocaleConfig.IsTwLocale)
             {
                 // WelsaRa builds show the logo first. The coroutine then moves on to either the
                 // language choice or DLC.
@@ -152,7 +148,7 @@ public class GameStartUIController : Module
 	public void Handler_GameStartUI_LanguageButton(UIEEventDispatcher.Clicked message)
 	{
 		// EventObject로부터 Name정보를 통해 어떤 언어가 선택 되었는지 얻어냄.
-		UIEEventDispatcher uiEventDispatcher = message.eventObject as UIEEventDispatcher;
+		UIEEventDispatcher uiEventDispatcher = message.Property as UIEEventDispatcher;
 		if(null == uiEventDispatcher)
 		{
 			return;
@@ -173,7 +169,7 @@ public class GameStartUIController : Module
         // Runs only for WelsaRa builds while still on the title screen. The result is acted on
         // only after every resource has loaded. Before that, NetworkLogin decides the path once
         // Resources finishes.
-        if (!LocaleConfig.IsWelsaRa || !_mode.current.Equals(ModeController.State.Title))
+        if (!LocaleConfig.IsTwLocale || !_mode.state.Equals(ModeController.State.Title))
         {
             return;
         }
@@ -181,7 +177,7 @@ public class GameStartUIController : Module
 
         if (IsAllResourceLoaded())
         {
-            if (message.success)
+            if (message.Success)
             {
                 ChangeState(Loading.ParseLogging);
             }
@@ -197,7 +193,7 @@ public class GameStartUIController : Module
     [Handler]
     public void Handler_LoginController_LoginFinished(LoginController.LoginFinished message)
     {
-        if (!LocaleConfig.IsWelsaRa || !_mode.current.Equals(ModeController.State.Title))
+        if (!LocaleConfig.IsTwLocale || !_mode.state.Equals(ModeController.State.Title))
         {
             return;
         }
@@ -234,20 +230,20 @@ public class GameStartUIController : Module
 
     private void InitializeDescText()
     {
-        descGame = kObject.Format("LOADING_GAME");
-        descGraphic = kObject.Format("LOADING_GRAPHIC");
-        descSound = kObject.Format("LOADING_SOUND");
-        descEtc = kObject.Format("LOADING_ETC");
-        descLoaded = kObject.Format("LOADING_LOADED");
-        descLoading = kObject.Format("LOADING_LOADING");
-        descLogging = kObject.Format("LOADING_LOGGING");
-        descEnter = kObject.Format("LOADING_ENTER");
+        descGame = Model.Localization.Format("LOADING_GAME");
+        descGraphic = Model.Localization.Format("LOADING_GRAPHIC");
+        descSound = Model.Localization.Format("LOADING_SOUND");
+        descEtc = Model.Localization.Format("LOADING_ETC");
+        descLoaded = Model.Localization.Format("LOADING_LOADED");
+        descLoading = Model.Localization.Format("LOADING_LOADING");
+        descLogging = Model.Localization.Format("LOADING_LOGGING");
+        descEnter = Model.Localization.Format("LOADING_ENTER");
     }
 
     private void InitializeLogoSprite()
     {
         string locale = string.Empty;
-        if(LocaleConfig.IsWelsaRa)
+        if(LocaleConfig.IsTwLocale)
         {
             if(!LocaleConfig.IsNeedReplaceFont())
             {
@@ -255,7 +251,7 @@ public class GameStartUIController : Module
             }
             else
             {
-                locale = LocaleConfig.CurLanguage.ToString();
+                locale = LocaleConfig.CurrentLanguageType.ToString();
             }
         }
         else
@@ -313,13 +309,13 @@ public class GameStartUIController : Module
 		break;
 		case Loading.DLC:
 			_versionLabel.text = GameSystem.Config["Version"];
-			_CopyRightLabel.text = kObject.Format("COPYRIGHT");
+			_CopyRightLabel.text = Model.Localization.Format("COPYRIGHT");
 
             InitializeDescText();
             InitializeLogoSprite();
 
 			// Fonts are replaced again once the resource load finishes, in the Resources branch.
-			kObject.ReplaceNGUI(_uiRoot.transform);
+			Model.Localization.ReplaceNGUI(_uiRoot.transform);
 
 			_loading.StartLoad();
 		break;
@@ -354,20 +350,20 @@ public class GameStartUIController : Module
 		case Loading.DLC:
 			// Leaving DLC sets the state field directly instead of calling ChangeState, so none of
 			// the visibility or switch side effects run.
-			if ( _loading.loadedDLC )
+			if ( _loading.IsLoadAllDLC )
 			{
 				// DLC로드의 경우, feature를 모두 로드했음을 의미.
 				state = Loading.Resources;
 
-				_sceneLoad.enable = false;
+				_sceneLoad.isHoldCurrentScene = false;
 
 				// The auto-login request is sent as soon as DLC finishes, so it runs while the
 				// resources are still loading.
 				if ( GameSystem.Config.GetBool ("AutoLogin") )
 				{
-                    if(LocaleConfig.IsWelsaRa)
+                    if(LocaleConfig.IsTwLocale)
 					{	
-						Debug.Log("GameStartUI : " + Global.hunkBeeProvider);
+						Debug.Log("GameStartUI : " + Model.RestoreInfo.CurrentProvider);
 
 						// A WelsaRa auto-login is only started when a valid session already
 						// exists. Otherwise NetworkLogin handles it once loading ends.
@@ -384,12 +380,12 @@ public class GameStartUIController : Module
 			}
 		break;		
 		case Loading.Resources:			
-			if ( _loading.loadedResourceDLC )
+			if ( _loading.LoadingProgress >= 1.0f )
 			{
 				// Resource까지 모두 로드가 끝나면...
-				kObject.ReplaceNGUI(_uiRoot.transform);
+				Model.Localization.ReplaceNGUI(_uiRoot.transform);
 
-                if(LocaleConfig.IsWelsaRa)
+                if(LocaleConfig.IsTwLocale)
                 {
 					NetworkLogin();
 				}
@@ -411,13 +407,13 @@ public class GameStartUIController : Module
 				GameObject repository = GameObject.Find("Repository");
 				if (null != repository)
 				{
-					kObject.ReplaceRepository(repository.transform);
+					Model.Localization.ReplaceRepository(repository.transform);
 				}
                 
 				GameObject mapRoot = GameObject.Find ("MapRoot");
 				if (null != mapRoot)
 				{
-					kObject.ApplyMapFont(mapRoot.transform);
+					Model.Localization.ApplyMapFont(mapRoot.transform);
 				}
 				
 				_mode.Switch (ModeController.State.Map);
@@ -456,11 +452,11 @@ public class GameStartUIController : Module
 			realProgress = 0.0f;
 		break;
 		case Loading.DLC:
-			realProgress = _loading.currentProgress;
+			realProgress = _loading.DownloadProgress;
 			multipleProgress = 3.0f;
 		break;
 		case Loading.Resources:			
-			realProgress = _loading.progressResourceDLC;
+			realProgress = _loading.LoadingProgress;
 		break;
 		case Loading.Complete:
 			realProgress = 1.0f;
@@ -518,40 +514,40 @@ public class GameStartUIController : Module
 		case Loading.DLC:
 			// noneIndex (-1) means the sequence has no current item. The counters shown to the
 			// player are 1-based, "current + 1 of Count".
-			if (!_loading.subyong.isLoaded && noneIndex != _loading.subyong.current)
+			if (!_loading.DLCBackground.IsLoaded && noneIndex != _loading.DLCBackground.m_index)
 			{
-				currentDesc = kObject.Format ("LOADING_DLC_SUBYONG",_loading.subyong.current + 1, _loading.subyong.sequence.Count);
+				currentDesc = Model.Localization.Format ("LOADING_DLC_SUBYONG",_loading.DLCBackground.m_index + 1, _loading.DLCBackground.Files.Count);
 			}
-			else if (!_loading.mode.isLoaded && noneIndex != _loading.mode.current)
+			else if (!_loading.DLCTutorial.IsLoaded && noneIndex != _loading.DLCTutorial.m_index)
 			{
-				currentDesc = kObject.Format("LOADING_DLC_MODE", _loading.mode.current + 1, _loading.mode.sequence.Count);
+				currentDesc = Model.Localization.Format("LOADING_DLC_MODE", _loading.DLCTutorial.m_index + 1, _loading.DLCTutorial.Files.Count);
 			}
 			else
 			{
-				if (noneIndex != _loading.common.current)
+				if (noneIndex != _loading.DLCCostume.m_index)
 				{
-					currentDesc = kObject.Format("LOADING_DLC_COMMON", _loading.common.current + 1, _loading.common.sequence.Count);
+					currentDesc = Model.Localization.Format("LOADING_DLC_COMMON", _loading.DLCCostume.m_index + 1, _loading.DLCCostume.Files.Count);
 				}
 			}
 		break;
 		case Loading.Resources:	
-			if ( !_loading.graphicLoaded )
+			if ( !_loading.IsLoadedMapRoot )
 			{
 				currentDesc = descGraphic;
 			}
-			else if ( !_loading.soundLoaded )
+			else if ( !_loading.IsLoadedSoundes )
 			{
 				currentDesc = descSound;
 			}
-			else if ( !_loading.etcLoaded )
+			else if ( !_loading.IsLoadedInGameUI )
 			{
 				currentDesc = descEtc;
 			}
-			else if ( !_loading.dataLoaded )
+			else if ( !_loading.IsLoadedStages )
 			{
 				currentDesc = descLoaded;
 			}
-			else if ( !_loading.loadedResourceDLC )
+			else if ( _loading.LoadingProgress < 1.0f )
 			{
 				currentDesc = descLoading;
 			}
@@ -576,7 +572,7 @@ public class GameStartUIController : Module
 		yield return WaitFor.Seconds(kLogoViewTime);
 
 		// 언어 선택으로 들어갈지, 바로 DLC로 들어갈지 결정
-        if (LocaleConfig.ShowLanguageChoice && !Pov.Model.isExistPovData)
+        if (LocaleConfig.UseDifferentLanguage && !Model.Localization.Active)
         {
 			ChangeState(Loading.LanguageSelection);
 		}
@@ -606,7 +602,7 @@ public class GameStartUIController : Module
 			case Loading.ParseLogging:
 				// For a guest login that needs the privacy notice, the badge is forced on or off
 				// during the login states, whatever the progress.
-				if((true == LocaleConfig.IsNeedCyletix) && (DontDestroy.Instance.kselLogin == WelsaRaConstants.Provider.Guest))
+				if((true == LocaleConfig.IsKRLocale) && (Model.RestoreInfo.CurrentProvider == WelsaRaConstants.Provider.Guest))
 				{
 					isGradeActivate = true;
 					_gradeSprite.gameObject.SetActive(true);
@@ -629,7 +625,7 @@ public class GameStartUIController : Module
 			{
 			case Loading.WelsaRaLogging:
 			case Loading.ParseLogging:
-				if((true == LocaleConfig.IsNeedCyletix) && (DontDestroy.Instance.kselLogin == WelsaRaConstants.Provider.Guest))
+				if((true == LocaleConfig.IsKRLocale) && (Model.RestoreInfo.CurrentProvider == WelsaRaConstants.Provider.Guest))
 				{
 					isGradeActivate = false;
 					_gradeSprite.gameObject.SetActive(false);
@@ -770,12 +766,12 @@ public class GameStartUIController : Module
 			ChangeState(Loading.ParseLogging);
 		}
 		// 이미 WelsaRa 로그인을 시도중 이라면
-		else if(welsaRaController.state == WelsaRaController.Login.Logging)
+		else if(welsaRaController._isLogin == WelsaRaController.Login.Logging)
 		{
 			ChangeState(Loading.WelsaRaLogging);
 		}
 		// Guest에 대한 영역.
-		else if(Global.hunkBeeProvider != WelsaRaConstants.Provider.Guest)
+		else if(Model.RestoreInfo.CurrentProvider != WelsaRaConstants.Provider.Guest)
 		{
 			ChangeState(Loading.WelsaRaLogging);
 			welsaRaController.WelsaRaLogin(WelsaRaConstants.Provider.Guest);
@@ -803,11 +799,11 @@ public class GameStartUIController : Module
 		// Window의 Parent를 Bottom Anchor에 연결한 후, NGUI 폰트를 교체
 		Transform windowTransform = loginWindow.transform;
 		_bottomAnchor.transform.AttachChild (windowTransform, false);
-		kObject.ReplaceNGUI(windowTransform);
+		Model.Localization.ReplaceNGUI(windowTransform);
 
 		// For TW and TH, every label in the login window, including inactive ones, is moved up 2
 		// units after the fonts are replaced.
-		if (LocaleConfig.CurLanguage == LocaleConfig.LanguageType.TW || LocaleConfig.CurLanguage == LocaleConfig.LanguageType.TH)
+		if (LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.TW || LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.TH)
 		{
 			UILabel[] labels = loginWindow.GetComponentsInChildren<UILabel>(true);
 			foreach (UILabel label in labels)
@@ -822,11 +818,11 @@ public class GameStartUIController : Module
 
 	private bool IsAllResourceLoaded()
 	{
-		return (_loading.graphicLoaded 
-		        && _loading.soundLoaded 
-		        && _loading.etcLoaded 
-		        && _loading.dataLoaded 
-		        && _loading.loadedResourceDLC);
+		return (_loading.IsLoadedMapRoot 
+		        && _loading.IsLoadedSoundes 
+		        && _loading.IsLoadedInGameUI 
+		        && _loading.IsLoadedStages 
+		        && _loading.LoadingProgress >= 1.0f);
 	}
 
 

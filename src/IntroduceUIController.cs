@@ -31,9 +31,9 @@ public class IntroduceUIController : Module
     void Handler_IntroduceUI_Layer_Enabled(UIELayerManager.Showed message)
     {
         // Hiding the layer destroys the popup, so it cannot be shown again in this session.
-        if (false == message.val)
+        if (false == message.isVisible)
         {
-            Destroy(parentObject);
+            Object.Destroy(parentObject);
         }
     }
 
@@ -51,7 +51,7 @@ public class IntroduceUIController : Module
 
         var ts = TweenMaker.PopInner(window, 0.5F);
 
-        EventDelegate.Add(ts.onFinished_, OnFinishPanelInnerTween, true);
+        EventDelegate.Add(ts.onFinished, OnFinishPanelInnerTween, true);
     }
 
     void OnFinishPanelInnerTween()
@@ -65,7 +65,7 @@ public class IntroduceUIController : Module
 
         var ts = TweenMaker.PopOuter(window, 0.15F);
 
-        EventDelegate.Add(ts.onFinished_, OnFinishPanelOuterTween, true);
+        EventDelegate.Add(ts.onFinished, OnFinishPanelOuterTween, true);
     }
 
     void OnFinishPanelOuterTween()

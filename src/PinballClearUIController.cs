@@ -38,7 +38,7 @@ public class PinballClearUIController : SlidingPanelUIController
     [Handler("PinballClearUI")]
     private void Handler_PinballClearUI_Layer_Enabled(UIELayerManager.Showed e)
     {
-        if (e.lightup)
+        if (e.isVisible)
         {
             // The panel slides in first; the labels are filled the same frame.
             this.BeginPanelInnerTween(false, true, -1500f);
@@ -54,7 +54,7 @@ public class PinballClearUIController : SlidingPanelUIController
         MasterAudio.PlaySound("ButtonPressed");
         // Slides out while a 1.2s fade plays; the mode switch happens once the slide ends.
         this.BeginPanelOuterTween(true, 1500f);
-        GameSystem.Dispatch(new TransitionController.FadeInOutCall() { fadetime = 1.2f });
+        GameSystem.Dispatch(new TransitionController.FadeInOutCall() { time = 1.2f });
     }
 
     #endregion
@@ -62,14 +62,14 @@ public class PinballClearUIController : SlidingPanelUIController
     #region UI
     private void SetMyGoldLabel()
     {
-        this.myGoldLabel.text = Helper.CommaString(WaterToss.Model.Pinball.ballGold);
+        this.myGoldLabel.text = Helper.CommaString(WaterToss.Model.StageInfo.addPoint);
     }
 
     private void SetMileageLabel()
     {
         // The buff is stored as a fraction. For example, 0.25 shows as 25%, and 0.126 rounds to
         // 13%.
-        int buffpercent = Mathf.RoundToInt(WaterToss.Model.Pinball.mileageBuff * 100.0f);
+        int buffpercent = Mathf.RoundToInt((WaterToss.Model.StageInfo.mileageRatioIncreaseTimeBonus - 1) * 100.0f);
         this.mileageBuffLabel.text = string.Format("{0}%", buffpercent);
         SetTotalMileageLabel();
     }
@@ -78,9 +78,9 @@ public class PinballClearUIController : SlidingPanelUIController
     {
         // Gained mileage is converted from this round's gold. The total shown is the user's stored
         // total.
-        int gainedmileage = WaterToss.Model.Pinball.ConvertPointToMileage(WaterToss.Model.Pinball.ballGold);
+        int gainedmileage = WaterToss.Model.StageInfo.ConvertPointToMileage(WaterToss.Model.StageInfo.addPoint);
         this.gainedMileageLabel.text = string.Format("+{0}", gainedmileage);
-        this.totalMileageLabel.text = Helper.CommaString(WaterToss.Model.User.mileageTotal);
+        this.totalMileageLabel.text = Helper.CommaString(WaterToss.Model.GameInfo.AccMileage);
     }
     #endregion
 }

@@ -98,11 +98,11 @@ public class SystemMessageController : Melvezo.Module
             if (msg.mResult)
             {
                 //I18N : STR_CENTER_WELCOME_MSG
-				messageText = Model.Si2.Format("STR_CENTER_WELCOME_MSG");
+				messageText = Model.Localization.Format("STR_CENTER_WELCOME_MSG");
             }
             else
             {
-                messageText = Model.Si2.Format("STR_CENTER_WELCOME_MSG_NON");
+                messageText = Model.Localization.Format("STR_CENTER_WELCOME_MSG_NON");
             }
             ShowSystemMessage(messageText);
         }
@@ -118,12 +118,12 @@ public class SystemMessageController : Melvezo.Module
             if (msg.mResult)
             {
                 //I18N : STR_PSWINGS_LOAD_COMPLETE
-				messageText = Model.Si2.Format("STR_PSWINGS_LOAD_COMPLETE");                
+				messageText = Model.Localization.Format("STR_PSWINGS_LOAD_COMPLETE");                
             }
             else
             {
                 //I18N :STR_PSWINGS_LOAD_ERROR
-                messageText = Model.Si2.Format("STR_PSWINGS_LOAD_ERROR");
+                messageText = Model.Localization.Format("STR_PSWINGS_LOAD_ERROR");
             }
             ShowSystemMessage(messageText);
         }
@@ -140,7 +140,7 @@ public class SystemMessageController : Melvezo.Module
 			return;
 		}
 
-		mMessageLabel.Text = message;
+		mMessageLabel.text = message;
 		mMessageMarkerTransform.gameObject.SetActive(true);
 
 		// Slides in from y=300 down to -100 over 0.4s, then after 3s slides back to 300.

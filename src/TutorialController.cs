@@ -34,7 +34,7 @@ public class TutorialController : Module
     // UI레이어 매니저의 UILayers 활성화 상태 변경
     public void Handler_UIELayerManager_Enabled(Melvezo.UIELayerManager.Showed msg)
     {
-        m_AreaRoot.SetActive(msg.isShow);
+        m_AreaRoot.SetActive(msg.isVisible);
     }
 
     #region Messages
@@ -42,12 +42,12 @@ public class TutorialController : Module
     // 스테이지 변경 메시지 - 설정시 들어옮
     public void Handler_Stage_Setted(WaterToss.StageInfo.Setted msg)
     {
-        int difficultyID = WaterToss.Model.Player.sid;
+        int difficultyID = WaterToss.Model.StageInfo.stageId;
 
         // 기울이기(물고기 진행방향) 가이드 스테이지 
-        m_PopupRoot_TiltGuide.SetActive(WaterToss.Model.GameTable.IsTiltGuideStage(difficultyID));
+        m_PopupRoot_TiltGuide.SetActive(WaterToss.Model.Data.IsTiltGuideStage(difficultyID));
         // 위험통 가이드
-        m_PopupRoot_TrapGuide.SetActive(WaterToss.Model.GameTable.IsTrapGuideStage(difficultyID));
+        m_PopupRoot_TrapGuide.SetActive(WaterToss.Model.Data.IsTrapGuideStage(difficultyID));
     }
     #endregion
     #endregion

@@ -99,7 +99,7 @@ public class TutorialUIController : Melvezo.Module
 		base.Update();
 		// Gyro tilt and trap-guide toggling run only while the mode is in the Game state; the
 		// balloons keep their last rotation otherwise.
-		if(!modeController.CurrentState.Equals(ModeController.State.Game))
+		if(!modeController.state.Equals(ModeController.State.Game))
 			return;
 		// Each ref field caches the balloon's transform on first use, so the lookup happens once
 		// per field until the field is reassigned.
@@ -127,23 +127,23 @@ public class TutorialUIController : Melvezo.Module
 		// starts with no needles counted and no taps.
 		InitVariables();
 
-		if(Model.CurrentStage.TutorialFocusTime > 0)
+		if(Model.Data.FindCity(Model.StageInfo.stageId).tutorialFocusTime > 0)
 			ApplyTutorialFocusTime();
 
-		int level = Model.CurrentStage.Level;
+		int level = Model.Data.FindCity(Model.StageInfo.stageId).stageNumber;
 
-		if(Model.StageModel.IsPumpGuideStage(level))
+		if(Model.Data.IsPumpGuideStage(level))
 			ApplyPumpGuide();
-		if(Model.StageModel.IsTrapGuideStage(level))
+		if(Model.Data.IsTrapGuideStage(level))
 			ApplyTrapGuide();
-		if(Model.StageModel.IsGoldGuideStage(level))
+		if(Model.Data.IsGoldGuideStage(level))
 			ApplyGoldGuide();
-		if(Model.StageModel.IsTiltGuideStage(level))
+		if(Model.Data.IsTiltGuideStage(level))
 		{
 			ApplyTiltGuide();
 			ApplyTiltGuideTexture();
 		}
-		if(Model.StageModel.IsTapGuideStage(level))
+		if(Model.Data.IsTapGuideStage(level))
 			ApplyTapGuide();
 
 		// Runs for every stage; it hides the marker itself when the stage has no description.
@@ -181,7 +181,7 @@ public class TutorialUIController : Melvezo.Module
 	[Melvezo.Handler("TrapGuide")]
 	public void Handler_TrapGuide(TriggerListener.TriggerStay a)
 	{
-		if(!IsTriggerObject(a.collider))
+		if(!IsTriggerObject(a.Collider))
 			return;
 
 		isTrapGuideObjTriggerd = true;
@@ -190,9 +190,9 @@ public class TutorialUIController : Melvezo.Module
 	[Melvezo.Handler("TiltGuide")]
 	public void Handler_TiltGuide(TriggerListener.TriggerEnter a)
 	{
-		string colName1 = a.collider.name;
+		string colName1 = a.Collider.name;
 		// The collider must have a parent transform, or reading its name throws.
-		string colName2 = a.collider.transform.parent.name;
+		string colName2 = a.Collider.transform.parent.name;
 
 		if(!IsTriggerObject(colName1) && !IsTriggerObject(colName2))
 			return;
@@ -212,8 +212,8 @@ public class TutorialUIController : Melvezo.Module
 	[Melvezo.Handler("TiltGuide")]
 	public void Handler_TiltGuide(TriggerListener.TriggerExit a)
 	{
-		string colName1 = a.other.name;
-		string colName2 = a.other.transform.parent.name;
+		string colName1 = a.Collider.name;
+		string colName2 = a.Collider.transform.parent.name;
 
 		if(!IsTriggerObject(colName1) && !IsTriggerObject(colName2))
 			return;
@@ -237,12 +237,12 @@ public class TutorialUIController : Melvezo.Module
 	[Melvezo.Handler("UI_Panel/ScreenInput")]
 	public void Handler_FrameBoxInput_Pressed(UIEEventDispatcher.Pressed a)
 	{
-		if(!Model.StageModel.IsTapGuideStage(Model.CurrentStage.Level))
+		if(!Model.Data.IsTapGuideStage(Model.Data.FindCity(Model.StageInfo.stageId).stageNumber))
 			return;
 
-		if(a.state)
+		if(a.isDown)
 		{
-			Vector2 mousePos = UICamera.mainCamera.mousePosition;
+			Vector2 mousePos = UICamera.currentTouch.pos;
 			// Scales the reference rect from the 1280-high layout to the screen. For a screen 640
 			// high, ratio is 2 and the rect becomes (-350, -20, 240, 140), tested against the
 			// mouse measured from the screen centre.
@@ -361,11 +361,11 @@ public class TutorialUIController : Melvezo.Module
 
 	private void ApplyTutorialFocusTime()
 	{
-		StageInfo info = Model.CurrentStage;
+		GameData.City info = Model.Data.FindCity(Model.StageInfo.stageId);
 
-		float posX = info.TutorialObjPos.x;
-		float posY = info.TutorialObjPos.y;
-		float duration = info.TutorialFocusTime;
+		float posX = info.tutorialFocusPosition.x;
+		float posY = info.tutorialFocusPosition.y;
+		float duration = info.tutorialFocusTime;
 
 		// Converts a top-left position in the 720x1280 layout to centre-origin with y up. For
 		// (100, 200), this gives (-260, 440); (360, 640) maps to (0, 0).
@@ -379,7 +379,7 @@ public class TutorialUIController : Melvezo.Module
 	{
 		float posX = PumpGuidePos.x;
 		float posY = PumpGuidePos.y;
-		string message = Model.TextTable.Format(3423741609);
+		string message = Model.Localization.Format(3423741609);
 
 		spawnedGuideBalloonPumb = SpawnGuideBalloon(posX, posY, message, GuideBalloonDepth);
 
@@ -390,7 +390,7 @@ public class TutorialUIController : Melvezo.Module
 	{
 		float posX = TrapGuidePos.x;
 		float posY = TrapGuidePos.y;
-		string message = Model.TextTable.Format(774454768);
+		string message = Model.Localization.Format(774454768);
 
 		spawnedGuideBalloonTrap = SpawnGuideBalloon(posX, posY, message, 7);
 
@@ -408,7 +408,7 @@ public class TutorialUIController : Melvezo.Module
 	{
 		float posX = GoldGuidePos.x;
 		float posY = GoldGuidePos.y;
-		string message = Model.TextTable.Format(235826123);
+		string message = Model.Localization.Format(235826123);
 
 		spawnedGuideBalloonGold = SpawnGuideBalloon(posX, posY, message, GuideBalloonDepth, false, GuideBalloonTail.None, 5f);
 
@@ -438,7 +438,7 @@ public class TutorialUIController : Melvezo.Module
 	{
 		float posX = TiltGuidePos.x;
 		float posY = TiltGuidePos.y;
-		string message = Model.TextTable.Format(233192756);
+		string message = Model.Localization.Format(233192756);
 
 		spawnedGuideBalloonTilt = SpawnGuideBalloon(posX, posY, message, 7, true);
 
@@ -462,7 +462,7 @@ public class TutorialUIController : Melvezo.Module
 	{
 		float posX = TapGuidePos.x;
 		float posY = TapGuidePos.y;
-		string message = Model.TextTable.Format(4293169002);
+		string message = Model.Localization.Format(4293169002);
 
 		spawnedGuideBalloonTap = SpawnGuideBalloon(posX, posY, message, GuideBalloonDepth);
 
@@ -480,17 +480,17 @@ public class TutorialUIController : Melvezo.Module
 		marker.gameObject.SetActive(false);
 		markerWidget.alpha = 0f;
 
-		if(!Model.CurrentStage.TutorialDesc.IsNullOrEmpty())
+		if(!Model.Data.FindCity(Model.StageInfo.stageId).tutorialDescription.IsNullOrEmpty())
 		{
 			marker.gameObject.SetActive(true);
 
 			// Passed by ref: the size token is removed from the stage's own description. A later
 			// call for the same stage finds no token and falls back to the default size.
-			int descFontSize = GetFontSizeFromTutorialDesc(ref Model.CurrentStage.TutorialDesc);
+			int descFontSize = GetFontSizeFromTutorialDesc(ref Model.Data.FindCity(Model.StageInfo.stageId).tutorialDescription);
 			markerMessage.fontSize = descFontSize;
-			markerMessage.text = Model.CurrentStage.TutorialDesc;
+			markerMessage.text = Model.Data.FindCity(Model.StageInfo.stageId).tutorialDescription;
 
-			markerTexture.mainTexture = bgController.GetTutorialTexture(Model.CurrentStage.TutorialPointIndex);
+			markerTexture.mainTexture = bgController.GetTutorialTexture(Model.Data.FindCity(Model.StageInfo.stageId).tutorialImage);
 			markerTexture.width = 400;
 			markerTexture.height = 350;
 			TweenMaker.ApplyTutorialTexture(marker.gameObject);
@@ -708,7 +708,7 @@ public class TutorialUIController : Melvezo.Module
 		if(!temp)
 			temp = targetParent.transform;
 
-		Vector3 dir = Model.DestructableBoard.GravityDirection;
+		Vector3 dir = Model.Gyro.Gravity;
 		// Only the screen-plane component is used. Gravity straight down (0, -1) gives no
 		// rotation, and gravity (1, 0) turns the balloon 90 degrees.
 		dir.z = 0f;

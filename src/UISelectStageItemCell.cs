@@ -82,7 +82,7 @@ public class UISelectStageItemCell : MonoBehaviour
         // Infinite items show the localized infinity text and never show the add button.
         if (item != null && item.isInfinity)
         {
-            labelCount.text = Model.stri.Format(2410977946);   // 무한
+            labelCount.text = Model.Localization.Format(2410977946);   // 무한
             this.btnAdd.gameObject.SetActive(false);
         }
         else

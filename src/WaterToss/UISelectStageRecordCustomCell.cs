@@ -30,22 +30,22 @@ namespace WaterToss
 
                 // Your own records use the player's Person. Other players are looked up, and if
                 // none is found the name is left blank and no image loads.
-                if (this.stageConciseRecord.userId == Model.user.myUserId)
-                    this.person = Model.user.playerPerson;
+                if (this.stageConciseRecord.recordId == Model.UserInfo.MyId)
+                    this.person = Model.UserInfo.MyMe;
                 else
-                    this.person = Model.user.FindPerson(this.stageConciseRecord.userId);
+                    this.person = Model.UserInfo.FindPerson(this.stageConciseRecord.recordId);
 
                 // runnedTime is in seconds. Example: 125.7 gives "02:05". The fraction is dropped,
                 // not rounded.
-                int minutes = (int) (this.stageConciseRecord.runnedTime / 60);
-                int seconds = (int) (this.stageConciseRecord.runnedTime - minutes * 60);
+                int minutes = (int) (this.stageConciseRecord.time / 60);
+                int seconds = (int) (this.stageConciseRecord.time - minutes * 60);
 
                 this.lblPlayTime.text = string.Format("{0:00}:{1:00}", minutes, seconds);
 
 
                 if (this.person != null)
                 {
-                    this.lblPlayerName.text = this.person.name;
+                    this.lblPlayerName.text = this.person.DisplayName;
                 }
                 else
                 {
