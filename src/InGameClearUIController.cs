@@ -2,9 +2,8 @@ using Melvezo;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using WaterTank;
+using static WaterTank;
 using WaterToss;
-using WaterToss.Controllers;
 using WaterToss;
 
 /// <summary>
@@ -64,7 +63,7 @@ public class InGameClearUIController : Module
     Person me;
     /// <summary>
     /// Index i animates star i+1, so list order must match the star count in
-    /// GameProgress.achievedStar_.
+    /// Model.StageInfo.achievedStar.
     /// </summary>
     List<TweenScale> starTweens_ = new List<TweenScale>(3);
 
@@ -83,7 +82,7 @@ public class InGameClearUIController : Module
     [Handler("InGameClearUI")]
     void Handler_UIELayerManager_Enabled(UIELayerManager.Showed message)
     {
-        if (message.val)
+        if (message.isVisible)
         {
             StartClearUI();
         }
@@ -92,12 +91,12 @@ public class InGameClearUIController : Module
     [Handler]
     void Handler_StageCleared(WaterTossController.StageFinished message)
     {
-        if (message.isSuccess)
+        if (message.clear)
         {
             // isOverFriend here is only a request; PrepareStartClearUI overwrites it with whether
             // a friend record could actually be built.
-            isFirstClear = message.isFirstClear_;
-            isOverFriend = message.isOverFriend_;
+            isFirstClear = message.new_record;
+            isOverFriend = message.new_badge;
             PrepareStartClearUI();
             UIELayerManager.SetVisible("InGameClearUI", true);
         }
@@ -151,21 +150,21 @@ public class InGameClearUIController : Module
         friendRecordGameObject.SetActive(false);
         myRecordGameObject.SetActive(false);
 
-        var stageNumber = GameProgress.stageNumber_;
-        if (WebModel.myself == null || false == isOverFriend || false == WebModel.stageConciseRecords_.ContainsKey(stageNumber))
+        var stageNumber = Model.StageInfo.stageId;
+        if (Model.UserInfo.MyMe == null || false == isOverFriend || false == Model.UserInfo.RecordsSet.ContainsKey(stageNumber))
             return false;
 
         // Exists friend records
         overFriendGameObjects.SetActive(true);
 
-        var myTime = GameProgress.playTimeOfThisAttemp_;
-        var friends = WebModel.stageConciseRecords_[stageNumber];
+        var myTime = Model.StageInfo.overTime;
+        var friends = Model.UserInfo.RecordsSet[stageNumber];
         var count = friends.Count;
         if (count <= 0)
             return false;
 
         // Only friends strictly slower than this attempt count as overtaken; equal times are not.
-        var candidate = friends.FindAll(f => myTime < f.playTimeSec_);
+        var candidate = friends.FindAll(f => myTime < f.time);
 
         var countOfOverFriends = candidate.Count;
         if (countOfOverFriends == 0)
@@ -173,7 +172,7 @@ public class InGameClearUIController : Module
 
         // Ascending time, so candidate[0] is the slowest-beaten friend with the best time, the one
         // just overtaken.
-        candidate.Sort((a, b) => a.playTimeSec_.CompareTo(b.playTimeSec_));
+        candidate.Sort((a, b) => a.time.CompareTo(b.time));
 
         // Example: 5 records, 2 slower, so rank is 5 - 2 + 1 = 4 and the overtaken friend drops to
         // 5.
@@ -181,14 +180,14 @@ public class InGameClearUIController : Module
         var giantKillingRank = rank + 1;
 
         var friendData = candidate[0];
-        friend = WebModel.FindFriend(friendData.personId_);
+        friend = Model.UserInfo.FindFriend(friendData.recordId);
 
         friendRankLabel.text = giantKillingRank.ToString();
         myRankLabel.text = rank.ToString();
 
         // Truncates to whole seconds; 125.7 s gives minute 2, second 5, shown as "2:05".
-        var minute = (int)(friendData.playTimeSec_ / 60);
-        var second = (int)(friendData.playTimeSec_ - minute * 60);
+        var minute = (int)(friendData.time / 60);
+        var second = (int)(friendData.time - minute * 60);
         friendTimeLabel.text = string.Format(TimeRecordFormat, minute, second);
 
         var minute2 = (int)(myTime / 60);
@@ -203,10 +202,10 @@ public class InGameClearUIController : Module
         }
         else
         {
-            friendNameLabel.text = friend.nickname_;
+            friendNameLabel.text = friend.DisplayName;
         }
 
-        myNameLabel.text = WebModel.myself.nickname_;
+        myNameLabel.text = Model.UserInfo.MyMe.DisplayName;
 
         Vector3 elemetPos = friendRecordGameObject.transform.localPosition;
         elemetPos.y = OffsetYWhenTheRankUpAndOverFriend;
@@ -218,7 +217,7 @@ public class InGameClearUIController : Module
             friendPhotoTexture.mainTexture = profileTexture;
         }
 
-        me = WebModel.FindPerson(WebModel.playerFacebookId_);
+        me = Model.UserInfo.FindPerson(Model.UserInfo.MyMe.Id);
         var myProfileTexture = me.GetProfileTexture();
         myPhotoTexture.mainTexture = myProfileTexture;
 
@@ -229,11 +228,11 @@ public class InGameClearUIController : Module
     public void Handler_Person_ProfileLoaded(Person.ProfileLoaded message)
     {
         // Profiles load asynchronously; the photo is swapped only for the person currently shown.
-        if (friend == message.person)
+        if (friend == message.Profile)
         {
             friendPhotoTexture.mainTexture = friend.GetProfileTexture();
         }
-        else if (me == message.person)
+        else if (me == message.Profile)
         {
             myPhotoTexture.mainTexture = me.GetProfileTexture();
         }
@@ -268,7 +267,7 @@ public class InGameClearUIController : Module
         yield return ClearUI_MissionClear();
 
         // Pinball stages show no stars.
-        if (GameProgress.simulationType_ != SimulationType.Pinball)
+        if (Model.StageInfo.type != SimulationType.Pinball)
             yield return ClearUI_ShowStarCoroutine();
 
         if (isOverFriend)
@@ -296,7 +295,7 @@ public class InGameClearUIController : Module
         // 별
         yield return WaitFor.Seconds(DelayStartStarTween);
 
-        var acheiveStars = GameProgress.achievedStar_;
+        var acheiveStars = Model.StageInfo.achievedStar;
         // Reveals achievedStar_ stars; the sound is timed DelayStarSound before each star's tween
         // ends.
         for (var i = 0; i < acheiveStars; ++i)
@@ -306,7 +305,7 @@ public class InGameClearUIController : Module
             starTweens_[i].ResetToBeginning();
             starTweens_[i].PlayForward();
             // Assumes the tween lasts at least DelayStarSound, else the wait is negative.
-            yield return WaitFor.Seconds(starTweens_[i].duration_ - DelayStarSound);
+            yield return WaitFor.Seconds(starTweens_[i].duration - DelayStarSound);
             MasterAudio.PlaySound("Stage_Star");
             yield return WaitFor.Seconds(DelayStarSound);
         }
@@ -347,7 +346,7 @@ public class InGameClearUIController : Module
     /// </summary>
     void ShowStageClearUI()
     {
-        if (GameProgress.simulationType_ == SimulationType.Pinball)
+        if (Model.StageInfo.type == SimulationType.Pinball)
             UIELayerManager.SetVisible("PinballClearUI", true);
         else
             UIELayerManager.SetVisible("StageClearUI", true);

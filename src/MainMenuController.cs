@@ -1,7 +1,6 @@
 using UnityEngine;
 using Melvezo;
 using WaterToss;
-using Stages;
 
 /// <summary>
 /// Debug menu: sliders for fluid and gyro values, plus buttons to close the menu, open the log and
@@ -37,32 +36,32 @@ public class MainMenuController : Melvezo.Module
 	/// Each slider is bound to a UI path and an option value, and PropertyName is the label shown
 	/// on it.
 	/// </summary>
-	private Melvezo.OptionUI.IntSlider MAX_INTERPOLATIONCOUNT_VALUE    = new Melvezo.OptionUI.IntSlider("UIRoot", "MainMenu_Panel", "S01_Slider", FluidOption.InterpolationCount)                     { PropertyName = "InterpolationCount" };
-	private Melvezo.OptionUI.IntSlider MAX_ITERATIONCOUNT_VALUE       = new Melvezo.OptionUI.IntSlider("UIRoot", "MainMenu_Panel", "S02_Slider", FluidOption.IterationCount)                     { PropertyName = "IterationCount" };
-	private Melvezo.OptionUI.FloatSlider MAX_VELOCITYLONGEVITY_VALUE  = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S03_Slider", FluidOption.VelocityLongevity)                     { PropertyName = "VelocityLongevity", StringFormat = "f3" };
-	private Melvezo.OptionUI.FloatSlider MAX_INKLONGEVITY_VALUE       = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S04_Slider", FluidOption.InkLongevity)                     { PropertyName = "InkLongevity", StringFormat = "f3" };
-	private Melvezo.OptionUI.FloatSlider MAX_FLUIDFORCESCALE_VALUE    = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S05_Slider", FluidOption.FluidForceScale)                     { PropertyName = "FluidForceScale", StringFormat = "f1" };
-	private Melvezo.OptionUI.FloatSlider MAX_BOXFORCESCALE_VALUE      = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S06_Slider", FluidOption.BoxForceScale)                   { PropertyName = "BoxForceScale", StringFormat = "f1" };
-    private Melvezo.OptionUI.FloatSlider MAX_DIRECTFORCESCALE_VALUE   = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S07_Slider", FluidOption.DirectForceScale)                   { PropertyName = "DirectForce_Scale", StringFormat = "f1" };
-    private Melvezo.OptionUI.FloatSlider MAX_BOXFORCE_VALUE           = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S08_Slider", FluidOption.BoxForce)                    { PropertyName = "펌프 파워", StringFormat = "f2" };
-    private Melvezo.OptionUI.FloatSlider MAX_BOXFORCE_FADE2_VALUE     = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S09_Slider", FluidOption.BoxForceFade2)                    { PropertyName = "속도 감쇄", StringFormat = "f2" };
-	private Melvezo.OptionUI.FloatSlider MAX_VELOCITY_TO_FORCE_VALUE  = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S10_Slider", FluidOption.VelocityToForce)                        { PropertyName = "속도->힘", StringFormat = "f1" };
-    private Melvezo.OptionUI.FloatSlider MAX_GRAVITYMULTIPLIER_VALUE  = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S11_Slider", FluidOption.GravityMultiplier)                        { PropertyName = "중력 배율", StringFormat = "f1" };
-	private Melvezo.OptionUI.FloatSlider MAX_GRAVITY_VALUE            = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S12_Slider", FluidOption.Gravity)                     { PropertyName = "Gravity", StringFormat = "f3" };
-	private Melvezo.OptionUI.FloatSlider MAX_OBJECT_DRAG_VALUE        = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S13_Slider", FluidOption.ObjectDrag)                     { PropertyName = "Object_Drag", StringFormat = "f2" };
-    private Melvezo.OptionUI.FloatSlider MAX_OBJECT_ANFULAR_DRAG_VALUE= new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S14_Slider", FluidOption.ObjectAngularDrag)                     { PropertyName = "Object_AngularDrag", StringFormat = "f2" };
-    private Melvezo.OptionUI.FloatSlider MAX_DIRECTFORCERANDOM_VALUE  = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S15_Slider", FluidOption.DirectForceRandomScale)                     { PropertyName = "DirectForce_RandomScale", StringFormat = "f2" };
-    private Melvezo.OptionUI.FloatSlider MAX_GYRO_BACK_VALUE          = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S17_Slider", GraphicOption.BackgroundGyroScale)                 { PropertyName = "Background_GryoScale", StringFormat = "f2" };
-    private Melvezo.OptionUI.FloatSlider MAX_GYRO_GLASS_VALUE         = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S18_Slider", GraphicOption.GlassGyroScale)                 { PropertyName = "Glass_GryoScale", StringFormat = "f2" };
-    private Melvezo.OptionUI.FloatSlider MAX_GYRO_Y_VALUE             = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S19_Slider", GraphicOption.GyroYScale)                 { PropertyName = "Gryo_YScale", StringFormat = "f1" };
+	private Melvezo.OptionUI.IntSlider MAX_INTERPOLATIONCOUNT_VALUE    = new Melvezo.OptionUI.IntSlider("UIRoot", "MainMenu_Panel", "S01_Slider", FluidOption.InterpolationCount)                     { Description = "InterpolationCount" };
+	private Melvezo.OptionUI.IntSlider MAX_ITERATIONCOUNT_VALUE       = new Melvezo.OptionUI.IntSlider("UIRoot", "MainMenu_Panel", "S02_Slider", FluidOption.IterationCount)                     { Description = "IterationCount" };
+	private Melvezo.OptionUI.FloatSlider MAX_VELOCITYLONGEVITY_VALUE  = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S03_Slider", FluidOption.VelocityLongevity)                     { Description = "VelocityLongevity", VerboseFormat = "f3" };
+	private Melvezo.OptionUI.FloatSlider MAX_INKLONGEVITY_VALUE       = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S04_Slider", FluidOption.InkLongevity)                     { Description = "InkLongevity", VerboseFormat = "f3" };
+	private Melvezo.OptionUI.FloatSlider MAX_FLUIDFORCESCALE_VALUE    = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S05_Slider", FluidOption.FluidForceScale)                     { Description = "FluidForceScale", VerboseFormat = "f1" };
+	private Melvezo.OptionUI.FloatSlider MAX_BOXFORCESCALE_VALUE      = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S06_Slider", FluidOption.BoxForceScale)                   { Description = "BoxForceScale", VerboseFormat = "f1" };
+    private Melvezo.OptionUI.FloatSlider MAX_DIRECTFORCESCALE_VALUE   = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S07_Slider", FluidOption.DirectForceScale)                   { Description = "DirectForce_Scale", VerboseFormat = "f1" };
+    private Melvezo.OptionUI.FloatSlider MAX_BOXFORCE_VALUE           = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S08_Slider", FluidOption.BoxForce)                    { Description = "펌프 파워", VerboseFormat = "f2" };
+    private Melvezo.OptionUI.FloatSlider MAX_BOXFORCE_FADE2_VALUE     = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S09_Slider", FluidOption.BoxForceFade2)                    { Description = "속도 감쇄", VerboseFormat = "f2" };
+	private Melvezo.OptionUI.FloatSlider MAX_VELOCITY_TO_FORCE_VALUE  = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S10_Slider", FluidOption.VelocityToForce)                        { Description = "속도->힘", VerboseFormat = "f1" };
+    private Melvezo.OptionUI.FloatSlider MAX_GRAVITYMULTIPLIER_VALUE  = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S11_Slider", FluidOption.GravityMultiplier)                        { Description = "중력 배율", VerboseFormat = "f1" };
+	private Melvezo.OptionUI.FloatSlider MAX_GRAVITY_VALUE            = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S12_Slider", FluidOption.Gravity)                     { Description = "Gravity", VerboseFormat = "f3" };
+	private Melvezo.OptionUI.FloatSlider MAX_OBJECT_DRAG_VALUE        = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S13_Slider", FluidOption.ObjectDrag)                     { Description = "Object_Drag", VerboseFormat = "f2" };
+    private Melvezo.OptionUI.FloatSlider MAX_OBJECT_ANFULAR_DRAG_VALUE= new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S14_Slider", FluidOption.ObjectAngularDrag)                     { Description = "Object_AngularDrag", VerboseFormat = "f2" };
+    private Melvezo.OptionUI.FloatSlider MAX_DIRECTFORCERANDOM_VALUE  = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S15_Slider", FluidOption.DirectForceRandomScale)                     { Description = "DirectForce_RandomScale", VerboseFormat = "f2" };
+    private Melvezo.OptionUI.FloatSlider MAX_GYRO_BACK_VALUE          = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S17_Slider", GraphicOption.BackgroundGyroScale)                 { Description = "Background_GryoScale", VerboseFormat = "f2" };
+    private Melvezo.OptionUI.FloatSlider MAX_GYRO_GLASS_VALUE         = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S18_Slider", GraphicOption.GlassGyroScale)                 { Description = "Glass_GryoScale", VerboseFormat = "f2" };
+    private Melvezo.OptionUI.FloatSlider MAX_GYRO_Y_VALUE             = new Melvezo.OptionUI.FloatSlider("UIRoot", "MainMenu_Panel", "S19_Slider", GraphicOption.GyroYScale)                 { Description = "Gryo_YScale", VerboseFormat = "f1" };
 
     #endregion
 
     public MainMenuController()
     {
         // 배경/유체 물성치 값이 변할 경우 알려준다.
-        MAX_OBJECT_DRAG_VALUE.OptionUISlider.ValueChanged += DragValue_Changed;
-        MAX_OBJECT_ANFULAR_DRAG_VALUE.OptionUISlider.ValueChanged += DragValue_Changed;
+        MAX_OBJECT_DRAG_VALUE.Variable.ValueChanged += DragValue_Changed;
+        MAX_OBJECT_ANFULAR_DRAG_VALUE.Variable.ValueChanged += DragValue_Changed;
     }
 
 

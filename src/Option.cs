@@ -45,6 +45,24 @@ public class FluidOption
 	public static Melvezo.FloatVariable actuatorRadius		= new Melvezo.FloatVariable(0f, 2f, 5f);
 	public static Melvezo.FloatVariable actuatorStrength		= new Melvezo.FloatVariable(0f, 0.15f, 2f);
 	public static Melvezo.FloatVariable actuatorSkin			= new Melvezo.FloatVariable(0f, 0.2f, 2f);
+
+	// Tuning values the debug menu's sliders set (MainMenuController); the drags go to the water
+	// bodies through DevCommandController.
+	public static Melvezo.IntVariable InterpolationCount		= new Melvezo.IntVariable(1, 1, 6);
+	public static Melvezo.IntVariable IterationCount			= new Melvezo.IntVariable(1, 20, 40);
+	public static Melvezo.FloatVariable VelocityLongevity		= new Melvezo.FloatVariable(0.9f, 0.99f, 1f);
+	public static Melvezo.FloatVariable InkLongevity			= new Melvezo.FloatVariable(0.9f, 0.99f, 1f);
+	public static Melvezo.FloatVariable FluidForceScale		= new Melvezo.FloatVariable(0f, 1f, 10f);
+	public static Melvezo.FloatVariable BoxForceScale			= new Melvezo.FloatVariable(0f, 1f, 10f);
+	public static Melvezo.FloatVariable DirectForceScale		= new Melvezo.FloatVariable(0f, 1f, 10f);
+	public static Melvezo.FloatVariable BoxForce				= new Melvezo.FloatVariable(0f, 0.25f, 2f);
+	public static Melvezo.FloatVariable BoxForceFade2			= new Melvezo.FloatVariable(0f, 0.5f, 1f);
+	public static Melvezo.FloatVariable VelocityToForce		= new Melvezo.FloatVariable(0f, 1f, 10f);
+	public static Melvezo.FloatVariable GravityMultiplier		= new Melvezo.FloatVariable(0f, 1f, 10f);
+	public static Melvezo.FloatVariable Gravity				= new Melvezo.FloatVariable(0f, 0.93f, 2f);
+	public static Melvezo.FloatVariable ObjectDrag				= new Melvezo.FloatVariable(0f, 0f, 10f);
+	public static Melvezo.FloatVariable ObjectAngularDrag		= new Melvezo.FloatVariable(0f, 0.05f, 10f);
+	public static Melvezo.FloatVariable DirectForceRandomScale	= new Melvezo.FloatVariable(0f, 0f, 1f);
 }
 public class GraphicOption
 {
@@ -57,6 +75,11 @@ public class GraphicOption
 	/// Caps how far away the vortex pull still grows with distance.
 	/// </summary>
 	public static Melvezo.FloatVariable vortexMaxForce	= new Melvezo.FloatVariable(0.5f,	0.8f,	10f);
+
+	// Gyro view tuning the debug menu's sliders set (MainMenuController).
+	public static Melvezo.FloatVariable BackgroundGyroScale	= new Melvezo.FloatVariable(0f, 1f, 5f);
+	public static Melvezo.FloatVariable GlassGyroScale		= new Melvezo.FloatVariable(0f, 1f, 5f);
+	public static Melvezo.FloatVariable GyroYScale			= new Melvezo.FloatVariable(0f, 1f, 5f);
 }
 public class DebugOption
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melvezo.UIHandlerBridge;
 using Melvezo;
 using WaterToss;
 
@@ -58,13 +57,13 @@ public class SelectPinballUIController : SlidingPanelUIController
 		InitSlidingPanel("SelectPinballUI", window, backgroundSprite);
 	}
 	
-	[Melvezo.Handler(UIHandleTypeFor<SelectPinballUIController.SelectStage>.Value)]
+	[Melvezo.Handler]
 	private void Handler_SelectPinballUI_SelectStage(SelectPinballUIController.SelectStage data)
 	{
 		this.selectedStageNo = data.StageNo;
 		
 		// Side stages share one loaded state; other stages are checked by number.
-		if (PinballModel.IsSideStageNumber (this.selectedStageNo) == true) {
+		if (Model.Data.IsSideStageNumber (this.selectedStageNo) == true) {
 			this.isStageLoaded = this.loadingController.IsSideStageLoaded ();
 		} else {
 			this.isStageLoaded = this.loadingController.IsStageLoaded (this.selectedStageNo);
@@ -79,7 +78,7 @@ public class SelectPinballUIController : SlidingPanelUIController
 		UIELayerManager.SetVisible("SelectPinballUI", true);
 	}
 	
-	[Melvezo.Handler(UIHandleTypeFor<LoadingController.StageLoaded>.Value)]
+	[Melvezo.Handler]
 	public void Handler_LoadingController_StageLoaded(LoadingController.StageLoaded message)
 	{
 		if(selectPinballUI.gameObject.activeSelf == false) {
@@ -88,17 +87,17 @@ public class SelectPinballUIController : SlidingPanelUIController
 
 		// Loads for other stages are ignored so a late message cannot enable Start for the wrong
 		// selection.
-		if (selectedStageNo == message.StageNo) {
+		if (selectedStageNo == message.StageNumber) {
 			isStageLoaded = true;
 			
 			SetUIButtonState();
 		}
 	}
 	
-	[Melvezo.Handler(UIHandleTypeFor<Melvezo.UIELayerManager.Showed>.Value, "SelectPinballUI")]
+	[Melvezo.Handler("SelectPinballUI")]
 	private void Handler_SelectPinballUI_Layer_Enabled(Melvezo.UIELayerManager.Showed data)
 	{
-		if (data.Open) {
+		if (data.isVisible) {
 			BeginPanelInnerTween ();
 
 			SetMileageBuffLabel();
@@ -120,7 +119,7 @@ public class SelectPinballUIController : SlidingPanelUIController
 	private void Handler_SelectStageUI_Panel_GameStartButton(Melvezo.UIEEventDispatcher.Clicked data)
 	{
 		// Spends a heart up front; with none available the click does nothing.
-		bool availableToSpend = PlayerData.SpendHeart();
+		bool availableToSpend = Model.GameInfo.SpendHeart();
 		if (availableToSpend == false) return;
 
 		Vibration.Play (6);
@@ -136,7 +135,7 @@ public class SelectPinballUIController : SlidingPanelUIController
 	{
 		PurchaseItemUIController.RequestOpen request = new PurchaseItemUIController.RequestOpen
 		{
-			PurchaseType = AvaliablePriceTags.MAIN_BUY_HEART
+			shopItemInfo = Model.ShopInfo.FindByType("heart")
 		};
 		
 		MasterAudio.PlaySound("ButtonPressed");
@@ -144,14 +143,14 @@ public class SelectPinballUIController : SlidingPanelUIController
 		GameSystem.Dispatch (request);
 	}
 	
-	[Melvezo.Handler(UIHandleTypeFor<ParseController.ItemPurchased>.Value)]
+	[Melvezo.Handler]
 	private void Handler_ParseController_ItemPurchased(ParseController.ItemPurchased data)
 	{
 		// Refreshes buttons only while the panel is open, after a heart purchase.
 		if (this.selectPinballUI.gameObject.activeSelf == false) return;
 
-		if (data.PurchasedFlag == true) {
-			if (data.IsHeart == true) {
+		if (data.success == true) {
+			if (data.isRefillHeart == true) {
 				SetUIButtonState();
 			} 
 		}
@@ -185,8 +184,8 @@ public class SelectPinballUIController : SlidingPanelUIController
 		if (needToStartGame == true) {
 			SelectStageUIController.StartStage startStageMsg = new SelectStageUIController.StartStage
 			{
-				StageNo = selectedStageNo,
-				ParentsStage = new System.Collections.Generic.List<GameItemType>()
+				stageNumber = selectedStageNo,
+				items = new System.Collections.Generic.List<GameItemType>()
 			};
 
 			GameSystem.ReserveDispatch(1, startStageMsg);
@@ -214,14 +213,14 @@ public class SelectPinballUIController : SlidingPanelUIController
 
 	private void SetMyGoldLabel()
 	{
-		myGoldLabel.text = Helper.CommaString (PlayerData.goldCount);
+		myGoldLabel.text = Helper.CommaString (Model.GameInfo.Gold);
 	}
 
 	private void SetUIButtonState()
 	{
 		// Start shows only with a heart and a loaded stage; Buy Heart shows only when out of
 		// hearts and loaded; the loading sprite shows until loaded.
-		bool availableToSpend = PlayerData.heartCount > 0;
+		bool availableToSpend = Model.GameInfo.Heart > 0;
 		this.startButton.gameObject.SetActive (availableToSpend && this.isStageLoaded);
 		this.buyHeartButton.gameObject.SetActive (!availableToSpend && this.isStageLoaded);
 		this.stageLoadingSprite.gameObject.SetActive (!this.isStageLoaded);
@@ -248,13 +247,13 @@ public class SelectPinballUIController : SlidingPanelUIController
 
 		// Outside the game mode the plain fade is reserved rather than sent at once, unlike inside
 		// the game where both are sent together.
-		if (this.modeController.CurrentState != ModeController.State.Game) {
-			GameSystem.Dispatch(new TransitionController.TriviaFadeInOutCall() { FadeHoldingTime = 1.2f, StageNo = selectedStageNo });
+		if ((ModeController.State)this.modeController.state != ModeController.State.Game) {
+			GameSystem.Dispatch(new TransitionController.TriviaFadeInOutCall() { time = 1.2f, stageIndex = selectedStageNo });
 
-			GameSystem.ReserveDispatch(1, new TransitionController.FadeInOutCall() { FadeHoldingTime = 1.2f });
+			GameSystem.ReserveDispatch(1, new TransitionController.FadeInOutCall() { time = 1.2f });
 		} else {
-			GameSystem.Dispatch(new TransitionController.TriviaFadeInOutCall() { FadeHoldingTime = 1.2f, StageNo = selectedStageNo });
-			GameSystem.Dispatch(new TransitionController.FadeInOutCall() { FadeHoldingTime = 1.2f });
+			GameSystem.Dispatch(new TransitionController.TriviaFadeInOutCall() { time = 1.2f, stageIndex = selectedStageNo });
+			GameSystem.Dispatch(new TransitionController.FadeInOutCall() { time = 1.2f });
 		}
 	}
 

@@ -86,7 +86,7 @@ public class StageClearUIController : SlidingPanelUIController
             if (mUIObjectsInitializer.IsRefreshReady(mListScrollView))
             {
                 mUIObjectsInitializer.UpdateScrollView(mListScrollView, mListGrid);
-                mClipAreaChecker.ScrollViewPosition = mListScrollView.transform.localPosition;
+                mClipAreaChecker.initialPosition = mListScrollView.transform.localPosition;
                 UpdateClipArea();
             }
         }
@@ -129,12 +129,12 @@ public class StageClearUIController : SlidingPanelUIController
 
         // mNextStageIdx equals the current stage only after Retry, so Retry reselects this stage
         // while Next Stage (current + 1) switches to the map.
-        if (mNextStageIdx == Model.Stage.StageNumber)
+        if (mNextStageIdx == Model.StageInfo.stageId)
         {
             SelectStageUIController.SelectStage msg = new SelectStageUIController.SelectStage()
             {
-                mIdx = mNextStageIdx,
-                mStartFromRetry = true,
+                stageNumber = mNextStageIdx,
+                immediateStart = true,
             };
             Melvezo.GameSystem.Dispatch(msg);
         }
@@ -149,7 +149,7 @@ public class StageClearUIController : SlidingPanelUIController
 	[Melvezo.Handler("StageClearUI")]
 	void Handler_StageClearUI_Layer_Enabled(UIELayerManager.Showed showed)
 	{
-		if (showed.mFlag)
+		if (showed.isVisible)
 		{
 			BeginPanelInnerTween(false, true, -1500f);
 			// Labels and record cells are filled while the slide-in tween runs; the list refresh
@@ -173,9 +173,9 @@ public class StageClearUIController : SlidingPanelUIController
         for (int i = 0; i < mScrollCells.Count; i++)
         {
             UISelectStageRecordCustomCell cell = mScrollCells[i];
-            if (cell.mRecordInfo.mUserId == msg.mProfile.mUserId)
+            if (cell.StageConciseRecord.recordId == msg.Profile.Id)
             {
-                cell.UpdateLoadedImage(msg.mProfile.GetProfileTexture());
+                cell.UpdateLoadedImage(msg.Profile.GetProfileTexture());
             }
         }
 	}
@@ -187,7 +187,7 @@ public class StageClearUIController : SlidingPanelUIController
 
         // Recording the current stage here makes OnFinishPanelOuterTween reselect it instead of
         // going to the map.
-        mNextStageIdx = Model.Stage.StageNumber;
+        mNextStageIdx = Model.StageInfo.stageId;
         BeginPanelOuterTween(true, 1500f);
     }
 
@@ -198,10 +198,10 @@ public class StageClearUIController : SlidingPanelUIController
         MasterAudio.PlaySound("ButtonPressed", 1);
 
         // Any value other than the current stage number sends OnFinishPanelOuterTween to the map.
-        mNextStageIdx = Model.Stage.StageNumber + 1;
+        mNextStageIdx = Model.StageInfo.stageId + 1;
 
         BeginPanelOuterTween(true, 1500f);
-        Melvezo.GameSystem.Dispatch(new TransitionController.FadeInOutCall() { mFadeTime = 1.2f });
+        Melvezo.GameSystem.Dispatch(new TransitionController.FadeInOutCall() { time = 1.2f });
     }
     #endregion
 
@@ -209,18 +209,18 @@ public class StageClearUIController : SlidingPanelUIController
     protected void InitClipAreaChecker()
 	{
 		mClipAreaChecker = new ClipAreaChecker();
-		mClipAreaChecker.ScrollView = mListScrollView;
-		mClipAreaChecker.Grid = mListGrid;
-		mClipAreaChecker.ScrollViewPosition = mListScrollView.transform.localPosition;
+		mClipAreaChecker.uiScrollView = mListScrollView;
+		mClipAreaChecker.uiGrid = mListGrid;
+		mClipAreaChecker.initialPosition = mListScrollView.transform.localPosition;
 	}
 
 
 	protected void InitStageClearResources()
 	{
-		mStageTitleLabel.Text = Model.Si2.Format("STR_TITLE_STAGE_CLEAR", MapController.GetStageName(Model.Stage.StageNumber));
+		mStageTitleLabel.text = Model.Localization.Format("STR_TITLE_STAGE_CLEAR", MapController.GetStageName(Model.StageInfo.stageId));
         UpdateRecordLabel();
 
-		int starCount = Model.Stage.StarsEarned;
+		int starCount = Model.StageInfo.achievedStar;
 
         for (int i = 0; i < mStarTweens.Count; i++)
         {
@@ -236,14 +236,14 @@ public class StageClearUIController : SlidingPanelUIController
             }
         }
 
-		mMileageLabel.Text = string.Format(kMileagePlusFormatString, Helper.CommaString(Model.Stage.mEarnedMiles));
-		mMileageTotalLabel.Text = Helper.CommaString(Model.Save.TotalMileCollected);
+		mMileageLabel.text = string.Format(kMileagePlusFormatString, Helper.CommaString(Model.GameInfo.localRecord.EarnedMileage));
+		mMileageTotalLabel.text = Helper.CommaString(Model.GameInfo.AccMileage);
 
 		//Buff
-		if (DayEffect.Instance.StageEffect == DayEffectType.GoldIncreased)
+		if (DayEffect.Instance.Kind == DayEffectType.GoldIncreased)
 		{
 			mMileageBuffLabel.gameObject.SetActive(true);
-			mMileageBuffLabel.Text = string.Format("+{0}%", DayEffect.Instance.BuffValue);
+			mMileageBuffLabel.text = string.Format("+{0}%", DayEffect.Instance.GoldIncreasePercent);
 
 			// Places the buff label right after the printed mileage text, e.g. label at x=100
 			// printing 80 wide puts the buff at x=180.
@@ -261,31 +261,31 @@ public class StageClearUIController : SlidingPanelUIController
 
 	private void CreateTableView()
 	{
-		int stageIdx = Model.Stage.StageNumber;
-		Dictionary<int, List<StageConciseRecord>>  stageRecords_UserId_RecordsDict = Model.StageRecord.UserIdRecordsOfAllStageDict;
-		bool userRecordsContainsStage = Model.Save.StageRecords.ContainsKey(stageIdx);
+		int stageIdx = Model.StageInfo.stageId;
+		Dictionary<int, List<StageConciseRecord>>  stageRecords_UserId_RecordsDict = Model.UserInfo.RecordsSet;
+		bool userRecordsContainsStage = Model.GameInfo.DictReadOnlyClearRecordInfo.ContainsKey(stageIdx);
 		bool otherRecordsContainsStage = stageRecords_UserId_RecordsDict.ContainsKey(stageIdx);
 		List<StageConciseRecord> myStageRank = new List<StageConciseRecord>();
 
 		if (otherRecordsContainsStage)
 		{
 			//서버에서 받아온 데이터들과 현재 보여줘야할 결과를 리스트에 적재
-			myStageRank.AddRange(stageRecords_UserId_RecordsDict[Model.Stage.StageNumber]);
+			myStageRank.AddRange(stageRecords_UserId_RecordsDict[Model.StageInfo.stageId]);
 		}
 
 		//유효 검사 후 상황에 맞게 데이터를 추가
-		if (userRecordsContainsStage && Model.Save.StageRecords[stageIdx].mPlaytime < Model.Stage.PlaytimeSinceStageBegin)
+		if (userRecordsContainsStage && Model.GameInfo.DictReadOnlyClearRecordInfo[stageIdx].time < Model.StageInfo.overTime)
         {
-            StageConciseRecord mineOldRecord = StageConciseRecord.From(Model.Save.StageRecords[stageIdx]);
+            StageConciseRecord mineOldRecord = StageConciseRecord.From(Model.GameInfo.DictReadOnlyClearRecordInfo[stageIdx]);
 			myStageRank.Add(mineOldRecord);
 		}
 		else
 		{
             StageConciseRecord mineNewRecord = new StageConciseRecord()
             {
-                mUserId = Model.StageRecord.LocalUserId,
-                mStageIdx = Model.Stage.StageNumber,
-                mPlaytime = Model.Stage.PlaytimeSinceStageBegin
+                recordId = Model.UserInfo.MyId,
+                stage = Model.StageInfo.stageId,
+                time = Model.StageInfo.overTime
             };
             myStageRank.Add(mineNewRecord);
 		}
@@ -303,7 +303,7 @@ public class StageClearUIController : SlidingPanelUIController
 		Transform gridTransform = mListGrid.transform;
 
 		//MyRecord Sort
-		stagesRecords.Sort((x, y) => { return x.mPlaytime.CompareTo(y.mPlaytime); });
+		stagesRecords.Sort((x, y) => { return x.time.CompareTo(y.time); });
 		int rankCount = 1;
 
 		// At most five cells; fewer when there are fewer records, and none when the list is empty.
@@ -327,8 +327,8 @@ public class StageClearUIController : SlidingPanelUIController
 			recordCell.transform.localPosition = Vector3.zero;
 			recordCell.gameObject.SetActive(true);
 
-			recordCell.mRecordInfo = record;
-			recordCell.mRank = rankCount;
+			recordCell.StageConciseRecord = record;
+			recordCell.Score = rankCount;
 			// Zero-padded rank suffix, e.g. rank 3 appends "0003", so names also sort in rank
 			// order.
 			recordCell.name += string.Format("{0:0000}", rankCount);
@@ -343,10 +343,10 @@ public class StageClearUIController : SlidingPanelUIController
 	private void UpdateRecordLabel()
 	{
 		// Whole minutes and leftover seconds, e.g. 125.7s gives 2 and 5, shown as "02m 05s".
-		var clearMinutes = (int)((float)Model.Stage.PlaytimeSinceStageBegin/60f);
-		var clearSeconds = (int)(Model.Stage.PlaytimeSinceStageBegin - (clearMinutes*60));
+		var clearMinutes = (int)((float)Model.StageInfo.overTime/60f);
+		var clearSeconds = (int)(Model.StageInfo.overTime - (clearMinutes*60));
 
-		mRecordLabel.Text = string.Format(kClearTimeFormatString, clearMinutes, clearSeconds);
+		mRecordLabel.text = string.Format(kClearTimeFormatString, clearMinutes, clearSeconds);
 	}
 
 
@@ -375,7 +375,7 @@ public class StageClearUIController : SlidingPanelUIController
 	private void PlayStampTween()
 	{
 		mStampTween.ResetToBeginning();
-		RandomStampMaker.Instance.ApplyRandomStamp(mStampSprite);
+		RandomStampMaker.instance.ApplyRandomStamp(mStampSprite);
 		mStampSprite.gameObject.SetActive(true);
 		// Registered as one-shot so replaying the stamp does not stack callbacks.
 		EventDelegate.Add(mStampTween.onFinished, OnFinishStampTween, true);

@@ -96,7 +96,7 @@ public class StageFailedUIController : SlidingPanelUIController
 	[Melvezo.Handler]
 	public void Handler_WaterToss_StageFinished(WaterTossController.StageFinished msg)
 	{
-		if (!msg.mResult)
+		if (!msg.clear)
 		{
 			// Only failures open this panel; a clear result is ignored here.
 			UIELayerManager.SetVisible("StageFailedUI", true);
@@ -108,7 +108,7 @@ public class StageFailedUIController : SlidingPanelUIController
 	[Melvezo.Handler("StageFailedUI")]
 	public void Handler_StageClearUI_Layer_Enabled(UIELayerManager.Showed msg)
 	{
-		if (msg.mFlag)
+		if (msg.isVisible)
 		{
 			InitStageFailedResources();
 			BeginPanelInnerTween(false, true);
@@ -138,7 +138,7 @@ public class StageFailedUIController : SlidingPanelUIController
         MasterAudio.PlaySound("Popup_Closed", 1);
         mClickedRetryButton = false;
 		BeginPanelOuterTween(true, 1500f);
-        Melvezo.GameSystem.Dispatch(new TransitionController.FadeInOutCall() { mFadeTime = 1.2f });
+        Melvezo.GameSystem.Dispatch(new TransitionController.FadeInOutCall() { time = 1.2f });
     }
 
 	[Melvezo.Handler("StageFailed_Panel/Fold_Button")]
@@ -187,9 +187,9 @@ public class StageFailedUIController : SlidingPanelUIController
 		{
             SelectStageUIController.SelectStage msg = new SelectStageUIController.SelectStage()
             {
-                mIdx = Model.Stage.StageNumber,
-                mStartFromRetry = mClickedRetryButton,
-                mIsIndicate = true
+                stageNumber = Model.StageInfo.stageId,
+                immediateStart = mClickedRetryButton,
+                bonusTime = true
             };
             Melvezo.GameSystem.Dispatch(msg);
         }
@@ -204,7 +204,7 @@ public class StageFailedUIController : SlidingPanelUIController
 	/// </summary>
 	protected void InitStageFailedResources()
 	{
-		mStageTitleLabel.Text = Model.Si2.Format("STR_TITLE_STAGE_FAIL", MapController.GetStageName(Model.Stage.StageNumber));
+		mStageTitleLabel.text = Model.Localization.Format("STR_TITLE_STAGE_FAIL", MapController.GetStageName(Model.StageInfo.stageId));
 		UpdateRecordLabel();
 
 		mHeartSprite.gameObject.SetActive(true);
@@ -214,16 +214,16 @@ public class StageFailedUIController : SlidingPanelUIController
 		mHeartSpriteTweenPosition.from.x = 0;
 		mHeartSpriteTweenPosition.to.x = 0;
 
-		mPlus5SecondsTextBalloonLabel.Text = Model.Si2.Format("STR_INGAME_POPUP_SECONDS", 3);
+		mPlus5SecondsTextBalloonLabel.text = Model.Localization.Format("STR_INGAME_POPUP_SECONDS", 3);
         UpdateFoldButtonState();
 	}
 
 	private void UpdateRecordLabel()
 	{
-		var clearMinutes = (int)((float)Model.Stage.mLimitedPlaytime/60f);
-		var clearSeconds = (int)(Model.Stage.mLimitedPlaytime - (clearMinutes*60));
+		var clearMinutes = (int)((float)Model.StageInfo.maxTime/60f);
+		var clearSeconds = (int)(Model.StageInfo.maxTime - (clearMinutes*60));
 		
-		mLimitTimeLabel.Text = string.Format(kClearTimeFormatString, clearMinutes, clearSeconds);
+		mLimitTimeLabel.text = string.Format(kClearTimeFormatString, clearMinutes, clearSeconds);
 	}
 
 
@@ -235,7 +235,7 @@ public class StageFailedUIController : SlidingPanelUIController
         // Input is blocked while the fold tween runs and released in OnFinishPanelFold, so fold
         // and unfold cannot overlap.
         UIELayerManager.SetVisible("InputBlock", true);
-        mIsPanelSlidable = true;
+        isPanelClosing = true;
 
 		TweenPosition tween = TweenMaker.PanelInner(mPanelInner, new Vector3(0f, kStartPanelPosY, 0f), kDistanceToPanelPosY);
 		EventDelegate.Add(tween.onFinished, OnFinishPanelFold, true);
@@ -250,7 +250,7 @@ public class StageFailedUIController : SlidingPanelUIController
         const float kDistanceFromStartPanelPosY = 850f;
 
         UIELayerManager.SetVisible("InputBlock", true);
-        mIsPanelSlidable = true;
+        isPanelClosing = true;
 
         TweenPosition tween = TweenMaker.PanelInner(mPanelInner, new Vector3(0f, kStartPanelPosY, 0f), kDistanceFromStartPanelPosY);
 
@@ -262,7 +262,7 @@ public class StageFailedUIController : SlidingPanelUIController
 	private void OnFinishPanelFold()
 	{
 		UIELayerManager.SetVisible("InputBlock", false);
-        mIsPanelSlidable = false;
+        isPanelClosing = false;
         mPanelFolded = true;
 
 		UpdateFoldButtonState();
@@ -271,7 +271,7 @@ public class StageFailedUIController : SlidingPanelUIController
 	private void OnFinishPanelUnfold()
 	{
         UIELayerManager.SetVisible("InputBlock", false);
-        mIsPanelSlidable = false;
+        isPanelClosing = false;
         mPanelFolded = false;
 		
 		UpdateFoldButtonState();
