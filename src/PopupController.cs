@@ -196,7 +196,7 @@ public class PopupController : Module
     /// </summary>
     public override void Update()
     {
-        if (mModeController.CurrentState.Equals(ModeController.State.Title))
+        if (mModeController.state.Equals(ModeController.State.Title))
         {
             return;
         }
@@ -247,16 +247,16 @@ public class PopupController : Module
             if (msg.Type == PopupType.AlertYesNo)
             {
                 var tagSubscript = Localization.Subscript;
-                mYesButtonText.text = Model.Instance.Format(52781165u);
-                mYesButtonTextEng.text = Model.Instance.Format(tagSubscript, 87751u);
-                mNoButtonText.text = Model.Instance.Format(50706772u);
-                mNoButtonTextEng.text = Model.Instance.Format(tagSubscript, 2497u); 
+                mYesButtonText.text = Model.Localization.Format(52781165u);
+                mYesButtonTextEng.text = Model.Localization.Format(tagSubscript, 87751u);
+                mNoButtonText.text = Model.Localization.Format(50706772u);
+                mNoButtonTextEng.text = Model.Localization.Format(tagSubscript, 2497u); 
             }
             else if (msg.Type == PopupType.TransferedAccount)
             {
-                mYesButtonText.text = Model.Instance.Format(653963903u);
+                mYesButtonText.text = Model.Localization.Format(653963903u);
                 mYesButtonTextEng.text = string.Empty;
-                mNoButtonText.text = Model.Instance.Format(2424365401u);
+                mNoButtonText.text = Model.Localization.Format(2424365401u);
                 mNoButtonTextEng.text = string.Empty;
             }
         }
@@ -270,7 +270,7 @@ public class PopupController : Module
 		BeginPanelInnerTween();
         // The opened notice carries both the triggering message and the full request, so listeners
         // can tell which popup type was shown.
-        GameSystem.Instance.Enqueue(new OpenedPopupMessage{m_popupMsg = msg.Msg, m_openMsg = msg}, mLastMsgInQueue.validDuration);
+        GameSystem.MessageQueue.Enqueue(new OpenedPopupMessage{m_popupMsg = msg.Msg, m_openMsg = msg}, mLastMsgInQueue.Subject);
 	}
 
     /// <summary>
@@ -403,7 +403,7 @@ public class PopupController : Module
 		ClosingPopupMessage closingMsg = new ClosingPopupMessage();
 		closingMsg.m_popupMsg = mLastMsgInQueue;
 		closingMsg.m_isClose = mIsClose;
-		GameSystem.Instance.Enqueue(closingMsg, mLastMsgInQueue.validDuration);
+		GameSystem.MessageQueue.Enqueue(closingMsg, mLastMsgInQueue.Subject);
 		mPanelTweening = true;
 	}
 
@@ -427,7 +427,7 @@ public class PopupController : Module
         var deactiveMsg = new ClosedPopupMessage();
 		deactiveMsg.m_popupMsg = mLastMsgInQueue;
 		deactiveMsg.m_isClose = mIsClose;
-		GameSystem.Instance.Enqueue(deactiveMsg, mLastMsgInQueue.validDuration);
+		GameSystem.MessageQueue.Enqueue(deactiveMsg, mLastMsgInQueue.Subject);
 
 		mLastMsgInQueue = null;
 		mActiveElem = false;
@@ -494,7 +494,7 @@ public class PopupController : Module
 	private void SetRandomStamp()
 	{
         mRewardStampImage.spriteName = string.Format(FAIL_STAMP_NAME, UnityEngine.Random.Range(0, IMMIGRATION_COUNT) + 1);
-        RandomStampMaker.Instance.ApplyRandomStamp(mRewardStampImage);
+        RandomStampMaker.instance.ApplyRandomStamp(mRewardStampImage);
         mRewardStampImage.MakePixelPerfect();
     }
     
@@ -562,7 +562,7 @@ public class PopupController : Module
 		newMsg.inputText = inputText;
 
 		MasterAudio.PlaySound("ButtonPressed");
-		GameSystem.Instance.Enqueue(newMsg, mLastMsgInQueue.validDuration);
+		GameSystem.MessageQueue.Enqueue(newMsg, mLastMsgInQueue.Subject);
 	}
 
 	[Handler("Popup_Panel/Yes_Button")]
@@ -669,7 +669,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_NotLoggedIn(NotLoggedIn msg)
 	{
-        var text = Model.Instance.Format(3250219575u);
+        var text = Model.Localization.Format(3250219575u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
@@ -679,7 +679,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_Network_Failed(NetworkFailed msg)
 	{
-        var text = Model.Instance.Format(695984240u);
+        var text = Model.Localization.Format(695984240u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
@@ -689,7 +689,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_Currently_Unavailable(CurrenlyUnavailable msg)
 	{
-        var text = Model.Instance.Format(726927545u);
+        var text = Model.Localization.Format(726927545u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
@@ -699,7 +699,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_SendTicketUIController_SetMyNamePopup(SendTicketUIController.SetMyNamePopup msg)
 	{
-        var text = Model.Instance.Format(2004142850u);
+        var text = Model.Localization.Format(2004142850u);
         RegisterPopup(PopupType.Input, text, msg);
     }
 
@@ -709,7 +709,7 @@ public class PopupController : Module
     [Handler]
     private void Handler_MapHudController(MapHudController.NickNameReminder msg)
 	{
-        var text = Model.Instance.Format(3802353709u);
+        var text = Model.Localization.Format(3802353709u);
         RegisterPopup(PopupType.Ok, text, msg);
     }
 
@@ -728,7 +728,7 @@ public class PopupController : Module
     [Handler]
     private void Handler_FriendUIController_IsNullInputMyNamePopup(FriendUIController.IsNullInputMyNamePopup msg)
     {
-        var text = Model.Instance.Format(2648099520u);
+        var text = Model.Localization.Format(2648099520u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
     
@@ -738,7 +738,7 @@ public class PopupController : Module
     [Handler]
     private void Handler_FriendUIController_NoFriendNamePopup(FriendUIController.NoFriendNamePopup msg)
     {
-        var text = Model.Instance.Format(714310291u);
+        var text = Model.Localization.Format(714310291u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
@@ -749,7 +749,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_FriendUIController_IsExistMyFriendPopup(FriendUIController.IsExistMyFriendPopup msg)
 	{
-        var text = Model.Instance.Format(1221642093u, msg.sendName);
+        var text = Model.Localization.Format(1221642093u, msg.sendName);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
@@ -759,7 +759,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_FriendUIController_NoTicketCountPopup(FriendUIController.IsFriendNameIsMePopup msg)
 	{
-        var text = Model.Instance.Format(1405782306u);
+        var text = Model.Localization.Format(1405782306u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
@@ -769,14 +769,14 @@ public class PopupController : Module
 	[Handler]
     private void Handler_TicketUIController_NoTicketCountPopup(MailUIController.NoMessagePopup msg)
     {
-        var text = Model.Instance.Format(1742773814u);
+        var text = Model.Localization.Format(1742773814u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
 	[Handler]
     private void Handler_TicketUIController_IsTakeMessagesPopup(MailUIController.IsTakeMessagesPopup msg)
     {
-        var text = Model.Instance.Format(1433530136u, msg.validGiveTime);
+        var text = Model.Localization.Format(1433530136u, msg.validGiveTime);
         RegisterPopup(PopupType.AlertYesNo, text, msg);
     }
 	
@@ -786,7 +786,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_MailUIController_UseMessageNetworkError(MailUIController.UseMessageNetworkError msg)
 	{
-		var text = Model.Instance.Format(695984240u);
+		var text = Model.Localization.Format(695984240u);
 		RegisterPopup(PopupType.AlertOk, text, msg);
 	}
 
@@ -796,7 +796,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_FriendUIController_IsNotValidGiveTime(SendTicketUIController.IsNotValidGiveTimePopup msg)
 	{
-        var text = Model.Instance.Format(2599444562u, msg.startTime);
+        var text = Model.Localization.Format(2599444562u, msg.startTime);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }    
 
@@ -807,11 +807,11 @@ public class PopupController : Module
     private void Handler_PurchaseItemUIController_PurchaseItem(PurchaseItemUIController.IsPurchaseItemPopup msg)
     {
         // A product missing from the shop list raises no popup.
-        if (!Model.Shop.productInfos.ContainsKey(msg.validList))
+        if (!Model.ShopInfo.itemInfoMap.ContainsKey(msg.validList))
             return;
         
-        string productName = Model.Shop.productInfos[msg.validList].title;
-        string popupMsg = Model.Instance.Format(3338090930u, productName);
+        string productName = Model.ShopInfo.itemInfoMap[msg.validList].name;
+        string popupMsg = Model.Localization.Format(3338090930u, productName);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
     }
 	
@@ -824,22 +824,22 @@ public class PopupController : Module
         string popupMsg = string.Empty;
         var type = PopupType.AlertOk;
 
-		var productName = Model.Shop.productInfos[msg.buyValue].title;
+		var productName = Model.ShopInfo.itemInfoMap[msg.buyValue].name;
         switch (msg.purchaseCode)
         {
 			case PurchaseCode.Success:
-				popupMsg = Model.Instance.Format(1163528349u, productName);
+				popupMsg = Model.Localization.Format(1163528349u, productName);
 				type = PopupType.Ok;
 				break;
             case PurchaseCode.DuplicateReceipt:
-                popupMsg = Model.Instance.Format(2855073042u);
+                popupMsg = Model.Localization.Format(2855073042u);
                 type = PopupType.Ok;
                 break;
 			case PurchaseCode.PurchaseError:
-				popupMsg = Model.Instance.Format(1404971595u, productName);
+				popupMsg = Model.Localization.Format(1404971595u, productName);
 				break;
 			default:
-				popupMsg = Model.Instance.Format(708414979u, productName);
+				popupMsg = Model.Localization.Format(708414979u, productName);
 				type = PopupType.AlertOk;
 				break;
         }
@@ -862,41 +862,41 @@ public class PopupController : Module
         string popupMsg;
         var type = PopupType.AlertOk;
 
-		var productName = Model.Shop.productInfos[msg.buyValue].title;
+		var productName = Model.ShopInfo.itemInfoMap[msg.buyValue].name;
 
 		if (msg.purchaseEnough)
         {
-            popupMsg = Model.Instance.Format(1163528349u, productName);
+            popupMsg = Model.Localization.Format(1163528349u, productName);
             type = PopupType.Ok;
         }
 		else if (msg.notEnoughCash)
 		{
-			var needValue = Model.Shop.productInfos[msg.buyValue];
+			var needValue = Model.ShopInfo.itemInfoMap[msg.buyValue];
 			var needPrice = (int)needValue.price;
-			if (needValue.category == "permit")
+			if (needValue.type == "permit")
 			{
 				// For a permit, the price comes from the best stage index minus one instead of the
 				// listed price. The shortfall shown is that price minus the user's mileage or
 				// cash.
-				needPrice = Model.Shop.GetPermitPrice(Model.User.bestStageIndex - 1);
+				needPrice = Model.ShopInfo.GetPermitPrice(Model.GameInfo.NextStage - 1);
 			}
 			
 			// When mileage is short, only an OK alert is shown. When cash is short, the button
 			// opens the cash shop.
 			if (needValue.currency == "mileage")
 			{
-				popupMsg = Model.Instance.Format(1687629945u, productName, needPrice - Model.User.mileage);
+				popupMsg = Model.Localization.Format(1687629945u, productName, needPrice - Model.GameInfo.Mileage);
 				type = PopupType.AlertOk;
 			}
 			else
 			{
-				popupMsg = Model.Instance.Format(760003034u, productName, needPrice - Model.User.cash);
+				popupMsg = Model.Localization.Format(760003034u, productName, needPrice - Model.GameInfo.gem);
 				type = PopupType.AlertOkOpenCashShop;
 			}
 		}
 		else
 		{
-			popupMsg = Model.Instance.Format(708414979u, productName);
+			popupMsg = Model.Localization.Format(708414979u, productName);
 			type = PopupType.AlertOk;
 		}
         
@@ -918,20 +918,20 @@ public class PopupController : Module
 
 		if (msg.purchaseEnough)
         {
-            popupMsg = Model.Instance.Format(3898970900u);
+            popupMsg = Model.Localization.Format(3898970900u);
             type = PopupType.Ok;
         }
         else if (msg.notEnoughHeart)
         {
 			// The shortfall is the price of the last used item shop entry minus current cash. For
 			// example, a price of 50 with 30 cash shows 20.
-			var needValue = Model.Shop.productInfos[Model.Data.lastUsedItemShopData.itemKey];
-			popupMsg = Model.Instance.Format(1858874680u, (int)needValue.price - Model.User.cash);
+			var needValue = Model.ShopInfo.itemInfoMap[Model.Data.lastUsedItemShopData.itemKey];
+			popupMsg = Model.Localization.Format(1858874680u, (int)needValue.price - Model.GameInfo.gem);
 			type = PopupType.AlertOkOpenCashShop;
         }
 		else
 		{
-			popupMsg = Model.Instance.Format(2543158578u);	
+			popupMsg = Model.Localization.Format(2543158578u);	
 			type = PopupType.AlertOk;
 		}
         
@@ -948,7 +948,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_SelectStageUIContrller_FailedUseItem(SelectStageUIController.FailedUseItemPopup msg)
     {
-        var text = Model.Instance.Format(987242212u);
+        var text = Model.Localization.Format(987242212u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
     
@@ -958,7 +958,7 @@ public class PopupController : Module
     [Handler]
     private void Handler_MapUIController_FBLoginFailedPopup(MapHudController.FailedFBLoginPopup msg)
     {
-        var text = Model.Instance.Format(3328089955u);
+        var text = Model.Localization.Format(3328089955u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
     
@@ -968,7 +968,7 @@ public class PopupController : Module
     [Handler]
     private void Handler_MapUIController_SetMyNamePopup(MapHudController.SetMyNamePopup msg)
 	{
-        var text = Model.Instance.Format(3947408346u);
+        var text = Model.Localization.Format(3947408346u);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
@@ -981,11 +981,11 @@ public class PopupController : Module
         string popupMsg = string.Empty;
         if (msg.snsType == SNSType.Facebook)
         {
-            popupMsg = Model.Instance.Format(1000741447u);
+            popupMsg = Model.Localization.Format(1000741447u);
         }
         else
         {
-            popupMsg = Model.Instance.Format(1255541907u);
+            popupMsg = Model.Localization.Format(1255541907u);
         }
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
 	}
@@ -996,7 +996,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_ParseController_UnlinkFacebookInOtherDevice(SNSUIController.AskDontShowAgain msg)
 	{
-	    var popupMsg = Model.Instance.Format(2601311361u);
+	    var popupMsg = Model.Localization.Format(2601311361u);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
 	}
 
@@ -1012,7 +1012,7 @@ public class PopupController : Module
             return;
         }
 
-        var popupMsg = Model.Instance.Format(136485655u);
+        var popupMsg = Model.Localization.Format(136485655u);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
     }
 
@@ -1022,7 +1022,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_AccountDeleted_Popup(AccountDropUIController.AccountDroppedPopup msg)
 	{
-        var popupMsg = Model.Instance.Format(914394129u);
+        var popupMsg = Model.Localization.Format(914394129u);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
 	}
 
@@ -1032,7 +1032,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_AccountNotDropped_Popup(AccountDropUIController.AccountNotDroppedPopup msg)
 	{
-        var popupMsg = Model.Instance.Format(2887912229u);
+        var popupMsg = Model.Localization.Format(2887912229u);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
 	}
 
@@ -1045,10 +1045,10 @@ public class PopupController : Module
 	    // This assumes formattedPfId has at least 9 characters; a shorter id makes Substring
 	    // throw. For example, "123456789" becomes "123,456,789". This popup is forced open ahead
 	    // of the queue.
-	    var id = Model.Account.formattedPfId;
+	    var id = Model.UserInfo.MyId;
 	    var pfid = id.Substring(0, 3) + ',' + id.Substring(3, 3) + ',' + id.Substring(6, 3);
 
-        var reason = Model.Instance.Format(1976641394u, pfid, msg.m_reason);
+        var reason = Model.Localization.Format(1976641394u, pfid, msg.m_reason);
         RegisterPopup(PopupType.AlertOk, reason, msg, true);
 	}
 	
@@ -1062,13 +1062,13 @@ public class PopupController : Module
 		// errors are ignored.
 		if (msg.m_syncError == SyncController.SyncError.Cheated)
 		{
-            var reason = Model.Instance.Format(2261633688u);
+            var reason = Model.Localization.Format(2261633688u);
             RegisterPopup(PopupType.AlertOk, reason, msg);
 		}
-		else if (LocaleConfig.isTest && 
+		else if (LocaleConfig.IsDebugMenu && 
 			     msg.m_syncError == SyncController.SyncError.Failed)
 		{
-            var reason = Model.Instance.Format(695984240u);
+            var reason = Model.Localization.Format(695984240u);
             RegisterPopup(PopupType.AlertOk, reason, msg);
 		}
 	}
@@ -1079,7 +1079,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_LowVersion_Popup(LoginController.LowVersion msg)
 	{
-        var text = Model.Instance.Format(4214721040u);
+        var text = Model.Localization.Format(4214721040u);
         RegisterPopup(PopupType.AlertOk, text, msg, true);
 	}
 
@@ -1089,7 +1089,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_AccountDropUI_WrongInputtedPopup(AccountDropUIController.WrongInputtedPopup msg)
 	{
-        var reason = Model.Instance.Format(4011245493u);
+        var reason = Model.Localization.Format(4011245493u);
         RegisterPopup(PopupType.AlertOk, reason, msg);
 	}
 
@@ -1099,7 +1099,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_AccountDropUI_WrongInputtedPopup(SettingUIController.AskDropOutAccountPopup msg)
 	{
-        var popupMsg = Model.Instance.Format(3702389604u);
+        var popupMsg = Model.Localization.Format(3702389604u);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
 	}
 
@@ -1109,7 +1109,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_WaterTossController_AskRestartPopu(WaterTossController.AskRestartPopup msg)
 	{
-        var popupMsg = Model.Instance.Format(3579065798u);
+        var popupMsg = Model.Localization.Format(3579065798u);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
 	}
 
@@ -1119,7 +1119,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_ParseController_ServerMaintenanced(LoginController.ServerMaintenanced msg)
 	{        
-        var popupMsg = Model.Instance.Format(3572381052u);
+        var popupMsg = Model.Localization.Format(3572381052u);
         // Maintenance, a changed server and a low version are forced open, so they appear ahead of
         // anything queued.
         RegisterPopup(PopupType.AlertOk, popupMsg, msg, true);
@@ -1131,7 +1131,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_PurchaseItemUIController_CannotUseShopPopup(PurchaseItemUIController.CannotUseShopPopup msg)
 	{        
-        var popupMsg = Model.Instance.Format(596766675u);
+        var popupMsg = Model.Localization.Format(596766675u);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
 	}
 
@@ -1141,7 +1141,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_MapUIController_NotLoggedWhenTicketPopup(MapUIController.NotLoggedWhenTicketPopup msg)
 	{
-        var popupMsg = Model.Instance.Format(1391884821u);
+        var popupMsg = Model.Localization.Format(1391884821u);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
 	}
 
@@ -1153,13 +1153,13 @@ public class PopupController : Module
 	{
 	    string popupMsg;
         // The review prompt text depends on whether the locale is Korean.
-        if (LocaleConfig.isKoreanLocale)
+        if (LocaleConfig.IsKRLocale)
         {
-            popupMsg = Model.Instance.Format(2185990213u);    
+            popupMsg = Model.Localization.Format(2185990213u);    
         }
         else
         {
-            popupMsg = Model.Instance.Format(1977608581u);
+            popupMsg = Model.Localization.Format(1977608581u);
         }
 
         RegisterPopup(PopupType.AskReviewEvent, popupMsg, msg);
@@ -1171,7 +1171,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_ReviewEventController_SuccessEventPopup(ReviewEventController.SuccessEventPopup msg)
 	{
-        var popupMsg = Model.Instance.Format(652540945u, msg.cash);
+        var popupMsg = Model.Localization.Format(652540945u, msg.cash);
         RegisterPopup(PopupType.Ok, popupMsg, msg);
 	}
 
@@ -1181,7 +1181,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_ReviewEventController_DuplicatedRewardPopup(ReviewEventController.DuplicatedRewardPopup msg)
 	{
-        var popupMsg = Model.Instance.Format(3739634967u);
+        var popupMsg = Model.Localization.Format(3739634967u);
         RegisterPopup(PopupType.Ok, popupMsg, msg);
 	}
 
@@ -1191,7 +1191,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_FriendUIController_AskRemoveFriend(FriendUIController.AskRemoveFriendPopup msg)
 	{
-        var popupMsg = Model.Instance.Format(2754099304u, msg.removedFriendInfo.m_nickname);
+        var popupMsg = Model.Localization.Format(2754099304u, msg.removedFriendInfo.m_nickname);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
 	}
 
@@ -1216,19 +1216,19 @@ public class PopupController : Module
             switch (msg.m_errorCode)
             {
                 case -1:
-                    popupMsg = Model.Instance.Format(1892285977u);
+                    popupMsg = Model.Localization.Format(1892285977u);
                     break;
                 case -2:
-                    popupMsg = Model.Instance.Format(2510190030u);
+                    popupMsg = Model.Localization.Format(2510190030u);
                     break;
                 case -3:
-                    popupMsg = Model.Instance.Format(210152940u);
+                    popupMsg = Model.Localization.Format(210152940u);
                     break;
             }
         }
         else
         {
-            popupMsg = Model.Instance.Format(1820482459u);
+            popupMsg = Model.Localization.Format(1820482459u);
         }
         
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
@@ -1253,12 +1253,12 @@ public class PopupController : Module
         {
             if (msg.m_errorCode == -1)
             {
-                popupMsg = Model.Instance.Format(3063039954u);
+                popupMsg = Model.Localization.Format(3063039954u);
             }
         }
         else
         {
-            popupMsg = Model.Instance.Format(18384675u);   
+            popupMsg = Model.Localization.Format(18384675u);   
         }
 
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
@@ -1270,7 +1270,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_NativeCall_CannotShareOnLowiOSVersion(NativeCall.CannotShareOnLowiOSVersion msg)
 	{
-        var popupMsg = Model.Instance.Format(2341126946u);
+        var popupMsg = Model.Localization.Format(2341126946u);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
 	}
 
@@ -1289,100 +1289,100 @@ public class PopupController : Module
         {
             case RewardType.Item:
                 Item rewardItem;
-                if (Model.Data.Item.TryGetValue(msg.AchievementData.elem_Param, out rewardItem))
+                if (Model.Data.itemTable.TryGetValue(msg.AchievementData.elem_Param, out rewardItem))
                 {
-                    imageName = rewardItem.iconName;
+                    imageName = rewardItem.spriteName;
                 }
                 
-                if (rewardItem == Model.Data.dummyBomb)
+                if (rewardItem == Model.Data.pump)
                 {
-                    title = Model.Data.dummyBomb.title;
-                    titleEng = Model.Instance.Format(tagSubscript, 1684978514u);
+                    title = Model.Data.pump.name;
+                    titleEng = Model.Localization.Format(tagSubscript, 1684978514u);
                     // Reaching exactly the unlock stage gives the bomb reward a different
                     // description.
-                    if (Model.User.bestStageIndex == IMMIGRATION_UNLOCK_STAGE)
+                    if (Model.GameInfo.NextStage == IMMIGRATION_UNLOCK_STAGE)
                     {
-                        stringToShow = Model.Instance.Format(3206481284u);
+                        stringToShow = Model.Localization.Format(3206481284u);
                     }
                     else
                     {
-                        stringToShow = Model.Instance.Format(2651668680u);
+                        stringToShow = Model.Localization.Format(2651668680u);
                     }
                 }
-                else if (rewardItem == Model.Data.dummyHammer)
+                else if (rewardItem == Model.Data.trap)
                 {
-                    title = Model.Data.dummyHammer.title;
-                    titleEng = Model.Instance.Format(tagSubscript, 483542251u);
-                    stringToShow = Model.Instance.Format(2281625573u);
+                    title = Model.Data.trap.name;
+                    titleEng = Model.Localization.Format(tagSubscript, 483542251u);
+                    stringToShow = Model.Localization.Format(2281625573u);
                 }
-                else if (rewardItem == Model.Data.dummyGlove)
+                else if (rewardItem == Model.Data.presto)
                 {
                     
-                    title = Model.Data.dummyGlove.title;
-                    titleEng = Model.Instance.Format(tagSubscript, 891498137u);
-                    stringToShow = Model.Instance.Format(1738734615u);
+                    title = Model.Data.presto.name;
+                    titleEng = Model.Localization.Format(tagSubscript, 891498137u);
+                    stringToShow = Model.Localization.Format(1738734615u);
                 }
-                else if (rewardItem == Model.Data.dummyShoe)
+                else if (rewardItem == Model.Data.spray)
                 {
-                    title = Model.Data.dummyShoe.title;
-                    titleEng = Model.Instance.Format(tagSubscript, 1234281443u);
-                    stringToShow = Model.Instance.Format(1674681929u);
+                    title = Model.Data.spray.name;
+                    titleEng = Model.Localization.Format(tagSubscript, 1234281443u);
+                    stringToShow = Model.Localization.Format(1674681929u);
                 }
-                else if (rewardItem == Model.Data.dummyCapsule)
+                else if (rewardItem == Model.Data.fan)
                 {
-                    title = Model.Data.dummyCapsule.title;
-                    titleEng = Model.Instance.Format(tagSubscript, 2155808379u);
-                    stringToShow = Model.Instance.Format(2998675778u);
+                    title = Model.Data.fan.name;
+                    titleEng = Model.Localization.Format(tagSubscript, 2155808379u);
+                    stringToShow = Model.Localization.Format(2998675778u);
                 }
                 break;
             case RewardType.Collection:
-                title = Model.Instance.Format(2221691978u);
-                titleEng = Model.Instance.Format(tagSubscript, 31294603u);
+                title = Model.Localization.Format(2221691978u);
+                titleEng = Model.Localization.Format(tagSubscript, 31294603u);
                 Collection rewardCollection;
-                if (Model.Data.Collect.TryGetValue(msg.CollectionRewardIndex, out rewardCollection))
+                if (Model.Data.collectionTable.TryGetValue(msg.CollectionRewardIndex, out rewardCollection))
                 {
-                    imageName = rewardCollection.iconName;
-                    stringToShow = Model.Instance.Format(3722713247u, rewardCollection.region, rewardCollection.name);
+                    imageName = rewardCollection.spriteName;
+                    stringToShow = Model.Localization.Format(3722713247u, rewardCollection.description, rewardCollection.name);
                     
                     CollectionInfo collectionInfo;
-                    Model.User.totalCollectionsData.TryGetValue(msg.CollectionRewardIndex, out collectionInfo);
+                    Model.GameInfo.DictReadOnlyCollectionInfo.TryGetValue(msg.CollectionRewardIndex, out collectionInfo);
                     // A collection missing from the user's data counts as locked.
                     if (collectionInfo == null || 
-                        collectionInfo.cost < 2) // if locked
+                        collectionInfo.IsAcquired < 2) // if locked
                     {
-                        stringToShow += Model.Instance.Format(1010131111u);
+                        stringToShow += Model.Localization.Format(1010131111u);
                     }
                 }
                 break;
             case RewardType.Nana:
-                title = Model.Instance.Format(2176730376u);
-                titleEng = Model.Instance.Format(tagSubscript, 1878049902u);
+                title = Model.Localization.Format(2176730376u);
+                titleEng = Model.Localization.Format(tagSubscript, 1878049902u);
                 Nana rewardNana;
-                if (Model.Data.Nana.TryGetValue(msg.AchievementData.elem_Image, out rewardNana))
+                if (Model.Data.costumeTable.TryGetValue(msg.AchievementData.elem_Image, out rewardNana))
                 {
-                    imageName = rewardNana.Nana_image;
-                    stringToShow = Model.Instance.Format(664399647u, rewardNana.ItemDescription);
+                    imageName = rewardNana.resourceName;
+                    stringToShow = Model.Localization.Format(664399647u, rewardNana.name);
                 }
                 break;
             case RewardType.NanaUnlock:
-                title = Model.Instance.Format(471481229u);
-                titleEng = Model.Instance.Format(tagSubscript, 1878049902u);
+                title = Model.Localization.Format(471481229u);
+                titleEng = Model.Localization.Format(tagSubscript, 1878049902u);
                 Nana rewardNanaInFirstTitle;
-                if (Model.Data.Nana.TryGetValue(msg.AchievementData.elem_Image_2, out rewardNanaInFirstTitle))
+                if (Model.Data.costumeTable.TryGetValue(msg.AchievementData.elem_Image_2, out rewardNanaInFirstTitle))
                 {
-                    imageName = rewardNanaInFirstTitle.Nana_image;
-                    stringToShow = Model.Instance.Format(1373649722u, rewardNanaInFirstTitle.ItemDescription);
+                    imageName = rewardNanaInFirstTitle.resourceName;
+                    stringToShow = Model.Localization.Format(1373649722u, rewardNanaInFirstTitle.name);
                 }
                 break;
             case RewardType.Stamp:
-                title = Model.Instance.Format(1624578130u);
-                titleEng = Model.Instance.Format(tagSubscript, 2751900984u);
+                title = Model.Localization.Format(1624578130u);
+                titleEng = Model.Localization.Format(tagSubscript, 2751900984u);
 				// The stamp text is added only when the city is found. Otherwise the description
 				// stays empty.
 				var city = Model.Data.FindCity(msg.CollectionRewardIndex);
 				if(city != null)
                 {
-                    stringToShow += Model.Instance.Format(2023944923u, city.CityDescription);
+                    stringToShow += Model.Localization.Format(2023944923u, city.trivia);
                 }
                 break;
         }
@@ -1406,11 +1406,11 @@ public class PopupController : Module
     [Handler]
     private void Handler_AchievementController(AchievementController.CollectionSetAchieved msg)
     {
-        string stringToShow = Model.Instance.Format(2738422670u, msg.Collection.m_costumeName);
+        string stringToShow = Model.Localization.Format(2738422670u, msg.Collection.m_costumeName);
 
-        if (msg.Collection.color != BuffEffectID.None)
+        if (msg.Collection.color != BuffEffectType.None)
         {
-            stringToShow += Model.Instance.Format(928128977u, BuffEffect.Get(msg.Collection.color).GetDescription(0));
+            stringToShow += Model.Localization.Format(928128977u, BuffEffect.Get(msg.Collection.color).GetDescription(0));
         }
 
         // Type is left at its default, which is Ok, the first enum value. So this message opens
@@ -1435,18 +1435,18 @@ public class PopupController : Module
         string text;
         // Zero means no costume is selected, which has its own text. An id not found in the
         // costume data raises no popup.
-        if (Model.Costume.currUserNana != 0)
+        if (Model.OptionInfo.SelectedCostumeId != 0)
         {
             Nana rewardNana;
-            if (!Model.Data.Nana.TryGetValue(Model.Costume.currUserNana, out rewardNana))
+            if (!Model.Data.costumeTable.TryGetValue(Model.OptionInfo.SelectedCostumeId, out rewardNana))
             {
                 return;
             }
-            text = Model.Instance.Format(793877509u, rewardNana.ItemDescription);
+            text = Model.Localization.Format(793877509u, rewardNana.name);
         }
         else
         {
-            text = Model.Instance.Format(2354787388u);
+            text = Model.Localization.Format(2354787388u);
         }
         RegisterPopup(PopupType.Ok, text, obj);
 	}
@@ -1456,11 +1456,11 @@ public class PopupController : Module
         string popupMsg;
         if (msg.m_isReceived)
         {
-            popupMsg = Model.Instance.Format(2505986009u, msg.m_senderName);
+            popupMsg = Model.Localization.Format(2505986009u, msg.m_senderName);
         }
         else
         {
-            popupMsg = Model.Instance.Format(3814496801u, msg.m_senderName);
+            popupMsg = Model.Localization.Format(3814496801u, msg.m_senderName);
         }
         RegisterPopup(PopupType.YesNo, popupMsg, msg);
 	}
@@ -1473,11 +1473,11 @@ public class PopupController : Module
     [Handler]
     private void Handler_LoginController_RecommendUpdatePopup(LoginController.RecommendUpdatePopup msg)
     {
-        var version = WaterToss.Model.Config.ConfigBuildVersion.Split('.');
+        var version = GameSystem.Config["Version"].Split('.');
         var recommendVersion= string.Format("{0}.{1}.{2}", version[0], version[1], version[2]);
         
-        var menu = WaterToss.Model.Instance.Format(4184638955u);
-        var popupMsg = Model.Instance.Format(1043189973u, recommendVersion, menu);
+        var menu = Model.Localization.Format(4184638955u);
+        var popupMsg = Model.Localization.Format(1043189973u, recommendVersion, menu);
         RegisterPopup(PopupType.YesNo, popupMsg, msg);
     }
 
@@ -1487,7 +1487,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_SettingUIController_RegisterCoupon(SettingUIController.InvalidCoupon msg)
     {
-        var popupMsg = Model.Instance.Format(2712499603u);
+        var popupMsg = Model.Localization.Format(2712499603u);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
     }
 
@@ -1511,13 +1511,13 @@ public class PopupController : Module
             switch (msg.m_errorCode)
             {
                 case -1:
-                    popupMsg = Model.Instance.Format(3807504250u);
+                    popupMsg = Model.Localization.Format(3807504250u);
                     break;
             }
         }
         else
         {
-            popupMsg = Model.Instance.Format(3750568067u);   
+            popupMsg = Model.Localization.Format(3750568067u);   
         }
 
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
@@ -1543,22 +1543,22 @@ public class PopupController : Module
             switch (msg.m_errorCode)
             {
                 case -1:
-                    popupMsg = Model.Instance.Format(376791369u);
+                    popupMsg = Model.Localization.Format(376791369u);
                     break;
 				case -2:
-					popupMsg = Model.Instance.Format(3434309378u);
+					popupMsg = Model.Localization.Format(3434309378u);
 					break;
 				case -3:
-					popupMsg = Model.Instance.Format(2399613801u);
+					popupMsg = Model.Localization.Format(2399613801u);
 					break;
 				case -4:
-					popupMsg = Model.Instance.Format(2573185661u);
+					popupMsg = Model.Localization.Format(2573185661u);
 					break;
             }
         }
         else
         {
-            popupMsg = Model.Instance.Format(3750568067u);   
+            popupMsg = Model.Localization.Format(3750568067u);   
         }
 
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
@@ -1572,7 +1572,7 @@ public class PopupController : Module
 	{
         // The transferred account popup is forced open. It has its own Yes/No labels, set in
         // OpenPopup.
-        var popupMsg = Model.Instance.Format(2573185661u);
+        var popupMsg = Model.Localization.Format(2573185661u);
         RegisterPopup(PopupType.TransferedAccount, popupMsg, msg, true);
 	}
 
@@ -1582,7 +1582,7 @@ public class PopupController : Module
 	[Handler]
 	public void Handler_LoginController_ServerChanged(LoginController.ServerChanged msg)
 	{
-        var popupMsg = Model.Instance.Format(3321797971u);
+        var popupMsg = Model.Localization.Format(3321797971u);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg, true);
 	}
 
@@ -1592,7 +1592,7 @@ public class PopupController : Module
 	[Handler]
     public void Handler_TwitterController_TooManyRequested(TwitterController.TooManyRequested msg)
 	{        
-        var popupMsg = Model.Instance.Format(1049066571u);
+        var popupMsg = Model.Localization.Format(1049066571u);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
 	}
 
@@ -1602,7 +1602,7 @@ public class PopupController : Module
 	[Handler]
 	public void Handler_SettingUIController_AskChangeLanguage(SettingUIController.AskChangeLanguage msg)
     {
-        var popupMsg = Model.Instance.Format(1360963604u);
+        var popupMsg = Model.Localization.Format(1360963604u);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
     }
 
@@ -1616,7 +1616,7 @@ public class PopupController : Module
         // appended in parentheses, e.g. "...(3)".
         if (!msg.m_isSuccess)
         {
-            var popupMsg = Model.Instance.Format(2705332426u);
+            var popupMsg = Model.Localization.Format(2705332426u);
             popupMsg = popupMsg+"("+(int)msg.m_errorCode+")";
             RegisterPopup(PopupType.AlertOk, popupMsg, msg, true);
         }
@@ -1628,8 +1628,8 @@ public class PopupController : Module
 	[Handler]
 	public void Handler_WelsaRaController_PurchaseFailed(WelsaRaController.PurchaseFailed msg)
 	{
-        var productName = Model.Instance.Format(1548969u);
-        string popupMsg = Model.Instance.Format(708414979u, productName);
+        var productName = Model.Localization.Format(1548969u);
+        string popupMsg = Model.Localization.Format(708414979u, productName);
         RegisterPopup(PopupType.AlertOk, popupMsg, msg);
 	}
 
@@ -1641,18 +1641,18 @@ public class PopupController : Module
 	{
         var popupMsg = string.Empty;
         PopupType type;
-        var productName = Model.Instance.Format(1548969u);
+        var productName = Model.Localization.Format(1548969u);
         // The success sound plays as the result is queued, not when the popup appears.
         if (msg.m_isSuccess && 
             msg.m_errorCode >= 0)
         {
-            popupMsg = Model.Instance.Format(1163528349u, productName);
+            popupMsg = Model.Localization.Format(1163528349u, productName);
             type = PopupType.Ok;
             MasterAudio.PlaySound("Purchase_Success");
         }
         else
         {
-            popupMsg = Model.Instance.Format(708414979u, productName);
+            popupMsg = Model.Localization.Format(708414979u, productName);
             type = PopupType.AlertOk;
         }
 		
@@ -1669,7 +1669,7 @@ public class PopupController : Module
 		if (!msg.m_isSuccess && 
             msg.m_errorCode <= 0)
 		{
-			var popupMsg = Model.Instance.Format(3750568067u);
+			var popupMsg = Model.Localization.Format(3750568067u);
 			var type = PopupType.AlertOk;
 			RegisterPopup(type, popupMsg, msg);
 		}
@@ -1681,7 +1681,7 @@ public class PopupController : Module
 	[Handler]
 	public void Handler_WelsaRaController_DuplicatedSNSAccount(WelsaRaController.DuplicatedSNSAccount msg)
 	{
-		var popupMsg = Model.Instance.Format(3168832591u);
+		var popupMsg = Model.Localization.Format(3168832591u);
 		var type = PopupType.AlertOk;
 		RegisterPopup(type, popupMsg, msg);
 	}
@@ -1692,7 +1692,7 @@ public class PopupController : Module
 	[Handler]
 	public void Handler_Cloud_ServiceErrorKicked(ParseController.ServiceErrorKicked msg)
 	{
-		var popupMsg = Model.Instance.Format(2492085659u);
+		var popupMsg = Model.Localization.Format(2492085659u);
 		var type = PopupType.AlertOk;
 		RegisterPopup(type, popupMsg, msg);
 	}
@@ -1703,7 +1703,7 @@ public class PopupController : Module
 	[Handler]
 	public void Handler_SendTicketUIController_SNSDisconnected(SendTicketUIController.SNSDisconnected msg)
 	{
-		var popupMsg = Model.Instance.Format(2434112081u);
+		var popupMsg = Model.Localization.Format(2434112081u);
 		var type = PopupType.AlertOk;
 		RegisterPopup(type, popupMsg, msg);
 	}
