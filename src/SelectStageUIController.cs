@@ -217,7 +217,7 @@ public class SelectStageUIController : SlidingPanelUIController
 			// the star count, so assign it before anything that reads those labels.
 			stageNumber = value;
 			stageTitleLabel.text = MapController.GetStageName(stageNumber);
-            var records = Model.gameInfo.stageRecords;
+            var records = Model.GameInfo.DictReadOnlyClearRecordInfo;
             if (records.ContainsKey(value))
 			{
                 var rec = records[value];
@@ -227,7 +227,7 @@ public class SelectStageUIController : SlidingPanelUIController
 				int min = Mathf.FloorToInt(rec.time / 60f);
 				int sec = Mathf.FloorToInt(rec.time - min * 60);
 				myRecordLabel.text = string.Format(RECORD_TEXT_FORMAT, min, sec);
-                SetStarCount(rec.starCount);
+                SetStarCount(rec.star);
 			}
 			else
 			{
@@ -266,7 +266,7 @@ public class SelectStageUIController : SlidingPanelUIController
 				objectsInitializer.UpdateScrollView(recordScrollView, recordGrid, recordScrollPanel);
 				// Only the clip position's x is left in place; it takes the scroll view's current
 				// position before the cells are checked against it.
-				clipAreaChecker.clipPosition = recordScrollView.transform.localPosition;
+				clipAreaChecker.initialPosition = recordScrollView.transform.localPosition;
 				UpdateClipArea();
 			}
 		}
@@ -294,7 +294,7 @@ public class SelectStageUIController : SlidingPanelUIController
 
 		// Saves the original colours so that BeginPanelInnerTween can restore them after a major
 		// city has tinted them.
-		originalTicketColor = ticketBackground.color;
+		originalTicketColor = ticketBackground.topColor;
 		originalItemBackgroundColor = itemBackgroundSprite.color;
 		textBalloon.SetActive(false);
 	}
@@ -318,7 +318,7 @@ public class SelectStageUIController : SlidingPanelUIController
 
         // Side stages share one loaded flag, while other stages are checked by number; an unloaded
         // stage starts loading here and StageLoaded turns the start button on later.
-        if (Model.gameData.IsSideStageNumber(StageNumber))
+        if (Model.Data.IsSideStageNumber(StageNumber))
             isStageLoaded = loadingController.IsSideStageLoaded();
         else
 		    isStageLoaded 					= loadingController.IsStageLoaded(StageNumber);
@@ -330,7 +330,7 @@ public class SelectStageUIController : SlidingPanelUIController
         SetUIButtonState();
 
 		plus5SecondsBalloon.SetActive(msg.bonusTime);
-		plus5SecondsLabel.text				= Model.localization.Format(5565379u, 3);
+		plus5SecondsLabel.text				= Model.Localization.Format(5565379u, 3);
 		Melvezo.UIELayerManager.SetVisible("SelectStageUI", true);
 	}
 	
@@ -342,7 +342,7 @@ public class SelectStageUIController : SlidingPanelUIController
 		if (!selectStagePanel.gameObject.activeSelf)
 			return;
 		// Only the load of the stage now shown counts; loads of other stages are ignored.
-		if (StageNumber == msg.stageNumber)
+		if (StageNumber == msg.StageNumber)
 		{
 			isStageLoaded = true;
 			SetUIButtonState();
@@ -351,13 +351,13 @@ public class SelectStageUIController : SlidingPanelUIController
 
 	[Handler("SelectStageUI")]private void Handler_SelectStageUI_Layer_Enabled(UIELayerManager.Showed msg)
 	{
-		if(msg.visible)
+		if(msg.isVisible)
 		{
 			// Check MajorCity
-			var city = Model.gameData.FindCity(StageNumber);
+			var city = Model.Data.FindCity(StageNumber);
 			// The major city intro plays only when the map layer is visible; otherwise the window
 			// opens straight away even for a major city.
-			if (Melvezo.UIELayerManager.GetVisible("Map") && city != null && city.isMajor)
+			if (Melvezo.UIELayerManager.GetVisible("Map") && city != null && city.isMajorCity)
 			{
 				// Input stays blocked while the intro coroutine runs, and the window is hidden
 				// until the coroutine opens it.
@@ -411,7 +411,7 @@ public class SelectStageUIController : SlidingPanelUIController
 	{
 	    // The heart is spent before anything else, and the start is dropped when SpendHeart fails,
 	    // so no transition begins without a heart.
-	    if (!Model.gameInfo.SpendHeart())
+	    if (!Model.GameInfo.SpendHeart())
         {
             return;
         }
@@ -426,13 +426,13 @@ public class SelectStageUIController : SlidingPanelUIController
 
 	[Handler("SelectStageUI_Panel/BuyHeart_Button")]private void Handler_SelectStageUI_Panel_BuyHeartButton(UIEEventDispatcher.Clicked msg)
 	{
-        var item = Model.shop.heartProduct;
-        if (!Model.shop.CheckAvailableProduct(item))
+        var item = Model.ShopInfo.FindByType("heart");
+        if (!Model.ShopInfo.CheckAvailableProduct(item))
             return;
 
 		MasterAudio.PlaySound("ButtonPressed");
 
-		var message = new PurchaseItemUIController.RequestOpen() { shopItem = item };
+		var message = new PurchaseItemUIController.RequestOpen() { shopItemInfo = item };
 		GameSystem.Dispatch(message);
 	}
 
@@ -449,19 +449,19 @@ public class SelectStageUIController : SlidingPanelUIController
 
 	[Handler("SelectStageUI_Panel/ItemAdd_Button")]private void Handler_SelectStageUI_Panel_ItemButton(UIEEventDispatcher.Clicked msg)
 	{
-        var uiEventDispatcher = msg.sender as UIEEventDispatcher;
+        var uiEventDispatcher = msg.Property as UIEEventDispatcher;
         var cell = uiEventDispatcher.FindParentComponent<UISelectStageItemCell>();
         if (cell == null)   return;
 
 		MasterAudio.PlaySound("ButtonPressed");
 
-        var message = new PurchaseItemUIController.RequestOpen() { shopItem = cell.shopItem };
+        var message = new PurchaseItemUIController.RequestOpen() { shopItemInfo = cell.shopItemInfo };
 		GameSystem.Dispatch(message);
 	}
 
 	[Handler("SelectStageUI_Panel/Toggle_Button")]private void Handler_SelectStageUI_Panel_ToggleButton(UIEEventDispatcher.StateChanged msg)
 	{
-        var uiEventDispatcher = msg.sender as UIEEventDispatcher;
+        var uiEventDispatcher = msg.Property as UIEEventDispatcher;
         var cell = uiEventDispatcher.FindParentComponent<UISelectStageItemCheckCell>();
         if (cell == null) return;
 
@@ -489,7 +489,7 @@ public class SelectStageUIController : SlidingPanelUIController
 		if (!selectStagePanel.gameObject.activeSelf)   return;
 		if (!msg.success) return;
 
-        if (msg.isHeart)
+        if (msg.isRefillHeart)
         {
 		    SetUIButtonState();
         }
@@ -504,10 +504,10 @@ public class SelectStageUIController : SlidingPanelUIController
 		for (int z = 0; z < recordCells.Count; z++) 
 		{
 			var cell = recordCells[z];
-			if (cell.record.userId != msg.person.id)
+			if (cell.StageConciseRecord.recordId != msg.Profile.Id)
 				continue;
 
-			cell.UpdateLoadedImage(msg.person.GetProfileTexture());
+			cell.UpdateLoadedImage(msg.Profile.GetProfileTexture());
 		}
 	}
 
@@ -520,8 +520,8 @@ public class SelectStageUIController : SlidingPanelUIController
 	[Handler]private void Handler_AchievementController_AchievementUnlocked(AchievementController.AchievementUnlocked msg)
 	{
 		// The balloon is only flagged here and opens the next time the panel tweens in.
-		if ((AchievementClass)msg.achievementClass != AchievementClass.Fame)    return;
-		if (msg.achievementId != Model.gameData.pointBonusItem.achievementId)     return;
+		if (msg.rewardType != RewardType.Item)    return;
+		if (msg.achievement.item != Model.Data.spray.id)     return;
 
 		showDescriptionBalloon = true;
 	}
@@ -561,14 +561,14 @@ public class SelectStageUIController : SlidingPanelUIController
 		base.BeginPanelInnerTween(useTween, in_call, offset);
 
         // 메이저 도시면 배경을 핑크 한장짜리로 표시한다.
-        var city = Model.gameData.FindCity(StageNumber);
+        var city = Model.Data.FindCity(StageNumber);
         // Major cities use a single pink colour on the ticket and the item background; other
         // cities get back the colours saved in OnRegistered.
-        if (city != null && city.isMajor) {
-            ticketBackground.color = majorCityColor;
+        if (city != null && city.isMajorCity) {
+            ticketBackground.topColor = majorCityColor;
             itemBackgroundSprite.color = majorCityColor;
         } else {
-            ticketBackground.color = originalTicketColor;
+            ticketBackground.topColor = originalTicketColor;
             itemBackgroundSprite.color = originalItemBackgroundColor;   
         }
 
@@ -657,8 +657,8 @@ public class SelectStageUIController : SlidingPanelUIController
 	//--------------------------------------------------
 	protected void InitStageRecordsResources()
 	{
-		var other_msgs                      = Model.social.friendStageRecords;
-        var has_current_stage_msg           = Model.gameInfo.stageRecords.ContainsKey(StageNumber);
+		var other_msgs                      = Model.UserInfo.RecordsSet;
+        var has_current_stage_msg           = Model.GameInfo.DictReadOnlyClearRecordInfo.ContainsKey(StageNumber);
 		bool has_the_records 				= other_msgs.ContainsKey(StageNumber);
 		
 		// With no friend records and no own record the label is shown and the existing cells are
@@ -679,7 +679,7 @@ public class SelectStageUIController : SlidingPanelUIController
 		}
 		if (has_current_stage_msg)
 		{
-			var currRecord                      = Model.gameInfo.stageRecords[StageNumber];
+			var currRecord                      = Model.GameInfo.DictReadOnlyClearRecordInfo[StageNumber];
 			var converted                       = StageConciseRecord.From(currRecord);
 			relevant_names.Add(converted);
 		}
@@ -689,12 +689,12 @@ public class SelectStageUIController : SlidingPanelUIController
 	protected void InitClipAreaChecker()
 	{
 		clipAreaChecker						= new ClipAreaChecker();
-		clipAreaChecker.scrollView			= recordScrollView;
-		clipAreaChecker.grid			= recordGrid;
+		clipAreaChecker.uiScrollView			= recordScrollView;
+		clipAreaChecker.uiGrid			= recordGrid;
 		var clip_position				= recordScrollView.transform.localPosition;
 		// The clip area's x is moved left by half the scroll panel's view width, to its left edge.
 		clip_position.x					= -recordScrollPanel.GetViewSize().x / 2f;
-		clipAreaChecker.clipPosition					= clip_position;
+		clipAreaChecker.initialPosition					= clip_position;
 	}
 
 	void CreateTableViewCellsFromRecordsInfo(List<StageConciseRecord> records) 
@@ -728,8 +728,8 @@ public class SelectStageUIController : SlidingPanelUIController
             
             stageRecordCell.gameObject.SetActive(true);
             
-            stageRecordCell.record = records[i];
-            stageRecordCell.rank = i + 1;
+            stageRecordCell.StageConciseRecord = records[i];
+            stageRecordCell.Score = i + 1;
             
             // Appends a four-digit index to each name, for example "0003", so the cells keep their
             // sorted order under the name-sorted UIGrid.
@@ -753,7 +753,7 @@ public class SelectStageUIController : SlidingPanelUIController
 	{
 		for (int i = 0; i < recordCells.Count; i++) 
 		{
-			Destroy(recordCells[i].gameObject);
+			GameObject.Destroy(recordCells[i].gameObject);
 		}
 
 		recordCells.Clear();
@@ -764,8 +764,8 @@ public class SelectStageUIController : SlidingPanelUIController
 	{
         // The no-records label is shown only when there are no friends and also no own record for
         // this stage.
-        bool has_target = Model.social.friends.Count > 0;
-        bool current_stage = Model.gameInfo.stageRecords.ContainsKey(StageNumber);
+        bool has_target = Model.UserInfo.ActiveFriends.Count > 0;
+        bool current_stage = Model.GameInfo.DictReadOnlyClearRecordInfo.ContainsKey(StageNumber);
 
 		if (!has_target && !current_stage) 
 		{
@@ -777,7 +777,7 @@ public class SelectStageUIController : SlidingPanelUIController
 
 		recordIndicatorSprite.gameObject.SetActive(true);
 
-		var relevant_names = Model.social.friends.Select(p => p.id).ToList();
+		var relevant_names = Model.UserInfo.ActiveFriends.Select(p => p.Id).ToList();
 
 		// With no friends but a record of the player's own, a successful GetStageRecords is
 		// dispatched straight away, so the same handler builds the list from the local record.
@@ -812,33 +812,33 @@ public class SelectStageUIController : SlidingPanelUIController
     {
         // With no signed-in player every item cell is disabled, and its shop item and count are
         // left unchanged.
-        if (Model.social.me == null)
+        if (Model.UserInfo.MyMe == null)
         {
             foreach (var uiItem in itemCells)
             {
-                uiItem.disabled = true;
+                uiItem.Used = true;
             }
             return;
         }
 
-        var itemList = Model.shop.products;
+        var itemList = Model.ShopInfo.allItemList;
 
         foreach (var uiItem in itemCells)
         {
             Item item;
-            switch (uiItem.itemType)
+            switch (uiItem.type)
             {
                 case GameItemType.Magnet:
-                    item = Model.gameData.magnetItem;
+                    item = Model.Data.pump;
                     break;
                 case GameItemType.Vortex:
-                    item = Model.gameData.vortexItem;
+                    item = Model.Data.trap;
                     break;
                 case GameItemType.TimeBonus:
-                    item = Model.gameData.timeBonusItem;
+                    item = Model.Data.presto;
                     break;
                 case GameItemType.PointBonus:
-                    item = Model.gameData.pointBonusItem;
+                    item = Model.Data.spray;
                     break;
                 default:
                     item = null;
@@ -847,13 +847,13 @@ public class SelectStageUIController : SlidingPanelUIController
             
             if (item == null) 
             {
-                uiItem.disabled = true;
+                uiItem.Used = true;
                 continue;
             }
 
             // An unlimited version of the item, when the player owns one, replaces the normal item
             // for the shop lookup and the count.
-            var unlimitedItem = Model.gameInfo.GetUnlimitedItem(item);
+            var unlimitedItem = Model.GameInfo.GetUnlimitedItem(item);
             if(unlimitedItem != null) 
             {
                 item = unlimitedItem;
@@ -861,27 +861,27 @@ public class SelectStageUIController : SlidingPanelUIController
 
             // Only a product with price type "cash" whose productId matches the item id counts;
             // without one the cell is disabled.
-            var uiItemData = itemList.Find(product => product.productId == item.id && product.priceType == "cash");
+            var uiItemData = itemList.Find(product => product.type == item.serverName && product.purchase == "cash");
             if (uiItemData == null) 
             {
-                uiItem.disabled = true;
+                uiItem.Used = true;
                 continue;
             }
 
-            uiItem.shopItem = uiItemData;
+            uiItem.shopItemInfo = uiItemData;
             uiItem.item = item;
 
             // A locked item keeps its shop item and count but is shown disabled.
-            if (!Model.gameInfo.IsItemUnlocked(item)) 
+            if (!Model.GameInfo.IsItemUnlocked(item)) 
             {
-                uiItem.disabled = true;
+                uiItem.Used = true;
             }
             else 
             {
-                uiItem.disabled = false;
+                uiItem.Used = false;
             }
             
-            uiItem.count = Model.gameInfo.GetItemCount(item);
+            uiItem.ItemCount = Model.GameInfo.GetItemCount(item);
         }
     }
     #endregion
@@ -906,13 +906,13 @@ public class SelectStageUIController : SlidingPanelUIController
 		IsStartingGame                      	    = true;
 		BeginPanelOuterTween(false);
 
-		if (modeController.state != ModeController.State.Game)
+		if ((ModeController.State)modeController.state != ModeController.State.Game)
 		{
 			// Both branches fade over the same 1.2 seconds.
 			const float lockTime            = 1.2f;
-            GameSystem.Dispatch(new TransitionController.TriviaFadeInOutCall() { duration = lockTime, stageNumber = StageNumber });
+            GameSystem.Dispatch(new TransitionController.TriviaFadeInOutCall() { time = lockTime, stageIndex = StageNumber });
 			var fadeCall          = new TransitionController.FadeInOutCall();
-			fadeCall.duration       = lockTime;
+			fadeCall.time       = lockTime;
 			// Outside game mode the plain fade is reserved 1 second after the trivia fade; in game
 			// mode both are dispatched at once.
 			GameSystem.ReserveDispatch(1f, fadeCall);
@@ -920,13 +920,13 @@ public class SelectStageUIController : SlidingPanelUIController
 			stageButtonLock.Lock("Game Start");
 			// Outside game mode the stage buttons stay locked for 1 + 1.2 + 0.5 = 2.7 seconds: the
 			// 1 second reserve delay, then the fade, then a 0.5 second margin.
-			stageButtonLock.Unlock(1 + fadeCall.duration + 0.5f, "Game Start");
+			stageButtonLock.Unlock(1 + fadeCall.time + 0.5f, "Game Start");
 		}
 		else
 		{
 			const float lockTime            = 1.2f;
-            GameSystem.Dispatch(new TransitionController.TriviaFadeInOutCall { duration = lockTime, stageNumber = StageNumber });
-			GameSystem.Dispatch(new TransitionController.FadeInOutCall { duration = lockTime });
+            GameSystem.Dispatch(new TransitionController.TriviaFadeInOutCall { time = lockTime, stageIndex = StageNumber });
+			GameSystem.Dispatch(new TransitionController.FadeInOutCall { time = lockTime });
 		}
 
         {
@@ -960,7 +960,7 @@ public class SelectStageUIController : SlidingPanelUIController
 
     void SetUIButtonState()
     {
-        var heart_count                 = Model.gameInfo.heartCount;
+        var heart_count                 = Model.GameInfo.Heart;
         bool has_a_heart                = heart_count > 0;
 		// Exactly one of start, buy heart or the loading sprite shows: start when the stage is
 		// loaded and a heart is left, buy heart when it is loaded and no heart is left, loading
@@ -974,13 +974,13 @@ public class SelectStageUIController : SlidingPanelUIController
 		{
 			// Stage kinds other than Normal, Major and Pinball keep whatever start label text was
 			// set before.
-			if (stage.nodeInfo.Kind == MapStageSetup.StageKind.Normal || stage.nodeInfo.Kind == MapStageSetup.StageKind.Major)
+			if (stage.Setup.Type == MapStageSetup.StageKind.Normal || stage.Setup.Type == MapStageSetup.StageKind.Major)
 			{
-				startLabel.text = Model.localization.Format(2001593419u);
+				startLabel.text = Model.Localization.Format(2001593419u);
 			}
-			else if (stage.nodeInfo.Kind == MapStageSetup.StageKind.Pinball)
+			else if (stage.Setup.Type == MapStageSetup.StageKind.Pinball)
 			{
-				startLabel.text = Model.localization.Format(2062775928u);
+				startLabel.text = Model.Localization.Format(2062775928u);
 			}
 
 			Bounds bounds							= startLabel.CalculateBounds();
@@ -1120,9 +1120,9 @@ public class SelectStageUIController : SlidingPanelUIController
 			// items sent with StartStage.
 			var checkedItem = item as UISelectStageItemCheckCell;
 			if (checkedItem == null)                    continue;
-			if (!checkedItem.checkToggle.value)   continue;
+			if (!checkedItem.toggle.value)   continue;
 
-			checkeds.Add(checkedItem.itemType);
+			checkeds.Add(checkedItem.type);
 		}
 		return checkeds;
 	}

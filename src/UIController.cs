@@ -118,7 +118,7 @@ public class UIController :Module
 	public override void OnRegistered()
 	{
 		// The debug menu button shows only when the "DebugMenu" flag is set.
-		main_menu_button_object.SetActive(Repository.GetBool( "DebugMenu" ));
+		main_menu_button_object.SetActive(GameSystem.Config.GetBool( "DebugMenu" ));
 
 		// 記録のサムネイルを生成
 		CreateFriendRecordThumbnails();
@@ -158,10 +158,10 @@ public class UIController :Module
 	[Handler( "UI" )]
 	public void Handler_UIELayerManager_Enabled( UIELayerManager.Showed message )
 	{
-		ActivateToyParts( message.layer_activated );
+		ActivateToyParts( message.isVisible );
 		restart_button.isEnabled = true; // ボタンを有効にする
 		// Pinball has no time bar and no friend thumbnails.
-		if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Pinball )
+		if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball )
 		{
 			time_slider.gameObject.SetActive( false );
 			friend_texture_backplanes.SetActive( false );
@@ -179,7 +179,7 @@ public class UIController :Module
 	{
 		// Outside Game mode this returns false. In Game mode it always returns true, even when the
 		// window can neither open nor close.
-		if ( mode.state != ModeController.State.Game ) return false;
+		if ( (ModeController.State)mode.state != ModeController.State.Game ) return false;
 		if ( CanShowPausePopup() )
 		{
 			// Opening goes out as a message. Handler_OpenedPauseWindow in this class then starts
@@ -219,8 +219,8 @@ public class UIController :Module
 	{
 		// touch_cnt counts presses still held, up on press and down on release. Only presses drive
 		// rearrangement.
-		touch_cnt += message.pressed ? 1 : -1;
-		if ( message.pressed )
+		touch_cnt += message.isDown ? 1 : -1;
+		if ( message.isDown )
 		{
 			ProcessRearrangement();
 		}
@@ -239,7 +239,7 @@ public class UIController :Module
 	public void Handler_UIPanel_RearrangeComplete_Button_UIEEventDispatcher_Clicked( UIEEventDispatcher.Clicked message )
 	{
 		rearrangement_marker_trans.gameObject.SetActive( false );
-		WaterToss.Model.External.water_tank.CompleteRearrangement();
+		WaterToss.Model.WaterTank.CompleteRearrangement();
 	}
 
 	[Handler( "UI_Panel/Continue_Button" )]
@@ -269,7 +269,7 @@ public class UIController :Module
 
 		// The fade starts together with the slide-out. The switch to the map happens only when the
 		// slide finishes.
-		GameSystem.Dispatch( new TransitionController.FadeInOutCall{ fade_duration = 1.2f } );
+		GameSystem.Dispatch( new TransitionController.FadeInOutCall{ time = 1.2f } );
 	}
 
 	/// <summary>
@@ -291,7 +291,7 @@ public class UIController :Module
 	[Handler]
 	public void Handler_WaterTank_TokenMovingFailed( WaterTank.TokenRearrangementSucceeded message )
 	{
-		rearrangement_description_label.text = WaterToss.Model.Text.Format( 2940104162 );
+		rearrangement_description_label.text = WaterToss.Model.Localization.Format( 2940104162 );
 	}
 
 	/// <summary>
@@ -300,7 +300,7 @@ public class UIController :Module
 	[Handler]
 	public void Handler_WaterTank_TokenMovingFailed( WaterTank.TokenRearrangementFailed message )
 	{
-		rearrangement_description_label.text = WaterToss.Model.Text.Format( 1449959845 );
+		rearrangement_description_label.text = WaterToss.Model.Localization.Format( 1449959845 );
 	}
 
 	/// <summary>
@@ -315,7 +315,7 @@ public class UIController :Module
 	[Handler( "UI_Panel/Item_Magnet_Button", HandlerPriority.Early )]
 	public void Handler_UI_Panel_Item_Magnet_Button( UIEEventDispatcher.Pressed message )
 	{
-		if ( message.pressed )
+		if ( message.isDown )
 		{
 			DoItemButtonEvent( GameItemType.Magnet, magnet_activate_button_transform );
 		}
@@ -324,7 +324,7 @@ public class UIController :Module
 	[Handler( "UI_Panel/Item_Vortex_Button", HandlerPriority.Early )]
 	public void Handler_UI_Panel_Item_Vortex_Button( UIEEventDispatcher.Pressed message )
 	{
-		if ( message.pressed )
+		if ( message.isDown )
 		{
 			DoItemButtonEvent( GameItemType.Vortex, vortex_activate_button_transform );
 		}
@@ -333,7 +333,7 @@ public class UIController :Module
 	[Handler( "UI_Panel/Item_TimeBonus_Button", HandlerPriority.Early )]
 	public void Handler_UI_Panel_Item_TimeBonus_Button( UIEEventDispatcher.Pressed message )
 	{
-		if ( message.pressed )
+		if ( message.isDown )
 		{
 			DoItemButtonEvent( GameItemType.TimeBonus, timebonus_activate_button_transform );
 		}
@@ -342,7 +342,7 @@ public class UIController :Module
 	[Handler( "UI_Panel/Item_BlueStaff_Button", HandlerPriority.Early )]
 	public void Handler_UI_Panel_Item_BlueStaff_Button( UIEEventDispatcher.Pressed message )
 	{
-		if ( message.pressed )
+		if ( message.isDown )
 		{
 			DoItemButtonEvent( GameItemType.BlueStaff, bluestaff_activate_button_transform );
 		}
@@ -353,8 +353,8 @@ public class UIController :Module
 	{
 		// The star marks are placed in proportion to line_target_3rd, which maps to the full
 		// 600-unit bar. Example: 2nd = 45 and 3rd = 90 put the star3 mark at x = 300.
-		float p_1st = WaterToss.Model.External.line_target_2nd / WaterToss.Model.External.line_target_3rd * 600;
-		float p_2nd = WaterToss.Model.External.line_target_1st / WaterToss.Model.External.line_target_3rd * 600;
+		float p_1st = WaterToss.Model.StageInfo.perfectTime / WaterToss.Model.StageInfo.maxTime * 600;
+		float p_2nd = WaterToss.Model.StageInfo.greatTime / WaterToss.Model.StageInfo.maxTime * 600;
 
 		star3_split_sprite_trans.localPosition = star3_split_sprite_trans.localPosition.OverrideX( p_1st );
 		star2_split_sprite_trans.localPosition = star2_split_sprite_trans.localPosition.OverrideX( p_2nd );
@@ -362,21 +362,21 @@ public class UIController :Module
 		SetRandomRecords();
 
 		// ステージ名
-		stage_name_label.text = MapController.GetStageName( WaterToss.Model.External.stage_index );
-		item_and_gold_gameobject.SetActive( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Default );
-		pinball_ui.SetActive( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Pinball );
+		stage_name_label.text = MapController.GetStageName( WaterToss.Model.StageInfo.stageId );
+		item_and_gold_gameobject.SetActive( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Default );
+		pinball_ui.SetActive( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball );
 		int current_point = 0;
-		if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Default )
+		if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Default )
 		{
 			// Default mode shows the profile total plus this stage's harvest; Pinball shows only
 			// the stage harvest. Example: 1200 + 35 shows as "1,235" in a culture that uses
 			// commas.
-			current_point = WaterToss.Model.Profile.player_harvest_point + WaterToss.Model.External.harvest_point;
+			current_point = WaterToss.Model.GameInfo.Gold + WaterToss.Model.StageInfo.harvestedPoint;
 			harvest_point_label.text = string.Format( "{0:n0}", current_point );
 		}
-		else if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Pinball )
+		else if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball )
 		{
-			current_point = WaterToss.Model.External.harvest_point;
+			current_point = WaterToss.Model.StageInfo.harvestedPoint;
 			pinball_mileage_label.text = string.Format( "{0:n0}", current_point );
 		}
 		// Start and target are equal, so the counter does not roll up at stage start.
@@ -392,24 +392,24 @@ public class UIController :Module
 	public void Handler_StageInfo( StageInfo.HarvestedPointChanged message )
 	{
 		int harvest_point = 0;
-		if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Default )
+		if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Default )
 		{
-			harvest_point = WaterToss.Model.Profile.player_harvest_point + WaterToss.Model.External.harvest_point;
+			harvest_point = WaterToss.Model.GameInfo.Gold + WaterToss.Model.StageInfo.harvestedPoint;
 		}
-		else if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Pinball )
+		else if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball )
 		{
-			harvest_point = WaterToss.Model.External.harvest_point;
+			harvest_point = WaterToss.Model.StageInfo.harvestedPoint;
 		}
 		// Only the target moves here. UpdateHarvestPointUI rolls the shown value toward it each
 		// frame, and each gain is queued for its own "+N" pop-up.
-		harvest_point_trace_counter.target = harvest_point;
-		gain_harvest_points.Enqueue( message.value );
+		harvest_point_trace_counter.TargetCount = harvest_point;
+		gain_harvest_points.Enqueue( message.point );
 	}
 
 	[Handler]
 	public void Handler_StageInfo( WaterTank.PinballBallCountChanged message )
 	{
-		if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Pinball )
+		if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball )
 		{
 			// A ball group is hidden when its count is zero or below.
 			pinball_numbers_5_label.transform.parent.gameObject.SetActive( 0 < message.pinball_numbers_5 );
@@ -482,9 +482,9 @@ public class UIController :Module
 		for ( int i = 0; i < record_infos.Count; ++i )
 		{
 			FriendRecordThumbnail info = record_infos[i];
-			if ( info.friend == message.person )
+			if ( info.friend == message.Profile )
 			{
-				info.friend_profile_texture.mainTexture = message.person.GetProfileTexture();
+				info.friend_profile_texture.mainTexture = message.Profile.GetProfileTexture();
 				break;
 			}
 		}
@@ -493,7 +493,7 @@ public class UIController :Module
 	[Handler]
 	void Handler_WaterTank_ComboChanged( WaterTank.ComboChanged message )
 	{
-		PlayComboEffect( message.combo );
+		PlayComboEffect( message.level );
 	}
 
 	[Handler]
@@ -530,40 +530,40 @@ public class UIController :Module
 	public void Handler_Parse_PurchasedItem( ParseController.ItemPurchased message )
 	{
 		// Failed purchases, and purchases made outside Game mode, are ignored.
-		if ( message.is_success == false ) { return; }
+		if ( message.success == false ) { return; }
 		if ( mode.state.Equals( ModeController.State.Game ) == false ) { return; }
 
-		ShopItemInfo shopitem = WaterToss.Model.External.server_shop.FindByItemId( message.id );
-		int item_id = WaterToss.Model.Constants.ItemServerNameToId( shopitem.item_type );
+		ShopItemInfo shopitem = WaterToss.Model.ShopInfo.FindByItemId( message.itemId );
+		int item_id = WaterToss.Model.Data.ItemServerNameToId( shopitem.type );
 		GameSystem.Dispatch( new RefreshGameItem(){ item_id = item_id } );
 	}
 
 	private void ProcessTouchInput()
 	{
 		if ( touch_cnt == 0 ) return;
-		if ( ApplicationEx.is_standalone == false ) return;
+		if ( LocaleConfig.isStandalone == false ) return;
 
 		if ( Input.touches.Length > 0 )
 		{
-			DebugUIController.debug_text_mylabel2.text = Input.touches[0].position.ToString();
+			DebugUIController.lblVariable.text = Input.touches[0].position.ToString();
 		}
 	}
 
 	private void ProcessRearrangement()
 	{
-		if ( WaterToss.Model.External.is_rearrange == false ) { return; }
+		if ( WaterToss.Model.WaterTank.isRearrange == false ) { return; }
 
 		Vector2 v = UICamera.last_event.pos;
 		Ray r = camera.ScreenPointToRay( v );
-		WaterToss.Model.External.water_tank.RearrangeClick( r );
+		WaterToss.Model.WaterTank.RearrangeClick( r );
 	}
 
 	private void UpdateTimeSlider()
 	{
-		if ( WaterToss.Model.External.line_target_3rd <= 0 ) return;
+		if ( WaterToss.Model.StageInfo.maxTime <= 0 ) return;
 		// Elapsed time is taken as a fraction of line_target_3rd. The guard above avoids dividing
 		// by zero or by a negative target.
-		float percent = WaterToss.Model.External.pass_second / WaterToss.Model.External.line_target_3rd;
+		float percent = WaterToss.Model.StageInfo.overTime / WaterToss.Model.StageInfo.maxTime;
 		// The icon width is scaled against a 720-pixel-wide reference. The slider moves only when
 		// that would shift the icon by at least one unit. Example: with Screen.width 1440 and an
 		// icon 40 wide, basis is 80, so changes under 1/80 (0.0125) are skipped.
@@ -618,9 +618,9 @@ public class UIController :Module
 	private void CheckFriendsRecord()
 	{
 		// No passes are reported after the game ends or while a rearrangement move is running.
-		if ( WaterToss.Model.External.is_finished_game || WaterToss.Model.External.is_move_rearrange )
+		if ( !WaterToss.Model.StageInfo.CanItemUse || WaterToss.Model.WaterTank.isMoveRearrange )
 			return;
-		float time = WaterToss.Model.External.pass_second;
+		float time = WaterToss.Model.StageInfo.overTime;
 		// The loop runs over records but reads record_infos[i], so records must never hold more
 		// than the three record_infos entries. mark makes each record fire only once per stage.
 		// SetRandomRecords clears it.
@@ -633,16 +633,16 @@ public class UIController :Module
 			}
 
 			// A friend counts as passed once elapsed time reaches that friend's record time.
-			if ( time >= records[i].record_time )
+			if ( time >= records[i].time )
 			{
 				string name;
 				if ( record_info.friend != null )
 				{
-					name = record_info.friend.getDisplayName();
+					name = record_info.friend.DisplayName;
 				}
 				else
 				{
-					name = WaterToss.Model.Text.default_nickname;
+					name = WaterToss.Model.UserInfo.MyNameNull;
 				}
 				var callback = new FriendRecordPassed()
 				{
@@ -703,7 +703,7 @@ public class UIController :Module
 
 		// Marks and slots are cleared before the new records are picked, so each record can fire
 		// again this stage.
-		records = random_record_picker.PickupRandomRecords( WaterToss.Model.External.stage_index, 3 );
+		records = random_record_picker.PickupRandomRecords( WaterToss.Model.StageInfo.stageId, 3 );
 	}
 
 	private void SetThumnailsFromIndex( int index, int friend_index )
@@ -711,15 +711,15 @@ public class UIController :Module
 		// An index past the picked records is ignored, and the slot keeps its old contents.
 		if ( index >= records.Count )
 			return;
-		Person friend = WaterToss.Model.External.facebook.FindFriend( records[index].person_id );
+		Person friend = WaterToss.Model.UserInfo.FindFriend( records[index].recordId );
 		UITexture texture = record_infos[friend_index].friend_profile_texture;
 		GameObject friend_thumbnail_object = record_infos[friend_index].friend_thumbnail_gameobject;
 		record_infos[index].friend = friend;
 
 		// The time is truncated, not rounded. Example: 125.7 s gives minutes 2 and seconds 5,
 		// shown as "2:05".
-		int minutes = ( int )( records[index].record_time / 60 );
-		int seconds = ( int )( records[index].record_time - minutes * 60 );
+		int minutes = ( int )( records[index].time / 60 );
+		int seconds = ( int )( records[index].time - minutes * 60 );
 		record_infos[friend_index].friend_record_timer_label.text = string.Format( "{0:0}:{1:00}", minutes, seconds );
 
 		// With no matching friend, the slot only gets the default nickname and keeps its old
@@ -727,12 +727,12 @@ public class UIController :Module
 		if ( friend != null )
 		{
 			friend_thumbnail_object.SetActive( true );
-			record_infos[friend_index].friend_nickname_label.text = friend.getDisplayName();
+			record_infos[friend_index].friend_nickname_label.text = friend.DisplayName;
 			texture.mainTexture = friend.GetProfileTexture();
 		}
 		else
 		{
-			record_infos[friend_index].friend_nickname_label.text = WaterToss.Model.Text.default_nickname;
+			record_infos[friend_index].friend_nickname_label.text = WaterToss.Model.UserInfo.MyNameNull;
 		}
 	}
 
@@ -790,11 +790,11 @@ public class UIController :Module
 				{
 					// Pinball retry goes through SelectPinballUIController without an is_retry
 					// flag. The normal retry sets is_retry.
-					if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Pinball )
+					if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball )
 					{
 						var message = new SelectPinballUIController.SelectStage()
 						{
-							stage_no = WaterToss.Model.External.stage_index,
+							StageNo = WaterToss.Model.StageInfo.stageId,
 						};
 						GameSystem.Dispatch( message );
 					}
@@ -802,8 +802,8 @@ public class UIController :Module
 					{
 						var message = new SelectStageUIController.SelectStage()
 						{
-							stage_no = WaterToss.Model.External.stage_index,
-							is_retry = true
+							stageNumber = WaterToss.Model.StageInfo.stageId,
+							immediateStart = true
 						};
 
 						GameSystem.Dispatch( message );
@@ -911,13 +911,13 @@ public class UIController :Module
 			// ZeroCount and any state not listed here share the same text.
 			case GameItemState.ZeroCount:
 			default:
-				balloon_textlabel.text = WaterToss.Model.Text.Format( 2862731847 );
+				balloon_textlabel.text = WaterToss.Model.Localization.Format( 2862731847 );
 				break;
 			case GameItemState.OneTimeUsed:
-				balloon_textlabel.text = WaterToss.Model.Text.Format( 665903973 );
+				balloon_textlabel.text = WaterToss.Model.Localization.Format( 665903973 );
 				break;
 			case GameItemState.NoBlueWalls:
-				balloon_textlabel.text = WaterToss.Model.Text.Format( 747035104 );
+				balloon_textlabel.text = WaterToss.Model.Localization.Format( 747035104 );
 				break;
 			case GameItemState.Ok:
 				throw new Exception( "GameItemState.Ok" );
@@ -946,8 +946,8 @@ public class UIController :Module
 	private bool CanShowPausePopup()
 	{
 		if ( pause_window.activeSelf == false &&
-		     WaterToss.Model.External.is_finished_game == false &&
-			 WaterToss.Model.External.is_move_rearrange == false &&
+		     !WaterToss.Model.StageInfo.CanItemUse == false &&
+			 WaterToss.Model.WaterTank.isMoveRearrange == false &&
 		     is_tweening_pause_window == false )
 		{
 			return true;
@@ -976,7 +976,7 @@ public class UIController :Module
 		GameItemState itemState = water_toss_controller.IsUsable( item_type );
 		// While the game is running, a zero item count opens the purchase popup instead of a
 		// balloon. After the game has finished, a zero count shows the balloon.
-		if ( WaterToss.Model.External.is_finished_game == false && itemState == GameItemState.ZeroCount )
+		if ( !WaterToss.Model.StageInfo.CanItemUse == false && itemState == GameItemState.ZeroCount )
 		{
 			// 残機がない場合
 			// 購入に移る
@@ -984,21 +984,21 @@ public class UIController :Module
 			int item_id = 0;
 			switch ( item_type )
 			{
-				case GameItemType.Magnet:    item_id = WaterToss.Model.Constants.ITEP_ID_MAGNET;     break;
-				case GameItemType.Vortex:    item_id = WaterToss.Model.Constants.ITEM_ID_VORTEX;     break;
-				case GameItemType.TimeBonus: item_id = WaterToss.Model.Constants.ITEM_ID_TIME_BONUS; break;
-				case GameItemType.BlueStaff: item_id = WaterToss.Model.Constants.ITEM_ID_BLUE_STAFF; break;
+				case GameItemType.Magnet:    item_id = WaterToss.Model.Data.pump.id;     break;
+				case GameItemType.Vortex:    item_id = WaterToss.Model.Data.trap.id;     break;
+				case GameItemType.TimeBonus: item_id = WaterToss.Model.Data.presto.id; break;
+				case GameItemType.BlueStaff: item_id = WaterToss.Model.Data.fan.id; break;
 			}
-			name = WaterToss.Model.Constants.ItemIdToServerName( item_id );
+			name = WaterToss.Model.Data.ItemIdToServerName( item_id );
 			// If the item has no server name or no shop entry, the press does nothing, not even a
 			// balloon.
 			if ( StringExtMethod.IsNullOrEmpty( name ) ) { return; }
 
-			ShopItemInfo shopitem = WaterToss.Model.External.server_shop.FindByType( name );
+			ShopItemInfo shopitem = WaterToss.Model.ShopInfo.FindByType( name );
 			if ( shopitem == null ) { return; }
 
 			GameSystem.Dispatch(
-				new PurchaseItemUIController.RequestOpen() { target = shopitem },
+				new PurchaseItemUIController.RequestOpen() { shopItemInfo = shopitem },
 				UIELayerManager.GROUP_IN_GAME
 				);
 		}
@@ -1017,14 +1017,14 @@ public class UIController :Module
 	{
 		// The game resumes only when none of the Popup, ShopUI, PurchaseItemUI or SelectStageUI
 		// layers is active.
-		foreach ( UIELayer layer in UIELayerManager.instance.layers )
+		foreach ( UIELayer layer in UIELayerManager.instance.layerQueue )
 		{
 			if ( layer.gameObject.activeSelf == false ) continue;
 
-			if ( layer.layer_name == "Popup" ||
-				 layer.layer_name == "ShopUI" ||
-				 layer.layer_name == "PurchaseItemUI" ||
-			     layer.layer_name == "SelectStageUI" )
+			if ( layer.id == "Popup" ||
+				 layer.id == "ShopUI" ||
+				 layer.id == "PurchaseItemUI" ||
+			     layer.id == "SelectStageUI" )
 			{
 				if ( layer.gameObject.activeSelf ) return false;
 			}
@@ -1035,16 +1035,16 @@ public class UIController :Module
 	private void UpdateHarvestPointUI()
 	{
 		// Once the counter reaches its target, the labels are no longer rewritten.
-		if ( harvest_point_trace_counter.is_final ) return;
+		if ( harvest_point_trace_counter.IsFinished ) return;
 		harvest_point_trace_counter.Update( UnityEngine.Time.deltaTime );
 
-		if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Default )
+		if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Default )
 		{
-			harvest_point_label.text = string.Format( "{0:n0}", harvest_point_trace_counter.current );
+			harvest_point_label.text = string.Format( "{0:n0}", harvest_point_trace_counter.Current );
 		}
-		else if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Pinball )
+		else if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball )
 		{
-			pinball_mileage_label.text = string.Format( "{0:n0}", harvest_point_trace_counter.current );
+			pinball_mileage_label.text = string.Format( "{0:n0}", harvest_point_trace_counter.Current );
 		}
 	}
 
@@ -1065,7 +1065,7 @@ public class UIController :Module
 	{
 		foreach ( UILabel label in gain_label_list )
 		{
-			label.gameObject.InitTween();
+			Helper.InitTween( label.gameObject );
 			label.gameObject.SetActive( false );
 		}
 	}
@@ -1093,11 +1093,11 @@ public class UIController :Module
 		// When all pooled labels are busy, the gain stays queued and is tried again next frame.
 		if ( target == null ) return;
 		target.gameObject.SetActive(true);
-		target.gameObject.InitTween();
+		Helper.InitTween( target.gameObject );
 		target.text = "+" + gain_harvest_points.Dequeue();
 
 		float pos_x;
-		if ( WaterToss.Model.External.game_mode == WaterTank.SimulationType.Default )
+		if ( WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Default )
 		{
 			pos_x = harvest_point_label.localSize.x;
 		}
