@@ -2,7 +2,7 @@ using Melvezo;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static WaterTank;
+using static WaterToss.View.WaterTank;
 using WaterToss;
 using WaterToss;
 

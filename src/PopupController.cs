@@ -719,7 +719,7 @@ public class PopupController : Module
     [Handler]
     private void Handler_MapUIController_DisabledStageClied(MapUIController.DisabledStageClicked msg)
     {
-        RegisterPopup(PopupType.AlertOk, msg.Text, msg);
+        RegisterPopup(PopupType.AlertOk, msg.FormattedText, msg);
     }
 
     /// <summary>
@@ -749,7 +749,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_FriendUIController_IsExistMyFriendPopup(FriendUIController.IsExistMyFriendPopup msg)
 	{
-        var text = Model.Localization.Format(1221642093u, msg.sendName);
+        var text = Model.Localization.Format(1221642093u, msg._sNickname);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }
 
@@ -776,7 +776,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_TicketUIController_IsTakeMessagesPopup(MailUIController.IsTakeMessagesPopup msg)
     {
-        var text = Model.Localization.Format(1433530136u, msg.validGiveTime);
+        var text = Model.Localization.Format(1433530136u, msg.takeCount);
         RegisterPopup(PopupType.AlertYesNo, text, msg);
     }
 	
@@ -796,7 +796,7 @@ public class PopupController : Module
 	[Handler]
     private void Handler_FriendUIController_IsNotValidGiveTime(SendTicketUIController.IsNotValidGiveTimePopup msg)
 	{
-        var text = Model.Localization.Format(2599444562u, msg.startTime);
+        var text = Model.Localization.Format(2599444562u, msg.restTime);
         RegisterPopup(PopupType.AlertOk, text, msg);
     }    
 
@@ -807,10 +807,10 @@ public class PopupController : Module
     private void Handler_PurchaseItemUIController_PurchaseItem(PurchaseItemUIController.IsPurchaseItemPopup msg)
     {
         // A product missing from the shop list raises no popup.
-        if (!Model.ShopInfo.itemInfoMap.ContainsKey(msg.validList))
+        if (!Model.ShopInfo.itemInfoMap.ContainsKey(msg.message))
             return;
         
-        string productName = Model.ShopInfo.itemInfoMap[msg.validList].name;
+        string productName = Model.ShopInfo.itemInfoMap[msg.message].name;
         string popupMsg = Model.Localization.Format(3338090930u, productName);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
     }
@@ -824,7 +824,7 @@ public class PopupController : Module
         string popupMsg = string.Empty;
         var type = PopupType.AlertOk;
 
-		var productName = Model.ShopInfo.itemInfoMap[msg.buyValue].name;
+		var productName = Model.ShopInfo.itemInfoMap[msg.productId].name;
         switch (msg.purchaseCode)
         {
 			case PurchaseCode.Success:
@@ -847,7 +847,7 @@ public class PopupController : Module
         RegisterPopup(type, popupMsg, msg);
         // The sound plays when the request is registered, so it can come before the popup if
         // others are still queued.
-        if (msg.isPlaySound)
+        if (msg.success)
         {
 			MasterAudio.PlaySound("Purchase_Success");
         }
@@ -864,12 +864,12 @@ public class PopupController : Module
 
 		var productName = Model.ShopInfo.itemInfoMap[msg.buyValue].name;
 
-		if (msg.purchaseEnough)
+		if (msg.success)
         {
             popupMsg = Model.Localization.Format(1163528349u, productName);
             type = PopupType.Ok;
         }
-		else if (msg.notEnoughCash)
+		else if (msg.illegal)
 		{
 			var needValue = Model.ShopInfo.itemInfoMap[msg.buyValue];
 			var needPrice = (int)needValue.price;
@@ -901,7 +901,7 @@ public class PopupController : Module
 		}
         
         RegisterPopup(type, popupMsg, msg);
-        if (msg.purchaseEnough)
+        if (msg.success)
         {
 			MasterAudio.PlaySound("Purchase_Success");
         }
@@ -916,16 +916,16 @@ public class PopupController : Module
         string popupMsg = string.Empty;
         var type = PopupType.AlertOk;
 
-		if (msg.purchaseEnough)
+		if (msg.success)
         {
             popupMsg = Model.Localization.Format(3898970900u);
             type = PopupType.Ok;
         }
-        else if (msg.notEnoughHeart)
+        else if (msg.full)
         {
 			// The shortfall is the price of the last used item shop entry minus current cash. For
 			// example, a price of 50 with 30 cash shows 20.
-			var needValue = Model.ShopInfo.itemInfoMap[Model.Data.lastUsedItemShopData.itemKey];
+			var needValue = Model.ShopInfo.FindByType("heart");
 			popupMsg = Model.Localization.Format(1858874680u, (int)needValue.price - Model.GameInfo.gem);
 			type = PopupType.AlertOkOpenCashShop;
         }
@@ -936,7 +936,7 @@ public class PopupController : Module
 		}
         
         RegisterPopup(type, popupMsg, msg);
-        if (msg.purchaseEnough)
+        if (msg.success)
         {
 			MasterAudio.PlaySound("Purchase_Success");
         }
@@ -979,7 +979,7 @@ public class PopupController : Module
 	private void Handler_ParseController_UnlinkFacebookInOtherDevice(SNSController.AskUnlinkPopup msg)
 	{
         string popupMsg = string.Empty;
-        if (msg.snsType == SNSType.Facebook)
+        if (msg.snsType == SNSController.SNS.Facebook)
         {
             popupMsg = Model.Localization.Format(1000741447u);
         }
@@ -1060,13 +1060,13 @@ public class PopupController : Module
 	{
 		// Cheating always shows a popup. A plain sync failure shows one only in test builds. Other
 		// errors are ignored.
-		if (msg.m_syncError == SyncController.SyncError.Cheated)
+		if (msg.Error == SyncController.SyncError.Cheated)
 		{
             var reason = Model.Localization.Format(2261633688u);
             RegisterPopup(PopupType.AlertOk, reason, msg);
 		}
 		else if (LocaleConfig.IsDebugMenu && 
-			     msg.m_syncError == SyncController.SyncError.Failed)
+			     msg.Error == SyncController.SyncError.Failed)
 		{
             var reason = Model.Localization.Format(695984240u);
             RegisterPopup(PopupType.AlertOk, reason, msg);
@@ -1171,7 +1171,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_ReviewEventController_SuccessEventPopup(ReviewEventController.SuccessEventPopup msg)
 	{
-        var popupMsg = Model.Localization.Format(652540945u, msg.cash);
+        var popupMsg = Model.Localization.Format(652540945u, msg.totalCount);
         RegisterPopup(PopupType.Ok, popupMsg, msg);
 	}
 
@@ -1191,7 +1191,7 @@ public class PopupController : Module
 	[Handler]
 	private void Handler_FriendUIController_AskRemoveFriend(FriendUIController.AskRemoveFriendPopup msg)
 	{
-        var popupMsg = Model.Localization.Format(2754099304u, msg.removedFriendInfo.m_nickname);
+        var popupMsg = Model.Localization.Format(2754099304u, msg._friend.DisplayName);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
 	}
 
@@ -1205,15 +1205,15 @@ public class PopupController : Module
         // transport failure, or on success with a negative code, with one message per code from -1
         // to -3.
         var popupMsg = string.Empty;
-        if (msg.m_isSuccess && 
-            msg.m_errorCode >= 0)
+        if (msg.hasNoError && 
+            msg.response >= 0)
         {
             return;
         }
 
-        if (msg.m_isSuccess)
+        if (msg.hasNoError)
         {
-            switch (msg.m_errorCode)
+            switch (msg.response)
             {
                 case -1:
                     popupMsg = Model.Localization.Format(1892285977u);
@@ -1243,15 +1243,15 @@ public class PopupController : Module
         // As with friend requests, only a failure or a negative code reaches the popup. Code -1
         // has its own text.
         var popupMsg = string.Empty;
-        if (msg.m_isSuccess && 
-            msg.m_errorCode >= 0)
+        if (msg.hasNoError && 
+            msg.response >= 0)
         {
             return;
         }
 
-        if (msg.m_isSuccess)
+        if (msg.hasNoError)
         {
-            if (msg.m_errorCode == -1)
+            if (msg.response == -1)
             {
                 popupMsg = Model.Localization.Format(3063039954u);
             }
@@ -1285,11 +1285,11 @@ public class PopupController : Module
         string imageName = string.Empty;
         string stringToShow = string.Empty;
         var tagSubscript = Localization.Subscript;
-        switch (msg.Reward)
+        switch (msg.rewardType)
         {
             case RewardType.Item:
                 Item rewardItem;
-                if (Model.Data.itemTable.TryGetValue(msg.AchievementData.elem_Param, out rewardItem))
+                if (Model.Data.itemTable.TryGetValue(msg.achievement.item, out rewardItem))
                 {
                     imageName = rewardItem.spriteName;
                 }
@@ -1339,13 +1339,13 @@ public class PopupController : Module
                 title = Model.Localization.Format(2221691978u);
                 titleEng = Model.Localization.Format(tagSubscript, 31294603u);
                 Collection rewardCollection;
-                if (Model.Data.collectionTable.TryGetValue(msg.CollectionRewardIndex, out rewardCollection))
+                if (Model.Data.collectionTable.TryGetValue(msg.achievedNumber, out rewardCollection))
                 {
                     imageName = rewardCollection.spriteName;
                     stringToShow = Model.Localization.Format(3722713247u, rewardCollection.description, rewardCollection.name);
                     
                     CollectionInfo collectionInfo;
-                    Model.GameInfo.DictReadOnlyCollectionInfo.TryGetValue(msg.CollectionRewardIndex, out collectionInfo);
+                    Model.GameInfo.DictReadOnlyCollectionInfo.TryGetValue(msg.achievedNumber, out collectionInfo);
                     // A collection missing from the user's data counts as locked.
                     if (collectionInfo == null || 
                         collectionInfo.IsAcquired < 2) // if locked
@@ -1358,7 +1358,7 @@ public class PopupController : Module
                 title = Model.Localization.Format(2176730376u);
                 titleEng = Model.Localization.Format(tagSubscript, 1878049902u);
                 Nana rewardNana;
-                if (Model.Data.costumeTable.TryGetValue(msg.AchievementData.elem_Image, out rewardNana))
+                if (Model.Data.costumeTable.TryGetValue(msg.achievement.costume, out rewardNana))
                 {
                     imageName = rewardNana.resourceName;
                     stringToShow = Model.Localization.Format(664399647u, rewardNana.name);
@@ -1368,7 +1368,7 @@ public class PopupController : Module
                 title = Model.Localization.Format(471481229u);
                 titleEng = Model.Localization.Format(tagSubscript, 1878049902u);
                 Nana rewardNanaInFirstTitle;
-                if (Model.Data.costumeTable.TryGetValue(msg.AchievementData.elem_Image_2, out rewardNanaInFirstTitle))
+                if (Model.Data.costumeTable.TryGetValue(msg.achievement.costumeUnlock, out rewardNanaInFirstTitle))
                 {
                     imageName = rewardNanaInFirstTitle.resourceName;
                     stringToShow = Model.Localization.Format(1373649722u, rewardNanaInFirstTitle.name);
@@ -1379,7 +1379,7 @@ public class PopupController : Module
                 titleEng = Model.Localization.Format(tagSubscript, 2751900984u);
 				// The stamp text is added only when the city is found. Otherwise the description
 				// stays empty.
-				var city = Model.Data.FindCity(msg.CollectionRewardIndex);
+				var city = Model.Data.FindCity(msg.achievedNumber);
 				if(city != null)
                 {
                     stringToShow += Model.Localization.Format(2023944923u, city.trivia);
@@ -1393,8 +1393,8 @@ public class PopupController : Module
         rewardMsg.MsgDescription = stringToShow;
         rewardMsg.Type = PopupType.Reward;
         rewardMsg.Msg = msg;
-        rewardMsg.Reward = msg.Reward;
-        rewardMsg.CollectionRewardIndex = msg.CollectionRewardIndex;
+        rewardMsg.Reward = msg.rewardType;
+        rewardMsg.CollectionRewardIndex = msg.achievedNumber;
         rewardMsg.ImageName = imageName;
         rewardMsg.RewardTitle = title;
         rewardMsg.RewardTitleEng = titleEng;
@@ -1406,11 +1406,11 @@ public class PopupController : Module
     [Handler]
     private void Handler_AchievementController(AchievementController.CollectionSetAchieved msg)
     {
-        string stringToShow = Model.Localization.Format(2738422670u, msg.Collection.m_costumeName);
+        string stringToShow = Model.Localization.Format(2738422670u, msg.collectionSet.name);
 
-        if (msg.Collection.color != BuffEffectType.None)
+        if (msg.collectionSet.effectType != BuffEffectType.None)
         {
-            stringToShow += Model.Localization.Format(928128977u, BuffEffect.Get(msg.Collection.color).GetDescription(0));
+            stringToShow += Model.Localization.Format(928128977u, BuffEffect.Get(msg.collectionSet.effectType).GetDescription(0));
         }
 
         // Type is left at its default, which is Ok, the first enum value. So this message opens
@@ -1454,13 +1454,13 @@ public class PopupController : Module
     private void Handler_TicketUIController_AutoResponse_Popup(MailUIController.TicketAutoResponsePopup msg)
     {
         string popupMsg;
-        if (msg.m_isReceived)
+        if (msg.isFriend)
         {
-            popupMsg = Model.Localization.Format(2505986009u, msg.m_senderName);
+            popupMsg = Model.Localization.Format(2505986009u, msg.message);
         }
         else
         {
-            popupMsg = Model.Localization.Format(3814496801u, msg.m_senderName);
+            popupMsg = Model.Localization.Format(3814496801u, msg.message);
         }
         RegisterPopup(PopupType.YesNo, popupMsg, msg);
 	}
@@ -1500,15 +1500,15 @@ public class PopupController : Module
         // Nothing is shown for success with a non-negative code. A failed request uses the same
         // text as a failed bind.
         var popupMsg = string.Empty;
-        if (msg.m_isSuccess &&
-            msg.m_errorCode >= 0)
+        if (msg.hasNoError &&
+            msg.response >= 0)
         {
             return;
         }
 
-        if (msg.m_isSuccess)
+        if (msg.hasNoError)
         {
-            switch (msg.m_errorCode)
+            switch (msg.response)
             {
                 case -1:
                     popupMsg = Model.Localization.Format(3807504250u);
@@ -1532,15 +1532,15 @@ public class PopupController : Module
         // Nothing is shown for success with a non-negative code. Codes -1 to -4 each map to their
         // own text. A failed request uses the generic bind failure text.
         var popupMsg = string.Empty;
-        if (msg.m_isSuccess && 
-            msg.m_errorCode >= 0)
+        if (msg.hasNoError && 
+            msg.response >= 0)
         {
             return;
         }
 
-        if (msg.m_isSuccess)
+        if (msg.hasNoError)
         {
-            switch (msg.m_errorCode)
+            switch (msg.response)
             {
                 case -1:
                     popupMsg = Model.Localization.Format(376791369u);
@@ -1614,10 +1614,10 @@ public class PopupController : Module
 	{
         // Only a failed login shows a popup. It is forced open, with the numeric error code
         // appended in parentheses, e.g. "...(3)".
-        if (!msg.m_isSuccess)
+        if (!msg.Success)
         {
             var popupMsg = Model.Localization.Format(2705332426u);
-            popupMsg = popupMsg+"("+(int)msg.m_errorCode+")";
+            popupMsg = popupMsg+"("+(int)msg.Err+")";
             RegisterPopup(PopupType.AlertOk, popupMsg, msg, true);
         }
 	}
@@ -1643,8 +1643,8 @@ public class PopupController : Module
         PopupType type;
         var productName = Model.Localization.Format(1548969u);
         // The success sound plays as the result is queued, not when the popup appears.
-        if (msg.m_isSuccess && 
-            msg.m_errorCode >= 0)
+        if (msg.hasNoError && 
+            msg.response >= 0)
         {
             popupMsg = Model.Localization.Format(1163528349u, productName);
             type = PopupType.Ok;
@@ -1666,8 +1666,8 @@ public class PopupController : Module
 	public void Handler_WelsaRaController_BindFinished(WelsaRaController.BindFinished msg)
 	{
 		// This popup appears only when the bind failed and the error code is zero or negative.
-		if (!msg.m_isSuccess && 
-            msg.m_errorCode <= 0)
+		if (!msg.Success && 
+            msg.Err <= 0)
 		{
 			var popupMsg = Model.Localization.Format(3750568067u);
 			var type = PopupType.AlertOk;

@@ -520,7 +520,7 @@ public class UIController :Module
 		if ( mode.state.Equals( ModeController.State.Game ) == false ) { return; }
 		// Resume happens only when a popup was really shown. The Late priority runs this after
 		// earlier handlers of the same message.
-		if ( message.had_popup == false ) { return; }
+		if ( message.m_popupMsg == null ) { return; }
 		if ( CanResumeGame() == false ) { return; }
 
 		GameSystem.Dispatch( new ClosedPauseWindow(){ is_resume = true } );
