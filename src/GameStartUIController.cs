@@ -203,7 +203,7 @@ public class GameStartUIController : Module
         // choice window.
         if (IsAllResourceLoaded())
         {
-            if (message.success)
+            if (message.Success)
             {
                 ChangeState(Loading.Complete);
             }

@@ -181,6 +181,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
         public bool success;
         public bool illegal;
         public string message;
+        public string buyValue;
     }
 
     public class FinishPurchaseHeartPopup : Melvezo.MessageBase
@@ -393,6 +394,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
             msg.success = a.success;
             msg.illegal = !a.success && a.failedCode == -1;
             msg.message = a.message;
+            msg.buyValue = a.itemId;
             Melvezo.GameSystem.Dispatch(msg);
         }
     }

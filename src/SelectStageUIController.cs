@@ -255,7 +255,7 @@ public class SelectStageUIController : SlidingPanelUIController
 		base.Update();
 
 		// Update ObjectsInitializer
-		if (!objectsInitializer.initialized)
+		if (!objectsInitializer.Done)
 		{
 			objectsInitializer.UpdatePanel(selectStagePanel);
 		}
@@ -381,7 +381,7 @@ public class SelectStageUIController : SlidingPanelUIController
 
 			// When not logged in only local and cached friend records are shown, without querying
 			// the server.
-			if (!loginController.isLoggedIn)
+			if (!loginController.IsLoggedIn)
 			{
 				InitStageRecordsResources();
 			}

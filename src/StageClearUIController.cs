@@ -74,7 +74,7 @@ public class StageClearUIController : SlidingPanelUIController
 	{
 		base.Update();
 
-        if (!mUIObjectsInitializer.IsInitialized)
+        if (!mUIObjectsInitializer.Done)
 		{
 			mUIObjectsInitializer.UpdatePanel(mStageClearPanel);
 		}

@@ -90,12 +90,12 @@ public class SystemMessageController : Melvezo.Module
 	[Melvezo.Handler]
     public void Handler(LoginController.LoginFinished msg)
     {
-        // The inner check of msg.mResult therefore always takes the else branch.
-        if (!msg.mResult)
+        // The inner check of msg.Success therefore always takes the else branch.
+        if (!msg.Success)
         {
             string messageText;
 
-            if (msg.mResult)
+            if (msg.Success)
             {
                 //I18N : STR_CENTER_WELCOME_MSG
 				messageText = Model.Localization.Format("STR_CENTER_WELCOME_MSG");
@@ -111,11 +111,11 @@ public class SystemMessageController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_DidFinishLogin(LoginController.LoginFinished msg)
     {
-        if (!msg.mResult)
+        if (!msg.Success)
         {
             string messageText;
 
-            if (msg.mResult)
+            if (msg.Success)
             {
                 //I18N : STR_PSWINGS_LOAD_COMPLETE
 				messageText = Model.Localization.Format("STR_PSWINGS_LOAD_COMPLETE");                
