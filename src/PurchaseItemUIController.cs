@@ -229,7 +229,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
     [Melvezo.Handler("PurchaseItemUI")]
     void Handler_PurchaseItemUI_Layer_Enabled(Melvezo.UIELayerManager.Showed a)
     {
-        if (a.isShow)
+        if (a.isVisible)
         {
             OpenPanelUI();
         }
@@ -241,12 +241,12 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
             // When the layer hides, the cached costume texture and the pooled premium effect are
             // released. Both are created only for costume items in SetPurchaseItemInfo.
-            if (shopItemInfo.itemType == "costume")
+            if (shopItemInfo.type == "costume")
             {
-                if (NanaTable.dictionary.ContainsKey(Convert.ToInt32(shopItemInfo.itemCode)))
+                if (Model.Data.costumeTable.ContainsKey(Convert.ToInt32(shopItemInfo.imageKey)))
                 {
-                    string resourcePath = NanaTable.dictionary[Convert.ToInt32(shopItemInfo.itemCode)].costumeName;
-                    backgroundController.RemoveCachedCostume(resourcePath, userData);
+                    string resourcePath = Model.Data.costumeTable[Convert.ToInt32(shopItemInfo.imageKey)].resourceName;
+                    backgroundController.RemoveCachedCostume(resourcePath, panelName);
                 }
 
                 if (premiumEffect)
@@ -347,23 +347,23 @@ public class PurchaseItemUIController : SlidingPanelUIController
     {
         systemMessageController.ShowWaitingIndicator(false);
 
-        if (a.success)
+        if (a.purchase_succeed)
         {
             BeginPanelOuterTween(true);
         }
 
         // The result message is dispatched only when the storeId maps to a ShopTable entry. The
         // panel still closes on success either way.
-        var item = ShopTable.FindByStoreId(a.storeId);
+        var item = Model.ShopInfo.FindByStoreId(a.productId);
         if (item == null)
         {
             return;
         }
 
         FinishPurchaseCashPopup msg = new FinishPurchaseCashPopup();
-        msg.success = a.success;
-        msg.purchaseCode = a.purchaseCode;
-        msg.productId = item.productId;
+        msg.success = a.purchase_succeed;
+        msg.purchaseCode = a.result;
+        msg.productId = item.itemId;
 
         Melvezo.GameSystem.Dispatch(msg);
     }
@@ -378,20 +378,20 @@ public class PurchaseItemUIController : SlidingPanelUIController
             BeginPanelOuterTween(true);
         }
 
-        if (a.isHeart)
+        if (a.isRefillHeart)
         {
             FinishPurchaseHeartPopup msg = new FinishPurchaseHeartPopup();
             msg.success = a.success;
             // For hearts, a failure with failedCode -1 is reported as "full". For other items, the
             // same code is reported as "illegal".
-            msg.full = !a.success && a.failedCode == -1;
+            msg.full = !a.success && a.errCode == -1;
             Melvezo.GameSystem.Dispatch(msg);
         }
         else
         {
             FinishPurchaseItemPopup msg = new FinishPurchaseItemPopup();
             msg.success = a.success;
-            msg.illegal = !a.success && a.failedCode == -1;
+            msg.illegal = !a.success && a.errCode == -1;
             msg.message = a.message;
             Melvezo.GameSystem.Dispatch(msg);
         }
@@ -404,19 +404,19 @@ public class PurchaseItemUIController : SlidingPanelUIController
         // when the response is a failure.
         if (Application.isEditor)
         {
-            RequestPurchaseCash(a.receipt, "-", "-");
+            RequestPurchaseCash(a.receit, "-", "-");
             return;
         }
 
         // On a failed store response only the waiting indicator is hidden. No cash query is
         // dispatched.
-        if (!a.success)
+        if (!a.purchase_request_ok)
         {
             systemMessageController.ShowWaitingIndicator(false);
             return;
         }
 
-        RequestPurchaseCash(a.receipt, a.purchaseCurrency, a.purchaseUnit);
+        RequestPurchaseCash(a.receit, a.purchaseCurrency, a.purchaseUnit);
     }
 
     protected override void OnFinishPanelOuterTween()
@@ -446,11 +446,11 @@ public class PurchaseItemUIController : SlidingPanelUIController
         }
         else
         {
-            shopItemInfoList = ShopTable.GetItemList(shopItemInfo.itemType, shopItemInfo.itemCurrency, shopItemInfo.itemCode);
+            shopItemInfoList = Model.ShopInfo.GetItemList(shopItemInfo.type, shopItemInfo.purchase, shopItemInfo.imageKey);
             int itemCount = shopItemInfoList.Count;
             // A single entry, or any "cash" item, uses the one main button and leaves the bundle
             // buttons hidden.
-            if (itemCount <= 1 || shopItemInfo.itemType == "cash")
+            if (itemCount <= 1 || shopItemInfo.type == "cash")
             {
                 ShowButtonWithItemCount(1);
                 SetButtonWithItemInfo(shopItemInfo, false, purchaseButtonMoveObject, purchaseButton, purchaseCountLabel, purchasePriceLabel, purchaseGemSprite);
@@ -480,7 +480,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
         QueryPurchaseCash msg = new QueryPurchaseCash();
         // Uses the item the popup was opened with, not lastShopItemInfo, so the product id comes
         // from shopItemInfo even when a bundle button was pressed.
-        msg.productId = shopItemInfo.productId;
+        msg.productId = shopItemInfo.itemId;
         msg.receipt = receipt;
         msg.purchaseCurrency = purchaseCurrency;
         msg.purchaseUnit = purchaseUnit;
@@ -496,7 +496,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
             iconSprite.gameObject.SetActive(false);
             costumeTexture.gameObject.SetActive(true);
 
-            var texture = backgroundController.GetCostumeTexture(path, userData);
+            var texture = backgroundController.GetCostumeTexture(path, panelName);
 
             if (!texture)
             {
@@ -552,35 +552,35 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
     void SetPurchaseItemInfo(ShopItemInfo shopItemInfo)
     {
-        var shopInfoDictionary = ShopTable.dictionary;
+        var shopInfoDictionary = Model.ShopInfo.itemInfoMap;
 
-        if (shopItemInfo == null || !shopInfoDictionary.ContainsKey(shopItemInfo.productId))
+        if (shopItemInfo == null || !shopInfoDictionary.ContainsKey(shopItemInfo.itemId))
         {
-            itemTitleLabel.text = TextData.Format(2044347955);
+            itemTitleLabel.text = Model.Localization.Format(2044347955);
             // With no valid item, placeholder texts and the "null" icon are shown.
-            itemDescriptionLabel.text = TextData.Format(1826107001);
+            itemDescriptionLabel.text = Model.Localization.Format(1826107001);
             SetSprite(true, "null");
         }
         else
         {
-            itemTitleLabel.text = shopItemInfo.itemName;
-            itemDescriptionLabel.text = shopItemInfo.itemDescription;
+            itemTitleLabel.text = shopItemInfo.name;
+            itemDescriptionLabel.text = shopItemInfo.description;
             // The buff panel is cleared on each open and shown again only for a costume that has
             // effects.
             nanaBuffLabel.text = string.Empty;
             buffInfoObject.SetActive(false);
 
-            if (shopItemInfo.itemType == "costume")
+            if (shopItemInfo.type == "costume")
             {
-                int costumeId = Convert.ToInt32(shopItemInfo.itemCode);
+                int costumeId = Convert.ToInt32(shopItemInfo.imageKey);
 
-                if (NanaTable.dictionary.ContainsKey(costumeId))
+                if (Model.Data.costumeTable.ContainsKey(costumeId))
                 {
-                    Nana nana = NanaTable.dictionary[costumeId];
-                    string costumeName = nana.costumeName;
+                    Nana nana = Model.Data.costumeTable[costumeId];
+                    string costumeName = nana.resourceName;
                     SetSprite(false, costumeName);
 
-                    if (nana.nana_class == CostumeClassType.Premium)
+                    if (nana.classType == CostumeClassType.Premium)
                     {
                         GameObject premiumEffectObject = Helper.SpawnPooledPrefabObject(
                             "UI", "Nana_Premium_Effect_Prefab", this.GetType().Name);
@@ -594,29 +594,28 @@ public class PurchaseItemUIController : SlidingPanelUIController
                         premiumEffect.gameObject.SetActive(true);
                     }
 
-                    if (!Party.costumeDictionary.ContainsKey(costumeId))
+                    if (!Model.GameInfo.DictReadyonlyCostumeInfo.ContainsKey(costumeId))
                     {
                         costumeTexture.color = DARK_COSTUME_COLOR;
                         // An un-owned costume shows a locked title and description instead of its
                         // own.
-                        itemTitleLabel.text = TextData.Format(168138963, this.shopItemInfo.itemTitle);
-                        itemDescriptionLabel.text = TextData.Format(1068180574);
+                        itemTitleLabel.text = Model.Localization.Format(168138963, this.shopItemInfo.name);
+                        itemDescriptionLabel.text = Model.Localization.Format(1068180574);
                     }
                     else
                     {
                         costumeTexture.color = WHITE_COLOR;
                     }
 
-                    if (NanaTable.HasEffect(costumeId))
+                    if (Model.Data.HasEffect(costumeId))
                     {
                         StringBuilder buff = new StringBuilder();
 
-                        // buffEffectValue is indexed in step with buffEffectTypes, so it needs at
-                        // least as many entries.
-                        for (int k = 0; k < nana.buffEffectTypes.Length; ++k)
+                        // effectParams is indexed in step with effects; both hold six slots.
+                        for (int k = 0; k < nana.effects.Length; ++k)
                         {
-                            var type = nana.buffEffectTypes[k];
-                            var value = nana.buffEffectValue[k];
+                            var type = nana.effects[k];
+                            var value = nana.effectParams[k];
                             var effect = BuffEffect.Get(type);
 
                             buff.AppendLine(effect.GetDescription(value));
@@ -627,16 +626,16 @@ public class PurchaseItemUIController : SlidingPanelUIController
                     }
                 }
             }
-            else if (HaveSpriteName(iconSprite, shopItemInfo.itemCode))
+            else if (HaveSpriteName(iconSprite, shopItemInfo.imageKey))
             {
-                SetSprite(true, shopItemInfo.itemCode);
+                SetSprite(true, shopItemInfo.imageKey);
             }
             else
             {
                 SetSprite(true, "null");
             }
 
-            if (shopItemInfo.itemLimitedEdition)
+            if (shopItemInfo.isSale)
             {
                 limitedEditionObject.SetActive(true);
             }
@@ -668,12 +667,12 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
         button.isUsable = true;
 
-        if (shopItemInfo == null || !ShopTable.dictionary.ContainsKey(shopItemInfo.productId))
+        if (shopItemInfo == null || !Model.ShopInfo.itemInfoMap.ContainsKey(shopItemInfo.itemId))
         {
             button.isUsable = false;
 
             failedReasonLabel.gameObject.SetActive(true);
-            failedReasonLabel.text = TextData.Format(4170508130);
+            failedReasonLabel.text = Model.Localization.Format(4170508130);
             purchaseCount.text = string.Empty;
             purchayePrice.text = string.Empty;
             MoveButtonDescription(buttonMoveObject, purchaseCount, purchayePrice, null);
@@ -685,20 +684,20 @@ public class PurchaseItemUIController : SlidingPanelUIController
             button.isUsable = false;
 
             failedReasonLabel.gameObject.SetActive(true);
-            failedReasonLabel.text = TextData.Format(708657833);
+            failedReasonLabel.text = Model.Localization.Format(708657833);
             purchaseCount.text = string.Empty;
             purchayePrice.text = string.Empty;
             MoveButtonDescription(buttonMoveObject, purchaseCount, purchayePrice, null);
             return;
         }
 
-        if (shopItemInfo.itemType == "costume")
+        if (shopItemInfo.type == "costume")
         {
-            int costumeId = Convert.ToInt32(shopItemInfo.itemCode);
+            int costumeId = Convert.ToInt32(shopItemInfo.imageKey);
 
-            // A costume missing from Party.costumeDictionary cannot be bought, and the same
+            // A costume missing from Model.GameInfo.DictReadyonlyCostumeInfo cannot be bought, and the same
             // condition darkens its picture in SetPurchaseItemInfo.
-            if (!Party.costumeDictionary.ContainsKey(costumeId))
+            if (!Model.GameInfo.DictReadyonlyCostumeInfo.ContainsKey(costumeId))
             {
                 button.isUsable = false;
             }
@@ -706,7 +705,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
         // Reads the field this.shopItemInfo rather than the parameter, so the gem sprite follows
         // the opened item's currency for every bundle button.
-        if (this.shopItemInfo.itemCurrency == "cash")
+        if (this.shopItemInfo.purchase == "cash")
         {
             purchaseGemSprite.gameObject.SetActive(true);
             isCash = true;
@@ -716,12 +715,12 @@ public class PurchaseItemUIController : SlidingPanelUIController
         string unitStingUnicode;
         GetPurchaseCurrencyAndUnit(out currencyStringUnicode, out unitStingUnicode);
 
-        float currentPrice = shopItemInfo.itemPrice;
-        if (shopItemInfo.itemType == "permit")
+        float currentPrice = shopItemInfo.price;
+        if (shopItemInfo.type == "permit")
         {
             // A permit's price depends on how many party slots the user already has. It is looked
             // up by the current maximum slot count minus one.
-            currentPrice = ShopTable.GetPermitPrice(Party.userMaxPartySlotCount - 1);
+            currentPrice = Model.ShopInfo.GetPermitPrice(Model.GameInfo.Unlocked_FishPass - 1);
         }
 
         // Prices with a ".99" fraction are printed as-is. All other prices get thousands grouping
@@ -733,19 +732,19 @@ public class PurchaseItemUIController : SlidingPanelUIController
             format = "{0}{1}{2}";
         }
 
-        if (shopItemInfo.itemType.Contains("unlimit"))
+        if (shopItemInfo.type.Contains("unlimit"))
         {
-            purchaseCount.text = TextData.Format(2410977946);
+            purchaseCount.text = Model.Localization.Format(2410977946);
             purchayePrice.text = string.Format(format, currencyStringUnicode, currentPrice, unitStingUnicode);
         }
-        else if (shopItemInfo.itemCount <= 0)
+        else if (shopItemInfo.bundleCount <= 0)
         {
             purchaseCount.text = string.Empty;
             purchayePrice.text = string.Format(format, currencyStringUnicode, currentPrice, unitStingUnicode);
         }
         else
         {
-            purchaseCount.text = TextData.Format(2102645470, shopItemInfo.itemCount);
+            purchaseCount.text = Model.Localization.Format(2102645470, shopItemInfo.bundleCount);
             purchayePrice.text = string.Format(format, currencyStringUnicode, currentPrice, unitStingUnicode);
         }
 
@@ -774,7 +773,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
             string format = "{0:n0}{1}";
             string currencyStringUnicode = null;
             string unitStingUnicode = null;
-            string itemPrice = shopItemInfo.itemPrice.ToString();
+            string itemPrice = shopItemInfo.price.ToString();
 
             if (itemPrice.Contains(".99"))
             {
@@ -783,17 +782,17 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
             GetPurchaseCurrencyAndUnit(out currencyStringUnicode, out unitStingUnicode);
 
-            float current = shopItemInfo.itemPriceSale;
-            int rate = shopItemInfo.itemSaleRate;
+            float current = shopItemInfo.prevPrice;
+            int rate = shopItemInfo.salePerecnt;
 
             // For a permit whose next-slot price is 0, the sale label shows the full item price at
             // 100%.
-            if (shopItemInfo.itemType == "permit")
+            if (shopItemInfo.type == "permit")
             {
-                int nextPrice = ShopTable.GetPermitPrice(Party.userMaxPartySlotCount - 1);
+                int nextPrice = Model.ShopInfo.GetPermitPrice(Model.GameInfo.Unlocked_FishPass - 1);
                 if (nextPrice == 0)
                 {
-                    current = shopItemInfo.itemPrice;
+                    current = shopItemInfo.price;
                     rate = 100;
                 }
             }
@@ -885,19 +884,19 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
     void GetPurchaseCurrencyAndUnit(out string currencyStringUnicode, out string unitStingUnicode)
     {
-        if (shopItemInfo.itemCurrency == "mileage")
+        if (shopItemInfo.purchase == "mileage")
         {
             currencyStringUnicode = string.Empty;
-            unitStingUnicode = TextData.Format(2331905640);
+            unitStingUnicode = Model.Localization.Format(2331905640);
         }
-        else if (shopItemInfo.itemCurrency == "cash")
+        else if (shopItemInfo.purchase == "cash")
         {
             currencyStringUnicode = string.Empty;
             unitStingUnicode = string.Empty;
         }
         else // Gem인 경우
         {
-            currencyStringUnicode = TextData.UniCodeGem; // Gem 기호
+            currencyStringUnicode = Model.Localization.CurrencyString; // Gem 기호
             unitStingUnicode = string.Empty;
         }
     }
@@ -921,19 +920,19 @@ public class PurchaseItemUIController : SlidingPanelUIController
         {
             // On an Android device this branch returns without hiding the waiting indicator that
             // PurchaseItem turned on.
-            if (Application.isEditor == false && LocaleConfig.isAndroid)
+            if (Application.isEditor == false && LocaleConfig.IsAndroidBuild)
             {
                 Debug.LogError("Don't call this method from Android!! It's bug.");
                 return;
             }
 
             IAPController.PurchaseRequest iap = new IAPController.PurchaseRequest();
-            iap.storeId = lastShopItemInfo.storeId;
+            iap.item_code = lastShopItemInfo.storeId;
             Melvezo.GameSystem.Dispatch(iap);
             return;
         }
 
-        Cloud.PurchaseItem.CallAsync(lastShopItemInfo.productId);
+        Cloud.PurchaseItem.CallAsync(lastShopItemInfo.itemId);
         return;
     }
 }

@@ -121,7 +121,7 @@ public class ShopUIController : SlidingPanelUIController {
 
 		mBannerTexture.gameObject.SetActive(false);
 		DownloadBannerImage();
-		mTerms.SetActive(LocaleConfig.IsEnableTerms);
+		mTerms.SetActive(LocaleConfig.IsKRLocale);
 	}
 
 	#region //PanelTween
@@ -170,41 +170,40 @@ public class ShopUIController : SlidingPanelUIController {
 	#region Handler - Event
 	[Handler("ShopUI")]
 	void Handler_ShopUIController_Layer_Enabled(UIELayerManager.Showed e) {
-		if (e.show) {
+		if (e.isVisible) {
 			OpenShop(0);
 			SetDefaultBanner();
 			DownloadBannerImage();
 		}
 		else {
 			RemoveAllCells();
-			// Closing the shop returns all cells to the pool and frees the costumes cached by
-			// CachedWWW downloads.
-			mBackgroundController.RemoveCachedCostumes(DownloadOption.CachedWWW);
+			// Closing the shop returns all cells to the pool and frees the costume textures its
+			// cells loaded under the "ShopUI" owner id.
+			mBackgroundController.RemoveCachedCostumes("ShopUI");
 		}
 	}
 
 	[Handler("Shop_Panel/Buy_Button")]
 	void Handler_ShopUI_CashPanel_BuyButton_Pressed(UIEEventDispatcher.Pressed e) {
-		UIEEventDispatcher uieCallback = e.sender as UIEEventDispatcher;
+		UIEEventDispatcher uieCallback = e.Subject as UIEEventDispatcher;
 
 		UIShopListCustomCell cell = uieCallback.FindParentComponent<UIShopListCustomCell>();
 		
 		if (cell == null)
 			return;
 
-		// A true state means release, so the normal color is restored. A false state means press
-		// and uses the darker color.
-		if (e.state)
-			cell.mPurchuaseItem.buttonColor = mButtonNormalColor;
+		// A release restores the normal color; a press uses the darker color.
+		if (!e.isDown)
+			cell.Price_Label.color = mButtonNormalColor;
 		else
-			cell.mPurchuaseItem.buttonColor = mButtonPressedColor;
+			cell.Price_Label.color = mButtonPressedColor;
 	}
 
 	[Handler("Shop_Panel/Buy_Button")]
 	void Handler_ShopUI_CashPanel_BuyButton(Melvezo.UIEEventDispatcher.Clicked e) {
 		MasterAudio.PlaySound("ButtonPressed");
 
-		UIEEventDispatcher uieCallback = e.sender as UIEEventDispatcher;
+		UIEEventDispatcher uieCallback = e.Subject as UIEEventDispatcher;
 
 		UIShopListCustomCell cell = uieCallback.FindParentComponent<UIShopListCustomCell>();
 		
@@ -212,7 +211,7 @@ public class ShopUIController : SlidingPanelUIController {
 			return;
 
 		PurchaseItemUIController.RequestOpen m = new PurchaseItemUIController.RequestOpen() {
-			mShopListInfo = cell.mShopData
+			shopItemInfo = cell.UpdateCellWithItemInfo
 		};
 		GameSystem.Dispatch(m);
 	}
@@ -224,13 +223,13 @@ public class ShopUIController : SlidingPanelUIController {
 	{
 		MasterAudio.PlaySound("ButtonPressed");
 
-		UIEEventDispatcher uieCallback = e.sender as UIEEventDispatcher;
+		UIEEventDispatcher uieCallback = e.Subject as UIEEventDispatcher;
 
 		UIShopListCalsariaCell cell = uieCallback.FindParentComponent<UIShopListCalsariaCell>();
 
 		if (cell == null)
 			return;
-		if (cell.webshop)
+		if (cell.m_bData_Package)
 		{
 			GameSystem.Dispatch(new WelsaRaController.OpenCalsariaWebShop());
 		}
@@ -249,15 +248,15 @@ public class ShopUIController : SlidingPanelUIController {
 	void Handler_ParseController_PurchasedCash(ParseController.CashPurchased e) {
 		if (!e.success) { return; }
 
-		mMyGemCount.text = Helper.CommaString(WaterToss.Model.GemCount);
-		mMyMileageCount.text = Helper.CommaString(WaterToss.Model.MileageCount);
+		mMyGemCount.text = Helper.CommaString(WaterToss.Model.GameInfo.gem);
+		mMyMileageCount.text = Helper.CommaString(WaterToss.Model.GameInfo.Mileage);
 
-		string itemKey = e.itemKey;
+		string itemKey = e.itemId;
 		ShopItemInfo shopItemInfo;
 		// Only in-app purchase items need their cells refreshed here. Balances are refreshed for
 		// every successful purchase.
-		if (WaterToss.Model.localShopItemTable.table.TryGetValue(itemKey, out shopItemInfo))  {
-			if (shopItemInfo.IsIAP)  {
+		if (WaterToss.Model.ShopInfo.itemInfoMap.TryGetValue(itemKey, out shopItemInfo))  {
+			if (!string.IsNullOrEmpty(shopItemInfo.storeId))  {
 				UpdateCells(itemKey);
 			}
 		}
@@ -267,27 +266,27 @@ public class ShopUIController : SlidingPanelUIController {
 	void Handler_ParseController_PurchasedItem(ParseController.ItemPurchased e) {
 		if (!e.success) { return; }
 
-		mMyGemCount.text = Helper.CommaString(WaterToss.Model.GemCount);
-		mMyMileageCount.text = Helper.CommaString(WaterToss.Model.MileageCount);
+		mMyGemCount.text = Helper.CommaString(WaterToss.Model.GameInfo.gem);
+		mMyMileageCount.text = Helper.CommaString(WaterToss.Model.GameInfo.Mileage);
 
 		ShopItemInfo shopItemInfo;
-		if (WaterToss.Model.localShopItemTable.table.TryGetValue(e.itemKey, out shopItemInfo)) {
-			UpdateCells(e.itemKey);
+		if (WaterToss.Model.ShopInfo.itemInfoMap.TryGetValue(e.itemId, out shopItemInfo)) {
+			UpdateCells(e.itemId);
 		}
 	}
 
 	[Handler]
 	public void Handler_Cloud_RefreshCalsariaPoint(RefreshCalsariaPoint.Response rs)
 	{
-		if (!rs.ok)
+		if (!rs.hasNoError)
 		{
 			return;
 		}
 		// A negative result code keeps the old gem text. The diamond value is shown only for
 		// results that are zero or above.
-		if(rs.result_code >= 0)
+		if(rs.response >= 0)
 		{
-			mMyGemCount.text = Helper.CommaString(rs.diamond);
+			mMyGemCount.text = Helper.CommaString(rs.Gem);
 		}
 	}
 
@@ -298,7 +297,7 @@ public class ShopUIController : SlidingPanelUIController {
 	void InitCashItems() {
 		//create cells
 		Transform grid = mCashGrid.transform;
-		List<ShopItemInfo> shopListInfo = WaterToss.Model.localShopItemTable.GetItemListFromCategory(0);
+		List<ShopItemInfo> shopListInfo = WaterToss.Model.ShopInfo.GetItemListFromCategory(0);
 		CreateShopCells(mCashCellList, grid, shopListInfo);
 
 		//initialize management vars
@@ -308,7 +307,7 @@ public class ShopUIController : SlidingPanelUIController {
 	void InitPremiumItems() {
 		//create cells
 		Transform grid = mPremiumGrid.transform;
-		List<ShopItemInfo> shopListInfo = WaterToss.Model.localShopItemTable.GetPremiumItemList();
+		List<ShopItemInfo> shopListInfo = WaterToss.Model.ShopInfo.packageItemList;
 		CreateShopCells(mPremiumCellList, grid, shopListInfo);
 
 		//initialize management vars
@@ -317,7 +316,7 @@ public class ShopUIController : SlidingPanelUIController {
 	void InitMileageItems() {
 		//create cells
 		Transform grid = mMileageGrid.transform;
-		List<ShopItemInfo> shopListInfo = WaterToss.Model.localShopItemTable.GetItemListFromCategory(2);
+		List<ShopItemInfo> shopListInfo = WaterToss.Model.ShopInfo.GetItemListFromCategory(2);
 		CreateShopCells(mMileageCellList, grid, shopListInfo);
 
 		//initialize management vars
@@ -330,7 +329,7 @@ public class ShopUIController : SlidingPanelUIController {
 		grid.AttachChild(calsaria_cell.transform);
 		calsaria_cell.transform.localScale = Vector3.one;		calsaria_cell.SetActive(true);
 		UIShopListCalsariaCell cell = calsaria_cell.GetComponent<UIShopListCalsariaCell>();
-		cell.mDescriptionLabel.text = WaterToss.Model.uiString.Format(StringID.Item1_Description, new object[] {});
+		cell.Lb_Price.text = WaterToss.Model.Localization.Format(StringID.Item1_Description, new object[] {});
 		mCalsariaCellList.Add(cell);
 
 		// The web shop cell is added on every device except those whose country reports "TW".
@@ -340,7 +339,7 @@ public class ShopUIController : SlidingPanelUIController {
 			grid.AttachChild(calsaria_cell2.transform);
 			calsaria_cell2.transform.localScale = Vector3.one;		calsaria_cell2.SetActive(true);
 			UIShopListCalsariaCell cell2 = calsaria_cell2.GetComponent<UIShopListCalsariaCell>();
-			cell2.mDescriptionLabel.text = WaterToss.Model.uiString.Format(StringID.Item2_Description, new object[] {});
+			cell2.Lb_Price.text = WaterToss.Model.Localization.Format(StringID.Item2_Description, new object[] {});
 			mCalsariaCellList.Add(cell2);
 		}
 		
@@ -353,9 +352,9 @@ public class ShopUIController : SlidingPanelUIController {
 	[Handler("ShopUI_Panel/Terms_Button")]
 	public void Handler_ShopUIController_Terms_Button(UIEEventDispatcher.Clicked e)
 	{
-		if (LocaleConfig.IsEnableTerms)
+		if (LocaleConfig.IsKRLocale)
 		{
-			Application.OpenURL(LocaleConfig.TERMS_URL);
+			Application.OpenURL(LocaleConfig.USER_TERM_OF_USE_URL);
 		}
 	}
 	#endregion
@@ -363,7 +362,7 @@ public class ShopUIController : SlidingPanelUIController {
 	void CreateShopCells(List<UIShopListCustomCell> cellList, Transform grid, List<ShopItemInfo> shopListInfo) {
 		int shopListCount = shopListInfo.Count;
 		
-		string localizedSoldOut = WaterToss.Model.uiString.Format(StringID.SoldOut, new object[] {});
+		string localizedSoldOut = WaterToss.Model.Localization.Format(StringID.SoldOut, new object[] {});
 			
 		//create cells
 		for (int i = 0; i < shopListCount; i++)	{			
@@ -384,10 +383,10 @@ public class ShopUIController : SlidingPanelUIController {
 			// Names are zero-padded to four digits, e.g. item 12 becomes "0012", so a name-sorted
 			// grid keeps table order up to 9999 cells.
 			cellComponent.transform.name = string.Format("{0:0000}", (i+1));
-			cellComponent.mSoldOutText.text = localizedSoldOut;				//set sold out text info
+			cellComponent.SoldOut_Label.text = localizedSoldOut;				//set sold out text info
 
 			cell.SetActive(true);
-			cellComponent.mShopData = shopItemInfo;
+			cellComponent.UpdateCellWithItemInfo = shopItemInfo;
 			cellList.Add(cellComponent);
 		}
 	}
@@ -398,13 +397,13 @@ public class ShopUIController : SlidingPanelUIController {
 		// The prefab is chosen by ItemType first. Only items that are neither "mileage" nor "cash"
 		// fall through to the currency check, where "KRW" gets the gem cell and any other currency
 		// gets the dollar gem cell.
-		if (info.ItemType == "mileage") {
+		if (info.type == "mileage") {
 			cell = Helper.SpawnPooledPrefabObject("UI", "ShopList_Mileage_Cell", "ShopUIController.InitMileageItem()");
 		}
-		else if (info.ItemType == "cash") {
+		else if (info.type == "cash") {
 			cell = Helper.SpawnPooledPrefabObject("UI", "ShopList_Premium_Cell", "ShopUIController.InitPremiumItem()");
 		}
-		else if(info.Currency == "KRW") {
+		else if(info.currency == "KRW") {
 			cell = Helper.SpawnPooledPrefabObject("UI", "ShopList_Gem_Cell", "ShopUIController.InitCashItems()");
 		}
 		else {
@@ -488,7 +487,7 @@ public class ShopUIController : SlidingPanelUIController {
 		// both. The other two tabs are always filled.
 		InitMileageItems();
 
-		if (LocaleConfig.IsEnableCalsariaPay && LocaleConfig.IsEnableGameItemPurchase)
+		if (LocaleConfig.IsUseCalsariaPayment)
 		{
 			InitCalsariaItems();
 		}
@@ -499,8 +498,8 @@ public class ShopUIController : SlidingPanelUIController {
 
 		InitPremiumItems();
 		
-		mMyGemCount.text = Helper.CommaString(WaterToss.Model.GemCount);
-		mMyMileageCount.text = Helper.CommaString(WaterToss.Model.MileageCount);
+		mMyGemCount.text = Helper.CommaString(WaterToss.Model.GameInfo.gem);
+		mMyMileageCount.text = Helper.CommaString(WaterToss.Model.GameInfo.Mileage);
 		// All toggles are cleared here and the right one is set again in OnArrangeActiveState,
 		// once the tween has finished.
 		mToggle1.value = false;
@@ -532,7 +531,7 @@ public class ShopUIController : SlidingPanelUIController {
 		allCashCells.AddRange(mPremiumCellList); allCashCells.AddRange(mCashCellList); allCashCells.AddRange(mMileageCellList);
 		// Only the first cell with this key is taken, since the premium, cash and mileage lists
 		// are searched in that order.
-		UIShopListCustomCell purchasedCell = allCashCells.Find(a => (a.mShopData.ItemKey == localItemKey));
+		UIShopListCustomCell purchasedCell = allCashCells.Find(a => (a.UpdateCellWithItemInfo.itemId == localItemKey));
 
 		if (purchasedCell == null)
 			return;
@@ -540,12 +539,12 @@ public class ShopUIController : SlidingPanelUIController {
 		purchasedCell.UpdateCellState();		//purchased cell button state change, it also affect optional product cell
 
 		// An "unlimit" purchase also changes other cells. The text before the first '_' in
-		// OptionalItems is the group key, and only cells whose OptionalItems equals it and whose
-		// UpdateTime is 0 or more are refreshed. For example, "abc_unlimit" refreshes cells with
-		// OptionalItems "abc".
-		if (purchasedCell.mShopData.OptionalItems.Contains("unlimit")) {
-			string[] keySplit = purchasedCell.mShopData.OptionalItems.Split('_');
-			List<UIShopListCustomCell> itemToUpdate = allCashCells.FindAll(a => (a.mShopData.OptionalItems == keySplit[0] && a.mShopData.UpdateTime >= 0));
+		// the item type is the group key, and only cells whose type equals it and whose
+		// sortIndex is 0 or more are refreshed. For example, "abc_unlimit" refreshes cells of
+		// type "abc".
+		if (purchasedCell.UpdateCellWithItemInfo.type.Contains("unlimit")) {
+			string[] keySplit = purchasedCell.UpdateCellWithItemInfo.type.Split('_');
+			List<UIShopListCustomCell> itemToUpdate = allCashCells.FindAll(a => (a.UpdateCellWithItemInfo.type == keySplit[0] && a.UpdateCellWithItemInfo.sortIndex >= 0));
 
 			foreach(UIShopListCustomCell cell in itemToUpdate) {
 				cell.UpdateCellState();
@@ -574,7 +573,7 @@ public class ShopUIController : SlidingPanelUIController {
 		if (mDefaultTexture != null)
 			return;
 		
-		string bannerFileName = "DefaultBanner_" + LocaleConfig.LanguageCode;
+		string bannerFileName = "DefaultBanner_" + LocaleConfig.CurrentLanguageType;
 		mDefaultTexture = Resources.Load(bannerFileName) as UnityEngine.Texture;
 
 		mBannerTexture.mainTexture = mDefaultTexture;
@@ -591,7 +590,7 @@ public class ShopUIController : SlidingPanelUIController {
 
 		mDownloadState = DownloadState.Progressing;
 
-		mWebModule.Download(LocaleConfig.BANNER_IMAGE_URL, DownloadBannerImage_Callback);
+		mWebModule.Download(LocaleConfig.BANNER_URL, DownloadBannerImage_Callback);
 	}
 
 	void DownloadBannerImage_Callback (bool result, WWW www) {

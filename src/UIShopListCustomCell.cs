@@ -77,7 +77,7 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 			{
                 SetEnableBuyButton(false);
 
-                SetText(WaterToss.Model.localization.Format(0x2B5408B9));
+                SetText(WaterToss.Model.Localization.Format(0x2B5408B9));
                 Description_Label.text = string.Empty;
                 SetSprite(true, "null");
             }
@@ -85,7 +85,7 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 			{
                 // With five or more hearts a heart item cannot be bought, so it takes its own path
                 // and skips the sold-out and sale state.
-                if (itemInfo.ServerName == "heart" && WaterToss.Model.playerInfo.HeartCount >= 5)
+                if (itemInfo.type == "heart" && WaterToss.Model.GameInfo.Heart >= 5)
                 {
                     UpdateIsHeartCell();
                 }
@@ -98,12 +98,12 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 
                     SetPrice();
 
-                    SetText(itemInfo.ItemName);
-                    EnableNewMark_GameObject.SetActive(itemInfo.PartTimeJob);
+                    SetText(itemInfo.name);
+                    EnableNewMark_GameObject.SetActive(itemInfo.isEventSale);
 
                     Description_Label.text = string.Empty;
 
-                    if (itemInfo.ServerName == "costume")
+                    if (itemInfo.type == "costume")
                     {
                         InitCellWhenCostume();
                     }
@@ -111,9 +111,9 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
                     {
                         SetEnableBuyButton(true);
 
-                        if (HaveSpriteName(ItemSprite_Sprite, itemInfo.ItemId))
+                        if (HaveSpriteName(ItemSprite_Sprite, itemInfo.itemId))
                         {
-                            SetSprite(true, itemInfo.ItemId);
+                            SetSprite(true, itemInfo.itemId);
                         }
                         else
                         {
@@ -122,7 +122,7 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 
                         // Unique state is applied again after SetEnableBuyButton(true), which
                         // would otherwise re-enable a sold-out unique item.
-                        if (itemInfo.IsUnique == true)
+                        if (itemInfo.unique == true)
                         {
                             UpdateUniqueState();
                         }
@@ -147,7 +147,7 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     // 셀 강제로 해제 (텍스쳐 언로드용)
     public void Dispose()
     {
-        if (itemInfo.ServerName == "costume")
+        if (itemInfo.type == "costume")
         {
             ItemTexture_Texture.mainTexture = null;
 
@@ -162,18 +162,18 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 
     private void UpdateIsHeartCell()
     {
-        if (itemInfo.ServerName == "heart" && WaterToss.Model.playerInfo.HeartCount >= 5)
+        if (itemInfo.type == "heart" && WaterToss.Model.GameInfo.Heart >= 5)
         {
             SetEnableBuyButton(false);
 
-            SetText(itemInfo.ItemName);
-            Description_Label.text = Model.localization.Format(0x2D3E6A62);
+            SetText(itemInfo.name);
+            Description_Label.text = Model.Localization.Format(0x2D3E6A62);
 
             SetPrice();
 
-            if (HaveSpriteName(ItemSprite_Sprite, itemInfo.ItemId))
+            if (HaveSpriteName(ItemSprite_Sprite, itemInfo.itemId))
             {
-                SetSprite(true, itemInfo.ItemId);
+                SetSprite(true, itemInfo.itemId);
             }
             else
             {
@@ -198,17 +198,17 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 
             // 결과가 .99 이면 소숫점이 발생하므로 포맷을 결과에 따라 변경
             string ss = "{0:n0}";
-            string sss = itemInfo.Price.ToString();
-            // The test reads Price, not SalePrice, so the sale label uses the same format as the
-            // regular price.
+            string sss = itemInfo.price.ToString();
+            // The format test reads the current price, so the struck-through price before the
+            // sale uses the same format as the regular price.
             if (sss.Contains(".99") == true)
             {
                 ss = "{0}";
             }
 
-            _Label.text = string.Format(ss, itemInfo.SalePrice);
+            _Label.text = string.Format(ss, itemInfo.prevPrice);
 
-            _tLabel.text = string.Format("{0}%", itemInfo.SalePercentage);
+            _tLabel.text = string.Format("{0}%", itemInfo.salePerecnt);
             
             // The strike-through line is 10 pixels wider than the sale text; e.g. text 40 wide
             // gives a line 50 wide.
@@ -241,21 +241,21 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     private void UpdateUniqueState()
 	{
         // 유니크 검사는 중복 구매 방지에만 사용
-        if (itemInfo.IsUnique == false)
+        if (itemInfo.unique == false)
         {
             return;
         }
 
         // Returns before any sold-out change, so the cell keeps whatever state it already had.
-        if (Model.userData.IsFinishedNirvanaTrigger == false)
+        if (Model.UserInfo.DontShowSnsLogin == false)
         {
             // 열반 중이면 리턴
             return;
         }
 
-        int intID = Model.dynamicData.ItemServerNameToId(itemInfo.ServerName);
+        int intID = Model.Data.ItemServerNameToId(itemInfo.type);
 
-        if (Model.playerInfo.itemDict.ContainsKey(intID) && Model.playerInfo.itemDict[intID].Count > 0)
+        if (Model.GameInfo.DictionaryReadOnlyItemInfo.ContainsKey(intID) && Model.GameInfo.DictionaryReadOnlyItemInfo[intID].Count > 0)
         {
             SetSoldOut(true);
         }
@@ -271,27 +271,27 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     /// </summary>
     private void UpdateRelatedUnlimitState()
     {
-        int intID = Model.dynamicData.ItemServerNameToId(itemInfo.ServerName);
+        int intID = Model.Data.ItemServerNameToId(itemInfo.type);
 
         if (intID == -1)
         {
             return;
         }
 
-        if (Model.dynamicData.itemInfoDict.ContainsKey(intID) == false)
+        if (Model.Data.itemTable.ContainsKey(intID) == false)
         {
             return;
         }
 
-        WaterToss.GameData.Item currentItemInfo = Model.dynamicData.itemInfoDict[intID];
-        WaterToss.GameData.Item unlimitedItemInfo = Model.playerInfo.GetUnlimitedItem(currentItemInfo);
+        WaterToss.GameData.Item currentItemInfo = Model.Data.itemTable[intID];
+        WaterToss.GameData.Item unlimitedItemInfo = Model.GameInfo.GetUnlimitedItem(currentItemInfo);
 
         if (unlimitedItemInfo == null)
         {
             return;
         }
 
-        if (Model.playerInfo.itemDict.ContainsKey(unlimitedItemInfo.id))
+        if (Model.GameInfo.DictionaryReadOnlyItemInfo.ContainsKey(unlimitedItemInfo.id))
         {
             SetSoldOut(true, true);
         }
@@ -304,20 +304,20 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 	private void UpdateCostumeState()
     {
         // 코스튬전용
-        if (itemInfo.ServerName != "costume")
+        if (itemInfo.type != "costume")
 		{
 			return;
 		}
 
         // ItemId must parse as an integer; Convert.ToInt32 throws on text that is not a number.
-        int costumeID = System.Convert.ToInt32(UpdateCellWithItemInfo.ItemId);
+        int costumeID = System.Convert.ToInt32(UpdateCellWithItemInfo.itemId);
 
-        if (Model.playerInfo.costumeData.ContainsKey(costumeID) == false)
+        if (Model.GameInfo.DictReadyonlyCostumeInfo.ContainsKey(costumeID) == false)
         {
             return;
         }
 
-        if (Model.playerInfo.costumeData[costumeID].Acquired == WaterToss.GameInfo.CostumeInfo.CostumeState.Acquired)
+        if (Model.GameInfo.DictReadyonlyCostumeInfo[costumeID].State == WaterToss.GameInfo.CostumeInfo.CostumeState.Acquired)
         {
             SetSoldOut(true);
         }
@@ -379,18 +379,18 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     // 코스튬 셀로서 초기화
     private void InitCellWhenCostume()
     {
-        int costumeNumber = System.Convert.ToInt32(itemInfo.ItemId);
+        int costumeNumber = System.Convert.ToInt32(itemInfo.itemId);
 
         // 유효한 코스튬 번호인가?
-        if (Model.dynamicData.costumeDict.ContainsKey(costumeNumber))
+        if (Model.Data.costumeTable.ContainsKey(costumeNumber))
         {
-            WaterToss.GameData.Nana tTableData = Model.dynamicData.costumeDict[costumeNumber];
-            string spriteName = Model.dynamicData.costumeDict[costumeNumber].SpriteName;
+            WaterToss.GameData.Nana tTableData = Model.Data.costumeTable[costumeNumber];
+            string spriteName = Model.Data.costumeTable[costumeNumber].resourceName;
 
             SetSprite(false, spriteName); // 텍스쳐 설정
 
             // 프리미엄이면 시트 이펙트 생성 (최초 한번만)
-            if (tTableData.NanaClass == WaterToss.GameData.CostumeClassType.Premium && !nana_premium_effect_sprite)
+            if (tTableData.classType == WaterToss.GameData.CostumeClassType.Premium && !nana_premium_effect_sprite)
             {
                 // The effect is pooled and lives under the texture; Dispose must return it to the
                 // pool.
@@ -406,13 +406,13 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
             }
 
             // 보유하지 않고 있는가?
-            if (!Model.playerInfo.costumeData.ContainsKey(costumeNumber))
+            if (!Model.GameInfo.DictReadyonlyCostumeInfo.ContainsKey(costumeNumber))
             {
                 // A costume not yet owned is drawn in the outline colour as a silhouette, and its
                 // name label shows the localized price text.
                 ItemTexture_Texture.color = outlineColor; 
                 SetEnableBuyButton(true);
-                ItemText_Label.text = Model.localization.Format(0x0A0598D3, itemInfo.DisplayPrice);
+                ItemText_Label.text = Model.Localization.Format(0x0A0598D3, itemInfo.price);
 
                 if (nana_premium_effect_sprite)
                 {
@@ -514,7 +514,7 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
         // 결과가 .99 이면 소숫점이 발생하므로 포맷을 결과에 따라 변경
         float order_value = 0;
 
-        order_value = itemInfo.Price;
+        order_value = itemInfo.price;
 
         string ss = "{0:n0}";
         string sss = order_value.ToString();
@@ -527,15 +527,15 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 
         Price_Label.text = string.Format(ss, order_value);
 
-        SetSale(itemInfo.SalePercentage > 0);
+        SetSale(itemInfo.salePerecnt > 0);
     }
 
     private void SetText(string target)
     {
         // The "x count" suffix only appears for counts above 1 on items that have a sale end time.
-        if (itemInfo != null && itemInfo.ItemCount > 1 && itemInfo.SaleEndTime != 0)
+        if (itemInfo != null && itemInfo.bundleCount > 1 && itemInfo.saleEnd != System.DateTime.MinValue)
         {
-            ItemText_Label.text = string.Format("{0} x{1}", target, itemInfo.ItemCount);
+            ItemText_Label.text = string.Format("{0} x{1}", target, itemInfo.bundleCount);
         }
         else
         {

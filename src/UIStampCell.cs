@@ -20,7 +20,7 @@ public class UIStampCell : MonoBehaviour
     // 도시 정보, 현재 유저 스테이지 정보
     public void SetStampInfo(int num, WaterToss.GameData.City cityInfo, int randomStampIndex, bool isOldUser)
     {
-        if (Model.dynamicData.IsSideStageNumber(cityInfo.ID))
+        if (Model.Data.IsSideStageNumber(cityInfo.stageNumber))
         {
             // Side-stage cities get an "S." prefix on their number.
             CityNumber_Label.text = "S." + num.ToString();
@@ -30,7 +30,7 @@ public class UIStampCell : MonoBehaviour
             CityNumber_Label.text = num.ToString();
         }
 
-        CityName_Label.text = cityInfo.Name;
+        CityName_Label.text = cityInfo.name;
         New_Mark.gameObject.SetActive(isOldUser);
 
         CityNumber_Label.color = stampLabelColor;
