@@ -32,7 +32,7 @@ public class AccountDropUIController : SlidingPanelUIController
     [Melvezo.Handler("AccountDropUI")]
     private void Handler_AccountDropUIController_Layer_Enabled(UIELayerManager.Showed message)
     {
-        if (message.enable)
+        if (message.isVisible)
         {
             BeginPanelInnerTween(true, true, -1500f);
 
@@ -46,8 +46,8 @@ public class AccountDropUIController : SlidingPanelUIController
     private void Handler_AccountDropUI_Panel_Drop_Button(UIEEventDispatcher.Clicked message)
     {
         // Accepts the localized confirmation word; the literal "DELETE" is accepted only when
-        // LocaleConfig.StickCheck is set.
-        if (_accountDropTextInput.value == Model.localization.Format(0x1A1A2C) || (LocaleConfig.StickCheck && _accountDropTextInput.value == "DELETE"))
+        // LocaleConfig.IsDebugMenu is set.
+        if (_accountDropTextInput.value == Model.Localization.Format(0x1A1A2C) || (LocaleConfig.IsDebugMenu && _accountDropTextInput.value == "DELETE"))
         {
             // The waiting indicator stays up until the drop-out response arrives.
             messageController.ShowWaitingIndicator(true, false);
@@ -79,7 +79,7 @@ public class AccountDropUIController : SlidingPanelUIController
         }
 
         // Local account data is deleted only after the server reports success.
-        Model.accountControlData.Delete();
+        Model.Storage.Delete();
 
         // The popup's close message is routed to the handler below, which quits the app.
         Melvezo.GameSystem.Dispatch(new AccountDroppedPopup(),"AccountDropUIContrller/AccountDeletedPopup",this);

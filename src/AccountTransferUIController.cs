@@ -95,7 +95,7 @@ public class AccountTransferUIController : SlidingPanelUIController
     [Handler("AccountTransferUI")]
     public void Handler_UIELayerManager_Enabled(UIELayerManager.Showed info)
     {
-        if(info.IsOn)
+        if(info.isVisible)
         {
             // Both tabs are reset on every open, so earlier input does not carry over.
             InitRequests();
@@ -220,7 +220,7 @@ public class AccountTransferUIController : SlidingPanelUIController
     _requestCodeBox.SetActive(false);
     _requestResponseLabel.cachedGameObject.SetActive(false);
     _requestExitButtonLabel.text = Model.Localization.Format(3401878781);
-    _requestButton.interactable = false;
+    _requestButton.isTurnOff = false;
     }
 
   private void InitRestores()
@@ -232,7 +232,7 @@ public class AccountTransferUIController : SlidingPanelUIController
 
     _restorePasswordInput.value = string.Empty;
     _restoreExitButtonLabel.text = Model.Localization.Format(2353953352);
-    _restoreButton.interactable = false;
+    _restoreButton.isTurnOff = false;
     _restoreCompleteLabel.cachedGameObject.SetActive(false);
   }
 
@@ -240,13 +240,13 @@ public class AccountTransferUIController : SlidingPanelUIController
     {
         // Stays disabled once completed, so only one transfer is made per open.
         bool isInteractable = !_completed && _requestPasswordInput.value.Length == c_PasswordInputLength;
-        _requestButton.interactable = isInteractable;
+        _requestButton.isTurnOff = isInteractable;
     }
 
   private void UpdateRestoreButton()
     {
         bool isInteractable = !_completed && _restorePasswordInput.value.Length == c_PasswordInputLength && _restoreCodeInput.value.Length == c_CodeInputLength;
-        _restoreButton.interactable = isInteractable;
+        _restoreButton.isTurnOff = isInteractable;
     }
 
     private void RequestComplete(string code)
@@ -271,7 +271,7 @@ public class AccountTransferUIController : SlidingPanelUIController
 
         // Local save data is deleted after restore. The exit label shown above then leads to
         // quitting the app.
-        Model.SaveData.Delete();
+        Model.Storage.Delete();
   }
 
     private void Completed()

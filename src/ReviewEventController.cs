@@ -44,10 +44,10 @@ public class ReviewEventController : Module
 
         // One request per flag; it is cleared again only after a network failure, so the player
         // can retry then.
-        if (Model.reviewTemp.requested)
+        if (Model.UserInfo.HasReviewEvent)
             return;
 
-        Model.reviewTemp.requested = true;
+        Model.UserInfo.HasReviewEvent = true;
 
         GameSystem.Dispatch(new AskReviewEventPopup(), "ReviewEventController/AskReviewEventPopup", this);
     }
@@ -55,16 +55,16 @@ public class ReviewEventController : Module
     [Handler("ReviewEventController/AskReviewEventPopup")]
     void Handler_PopupController_AskReviewEventPopup(PopupController.ClosedPopupMessage message)
     {
-        if (message.selected)
+        if (message.m_isClose)
         {
             // 앱마켓 열어서 리뷰 이벤트 참여.
-            Application.OpenURL(LocaleConfig.REVIEW_EVENT_URL);
+            Application.OpenURL(LocaleConfig.GOOGLE_PLAY_URL);
 
             // When certification is turned off, the store still opens but no reward request goes
             // to the server.
-            if (!LocaleConfig.DISABLED_CERTIFICATION)
+            if (!LocaleConfig.IsDevServer)
             {
-                GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator() { on = true });
+                GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator() { mShowIndicator = true });
 
                 // 리뷰 요청 서버 전송.
                 Call call = ParticipateEvent.CallAsync("Review");
@@ -81,7 +81,7 @@ public class ReviewEventController : Module
     [Handler("Review")]
     void Handler_SendRewardEvent(ParticipateEvent.Response message)
     {
-        // Sent without on set, which hides the loading indicator shown before the server call.
+        // Sent without mShowIndicator set, which hides the loading indicator shown before the server call.
         GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator());
 
         if (!message.success)
@@ -93,13 +93,13 @@ public class ReviewEventController : Module
             }
             else
             {
-                Model.reviewTemp.requested = false;
+                Model.UserInfo.HasReviewEvent = false;
                 GameSystem.Dispatch(new PopupController.NetworkFailed());
             }
         }
         else
         {
-            Model.settingData.money += message.amount;
+            Model.GameInfo.gem += message.amount;
 
             SuccessEventPopup success = new SuccessEventPopup()
             {
