@@ -30,7 +30,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 
 	/// <summary>
 	/// Sent after the worn costume is toggled. It has no payload, so listeners must read
-	/// Model.UserSettings.MyHero themselves.
+	/// Model.OptionInfo.SelectedCostumeId themselves.
 	/// </summary>
 	public class CostumeSelectionChanged : MessageBase
 	{
@@ -120,10 +120,10 @@ public class CollectionInfoUIController : SlidingPanelUIController
 	[Handler("CollectionInfoUI")]
 	public void Handler_UIELayerManager_Enabled(UIELayerManager.Showed message)
 	{
-		// On hide, the costume texture cached under mNana.Id is released and the pooled premium
+		// On hide, the costume texture cached under mNana's resource name is released and the pooled premium
 		// effect is returned. If that effect were not returned, the next premium costume would
 		// spawn another one.
-		if (message.Shown)
+		if (message.isVisible)
 		{
 			InitCollectionInfo();
 			BeginPanelInnerTween(true, true, -1500f);
@@ -135,7 +135,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 				// The texture reference is cleared before the cached costume is removed, so the
 				// UITexture never points at a released texture.
 				mNanaTexture.mainTexture = null;
-				backgroundController.RemoveCachedCostume(mNana.Id, CostumePivot);
+				backgroundController.RemoveCachedCostume(mNana.resourceName, panelName);
 
 				if (mNanaPremiumEffect != null)
 				{
@@ -157,7 +157,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 	[Handler("CollectionInfoUI_Panel/Collection_Close_Button")]
 	private void Handler_CollectionInfoUI_Panel_CollectionCloseButton_Pressed(UIEEventDispatcher.Pressed message)
 	{
-		UpdateLabelColor(mCollectionCloseLabel, message.IsPressed);
+		UpdateLabelColor(mCollectionCloseLabel, message.isDown);
 	}
 
 	[Handler("CollectionInfoUI_Panel/Collection_Close_Button")]
@@ -171,7 +171,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 	[Handler("CollectionInfoUI_Panel/Nana_Ok_Button")]
 	private void Handler_CollectionInfoUI_Panel_NanaOkButton_Pressed(UIEEventDispatcher.Pressed message)
 	{
-		UpdateLabelColor(mNanaOkLabel, message.IsPressed);
+		UpdateLabelColor(mNanaOkLabel, message.isDown);
 	}
 
 	[Handler("CollectionInfoUI_Panel/Nana_Ok_Button")]
@@ -189,15 +189,15 @@ public class CollectionInfoUIController : SlidingPanelUIController
 
 		if (mNana != null)
 		{
-			// Pressing the button again on the hero already worn clears the choice (MyHero = 0).
+			// Pressing the button again on the hero already worn clears the choice (id 0).
 			// Pressing it on another hero makes that hero the worn one.
-			if (Model.UserSettings.MyHero == mNana.CHARACTER_NO)
+			if (Model.OptionInfo.SelectedCostumeId == mNana.id)
 			{
-				Model.UserSettings.MyHero = 0;
+				Model.OptionInfo.SelectedCostumeId = 0;
 			}
 			else
 			{
-				Model.UserSettings.MyHero = mNana.CHARACTER_NO;
+				Model.OptionInfo.SelectedCostumeId = mNana.id;
 			}
 
 			UpdateCostumeButton();
@@ -217,7 +217,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 	[Handler("CollectionInfoUI_Panel/Nana_RotateSlider")]
 	private void Handler_CollectionInfoUI_Panel_NanaRotateSlider(UIEEventDispatcher.SliderChanged message)
 	{
-		float angle = 180f + 360 * (message.Value - 0.5f) * -1;
+		float angle = 180f + 360 * (message.current - 0.5f) * -1;
 		nanaController.SetAngle(angle);
 	}
 
@@ -243,20 +243,20 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		mCollectionObject.SetActive(true);
 		mNanaObject.SetActive(false);
 
-		mCollectionSprite.spriteName = mCollection.Icon;
+		mCollectionSprite.spriteName = mCollection.spriteName;
 
 		CollectionInfo collectionInfo;
 
-		// An entry in CollectionInfos means the item is owned. The count label is shown only for
-		// duplicates, so an OwnCount of 1 shows nothing.
-		if (Model.GameInfo.CollectionInfos.TryGetValue(mCollection.Value, out collectionInfo))
+		// An entry in the collection infos means the item is owned. The count label is shown only
+		// for duplicates, so a count of 1 shows nothing.
+		if (Model.GameInfo.DictReadOnlyCollectionInfo.TryGetValue(mCollection.id, out collectionInfo))
 		{
 			mCollectionSprite.color = kOwnCollectionColor;
 
-			mCollectionNameLabel.text = mCollection.Name;
-			if (1 < collectionInfo.OwnCount)
+			mCollectionNameLabel.text = mCollection.name;
+			if (1 < collectionInfo.IsAcquired)
 			{
-				mCollectionCountLabel.text = string.Format("x{0}", collectionInfo.OwnCount);
+				mCollectionCountLabel.text = string.Format("x{0}", collectionInfo.IsAcquired);
 				mCollectionCountLabel.gameObject.SetActive(true);
 			}
 			else
@@ -268,7 +268,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		{
 			// Not owned. Items whose last drop stage is already passed are shown half-transparent;
 			// items not yet reachable are shown dark.
-			if (mCollection.ScriptEndLevel < Model.GameInfo.HighestStage)
+			if (mCollection.dropStageEnd < Model.GameInfo.NextStage)
 			{
 				mCollectionSprite.color = kUnknownWindowButtonColor;
 			}
@@ -280,10 +280,10 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			mCollectionCountLabel.gameObject.SetActive(false);
 		}
 		
-		mWindowTitleLabel.text = Model.dataStrings.Format(3159033636, mCollection.Value);
+		mWindowTitleLabel.text = Model.Localization.Format(3159033636, mCollection.id);
 
 		mNanaBuffLabel.text = string.Empty;
-		FillCollectionDesc(mCollectionType, mCollection.Value, mCollectionObject);
+		FillCollectionDesc(mCollectionType, mCollection.id, mCollectionObject);
 	}
 	private void InitCostume()
 	{
@@ -298,7 +298,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			return;
 		}
 
-		Texture nanaTexture = backgroundController.GetCostumeTexture(mNana.Id, CostumePivot);
+		Texture nanaTexture = backgroundController.GetCostumeTexture(mNana.resourceName, panelName);
 
 		// Uses Unity's implicit bool on Object, so a destroyed texture counts as missing as well
 		// as null. The object is only ever deactivated here and never reactivated.
@@ -311,13 +311,13 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			mNanaTexture.mainTexture = nanaTexture;
 		}
 		
-		mNanaNameLabel.text = mNana.NAME;
-		mWindowTitleLabel.text = Model.dataStrings.Format(735318221, mNana.CHARACTER_NO);
+		mNanaNameLabel.text = mNana.name;
+		mWindowTitleLabel.text = Model.Localization.Format(735318221, mNana.id);
 
 		CostumeInfo costumeInfo = null;
-		Model.GameInfo.CostumeInfos.TryGetValue(mNana.CHARACTER_NO, out costumeInfo);
+		Model.GameInfo.DictReadyonlyCostumeInfo.TryGetValue(mNana.id, out costumeInfo);
 
-		bool isPremium = mNana.CLASS == CostumeClassType.Premium;
+		bool isPremium = mNana.classType == CostumeClassType.Premium;
 
 		// The effect is spawned only once while it is held. It is returned in the hide branch of
 		// the Showed handler.
@@ -325,7 +325,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		{
 			GameObject obj = Helper.SpawnPooledPrefabObject("UI", "Nana_Premium_Effect_Prefab", "UINanaSetCell");
 			obj.transform.parent = mNanaTexture.transform;
-			obj.transform.InitTransform();
+			Helper.InitTransform(obj.transform);
 			mNanaPremiumEffect = obj.GetComponent<UISprite>();
 			mNanaPremiumEffect.MakePixelPerfect();
 		}
@@ -336,7 +336,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		if (costumeInfo == null)
 		{
 			mNanaTexture.color = buttonPressedLabelColor;
-			mNanaCostumeButton.Activated = false;
+			mNanaCostumeButton.isTurnOff = false;
 			mNanaRotateSlider.gameObject.SetActive(false);
 
 			if (mNanaPremiumEffect != null)
@@ -344,10 +344,10 @@ public class CollectionInfoUIController : SlidingPanelUIController
 				mNanaPremiumEffect.color = kOwnWindowButtonColor;
 			}
 		}
-		else if (costumeInfo.Status == CostumeInfo.CostumeState.Known)
+		else if (costumeInfo.State == CostumeInfo.CostumeState.Known)
 		{
 			mNanaTexture.color = kUnknownWindowButtonColor;
-			mNanaCostumeButton.Activated = false;
+			mNanaCostumeButton.isTurnOff = false;
 			mNanaRotateSlider.gameObject.SetActive(false);
 
 			if (mNanaPremiumEffect != null)
@@ -358,7 +358,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		else
 		{
 			mNanaTexture.color = kOwnWindowButtonColor;
-			mNanaCostumeButton.Activated = true;
+			mNanaCostumeButton.isTurnOff = true;
 			mNanaRotateSlider.gameObject.SetActive(true);
 			mNanaRotateSlider.sliderValue = 0.5f;
 
@@ -379,7 +379,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		mNanaBuffLabel.text = string.Empty;
 		
 		UpdateCostumeButton();
-		FillCollectionDesc(CollectionType.Costume, mNana.CHARACTER_NO, mNanaObject);
+		FillCollectionDesc(CollectionType.Costume, mNana.id, mNanaObject);
 	}
 
 	/// <summary>
@@ -392,13 +392,13 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			return;
 		}
 
-		if (mNana.CHARACTER_NO == Model.UserSettings.MyHero)
+		if (mNana.id == Model.OptionInfo.SelectedCostumeId)
 		{
-			mNanaCostumeLabel.text = Model.dataStrings.Format(2278440417);
+			mNanaCostumeLabel.text = Model.Localization.Format(2278440417);
 		}
 		else
 		{
-			mNanaCostumeLabel.text = Model.dataStrings.Format(3874799541);
+			mNanaCostumeLabel.text = Model.Localization.Format(3874799541);
 		}
 	}
 
@@ -422,15 +422,15 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		switch (dropLevel)
 		{
 			case 0:
-				return Model.dataStrings.Format(2311405376);
+				return Model.Localization.Format(2311405376);
 			case 1:
-				return Model.dataStrings.Format(2332952322);
+				return Model.Localization.Format(2332952322);
 			case 2:
-				return Model.dataStrings.Format(2083851084);
+				return Model.Localization.Format(2083851084);
 			case 3:
-				return Model.dataStrings.Format(2332952110);
+				return Model.Localization.Format(2332952110);
 			case 4:
-				return Model.dataStrings.Format(438386496);		
+				return Model.Localization.Format(438386496);		
 		}
 		return string.Empty;
 	}
@@ -456,23 +456,23 @@ public class CollectionInfoUIController : SlidingPanelUIController
 
 		Collection collection;
 
-		if (!Model.dataCollections.dicCollections.TryGetValue(value, out collection))
+		if (!Model.Data.collectionTable.TryGetValue(value, out collection))
 		{
 			mLocation.text = string.Empty;
 			mDropLevel.text = string.Empty;
 			return;
 		}
 
-		if (collection.ScriptStartLevel != collection.ScriptEndLevel)
+		if (collection.dropStageBegin != collection.dropStageEnd)
 		{
-			mLocation.text = string.Format("{0}~{1}", collection.ScriptStartLevel, collection.ScriptEndLevel);
+			mLocation.text = string.Format("{0}~{1}", collection.dropStageBegin, collection.dropStageEnd);
 		}
 		else
 		{
-			mLocation.text = string.Format("{0}", collection.ScriptStartLevel);
+			mLocation.text = string.Format("{0}", collection.dropStageBegin);
 		}
 
-		mDropLevel.text = DropLevelDesc(collection.DropLevel);
+		mDropLevel.text = DropLevelDesc(collection.dropLevel);
 	}
 	/// <summary>
 	/// The default condition text and an empty progress label are set first, so a costume with no
@@ -493,19 +493,19 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			return;
 		}
 
-		mCondition.text = Model.dataStrings.Format(1894811845);
+		mCondition.text = Model.Localization.Format(1894811845);
 		mMyCondition.text = string.Empty;
 
 		CostumeInfo costumeInfo;
 
-		if (!Model.GameInfo.CostumeInfos.TryGetValue(value, out costumeInfo))
+		if (!Model.GameInfo.DictReadyonlyCostumeInfo.TryGetValue(value, out costumeInfo))
 		{
 			return;
 		}
 
 		Nana nana;
 
-		if (!Model.dataCollections.dicNanaSets.TryGetValue(value, out nana))
+		if (!Model.Data.costumeTable.TryGetValue(value, out nana))
 		{
 			return;
 		}
@@ -519,8 +519,8 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		mCondition.text = condition;
 		mMyCondition.text = achievementRate;
 
-		// Writes one line per effect. Assumes EFFECT_PARAM is at least as long as EFFECT_TYPE.
-		if (Model.dataCollections.HasEffect(value))
+		// Writes one line per effect. Assumes effectParams is at least as long as effects.
+		if (Model.Data.HasEffect(value))
 		{
 			UILabel mBuffDesc = parentObject.FindChildComponent<UILabel>("Nana_Buff_Label", false);
 
@@ -531,10 +531,10 @@ public class CollectionInfoUIController : SlidingPanelUIController
 
 			StringBuilder sb = new StringBuilder();
 
-			for (int index = 0; index < nana.EFFECT_TYPE.Length; ++index)
+			for (int index = 0; index < nana.effects.Length; ++index)
 			{
-				BuffEffectType type = nana.EFFECT_TYPE[index];
-				float effectValue = nana.EFFECT_PARAM[index];
+				BuffEffectType type = nana.effects[index];
+				float effectValue = nana.effectParams[index];
 
 				sb.AppendLine(BuffEffect.Get(type).GetDescription(effectValue));
 			}

@@ -136,7 +136,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Handler("CollectionUI")]
 	private void Handler_CollectionUIController_Layer_Enabled(UIELayerManager.Showed message)
 	{
-		if (message.Shown)
+		if (message.isVisible)
 		{
 			// Opening the screen resets the viewed collection level to 0.
 			Model.GameInfo.ViewedCollectionLv = 0;
@@ -174,7 +174,7 @@ public class CollectionUIController : SlidingPanelUIController
 			// full new set on every open.
 			RemoveAllCells();
 
-			backgroundController.RemoveCachedCostumes(CostumePivot);
+			backgroundController.RemoveCachedCostumes(panelName);
 		}
 	}
 
@@ -187,7 +187,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Handler("CollectionUI_Panel/Toggle1_Nana")]
 	private void Handler_CollectionUI_Panel_Toggle1_Nana(UIEEventDispatcher.StateChanged message)
 	{
-		if (message.State)
+		if (message.isChecked)
 		{
 			costumePage.ShowCurrentPage();
 			objectsInitializer.Done = false;
@@ -197,7 +197,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Handler("CollectionUI_Panel/Toggle2_Collection")]
 	private void Handler_CollectionUI_Panel_Toggle2_Collection(UIEEventDispatcher.StateChanged message)
 	{
-		if (message.State)
+		if (message.isChecked)
 		{
 			collectionSetPage.ShowCurrentPage();
 			objectsInitializer.Done = false;
@@ -207,7 +207,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Handler("CollectionUI_Panel/Toggle3_Stamp")]
 	private void Handler_CollectionUI_Panel_Toggle3_Stamp(UIEEventDispatcher.StateChanged message)
 	{
-		if (message.State)
+		if (message.isChecked)
 		{
 			objectsInitializer.UpdateScrollView(mStampPanel, mStampGrid);
 		}
@@ -216,7 +216,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Handler("CollectionUI_Panel/Collection")]
 	private void Handler_CollectionUI_Panel_Collection_Clicked(UIEEventDispatcher.Clicked message)
 	{
-		UIEEventDispatcher tempUIEventDispatcher = message.Sender as UIEEventDispatcher;
+		UIEEventDispatcher tempUIEventDispatcher = message.Subject as UIEEventDispatcher;
 		UICollectionCell tempCollectionCell = tempUIEventDispatcher.GetComponent<UICollectionCell>();
 		if (tempCollectionCell == null)
 		{
@@ -225,7 +225,7 @@ public class CollectionUIController : SlidingPanelUIController
 
 		CollectionInfoUIController.RequestCollectionInfoUI requestMessage = new CollectionInfoUIController.RequestCollectionInfoUI();
 		requestMessage.CollectionType = CollectionInfoUIController.CollectionType.Souvenir;
-		requestMessage.Souvenir = tempCollectionCell.Data;
+		requestMessage.Souvenir = tempCollectionCell.collection;
 		GameSystem.Dispatch(requestMessage);
 	}
 
@@ -296,7 +296,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Handler("CollectionUI_Panel/Nana")]
 	private void Handler_CollectionUI_Panel_Nana_Clicked(UIEEventDispatcher.Clicked message)
 	{
-		UIEEventDispatcher tempUIEventDispatcher = message.Sender as UIEEventDispatcher;
+		UIEEventDispatcher tempUIEventDispatcher = message.Subject as UIEEventDispatcher;
 		UINanaCell tempNanaCell = tempUIEventDispatcher.GetComponent<UINanaCell>();
 		if (tempNanaCell == null)
 		{
@@ -305,7 +305,7 @@ public class CollectionUIController : SlidingPanelUIController
 
 		CollectionInfoUIController.RequestCollectionInfoUI requestMessage = new CollectionInfoUIController.RequestCollectionInfoUI();
 		requestMessage.CollectionType = CollectionInfoUIController.CollectionType.Costume;
-		requestMessage.Nana = tempNanaCell.Costume;
+		requestMessage.Nana = tempNanaCell.Nana;
 		GameSystem.Dispatch(requestMessage);
 	}
 
@@ -321,12 +321,11 @@ public class CollectionUIController : SlidingPanelUIController
 
 		if (GameSystem.Config.GetBool("SideStage"))
 		{
-			// Side cities are added first. Cities whose IsSideStage is false are skipped in
-			// AddStamps.
-			AddStamps(Model.dataCollections.sideCities.Cast<WaterToss.GameData.City>().ToList<City>(), ref transform);
+			// Side cities are added first. Cities without a stamp are skipped in AddStamps.
+			AddStamps(Model.Data.sideCityTable.Cast<WaterToss.GameData.City>().ToList<City>(), ref transform);
 		}
 
-		AddStamps(Model.dataCollections.lstCity, ref transform);
+		AddStamps(Model.Data.cityTable, ref transform);
 
 		UnityEngine.Random.seed = seed;
 
@@ -335,7 +334,7 @@ public class CollectionUIController : SlidingPanelUIController
 
 	/// <summary>
 	/// Walks the list from last to first, so stampCount numbers the newest cleared stage as 1. Only
-	/// side stages the player has cleared get a stamp.
+	/// cities with a stamp that the player has cleared get one.
 	/// </summary>
 	private void AddStamps(List<City> cities, ref Transform transform)
 	{
@@ -346,12 +345,12 @@ public class CollectionUIController : SlidingPanelUIController
 		{
 			City city = cities[index];
 
-			if (city.IsSideStage == false)
+			if (city.hasCostume == false)
 			{
 				continue;
 			}
 
-			if (Model.GameInfo.IsClearedStage(city.Level) == false)
+			if (Model.GameInfo.IsClearedStage(city.stageNumber) == false)
 			{
 				continue;
 			}
@@ -371,7 +370,7 @@ public class CollectionUIController : SlidingPanelUIController
 			cell.transform.localPosition = Vector3.zero;
 			// Cells are named by zero-padded level, for example 7 becomes "0007", so UIGrid name
 			// sorting keeps them in level order.
-			cell.transform.name = string.Format("{0:0000}", city.Level);
+			cell.transform.name = string.Format("{0:0000}", city.stageNumber);
 
 			// The first city in the list is the only one passed false as the last argument.
 			bool arriveByTram = index == 0;

@@ -31,7 +31,7 @@ public class UICollectionSetCell : MonoBehaviour
         int cellCount = Cells.Length;
 
         int collectionCount = myCollectionList.Count;
-        int runningMeterInStage = Model.data.runningMeter;
+        int runningMeterInStage = Model.GameInfo.NextStage;
 
         for (int i = 0; i < cellCount; ++i)
         {
@@ -47,22 +47,22 @@ public class UICollectionSetCell : MonoBehaviour
 
             cell.gameObject.SetActive(true);
             Collection collection = myCollectionList[i + startIndex];
-            ChangeSprite(cell, collection.iconSprite);
+            ChangeSprite(cell, collection.spriteName);
 
-            // Owned collections show at full color. Unowned ones whose showMeter is below the
-            // current running meter get the faint hidden tint. All others get the dark locked
+            // Owned collections show at full color. Unowned ones whose last drop stage is below the
+            // player's next stage get the faint hidden tint. All others get the dark locked
             // tint.
-            if (Model.data.mydataCollection.ContainsKey(collection.id))
+            if (Model.GameInfo.DictReadOnlyCollectionInfo.ContainsKey(collection.id))
             {
-                cell.cellBackgroundSprite.color = cellIconColor;
+                cell.backgroundTexture.color = cellIconColor;
             }
-            else if (collection.showMeter < runningMeterInStage)
+            else if (collection.dropStageEnd < runningMeterInStage)
             {
-                cell.cellBackgroundSprite.color = hideCellBackgroundColor;
+                cell.backgroundTexture.color = hideCellBackgroundColor;
             }
             else
             {
-                cell.cellBackgroundSprite.color = lockCellBackgroundColor;
+                cell.backgroundTexture.color = lockCellBackgroundColor;
             }
 
             cell.collection = collection;
@@ -74,7 +74,7 @@ public class UICollectionSetCell : MonoBehaviour
         if (collectionSet != null)
         {
             CollectionSetInfo collectionSetInfo;
-            Model.data.mydataCollectionSet.TryGetValue(collectionSet.id, out collectionSetInfo);
+            Model.GameInfo.DictReadOnlyCollectionSetInfo.TryGetValue(collectionSet.id, out collectionSetInfo);
             // The set name and buff appear only on the row that reaches the end of the list. With
             // 10 items and 4 cells per row, that is the row with startIndex 8, since 10 <= 12.
             if (myCollectionList.Count <= startIndex + cellCount)
@@ -82,14 +82,14 @@ public class UICollectionSetCell : MonoBehaviour
                 buffLabel.text = collectionSet.name;
                 buffLabel.gameObject.SetActive(true);
 
-                if (collectionSet.buffEffectID != 0)
+                if (collectionSet.effectType != BuffEffectType.None)
                 {
-                    BuffEffect buffEffect = BuffEffect.Get(collectionSet.buffEffectID);
+                    BuffEffect buffEffect = BuffEffect.Get(collectionSet.effectType);
                     string effectDescription = buffEffect.GetDescription(0);
                     // The buff reads "[on]" only when the stored count in collectionSetInfo equals
-                    // the number of set rewards. A set with no stored info always reads "[off]".
+                    // the number of collections in the set. A set with no stored info always reads "[off]".
                     if (collectionSetInfo != null &&
-                        collectionSetInfo.confrimSartRewardOfItemName == collectionSet.rewards.Count)
+                        collectionSetInfo.CompleteCount == collectionSet.collectionList.Count)
                     {
                         buffDescriptionLabel.text = effectDescription + " [on]";
                         buffDescriptionLabel.color = textDisableColor;
@@ -138,14 +138,14 @@ public class UICollectionSetCell : MonoBehaviour
     {
         // An unknown sprite name logs a warning and falls back to the atlas sprite named "null",
         // instead of keeping the previous row's icon.
-        if (cell.cellBackgroundSprite.atlas.GetSprite(spriteName) == null)
+        if (cell.backgroundTexture.atlas.GetSprite(spriteName) == null)
         {
             Debug.LogWarning("UICollectionSetCell.ChangeSprite() : invalid sprite name: " + spriteName);
-            cell.cellBackgroundSprite.spriteName = "null";
+            cell.backgroundTexture.spriteName = "null";
         }
         else
         {
-            cell.cellBackgroundSprite.spriteName = spriteName;
+            cell.backgroundTexture.spriteName = spriteName;
         }
     }
 }

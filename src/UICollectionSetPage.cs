@@ -78,8 +78,8 @@ public class UICollectionSetPage : UIBasePage
 
 	private void MakeCollectionPageIndices()
 	{
-		List<CollectionSet> list = Model.Instance.DicCollectionSet.Select((KeyValuePair<int, CollectionSet> pair) => pair.Value).ToList();
-		list.Sort((CollectionSet a, CollectionSet b) => a.CollectionOrder - b.CollectionOrder);
+		List<CollectionSet> list = Model.Data.collectionSetTable.Select((KeyValuePair<int, CollectionSet> pair) => pair.Value).ToList();
+		list.Sort((CollectionSet a, CollectionSet b) => a.sortIndex - b.sortIndex);
 		int count = list.Count;
 		int num = 1;
 		int num2 = cellHeight;
@@ -89,7 +89,7 @@ public class UICollectionSetPage : UIBasePage
 		{
 			CollectionSet collectionSet = list[i];
 			// Five collections per row, rounded up: 6 collections make 2 rows, 5 make 1.
-			int num3 = (collectionSet.Collections.Count - 1) / 5 + 1;
+			int num3 = (collectionSet.collectionList.Count - 1) / 5 + 1;
 			int cellHeight = GetCellHeight(num3);
 			// Greedy fill of the remaining height; a 40 gap is charged before every set except the
 			// first on a page.
@@ -116,14 +116,14 @@ public class UICollectionSetPage : UIBasePage
 	private void MakeSingleCollectionPageIndex()
 	{
 		singleCollections.Clear();
-		foreach (KeyValuePair<int, Collection> item in Model.Instance.DicCollection)
+		foreach (KeyValuePair<int, Collection> item in Model.Data.collectionTable)
 		{
 			Collection value = item.Value;
 			bool flag = false;
-			// A collection counts as single only when all of its Items are 0.
-			for (int i = 0; i < value.Items.Length; i++)
+			// A collection counts as single only when all of its set ids are 0.
+			for (int i = 0; i < value.setIds.Length; i++)
 			{
-				if (value.Items[i] != 0)
+				if (value.setIds[i] != 0)
 				{
 					flag = true;
 					break;
@@ -143,7 +143,7 @@ public class UICollectionSetPage : UIBasePage
 		for (int i = 0; i < count; i++)
 		{
 			CollectionSet collectionSet = list[i];
-			for (int j = 0; j < collectionSet.Collections.Count; j += 5)
+			for (int j = 0; j < collectionSet.collectionList.Count; j += 5)
 			{
 				GameObject gameObject = CreateCellObject("CollectionSet_Cell", "CollectionUIController.InitCollectionSets()");
 				if (gameObject == null)
@@ -157,7 +157,7 @@ public class UICollectionSetPage : UIBasePage
 				component.transform.localPosition = Vector3.zero;
 				component.transform.name = string.Format("{0:0000}_{1:0000}", i, j);
 				gameObject.SetActive(true);
-				component.SetCollectionSetInfo(collectionSet, collectionSet.Collections, j);
+				component.SetCollectionSetInfo(collectionSet, collectionSet.collectionList, j);
 				instances.Add(component.gameObject);
 			}
 			string text = string.Format("{0:0000}_padding", i);

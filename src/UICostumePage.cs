@@ -51,8 +51,8 @@ public class UICostumePage : UIBasePage
 
 	private void MakeCostumePageIndices()
 	{
-		List<Nana> list = Model.Instance.DicNana.Select((KeyValuePair<int, Nana> pair) => pair.Value).ToList();
-		list.Sort((Nana a, Nana b) => a.Order - b.Order);
+		List<Nana> list = Model.Data.costumeTable.Select((KeyValuePair<int, Nana> pair) => pair.Value).ToList();
+		list.Sort((Nana a, Nana b) => a.sortIndex - b.sortIndex);
 		int count = list.Count;
 		int num = 1;
 		int num2 = cellHeight;

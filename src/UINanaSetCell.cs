@@ -48,7 +48,7 @@ public class UINanaSetCell : MonoBehaviour
             // The label shows a running number, not a name. Example: rank 7 gives cells the labels
             // 7, 8, 9, and so on.
             nanaCell.labelName.text = (rank + i).ToString();
-            ChangeTexture(nanaCell, nana.imageID);
+            ChangeTexture(nanaCell, nana.resourceName);
             SetPremiumEffect(nanaCell);
 
             SetSpritesColor(nanaCell);
@@ -67,7 +67,7 @@ public class UINanaSetCell : MonoBehaviour
         // and never go back to the pool.
         foreach (var nanaCell in this.nanaCells)
         {
-            nanaCell.nanaImage.texture = null;
+            nanaCell.nanaImage.mainTexture = null;
 
             if (nanaCell.PremiumEffect != null)
             {
@@ -96,7 +96,7 @@ public class UINanaSetCell : MonoBehaviour
             return;
         }
 
-        nanaCell.nanaImage.texture = texture;
+        nanaCell.nanaImage.mainTexture = texture;
     }
 
     private void SetSpritesColor(UINanaCell nanaCell)
@@ -104,7 +104,7 @@ public class UINanaSetCell : MonoBehaviour
         CostumeInfo info;
         // A costume the player has no record of is darkened. Its cell can be tapped only when the
         // locale is "US".
-        if (!Model.data.mydataCostume.TryGetValue(nanaCell.Nana.id, out info))
+        if (!Model.GameInfo.DictReadyonlyCostumeInfo.TryGetValue(nanaCell.Nana.id, out info))
         {
             if (Melvezo.GameSystem.Config["Locale"] == "US")
             {
@@ -123,7 +123,7 @@ public class UINanaSetCell : MonoBehaviour
             return;
         }
 
-        switch (info.state)
+        switch (info.State)
         {
             case CostumeInfo.CostumeState.Known:
             case CostumeInfo.CostumeState.Acquired:
@@ -131,7 +131,7 @@ public class UINanaSetCell : MonoBehaviour
 
                 // Known costumes are shown faded with the disabled name color. Acquired ones are
                 // shown at full color. Both can be tapped.
-                if (info.state == CostumeInfo.CostumeState.Known)
+                if (info.State == CostumeInfo.CostumeState.Known)
                 {
                     nanaCell.nanaImage.color = disabledNanaCellImageColor;
                     nanaCell.labelName.color = disabledNanaCellNameColor;
@@ -153,13 +153,13 @@ public class UINanaSetCell : MonoBehaviour
             // were.
             default:
                 Debug.LogError(string.Format("UINanaSetCell.SetNanaInfo() : invalid costume state. id = {0}, state = {1}"
-                   , nanaCell.Nana.id, info.state));
+                   , nanaCell.Nana.id, info.State));
                 break;
         }
     }
     private void SetPremiumEffect(UINanaCell nanaCell)
     {
-        bool isPremiumCostume = (nanaCell.Nana.type == CostumeClassType.Premium);
+        bool isPremiumCostume = (nanaCell.Nana.classType == CostumeClassType.Premium);
         if (isPremiumCostume)
         {
             // A cell that already has an effect keeps it, so reusing a row never spawns a second
