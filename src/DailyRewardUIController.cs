@@ -68,7 +68,7 @@ public class DailyRewardUIController : SlidingPanelUIController
 	[Handler("DailyRewardUI")]
 	public void Handler_DailyRewardUI_Layer_Enable(UIELayerManager.Showing msg)
 	{
-		if (msg.Ready)
+		if (msg.isVisible)
 		{
 			// Positions are reset before the coroutine starts, so the first frame shows nothing in
 			// view.
@@ -111,13 +111,13 @@ public class DailyRewardUIController : SlidingPanelUIController
 		TweenMaker.BackgroundInner(_spriteBackground, 0.0f, 1.0f);
 
 		// 선물 이미지 연출
-		yield return StartCoroutine(GiftTween());
+		yield return GiftTween();
 
 		// 선물에 폭죽 효과 적용
 		Fireworks();
 
 		// 팝업창 연출
-		yield return StartCoroutine(PopupTween());
+		yield return PopupTween();
 
 		// InteractionMode 설정 & 정리
 		UIELayerManager.SetVisible("InputBlock", false);
@@ -234,16 +234,16 @@ public class DailyRewardUIController : SlidingPanelUIController
 	// ----------------------------------------------------------------------------------------
 	private void UpdateItems()
 	{
-        AttendanceInfo attendatance = Account.GetCurrentAttendatance();
+        AttendanceInfo attendatance = Model.UserInfo.GetCurrentAttendatance();
 
 		// 아이템 이미지 Name 설정
-		_spriteItem.spriteName = ItemSprites.GetSpriteName(attendatance);
+		_spriteItem.spriteName = Model.ResInfo.GetSpriteName(attendatance);
 
 		// 아이템 설명 설정
 		if (attendatance.Type == AttendanceType.Base)
 		{
 			// Base rewards show only the amount; every other type also names the item.
-			_labelDescription.text = Localizer.Format(2564604242, attendatance.LocalAmount);
+			_labelDescription.text = Model.Localization.Format(2564604242, attendatance.Count);
 		}
 		else
 		{
@@ -252,21 +252,21 @@ public class DailyRewardUIController : SlidingPanelUIController
 			string itemLocalizedKey = string.Empty;
 			switch (attendatance.Type)
 			{
-				case AttendanceType.Gem: itemLocalizedKey = Localizer.Format(1548969); break;
-				case AttendanceType.Magnet: itemLocalizedKey = Localizer.Format(Tag.Table, 3690921090);break;
-				case AttendanceType.Vortex: itemLocalizedKey = Localizer.Format(Tag.Table, 4003709555);break;
-				case AttendanceType.Clock: itemLocalizedKey = Localizer.Format(Tag.Table, 289541647);break;
-				case AttendanceType.Gold: itemLocalizedKey = Localizer.Format(Tag.Table, 523329613);break;
-				case AttendanceType.BlueStaff: itemLocalizedKey = Localizer.Format(Tag.Table, 2745455833);break;
+				case AttendanceType.Gem: itemLocalizedKey = Model.Localization.Format(1548969); break;
+				case AttendanceType.Magnet: itemLocalizedKey = Model.Localization.Format(Tag.Table, 3690921090);break;
+				case AttendanceType.Vortex: itemLocalizedKey = Model.Localization.Format(Tag.Table, 4003709555);break;
+				case AttendanceType.Clock: itemLocalizedKey = Model.Localization.Format(Tag.Table, 289541647);break;
+				case AttendanceType.Gold: itemLocalizedKey = Model.Localization.Format(Tag.Table, 523329613);break;
+				case AttendanceType.BlueStaff: itemLocalizedKey = Model.Localization.Format(Tag.Table, 2745455833);break;
 			}
 			// An amount of 0 or 1 uses the wording without a count.
-			if (attendatance.LocalAmount <= 1)
+			if (attendatance.Count <= 1)
 			{
-				_labelDescription.text = Localizer.Format(3526258404, itemLocalizedKey);
+				_labelDescription.text = Model.Localization.Format(3526258404, itemLocalizedKey);
 			}
 			else
 			{
-				_labelDescription.text = Localizer.Format(2475396270, itemLocalizedKey, attendatance.LocalAmount);
+				_labelDescription.text = Model.Localization.Format(2475396270, itemLocalizedKey, attendatance.Count);
 			}
 		}
 	}

@@ -2,6 +2,8 @@ using System.Collections;
 using UnityEngine;
 using Melvezo;
 using WaterToss;
+using static WaterToss.GameData;
+using static WaterToss.GameInfo;
 
 public class NanaUIController : Module {
 
@@ -75,14 +77,14 @@ public class NanaUIController : Module {
     {
         if (table != null)
         {
-            table.gameObject.SetActive(showed.showed);
+            table.gameObject.SetActive(showed.isVisible);
         }
     }
 
     [Handler("Map")]
     public void Handler_Map(UIELayerManager.Showed showed)
     {
-        if (showed.showed)
+        if (showed.isVisible)
         {
             // Showing the map dismisses Nana with the plain wait-and-fade close.
             CloseUI(ActionType.None);
@@ -94,7 +96,7 @@ public class NanaUIController : Module {
     {
         if (table != null)
         {
-            UpdateNanaCostume(ev.StageKey);
+            UpdateNanaCostume(ev.stageNumber);
         }
     }
 
@@ -113,14 +115,14 @@ public class NanaUIController : Module {
     [Handler]
     void Handler_MapUI(MapUIController.StageSelected ev)
     {
-        City city = Model.Instance.FindCity(ev.StageKey);
+        City city = Model.Data.FindCity(ev.m_stage_num);
         // For a locked city neither the costume nor Nana's entrance changes.
-        if (city != null && city.IsLocked == true)
+        if (city != null && Model.GameInfo.IsPlayableStage(city.stageNumber) == false)
         {
             return;
         }
 
-        UpdateNanaCostume(ev.StageKey);
+        UpdateNanaCostume(ev.m_stage_num);
         OpenUI(ActionType.StageSelection);
     }
 
@@ -134,7 +136,7 @@ public class NanaUIController : Module {
     void Handler_WaterTank(WaterTossController.StageFinished ev)
     {
         // A failure is handled when the failure screen is shown, not here.
-        if (ev.Success == true)
+        if (ev.clear == true)
         {
             OpenUI(ActionType.StageClear);
         }
@@ -148,7 +150,7 @@ public class NanaUIController : Module {
     [Handler("StageFailedUI")]
     public void Handler_StageFailedUI(UIELayerManager.Showed showed)
     {
-        if (showed.showed)
+        if (showed.isVisible)
         {
             OpenUI(ActionType.StageFailure);
         }
@@ -159,27 +161,27 @@ public class NanaUIController : Module {
     {
         if (table != null)
         {
-            table.gameObject.ToggleActive();
+            table.gameObject.SetActive(!table.gameObject.activeSelf);
         }
     }
 
     [Handler("NanaAnimationScene")]
     public void Handler_LoadedEntity_Loaded(LoadedEntity.Loaded ev)
     {
-        nanaController.LoadResources(ev.Entity);
+        nanaController.LoadResources(ev.LoadedObject);
     }
 
     [Handler]
     public void Handler_Popup(PopupController.OpenedPopupMessage ev)
     {
-        if (ev.Popup.Type == PopupController.PopupType.Reward)
+        if (ev.m_openMsg.Type == PopupController.PopupType.Reward)
         {
-            PopupController.RewardPopupMessage popup = ev.Popup as PopupController.RewardPopupMessage;
-            if (popup.RewardType == RewardType.Nana)
+            PopupController.RewardPopupMessage popup = ev.m_openMsg as PopupController.RewardPopupMessage;
+            if (popup.Reward == RewardType.Nana)
             {
                 Nana nanaData;
 
-                if (Model.Instance.nanaList.TryGetValue(popup.RewardKey, out nanaData))
+                if (Model.Data.costumeTable.TryGetValue(popup.CollectionRewardIndex, out nanaData))
                 {
                     SetChangeCostume(nanaData);
                     OpenUI(ActionType.CostumePopup);
@@ -200,9 +202,9 @@ public class NanaUIController : Module {
         CostumeInfo costumeInfo;
 
         // Only costumes in the Acquired state are shown from the collection.
-        if (ev.collectionType == CollectionInfoUIController.CollectionType.Costume && Model.Instance.profileInfo.costumeInfoDict.TryGetValue(ev.GameInfo.key, out costumeInfo) && costumeInfo.costumeState == CostumeInfo.CostumeState.Acquired)
+        if (ev.CollectionType == CollectionInfoUIController.CollectionType.Costume && Model.GameInfo.DictReadyonlyCostumeInfo.TryGetValue(ev.Nana.id, out costumeInfo) && costumeInfo.State == CostumeInfo.CostumeState.Acquired)
         {
-            SetChangeCostume(ev.GameInfo);
+            SetChangeCostume(ev.Nana);
             OpenUI(ActionType.CostumeCollection);
         }
     }
@@ -210,7 +212,7 @@ public class NanaUIController : Module {
     [Handler("CollectionInfoUI")]
     public void Handler_CollectionInfoUI(UIELayerManager.Showed showed)
     {
-        if (showed.showed == false)
+        if (showed.isVisible == false)
         {
             CloseUI(ActionType.CostumeCollection);
         }
@@ -249,7 +251,7 @@ public class NanaUIController : Module {
         actionType = newAction;
         // Any close, costume or welcome coroutine still running is cancelled before the new scene
         // starts.
-        StopAllCoroutines();
+        componentProc.StopAllCoroutines();
 
         if (UIELayerManager.GetVisible("Nana") == false)
         {
@@ -331,7 +333,7 @@ public class NanaUIController : Module {
                     break;
                 case ActionType.CostumeCollection:
                 case ActionType.CostumePopup:
-                    StartCoroutine(CoroutineCostume(actionType));
+                    componentProc.StartCoroutine(CoroutineCostume(actionType));
                     break;
                 case ActionType.Welcome:
                     nanaController.Stand();
@@ -355,15 +357,15 @@ public class NanaUIController : Module {
             return;
         }
                 
-        StopAllCoroutines();
+        componentProc.StopAllCoroutines();
 
         if (newAction == ActionType.Welcome)
         {
-            StartCoroutine(CoroutineWelcome(newAction));
+            componentProc.StartCoroutine(CoroutineWelcome(newAction));
         }
         else
         {
-            StartCoroutine(CoroutineClose(newAction));
+            componentProc.StartCoroutine(CoroutineClose(newAction));
         }
     }
 
@@ -487,18 +489,18 @@ public class NanaUIController : Module {
             return;
         }
 
-        City city = Model.Instance.FindCity(key);
-        // A nanaKey of 0 means the city has no fixed costume, so one is picked from the player's
+        City city = Model.Data.FindCity(key);
+        // A costumeId of 0 means the city has no fixed costume, so one is picked from the player's
         // costumes.
-        if (city != null && city.nanaKey != 0)
+        if (city != null && city.costumeId != 0)
         {
             Nana nana;
-            if (!Model.Instance.nanaList.TryGetValue(city.nanaKey, out nana))
+            if (!Model.Data.costumeTable.TryGetValue(city.costumeId, out nana))
             {
-                Debug.LogError(string.Format("NanaUIController.UpdateNanaCostume() : invalid stage cloth. stage = {0}, costume = {1}", city.Key, city.nanaKey));
+                Debug.LogError(string.Format("NanaUIController.UpdateNanaCostume() : invalid stage cloth. stage = {0}, costume = {1}", city.stageNumber, city.costumeId));
                 return;
             }
-            newNana = nana.Name;
+            newNana = nana.resourceName;
         }
         else
         {
@@ -518,21 +520,21 @@ public class NanaUIController : Module {
         // The equipped costume is used if it is set and appears in the profile dictionary.
         // Otherwise a random acquired costume is used, and if there is none, the named default
         // outfit.
-        if (Model.Instance.profileInfo.costumeKey != 0 && Model.Instance.profileInfo.costumeInfoDict.ContainsKey(Model.Instance.profileInfo.costumeKey))
+        if (Model.OptionInfo.SelectedCostumeId != 0 && Model.GameInfo.DictReadyonlyCostumeInfo.ContainsKey(Model.OptionInfo.SelectedCostumeId))
         {
-            nana = Model.Instance.nanaList[Model.Instance.profileInfo.costumeKey];
+            nana = Model.Data.costumeTable[Model.OptionInfo.SelectedCostumeId];
 
-            newNana = nana.Name;
+            newNana = nana.resourceName;
         }
         else
         {
             var costumes = new System.Collections.Generic.List<Nana>();
 
-            foreach (var info in Model.Instance.profileInfo.costumeInfoDict)
+            foreach (var info in Model.GameInfo.DictReadyonlyCostumeInfo)
             {
-                if (info.Value.costumeState == CostumeInfo.CostumeState.Acquired)
+                if (info.Value.State == CostumeInfo.CostumeState.Acquired)
                 {
-                    var nn = Model.Instance.nanaList.GetOrDefault(info.Key);
+                    var nn = Model.Data.costumeTable.GetOrDefault(info.Key);
                     if (nn == null) {
                         // Acquired keys with no Nana entry are logged and skipped, so they can't
                         // be picked.
@@ -547,7 +549,7 @@ public class NanaUIController : Module {
                 // The upper bound of the integer Range overload is exclusive, so every index from
                 // 0 to Count-1 can be chosen.
                 nana = costumes[UnityEngine.Random.Range(0, costumes.Count)];
-                newNana = nana.Name;
+                newNana = nana.resourceName;
             }
             else
             {
@@ -559,6 +561,6 @@ public class NanaUIController : Module {
     void SetChangeCostume(Nana nana)
     {
         // The name is loaded and cleared by the next costume scene only.
-        changeNana = nana.Name;
+        changeNana = nana.resourceName;
     }
 }
