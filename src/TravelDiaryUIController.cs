@@ -257,7 +257,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	[Handler("TravelDiaryUI")]
 	public void Handler_TravelDiaryUI_Layer_Enabled(UIELayerManager.Showed msg)
 	{
-        if (msg.visible == true)
+        if (msg.isVisible == true)
         {
             // Refresh runs when the panel becomes visible, so changes made while it was hidden
             // show on the next open.
@@ -295,14 +295,14 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	[Handler]
 	public void Handler_TravelDiaryUIController_DownloadedPicture(Person.ProfileLoaded msg)
 	{
-		if (msg.person.userId == UserData.m_system_userid)
-			m_myPicTexture.mainTexture = msg.person.GetProfileTexture();
+		if (msg.Profile.Id == Model.UserInfo.MyId)
+			m_myPicTexture.mainTexture = msg.Profile.GetProfileTexture();
 	}
 
 	[Handler]
 	public void Handler_WaterTossController_StageFinished(WaterTossController.StageFinished msg)
 	{
-		if (msg.newRecord)
+		if (msg.new_badge)
 			m_IsReportUpdateNeed = true;
 	}
 
@@ -354,9 +354,9 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	/// </summary>
 	private void UpdateStamps()
 	{
-		// Clamped so that a player past the last stage still shows the final stage, maxStageNumber
-		// - 1.
-		int stageNumber = Math.Min(ProgressData.stageNumber, ProgressData.maxStageNumber - 1);
+		// Clamped so that a player past the last stage still shows the final stage, the maximum
+		// playable stage count - 1.
+		int stageNumber = Math.Min(Model.GameInfo.NextStage, Model.GameInfo.MaximumPlayableStageCount - 1);
 		string stageName = MapController.GetStageName(stageNumber);
 		m_stamp.text = string.Format("{0} {1}", stageNumber, stageName);
 	}
@@ -366,13 +366,13 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	/// </summary>
 	private void UpdateUserInfo()
 	{
-		if (UserData.userAccountInfo != null
-			&& !string.IsNullOrEmpty(UserData.userAccountInfo.m_facebookID))
-			m_name.text = UserData.tempUserName;
+		if (Model.UserInfo.MyMe != null
+			&& !string.IsNullOrEmpty(Model.UserInfo.MyMe.FacebookId))
+			m_name.text = Model.UserInfo.MyNameToString;
 		else
-			m_name.text = TextData.Format(0x3ED2399B);
+			m_name.text = Model.Localization.Format(0x3ED2399B);
 
-		string friendCode = UserData.m_system_userid;
+		string friendCode = Model.UserInfo.MyId;
 		if (string.IsNullOrEmpty(friendCode))
 		{
 			m_friendCode.text = "---,---,---";
@@ -393,18 +393,18 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	/// </summary>
 	private void UpdateCollections()
 	{
-		int collections = ProgressData.GetCollectionsCount();
-		int maxCollections = ProgressData.GetMaxCollectionCount();
-		int costumes = ProgressData.GetCostumeCount();
-		int maxCostumes = ProgressData.GetMaxCostumeCount();
-		int collectionSets = ProgressData.GetCollectionSetCount();
-		int maxCollectionSets = ProgressData.GetMaxCollectionSetCount();
+		int collections = Model.GameInfo.GetCollectionsCount();
+		int maxCollections = Model.GameInfo.GetMaxCollectionCount();
+		int costumes = Model.GameInfo.GetCostumeCount();
+		int maxCostumes = Model.GameInfo.GetMaxCostumeCount();
+		int collectionSets = Model.GameInfo.GetCollectionSetCount();
+		int maxCollectionSets = Model.GameInfo.GetMaxCollectionSetCount();
 
 		m_dailyboard.text = string.Format("{0}/{1}", collections, maxCollections);
 		m_nanaCostume.text = string.Format("{0}/{1}", costumes, maxCostumes);
 		m_collectionSet.text = string.Format("{0}/{1}", collectionSets, maxCollectionSets);
 
-		m_collectionEffect.text = BuffEffectBuffer.Instance.GetAllDescription();
+		m_collectionEffect.text = BuffEffectBuffer.g_BuffEffectBuffer.GetAllDescription();
 	}
 
 	/// <summary>
@@ -415,17 +415,17 @@ public class TravelDiaryUIController : SlidingPanelUIController
 		if (!m_isDownloadSystemProfilePicture)
 			return;
 
-		if (UserData.userAccountInfo == null)
+		if (Model.UserInfo.MyMe == null)
 			return;
 
-		Texture2D texture = UserData.userAccountInfo.GetProfileTexture();
+		Texture2D texture = Model.UserInfo.MyMe.GetProfileTexture();
 		if (texture != null)
 		{
 			m_myPicTexture.mainTexture = texture;
 		}
 		else
 		{
-			m_myPicTexture.mainTexture = ResourceData.NotFoundTexture();
+			m_myPicTexture.mainTexture = Model.ResInfo.NotFoundTexture();
 		}
 		m_isDownloadSystemProfilePicture = false;
 	}
@@ -448,7 +448,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 
 	private void UpdateMonthlyTable()
 	{
-		int itemsCount = AttendanceData.attendanceInfos.Count;
+		int itemsCount = Model.ServerInfo.Attendances.Count;
 		for (int i = 0; i < itemsCount; i++)
 		{
 			UpdateMonthlyItem(i);
@@ -460,10 +460,10 @@ public class TravelDiaryUIController : SlidingPanelUIController
 		{
 			UISprite sprite = m_stampSprites[i];
 			m_stampSprites.Remove(sprite);
-			Destroy(sprite.gameObject);
+			GameObject.Destroy(sprite.gameObject);
 		}
 
-		int stampCount = UserData.m_attendCounter;
+		int stampCount = Model.UserInfo.Attendance;
 		for (int i = 0; i < stampCount; i++)
 		{
 			UpdateMonthlyStamp(i);
@@ -479,7 +479,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 		// Cells are laid out in rows of 7. Index 9 goes to row 1, column 2.
 		int height = cellIndex / 7;
 		int weight = cellIndex % 7;
-		AttendanceInfo info = AttendanceData.attendanceInfos[cellIndex];
+		AttendanceInfo info = Model.ServerInfo.Attendances[cellIndex];
 
 		UISprite dailyboard = null;
 		// Indices past the cached list take a pooled sprite, and lower indices reuse the cached
@@ -497,7 +497,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 		if (dailyboard != null)
 		{
 			SetRewardTableCellPosition(dailyboard.transform, height, weight);
-			dailyboard.spriteName = ResourceData.GetSpriteName(info);
+			dailyboard.spriteName = Model.ResInfo.GetSpriteName(info);
 			m_report_bg.AttachChild(dailyboard.transform);
 			// Added on every call, including the reuse path.
 			m_childSprites.Add(dailyboard);
@@ -536,7 +536,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 
 		// The newest stamp, at index attendCounter - 1, starts at zero scale so the stamp
 		// animation can grow it in. All others are shown at full size.
-		if (CheckStampAnimation() && UserData.m_attendCounter == (cellIndex + 1))
+		if (CheckStampAnimation() && Model.UserInfo.Attendance == (cellIndex + 1))
 			sprite.transform.localScale = new Vector3(0, 0, 1);
 		else
 			sprite.transform.localScale = Vector3.one;
@@ -549,17 +549,17 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	{
 		// The weekday comes from UTC, not local time.
 		DayOfWeek dayOfWeek = DateTime.UtcNow.DayOfWeek;
-		m_weeks_Text.text = TextData.GetDayOfWeek(dayOfWeek);
-		m_dayeffect_title.text = DayEffect.currentDayEffect.GetTitle();
-        m_dayeffect_Text.text = DayEffect.currentDayEffect.GetDescription();
-		m_dayeffect_sprite.spriteName = DayEffect.currentDayEffect.GetSpriteName();
+		m_weeks_Text.text = Model.Localization.GetDayOfWeek(dayOfWeek);
+		m_dayeffect_title.text = DayEffect.Instance.GetTitle();
+        m_dayeffect_Text.text = DayEffect.Instance.GetDescription();
+		m_dayeffect_sprite.spriteName = DayEffect.Instance.GetSpriteName();
 		m_dayeffect_sprite.MakePixelPerfect();
         m_dayeffect_title.ResetAnchors();
         m_dayeffect_title.UpdateAnchors();
 
-		if (DayEffect.currentDayEffect.m_cardCategory == enumCardCategory.Quest)
+		if (DayEffect.Instance.Kind == DayEffectType.PinballStageOpen)
 		{
-			// Quest card icons are shrunk to three fifths after MakePixelPerfect. A width of 100
+			// The bonus stage (quest) card's icon is shrunk to three fifths after MakePixelPerfect. A width of 100
 			// becomes 60.
 			m_dayeffect_sprite.width = m_dayeffect_sprite.width / 5 * 3;
             m_dayeffect_sprite.height = m_dayeffect_sprite.height / 5 * 3;
