@@ -138,12 +138,12 @@ public class SettingUIController : SlidingPanelUIController
 
 		// Applies the stored audio state at registration so sound matches the saved setting before
 		// the panel is ever opened.
-		SetBGM( Model.Storage.BindInt_BGMOn, true );
-		SetEffect( Model.Storage.BindInt_EffectOn );
+		SetBGM( Model.OptionInfo.Bgm, true );
+		SetEffect( Model.OptionInfo.Effect );
         /* 국가별 버튼 활성화 */
-        if (LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.KR)
+        if (LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.KR)
 		    SetEtcKrButtons();
-        else if (LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.EN)
+        else if (LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.EN)
 			SetEtcEnButtons();
 		else
 			SetEtcTwButtons();
@@ -167,14 +167,14 @@ public class SettingUIController : SlidingPanelUIController
 
 		// Checkbox state is copied to storage only here, on a successful close; toggling a box
 		// applies audio at once but persists nothing until then.
-		Model.Storage.BindInt_BGMOn		= m_CheckBGM.Checked;
-		Model.Storage.BindInt_EffectOn	= m_CheckEffect.Checked;
+		Model.OptionInfo.Bgm		= m_CheckBGM.Checked;
+		Model.OptionInfo.Effect	= m_CheckEffect.Checked;
 		// Devices without vibration keep their stored value, because the checkbox was forced off
 		// and would overwrite it with false.
 		if( SystemInfo.supportsVibration )
-			Model.Storage.Bind_Vibration		= m_CheckVibrate.Checked;
-		Model.Storage.BindInt_PushMessage_Heart	= m_CheckPushMessage_Heart.Checked;
-		Model.Storage.BindInt_PushMessage_Ticket	= m_CheckPushMessage_Ticket.Checked;
+			Model.OptionInfo.Vibrate		= m_CheckVibrate.Checked;
+		Model.OptionInfo.PushMessageHeart	= m_CheckPushMessage_Heart.Checked;
+		Model.OptionInfo.PushMessageTicket	= m_CheckPushMessage_Ticket.Checked;
 		
 		// One save request covers every setting copied above.
 		GameSystem.Dispatch( new StorageController.RequestSave() );
@@ -189,7 +189,7 @@ public class SettingUIController : SlidingPanelUIController
 	[Melvezo.Handler( "SettingUI" )]
 	private void Handler_SettingUI_Layer_Enabled( UIELayerManager.Showed msg )
 	{
-		if ( msg.shown )
+		if ( msg.isVisible )
 		{
 			RefreshObjects();
 			// Contents are refreshed before the slide-in tween starts, so the panel never animates
@@ -227,13 +227,13 @@ public class SettingUIController : SlidingPanelUIController
 	[Melvezo.Handler( "SettingUI_Panel/BGM_Checkbox" )]
 	private void Handler_SettingUI_Panel_BGM_CheckBox( UIEEventDispatcher.StateChanged msg ) 
 	{
-		SetBGM( msg.isOn, false );
+		SetBGM( msg.isChecked, false );
 	}
 
 	[Melvezo.Handler( "SettingUI_Panel/Effect_Checkbox" )]
 	private void Handler_SettingUI_Panel_Effect_CheckBox( UIEEventDispatcher.StateChanged msg ) 
 	{
-		SetEffect( msg.isOn );
+		SetEffect( msg.isChecked );
 	}
 
 	[Melvezo.Handler( "SettingUI_Panel/ResetData_Button" )]
@@ -255,12 +255,12 @@ public class SettingUIController : SlidingPanelUIController
 	[Melvezo.Handler("SettingUI_Panel/AskDropOutAccountPopup")]
 	private void Handler_SettingUI_Panel_AskDropOutAccountPopup(PopupController.ClosedPopupMessage msg)
 	{
-		if (msg.isTouchYes == false)
+		if (msg.m_isClose == false)
 			return;
 
 		// If the account panel is already loaded the layer opens at once; otherwise it opens from
 		// the load-completed handler.
-		if (m_LoadingController.IsLoaded == true)
+		if (m_LoadingController.IsLoadedAccount == true)
 		{
 			UIELayerManager.SetVisible("AccountDropUI", true);
 		}
@@ -350,7 +350,7 @@ public class SettingUIController : SlidingPanelUIController
 
 		// The button stays disabled with its indicator shown until a refresh recomputes its state
 		// from the link result.
-		m_WelsaRaButton.IsEnabled = false;
+		m_WelsaRaButton.isTurnOff = false;
 		m_WelsaRaIndicator.SetActive( true );
 	}
 
@@ -368,7 +368,7 @@ public class SettingUIController : SlidingPanelUIController
 
 		GameSystem.Dispatch( new SNSController.RequestLinkFacebook() );
 
-		m_FacebookButton.IsEnabled = false;
+		m_FacebookButton.isTurnOff = false;
 		m_FacebookIndicator.SetActive( true );
 	}
 
@@ -382,7 +382,7 @@ public class SettingUIController : SlidingPanelUIController
 
 		GameSystem.Dispatch( new SNSController.RequestLinkTwitter() );
 
-		m_TwitterButton.IsEnabled = false;
+		m_TwitterButton.isTurnOff = false;
 		m_TwitterIndicator.SetActive( true );
 	}
 
@@ -413,7 +413,7 @@ public class SettingUIController : SlidingPanelUIController
 	[Melvezo.Handler( "SettingUI_Panel/Language_Button" )]
 	private void Handler_SettingUI_Panel_LanguageButton( UIEEventDispatcher.Clicked message )
 	{
-		UIEEventDispatcher itemObject = message.target as UIEEventDispatcher;
+		UIEEventDispatcher itemObject = message.Subject as UIEEventDispatcher;
 
 		if ( itemObject == null )
 			return;
@@ -430,7 +430,7 @@ public class SettingUIController : SlidingPanelUIController
 		
 		// Picking the language already in use only plays the click sound; no confirmation message
 		// is sent.
-		if ( language == LocaleConfig.CurrentLanguage )
+		if ( language == LocaleConfig.CurrentLanguageType )
 			return;
 
 		AskChangeLanguage sendMessage = new AskChangeLanguage();
@@ -449,23 +449,23 @@ public class SettingUIController : SlidingPanelUIController
 	private void Handler_SettingUI_Panel_TermsButton( UIEEventDispatcher.Clicked message )
 	{
 		MasterAudio.PlaySound( "ButtonPressed" );
-		Application.OpenURL ( Model.MessagePack.Format( 4237212252u ) );
+		Application.OpenURL ( Model.Localization.Format( 4237212252u ) );
 	}
 
 	[Melvezo.Handler( "SettingUI_Panel/PrivatePolicy_Button" )]
 	private void Handler_SettingUI_Panel_PrivatePolicyButton( UIEEventDispatcher.Clicked message )
 	{
 		MasterAudio.PlaySound( "ButtonPressed" );
-		Application.OpenURL ( Model.MessagePack.Format( 3134699273u ) );
+		Application.OpenURL ( Model.Localization.Format( 3134699273u ) );
 	}
 
 	[Melvezo.Handler( "SettingUI_Panel/Notice_Button" )]
 	private void Handler_SettingUI_Panel_NoticeButton( UIEEventDispatcher.Clicked message )
 	{
 		MasterAudio.PlaySound( "ButtonPressed" );
-		Application.OpenURL ( Model.MessagePack.Format( 12004889u ) );
+		Application.OpenURL ( Model.Localization.Format( 12004889u ) );
 
-        if (LocaleConfig.CurrentLanguage != LocaleConfig.LanguageType.TW)
+        if (LocaleConfig.CurrentLanguageType != LocaleConfig.LanguageType.TW)
         {
             if (GameSystem.Config.GetBool("DebugMenu"))
                 Cloud.IntroduceFriends.CallAsync();
@@ -476,7 +476,7 @@ public class SettingUIController : SlidingPanelUIController
 	private void Handler_SettingUI_Panel_FAQButton( UIEEventDispatcher.Clicked message )
 	{
 		MasterAudio.PlaySound( "ButtonPressed" );
-		Application.OpenURL ( Model.MessagePack.Format( 893560130u ) );
+		Application.OpenURL ( Model.Localization.Format( 893560130u ) );
 
         if (GameSystem.Config.GetBool("DebugMenu"))
             Cloud.Dev_AddManyFriends.CallAsync();
@@ -496,7 +496,7 @@ public class SettingUIController : SlidingPanelUIController
         if (msg.isSuccess && msg.resultCode >= 0)
         {
             // A failed call or a negative result code leaves the stored friend list unchanged.
-            Model.Player.Profile.FriendIds = msg.friends.Cast<string>().ToList();
+            Model.UserInfo.MyMe.friendIds = msg.friends.Cast<string>().ToList();
         }
     }
 
@@ -507,19 +507,19 @@ public class SettingUIController : SlidingPanelUIController
 
 		// Only Korean builds append player, version, device and OS parameters; other languages
 		// besides TW open nothing.
-		if ( LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.KR )
+		if ( LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.KR )
 		{
 			StringBuilder builder = new StringBuilder();
 			builder.Append( "&P1=" );
 			// Any missing login, profile or player key sends the fixed placeholder instead of an
 			// empty parameter.
-			if ( m_LoginController.IsLogined == false || Model.Player.Profile == null || String.IsNullOrEmpty( Model.Player.Profile.PlayerKey ) )
+			if ( m_LoginController.IsLogined == false || Model.UserInfo.MyMe == null || String.IsNullOrEmpty( Model.UserInfo.MyMe.Id ) )
 			{
 				builder.Append( "NOTREGISTERED" );
 			}
 			else
 			{
-				builder.Append( Model.Player.Profile.PlayerKey );
+				builder.Append( Model.UserInfo.MyMe.Id );
 			}
 			builder.Append( "&P2=" );
 			builder.Append( GameSystem.Config[ "Version" ] );
@@ -529,11 +529,11 @@ public class SettingUIController : SlidingPanelUIController
 			builder.Append( SystemInfo.deviceModel.ToUpper().Replace( " ", "_" ) );
 			builder.Append( "&P4=" );
 			builder.Append( SystemInfo.operatingSystem.ToUpper().Replace( " ", "_" ) );
-			Application.OpenURL ( Model.MessagePack.Format( 4242153774u ) + builder.ToString() );
+			Application.OpenURL ( Model.Localization.Format( 4242153774u ) + builder.ToString() );
 		}
-		else if ( LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.TW )
+		else if ( LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.TW )
 		{
-			Application.OpenURL ( Model.MessagePack.Format( 4242153774u ));
+			Application.OpenURL ( Model.Localization.Format( 4242153774u ));
 		}
 	}
 
@@ -544,7 +544,7 @@ public class SettingUIController : SlidingPanelUIController
 		Application.OpenURL( "http://credits.example/ringtoss/#ringtossCredit" );
 
         if (GameSystem.Config.GetBool("DebugMenu"))
-            Model.CurrentCharacter.Level += 5;
+            Model.GameInfo.ForceSetNextStage( Model.GameInfo.NextStage + 5 );
 	}
 
 	#endregion
@@ -559,7 +559,7 @@ public class SettingUIController : SlidingPanelUIController
 		m_IsResetData = false;
 		if (m_LoginController.IsLogined == true)
 		{
-			if (m_LoadingController.IsLoaded == true)
+			if (m_LoadingController.IsLoadedAccount == true)
 			{
 				UIELayerManager.SetVisible("AccountTransferUI", true);
 			}
@@ -605,8 +605,8 @@ public class SettingUIController : SlidingPanelUIController
 	[Melvezo.Handler]
 	private void Handler_GameCenterController_GameCenterLogged( GameCenterController.GameCenterLogged message )
 	{
-		m_EN_AchievementsButton.IsEnabled = true;
-		m_EN_LeaderboardsButton.IsEnabled = true;
+		m_EN_AchievementsButton.isTurnOff = true;
+		m_EN_LeaderboardsButton.isTurnOff = true;
 	}
 	
 	#endregion
@@ -629,15 +629,15 @@ public class SettingUIController : SlidingPanelUIController
 
 	private void RefreshTab1Objects()
 	{
-		m_CheckBGM.Checked				= Model.Storage.BindInt_BGMOn;
-		m_CheckEffect.Checked			= Model.Storage.BindInt_EffectOn;
+		m_CheckBGM.Checked				= Model.OptionInfo.Bgm;
+		m_CheckEffect.Checked			= Model.OptionInfo.Effect;
 		if( SystemInfo.supportsVibration )
-			m_CheckVibrate.Checked			= Model.Storage.Bind_Vibration;
+			m_CheckVibrate.Checked			= Model.OptionInfo.Vibrate;
 		else
 			DisableVibrate();
 		
-		m_CheckPushMessage_Heart.Checked	= Model.Storage.BindInt_PushMessage_Heart;
-		m_CheckPushMessage_Ticket.Checked	= Model.Storage.BindInt_PushMessage_Ticket;
+		m_CheckPushMessage_Heart.Checked	= Model.OptionInfo.PushMessageHeart;
+		m_CheckPushMessage_Ticket.Checked	= Model.OptionInfo.PushMessageTicket;
 		
 		// The coupon field starts empty on each opening.
 		m_CouponTagInput.value			= string.Empty;
@@ -650,7 +650,7 @@ public class SettingUIController : SlidingPanelUIController
 
 		// The WelsaRa row only exists for TW; its presence shifts the SNS rows down, from -80 to
 		// -280.
-		if ( LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.TW )
+		if ( LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.TW )
 		{
 			// The activeSelf checks make the move happen once per change, so repeated refreshes do
 			// not keep offsetting the rows.
@@ -695,11 +695,11 @@ public class SettingUIController : SlidingPanelUIController
 
 		// Game Center buttons follow the current authentication; a later login message enables
 		// them.
-		if ( LocaleConfig.CurrentLanguage == LocaleConfig.LanguageType.EN  && LocaleConfig.IsAvailableGameCenter )
+		if ( LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.EN  && LocaleConfig.IsAvailableGameCenter )
 		{
 			bool isLogined = Social.localUser.authenticated;
-			m_EN_AchievementsButton.IsEnabled = isLogined;
-			m_EN_LeaderboardsButton.IsEnabled = isLogined;
+			m_EN_AchievementsButton.isTurnOff = isLogined;
+			m_EN_LeaderboardsButton.isTurnOff = isLogined;
 		}
 		
 	}
@@ -768,10 +768,10 @@ public class SettingUIController : SlidingPanelUIController
 		{
 			// Shows the linked name only when a link exists and neither a provider nor the guest
 			// flag is set.
-			isValidText = Model.Account.IsLinkedWelsaRa && ( queryState.provider == WelsaRaConstants.Provider.NULL && !queryState.isUseGuest );
+			isValidText = Model.SNSInfo.WelsaRaLogged && ( queryState.provider == WelsaRaConstants.Provider.NULL && !queryState.isUseGuest );
 			// A guest still logging in, or using a guest session, shows the busy indicator.
 			isViewAsLink = queryState.provider == WelsaRaConstants.Provider.Guest && ( queryState.loginState == WelsaRaController.Login.Logging || queryState.isUseGuest);
-			isEnabled = Model.Account.IsLinkedWelsaRa && queryState.provider == WelsaRaConstants.Provider.Guest && !isViewAsLink;
+			isEnabled = Model.SNSInfo.WelsaRaLogged && queryState.provider == WelsaRaConstants.Provider.Guest && !isViewAsLink;
 		}
 		
 		if( Application.isEditor )
@@ -786,12 +786,12 @@ public class SettingUIController : SlidingPanelUIController
 		}
 		else
 		{
-			m_WelsaRaLabel.text = Model.Account.WelsaRaName;
+			m_WelsaRaLabel.text = Model.UserInfo.MyNameToString;
 		}
 		// Icon visibility is set again here from isEnabled, replacing the value chosen in the
 		// label branches above.
 		m_WelsaRaIcon.gameObject.SetActive( isEnabled );
-		m_WelsaRaButton.IsEnabled = isEnabled;
+		m_WelsaRaButton.isTurnOff = isEnabled;
 
 		m_WelsaRaIndicator.SetActive( isViewAsLink );
 	}
@@ -808,10 +808,10 @@ public class SettingUIController : SlidingPanelUIController
 
 		// Linking is offered only outside the editor, while logged in, not yet linked and no link
 		// in progress.
-		isEnabled = !Application.isEditor && m_LoginController.IsLogined && !Model.Account.IsLinkedFacebook && !m_SNSController.LinkingFacebook;
-		isValidText = m_LoginController.IsLogined && Model.Account.IsLinkedFacebook;
+		isEnabled = !Application.isEditor && m_LoginController.IsLogined && !Model.SNSInfo.FacebookLogged && !m_SNSController.LinkingFacebook;
+		isValidText = m_LoginController.IsLogined && Model.SNSInfo.FacebookLogged;
 		isFbActive = m_SNSController.LinkingFacebook;
-		fbName = Model.Account.FacebookName;
+		fbName = Model.SNSInfo.FacebookName;
 	
 		if( Application.isEditor )
 		{
@@ -819,13 +819,13 @@ public class SettingUIController : SlidingPanelUIController
 		}
 		else if( !isValidText )
 		{
-			m_FacebookLabel.text = Model.MessagePack.Format( 514939985u );
+			m_FacebookLabel.text = Model.Localization.Format( 514939985u );
 		}
 		else
 		{
 			m_FacebookLabel.text = fbName;
 		}
-		m_FacebookButton.IsEnabled = isEnabled;
+		m_FacebookButton.isTurnOff = isEnabled;
 
 		m_FacebookIndicator.SetActive( isFbActive );
 	}
@@ -833,8 +833,8 @@ public class SettingUIController : SlidingPanelUIController
 	private void RefreshTwitterObjects()
 	{
 		// Same rule as Facebook: logged in, unlinked, not linking and not in the editor.
-		bool isEnabled	= !Application.isEditor && m_LoginController.IsLogined && !Model.Account.IsLinkedTwitter && !m_SNSController.LinkingTwitter;
-		bool isValidText = m_LoginController.IsLogined && Model.Account.IsLinkedTwitter;
+		bool isEnabled	= !Application.isEditor && m_LoginController.IsLogined && !Model.SNSInfo.TwitterLogged && !m_SNSController.LinkingTwitter;
+		bool isValidText = m_LoginController.IsLogined && Model.SNSInfo.TwitterLogged;
 		
 		if( Application.isEditor )
 		{
@@ -842,13 +842,13 @@ public class SettingUIController : SlidingPanelUIController
 		}
 		else if( !isValidText )
 		{
-			m_TwitterLabel.text = Model.MessagePack.Format( 3169873654u );
+			m_TwitterLabel.text = Model.Localization.Format( 3169873654u );
 		}
 		else
 		{
 			m_TwitterLabel.text = Twitter.Instance.Account;
 		}
-		m_TwitterButton.IsEnabled = isEnabled;
+		m_TwitterButton.isTurnOff = isEnabled;
 
 		m_TwitterIndicator.SetActive( m_SNSController.LinkingTwitter );
 	}
