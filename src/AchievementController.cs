@@ -66,7 +66,7 @@ public class AchievementController : Module
 	{
 		if (0 < needUpdate)
 		{
-			Model.userInfo.UpdateAchievements();
+			Model.GameInfo.UpdateAchievements();
 			GameSystem.Dispatch(new StorageController.RequestSave());
 			GameSystem.Dispatch(new SyncController.RequestSync());
 			needUpdate = 0;
@@ -82,7 +82,7 @@ public class AchievementController : Module
 	void Handler_Map(UIELayerManager.Showed showed)
 	{
 		// Hide events also arrive here; only showing the map runs the checks.
-		if (false == showed.isShow)
+		if (false == showed.isVisible)
 		{
 			return;
 		}
@@ -97,7 +97,7 @@ public class AchievementController : Module
 		UpdateDefault();
 
 		// initial achievement does not exist. stage arrived count update will be needed.
-		if (1 == Model.userInfo.AchievementCountWithoutId)
+		if (1 == Model.GameInfo.NextStage)
 		{
 			UpdateStageArrived();
 		}
@@ -113,7 +113,7 @@ public class AchievementController : Module
 			return;
 		}
 
-		MapController.Stage stage = MapController.GetStage(Model.waterToss.stageNumber);
+		MapController.Stage stage = MapController.GetStage(Model.StageInfo.stageId);
 		if (stage == null)
 		{
 			return;
@@ -121,32 +121,32 @@ public class AchievementController : Module
 
 		// The progress checks below run even on a failed clear, since stars or other counters may
 		// still have changed.
-		if (data.isCleared)
+		if (data.clear)
 		{
 			Achievement achievement = new Achievement()
 			{
-				achievementType = AchievementType.StageCleared,
+				type = AchievementType.StageCleared,
 			};
-			City city = Model.gameData.FindCity(Model.waterToss.stageNumber);
+			City city = Model.Data.FindCity(Model.StageInfo.stageId);
 			if (null != city)
 			{
 				// This notice is queued apart from GainAchievements, so it shows even when the
 				// stage carries no reward.
-				if (city.isMilari)
+				if (city.isMajorCity)
 				{
 					IdleMessageController.Enqueue(new AchievementUnlocked()
 					{
 						achievement = achievement,
 						rewardType = RewardType.Stamp,
-						achievedNumber = Model.waterToss.stageNumber
+						achievedNumber = Model.StageInfo.stageId
 					});
 				}
 
 				// Unlocks the stage's stamp costume only if the user has no record of it yet, so
 				// an existing costume state is never reset to Known.
-				if (0 != city.rewardStamp && !Model.userInfo.costumeInfoTable.ContainsKey(city.rewardStamp))
+				if (0 != city.costumeId && !Model.GameInfo.DictReadyonlyCostumeInfo.ContainsKey(city.costumeId))
 				{
-					achievement.costumeToUnlock = city.rewardStamp;
+					achievement.costumeUnlock = city.costumeId;
 				}
 			}
 
@@ -157,8 +157,8 @@ public class AchievementController : Module
 
 		UpdateStampType();
 		UpdateStageCleared();
-		UpdateRegionClear(stage.region);
-		UpdateRegionStar(stage.region);
+		UpdateRegionClear(stage.Region);
+		UpdateRegionStar(stage.Region);
 		UpdateStar();
 	}
 
@@ -167,7 +167,7 @@ public class AchievementController : Module
 	{
 		// Only pinball runs can change the shark catch count. needUpdate is raised even when
 		// nothing new is granted, so the catch total itself gets saved.
-		if (Model.waterToss.finishedSimulationType == WaterTank.SimulationType.Pinball)
+		if (Model.StageInfo.type == WaterTank.SimulationType.Pinball)
 		{
 			UpdateFeedingShark();
 			needUpdate++;
@@ -181,7 +181,7 @@ public class AchievementController : Module
 		{
 			achievement = new Achievement()
 			{
-				achievementType = AchievementType.CollectionAchieved,
+				type = AchievementType.CollectionAchieved,
 			},
 			rewardType = RewardType.Collection,
 			achievedNumber = data.collection.id
@@ -214,7 +214,7 @@ public class AchievementController : Module
 	public static string GetConditionText(int achievementId)
 	{
 		Achievement achievement;
-		if (Model.gameData.achievementTable.TryGetValue(achievementId, out achievement))
+		if (Model.Data.achievementTable.TryGetValue(achievementId, out achievement))
 		{
 			return GetConditionText(achievement);
 		}
@@ -235,54 +235,54 @@ public class AchievementController : Module
 			return conditionText;
 		}
 
-		switch (achievement.achievementType)
+		switch (achievement.type)
 		{
 			case AchievementType.Default:
-				conditionText = Model.languageData.Format(789395487u);
+				conditionText = Model.Localization.Format(789395487u);
 				break;
 
 			case AchievementType.FeedingShark:
-				var sharkFeedingCount = Convert.ToInt32(achievement.parameter[0]);
-				conditionText = Model.languageData.Format(3871992445u,
+				var sharkFeedingCount = Convert.ToInt32(achievement.param[0]);
+				conditionText = Model.Localization.Format(3871992445u,
 					sharkFeedingCount);
 				break;
 
 			case AchievementType.RegionClear:
 				string regionNameKey = string.Empty;
 				Region region;
-				if (Model.gameData.regionTable.TryGetValue(Convert.ToInt32(achievement.parameter[0]),
+				if (Model.Data.regionTable.TryGetValue(Convert.ToInt32(achievement.param[0]),
 					out region))
 				{
-					regionNameKey = region.regionName;
+					regionNameKey = region.name;
 				}
 
-				var count = Convert.ToInt32(achievement.parameter[1]);
-				conditionText = Model.languageData.Format(3911876834u,
+				var count = Convert.ToInt32(achievement.param[1]);
+				conditionText = Model.Localization.Format(3911876834u,
 					regionNameKey, count);
 				break;
 
 			case AchievementType.RegionStar:
 				string regionKey = string.Empty;
 				Region getRegion;
-				if (Model.gameData.regionTable.TryGetValue(Convert.ToInt32(achievement.parameter[0]),
+				if (Model.Data.regionTable.TryGetValue(Convert.ToInt32(achievement.param[0]),
 					out getRegion))
 				{
-					regionKey = getRegion.regionName;
+					regionKey = getRegion.name;
 				}
 
-				var starCount = Convert.ToInt32(achievement.parameter[1]);
-				conditionText = Model.languageData.Format(639798273u,
+				var starCount = Convert.ToInt32(achievement.param[1]);
+				conditionText = Model.Localization.Format(639798273u,
 					regionKey, starCount);
 				break;
 
 			case AchievementType.StageArrived:
-				int stageNum = Convert.ToInt32(achievement.parameter[0]);
+				int stageNum = Convert.ToInt32(achievement.param[0]);
 				string stageNickname = string.Empty;
 				string stageName = string.Empty;
-				var city = Model.gameData.FindCity(stageNum);
+				var city = Model.Data.FindCity(stageNum);
 				if (null != city)
 				{
-					stageNickname = city.nickname;
+					stageNickname = city.name;
 
 					var sideCity = city as SideCity;
 					if (null != sideCity)
@@ -297,46 +297,46 @@ public class AchievementController : Module
 
 				// A main stage at or beyond the user's current stage shows the generic text
 				// instead of its name. Side stages always show their name.
-				if (!Model.gameData.IsSideStageNumber(stageNum) &&
-						Model.userInfo.currentStage <= stageNum)
+				if (!Model.Data.IsSideStageNumber(stageNum) &&
+						Model.GameInfo.NextStage <= stageNum)
 				{
-					conditionText = Model.languageData.Format(2362818155u);
+					conditionText = Model.Localization.Format(2362818155u);
 				}
 				else
 				{
-					conditionText = Model.languageData.Format(3443989822u,
+					conditionText = Model.Localization.Format(3443989822u,
 						stageName, stageNickname);
 				}
 
 				break;
 
 			case AchievementType.StageCleared:
-				int stageClearNum = Convert.ToInt32(achievement.parameter[0]);
+				int stageClearNum = Convert.ToInt32(achievement.param[0]);
 				// The shown stage is the one after the cleared stage, since clearing stage N opens
 				// stage N+1. For example, parameter 10 shows stage 11.
 				stageClearNum++;
 				string stageClearNickname = string.Empty;
-				var clearedCity = Model.gameData.FindCity(stageClearNum);
+				var clearedCity = Model.Data.FindCity(stageClearNum);
 				if (null != clearedCity)
 				{
-					stageClearNickname = clearedCity.nickname;
+					stageClearNickname = clearedCity.name;
 				}
 
-				if (Model.userInfo.currentStage <= stageClearNum)
+				if (Model.GameInfo.NextStage <= stageClearNum)
 				{
-					conditionText = Model.languageData.Format(2362818155u);
+					conditionText = Model.Localization.Format(2362818155u);
 				}
 				else
 				{
-					conditionText = Model.languageData.Format(3443989822u,
+					conditionText = Model.Localization.Format(3443989822u,
 						stageClearNum, stageClearNickname);
 				}
 
 				break;
 
 			case AchievementType.CollectionType:
-				var typeCount = Convert.ToInt32(achievement.parameter[0]);
-				conditionText = Model.languageData.Format(1383653215u,
+				var typeCount = Convert.ToInt32(achievement.param[0]);
+				conditionText = Model.Localization.Format(1383653215u,
 					typeCount);
 				break;
 
@@ -344,21 +344,21 @@ public class AchievementController : Module
 				string collectionSetNames = string.Empty;
 				// Empty parameters and zero ids are padding and are skipped. Ids missing from the
 				// collection table are skipped too, so the list may come out empty.
-				for (int i = 0; i < achievement.parameter.Length; i++)
+				for (int i = 0; i < achievement.param.Length; i++)
 				{
-					if (String.IsNullOrEmpty(achievement.parameter[i]))
+					if (String.IsNullOrEmpty(achievement.param[i]))
 					{
 						continue;
 					}
 
-					var setId = Convert.ToInt32(achievement.parameter[i]);
+					var setId = Convert.ToInt32(achievement.param[i]);
 					if (0 == setId)
 					{
 						continue;
 					}
 
 					CollectionSet collectionSet;
-					if (Model.gameData.collectionTable.TryGetValue(setId, out collectionSet))
+					if (Model.Data.collectionSetTable.TryGetValue(setId, out collectionSet))
 					{
 						if (String.IsNullOrEmpty(collectionSetNames))
 						{
@@ -370,30 +370,30 @@ public class AchievementController : Module
 						}
 					}
 				}
-				conditionText = Model.languageData.Format(3966581665u,
+				conditionText = Model.Localization.Format(3966581665u,
 					collectionSetNames);
 				break;
 
 			case AchievementType.Star:
-				var star = Convert.ToInt32(achievement.parameter[0]);
-				conditionText = Model.languageData.Format(345250902u, star);
+				var star = Convert.ToInt32(achievement.param[0]);
+				conditionText = Model.Localization.Format(345250902u, star);
 				break;
 
 			case AchievementType.MileageUsed:
-				var totalMileage = Convert.ToInt32(achievement.parameter[0]);
-				conditionText = Model.languageData.Format(121280733u,
+				var totalMileage = Convert.ToInt32(achievement.param[0]);
+				conditionText = Model.Localization.Format(121280733u,
 					totalMileage);
 				break;
 
 			case AchievementType.Friend:
-				var friendCount = Convert.ToInt32(achievement.parameter[0]);
-				conditionText = Model.languageData.Format(1076323494u,
+				var friendCount = Convert.ToInt32(achievement.param[0]);
+				conditionText = Model.Localization.Format(1076323494u,
 					friendCount);
 				break;
 
 			case AchievementType.StampType:
-				var stampType = Convert.ToInt32(achievement.parameter[0]);
-				conditionText = Model.languageData.Format(3082489873u,
+				var stampType = Convert.ToInt32(achievement.param[0]);
+				conditionText = Model.Localization.Format(3082489873u,
 					stampType);
 				break;
 		}
@@ -407,7 +407,7 @@ public class AchievementController : Module
 	public static void GetAchievementRate(int achievementId, out string rateText, out int progress)
 	{
 		Achievement achievement;
-		if (Model.gameData.achievementTable.TryGetValue(achievementId, out achievement))
+		if (Model.Data.achievementTable.TryGetValue(achievementId, out achievement))
 		{
 			GetAchievementRate(achievement, out rateText, out progress);
 		}
@@ -440,26 +440,26 @@ public class AchievementController : Module
 		
 		AchievementInfo achievementInfo;
 		// Any recorded entry counts as done, whatever its contents, and reports a full 100.
-		if (Model.userInfo.achievementInfoTable.TryGetValue(achievement.achievementId, out achievementInfo))
+		if (Model.GameInfo.DictReadOnlyAchievementInfo.TryGetValue(achievement.id, out achievementInfo))
 		{
-			rateText = Model.languageData.Format(2360936772u);
+			rateText = Model.Localization.Format(2360936772u);
 			progress = 100;
 			return;
 		}
 
-		switch (achievement.achievementType)
+		switch (achievement.type)
 		{
 			case AchievementType.FeedingShark:
-				var cleopatraSharkCount = Model.userInfo.cumulativeSharkCatch;
-				rateText = Model.languageData.Format(2011360966u,
+				var cleopatraSharkCount = Model.GameInfo.SharkFeedingCount;
+				rateText = Model.Localization.Format(2011360966u,
 					cleopatraSharkCount);
 				break;
 
 			case AchievementType.RegionClear:
-				int regionId = Convert.ToInt32(achievement.parameter[0]);
-				var targetRegion = mapCtrl.regions.Find((MapController.Region region) =>
+				int regionId = Convert.ToInt32(achievement.param[0]);
+				var targetRegion = mapCtrl.RegionListProp.Find((MapController.Region region) =>
 				{
-					return region.id == regionId;
+					return region.Core.id == regionId;
 				});
 				if (null == targetRegion)
 				{
@@ -468,44 +468,44 @@ public class AchievementController : Module
 
 				// Integer percent; for example, 7 of 9 stages cleared gives 700/9 = 77. An empty
 				// region reports 0 to avoid dividing by zero.
-				progress = 0 < targetRegion.stageCount
-					? (targetRegion.clearedStageCount*100)/targetRegion.stageCount
+				progress = 0 < targetRegion.StageCount
+					? (targetRegion.ClearStageCount*100)/targetRegion.StageCount
 					: 0;
-				rateText = Model.languageData.Format(4017450361u,
+				rateText = Model.Localization.Format(4017450361u,
 					progress);
 				break;
 
 			case AchievementType.RegionStar:
-				int regionId2 = Convert.ToInt32(achievement.parameter[0]);
-				var targetRegion2 = mapCtrl.regions.Find((MapController.Region region) =>
+				int regionId2 = Convert.ToInt32(achievement.param[0]);
+				var targetRegion2 = mapCtrl.RegionListProp.Find((MapController.Region region) =>
 				{
-					return region.id == regionId2;
+					return region.Core.id == regionId2;
 				});
 				if (null == targetRegion2)
 				{
 					return;
 				}
 
-				progress = 0 < targetRegion2.maxStarCount
-					? (targetRegion2.starCount*100)/targetRegion2.maxStarCount
+				progress = 0 < targetRegion2.GoalStep
+					? (targetRegion2.GainedStar*100)/targetRegion2.GoalStep
 					: 0;
-				rateText = Model.languageData.Format(3138831204u,
-					targetRegion2.starCount);
+				rateText = Model.Localization.Format(3138831204u,
+					targetRegion2.GainedStar);
 				break;
 
 			case AchievementType.StageArrived:
 				// The reached stage is taken from the achievement count minus one, floored at 1. A
 				// count of 6 gives stage 5.
-				int stageNum = Mathf.Max(1, Model.userInfo.AchievementCountWithoutId - 1);
-				int stageNum2 = Convert.ToInt32(achievement.parameter[0]);
-				var city = Model.gameData.FindCity(stageNum);
+				int stageNum = Mathf.Max(1, Model.GameInfo.NextStage - 1);
+				int stageNum2 = Convert.ToInt32(achievement.param[0]);
+				var city = Model.Data.FindCity(stageNum);
 				if (city == null)
 				{
 					return;
 				}
 				// While the target is not yet reachable, the divisor is the stage before it. For
 				// example, at stage 5 with target 11, 500/10 = 50.
-				if (Model.userInfo.currentStage <= stageNum2)
+				if (Model.GameInfo.NextStage <= stageNum2)
 				{
 					progress = 0 < stageNum2 - 1
 						? (stageNum*100)/(stageNum2 - 1)
@@ -517,47 +517,47 @@ public class AchievementController : Module
 						? (stageNum*100)/stageNum2
 						: 0;
 				}
-				rateText = Model.languageData.Format(982628453u,
-					stageNum, city.nickname);
+				rateText = Model.Localization.Format(982628453u,
+					stageNum, city.name);
 				break;
 
 			case AchievementType.CollectionType:
-				int typeCount = Convert.ToInt32(achievement.parameter[0]);
+				int typeCount = Convert.ToInt32(achievement.param[0]);
 
 				progress = 0 < typeCount
-					? (Model.userInfo.myCollectionInfoTable.Count*100)/typeCount
+					? (Model.GameInfo.DictReadOnlyCollectionInfo.Count*100)/typeCount
 					: 0;
-				rateText = Model.languageData.Format(2011360966u,
-					Model.userInfo.myCollectionInfoTable.Count);
+				rateText = Model.Localization.Format(2011360966u,
+					Model.GameInfo.DictReadOnlyCollectionInfo.Count);
 				break;
 
 			case AchievementType.CollectionSet:
 				// 수집세트를 구성하는 collection의 총 수
 				List<int> collectionIdTable = new List<int>();
-				for (int i = 0; i < achievement.parameter.Length; i++)
+				for (int i = 0; i < achievement.param.Length; i++)
 				{
-					if (String.IsNullOrEmpty(achievement.parameter[i]))
+					if (String.IsNullOrEmpty(achievement.param[i]))
 					{
 						continue;
 					}
 
-					var collectionSetId = Convert.ToInt32(achievement.parameter[i]);
+					var collectionSetId = Convert.ToInt32(achievement.param[i]);
 					if (0 == collectionSetId)
 					{
 						continue;
 					}
 
 					CollectionSet collectionSet;
-					if (!Model.gameData.collectionTable.TryGetValue(collectionSetId, out collectionSet))
+					if (!Model.Data.collectionSetTable.TryGetValue(collectionSetId, out collectionSet))
 					{
 						continue;
 					}
 
 					// AddIfNotExist keeps a collection shared by several sets from being counted
 					// twice in the total.
-					for (int j = 0; j < collectionSet.collections.Count; j++)
+					for (int j = 0; j < collectionSet.collectionList.Count; j++)
 					{
-						collectionIdTable.AddIfNotExist(collectionSet.collections[j].id);
+						collectionIdTable.AddIfNotExist(collectionSet.collectionList[j].id);
 					}
 				}
 				// 수집하고 있는 세트에 해당하는 collection의 수
@@ -566,7 +566,7 @@ public class AchievementController : Module
 				int ownedCollectionNumInSet = 0;
 				for (int i = 0; i < collectionIdTable.Count; i++)
 				{
-					if (Model.userInfo.myCollectionInfoTable.ContainsKey(collectionIdTable[i]))
+					if (Model.GameInfo.DictReadOnlyCollectionInfo.ContainsKey(collectionIdTable[i]))
 					{
 						ownedCollectionNumInSet++;
 					}
@@ -574,55 +574,55 @@ public class AchievementController : Module
 				progress = 0 < collectionNumInSet
 					? (ownedCollectionNumInSet*100)/collectionNumInSet
 					: 0;
-				rateText = Model.languageData.Format(2910761863u,
+				rateText = Model.Localization.Format(2910761863u,
 					progress);
 				break;
 
 			case AchievementType.Star:
-				int starCount = Convert.ToInt32(achievement.parameter[0]);
+				int starCount = Convert.ToInt32(achievement.param[0]);
 				int nowStarCount = 0;
-				for (int i = 0; i < mapCtrl.regions.Count; i++)
+				for (int i = 0; i < mapCtrl.RegionListProp.Count; i++)
 				{
-					MapController.Region region = MapController.regions[i];
-					nowStarCount += region.starCount;
+					MapController.Region region = MapController.RegionListProp[i];
+					nowStarCount += region.GainedStar;
 				}
 				progress = 0 < starCount
 					? (nowStarCount*100)/starCount
 					: 0;
-				rateText = Model.languageData.Format(3138831204u,
+				rateText = Model.Localization.Format(3138831204u,
 					nowStarCount);
 				break;
 
 			case AchievementType.MileageUsed:
-				int usedMileageStandard = Convert.ToInt32(achievement.parameter[0]);
-				int usedMileage = Model.userInfo.usedMileage;
+				int usedMileageStandard = Convert.ToInt32(achievement.param[0]);
+				int usedMileage = Model.GameInfo.MileageEarned;
 
 				progress = 0 < usedMileageStandard
 					? (usedMileage*100)/usedMileageStandard
 					: 0;
-				rateText = Model.languageData.Format(4160645887u,
+				rateText = Model.Localization.Format(4160645887u,
 					usedMileage);
 				break;
 
 			case AchievementType.Friend:
-				int friendStandard = Convert.ToInt32(achievement.parameter[0]);
-				int friendCount = Model.dataStorage.activeFriends.Count;
+				int friendStandard = Convert.ToInt32(achievement.param[0]);
+				int friendCount = Model.UserInfo.ActiveFriends.Count;
 
 				progress = 0 < friendStandard
 					? (friendCount*100)/friendStandard
 					: 0;
-				rateText = Model.languageData.Format(3236577625u,
+				rateText = Model.Localization.Format(3236577625u,
 					friendCount);
 				break;
 
 			case AchievementType.StampType:
-				int stampTypeStandard = Convert.ToInt32(achievement.parameter[0]);
-				int myStampCount = Model.userInfo.GetStampCount();
+				int stampTypeStandard = Convert.ToInt32(achievement.param[0]);
+				int myStampCount = Model.GameInfo.GetStampCount();
 
 				progress = 0 < stampTypeStandard
 					? (myStampCount*100)/stampTypeStandard
 					: 0;
-				rateText = Model.languageData.Format(2011360966u,
+				rateText = Model.Localization.Format(2011360966u,
 					myStampCount);
 				break;
 		}
@@ -654,11 +654,11 @@ public class AchievementController : Module
 	{
 		// Default achievements have no condition. They are granted silently with stampNotNeeded,
 		// so no unlock notices are queued.
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.Default];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.Default];
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
@@ -670,9 +670,9 @@ public class AchievementController : Module
 
 	void UpdateRegionClear()
 	{
-		for (int i = 0; i < MapController.regions.Count; i++)
+		for (int i = 0; i < MapController.RegionListProp.Count; i++)
 		{
-			MapController.Region region = MapController.regions[i];
+			MapController.Region region = MapController.RegionListProp[i];
 			UpdateRegionClear(region);
 		}
 	}
@@ -684,27 +684,27 @@ public class AchievementController : Module
 			return;
 		}
 
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.RegionClear];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.RegionClear];
 		// Uses the same rounded-down integer percent as GetAchievementRate, so the text and the
 		// grant agree. parameter[1] is the required percent.
-		var rate = 0 < region.stageCount
-			? (100*region.clearedStageCount)/region.stageCount
+		var rate = 0 < region.StageCount
+			? (100*region.ClearStageCount)/region.StageCount
 			: 0;
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			if (Convert.ToInt32(achievement.parameter[0]) != region.id)
+			if (Convert.ToInt32(achievement.param[0]) != region.Core.id)
 			{
 				continue;
 			}
 
-			if (rate < Convert.ToInt32(achievement.parameter[1]))
+			if (rate < Convert.ToInt32(achievement.param[1]))
 			{
 				continue;
 			}
@@ -715,9 +715,9 @@ public class AchievementController : Module
 
 	void UpdateRegionStar()
 	{
-		for (int i = 0; i < MapController.regions.Count; i++)
+		for (int i = 0; i < MapController.RegionListProp.Count; i++)
 		{
-			MapController.Region region = MapController.regions[i];
+			MapController.Region region = MapController.RegionListProp[i];
 			UpdateRegionStar(region);
 		}
 	}
@@ -729,24 +729,24 @@ public class AchievementController : Module
 			return;
 		}
 
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.RegionStar];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.RegionStar];
 		// Unlike RegionClear, this compares the raw star count with parameter[1], not a percent.
-		var rate = region.starCount;
+		var rate = region.GainedStar;
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			if (Convert.ToInt32(achievement.parameter[0]) != region.id)
+			if (Convert.ToInt32(achievement.param[0]) != region.Core.id)
 			{
 				continue;
 			}
 
-			if (rate < Convert.ToInt32(achievement.parameter[1]))
+			if (rate < Convert.ToInt32(achievement.param[1]))
 			{
 				continue;
 			}
@@ -764,27 +764,27 @@ public class AchievementController : Module
 
 	void UpdateCollectionSetAchieved()
 	{
-		foreach (KeyValuePair<int, CollectionSetInfo> pair in Model.userInfo.collectionSetInfoTable)
+		foreach (KeyValuePair<int, CollectionSetInfo> pair in Model.GameInfo.DictReadOnlyCollectionSetInfo)
 		{
 			int collectionSetId = pair.Key;
 			CollectionSetInfo collectionSetInfo = pair.Value;
 			// Set-completion achievements use derived ids; set 5 maps to 1000205. They are
 			// recorded directly and carry no reward.
 			int achievementId = 1000200 + collectionSetId;
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievementId))
 			{
 				// already gained
 				continue;
 			}
 
 			CollectionSet collectionSet;
-			if (!Model.gameData.collectionTable.TryGetValue(collectionSetId, out collectionSet))
+			if (!Model.Data.collectionSetTable.TryGetValue(collectionSetId, out collectionSet))
 			{
 				continue;
 			}
 
 			// A set is complete when the owned count equals the number of collections in the set.
-			if (collectionSet.collections.Count != collectionSetInfo.count)
+			if (collectionSet.collectionList.Count != collectionSetInfo.CompleteCount)
 			{
 				continue;
 			}
@@ -796,7 +796,7 @@ public class AchievementController : Module
 
 			// The entry is written before needUpdate is raised, so the check skips this set on
 			// later runs.
-			Model.userInfo.AddOrUpdate(achievementId, new AchievementInfo());
+			Model.GameInfo.AddOrUpdate(achievementId, new AchievementInfo());
 
 			this.needUpdate++;
 		}
@@ -804,18 +804,18 @@ public class AchievementController : Module
 
 	void UpdateCollectionType()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.CollectionType];
-		int count = Model.userInfo.myCollectionInfoTable.Count;
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.CollectionType];
+		int count = Model.GameInfo.DictReadOnlyCollectionInfo.Count;
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			int condition = Convert.ToInt32(achievement.parameter[0]);
+			int condition = Convert.ToInt32(achievement.param[0]);
 			if (condition > count)
 			{
 				continue;
@@ -827,32 +827,32 @@ public class AchievementController : Module
 
 	void UpdateCollectionSet()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.CollectionSet];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.CollectionSet];
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
 			bool condition = true;
-			for (int j = 0; j < achievement.parameter.Length; j++)
+			for (int j = 0; j < achievement.param.Length; j++)
 			{
-				if (String.IsNullOrEmpty(achievement.parameter[j]))
+				if (String.IsNullOrEmpty(achievement.param[j]))
 				{
 					continue;
 				}
 
-				var collectionSetId = Convert.ToInt32(achievement.parameter[j]);
+				var collectionSetId = Convert.ToInt32(achievement.param[j]);
 				if (0 == collectionSetId)
 				{
 					continue;
 				}
 
 				CollectionSet collectionSet;
-				if (!Model.gameData.collectionTable.TryGetValue(collectionSetId, out collectionSet))
+				if (!Model.Data.collectionSetTable.TryGetValue(collectionSetId, out collectionSet))
 				{
 					continue;
 				}
@@ -860,8 +860,8 @@ public class AchievementController : Module
 				CollectionSetInfo collectionSetInfo;
 				// A listed set that the user has not started, or has not finished, fails the whole
 				// achievement. Sets missing from the table are ignored.
-				if (!Model.userInfo.collectionSetInfoTable.TryGetValue(collectionSetId, out collectionSetInfo) ||
-					(collectionSet.collections.Count != collectionSetInfo.count))
+				if (!Model.GameInfo.DictReadOnlyCollectionSetInfo.TryGetValue(collectionSetId, out collectionSetInfo) ||
+					(collectionSet.collectionList.Count != collectionSetInfo.CompleteCount))
 				{
 					condition = false;
 					break;
@@ -879,25 +879,25 @@ public class AchievementController : Module
 
 	void UpdateStar()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.Star];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.Star];
 
 		int star = 0;
-		for (int i = 0; i < MapController.regions.Count; i++)
+		for (int i = 0; i < MapController.RegionListProp.Count; i++)
 		{
-			MapController.Region region = MapController.regions[i];
-			star += region.starCount;
+			MapController.Region region = MapController.RegionListProp[i];
+			star += region.GainedStar;
 		}
 
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			if (star < Convert.ToInt32(achievement.parameter[0]))
+			if (star < Convert.ToInt32(achievement.param[0]))
 			{
 				continue;
 			}
@@ -908,18 +908,18 @@ public class AchievementController : Module
 
 	void UpdateUsedMileage()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.MileageUsed];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.MileageUsed];
 
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			if (Model.userInfo.usedMileage < Convert.ToInt32(achievement.parameter[0]))
+			if (Model.GameInfo.MileageEarned < Convert.ToInt32(achievement.param[0]))
 			{
 				continue;
 			}
@@ -930,18 +930,18 @@ public class AchievementController : Module
 
 	void UpdateFriend()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.Friend];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.Friend];
 
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			if (Model.dataStorage.activeFriends.Count < Convert.ToInt32(achievement.parameter[0]))
+			if (Model.UserInfo.ActiveFriends.Count < Convert.ToInt32(achievement.param[0]))
 			{
 				continue;
 			}
@@ -952,18 +952,18 @@ public class AchievementController : Module
 
 	void UpdateStampType()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.StampType];
-		int stampCount = Model.userInfo.GetStampCount();
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.StampType];
+		int stampCount = Model.GameInfo.GetStampCount();
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			var condition = Convert.ToInt32(achievement.parameter[0]);
+			var condition = Convert.ToInt32(achievement.param[0]);
 			if (stampCount < condition)
 			{
 				continue;
@@ -975,18 +975,18 @@ public class AchievementController : Module
 
 	void UpdateStageArrived()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.StageArrived];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.StageArrived];
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
 			// Granted once the target stage can be played, not only when the vehicle reaches it.
-			if (!Model.userInfo.IsPlayableStage(Convert.ToInt32(achievement.parameter[0])))
+			if (!Model.GameInfo.IsPlayableStage(Convert.ToInt32(achievement.param[0])))
 			{
 				continue;
 			}
@@ -997,17 +997,17 @@ public class AchievementController : Module
 
 	void UpdateStageCleared()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.StageCleared];
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.StageCleared];
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			if (!Model.userInfo.IsClearedStage(Convert.ToInt32(achievement.parameter[0])))
+			if (!Model.GameInfo.IsClearedStage(Convert.ToInt32(achievement.param[0])))
 			{
 				continue;
 			}
@@ -1018,18 +1018,18 @@ public class AchievementController : Module
 
 	void UpdateFeedingShark()
 	{
-		List<Achievement> achievementList = Model.gameData.achievementTableByType[AchievementType.FeedingShark];
-		int totalCatchCount = Model.userInfo.cumulativeSharkCatch;
+		List<Achievement> achievementList = Model.Data.achievementTable_byType[AchievementType.FeedingShark];
+		int totalCatchCount = Model.GameInfo.SharkFeedingCount;
 		for (int i = 0; i < achievementList.Count; i++)
 		{
 			Achievement achievement = achievementList[i];
-			if (Model.userInfo.achievementInfoTable.ContainsKey(achievement.achievementId))
+			if (Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id))
 			{
 				// already gained
 				continue;
 			}
 
-			int standardCount = Convert.ToInt32(achievement.parameter[0]);
+			int standardCount = Convert.ToInt32(achievement.param[0]);
 			if (totalCatchCount < standardCount)
 			{
 				continue;
@@ -1045,23 +1045,23 @@ public class AchievementController : Module
 	/// </summary>
 	private void GainAchievements(Achievement achievement, bool stampNotNeeded = false)
 	{
-		if (achievement.costumeToAcquire != 0)
+		if (achievement.costume != 0)
 		{
 			CostumeInfo costumeInfo;
 			// An already-acquired costume is only logged; the check below skips it, so no second
 			// notice is queued.
-			if (Model.userInfo.costumeInfoTable.TryGetValue(achievement.costumeToAcquire, out costumeInfo) &&
-				costumeInfo.costumeState == CostumeInfo.CostumeState.Acquired)
+			if (Model.GameInfo.DictReadyonlyCostumeInfo.TryGetValue(achievement.costume, out costumeInfo) &&
+				costumeInfo.State == CostumeInfo.CostumeState.Acquired)
 			{
 				Debug.LogError(string.Format("AchievementController.GainAchievements() : costume {0} already exists. achievement id = {1}",
-					achievement.costumeToAcquire, achievement.achievementId));
+					achievement.costume, achievement.id));
 			}
 			// A costume in the Known state, such as one unlocked earlier, is upgraded to Acquired.
 			// A missing costume is added as Acquired.
-			if(costumeInfo == null || costumeInfo.costumeState == CostumeInfo.CostumeState.Known)
+			if(costumeInfo == null || costumeInfo.State == CostumeInfo.CostumeState.Known)
 			{ 
 				// reward change from unlock to acquire
-				Model.userInfo.AddOrUpdate(achievement.costumeToAcquire,
+				Model.GameInfo.AddOrUpdate(achievement.costume,
 					new CostumeInfo(CostumeInfo.CostumeState.Acquired));
 				if (!stampNotNeeded)
 				{
@@ -1069,30 +1069,30 @@ public class AchievementController : Module
 					{
 						achievement = achievement,
 						rewardType = RewardType.Nana,
-						achievedNumber = achievement.costumeToAcquire
+						achievedNumber = achievement.costume
 					};
 					IdleMessageController.Enqueue(dialog);
 
-					Model.userInfo.pushMessageCount++;
+					Model.GameInfo.UpdateAchievements();
 				}
 			}
 		}
 
-		if (achievement.costumeToUnlock != 0)
+		if (achievement.costumeUnlock != 0)
 		{
 			// An existing costume of any state is left as is, so Unlock can never downgrade an
 			// Acquired costume to Known.
-			if (Model.userInfo.costumeInfoTable.TryGetValue(achievement.costumeToUnlock, out var costumeInfo))
+			if (Model.GameInfo.DictReadyonlyCostumeInfo.TryGetValue(achievement.costumeUnlock, out var costumeInfo))
 			{
-				if (costumeInfo.costumeState == CostumeInfo.CostumeState.Acquired)
+				if (costumeInfo.State == CostumeInfo.CostumeState.Acquired)
 				{
 					Debug.LogError(string.Format("AchievementController.GainAchievements() : costume {0} already exists. achievement id = {1}",
-						achievement.costumeToUnlock, achievement.achievementId));
+						achievement.costumeUnlock, achievement.id));
 				}
 			}
 			else
 			{
-				Model.userInfo.AddOrUpdate(achievement.costumeToUnlock,
+				Model.GameInfo.AddOrUpdate(achievement.costumeUnlock,
 					new CostumeInfo(CostumeInfo.CostumeState.Known));
 				if (!stampNotNeeded)
 				{
@@ -1100,33 +1100,33 @@ public class AchievementController : Module
 					{
 						achievement = achievement,
 						rewardType = RewardType.NanaUnlock,
-						achievedNumber = achievement.costumeToUnlock
+						achievedNumber = achievement.costumeUnlock
 					};
 					IdleMessageController.Enqueue(dialog);
 
-					Model.userInfo.pushMessageCount++;
+					Model.GameInfo.UpdateAchievements();
 				}
 			}
 		}
 
 		// Rewards with no item or a count of zero or less are skipped. The stored count is
 		// replaced by the old count plus the reward count.
-		if (achievement.rewardItem != 0 && 0 < achievement.rewardCount)
+		if (achievement.item != 0 && 0 < achievement.itemNum)
 		{
 			ItemInfo itemInfo;
-			if (Model.userInfo.itemInfoTable.TryGetValue(achievement.rewardItem, out itemInfo))
+			if (Model.GameInfo.DictionaryReadOnlyItemInfo.TryGetValue(achievement.item, out itemInfo))
 			{
-				itemInfo = new ItemInfo(itemInfo.itemCount + achievement.rewardCount);
+				itemInfo = new ItemInfo(itemInfo.Count + achievement.itemNum);
 			}
 			else
 			{
-				itemInfo = new ItemInfo(achievement.rewardCount);
+				itemInfo = new ItemInfo(achievement.itemNum);
 			}
-			Model.userInfo.AddOrUpdate(achievement.rewardItem, itemInfo);
+			Model.GameInfo.AddOrUpdate(achievement.item, itemInfo);
 			Item item;
-			if(Model.gameData.itemTable.TryGetValue(achievement.rewardItem, out item))
+			if(Model.Data.itemTable.TryGetValue(achievement.item, out item))
 			{
-				Model.userInfo.UnlockItem(item);
+				Model.GameInfo.UnlockItem(item);
 			}
 
 
@@ -1135,16 +1135,16 @@ public class AchievementController : Module
 				var dialog = new AchievementUnlocked()
 				{
 					achievement = achievement,
-					achievedNumber = achievement.rewardItem
+					achievedNumber = achievement.item
 				};
 				IdleMessageController.Enqueue(dialog);
 			}
 		}
 
 		// Any nonzero amount, including a negative one, is added to the total.
-		if (achievement.rewardMileage != 0)
+		if (achievement.mileage != 0)
 		{
-			Model.userInfo.totalMileage += achievement.rewardMileage;
+			Model.GameInfo.Mileage += achievement.mileage;
 
 			if (!stampNotNeeded)
 			{
@@ -1160,13 +1160,13 @@ public class AchievementController : Module
 
 		// Id 0 marks a synthetic achievement, such as a stage-clear stamp. It is neither recorded
 		// nor counted toward a save.
-		if (achievement.achievementId != 0)
+		if (achievement.id != 0)
 		{
 			// record got achievement
 			AchievementInfo achi;
-			if (!Model.userInfo.achievementInfoTable.TryGetValue(achievement.achievementId, out achi))
+			if (!Model.GameInfo.DictReadOnlyAchievementInfo.TryGetValue(achievement.id, out achi))
 			{
-				Model.userInfo.AddOrUpdate(achievement.achievementId,
+				Model.GameInfo.AddOrUpdate(achievement.id,
 					new AchievementInfo());
 			}
 
