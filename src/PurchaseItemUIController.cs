@@ -665,11 +665,11 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
         bool isCash = false;
 
-        button.isUsable = true;
+        button.isTurnOff = true;
 
         if (shopItemInfo == null || !Model.ShopInfo.itemInfoMap.ContainsKey(shopItemInfo.itemId))
         {
-            button.isUsable = false;
+            button.isTurnOff = false;
 
             failedReasonLabel.gameObject.SetActive(true);
             failedReasonLabel.text = Model.Localization.Format(4170508130);
@@ -681,7 +681,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
         if (!loginController.isLogined)
         {
-            button.isUsable = false;
+            button.isTurnOff = false;
 
             failedReasonLabel.gameObject.SetActive(true);
             failedReasonLabel.text = Model.Localization.Format(708657833);
@@ -699,7 +699,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
             // condition darkens its picture in SetPurchaseItemInfo.
             if (!Model.GameInfo.DictReadyonlyCostumeInfo.ContainsKey(costumeId))
             {
-                button.isUsable = false;
+                button.isTurnOff = false;
             }
         }
 
