@@ -125,7 +125,7 @@ public class SettingUIController : SlidingPanelUIController
 		base.Update();
 		// Panel objects are prepared a step per frame until the initializer reports it is
 		// finished.
-		if ( !m_Intializer.IsFinished )
+		if ( !m_Intializer.Done )
 			m_Intializer.UpdatePanel( m_Panel );
 	}
 

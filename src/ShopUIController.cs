@@ -178,8 +178,8 @@ public class ShopUIController : SlidingPanelUIController {
 		else {
 			RemoveAllCells();
 			// Closing the shop returns all cells to the pool and frees the costume textures its
-			// cells loaded under the "ShopUI" owner id.
-			mBackgroundController.RemoveCachedCostumes("ShopUI");
+			// cells loaded under this panel's name ("ShopUI").
+			mBackgroundController.RemoveCachedCostumes(panelName);
 		}
 	}
 
