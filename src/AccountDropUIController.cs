@@ -72,7 +72,7 @@ public class AccountDropUIController : SlidingPanelUIController
 
         messageController.ShowWaitingIndicator(false, false);
 
-        if (message.succeededDropOut == false)
+        if (message.hasNoError == false)
         {
             Melvezo.GameSystem.Dispatch(new AccountNotDroppedPopup(), null, null);
             return;

@@ -192,7 +192,7 @@ public class AccountTransferUIController : SlidingPanelUIController
     _systemMessageController.ShowWaitingIndicator(false);
 
     // On failure only the indicator goes away. The inputs stay so the player can retry.
-    if (!handler.success || handler.resultCode < 0)
+    if (!handler.hasNoError || handler.response < 0)
       return;
 
     RequestComplete(handler.TransferCode);
@@ -203,7 +203,7 @@ public class AccountTransferUIController : SlidingPanelUIController
   {
     _systemMessageController.ShowWaitingIndicator(false);
 
-    if (!handler.success || handler.resultCode < 0)
+    if (!handler.hasNoError || handler.response < 0)
       return;
 
     RestoreComplete();

@@ -392,7 +392,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
             FinishPurchaseItemPopup msg = new FinishPurchaseItemPopup();
             msg.success = a.success;
             msg.illegal = !a.success && a.errCode == -1;
-            msg.message = a.message;
+            msg.message = a.itemId;
             Melvezo.GameSystem.Dispatch(msg);
         }
     }
@@ -438,7 +438,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
         // The logged-out and no-item path still goes through SetButtonWithItemInfo, which disables
         // the button and shows the failure reason.
-        if (shopItemInfo == null || !loginController.isLogined)
+        if (shopItemInfo == null || !loginController.IsLoggedIn)
         {
             ShowButtonWithItemCount(1);
             SetButtonWithItemInfo(shopItemInfo, false, purchaseButtonMoveObject, purchaseButton, purchaseCountLabel, purchasePriceLabel, purchaseGemSprite);
@@ -679,7 +679,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
             return;
         }
 
-        if (!loginController.isLogined)
+        if (!loginController.IsLoggedIn)
         {
             button.isTurnOff = false;
 
@@ -848,7 +848,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 
     void PurchaseItem(int type)
     {
-        if (!loginController.isLogined)
+        if (!loginController.IsLoggedIn)
         {
             PopupController.NotLoggedIn msg = new PopupController.NotLoggedIn();
             Melvezo.GameSystem.Dispatch(msg);
@@ -876,10 +876,10 @@ public class PurchaseItemUIController : SlidingPanelUIController
         Melvezo.GameSystem.Dispatch(message);
 
         // Purchases go through only after the online check. The response reaches
-        // Handler_ParseController_PreparePurchaseChecked because of the "PurchaseItemUI" display
-        // tag set on the next line, which matches that handler's filter.
+        // Handler_ParseController_PreparePurchaseChecked because of the "PurchaseItemUI" response
+        // id set on the next line, which matches that handler's filter.
         Cloud.Call call = Cloud.IsOnline.CallAsync();
-        call.asyncInfo.displayTag = "PurchaseItemUI";
+        call.Response.ResponseMessageId = "PurchaseItemUI";
     }
 
     void GetPurchaseCurrencyAndUnit(out string currencyStringUnicode, out string unitStingUnicode)
@@ -906,7 +906,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
     {
         // When offline, hides the waiting indicator that PurchaseItem showed, so the UI is not
         // left blocked.
-        if (!a.isOnline)
+        if (!a.hasNoError)
         {
             CannotUseShopPopup caution = new CannotUseShopPopup();
             Melvezo.GameSystem.Dispatch(caution);

@@ -39,7 +39,7 @@ public class ReviewEventController : Module
     void Handler_RequestReviewEvent(RequestReviewEvent message)
     {
         // 로그인 통과 일급 후 호출.
-        if (!loginController.allLoginCompleted)
+        if (!loginController.IsLoggedIn)
             return;
 
         // One request per flag; it is cleared again only after a network failure, so the player
@@ -68,7 +68,7 @@ public class ReviewEventController : Module
 
                 // 리뷰 요청 서버 전송.
                 Call call = ParticipateEvent.CallAsync("Review");
-                call.callee.tag = "Review";
+                call.Response.ResponseMessageId = "Review";
             }
         }
         else
@@ -84,10 +84,10 @@ public class ReviewEventController : Module
         // Sent without mShowIndicator set, which hides the loading indicator shown before the server call.
         GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator());
 
-        if (!message.success)
+        if (!message.hasNoError)
         {
             // Code -1 means the reward was already claimed; the requested flag stays set.
-            if (message.exceptionKind == -1)
+            if (message.response == -1)
             {
                 GameSystem.Dispatch(new DuplicatedRewardPopup());
             }

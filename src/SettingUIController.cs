@@ -242,7 +242,7 @@ public class SettingUIController : SlidingPanelUIController
 		// The flag is set before the login check, so the load-completed handler later opens the
 		// reset layer rather than the transfer layer.
 		m_IsResetData = true;
-		if (m_LoginController.IsLogined == false)
+		if (m_LoginController.IsLoggedIn == false)
 		{
 			GameSystem.Dispatch( new PopupController.NotLoggedIn() );
 		}
@@ -493,10 +493,10 @@ public class SettingUIController : SlidingPanelUIController
     [Melvezo.Handler]
     public void Handler_Dev_AddManyFriends_Respose(Cloud.Dev_AddManyFriends.Respose msg)
     {
-        if (msg.isSuccess && msg.resultCode >= 0)
+        if (msg.hasNoError && msg.response >= 0)
         {
             // A failed call or a negative result code leaves the stored friend list unchanged.
-            Model.UserInfo.MyMe.friendIds = msg.friends.Cast<string>().ToList();
+            Model.UserInfo.MyMe.friendIds = msg.FriendList.Cast<string>().ToList();
         }
     }
 
@@ -513,7 +513,7 @@ public class SettingUIController : SlidingPanelUIController
 			builder.Append( "&P1=" );
 			// Any missing login, profile or player key sends the fixed placeholder instead of an
 			// empty parameter.
-			if ( m_LoginController.IsLogined == false || Model.UserInfo.MyMe == null || String.IsNullOrEmpty( Model.UserInfo.MyMe.Id ) )
+			if ( m_LoginController.IsLoggedIn == false || Model.UserInfo.MyMe == null || String.IsNullOrEmpty( Model.UserInfo.MyMe.Id ) )
 			{
 				builder.Append( "NOTREGISTERED" );
 			}
@@ -557,7 +557,7 @@ public class SettingUIController : SlidingPanelUIController
 		MasterAudio.PlaySound( "ButtonPressed" );
 		// Clearing the flag routes a pending account panel load to the transfer layer.
 		m_IsResetData = false;
-		if (m_LoginController.IsLogined == true)
+		if (m_LoginController.IsLoggedIn == true)
 		{
 			if (m_LoadingController.IsLoadedAccount == true)
 			{
@@ -808,8 +808,8 @@ public class SettingUIController : SlidingPanelUIController
 
 		// Linking is offered only outside the editor, while logged in, not yet linked and no link
 		// in progress.
-		isEnabled = !Application.isEditor && m_LoginController.IsLogined && !Model.SNSInfo.FacebookLogged && !m_SNSController.LinkingFacebook;
-		isValidText = m_LoginController.IsLogined && Model.SNSInfo.FacebookLogged;
+		isEnabled = !Application.isEditor && m_LoginController.IsLoggedIn && !Model.SNSInfo.FacebookLogged && !m_SNSController.LinkingFacebook;
+		isValidText = m_LoginController.IsLoggedIn && Model.SNSInfo.FacebookLogged;
 		isFbActive = m_SNSController.LinkingFacebook;
 		fbName = Model.SNSInfo.FacebookName;
 	
@@ -833,8 +833,8 @@ public class SettingUIController : SlidingPanelUIController
 	private void RefreshTwitterObjects()
 	{
 		// Same rule as Facebook: logged in, unlinked, not linking and not in the editor.
-		bool isEnabled	= !Application.isEditor && m_LoginController.IsLogined && !Model.SNSInfo.TwitterLogged && !m_SNSController.LinkingTwitter;
-		bool isValidText = m_LoginController.IsLogined && Model.SNSInfo.TwitterLogged;
+		bool isEnabled	= !Application.isEditor && m_LoginController.IsLoggedIn && !Model.SNSInfo.TwitterLogged && !m_SNSController.LinkingTwitter;
+		bool isValidText = m_LoginController.IsLoggedIn && Model.SNSInfo.TwitterLogged;
 		
 		if( Application.isEditor )
 		{

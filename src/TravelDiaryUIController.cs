@@ -272,7 +272,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	[Handler]
 	public void Handler_LoginController_LoginFinished(LoginController.LoginFinished msg)
 	{
-		if(msg.completeLogin)
+		if(msg.Success)
 		{
 			m_IsMonthlyUpdateNeed = true;
 			// A new stamp on this login re-arms the animation. PlayStampChore sets the flag back
@@ -321,7 +321,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	[Handler]
 	public void Handler_Cloud_NicknameChanged(Cloud.ChangeNickname.Response msg)
 	{
-		if (msg.success && msg.resp_code >= 0)
+		if (msg.hasNoError && msg.response >= 0)
 			m_IsReportUpdateNeed = true;
 	}
 
