@@ -216,7 +216,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Handler("CollectionUI_Panel/Collection")]
 	private void Handler_CollectionUI_Panel_Collection_Clicked(UIEEventDispatcher.Clicked message)
 	{
-		UIEEventDispatcher tempUIEventDispatcher = message.Subject as UIEEventDispatcher;
+		UIEEventDispatcher tempUIEventDispatcher = message.Property as UIEEventDispatcher;
 		UICollectionCell tempCollectionCell = tempUIEventDispatcher.GetComponent<UICollectionCell>();
 		if (tempCollectionCell == null)
 		{
@@ -296,7 +296,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Handler("CollectionUI_Panel/Nana")]
 	private void Handler_CollectionUI_Panel_Nana_Clicked(UIEEventDispatcher.Clicked message)
 	{
-		UIEEventDispatcher tempUIEventDispatcher = message.Subject as UIEEventDispatcher;
+		UIEEventDispatcher tempUIEventDispatcher = message.Property as UIEEventDispatcher;
 		UINanaCell tempNanaCell = tempUIEventDispatcher.GetComponent<UINanaCell>();
 		if (tempNanaCell == null)
 		{

@@ -304,7 +304,7 @@ public class SettingUIController : SlidingPanelUIController
 	[Melvezo.Handler]
 	private void Handler_SNSController_Linked( SNSController.Linked message )
 	{
-		switch( message.sns )
+		switch( message.snsType )
 		{
 		case SNSController.SNS.Facebook:
 			m_FacebookIndicator.SetActive( false );
@@ -413,7 +413,7 @@ public class SettingUIController : SlidingPanelUIController
 	[Melvezo.Handler( "SettingUI_Panel/Language_Button" )]
 	private void Handler_SettingUI_Panel_LanguageButton( UIEEventDispatcher.Clicked message )
 	{
-		UIEEventDispatcher itemObject = message.Subject as UIEEventDispatcher;
+		UIEEventDispatcher itemObject = message.Property as UIEEventDispatcher;
 
 		if ( itemObject == null )
 			return;
@@ -764,14 +764,14 @@ public class SettingUIController : SlidingPanelUIController
 		bool isEnabled		= false;
 		
 		
-		if( queryState.isActivated )
+		if( queryState.Success )
 		{
 			// Shows the linked name only when a link exists and neither a provider nor the guest
 			// flag is set.
-			isValidText = Model.SNSInfo.WelsaRaLogged && ( queryState.provider == WelsaRaConstants.Provider.NULL && !queryState.isUseGuest );
+			isValidText = Model.SNSInfo.WelsaRaLogged && ( queryState.NextProvider == WelsaRaConstants.Provider.WelsaRa && !queryState._isChecking );
 			// A guest still logging in, or using a guest session, shows the busy indicator.
-			isViewAsLink = queryState.provider == WelsaRaConstants.Provider.Guest && ( queryState.loginState == WelsaRaController.Login.Logging || queryState.isUseGuest);
-			isEnabled = Model.SNSInfo.WelsaRaLogged && queryState.provider == WelsaRaConstants.Provider.Guest && !isViewAsLink;
+			isViewAsLink = queryState.NextProvider == WelsaRaConstants.Provider.Guest && ( queryState._isLogin == WelsaRaController.Login.Logging || queryState._isChecking);
+			isEnabled = Model.SNSInfo.WelsaRaLogged && queryState.NextProvider == WelsaRaConstants.Provider.Guest && !isViewAsLink;
 		}
 		
 		if( Application.isEditor )
@@ -808,9 +808,9 @@ public class SettingUIController : SlidingPanelUIController
 
 		// Linking is offered only outside the editor, while logged in, not yet linked and no link
 		// in progress.
-		isEnabled = !Application.isEditor && m_LoginController.IsLoggedIn && !Model.SNSInfo.FacebookLogged && !m_SNSController.LinkingFacebook;
+		isEnabled = !Application.isEditor && m_LoginController.IsLoggedIn && !Model.SNSInfo.FacebookLogged && !m_SNSController.isLinkingFacebook;
 		isValidText = m_LoginController.IsLoggedIn && Model.SNSInfo.FacebookLogged;
-		isFbActive = m_SNSController.LinkingFacebook;
+		isFbActive = m_SNSController.isLinkingFacebook;
 		fbName = Model.SNSInfo.FacebookName;
 	
 		if( Application.isEditor )
@@ -833,7 +833,7 @@ public class SettingUIController : SlidingPanelUIController
 	private void RefreshTwitterObjects()
 	{
 		// Same rule as Facebook: logged in, unlinked, not linking and not in the editor.
-		bool isEnabled	= !Application.isEditor && m_LoginController.IsLoggedIn && !Model.SNSInfo.TwitterLogged && !m_SNSController.LinkingTwitter;
+		bool isEnabled	= !Application.isEditor && m_LoginController.IsLoggedIn && !Model.SNSInfo.TwitterLogged && !m_SNSController.isLinkingTwitter;
 		bool isValidText = m_LoginController.IsLoggedIn && Model.SNSInfo.TwitterLogged;
 		
 		if( Application.isEditor )
@@ -846,11 +846,11 @@ public class SettingUIController : SlidingPanelUIController
 		}
 		else
 		{
-			m_TwitterLabel.text = Twitter.Instance.Account;
+			m_TwitterLabel.text = Twitter.Instance.screen_name;
 		}
 		m_TwitterButton.isTurnOff = isEnabled;
 
-		m_TwitterIndicator.SetActive( m_SNSController.LinkingTwitter );
+		m_TwitterIndicator.SetActive( m_SNSController.isLinkingTwitter );
 	}
 
 	#endregion

@@ -185,7 +185,7 @@ public class ShopUIController : SlidingPanelUIController {
 
 	[Handler("Shop_Panel/Buy_Button")]
 	void Handler_ShopUI_CashPanel_BuyButton_Pressed(UIEEventDispatcher.Pressed e) {
-		UIEEventDispatcher uieCallback = e.Subject as UIEEventDispatcher;
+		UIEEventDispatcher uieCallback = e.Property as UIEEventDispatcher;
 
 		UIShopListCustomCell cell = uieCallback.FindParentComponent<UIShopListCustomCell>();
 		
@@ -203,7 +203,7 @@ public class ShopUIController : SlidingPanelUIController {
 	void Handler_ShopUI_CashPanel_BuyButton(Melvezo.UIEEventDispatcher.Clicked e) {
 		MasterAudio.PlaySound("ButtonPressed");
 
-		UIEEventDispatcher uieCallback = e.Subject as UIEEventDispatcher;
+		UIEEventDispatcher uieCallback = e.Property as UIEEventDispatcher;
 
 		UIShopListCustomCell cell = uieCallback.FindParentComponent<UIShopListCustomCell>();
 		
@@ -223,7 +223,7 @@ public class ShopUIController : SlidingPanelUIController {
 	{
 		MasterAudio.PlaySound("ButtonPressed");
 
-		UIEEventDispatcher uieCallback = e.Subject as UIEEventDispatcher;
+		UIEEventDispatcher uieCallback = e.Property as UIEEventDispatcher;
 
 		UIShopListCalsariaCell cell = uieCallback.FindParentComponent<UIShopListCalsariaCell>();
 

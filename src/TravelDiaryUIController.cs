@@ -328,7 +328,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	[Handler]
 	public void Handler_SNSController_Linked(SNSController.Linked msg)
 	{
-		if (msg.isFaceBook)
+		if (msg.snsType == SNSController.SNS.Facebook)
 			m_isDownloadSystemProfilePicture = true;
 	}
 
