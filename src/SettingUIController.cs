@@ -766,8 +766,8 @@ public class SettingUIController : SlidingPanelUIController
 		
 		if( queryState.Success )
 		{
-			// Shows the linked name only when a link exists and neither a provider nor the guest
-			// flag is set.
+			// Shows the linked name only when a link exists, the next provider is WelsaRa and no
+			// binding is running.
 			isValidText = Model.SNSInfo.WelsaRaLogged && ( queryState.NextProvider == WelsaRaConstants.Provider.WelsaRa && !queryState._isChecking );
 			// A guest still logging in, or using a guest session, shows the busy indicator.
 			isViewAsLink = queryState.NextProvider == WelsaRaConstants.Provider.Guest && ( queryState._isLogin == WelsaRaController.Login.Logging || queryState._isChecking);
