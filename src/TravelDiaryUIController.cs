@@ -613,10 +613,10 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	{
 		float generalWidth = general.localSize.x;
 		float emphasisWidth = emphasis.localSize.x;
-		int paddingX = emphasis.digitalLabel.padding;
+		int paddingX = emphasis.spacingX;
 		Vector3 myPosition = back.transform.localPosition;
-		// The width covers both labels, the back sprite's offset on both sides, and the label
-		// padding. Labels 100 and 50 wide, x = -10 and padding 4 give 174.
+		// The width covers both labels, the back sprite's offset on both sides, and the emphasis
+		// label's character spacing. Labels 100 and 50 wide, x = -10 and spacing 4 give 174.
 		back.width = (int)(generalWidth + emphasisWidth + (-myPosition.x * 2)) + paddingX;
 	}
 	#endregion
