@@ -277,7 +277,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 			m_IsMonthlyUpdateNeed = true;
 			// A new stamp on this login re-arms the animation. PlayStampChore sets the flag back
 			// to true, so it plays once per new stamp.
-			if (UserData.isUpdateStamp)
+			if (Model.UserInfo.isUpdateStamp)
 				m_isStampAnimated = false;
 		}
 	}
@@ -629,7 +629,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	private bool CheckStampAnimation()
 	{
 		// Returns true only while a new stamp is pending and its animation has not yet played.
-		if (!m_isStampAnimated && UserData.isUpdateStamp)
+		if (!m_isStampAnimated && Model.UserInfo.isUpdateStamp)
 			return true;
 
 		return false;
