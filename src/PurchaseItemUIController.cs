@@ -416,7 +416,8 @@ public class PurchaseItemUIController : SlidingPanelUIController
             return;
         }
 
-        RequestPurchaseCash(a.receit, a.purchaseCurrency, a.purchaseUnit);
+        // The currency and unit sent with the receipt are those of the item being bought.
+        RequestPurchaseCash(a.receit, shopItemInfo.currency, shopItemInfo.price.ToString());
     }
 
     protected override void OnFinishPanelOuterTween()
