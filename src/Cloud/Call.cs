@@ -88,19 +88,19 @@ namespace Cloud
 
         private void OnResponse(Task<Dictionary<string, object>> _task)
         {
-            // A transport or Parse failure sets ResponseFailed here. A service error in a
+            // A transport or Parse failure sets isError here. A service error in a
             // successful reply sets it again further down, so listeners see both kinds as one
             // failed response.
-            Response.ResponseFailed = _task.IsFaulted;
+            Response.isError = _task.IsFaulted;
 
-            if (Response.ResponseFailed)
+            if (Response.isError)
             {
-                // Only the first inner exception is read. A non-Parse exception leaves Code at the
+                // Only the first inner exception is read. A non-Parse exception leaves response at the
                 // value it already had on the new Response.
                 var pe = _task.Exception.InnerExceptions[0] as ParseException;
                 if (pe != null)
                 {
-                    Response.Code = (int)pe.Code;
+                    Response.response = (int)pe.Code;
                 }
             
                 GameSystem.ReserveSyncDispatch(Response, Response.ResponseMessageId, Response.ResponseFailedMessageId);
@@ -114,11 +114,11 @@ namespace Cloud
 
                 if (service_code != 0)
                 {
-                    Response.ResponseFailed = true;
+                    Response.isError = true;
                     // Service errors are reported on the response as -1 so listeners of the failed
                     // message see one fixed code; the real service code goes only into the
                     // separate service error message.
-                    Response.Code = -1; // 게임 로직 에러와의 중첩을 막기위해 -1 지정.
+                    Response.response = -1; // 게임 로직 에러와의 중첩을 막기위해 -1 지정.
                     // The response's failed message is reserved before the maintenance, kick or
                     // unknown message, so listeners of the call learn of the failure before the
                     // global handler reacts.
@@ -143,10 +143,10 @@ namespace Cloud
                 }
                 else
                 {
-                    // Code is set before Serialize because every Serialize override branches on
+                    // response is set before Serialize because every Serialize override branches on
                     // it. For example, RegisterUser reads a ParseUser for 0 or more and an access
                     // token for -1, and LoginEx reads deprecation data for -3.
-                    Response.Code = result.GetInt("Code");
+                    Response.response = result.GetInt("Code");
                     
                     // A Serialize failure is only logged. The response is still dispatched as
                     // successful with whatever fields were filled before the throw.
@@ -305,11 +305,11 @@ namespace Cloud
             {
                 // A -1 code is handled on its own branch and is not a success here: Result then
                 // holds an access token instead of a user.
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     User = json.GetParseUser("Result");
                 }
-                if (Code == -1)
+                if (response == -1)
                 {
                     AccessToken = json.GetString("Result");
                 }
@@ -395,7 +395,7 @@ namespace Cloud
             {
                 // Only 0 is treated as a full login. -3 carries deprecation data, and every other
                 // code leaves all fields at their defaults.
-                if (Code == 0)
+                if (response == 0)
                 {
                     Time = data.GetDateTime("Result");
                     // The server's deprecated version is stored here as ResponseVersion.
@@ -424,7 +424,7 @@ namespace Cloud
                     ServerName = data.GetString("ServerName");
                     DeviceChanged = data.GetBool("DeviceChanged");
                 }
-                else if (Code == -3)
+                else if (response == -3)
                 {
                     DeprecatedTime = data.GetDateTime("Result");
                     DeprecatedMessage = data.GetString("Message");
@@ -476,7 +476,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code == 0)
+                if (response == 0)
                 {
                     AccessToken = data.GetString("Result");
                 }
@@ -523,7 +523,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     RealName = data.GetString("Name");
                 }
@@ -582,7 +582,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     Mileage = data.GetInt("Mileage");
                     RewardItems = data.Get<Dictionary<string, object>>("RewardItems");
@@ -649,7 +649,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     TransferCode = data.GetString("TransferCode");
                 }
@@ -844,7 +844,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     CalsariaPoint = data.GetInt("CalsariaPoint");
                     Gem = data.GetInt("Gem");
@@ -914,14 +914,14 @@ namespace Cloud
             {
                 var record = stage_records[i];
                 var data = new Dictionary<string, object>();
-                data.Add("Stage", record.Stage);
-                data.Add("Time", record.Time);
-                data.Add("Star", record.Star);
-                data.Add("Gold", record.Gold);
-                data.Add("Mileage", record.Mileage);
-                data.Add("Timestamp", record.Timestamp);
-                data.Add("TryUntilClear", record.TryUntilClear);
-                data.Add("UsedItems", record.UsedItems);
+                data.Add("Stage", record.stage);
+                data.Add("Time", record.time);
+                data.Add("Star", record.star);
+                data.Add("Gold", record.EarnedGold);
+                data.Add("Mileage", record.EarnedMileage);
+                data.Add("Timestamp", record.lastPlayTime);
+                data.Add("TryUntilClear", record.replayCount);
+                data.Add("UsedItems", record.missionArriveCityMap);
                 records.Add(data);
             }
 			_call.Parameters.Add("Records", records);
@@ -945,7 +945,7 @@ namespace Cloud
 
 			public override void Serialize(Json data)
 			{
-				if (Code >= 0)
+				if (response >= 0)
 				{
 					Gold = data.GetInt("Gold");
 					Mileage = data.GetInt("Mileage");
@@ -979,7 +979,7 @@ namespace Cloud
 
 			public override void Serialize(Json data)
 			{
-				if (Code >= 0)
+				if (response >= 0)
 				{
                     StageClears = data.GetList<Parse.ParseObject>("StageClears");
 				}
@@ -1025,7 +1025,7 @@ namespace Cloud
 
 			public override void Serialize(Json data)
 			{
-				if (Code >= 0)
+				if (response >= 0)
 				{
                     StageClears = data.GetList<Parse.ParseObject>("StageClears");
 				}
@@ -1069,7 +1069,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     FriendList = data.Get<List<object>>("Result");
                     Friend = data.GetParseObject("Friend");
@@ -1114,7 +1114,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     FriendList = data.Get<List<object>>("Friends");
                 }
@@ -1160,7 +1160,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     FriendList = data.Get<List<object>>("FriendIds");
                     RemovedFriendList = data.Get<List<object>>("RemovedIds");
@@ -1206,7 +1206,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
 			{
-				if (Code >= 0)
+				if (response >= 0)
 				{
 					IgnoredFriends = data.Get<List<object>>("IgnoredFriends");
 				}
@@ -1250,7 +1250,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     IgnoredFriends = data.Get<List<object>>("IgnoredFriends");
                 }
@@ -1286,7 +1286,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     FriendList = data.Get<List<object>>("Friends");
                 }
@@ -1331,7 +1331,7 @@ namespace Cloud
 
             public override void Serialize(Json data)
             {
-                if (Code >= 0)
+                if (response >= 0)
                 {
                     Reward = data.GetInt("Reward");
                     TotalMileage = data.GetInt("TotalMileage");
@@ -1446,6 +1446,490 @@ namespace Cloud
 
     #endregion
 
+    #region QueryStatusEx
+
+    public class QueryStatusEx
+    {
+        public QueryStatusEx() { }
+
+        #region JSON_REQUEST
+
+        public static Call CallAsync(string table_version, DateTime tip_last_modified, IEnumerable<string> friend_keys)
+        {
+            var _request = new Request();
+            _request.TableVersion = table_version;
+            _request.TipLastModified = tip_last_modified;
+            _request.FriendKeys = new List<string>(friend_keys);
+
+            var _call = Backbone.CreateCallEx<Request, Response>("QueryStatusEx", _request);
+            _call.Parameters.Add("TableVersion", table_version);
+            _call.Parameters.Add("TipLastModified", tip_last_modified);
+            _call.Parameters.Add("FriendKeys", _request.FriendKeys);
+            return _call.Execute();
+        }
+
+        public class Request
+        {
+            public string TableVersion;
+            public DateTime TipLastModified;
+            public List<string> FriendKeys;
+        }
+
+        #endregion
+        #region JSON_RESPONSE
+
+        public class Response : Response<QueryStatusEx.Request>
+        {
+            public List<ParseObject> personList;
+            public List<ParseObject> emailList;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    personList = data.GetList<ParseObject>("Persons");
+                    emailList = data.GetList<ParseObject>("Mails");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region UseMessages
+
+    public class UseMessages
+    {
+        public UseMessages() { }
+
+        #region JSON_REQUEST
+
+        public static Call CallAsync(List<string> message_ids)
+        {
+            var _request = new Request();
+            _request.MessageIds = message_ids;
+
+            var _call = Backbone.CreateCallEx<Request, Response>("UseMessages", _request);
+            _call.Parameters.Add("MessageIds", message_ids);
+            return _call.Execute();
+        }
+
+        public class Request
+        {
+            public List<string> MessageIds;
+        }
+
+        #endregion
+        #region JSON_RESPONSE
+
+        public class Response : Response<UseMessages.Request>
+        {
+            public int Cash;
+            public int Gold;
+            public int Mileage;
+            public Json Items;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    Cash = data.GetInt("Cash");
+                    Gold = data.GetInt("Gold");
+                    Mileage = data.GetInt("Mileage");
+                    Items = data.GetJson("Items");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region SendHearts
+
+    public class SendHearts
+    {
+        public SendHearts() { }
+
+        #region JSON_REQUEST
+
+        public static Call CallAsync(List<string> ids)
+        {
+            var _request = new Request();
+            _request.IdsToSend = ids;
+
+            var _call = Backbone.CreateCallEx<Request, Response>("SendHearts", _request);
+            _call.Parameters.Add("Ids", ids);
+            return _call.Execute();
+        }
+
+        public class Request
+        {
+            public List<string> IdsToSend;
+        }
+
+        #endregion
+        #region JSON_RESPONSE
+
+        public class Response : Response<SendHearts.Request>
+        {
+            public List<string> users;
+            public List<string> anonymous;
+            public List<string> not_exists;
+            public DateTime timestamp;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    users = data.GetList<string>("Users");
+                    anonymous = data.GetList<string>("Anonymous");
+                    not_exists = data.GetList<string>("NotExists");
+                    timestamp = data.GetDateTime("Timestamp");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region RequestPermits
+
+    public class RequestPermits
+    {
+        public RequestPermits() { }
+
+        #region JSON_REQUEST
+
+        public static Call CallAsync(List<string> ids, int max_count)
+        {
+            var _request = new Request();
+            _request.IdsToRequest = ids;
+            _request.MaxCount = max_count;
+
+            var _call = Backbone.CreateCallEx<Request, Response>("RequestPermits", _request);
+            _call.Parameters.Add("Ids", ids);
+            _call.Parameters.Add("MaxCount", max_count);
+            return _call.Execute();
+        }
+
+        public class Request
+        {
+            public List<string> IdsToRequest;
+            public int MaxCount;
+        }
+
+        #endregion
+        #region JSON_RESPONSE
+
+        public class Response : Response<RequestPermits.Request>
+        {
+            public List<string> NotSendList;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    NotSendList = data.GetList<string>("NotSendList");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region QueryStagePermitted
+
+    public class PermittedInfo
+    {
+        /// <summary>
+        /// The Code of a QueryStagePermitted reply that is not a permit.
+        /// </summary>
+        public enum PermitError
+        {
+            InvalidPermittedTime = -1,
+        }
+    }
+
+    public class QueryStagePermitted
+    {
+        public QueryStagePermitted() { }
+
+        public static Call CallAsync()
+        {
+            var _call = Backbone.CreateCall<Response>("QueryStagePermitted");
+            return _call.Execute();
+        }
+
+        #region JSON_RESPONSE
+
+        public class Response : Cloud.Response
+        {
+            public List<ParseUser> users;
+            public DateTime joinTime;
+            public DateTime publishTime;
+            public List<object> friendIds;
+            public int requestInterval;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    users = data.GetList<ParseUser>("Users");
+                    joinTime = data.GetDateTime("JoinTime");
+                    publishTime = data.GetDateTime("PublishTime");
+                    friendIds = data.Get<List<object>>("FriendIds");
+                    requestInterval = data.GetInt("RequestInterval");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region PurchaseCash
+
+    public class PurchaseCash
+    {
+        public PurchaseCash() { }
+
+        #region JSON_REQUEST
+
+        public static Call CallAsync(string product_id, string receipt, string price, string event_by)
+        {
+            var _request = new Request();
+            _request.ProductId = product_id;
+            _request.Receipt = receipt;
+            _request.Price = price;
+            _request.EventBy = event_by;
+
+            var _call = Backbone.CreateCallEx<Request, Response>("PurchaseCash", _request);
+            _call.Parameters.Add("ProductId", product_id);
+            _call.Parameters.Add("Receipt", receipt);
+            _call.Parameters.Add("Price", price);
+            _call.Parameters.Add("EventBy", event_by);
+            return _call.Execute();
+        }
+
+        public class Request
+        {
+            public string ProductId;
+            public string Receipt;
+            public string Price;
+            public string EventBy;
+        }
+
+        #endregion
+        #region JSON_RESPONSE
+
+        public class Response : Response<PurchaseCash.Request>
+        {
+            public int Cash;
+            public int Gold;
+            public int Mileage;
+            public Json Items;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    Cash = data.GetInt("Cash");
+                    Gold = data.GetInt("Gold");
+                    Mileage = data.GetInt("Mileage");
+                    Items = data.GetJson("Items");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region PurchaseItem
+
+    public class PurchaseItem
+    {
+        public PurchaseItem() { }
+
+        #region JSON_REQUEST
+
+        public static Call CallAsync(string item_id)
+        {
+            var _request = new Request();
+            _request.itemId = item_id;
+
+            var _call = Backbone.CreateCallEx<Request, Response>("PurchaseItem", _request);
+            _call.Parameters.Add("ItemId", item_id);
+            return _call.Execute();
+        }
+
+        public class Request
+        {
+            public string itemId;
+        }
+
+        #endregion
+        #region JSON_RESPONSE
+
+        public class Response : Response<PurchaseItem.Request>
+        {
+            public int Cash;
+            public int Gold;
+            public int Mileage;
+            public Json Items;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    Cash = data.GetInt("Cash");
+                    Gold = data.GetInt("Gold");
+                    Mileage = data.GetInt("Mileage");
+                    Items = data.GetJson("Items");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region QuerySnsUsers
+
+    public class QuerySnsUsers
+    {
+        public QuerySnsUsers() { }
+
+        #region JSON_REQUEST
+
+        public static Call CallAsync(List<string> facebook_ids, List<string> twitter_ids, List<string> welsara_ids)
+        {
+            var _request = new Request();
+            _request.FacebookIds = facebook_ids;
+            _request.TwitterIds = twitter_ids;
+            _request.WelsaraIds = welsara_ids;
+
+            var _call = Backbone.CreateCallEx<Request, Response>("QuerySnsUsers", _request);
+            _call.Parameters.Add("FacebookIds", facebook_ids);
+            _call.Parameters.Add("TwitterIds", twitter_ids);
+            _call.Parameters.Add("WelsaraIds", welsara_ids);
+            return _call.Execute();
+        }
+
+        public class Request
+        {
+            public List<string> FacebookIds;
+            public List<string> TwitterIds;
+            public List<string> WelsaraIds;
+        }
+
+        #endregion
+        #region JSON_RESPONSE
+
+        public class Response : Response<QuerySnsUsers.Request>
+        {
+            public List<ParseObject> users;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    users = data.GetList<ParseObject>("Users");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region IntroduceFriends
+
+    public class IntroduceFriends
+    {
+        public IntroduceFriends() { }
+
+        public static Call CallAsync()
+        {
+            var _call = Backbone.CreateCall<Response>("IntroduceFriends");
+            return _call.Execute();
+        }
+
+        #region JSON_RESPONSE
+
+        public class Response : Cloud.Response
+        {
+            public Response() { }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region UseCoupon
+
+    public class UseCoupon
+    {
+        public UseCoupon() { }
+
+        #region JSON_RESPONSE
+
+        public class Response : Cloud.Response
+        {
+            public Response() { }
+        }
+
+        #endregion
+    }
+
+    #endregion
+    #region ParticipateEvent
+
+    public class ParticipateEvent
+    {
+        public ParticipateEvent() { }
+
+        #region JSON_REQUEST
+
+        public static Call CallAsync(string event_id)
+        {
+            var _request = new Request();
+            _request.EventId = event_id;
+
+            var _call = Backbone.CreateCallEx<Request, Response>("ParticipateEvent", _request);
+            _call.Parameters.Add("EventId", event_id);
+            return _call.Execute();
+        }
+
+        public class Request
+        {
+            public string EventId;
+        }
+
+        #endregion
+        #region JSON_RESPONSE
+
+        public class Response : Response<ParticipateEvent.Request>
+        {
+            public int amount;
+
+            public override void Serialize(Json data)
+            {
+                if (response >= 0)
+                {
+                    amount = data.GetInt("Amount");
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
     /// <summary>
     /// A pool of Call objects shared by every wrapper. Calls move from the free list to the
     /// on-flight list in Allocate and back again in Deallocate.

@@ -11,6 +11,18 @@ namespace Cloud
         /// </summary>
         public int response = -9999;
 
+        /// <summary>
+        /// The filter and the sender the response is dispatched with, so a caller's handler named
+        /// by ResponseMessageId is the one that receives it.
+        /// </summary>
+        public object ResponseMessageId;
+        public object ResponseFailedMessageId;
+
+        /// <summary>
+        /// Whatever the caller hangs on the call to get back with its response.
+        /// </summary>
+        public object cookie;
+
         public bool hasNoError
         {
             get { return !isError; }
