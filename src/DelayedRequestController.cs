@@ -103,7 +103,7 @@ public class DelayedRequestController : Module
     [Handler]
 	private void Handler_Cloud_WelsaRaShares(Cloud.InviteWelsaraFriends.Response res)
 	{
-		if (!res.Result)
+		if (!res.hasNoError)
 		{
 			GameSystem.Dispatch(new RelatedFriendsResponsed());
 			return;
@@ -114,8 +114,8 @@ public class DelayedRequestController : Module
 
 		GameSystem.Dispatch(new WelsaRaController.RequestSendToGameFriends
 		{
-			ids = sentIds,
-			type = MessageType.Share
+			FriendIds = sentIds,
+			MessageType = MessageType.Share
 		});
 
 		// Shares are stamped with local UTC time, while hearts use the server timestamp.
@@ -126,7 +126,7 @@ public class DelayedRequestController : Module
     [Handler("DelayedRequest")]
 	private void Handler_SendHearts_Response(Cloud.SendHearts.Response res)
 	{
-		if (!res.Result)
+		if (!res.hasNoError)
 		{
 			GameSystem.Dispatch(new RelatedFriendsResponsed());
 			return;
@@ -138,18 +138,18 @@ public class DelayedRequestController : Module
 		list.AddRange(res.users);
 		list.AddRange(res.anonymous);
 		list.AddRange(res.not_exists);
-		if (LocaleConfig.supportWelsaRa)
+		if (LocaleConfig.IsTwLocale)
 		{
 			WelsaRaController.QueryGetLoggedInfoes query = new WelsaRaController.QueryGetLoggedInfoes();
 			GameSystem.Dispatch(query);
-			if (query.Handled && query.Result == WelsaRaController.LoggedIngoResult.Return.Success)
+			if (query.Success)
 			{
 				List<string> list2 = new List<string>(this.sendHearts.Count);
 				for (int i = 0; i < this.sendHearts.Count; i++)
 				{
-					if (!this.sendHearts[i].beeId.IsNullOrEmpty())
+					if (!this.sendHearts[i].WelsaRaId.IsNullOrEmpty())
 					{
-						list2.Add(this.sendHearts[i].beeId);
+						list2.Add(this.sendHearts[i].WelsaRaId);
 					}
 				}
 
@@ -157,7 +157,7 @@ public class DelayedRequestController : Module
 				{
 					GameSystem.Dispatch(new WelsaRaController.RequestSendToGameFriends
 					{
-						ids = list2
+						FriendIds = list2
 					});
 				}
 			}
@@ -194,24 +194,24 @@ public class DelayedRequestController : Module
     [Handler]
 	private void Handler_RequestPermits_Response(Cloud.RequestPermits.Response res)
 	{
-		if (!res.Result)
+		if (!res.hasNoError)
 		{
 			GameSystem.Dispatch(new PermitsResponsed());
 			return;
 		}
 
-		if (LocaleConfig.supportWelsaRa)
+		if (LocaleConfig.IsTwLocale)
 		{
 			WelsaRaController.QueryGetLoggedInfoes query = new WelsaRaController.QueryGetLoggedInfoes();
 			GameSystem.Dispatch(query);
-			if (query.Handled && query.Result == WelsaRaController.LoggedIngoResult.Return.Success)
+			if (query.Success)
 			{
 				List<string> list = new List<string>(this.sendHearts.Count);
 				for (int i = 0; i < this.sendHearts.Count; i++)
 				{
-					if (!this.sendHearts[i].beeId.IsNullOrEmpty())
+					if (!this.sendHearts[i].WelsaRaId.IsNullOrEmpty())
 					{
-						list.Add(this.sendHearts[i].beeId);
+						list.Add(this.sendHearts[i].WelsaRaId);
 					}
 				}
 
@@ -219,7 +219,7 @@ public class DelayedRequestController : Module
 				{
 					GameSystem.Dispatch(new WelsaRaController.RequestSendToGameFriends
 					{
-						ids = list
+						FriendIds = list
 					});
 				}
 			}
@@ -252,59 +252,59 @@ public class DelayedRequestController : Module
     [Handler("Hearts", HandlerPriority.Late)]
 	private void Handler_AddIgnoredFriends_Response_Hearts(Cloud.AddIgnoredFriends.Response res)
 	{
-		if (!res.Result)
+		if (!res.hasNoError)
 		{
 			GameSystem.Dispatch(new RelatedFriendsResponsed());
 			return;
 		}
 
-		this.UpdateIgnoreIds(res.ignoredFriends);
+		this.UpdateIgnoreIds(res.IgnoredFriends);
 		this.CloudRemoveFriends(NextType.Hearts);
     }
 
     [Handler("Permits", HandlerPriority.Late)]
 	private void Handler_AddIgnoredFriends_Response_Permits(Cloud.AddIgnoredFriends.Response res)
 	{
-		if (!res.Result)
+		if (!res.hasNoError)
 		{
 			GameSystem.Dispatch(new PermitsResponsed());
 			return;
 		}
 
-		this.UpdateIgnoreIds(res.ignoredFriends);
+		this.UpdateIgnoreIds(res.IgnoredFriends);
 		this.CloudRemoveFriends(NextType.Permits);
     }
 
     [Handler("Hearts")]
 	private void Handler_RemoveFriends_Response_Hearts(Cloud.RemoveFriends.Response res)
 	{
-		if (!res.Result)
+		if (!res.hasNoError)
 		{
 			GameSystem.Dispatch(new RelatedFriendsResponsed());
 			return;
 		}
 
-		this.UpdateRemoveIds(res.removedFriends, res.removedByRelationship);
+		this.UpdateRemoveIds(res.FriendList, res.RemovedFriendList);
 		this.CloudSendHearts();
     }
 
     [Handler("Permits")]
 	private void Handler_RemoveFriends_Response_Permits(Cloud.RemoveFriends.Response res)
 	{
-		if (!res.Result)
+		if (!res.hasNoError)
 		{
 			GameSystem.Dispatch(new PermitsResponsed());
 			return;
 		}
 
-		this.UpdateRemoveIds(res.removedFriends, res.removedByRelationship);
+		this.UpdateRemoveIds(res.FriendList, res.RemovedFriendList);
 		this.CloudRequestPermits();
     }
 
 	public void AddFriend(string id)
 	{
 		// Facebook或Twitter好友加入忽略列表
-		if (Model.friendStorage.IsFacebookFriend(id) || Model.friendStorage.IsTwitterFriend(id))
+		if (Model.UserInfo.IsFacebookFriend(id) || Model.UserInfo.IsTwitterFriend(id))
 		{
 			// AddIfNotExist保证不重复添加
 			this.ignoreIds.AddIfNotExist(id);
@@ -330,7 +330,7 @@ public class DelayedRequestController : Module
 	public List<Person> ExcludeWillBeRemoved(List<Person> source)
 	{
 		return (from x in source
-		where !removeIds.Contains(x.id) && !ignoreIds.Contains(x.id)
+		where !removeIds.Contains(x.Id) && !ignoreIds.Contains(x.Id)
 		select x).ToList<Person>();
     }
 
@@ -360,7 +360,7 @@ public class DelayedRequestController : Module
 		Cloud.Call call = Cloud.InviteWelsaraFriends.CallAsync(this.bee_ShareIds);
         // The reply is routed to the "Hearts" handler name, which matches the share response
         // handler.
-        call.Response.Handler = "Hearts";
+        call.Response.ResponseMessageId = "Hearts";
     }
 
 	private void CloudIgnoreFriends(NextType next)
@@ -373,7 +373,7 @@ public class DelayedRequestController : Module
 
 		Cloud.Call call = Cloud.AddIgnoredFriends.CallAsync(this.ignoreIds);
 		// The handler name chooses which chain continues after the server replies.
-		call.Response.Handler = ((next == NextType.Hearts) ? "Hearts" : "Permits");
+		call.Response.ResponseMessageId = ((next == NextType.Hearts) ? "Hearts" : "Permits");
 	}
 
 	private void CloudRemoveFriends(NextType next)
@@ -393,7 +393,7 @@ public class DelayedRequestController : Module
 		}
 
 		Cloud.Call call = Cloud.RemoveFriends.CallAsync(this.removeIds);
-		call.Response.Handler = ((next == NextType.Hearts) ? "Hearts" : "Permits");
+		call.Response.ResponseMessageId = ((next == NextType.Hearts) ? "Hearts" : "Permits");
 	}
 
 	private void CloudSendHearts()
@@ -414,14 +414,14 @@ public class DelayedRequestController : Module
 		// afterwards.
 		for (int i = 0; i < this.sendHearts.Count; i++)
 		{
-			if (!this.sendHearts[i].id.IsNullOrEmpty())
+			if (!this.sendHearts[i].Id.IsNullOrEmpty())
 			{
-				list.Add(this.sendHearts[i].id);
+				list.Add(this.sendHearts[i].Id);
 			}
 		}
 
 		Cloud.Call call = Cloud.SendHearts.CallAsync(list);
-		call.Response.Handler = "DelayedRequest";
+		call.Response.ResponseMessageId = "DelayedRequest";
 	}
 
 	private void CloudRequestPermits()
@@ -441,14 +441,14 @@ public class DelayedRequestController : Module
 		List<string> list = new List<string>(this.sendHearts.Count);
 		for (int i = 0; i < this.requestPermits.Count; i++)
 		{
-			if (!this.requestPermits[i].id.IsNullOrEmpty())
+			if (!this.requestPermits[i].Id.IsNullOrEmpty())
 			{
-				list.Add(this.requestPermits[i].id);
+				list.Add(this.requestPermits[i].Id);
 			}
 		}
 
 		// The second argument is one less than the configured friend count.
-		Cloud.RequestPermits.CallAsync(list, Model.dataContainer.RequestHeartFriendCount - 1);
+		Cloud.RequestPermits.CallAsync(list, Model.ServerInfo.Limit - 1);
 	}
 
     // 全部完成
@@ -460,8 +460,8 @@ public class DelayedRequestController : Module
 	private void UpdateIgnoreIds(List<object> ignoredFriends)
 	{
 		// The server reply replaces the saved ignore list wholesale instead of merging into it.
-		Model.friendStorage.SavedData.ignored_facebook = Enumerable.ToList<string>(ignoredFriends.Cast<string>());
-		Model.friendStorage.RefreshActiveFriends(true);
+		Model.UserInfo.MyMe.ignoredFriendIds = Enumerable.ToList<string>(ignoredFriends.Cast<string>());
+		Model.UserInfo.RefreshActiveFriends(true);
 
 		this.ignoreIds.Clear();
 		GameSystem.Dispatch(new StorageController.RequestSave());
@@ -476,12 +476,12 @@ public class DelayedRequestController : Module
 			{
 				// Relationship removals are dropped from the active ids before the refresh so the
 				// rebuilt list excludes them.
-				Model.friendStorage.relationshipActiveIds.Remove(text);
+				Model.UserInfo.MyMe.friendIds.Remove(text);
 			}
 		}
 
-		Model.friendStorage.SavedData.removed_friends = Enumerable.ToList<string>(removedFriends.Cast<string>());
-		Model.friendStorage.RefreshActiveFriends(true);
+		Model.UserInfo.MyMe.friendIds = Enumerable.ToList<string>(removedFriends.Cast<string>());
+		Model.UserInfo.RefreshActiveFriends(true);
 
 		this.removeIds.Clear();
 		GameSystem.Dispatch(new StorageController.RequestSave());
@@ -491,7 +491,7 @@ public class DelayedRequestController : Module
 	{
 		foreach (string ids_i in ids)
 		{
-			Model.friendStorage.SavedData.sent_hearts_ids.AddOrUpdate(ids_i, timestamp);
+			Model.UserInfo.MyMe.heartSentTimeById.AddOrUpdate(ids_i, timestamp);
 		}
 
 		this.sendHearts.Clear();
@@ -502,7 +502,7 @@ public class DelayedRequestController : Module
 	{
 		foreach (string id in ids)
 		{
-			Model.friendStorage.SavedData.sent_bee_share_ids.AddOrUpdate(id, timestamp);
+			Model.UserInfo.WelsaRaShareSentTimes.AddOrUpdate(id, timestamp);
 		}
 
 		this.bee_ShareIds.Clear();

@@ -5,6 +5,7 @@ using System;
 
 using Parse;
 using Cloud;
+using Melvezo;
 using WaterToss;
 using static WaterToss.GameInfo;
 
@@ -170,18 +171,18 @@ public class ParseController : Melvezo.Module
         if (Melvezo.UIELayerManager.GetVisible("Map") == false)
             return;
 
-        if (loginController.isParseLogin == false)
+        if (loginController.IsLoggedIn == false)
             return;
 
-        if (StorageInformation.CanRefreshStatus())
+        if (Model.ServerInfo.CanRefreshStatus())
         {
-            var request = Cloud.QueryStatusEx.CallAsync(UserClass.GetTableVersion(), 
-                                                        UserClass.GetTipLastModified(),
-                                                        UserClass.GetFriendKeys());
-            request.cache.tag = "Refresh";
+            var request = Cloud.QueryStatusEx.CallAsync(Melvezo.GameSystem.Config["Version"], 
+                                                        Model.ServerInfo.LastRefreshStatusTime,
+                                                        Model.UserInfo.Friends.Keys);
+            request.Response.ResponseMessageId = "Refresh";
 
             // Refresh 최초 호출 시간 갱신.
-            StorageInformation.UpdateRefreshStatusTime();
+            Model.ServerInfo.UpdateRefreshStatusTime();
         }
     }
 
@@ -211,7 +212,7 @@ public class ParseController : Melvezo.Module
         InitializeParseComponent();
 
         string clientVersion = Melvezo.GameSystem.Config[ "Version" ];
-        Cloud.ReportCrash.CallAsync( UserClass.GetUserObjectId(), clientVersion, "Report", _code, LocaleConfig.ReportMode );
+        Cloud.ReportCrash.CallAsync( Model.UserInfo.MyId, clientVersion, "Report", _code, LocaleConfig.IsDebugMenu );
     }    
 
     public static string LocaleText(Parse.ParseObject ret, string key)
@@ -221,7 +222,7 @@ public class ParseController : Melvezo.Module
 
     public static string LocaleText(Parse.ParseObject ret, string key, string defaultValue)
     {
-        if (LocaleConfig.UseTextExpress == true || LocaleConfig.UseLocalesTextExpress == true)
+        if (LocaleConfig.UseDifferentLanguage == true)
         {
             // 다국어 처리 후 한국 번역문이 {} 형식으로 되어있기 때문에 원본 형식을 사용합니다.
             object obj = null;
@@ -231,7 +232,7 @@ public class ParseController : Melvezo.Module
                 Dictionary<string,object> localeDic = obj as Dictionary<string, object>;
                 if (localeDic != null)
                 {
-                    if (localeDic.TryGetValue(LocaleConfig.CurrentLanguage.ToString(), out obj) == true)
+                    if (localeDic.TryGetValue(LocaleConfig.CurrentLanguageType.ToString(), out obj) == true)
                     {
                         string localeString = Convert.ToString(obj);
                         return localeString;
@@ -261,15 +262,15 @@ public class ParseController : Melvezo.Module
     public void Handler_WaterTossController_StageFinished(WaterTossController.StageFinished msg)
     {
         // Parse 사용할 수 없을 때 메바 호출하지 않음
-        if (loginController.isParseLogin == false)
+        if (loginController.IsLoggedIn == false)
             return;
 
         // 리뷰 기능 구현 (RequestReviewEvent)
         // 친구 초대, 영입 기능 구현 (IntroduceFriendsRoutine)
-        if (msg.isPlayerWin == true)
+        if (msg.clear == true)
         {
-            if (CloudUtil.IsIntroducingFriendStage(msg.currentStage) == true && 
-                UserClass.instance.fbFriendKeys.Count < 15)
+            if (Model.Data.IsIntroducingFriendStage(Model.StageInfo.stageId) == true && 
+                Model.UserInfo.Friends.Count < 15)
             {
 #if !UNITY_EDITOR // 에디터상에서는 친구 초대 팝업을 안뜨게 합니다.			
                 if (LocaleConfig.UseTutorialIntroduceFriendPassFakeData == false)
@@ -278,7 +279,7 @@ public class ParseController : Melvezo.Module
                 }
 #endif
             }
-            else if (CloudUtil.IsReviewPopupStage(msg.currentStage) == true)
+            else if (Model.Data.IsReviewPopupStage(Model.StageInfo.stageId) == true)
             {
                 // RequestReviewEvent
                 IdleMessageController.Enqueue(new ReviewEventController.RequestReviewEvent());
@@ -301,20 +302,20 @@ public class ParseController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_RemoveFriend_Response(Cloud.RemoveFriends.Response response)
     {
-        if( response.success && response.errCode >= 0 )
+        if( response.hasNoError && response.response >= 0 )
         {
             // 클라이언트 데이터를 업데이트합니다.
-            for (int i = 0; i < response.invalidUserIds.Count; i++)
+            for (int i = 0; i < response.InvalidRequest.Count; i++)
             {
-                string id = response.invalidUserIds[i] as string;
+                string id = response.InvalidRequest[i] as string;
                 if (id != null)
                 {
-                    UserClass.instance.fbFriendKeys.Remove(id);
+                    Model.UserInfo.Friends.Remove(id);
                 }
             }
-            UserClass.instance.myInfo.friendRelations
-                = response.friendRelations.Cast<string>().ToList<string>();
-            UserClass.instance.RefreshActiveFriends();
+            Model.UserInfo.MyMe.friendIds
+                = response.FriendList.Cast<string>().ToList<string>();
+            Model.UserInfo.RefreshActiveFriends();
 		}
     }
     #endregion Handler_RemoveFriend_Response
@@ -324,12 +325,12 @@ public class ParseController : Melvezo.Module
     private void Handler_QueryChangeNickname( RequestQueryChangeNickname msg )
     {
         // 진행 도중 클라이언트가 굉장히 빨랐을 경우 처리입니다.
-        if (UserClass.instance.myInfo == null)
+        if (Model.UserInfo.MyMe == null)
         {
             // 일단 실패처리
             ChangeNickname.Response response = new ChangeNickname.Response();
-            response.failed = true;
-            response.nickname = msg.nickname;
+            response.isError = true;
+            response.RealName = msg.nickname;
 
             Melvezo.GameSystem.Dispatch( response );
             return;
@@ -349,7 +350,7 @@ public class ParseController : Melvezo.Module
         string [] splitNick = nickName.Split ( new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries );
         nickName        = splitNick[0];
         
-        ChangeNickname.CallAsync(nickName);
+        ChangeNickname.CallAsync(nickName, false);
     }
     #endregion QueryChangeNickname
 
@@ -358,11 +359,11 @@ public class ParseController : Melvezo.Module
     [Melvezo.Handler( Melvezo.HandlerPriority.Early )]
     public void Handler_ChangeNickname_Response(Cloud.ChangeNickname.Response response)
     {
-        if( response.success == false || response.errCode < 0 )
+        if( response.hasNoError == false || response.response < 0 )
             return;
 		
         // 닉네임을 저장합니다.
-        UserClass.instance.myInfo.nickname = response.nickname;
+        Model.UserInfo.MyMe.Name = response.RealName;
 
         // 저장을 합니다.
         Melvezo.GameSystem.Dispatch( new StorageController.RequestSave() );
@@ -374,12 +375,12 @@ public class ParseController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_AddFriend_Response(Cloud.AddFriend.Response response)
     {
-		if( response.success && response.errCode >= 0 )
+		if( response.hasNoError && response.response >= 0 )
 		{
             // 데이터 갱신       
-            UserClass.instance.myInfo.friendRelations = response.friendRelations.Cast<string>().ToList<string>();
-            UserClass.instance.AddOrUpdatePerson( response.personInfo );
-            UserClass.instance.RefreshActiveFriends();
+            Model.UserInfo.MyMe.friendIds = response.FriendList.Cast<string>().ToList<string>();
+            Model.UserInfo.AddOrUpdatePerson( response.Friend, true );
+            Model.UserInfo.RefreshActiveFriends();
 		}
     }
     #endregion Handler_AddFriend_Response
@@ -389,11 +390,11 @@ public class ParseController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_RemoveIgnoredFriends_Response(Cloud.RemoveIgnoredFriends.Response response)
     {
-        if (response.success && response.errCode >= 0)
+        if (response.hasNoError && response.response >= 0)
         {
             // 클라이언트 데이터 갱신
-            UserClass.instance.myInfo.ignoreList = response.ignoreList.Cast<string>().ToList<string>();
-            UserClass.instance.RefreshActiveFriends();
+            Model.UserInfo.MyMe.ignoredFriendIds = response.IgnoredFriends.Cast<string>().ToList<string>();
+            Model.UserInfo.RefreshActiveFriends();
         }
     }
     #endregion Handler_RemoveIgnoredFriends_Response
@@ -403,13 +404,13 @@ public class ParseController : Melvezo.Module
     private void Handler_QueryUseTickets(MailUIController.QueryUseMessages req)
     {
         List<string> messageIds = new List<string>();
-        for(int i = 0, count = req.useMails.Count; i < count; ++i)
+        for(int i = 0, count = req.mails.Count; i < count; ++i)
         {
-            messageIds.Add(req.useMails[i].originalDataKey);
+            messageIds.Add(req.mails[i].mailId);
         }
             
         var ut = UseMessages.CallAsync(messageIds);
-        ut.cache.cookie = req;
+        ut.Response.cookie = req;
     }
     #endregion Handler_QueryUseTickets
 
@@ -418,32 +419,32 @@ public class ParseController : Melvezo.Module
     public void Handler_UseMessages_Response(Cloud.UseMessages.Response response)
     {
         MailUIController.QueryUseMessages req = response.cookie as MailUIController.QueryUseMessages;
-        if ( response.success && response.errCode >= 0 )
+        if ( response.hasNoError && response.response >= 0 )
         {
             int friendHeartCount = 0;
-            for( int i = 0 , count = req.useMails.Count ; i < count ; ++ i )
+            for( int i = 0 , count = req.mails.Count ; i < count ; ++ i )
             {
-                HeartMail mail = req.useMails[i] as HeartMail;
+                HeartMail mail = req.mails[i] as HeartMail;
                 if(mail != null)
                 {
                     friendHeartCount++;
                 }
             }
             
-            UserClass.instance.myInfo.tickets += friendHeartCount;
-            for(int i = 0 ; i < req.useMails.Count; ++i)
+            Model.GameInfo.Heart += friendHeartCount;
+            for(int i = 0 ; i < req.mails.Count; ++i)
             {
                 // 메시지들은 런타임에서만 제거함. -> 이후 싱크에서 지워짐.
-                UserClass.instance.messages.Remove(req.useMails[i]);				
+                Model.UserInfo.Mails.Remove(req.mails[i]);				
             }
 
-            StorageInformation.SyncToServer( response.changedData, StorageInformation.RecordType.RewardRecords, response.lastModified );
-            StorageInformation.SetItemsFromParse( response.cashedItem.items );
+            Model.GameInfo.SyncToServer( response.Cash, response.Gold, response.Mileage );
+            Model.GameInfo.SetItemsFromParse( response.Items.dictionary );
             Melvezo.GameSystem.Dispatch( new StorageController.RequestSave() );
 
             ParseController.MessagesUsed messagesUsed = new ParseController.MessagesUsed();
             messagesUsed.success = true;
-            messagesUsed.fromMessages = req.useMails;
+            messagesUsed.fromMessages = req.mails;
             Melvezo.GameSystem.Dispatch( messagesUsed );
         }
         else
@@ -475,19 +476,19 @@ public class ParseController : Melvezo.Module
         {
             step_next = false;
             // 성공 여부는 체크하지 않습니다.
-            if( msg.message.fromFriends.Count > 0 )
+            if( msg.message.askedIndividually.Count > 0 )
             {
                 List<string> objID = new List<string>();
-                foreach( Person p in msg.message.fromFriends )
+                foreach( Person p in msg.message.askedIndividually )
                 {
-                    objID.Add(p.objectId);
+                    objID.Add(p.Id);
                 }
                 Cloud.SendHearts.CallAsync( objID );
             }
-            if( msg.message.oldIgnores.IsEmpty() == false )
+            if( msg.message.ignored.IsEmpty() == false )
             {
-                var ign = Cloud.AddIgnoredFriends.CallAsync( msg.message.oldIgnores );
-                ign.cache.cookie = msg;
+                var ign = Cloud.AddIgnoredFriends.CallAsync( msg.message.ignored );
+                ign.Response.cookie = msg;
             }
             else
             {
@@ -507,11 +508,11 @@ public class ParseController : Melvezo.Module
             }
             step_next = false;
             if( msg.ignoredFriendIds != null )
-                UserClass.instance.myInfo.ignoreList = msg.ignoredFriendIds.Cast<string>().ToList<string>();
-            if( msg.message.presendPersons.IsEmpty() == false )
+                Model.UserInfo.MyMe.ignoredFriendIds = msg.ignoredFriendIds.Cast<string>().ToList<string>();
+            if( msg.message.processed.IsEmpty() == false )
             {
-                var frd = Cloud.AddFriends.CallAsync( msg.message.presendPersons );
-                frd.cache.cookie = msg;
+                var frd = Cloud.AddFriends.CallAsync( msg.message.processed );
+                frd.Response.cookie = msg;
             }
             else
             {
@@ -534,18 +535,18 @@ public class ParseController : Melvezo.Module
             { //프렌드 정상 처리
                 foreach( object id in msg.friendIds )
                 {
-                    Person findPerson = msg.message.presendObjects.Find( p => p.objectId.Equals( id ) );//일단 전역으로 찾는다.
+                    Person findPerson = msg.message.requestedFriends.Find( p => p.Id.Equals( id ) );//일단 전역으로 찾는다.
                     if( findPerson == null )
                         continue;
-                    UserClass.instance.fbFriendKeys.AddOrUpdate( findPerson.objectId , findPerson );
+                    Model.UserInfo.Friends.AddOrUpdate( findPerson.Id , findPerson );
                 }
                 // 갱신
-				UserClass.instance.myInfo.friendRelations = msg.friendIds.Cast<string>().ToList<string>();
-                UserClass.instance.RefreshActiveFriends();
+				Model.UserInfo.MyMe.friendIds = msg.friendIds.Cast<string>().ToList<string>();
+                Model.UserInfo.RefreshActiveFriends();
             }
             else if( msg.ignoredFriendIds != null )
             { //프렌드 실패했지만 블록처리는 성공함. -> 갱신
-                UserClass.instance.RefreshActiveFriends();
+                Model.UserInfo.RefreshActiveFriends();
             }
             
             // 리셋메세지 디스패치
@@ -562,10 +563,10 @@ public class ParseController : Melvezo.Module
     {
         ParseController.QueryTicketAutoResponseState state = response.cookie as ParseController.QueryTicketAutoResponseState;
         ++state.step;
-        if (response.success && response.errCode >= 0)
+        if (response.hasNoError && response.response >= 0)
         {
             state.success = true;
-            state.friendIds = response.friendIds;
+            state.friendIds = response.FriendList;
             Melvezo.GameSystem.Dispatch(state); // 이 핸들러 실행 종료
         }
         else
@@ -585,10 +586,10 @@ public class ParseController : Melvezo.Module
         if (state != null)
         {
             ++state.step;
-            if (response.success && response.errCode >= 0)
+            if (response.hasNoError && response.response >= 0)
             {
                 state.success = true;
-                state.ignoredFriendIds = response.ignoredFriendIds;
+                state.ignoredFriendIds = response.IgnoredFriends;
                 Melvezo.GameSystem.Dispatch(state); // 이 핸들러 실행 종료
             }
             else
@@ -599,12 +600,12 @@ public class ParseController : Melvezo.Module
         }
         else
         {
-            if (response.success == false)
+            if (response.hasNoError == false)
                 return;
 
             // UserClass의 차단목록을 갱신함.
-            UserClass.instance.myInfo.ignoreList = response.ignoredFriendIds.Cast<string>().ToList<string>();
-            UserClass.instance.RefreshActiveFriends();
+            Model.UserInfo.MyMe.ignoredFriendIds = response.IgnoredFriends.Cast<string>().ToList<string>();
+            Model.UserInfo.RefreshActiveFriends();
         }
     }
     #endregion Handler_AddIgnoredFriends_Response
@@ -614,27 +615,27 @@ public class ParseController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_QueryFriendsStageClear_Response(Cloud.QueryFriendsStageClear.Response response)
     {
-		if( response.success && response.errCode >= 0 )
+		if( response.hasNoError && response.response >= 0 )
         {
 			List<StageConciseRecord> records = new List<StageConciseRecord>();
             // records 레코드에 값 주입
-            for (int i = 0; i < response.records.Count; ++i)
+            for (int i = 0; i < response.StageClears.Count; ++i)
             {
-                StageConciseRecord record = StageConciseRecord.From( response.records[i] );
+                StageConciseRecord record = StageConciseRecord.From( response.StageClears[i] );
                 records.Add(record);
             }		
 
 			if( records.Count > 0 )
 			{
 				// Cache records
-				UserClass.instance.fbStageRecordsCache.AddOrUpdate(response.Request.stageIndex, records);
+				Model.UserInfo.RecordsSet.AddOrUpdate(response.Request.StageToQuery, records);
 				Melvezo.GameSystem.Dispatch( new StorageController.RequestSave() ); // 저장
 			}
 			
 			// StageDetailUIController.GetStageRecords를 재설정함.
 	        ParseController.GetStageRecords message = new ParseController.GetStageRecords();
 	        message.success   = true;
-			message.stageIndex= response.Request.stageIndex;
+			message.stageIndex= response.Request.StageToQuery;
 	        Melvezo.GameSystem.Dispatch( message );	// 이 핸들러 실행 종료
 		}
         else
@@ -653,8 +654,8 @@ public class ParseController : Melvezo.Module
         if( UnityEngine.Application.isEditor == true )
             eventBy = "Editor";
 
-        var parsePrice = Cloud.PurchaseCash.CallAsync(req.itemId, req.player, req.price, eventBy);
-        parsePrice.cache.cookie = req;
+        var parsePrice = Cloud.PurchaseCash.CallAsync(req.productId, req.receipt, req.purchaseUnit, eventBy);
+        parsePrice.Response.cookie = req;
     }
     #endregion
 
@@ -664,38 +665,38 @@ public class ParseController : Melvezo.Module
     {      
         PurchaseItemUIController.QueryPurchaseCash req = response.cookie as PurchaseItemUIController.QueryPurchaseCash;
 
-        if (response.failed == true)
+        if (response.isError == true)
         {
             ParseController.CashPurchased decashed = new CashPurchased();
             decashed.success = false;
             decashed.errCode = 0;
-            decashed.itemId  = req.itemId;
-            decashed.receiptData = req.receiptData;
+            decashed.itemId  = req.productId;
+            decashed.receiptData = req.receipt;
             Melvezo.GameSystem.Dispatch(decashed);
         }
-        else if (response.errCode >= 0)
+        else if (response.response >= 0)
         {
-            StorageInformation.SyncToServer( response.cashed, response.updatedAt, response.changedData );
-            StorageInformation.SetItemsFromParse(response.items.items);
+            Model.GameInfo.SyncToServer( response.Cash, response.Gold, response.Mileage );
+            Model.GameInfo.SetItemsFromParse(response.Items.dictionary);
 
             ParseController.CashPurchased cashed = new CashPurchased();
             cashed.success = true;
-            cashed.errCode = response.errCode;
-            cashed.itemId  = req.itemId;
-            cashed.receiptData  = req.receiptData;
-            cashed.heartRemained = response.cashed;
-            cashed.permitRemained = response.updatedAt;
-            cashed.cashRemained = response.changedData;
-            cashed.items = response.items.items;
+            cashed.errCode = response.response;
+            cashed.itemId  = req.productId;
+            cashed.receiptData  = req.receipt;
+            cashed.heartRemained = response.Cash;
+            cashed.permitRemained = response.Gold;
+            cashed.cashRemained = response.Mileage;
+            cashed.items = response.Items.dictionary;
             Melvezo.GameSystem.Dispatch(cashed);
         }
         else
         {
             ParseController.CashPurchased decashed = new CashPurchased();
             decashed.success = false;
-            decashed.errCode = response.errCode;
-            decashed.itemId  = req.itemId;
-            decashed.receiptData = req.receiptData;
+            decashed.errCode = response.response;
+            decashed.itemId  = req.productId;
+            decashed.receiptData = req.receipt;
             Melvezo.GameSystem.Dispatch(decashed);
         }
     }
@@ -708,52 +709,52 @@ public class ParseController : Melvezo.Module
         bool isRefillHeart  = response.Request.itemId == "heart";
         bool isRefillPermit = response.Request.itemId == "permit";
         
-        if (response.success && response.errCode >= 0)
+        if (response.hasNoError && response.response >= 0)
         {
 			// StorageInformation 내부에서도 처리합니다.
-            StorageInformation.SetItemsFromParse(response.items);
+            Model.GameInfo.SetItemsFromParse(response.Items.dictionary);
 
 			// 하트 갱신
 			if(isRefillHeart)
 			{
-				if (UserClass.instance.myInfo.tickets < 5)
-					UserClass.instance.myInfo.tickets = 5;
-				UserClass.instance.myInfo.ResetHeartChargeTimes_Dangerous();						
+				if (Model.GameInfo.Heart < 5)
+					Model.GameInfo.Heart = 5;
+				Model.GameInfo.ResetHeartChargeTimes_Dangerous();						
 			}
 			
-            if (LocaleConfig.shopItemInfoList.ContainsKey(response.Request.itemId) == true)
+            if (Model.ShopInfo.itemInfoMap.ContainsKey(response.Request.itemId) == true)
             {
-                ShopItemInfo shopItemInfo = LocaleConfig.shopItemInfoList[response.Request.itemId];
-                if (shopItemInfo.itemType == "costume")
+                ShopItemInfo shopItemInfo = Model.ShopInfo.itemInfoMap[response.Request.itemId];
+                if (shopItemInfo.type == "costume")
                 {
-                    int costumeTagIndex = Convert.ToInt32(shopItemInfo.additionalInfo);
+                    int costumeTagIndex = Convert.ToInt32(shopItemInfo.itemId);
                     CostumeInfo costumeState = new CostumeInfo(CostumeInfo.CostumeState.Acquired);
-                    UserClass.instance.myInfo.costumeSet.AddOrUpdate(costumeTagIndex, costumeState);
+                    Model.GameInfo.AddOrUpdate(costumeTagIndex, costumeState);
                 }
             }
 
 			// 저장.
-			StorageInformation.SyncToServer( response.cashed, response.updatedAt, response.changedData );
+			Model.GameInfo.SyncToServer( response.Cash, response.Gold, response.Mileage );
             Melvezo.GameSystem.Dispatch(new StorageController.RequestSave());
 
             ParseController.ItemPurchased itemPurchased = new ItemPurchased();
             itemPurchased.success = true;
             itemPurchased.itemId  = response.Request.itemId;
-            itemPurchased.errCode = response.errCode;
+            itemPurchased.errCode = response.response;
 
             itemPurchased.isRefillHeart  = isRefillHeart;
             itemPurchased.isRefillPermit = isRefillPermit;
 
-            itemPurchased.heartRemained  = response.cashed;
-            itemPurchased.permitRemained = response.updatedAt;
-            itemPurchased.cashRemained   = response.changedData;
+            itemPurchased.heartRemained  = response.Cash;
+            itemPurchased.permitRemained = response.Gold;
+            itemPurchased.cashRemained   = response.Mileage;
             Melvezo.GameSystem.Dispatch( itemPurchased);
         }
         else
         {
             ParseController.ItemPurchased itemPurchased = new ItemPurchased();
             itemPurchased.success = false;
-            itemPurchased.errCode = response.errCode;
+            itemPurchased.errCode = response.response;
             itemPurchased.itemId  = response.Request.itemId;
 
             itemPurchased.isRefillHeart  = isRefillHeart;
@@ -779,7 +780,7 @@ public class ParseController : Melvezo.Module
     {
         Handle_QueryStatusEx( response );
 		
-        if(response.success)
+        if(response.hasNoError)
         {
             CheckOverDay();            
         }
@@ -790,7 +791,7 @@ public class ParseController : Melvezo.Module
     {
         Handle_QueryStatusEx( response );
 			
-        if(response.success)
+        if(response.hasNoError)
         {
             CheckOverDay();
         }
@@ -802,7 +803,7 @@ public class ParseController : Melvezo.Module
     {
         Handle_QueryStatusEx(response);
 		
-        if (response.success)
+        if (response.hasNoError)
         {
             CheckOverDay();
         }
@@ -813,17 +814,17 @@ public class ParseController : Melvezo.Module
     private void Handler_QueryStatusEx(Cloud.QueryStatusEx.Response res)
     {
         // 갱신 처리 시간 갱신
-        if( res.success )
-            StorageInformation.UpdateRefreshStatusTime();
+        if( res.hasNoError )
+            Model.ServerInfo.UpdateRefreshStatusTime();
     }
     
     private void Handle_QueryStatusEx(Cloud.QueryStatusEx.Response response)
     {
-        if (response.success && response.errCode >= 0 )
+        if (response.hasNoError && response.response >= 0 )
         {
             // 대량 데이터 처리는 비동기로
-            UserClass.instance.SerializePersons(response.personList);
-            UserClass.instance.SerializeMails(response.emailList);
+            Model.UserInfo.SerializePersons(response.personList);
+            Model.UserInfo.SerializeMails(response.emailList);
 		}
     }
     #endregion
@@ -833,7 +834,7 @@ public class ParseController : Melvezo.Module
     private void Handler_QueryStagePermit(ParseController.QueryStagePermit req)
     {
         var qsp = Cloud.QueryStagePermitted.CallAsync();
-        qsp.cache.cookie = req;
+        qsp.Response.cookie = req;
     }
     #endregion
     
@@ -842,29 +843,29 @@ public class ParseController : Melvezo.Module
     public void Handler_QueryStagePermitted_Response(Cloud.QueryStagePermitted.Response response)
     {
         ParseController.QueryStagePermit req = response.cookie as ParseController.QueryStagePermit;
-        if (response.success == false)
+        if (response.hasNoError == false)
         {
             ParseController.StagePermitted sp = new ParseController.StagePermitted();
             sp.success = false;
             sp.stageIndex = req.stageIndex;
             Melvezo.GameSystem.Dispatch(sp);
         }
-        else if (response.errCode >= 0)
+        else if (response.response >= 0)
         {
             // users에게 이전 관리대상 정보를 제거하고 새로운 정보를 추가함.
-            foreach (var dic in UserClass.instance.permitMaintainTargetRelation.ToList())
+            foreach (var dic in Model.UserInfo.ParticipatingEvents.ToList())
             {
-                if (dic.Value == UserClass.instance.currentStage - 2)
+                if (dic.Value == Model.GameInfo.NextStage - 2)
                 {
-                    UserClass.instance.permitMaintainTargetRelation.Remove(dic.Key);
+                    Model.UserInfo.ParticipatingEvents.Remove(dic.Key);
                 }
             }
             
             foreach (var user in response.users)
             {
-                Person person = UserClass.instance.AddOrUpdatePerson(user);
-                UserClass.instance.permitMaintainTargetRelation.AddOrUpdate(person, UserClass.instance.currentStage - 2);
-                response.friendIds.Add(person.objectId);
+                Person person = Model.UserInfo.AddOrUpdatePerson(user, false);
+                Model.UserInfo.ParticipatingEvents.AddOrUpdate(person, Model.GameInfo.NextStage - 2);
+                response.friendIds.Add(person.Id);
             }
             
             ParseController.StagePermitted sp = new ParseController.StagePermitted();
@@ -877,7 +878,7 @@ public class ParseController : Melvezo.Module
             sp.requestInterval = response.requestInterval;
             Melvezo.GameSystem.Dispatch(sp);
         }
-        else if (response.errCode == (int)Cloud.PermittedInfo.PermitError.InvalidPermittedTime)
+        else if (response.response == (int)Cloud.PermittedInfo.PermitError.InvalidPermittedTime)
         {
             ParseController.StagePermitted sp = new ParseController.StagePermitted();
             sp.success = false;
@@ -892,7 +893,7 @@ public class ParseController : Melvezo.Module
     private void Handler_SelectStageUIController_PrepareStartStage(SelectStageUIController.PrepareStartStage msg)
     {
 		// 로그인이 되어있는 상태에서만 체크하도록 함.
-		if( loginController.isParseLogin == false )
+		if( loginController.IsLoggedIn == false )
 			return;
     
         // re-check connection
@@ -905,8 +906,8 @@ public class ParseController : Melvezo.Module
     public void Handler_Cloud_ServiceErrorKicked( Cloud.Call.ServiceErrorKicked msg )
     {
         // unsync record들을 강제 제거해준 후에 저장.
-        StorageInformation.ClearAllUnsyncedRecords();
-        Melvezo.GameSystem.Dispatch( new StorageController.RequestSave { forced = true } ); // 강제 저장.
+        Model.GameInfo.ClearAllUnsyncedRecords();
+        Melvezo.GameSystem.Dispatch( new StorageController.RequestSave { saveNow = true } ); // 강제 저장.
         Melvezo.GameSystem.Dispatch( new StorageController.RequestLock() ); // 파일 잠금.
         Melvezo.GameSystem.Dispatch( new ParseController.ServiceErrorKicked() , "ServiceErrorKicked" ); // 팝업 출력 -> 타이틀로 이동
     }
@@ -916,7 +917,7 @@ public class ParseController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_Call_ServiceErrorUnknown( Cloud.Call.ServiceErrorUnknown msg )
     {
-        Debug.LogError( "ServiceErrorUnknown: " + msg.code );
+        Debug.LogError( "ServiceErrorUnknown: " + msg.ServiceErrorCode );
     }
     #endregion
     
@@ -932,7 +933,7 @@ public class ParseController : Melvezo.Module
 	private void CheckOverDay()
 	{
         // 서버 점검 등을 통한 재로그인
-        if (StorageInformation.IsNeedRelogin() == true)
+        if (Model.ServerInfo.IsNeedRelogin() == true)
         {
             Melvezo.GameSystem.Dispatch(new LoginController.RequestLogout());
             Melvezo.GameSystem.Dispatch(new LoginController.RequestLogin());

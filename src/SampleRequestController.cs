@@ -29,7 +29,7 @@ public class SampleRequestController : Melvezo.Module {
     /// </summary>
     public class Request02 : Melvezo.RequestBase {
         // 모듈 등록 시 보낼 인자들
-        [Melvezo.Request] public string arg01;
+        [Melvezo.Request] public string arg01 { get; set; }
         public int arg02;
         public string arg03;
 

@@ -58,13 +58,13 @@ public class SyncController : Module
     {
         if (isSyncing)
         {
-            ResponseFailed(request.bbs, SyncError.Syncing);
+            ResponseFailed(request.Subject, SyncError.Syncing);
             return;
         }
 
-        if (Convert.ToString(request.bbs) != "Login" && !loginController.jpr)
+        if (Convert.ToString(request.Subject) != "Login" && !loginController.IsLoggedIn)
         {
-            ResponseFailed(request.bbs, SyncError.Failed);
+            ResponseFailed(request.Subject, SyncError.Failed);
             return;
         }
 
@@ -87,9 +87,9 @@ public class SyncController : Module
         {
             isSyncing = false;
 
-            // 기다리던 Request에 NotSynced를 보냄
+            // 기다리던 Request에 NotSynced를 보냄 (a cheat's popup closes into ParseController's quit)
             var msg = new NotSyncedForIdleMsg { Error = response.Error };
-            IdleMessageController.Enqueue(msg);
+            IdleMessageController.Enqueue(msg, response.Error == SyncError.Cheated ? "ParseController/Cheated" : null);
 
             bufferedNewAchievements = null;
             bufferedIncreasedAchievements = null;
@@ -101,23 +101,23 @@ public class SyncController : Module
     [Handler]
      void Handler_Cloud_RecordStageClear(Cloud.RecordStageClears.Response response)
     {
-        if (response.jpq && response.elh >= 0)
+        if (response.hasNoError && response.response >= 0)
         {
             SuccessUploadRecords(response);
-            ResponseSuccess(response.bbs, true, response.ena, response.enb, response.ࢊ.elf);
+            ResponseSuccess(response.Subject, true, response.Gold, response.Mileage, response.Items.dictionary);
         }
-        else if (response.jpq)
+        else if (response.hasNoError)
         {
-            if (response.elh == -1)
+            if (response.response == -1)
             {
-                Model.fnt.FoundCheatRecord();
-                GameSystem.Dispatch(new StorageController.RequestSave { fxw = true });
-                ResponseFailed(response.bbs, SyncError.Cheated);
+                Model.GameInfo.FoundCheatRecord();
+                GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
+                ResponseFailed(response.Subject, SyncError.Cheated);
             }
         }
         else
         {
-            ResponseFailed(response.bbs, SyncError.Failed);
+            ResponseFailed(response.Subject, SyncError.Failed);
         }
     }
 
@@ -130,7 +130,7 @@ public class SyncController : Module
     [Handler]
     public void Handler_WaterTossController_StageFinished(WaterTossController.StageFinished message)
     {
-        if (!message.ࠨ)
+        if (!message.clear)
         {
             isPlayingStage = false;
             GameSystem.Dispatch(new RequestSync(), "StageClearRecord");
@@ -154,33 +154,33 @@ public class SyncController : Module
     [Handler]
     public void Handler_AchievementUploaded(UploadAchievement.Response response)
     {
-        if (!response.jpq)
+        if (!response.hasNoError)
         {
-            Model.fnt.UnsyncedAchievements();
-            ResponseFailed(response.bbs, SyncError.Failed);
+            Model.GameInfo.UnsyncedAchievements();
+            ResponseFailed(response.Subject, SyncError.Failed);
         }
         else
         {
-            Model.fnt.SyncedAchievements();
-            GameSystem.Dispatch(new StorageController.RequestSave { fxw = true });
+            Model.GameInfo.SyncedAchievements();
+            GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
 
-            if (Model.fnt.jtl > 0)
+            if (Model.GameInfo.ClearStageCount > 0)
             {
-                UploadAchievements(response.bbs);
+                UploadAchievements(response.Subject);
             }
             else
             {
-                UploadLocalRecord(response.bbs);
+                UploadLocalRecord(response.Subject);
             }
         }
     }
 
     void SuccessUploadRecords(Cloud.RecordStageClears.Response response)
     {
-        Model.fnt.SyncToServer(Model.fnt.ࢍ, response.ena, response.enb);
-        Model.fnt.SetMinItemsFromParse(response.ࢊ.elf);
-        Model.fnt.SyncedRecords(response.enc);
-        GameSystem.Dispatch(new StorageController.RequestSave { fxw = true });
+        Model.GameInfo.SyncToServer(Model.GameInfo.gem, response.Gold, response.Mileage);
+        Model.GameInfo.SetMinItemsFromParse(response.Items.dictionary);
+        Model.GameInfo.SyncedRecords(response.AcceptCount);
+        GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
     }
 
     void StartSync(RequestSync request)
@@ -189,19 +189,19 @@ public class SyncController : Module
         bufferedIncreasedAchievements = request.IncreasedAchievements;
         bufferedMaxAchievements = request.MaxAchievements;
 
-        UploadAchievements(request.bbs);
+        UploadAchievements(request.Subject);
     }
 
     void UploadAchievements(object arg)
     {
-        if (Model.fnt.jtl == 0)
+        if (Model.GameInfo.ClearStageCount == 0)
         {
             UploadLocalRecord(arg);
             return;
         }
 
         // achievements
-        var achievements = new Dictionary<string, bool>(Model.fnt.ࡓ.iqf);
+        var achievements = Model.GameInfo.DictReadOnlyAchievementInfo.ToDictionary(a => a.Key.ToString(), a => true);
         if (bufferedNewAchievements != null)
             foreach (var item in bufferedNewAchievements)
             {
@@ -209,7 +209,7 @@ public class SyncController : Module
             }
 
         // collections
-        var collections = new Dictionary<string, int>(Model.fnt.jtd.iqf);
+        var collections = Model.GameInfo.DictReadOnlyCollectionInfo.ToDictionary(a => a.Key.ToString(), a => a.Value.IsAcquired);
         if (bufferedIncreasedAchievements != null)
             foreach (var item in bufferedIncreasedAchievements)
             {
@@ -218,7 +218,7 @@ public class SyncController : Module
             }
 
         // costumes
-        var costumes = new Dictionary<string, string>(Model.fnt.jtf.iqf);
+        var costumes = Model.GameInfo.DictReadyonlyCostumeInfo.ToDictionary(a => a.Key.ToString(), a => a.Value.State.ToString());
         if (bufferedMaxAchievements != null)
             foreach (var item in bufferedMaxAchievements)
             {
@@ -226,21 +226,21 @@ public class SyncController : Module
                 costumes.AddIfNotExist(item.Key.ToString(), value);
             }
 
-        var coin = Model.fnt.jtc;
+        var coin = Model.GameInfo.SharkFeedingCount;
         if (coin == 0 && bufferedCoin > 0)
             coin = bufferedCoin;
 
-        UploadAchievement.CallAsync(achievements, collections, costumes, coin).ࡽ.bbs = arg;
+        UploadAchievement.CallAsync(achievements, collections, costumes, coin).Response.ResponseMessageId = arg;
     }
 
     void UploadLocalRecord(object arg)
     {
-        var records = Model.fnt.jtg;
+        var records = Model.GameInfo.ReadOnlyLocalRecords;
         var recordList = records.ToList();
 
         if (!GameSystem.Config.GetBool("SideStage"))
         {
-            recordList.RemoveAll(record => record.fjo >= 5000);
+            recordList.RemoveAll(record => record.stage >= 5000);
         }
 
         if (isPlayingStage && recordList.Count > 0)
@@ -254,13 +254,13 @@ public class SyncController : Module
             return;
         }
 
-        RecordStageClears.CallAsync(recordList).ࡽ.bbs = arg;
+        RecordStageClears.CallAsync(recordList).Response.ResponseMessageId = arg;
     }
 
     bool RemainRequests()
     {
         int playingCount = isPlayingStage ? 1 : 0;
-        if (Model.fnt.jtl > 0 || Model.fnt.jtg.Count > playingCount)
+        if (Model.GameInfo.ClearStageCount > 0 || Model.GameInfo.ReadOnlyLocalRecords.Count > playingCount)
             return true;
 
         return false;

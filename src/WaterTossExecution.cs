@@ -120,7 +120,7 @@ public class WaterTossExecution : InitialExecution
 		ParseController.InitializeParseComponent();
 		String version = GameSystem.Config["Version"];
 		// Crashes are keyed by session, while storage uploads below are keyed by device.
-		Cloud.ReportCrash.CallAsync(Model.SessionId, version, "StackTrace", str, LocaleConfig.Locale);
+		Cloud.ReportCrash.CallAsync(Model.SessionId, version, "StackTrace", str, LocaleConfig.IsDebugMenu);
 	}
 
 	void UploadStorage()
@@ -129,7 +129,7 @@ public class WaterTossExecution : InitialExecution
 
 		String str = WaterToss.Model.Storage.GetRawContent();
 		String version = GameSystem.Config["Version"];
-		Cloud.ReportCrash.CallAsync(Helper.MakeDeviceId(), version, "Storage", str, LocaleConfig.Locale);
+		Cloud.ReportCrash.CallAsync(Helper.MakeDeviceId(), version, "Storage", str, LocaleConfig.IsDebugMenu);
 	}
 
 	void ConfigureInputModules()
