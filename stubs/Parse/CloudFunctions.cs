@@ -18,6 +18,8 @@ namespace Parse
             public readonly Dictionary<string, object> Items = new Dictionary<string, object>();
             public readonly Dictionary<string, object> Sent = new Dictionary<string, object>();   // achievements, invites, reports...
             public readonly Dictionary<long, ParseObject> Clears = new Dictionary<long, ParseObject>();
+            public readonly List<ParseObject> Mails = new List<ParseObject>();   // hearts and permit requests sent to this player
+            public readonly List<string> Permitters = new List<string>();        // who answered this player's permit requests
             public string Id { get { return (string)User["Id"]; } }
             public string Get(string key) { object v; return User.fields.TryGetValue(key, out v) ? v as string : null; }
             public List<object> List(string key) { return (List<object>)User[key]; }
@@ -208,10 +210,7 @@ namespace Parse
                 var friend = Holder("Id", Str(p, "Pin"), me);
                 if (friend == null) return Reply(-1);
                 AddNew(me.List("Friends"), new List<object> { friend.Id });
-                var card = new ParseUser { ObjectId = friend.User.ObjectId, CreatedAt = friend.User.CreatedAt };
-                foreach (var key in new[] { "Id", "Name", "MaxStage", "FacebookId", "TwitterId", "CalsariaId" })
-                    if (friend.User.fields.ContainsKey(key)) card[key] = friend.User[key];
-                return Reply(0, "Result", me.List("Friends"), "Friend", card);
+                return Reply(0, "Result", me.List("Friends"), "Friend", Card(friend));
             },
             ["AddFriends"] = p =>
             {
@@ -244,6 +243,78 @@ namespace Parse
                 AddNew(me.List("Friends"), players.Where(o => o != me).Select(o => (object)o.Id));
                 return Reply(0, "Friends", me.List("Friends"));
             },
+            ["QueryStatusEx"] = p =>
+            {
+                // The persons the client shows: the friends it names, the player's own friends and the senders of its mails.
+                var me = Caller(p);
+                var ids = ListOf(p, "FriendKeys").Concat(me.List("Friends")).Concat(me.Mails.Select(m => m["Sender"])).ToList();
+                return Reply(0, "Persons", players.Where(o => o != me && ids.Contains(o.Id)).Select(o => (object)Card(o)).ToList(), "Mails", me.Mails.ToList());
+            },
+            ["SendHearts"] = p =>
+            {
+                var me = Caller(p);
+                var now = DateTime.UtcNow;
+                var users = ListOf(p, "Ids").Where(id => players.Any(o => o != me && Equals(o.Id, id))).ToList();
+                foreach (var id in users)
+                {
+                    Send("heart", me, players.Find(o => Equals(o.Id, id)), null);
+                    ((Dictionary<string, object>)me.User["HeartSentTime"])[(string)id] = now;
+                }
+                return Reply(0, "Users", users, "Anonymous", new List<object>(), "NotExists", ListOf(p, "Ids").Except(users).ToList(), "Timestamp", now);
+            },
+            ["RequestPermits"] = p =>
+            {
+                // Sent to at most MaxCount players; the rest, and ids of no player, come back as not sent.
+                var me = Caller(p);
+                var sent = ListOf(p, "Ids").Where(id => players.Any(o => o != me && Equals(o.Id, id))).Take((int)Num(p, "MaxCount")).ToList();
+                long stage = Num((Dictionary<string, object>)me.User["MaxStage"], "Stage") + 1;
+                foreach (var id in sent)
+                    Send("permitRequest", me, players.Find(o => Equals(o.Id, id)), new Dictionary<string, object> { ["Stage"] = stage });
+                return Reply(0, "NotSendList", ListOf(p, "Ids").Except(sent).ToList());
+            },
+            ["UseMessages"] = p =>
+            {
+                // Used mails are gone; a used permit request makes the user one of its sender's permitters.
+                var me = Caller(p);
+                var ids = ListOf(p, "MessageIds");
+                foreach (var mail in me.Mails.Where(m => ids.Contains(m.ObjectId)).ToList())
+                {
+                    me.Mails.Remove(mail);
+                    var sender = Holder("Id", (string)mail["Sender"], me);
+                    if ((string)mail["Type"] == "permitRequest" && sender != null && !sender.Permitters.Contains(me.Id)) sender.Permitters.Add(me.Id);
+                }
+                return Reply(0, "Gold", me.Gold, "Mileage", me.Mileage, "Items", me.Items);
+            },
+            ["QueryStagePermitted"] = p =>
+            {
+                // The players who answered this player's permit requests, since it first asked.
+                var me = Caller(p);
+                var now = DateTime.UtcNow;
+                if (!me.Sent.ContainsKey("PermitJoinTime")) me.Sent["PermitJoinTime"] = now;
+                return Reply(0, "Users", players.Where(o => me.Permitters.Contains(o.Id)).Select(o => (object)Card(o)).ToList(),
+                    "FriendIds", new List<object>(), "JoinTime", me.Sent["PermitJoinTime"], "PublishTime", now);
+            },
+            // No receipt can be verified here: -2, the purchase failed.
+            ["PurchaseCash"] = p => Reply(-2),
+            // The server keeps no cash for a player here, so nothing can be bought with it: -1.
+            ["PurchaseItem"] = p => { Caller(p); return Reply(-1); },
+            ["QuerySnsUsers"] = p =>
+            {
+                var me = Caller(p);
+                var fb = ListOf(p, "FacebookIds"); var tw = ListOf(p, "TwitterIds"); var ws = ListOf(p, "WelsaraIds");
+                return Reply(0, "Users", players.Where(o => o != me && (fb.Contains(o.Get("FacebookId")) || tw.Contains(o.Get("TwitterId")) || ws.Contains(o.Get("CalsariaId"))))
+                    .Select(o => (object)Card(o)).ToList());
+            },
+            ["IntroduceFriends"] = p => { Caller(p); return Reply(0); },
+            ["ParticipateEvent"] = p =>
+            {
+                // Each event once a player; -1: already taken part. No reward data is kept here.
+                var me = Caller(p);
+                if (!(me.Sent.GetValueOrDefault("Events") is List<object> events)) me.Sent["Events"] = events = new List<object>();
+                if (events.Contains(Str(p, "EventId"))) return Reply(-1);
+                events.Add(Str(p, "EventId"));
+                return Reply(0);
+            },
             ["LinkFacebook"] = p => Link(p, "FacebookId", false),
             ["ForceLinkFacebook"] = p => Link(p, "FacebookId", true),
             ["LinkTwitter"] = p => Link(p, "TwitterId", false),
@@ -260,6 +331,25 @@ namespace Parse
             if (other != null) other.User.fields.Remove(key);
             me.User[key] = id;
             return Reply(0, "TotalMileage", me.Mileage);
+        }
+
+        /// <summary>What other players see of a player (the row AddFriend and the person lists carry).</summary>
+        static ParseUser Card(Player o)
+        {
+            var card = new ParseUser { ObjectId = o.User.ObjectId, CreatedAt = o.User.CreatedAt };
+            foreach (var key in new[] { "Id", "Name", "MaxStage", "FacebookId", "TwitterId", "CalsariaId" })
+                if (o.User.fields.ContainsKey(key)) card[key] = o.User[key];
+            return card;
+        }
+
+        static void Send(string type, Player sender, Player receiver, Dictionary<string, object> content)
+        {
+            var mail = new ParseObject("Mail") { ObjectId = Guid.NewGuid().ToString("N").Substring(0, 10), CreatedAt = DateTime.UtcNow };
+            mail["Type"] = type;
+            mail["Sender"] = sender.Id;
+            mail["Receiver"] = receiver.Id;
+            if (content != null) mail["Content"] = content;
+            receiver.Mails.Add(mail);
         }
 
         static Player Caller(Dictionary<string, object> p)
