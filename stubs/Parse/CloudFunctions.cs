@@ -30,19 +30,26 @@ namespace Parse
         static readonly List<Dictionary<string, object>> crashReports = new List<Dictionary<string, object>>();
         static Player current;   // the signed-in player of this client (Parse's session)
 
+        /// <summary>
+        /// A service state the server answers every call with instead of running it (a reply carrying
+        /// only ServiceErrorCode): -100 maintenance, -110 this client is kicked. 0: none. Set by a test.
+        /// </summary>
+        public static int ServiceError;
+
         /// <summary>Runs one cloud function; an unknown name fails as Parse's "Invalid function".</summary>
         public static Dictionary<string, object> Call(string name, Dictionary<string, object> p)
         {
             Func<Dictionary<string, object>, Dictionary<string, object>> function;
             if (!Table.TryGetValue(name, out function))
                 throw new ParseException(ParseException.ErrorCode.ScriptFailed, "Invalid function: \"" + name + "\"");
+            if (ServiceError != 0) return new Dictionary<string, object> { ["ServiceErrorCode"] = ServiceError };
             return function(p);
         }
 
         /// <summary>Forgets every player, record and report (a fresh server).</summary>
         public static void Reset()
         {
-            players.Clear(); transfers.Clear(); crashReports.Clear(); current = null;
+            players.Clear(); transfers.Clear(); crashReports.Clear(); current = null; ServiceError = 0;
         }
 
         static readonly Dictionary<string, Func<Dictionary<string, object>, Dictionary<string, object>>> Table =

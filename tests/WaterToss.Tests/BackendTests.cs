@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Melvezo;
+using Parse;
+using UnityEngine;
+using Xunit;
+
+namespace WaterToss.Tests
+{
+    /// <summary>
+    /// The backend jobs through the booted game against the server stand-in: log in, sync, records,
+    /// status polling, crash reports, service errors, the delayed friend requests.
+    /// </summary>
+    public class BackendTests
+    {
+        class Heard : Module
+        {
+            public readonly List<string> calls = new List<string>();
+            public readonly List<LoginController.LoginFinished> logins = new List<LoginController.LoginFinished>();
+            public readonly List<SyncController.SyncResponse> syncs = new List<SyncController.SyncResponse>();
+            public readonly List<MessageBase> serviceErrors = new List<MessageBase>();
+            public readonly List<Cloud.ReportCrash.Request> reports = new List<Cloud.ReportCrash.Request>();
+            public readonly List<ParseController.GetStageRecords> stageRecords = new List<ParseController.GetStageRecords>();
+            public List<string> heartsSentTo;
+            public int completed;
+
+            [Handler] void Login(LoginController.LoginFinished m) { logins.Add(m); }
+            [Handler] void Sync(SyncController.SyncResponse m) { syncs.Add(m); }
+            [Handler] void Maintenance(Cloud.Call.ServiceErrorMaintenance m) { serviceErrors.Add(m); }
+            [Handler] void Kicked(Cloud.Call.ServiceErrorKicked m) { serviceErrors.Add(m); }
+            [Handler] void Unknown(Cloud.Call.ServiceErrorUnknown m) { serviceErrors.Add(m); }
+            [Handler] void Report(Cloud.ReportCrash.Response m) { reports.Add(m.Request); }
+            [Handler] void Records(ParseController.GetStageRecords m) { stageRecords.Add(m); }
+            [Handler] void Achievements(Cloud.UploadAchievement.Response m) { calls.Add("UploadAchievement"); }
+            [Handler] void Clears(Cloud.RecordStageClears.Response m) { calls.Add("RecordStageClears"); }
+            [Handler] void Removed(Cloud.RemoveFriends.Response m) { calls.Add("RemoveFriends"); }
+            [Handler] void Hearts(Cloud.SendHearts.Response m) { calls.Add("SendHearts"); heartsSentTo = m.Request.IdsToSend; }
+            [Handler] void Completed(DelayedRequestController.CompletedAll m) { completed++; }
+        }
+
+        static Heard heard;
+
+        /// <summary>A fresh process: an empty server, an empty save, the game booted.</summary>
+        static void Start()
+        {
+            CloudFunctions.Reset();
+            Restart();
+        }
+
+        /// <summary>The game started again on this device with a fresh save; the server keeps what it has.</summary>
+        static void Restart()
+        {
+            Model.GameInfo.Clear();
+            Model.UserInfo.Clear();
+            Model.UserInfo.MyId = string.Empty;
+            World.StartGame();
+            heard = new Heard();
+            GameSystem.RegisterModule(heard);
+        }
+
+        /// <summary>Cloud answers come on a worker thread and a later frame: runs frames until done.</summary>
+        static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 500 && !done(); i++)
+            {
+                World.Frames(1);
+                Thread.Sleep(1);
+            }
+            Assert.True(done());
+        }
+
+        static LoginController.LoginFinished LogIn()
+        {
+            GameSystem.Dispatch(new LoginController.RequestLogin());
+            Until(() => heard.logins.Count > 0);
+            return heard.logins.Last();
+        }
+
+        /// <summary>Another player on the server (the stand-in's session moves to it until Back()).</summary>
+        static ParseUser OtherPlayer(string device)
+        {
+            return (ParseUser)CloudFunctions.Call("RegisterUser", new Dictionary<string, object> { ["DeviceId"] = device, ["Password"] = device })["Result"];
+        }
+
+        static void Back()
+        {
+            string device = Model.UserInfo.DeviceId;
+            CloudFunctions.Call("PreLogin", new Dictionary<string, object> { ["DeviceId"] = device, ["Password"] = device });
+        }
+
+        static StageRecord Record(int stage)
+        {
+            return new StageRecord { recordId = Model.UserInfo.MyId, stage = stage, time = 12.5f, star = 3 };
+        }
+
+        [Fact]
+        public void J21_a_login_registers_the_device_and_the_player_is_logged_in()
+        {
+            Start();
+
+            var finished = LogIn();
+
+            Assert.True(finished.Success);
+            Assert.True(finished.firstLogged);
+            Assert.True(finished.ElseCase);
+            Assert.True(GameSystem.FindModule<LoginController>().IsLoggedIn);
+            Assert.False(string.IsNullOrEmpty(Model.UserInfo.MyId));
+            Assert.Equal(Model.UserInfo.MyId, Model.UserInfo.MyMe.Id);
+        }
+
+        [Fact]
+        public void J41_a_cleared_stage_is_synced_and_its_record_comes_back_to_a_fresh_save()
+        {
+            Start();
+            LogIn();
+            Model.GameInfo.AddOrUpdate(1, Record(1), false);
+
+            GameSystem.Dispatch(new WaterTossController.StageClearRecord());
+            Until(() => heard.syncs.Any(s => s.Uploaded));
+
+            Assert.True(heard.syncs.Last().Success);
+            Assert.Empty(Model.GameInfo.ReadOnlyLocalRecords);
+
+            Restart();
+            Assert.Empty(Model.GameInfo.DictReadOnlyClearRecordInfo);
+            var finished = LogIn();
+
+            Assert.True(finished.Success);
+            Assert.False(finished.ElseCase);
+            Assert.Equal(3, Model.GameInfo.DictReadOnlyClearRecordInfo[1].star);
+            Assert.Equal(12.5f, Model.GameInfo.DictReadOnlyClearRecordInfo[1].time);
+        }
+
+        [Fact]
+        public void J40_a_friends_stage_records_are_fetched_and_kept_per_stage()
+        {
+            Start();
+            LogIn();
+            string friend = (string)OtherPlayer("friend-device")["Id"];
+            CloudFunctions.Call("RecordStageClears", new Dictionary<string, object>
+            {
+                ["Records"] = new List<object> { new Dictionary<string, object> { ["Stage"] = 4L, ["Time"] = 9.5, ["Star"] = 2L } }
+            });
+            Back();
+
+            Cloud.QueryFriendsStageClear.CallAsync(4, new List<string> { friend });
+            Until(() => heard.stageRecords.Count > 0);
+
+            Assert.True(heard.stageRecords[0].success);
+            Assert.Equal(4, heard.stageRecords[0].stageIndex);
+            var record = Model.UserInfo.RecordsSet[4].Single();
+            Assert.Equal(friend, record.recordId);
+            Assert.Equal(9.5f, record.time);
+        }
+
+        [Fact]
+        public void J52_while_the_map_shows_the_status_poll_brings_in_the_mail_other_players_sent()
+        {
+            Start();
+            LogIn();
+            string me = Model.UserInfo.MyId;
+            OtherPlayer("friend-device");
+            CloudFunctions.Call("SendHearts", new Dictionary<string, object> { ["Ids"] = new List<object> { me } });
+            Back();
+
+            UIELayerManager.SetVisible("Map", true);
+            Until(() => Model.UserInfo.Mails.Count > 0);
+
+            Assert.IsType<HeartMail>(Model.UserInfo.Mails.Single());
+            Assert.False(Model.ServerInfo.CanRefreshStatus());
+        }
+
+        [Fact]
+        public void J02_each_distinct_exception_is_reported_once()
+        {
+            Start();
+
+            Debug.LogException(new InvalidOperationException("boom"));
+            Debug.LogException(new InvalidOperationException("boom"));
+            Debug.LogException(new ArgumentException("other"));
+            Until(() => heard.reports.Count(r => r.Type == "StackTrace") >= 2);
+            World.Frames(10);
+
+            var reports = heard.reports.Where(r => r.Type == "StackTrace").ToList();
+            Assert.Equal(2, reports.Count);
+            Assert.Contains("boom", reports[0].Content);
+            Assert.Contains("other", reports[1].Content);
+        }
+
+        [Theory]
+        [InlineData(-100, typeof(Cloud.Call.ServiceErrorMaintenance))]
+        [InlineData(-110, typeof(Cloud.Call.ServiceErrorKicked))]
+        [InlineData(-7, typeof(Cloud.Call.ServiceErrorUnknown))]
+        public void A_service_error_fails_the_response_and_sends_its_own_message(int code, Type message)
+        {
+            Start();
+            CloudFunctions.ServiceError = code;
+
+            var response = Cloud.IsOnline.CallAsync().Response;
+            Until(() => heard.serviceErrors.Count > 0);
+
+            Assert.True(response.isError);
+            Assert.Equal(-1, response.response);
+            Assert.IsType(message, heard.serviceErrors.Single());
+        }
+
+        [Fact]
+        public void J23_a_kicked_player_loses_the_unsynced_records_and_the_game_quits_after_the_popup()
+        {
+            Start();
+            LogIn();
+            Model.GameInfo.AddOrUpdate(1, Record(1), false);
+            CloudFunctions.ServiceError = -110;
+
+            Cloud.IsOnline.CallAsync();
+            Until(() => heard.serviceErrors.Count > 0);
+            World.Frames(2);
+            Assert.Empty(Model.GameInfo.ReadOnlyLocalRecords);
+
+            GameSystem.Dispatch(new PopupController.ClosedPopupMessage(), "ServiceErrorKicked");
+            Assert.True(EngineLoop.HasQuit);
+        }
+
+        [Fact]
+        public void J23_maintenance_during_a_login_fails_it_and_the_game_quits_after_the_popup()
+        {
+            Start();
+            CloudFunctions.ServiceError = -100;
+
+            var finished = LogIn();
+
+            Assert.False(finished.Success);
+            Assert.Equal(LoginController.Login.None, GameSystem.FindModule<LoginController>().state);
+            GameSystem.Dispatch(new PopupController.ClosedPopupMessage(), "LoginController/ServerMaintenanced");
+            Assert.True(EngineLoop.HasQuit);
+        }
+
+        [Fact]
+        public void The_sync_sends_achievements_before_records_and_a_failed_sync_keeps_the_records()
+        {
+            Start();
+            LogIn();
+            Model.GameInfo.UnsyncedAchievements();
+            Model.GameInfo.AddOrUpdate(1, Record(1), false);
+
+            GameSystem.Dispatch(new SyncController.RequestSync(), "Test");
+            Until(() => heard.syncs.Count > 0);
+
+            Assert.Equal(new[] { "UploadAchievement", "RecordStageClears" }, heard.calls);
+            Assert.True(heard.syncs[0].Success);
+
+            Model.GameInfo.AddOrUpdate(2, Record(2), false);
+            CloudFunctions.ServiceError = -7;
+            GameSystem.Dispatch(new SyncController.RequestSync(), "Test");
+            Until(() => heard.syncs.Count > 1);
+
+            Assert.False(heard.syncs[1].Success);
+            Assert.Equal(SyncController.SyncError.Failed, heard.syncs[1].Error);
+            Assert.Equal(2, Model.GameInfo.ReadOnlyLocalRecords.Single().stage);
+        }
+
+        [Fact]
+        public void Delayed_friend_requests_go_out_as_one_call_a_step_in_the_chain_order()
+        {
+            Start();
+            LogIn();
+            var b = Model.UserInfo.AddOrUpdatePerson(OtherPlayer("device-b"), false);
+            var c = Model.UserInfo.AddOrUpdatePerson(OtherPlayer("device-c"), false);
+            Back();
+            var delayed = GameSystem.FindModule<DelayedRequestController>();
+            delayed.AddHearts(b);
+            delayed.AddHearts(c);
+            delayed.AddFriend(b.Id);
+
+            GameSystem.Dispatch(new DelayedRequestController.RequestRelatedFriends());
+            Until(() => heard.completed > 0);
+
+            Assert.Equal(new[] { "RemoveFriends", "SendHearts" }, heard.calls);
+            Assert.Equal(new[] { b.Id, c.Id }, heard.heartsSentTo);
+            Assert.Empty(delayed.RelatedHearts);
+            Assert.True(Model.UserInfo.MyMe.heartSentTimeById.ContainsKey(c.Id));
+        }
+    }
+}
