@@ -53,8 +53,8 @@ namespace WaterToss.Tests
         static void Restart()
         {
             Model.GameInfo.Clear();
-            Model.UserInfo.Clear();
-            Model.UserInfo.MyId = string.Empty;
+            Model.UserInfo = new UserInfo();
+            Model.ServerInfo = new ServerInfo();
             World.StartGame();
             heard = new Heard();
             GameSystem.RegisterModule(heard);
@@ -75,6 +75,9 @@ namespace WaterToss.Tests
         {
             GameSystem.Dispatch(new LoginController.RequestLogin());
             Until(() => heard.logins.Count > 0);
+            // What the tests look for comes after the login's own calls.
+            heard.calls.Clear();
+            heard.syncs.Clear();
             return heard.logins.Last();
         }
 
@@ -159,6 +162,7 @@ namespace WaterToss.Tests
         public void J52_while_the_map_shows_the_status_poll_brings_in_the_mail_other_players_sent()
         {
             Start();
+            UIELayerManager.SetVisible("Map", false);
             LogIn();
             string me = Model.UserInfo.MyId;
             OtherPlayer("friend-device");
