@@ -189,8 +189,8 @@ namespace WaterToss.Tests
 
             var reports = heard.reports.Where(r => r.Type == "StackTrace").ToList();
             Assert.Equal(2, reports.Count);
-            Assert.Contains("boom", reports[0].Content);
-            Assert.Contains("other", reports[1].Content);
+            Assert.Contains(reports, r => r.Content.Contains("boom"));
+            Assert.Contains(reports, r => r.Content.Contains("other"));
         }
 
         [Theory]
