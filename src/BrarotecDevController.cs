@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Developer commands that drive the WelsaRa controller by hand; every command assumes OnRegistered
-/// found the controller, which happens only when LocaleConfig.useWelsaRa is set.
+/// found the controller, which happens only when LocaleConfig.IsTwLocale is set.
 /// </summary>
 public class BrarotecDevController : Module
 {
@@ -57,11 +57,11 @@ public class BrarotecDevController : Module
 	public void WelsaRa_SendToGameFriends()
 	{
 		List<string> userIds = new List<string>();
-		foreach (var user in welsaraController.users)
+		foreach (var user in welsaraController.UserCache)
 		{
 			// Skips the signed-in user so the share never targets its own uid; AddIfNotExist keeps
 			// each id once.
-			if (user.Key != welsaraController.me.uid)
+			if (user.Key != welsaraController.NextLogin.Id)
 			{
 				userIds.AddIfNotExist(user.Key);
 			}
@@ -92,12 +92,12 @@ public class BrarotecDevController : Module
 	[DevCommand("Brarotec")]
 	public void WelsaRa_LoginCheck()
 	{
-		// The query is filled in synchronously by whichever handler receives it, so hasAccessToken
-		// is read right after Dispatch returns.
+		// The query is filled in synchronously by whichever handler receives it, so Success is
+		// read right after Dispatch returns.
 		var message = new WelsaRaController.QueryGetLoggedInfoes();
 		GameSystem.Dispatch(message);
 
-		if (message.hasAccessToken)
+		if (message.Success)
 		{
 			Debug.Log("My Access Token : received");
 			// Posts with no body or token attached; the result is only logged in
@@ -150,7 +150,7 @@ public class BrarotecDevController : Module
 	/// </summary>
 	public override void OnRegistered()
 	{
-		if (LocaleConfig.useWelsaRa)
+		if (LocaleConfig.IsTwLocale)
 		{
 			welsaraController = GameSystem.FindModule<WelsaRaController>();
 		}

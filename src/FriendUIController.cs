@@ -159,9 +159,9 @@ public class FriendUIController : SlidingPanelUIController
     [Handler("FriendUI")]
     private void Handler_FriendUI_Layer_Enable(UIELayerManager.Showing msg)
     {
-        if (msg.Ready)
+        if (msg.isVisible)
         {
-            BeginPanelInnerTween(_goFriend, true);
+            BeginPanelInnerTween(true);
         }
         else
         {
@@ -177,7 +177,7 @@ public class FriendUIController : SlidingPanelUIController
     [Handler("FriendUI")]
     private void Handler_FriendUI_Layer_Enabled(UIELayerManager.Showed msg)
     {
-        if (msg.Visible)
+        if (msg.isVisible)
         {
             // The data is loaded only once the layer is fully shown, after the slide-in began in
             // Showing.
@@ -202,7 +202,7 @@ public class FriendUIController : SlidingPanelUIController
         }
 
         // An empty name or the current name just restores the field and sends no request.
-        if (string.IsNullOrEmpty(msg.Value) || msg.Value.Equals(Account.CurrentPerson.NicknameKorean))
+        if (string.IsNullOrEmpty(msg.current) || msg.current.Equals(Model.UserInfo.MyMe.DisplayName))
         {
             UpdateMyNickname();
             return;
@@ -211,7 +211,7 @@ public class FriendUIController : SlidingPanelUIController
         // 닉네임 중복 체크
         ParseController.RequestQueryChangeNickname request = new ParseController.RequestQueryChangeNickname
         {
-            _sRequestNickname = msg.Value
+            nickname = msg.current
         };
 
         GameSystem.Dispatch(request);
@@ -224,7 +224,7 @@ public class FriendUIController : SlidingPanelUIController
     [Handler("FriendUI_Panel/SearchFriend_Input")]
     public void Handler_FriendUI_Panel_AddFriend_Button(UIEEventDispatcher.InputChanged msg)
     {
-        string inputValue = msg.Value;
+        string inputValue = msg.current;
         if (inputValue.IsNullOrEmpty() == false)
         {
             // Removes a single leading '-' from the typed code; the assignment raises this handler
@@ -257,7 +257,7 @@ public class FriendUIController : SlidingPanelUIController
 
         // Compares against the friend code, so the input here is a code even though the variable
         // says nickname.
-        if (friendNickname == Account.CurrentPerson.FriendCode)
+        if (friendNickname == Model.UserInfo.MyMe.Id)
         {
             IsFriendNameIsMePopup popup = new IsFriendNameIsMePopup { _sIsFriendName = _inputSearchFriend.value };
             GameSystem.Dispatch(popup);
@@ -275,13 +275,13 @@ public class FriendUIController : SlidingPanelUIController
 
         // Blocked users are unblocked, not added; an unblocked user is never sent AddFriend in the
         // same click.
-        if (Account.CurrentPerson.Ignores.Contains(friendNickname))
+        if (Model.UserInfo.MyMe.ignoredFriendIds.Contains(friendNickname))
         {
             // 친구 닉네임이 친구차단 목록에 있는지 확인
             Cloud.RemoveIgnoredFriends.CallAsync(new List<string> { _inputSearchFriend.value });
             _systemMessageController.ShowWaitingIndicator(true, false);
         }
-        else if (Account.FindFriend(friendNickname) != null)
+        else if (Model.UserInfo.FindFriend(friendNickname) != null)
         {
             // 이미 친구인 사람을 추가하려 했을 경우
             IsExistMyFriendPopup popup = new IsExistMyFriendPopup { _sNickname = _inputSearchFriend.value };
@@ -311,28 +311,28 @@ public class FriendUIController : SlidingPanelUIController
             return;
         }
 
-        UIEEventDispatcher eventDispatcher = msg.Sender as UIEEventDispatcher;
+        UIEEventDispatcher eventDispatcher = msg.Subject as UIEEventDispatcher;
         // Expects the button to be a direct child of the cell object.
         UIFriendListCustomCell uiFriendListCustomCell = eventDispatcher.transform.parent.GetComponent<UIFriendListCustomCell>();
 
-        if (uiFriendListCustomCell._friend == null)
+        if (uiFriendListCustomCell.Person == null)
         {
             return;
         }
 
-        AskRemoveFriendPopup popup = new AskRemoveFriendPopup { _friend = uiFriendListCustomCell._friend };
+        AskRemoveFriendPopup popup = new AskRemoveFriendPopup { _friend = uiFriendListCustomCell.Person };
         GameSystem.Dispatch(popup, "FriendUI/AskRemoveFriend");
     }
 
     [Handler("FriendUI/AskRemoveFriend")]
     private void Handler_PopupController_AskRemoveFriend(PopupController.ClosedPopupMessage msg)
     {
-        if (!msg._bIsClickLeftButton)
+        if (!msg.m_isClose)
         {
             return;
         }
 
-        AskRemoveFriendPopup popup = msg._popup as AskRemoveFriendPopup;
+        AskRemoveFriendPopup popup = msg.m_popupMsg as AskRemoveFriendPopup;
         if (popup == null)
         {
             return;
@@ -340,7 +340,7 @@ public class FriendUIController : SlidingPanelUIController
 
         // Removal is deferred: the code is queued and filtered out of the list until the queue is
         // flushed.
-        _delayedRequestController.AddFriend(popup._friend.FriendCode);
+        _delayedRequestController.AddFriend(popup._friend.Id);
 
         RefreshScrollView();
     }
@@ -358,11 +358,11 @@ public class FriendUIController : SlidingPanelUIController
 
             // Compares references, so only the same Person instance gets the image; cells that are
             // off-screen (null) are skipped.
-            if ((scrollItem._data as Person) == msg._person &&
-                scrollItem._cell != null)
+            if (scrollItem.person == msg.Profile &&
+                scrollItem.uiBaseCustomCell != null)
             {
-                UIFriendListCustomCell cell = scrollItem._cell as UIFriendListCustomCell;
-                cell.UpdateLoadedImage(msg._person.GetProfileTexture());
+                UIFriendListCustomCell cell = scrollItem.uiBaseCustomCell as UIFriendListCustomCell;
+                cell.UpdateLoadedImage(msg.Profile.GetProfileTexture());
             }
         }
     }
@@ -418,7 +418,7 @@ public class FriendUIController : SlidingPanelUIController
     [Handler("FriendUI_SetMyNamePopup")]
     private void Handler_PopupController_SetMyNamePopup(PopupController.InputPopupMessage msg)
     {
-        if (string.IsNullOrEmpty(msg._sEditText))
+        if (string.IsNullOrEmpty(msg.inputText))
         {
             return;
         }
@@ -426,7 +426,7 @@ public class FriendUIController : SlidingPanelUIController
         // 닉네임 중복 체크
         ParseController.RequestQueryChangeNickname request = new ParseController.RequestQueryChangeNickname
         {
-            _sRequestNickname = msg._sEditText
+            nickname = msg.inputText
         };
 
         string senderString = "FriendUIController";
@@ -447,12 +447,12 @@ public class FriendUIController : SlidingPanelUIController
             return;
         }
 
-        // Rebuilds the list from Account.ActiveFriends even when the sizes differ, but the
+        // Rebuilds the list from Model.UserInfo.ActiveFriends even when the sizes differ, but the
         // deferred refresh is marked only once the counts match.
         RefreshScrollView();
 
         // 추가한 만큼만 업데이트가 되었다면 visible
-        if (msg._listFriend.Count == _uiFriendScrollView.ScrollItems.Count)
+        if (Model.UserInfo.ActiveFriends.Count == _uiFriendScrollView.ScrollItems.Count)
         {
             _uiObjectInitializeChecker.RefreshReady(_scrollViewFriendList);
         }
@@ -513,17 +513,17 @@ public class FriendUIController : SlidingPanelUIController
     // 내닉네임 표시
     private void UpdateMyNickname()
     {
-        if (Account.CurrentPerson == null)
+        if (Model.UserInfo.MyMe == null)
         {
             _inputChangeNickname.value = string.Empty;
         }
-        else if (string.IsNullOrEmpty(Account.CurrentPerson.Nickname) && !_loginController.IsLogin)
+        else if (string.IsNullOrEmpty(Model.UserInfo.MyMe.Name) && !_loginController.IsLogin)
         {
             _inputChangeNickname.value = string.Empty;
         }
         else
         {
-            _inputChangeNickname.value = Account.CurrentPerson.NicknameKorean;
+            _inputChangeNickname.value = Model.UserInfo.MyMe.DisplayName;
         }
 
         UpdateControllerStates();
@@ -534,20 +534,20 @@ public class FriendUIController : SlidingPanelUIController
     // 친구코드 표시
     private void UpdateMyFriendCode()
     {
-        if (Account.CurrentPerson == null)
+        if (Model.UserInfo.MyMe == null)
         {
             // Shown when there is no account or no code, so the layout keeps the same shape.
             _labelMyFriendCode.text = "---,---,---";
             return;
         }
 
-        if (string.IsNullOrEmpty(Account.CurrentPerson.FriendCode))
+        if (string.IsNullOrEmpty(Model.UserInfo.MyMe.Id))
         {
             _labelMyFriendCode.text = "---,---,---";
         }
         else
         {
-            string strTmp = Account.CurrentPerson.FriendCode;
+            string strTmp = Model.UserInfo.MyMe.Id;
             // Inserts at 6 first so index 3 still refers to the raw string. Example: "123456789"
             // becomes "123,456,789". Needs at least 6 characters.
             strTmp = strTmp.Insert(6, ",");
@@ -563,7 +563,7 @@ public class FriendUIController : SlidingPanelUIController
     private void SetFriendsList()
     {
         // Friends queued for deferred removal are left out of the list.
-        List<Person> listBlockFriends = _delayedRequestController.ExcludeWillBeRemoved(Account.ActiveFriends);
+        List<Person> listBlockFriends = _delayedRequestController.ExcludeWillBeRemoved(Model.UserInfo.ActiveFriends);
         UpdateScrollItems(listBlockFriends);
     }
     #endregion
@@ -572,18 +572,18 @@ public class FriendUIController : SlidingPanelUIController
     private void UpdateControllerStates()
     {
         bool controllerState = false;
-        if (Account.CurrentPerson == null)
+        if (Model.UserInfo.MyMe == null)
         {
             controllerState = false;
         }
-        else if (string.IsNullOrEmpty(Account.CurrentPerson.Nickname) && !_loginController.IsLogin)
+        else if (string.IsNullOrEmpty(Model.UserInfo.MyMe.Name) && !_loginController.IsLogin)
         {
             controllerState = false;
         }
         else
         {
             // Search is enabled only when a nickname exists, even while logged in.
-            controllerState = !string.IsNullOrEmpty(Account.CurrentPerson.Nickname);
+            controllerState = !string.IsNullOrEmpty(Model.UserInfo.MyMe.Name);
         }
         _inputSearchFriend.collider.enabled = controllerState;
     }

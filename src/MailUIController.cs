@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using Melvezo;
-using UICommon;
 using Cloud;
 using WaterToss;
 using WaterToss;
@@ -139,7 +138,7 @@ public class MailUIController : SlidingPanelUIController
 	[Handler("TicketUI")]
 	void Handler_TicketUI_Layer_Enable(UIELayerManager.Showing msg)
 	{
-		if (msg.enabled) {
+		if (msg.isVisible) {
 			BeginPanelInnerTween(true, true);
 		}
 		else {
@@ -155,12 +154,12 @@ public class MailUIController : SlidingPanelUIController
 	[Handler("TicketUI")]
 	void Handler_TicketUI_Layer_Enabled(UIELayerManager.Showed msg)
 	{
-		if (msg.hasFocus) {
+		if (msg.isVisible) {
 			InitTicketsResources();
 
 			// The server refresh is skipped while a manual refresh is not allowed; the local data
 			// is already shown above.
-			if (!WaterToss.Model.Setting.CanRefreshStatusManually()) {
+			if (!WaterToss.Model.ServerInfo.CanRefreshStatusManually()) {
 				return;
 			}
 			
@@ -179,10 +178,10 @@ public class MailUIController : SlidingPanelUIController
 			UIMailScrollView.ScrollItem item = items[i] as UIMailScrollView.ScrollItem;
 			
 			// Items with no sender are skipped; a cell exists only for visible rows.
-			if (item.mail.person != null) {
-				if (item.mail.person == msg.person && item.cell != null) {
-					UITicketListCustomCell cell = item.cell as UITicketListCustomCell;
-					cell.UpdateLoadedImage(msg.person.GetProfileTexture());
+			if (item.ticket.sender != null) {
+				if (item.ticket.sender == msg.Profile && item.uiBaseCustomCell != null) {
+					UITicketListCustomCell cell = item.uiBaseCustomCell as UITicketListCustomCell;
+					cell.UpdateLoadedImage(msg.Profile.GetProfileTexture());
 				}
 			}
 		}
@@ -225,7 +224,7 @@ public class MailUIController : SlidingPanelUIController
 		}
 		
 		// With no tickets at all, a notice is shown and the confirmation popup is skipped.
-		if (Initializer.userInfo.ticketCount <= 0) {
+		if (Model.UserInfo.MailCount <= 0) {
 			GameSystem.Dispatch(new NoMessagePopup());
 			return;
 		}
@@ -243,12 +242,12 @@ public class MailUIController : SlidingPanelUIController
 	[Handler("TicketList_ScrollView/Select_Toggle")]
 	void Handler_TicketListScrollView_SelectToggle(UIEEventDispatcher.StateChanged msg)
 	{
-		UIEEventDispatcher ed = msg.sender as UIEEventDispatcher;
+		UIEEventDispatcher ed = msg.Subject as UIEEventDispatcher;
 		
 		UITicketListCustomCell cell = ed.transform.parent.GetComponent<UITicketListCustomCell>();
 		
 		if (cell) {
-			ScrollInfo.Check(cell.Index, msg.state);
+			ScrollInfo.Check(cell.mail, msg.isChecked);
 			UpdateButtonState();
 		}
 	}
@@ -270,7 +269,7 @@ public class MailUIController : SlidingPanelUIController
 		UpdateButtonState();
 
 		// The panel closes when the last ticket has been used.
-		if (Initializer.userInfo.ticketCount == 0) {
+		if (Model.UserInfo.MailCount == 0) {
 			ClosePanel();
 		}
 	}
@@ -291,12 +290,12 @@ public class MailUIController : SlidingPanelUIController
 		int index = -1;
 
 		/// <summary>
-		/// Moves to the next sender who needs a popup. Returns false when the list or thankuInfo is
+		/// Moves to the next sender who needs a popup. Returns false when the list or InvitedFromIdList is
 		/// missing, the daily limit is reached, or no sender is left.
 		/// </summary>
 		public bool Advance()
 		{
-			if (this.friends==null || Initializer.thankuInfo==null) {
+			if (this.friends==null || Model.UserInfo.InvitedFromIdList==null) {
 				return false;
 			}
 			
@@ -306,7 +305,7 @@ public class MailUIController : SlidingPanelUIController
 			
 			// Stops asking once existing friends plus accepted non-friends reach the daily free
 			// count; e.g. a limit of 50 with 48 friends and 2 processed ends the loop.
-			if (Initializer.friendInfo.friends.Count+processed.Count>=Defines.dailyFreeMessagesCount) {
+			if (Model.UserInfo.ActiveFriends.Count+processed.Count>=Model.ServerInfo.Limit) {
 				return false;
 			}
 			
@@ -322,11 +321,11 @@ public class MailUIController : SlidingPanelUIController
 
 				// isFriend is recomputed for every candidate, so after the loop it always belongs
 				// to currentFriend.
-				isFriend = Initializer.userInfo.FindFriend(currentFriend.userId) != null;
+				isFriend = Model.UserInfo.FindFriend(currentFriend.Id) != null;
 				
-				// Only a sender who is neither a friend nor already in thankuInfo ids stops the
+				// Only a sender who is neither a friend nor already in InvitedFromIdList stops the
 				// search; everyone else is skipped without a popup.
-				if (!isFriend && !Initializer.thankuInfo.ids.Contains(currentFriend.userId)) {
+				if (!isFriend && !Model.UserInfo.InvitedFromIdList.Contains(currentFriend.Id)) {
 					break;
 				}
 				++index;
@@ -358,7 +357,7 @@ public class MailUIController : SlidingPanelUIController
 	[Handler("IsTakeTicketsPopup")]
 	void Handler_PopupController_IsTakeTickets(PopupController.ClosedPopupMessage msg)
 	{
-		if (msg.isOK) {
+		if (msg.m_isClose) {
 			// 선택된 목록을 향해 TakeMessages
 			List<Mail> mails = CheckedMails();
 			QueryUseMessages query = new QueryUseMessages() {
@@ -371,9 +370,9 @@ public class MailUIController : SlidingPanelUIController
 				ticketAutoResponseState = new TicketAutoResponseState();
 				ticketAutoResponseState.friends = new List<Person>();
 				for (int i=0; i<mails.Count; ++i) {
-					Person p = mails[i].person;
+					Person p = mails[i].sender;
 					// This one sender id never gets a response popup.
-					if (p.userId=="321654987") {
+					if (p.Id=="321654987") {
 						continue;
 					}
 					// A sender of several mails is asked only once.
@@ -401,10 +400,10 @@ public class MailUIController : SlidingPanelUIController
 	{
 		// Answers that arrive when no pass is running are ignored.
 		if (ticketAutoResponseState!=null) {
-			string id = ticketAutoResponseState.currentFriend.userId;
+			string id = ticketAutoResponseState.currentFriend.Id;
 			// On OK a friend is sent to the server for a response, while a non-friend is handled
 			// by the client.
-			if (msg.isOK) {
+			if (msg.m_isClose) {
 				if (ticketAutoResponseState.isFriend) {
 					// 친구는 TicketAutoResponse 서버로 요청
 					ticketAutoResponseState.accepted.Add(ticketAutoResponseState.currentFriend);
@@ -438,7 +437,7 @@ public class MailUIController : SlidingPanelUIController
 	void SendTicketAutoResponsePopup()
 	{
 		GameSystem.Dispatch(new TicketAutoResponsePopup() {
-			message = ticketAutoResponseState.currentFriend.message,
+			message = ticketAutoResponseState.currentFriend.DisplayName,
 			isFriend = ticketAutoResponseState.isFriend,
 		}, "TicketUIController/AutoResponsePopup");
 	}
@@ -472,7 +471,7 @@ public class MailUIController : SlidingPanelUIController
 	
 	void UpdateMyTicketCount() {
 		// The ticket count is formatted with a cap of 99.
-		myTicketCountLabel.text = Locale.Format(3013442513, Initializer.userInfo.ticketCount, 99);
+		myTicketCountLabel.text = Model.Localization.Format(3013442513, Model.UserInfo.MailCount, 99);
 	}
 	
 	bool CheckLoggedIn()
@@ -485,24 +484,24 @@ public class MailUIController : SlidingPanelUIController
 	
 	void UpdateButtonState() {
 		int chekcedCount = GetCheckedCellCount();
-		int totalCount = Initializer.userInfo.ticketCount;
+		int totalCount = Model.UserInfo.MailCount;
 		
 		// Button state by checked count: none, some, all, or zero tickets in total.
 		if (totalCount==0) {
-			takeAllButton.enableBlocked = false;
-			acceptButton.enableBlocked = false;
+			takeAllButton.isTurnOff = false;
+			acceptButton.isTurnOff = false;
 		}
 		else if (chekcedCount==0) {
-			takeAllButton.enableBlocked = true;
-			acceptButton.enableBlocked = false;
+			takeAllButton.isTurnOff = true;
+			acceptButton.isTurnOff = false;
 		}
 		else if (chekcedCount==totalCount) {
-			takeAllButton.enableBlocked = false;
-			acceptButton.enableBlocked = true;
+			takeAllButton.isTurnOff = false;
+			acceptButton.isTurnOff = true;
 		}
 		else {
-			takeAllButton.enableBlocked = true;
-			acceptButton.enableBlocked = true;
+			takeAllButton.isTurnOff = true;
+			acceptButton.isTurnOff = true;
 		}
 	}
 	

@@ -22,7 +22,7 @@ public static class NativeCall
 	
 	public static string GetReferrer()
 	{
-		if(!ApplicationEx.IsAndroid)
+		if(!ApplicationEx.isAndroid)
 		{
 			// "-" stands for "no referrer", the same value Android returns when it has none.
 			return "-";
@@ -35,7 +35,7 @@ public static class NativeCall
 	
 	public static bool IsMusicActive()
 	{
-		if(!ApplicationEx.IsAndroid)
+		if(!ApplicationEx.isAndroid)
 			return false;
 		else
 			return	Import.IsMusicActive();
@@ -70,7 +70,7 @@ public static class NativeCall
 		// otherwise the native route is used.
 		if(Application.isEditor || LocaleConfig.UseFacebookUrl)
 		{
-			Application.OpenURL(LocaleConfig.FacebookUrl);
+			Application.OpenURL(LocaleConfig.BT_APPSETTING__FACEBOOK_API_SHARE_URL);
 		}
 		else
 		{

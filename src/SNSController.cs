@@ -93,7 +93,7 @@ public class SNSController : Module
 		if(!m.newlyLogIn)
 			return;
 
-		if(!LocaleConfig.isGlobal)
+		if(!LocaleConfig.IsUSLocale)
 			return;
 
 		InitSnsPlugins();
@@ -111,13 +111,13 @@ public class SNSController : Module
 	{
 		// Mirrors the SDK's init result into the saved account flag, so a failed init shows as not
 		// connected.
-		Account.isFacebookConnected = m.success;
+		Model.SNSInfo.FacebookLogged = m.success;
 	}
 	
 	[Handler]
 	public void Handler_FB_LoggedIn(FBController.LoggedIn m)
 	{
-		Account.isFacebookConnected = m.isLoggedIn;
+		Model.SNSInfo.FacebookLogged = m.isLoggedIn;
 		if (!m.isLoggedIn)
 		{
 			// A bare Linked has snsType Facebook and success false, so Handler_Linked ends the
@@ -137,13 +137,13 @@ public class SNSController : Module
 		
 		// The Facebook ID is already on this player, so no server link is needed; only local info
 		// and the friend list are refreshed.
-		if (Player.me.facebookId_ == fb.me.ID)
+		if (Model.UserInfo.MyMe.FacebookId == fb.me.ID)
 		{
 			UpdateFacebookInfoes();
 			
 			FindAllSnsFriends(SNS.Facebook);
 		}
-		else if(BT != null && BT.snsType == WelsaRaConstants.Provider.Facebook)
+		else if(BT != null && BT.NextProvider == WelsaRaConstants.Provider.Facebook)
 			Cloud.ForceLinkFacebook.CallAsync(fb.me.ID);
 		else
 			Cloud.LinkFacebook.CallAsync(fb.me.ID);
@@ -164,7 +164,7 @@ public class SNSController : Module
 	[Handler("AskUnlinkPopup_Facebook")]
 	void Handler_PopupController_AskUnlinkPopup_Facebook(PopupController.ClosedPopupMessage m)
 	{
-		if(m.isYes)
+		if(m.m_isClose)
 		{
 			Cloud.ForceLinkFacebook.CallAsync(fb.me.ID);
 		}
@@ -178,13 +178,13 @@ public class SNSController : Module
 	[Handler("AskUnlinkPopup_Twitter")]
 	void Handler_PopupController_AskUnlinkPopup_Twitter(PopupController.ClosedPopupMessage m)
 	{
-		if(m.isYes)
+		if(m.m_isClose)
 		{
-			Cloud.ForceLinkTwitter.CallAsync(tw.me.ID);
+			Cloud.ForceLinkTwitter.CallAsync(tw.me.id);
 		}
 		else
 		{
-			Twitter.API.Logout();
+			Twitter.Instance.Logout();
 			GameSystem.Dispatch(new Linked{snsType = SNS.Twitter});
 		}
 	}
@@ -204,27 +204,27 @@ public class SNSController : Module
 		{
 			for (int i = 0; i < r.users.Count; ++i)
 			{
-				Person person = Player.AddOrUpdatePerson(r.users[i], true);
+				Person person = Model.UserInfo.AddOrUpdatePerson(r.users[i], true);
 				UpdateSnsImageUrl(person);
 				
 				// 친구추가.
-				string uid = person.facebookId_;
-				string kid = person.kakaoId_;
-				string tid = person.twitterId_;
+				string uid = person.FacebookId;
+				string kid = person.WelsaRaId;
+				string tid = person.TwitterId;
 				
 				// The checks run in order WelsaRa, Facebook, Twitter, so a person who is a friend
 				// on several networks goes into only the first matching list.
-				if (!kid.IsNullOrEmpty() && BT != null && BT.friends.ContainsKey(kid))
-					Player.kakaoFriends.AddIfNotExist(person.pid);
+				if (!kid.IsNullOrEmpty() && BT != null && BT.UserCache.ContainsKey(kid))
+					Model.UserInfo.InvitedFromIdList.AddIfNotExist(person.Id);
 				else if (!uid.IsNullOrEmpty() && fb.friends.ContainsKey(uid))
-					Player.facebookFriends.AddIfNotExist(person.pid);
+					Model.UserInfo.FacebookFriends.AddIfNotExist(person.Id);
 				else if (!tid.IsNullOrEmpty() && tw.friends.ContainsKey(tid))
-					Player.twitterFriends.AddIfNotExist(person.pid);
+					Model.UserInfo.TwitterFriends.AddIfNotExist(person.Id);
 			}
 			
 			// Friend lists, save and the success notice come only after every returned user has
 			// been merged.
-			Player.RefreshActiveFriends(true);
+			Model.UserInfo.RefreshActiveFriends(true);
 			GameSystem.Dispatch(new StorageController.RequestSave());
 			GameSystem.Dispatch(new Linked { snsType = snsType, success = true });
 		}
@@ -242,14 +242,14 @@ public class SNSController : Module
 		{
 		case SNS.Facebook:
 			UpdateFacebookInfoes();
-			snsId = Account.myFacebookName;
+			snsId = Model.SNSInfo.FacebookName;
 			break;
 		case SNS.Twitter:
 			UpdateTwitterInfoes();
-			snsId = tw.me.Name;
+			snsId = tw.me.name;
 			break;
 		case SNS.WelsaRa:
-			snsId = Account.myKakaoId;
+			snsId = Model.UserInfo.MyMe.WelsaRaId;
 			break;
 		}
 		
@@ -336,21 +336,21 @@ public class SNSController : Module
 			if(m.success)
 				UpdateFacebookInfoes();
 			else
-				Account.isFacebookConnected = false;
+				Model.SNSInfo.FacebookLogged = false;
 			break;
 		case SNS.Twitter:
 			isLinkingTwitter = false;
 			if(m.success)
 				UpdateTwitterInfoes();
 			else
-				Account.isTwitterConnected = false;
+				Model.SNSInfo.TwitterLogged = false;
 			break;
 		}
 		
 		if(m.success)
 		{
 			UnityEngine.Debug.Log("SNS Linked : " + m.snsType);
-			UpdateSnsImageUrl(Player.me);
+			UpdateSnsImageUrl(Model.UserInfo.MyMe);
 		}
 	}
 	
@@ -369,27 +369,27 @@ public class SNSController : Module
 	public void Handler_TwitterController_Authenticated(Twitter.Authenticated m)
 	{
 		// A login started outside RequestLinkTwitter still counts as a link in progress.
-		if(m.isNewLogIn)
+		if(m.result)
 			isLinkingTwitter = true;
 	}
 	
 	[Handler]
 	public void Handler_TwitterController_Completed(TwitterController.Completed m)
 	{
-		if(!m.isSuccess)
+		if(!m.linkComplete)
 		{
 			GameSystem.Dispatch(new Linked{snsType = SNS.Twitter});
 			return;
 		}
 		
-		if (Player.me.twitterId_ == tw.me.ID)
+		if (Model.UserInfo.MyMe.TwitterId == tw.me.id)
 		{
 			UpdateTwitterInfoes();
 			
 			FindAllSnsFriends(SNS.Twitter);
 		}
 		else
-			Cloud.LinkTwitter.CallAsync(tw.me.ID);
+			Cloud.LinkTwitter.CallAsync(tw.me.id);
 	}
 	
 	[Handler]
@@ -415,7 +415,7 @@ public class SNSController : Module
 		if (r.success && r.userFlag >= 0)
 		{
 			UpdateTwitterInfoes();
-			RequestUpdateSNSInfoes(SNS.Twitter, tw.me.Name);
+			RequestUpdateSNSInfoes(SNS.Twitter, tw.me.name);
 		}
 		else
 			GameSystem.Dispatch(new Linked {snsType = SNS.Twitter});
@@ -424,9 +424,9 @@ public class SNSController : Module
 	[Handler("SNSUIController/AskDontShowAgain", HandlerPriority.Early)]
 	public void Handler_PopupController_AskDontShowAgain(PopupController.ClosedPopupMessage m)
 	{
-		if(m.isYes)
+		if(m.m_isClose)
 		{
-			Player.dontAskWhoIsThere = true;
+			Model.UserInfo.DontShowSnsLogin = true;
 			GameSystem.Dispatch(new StorageController.RequestSave());
 		}
 	}
@@ -451,23 +451,23 @@ public class SNSController : Module
 			return;
 		}
 
-		Person me = Player.me;
+		Person me = Model.UserInfo.MyMe;
 		
 		// 페이스북
-		if(me.facebookId_.IsNullOrEmpty() && Account.isFacebookConnected)
+		if(me.FacebookId.IsNullOrEmpty() && Model.SNSInfo.FacebookLogged)
 		{
 			fb.Init(false);
-			Account.isFacebookConnected = false;
-			Account.myFacebookName = string.Empty;
+			Model.SNSInfo.FacebookLogged = false;
+			Model.SNSInfo.FacebookName = string.Empty;
 		}
 		else
 			fb.Init(true);
 		
 		// 트위터
-		if(me.twitterId_.IsNullOrEmpty() && Account.isTwitterConnected)
+		if(me.TwitterId.IsNullOrEmpty() && Model.SNSInfo.TwitterLogged)
 		{
 			tw.Init(false);
-			Account.isTwitterConnected = false;
+			Model.SNSInfo.TwitterLogged = false;
 		}
 		else
 			tw.Init(true);
@@ -476,7 +476,7 @@ public class SNSController : Module
 	void FindAllSnsFriends(SNS snsType)
 	{
 		List<string> facebookList = new List<string>(fb.friends.Count);
-		if(Account.isFacebookConnected)
+		if(Model.SNSInfo.FacebookLogged)
 		{
 			foreach(KeyValuePair<string, FBController.User> user in fb.friends)
 			{
@@ -488,7 +488,7 @@ public class SNSController : Module
 		}
 		
 		List<string> twitterList = new List<string>(tw.friends.Count);
-		if(Account.isTwitterConnected)
+		if(Model.SNSInfo.TwitterLogged)
 		{
 			foreach(KeyValuePair<string, TwitterController.User> user in tw.friends)
 			{
@@ -498,11 +498,11 @@ public class SNSController : Module
 		}
 
 		List<string> welsaraList = new List<string> ();
-		if(Account.isKakaoConnected)
+		if(Model.SNSInfo.WelsaRaLogged)
 		{
-			foreach(KeyValuePair<string, WelsaRaController.User> user in BT.friends)
+			foreach(KeyValuePair<string, WelsaRaController.User> user in BT.UserCache)
 			{
-				if(user.Value != BT.me)
+				if(user.Value != BT.NextLogin)
 					welsaraList.Add(user.Key);
 			}
 		}
@@ -523,22 +523,22 @@ public class SNSController : Module
 	// help method
 	void UpdateFacebookInfoes()
 	{
-		Account.isFacebookConnected = true;
-		Account.myFacebookName = fb.me.Name;
-		Player.me.facebookId_ = fb.me.ID;
+		Model.SNSInfo.FacebookLogged = true;
+		Model.SNSInfo.FacebookName = fb.me.Name;
+		Model.UserInfo.MyMe.FacebookId = fb.me.ID;
 	}
 	
 	void UpdateTwitterInfoes()
 	{
-		Account.isTwitterConnected = true;
-		Player.me.twitterId_ = tw.me.ID;
+		Model.SNSInfo.TwitterLogged = true;
+		Model.UserInfo.MyMe.TwitterId = tw.me.id;
 	}
 	
 	void RequestUpdateSNSInfoes(SNS snsType, string snsId)
 	{
 		// A player who already has a name keeps it; only an empty name is replaced by the social
 		// name.
-		if (!facebookChangeNameRequested && Player.me.name_.IsNullOrEmpty())
+		if (!facebookChangeNameRequested && Model.UserInfo.MyMe.Name.IsNullOrEmpty())
 		{
 			RequestChangeName m = new RequestChangeName()
 			{
@@ -555,12 +555,12 @@ public class SNSController : Module
 		// A WelsaRa friend's own image is used only when WelsaRa did not sign in through another
 		// provider; otherwise Facebook builds a 120x120 picture URL from the ID, and Twitter needs
 		// the user among the loaded friends.
-		if(!p.kakaoId_.IsNullOrEmpty() && BT != null && BT.friends.ContainsKey(p.kakaoId_) 
-		   && BT.snsType == WelsaRaConstants.Provider.None)
-			p.UpdateImageUrl(btController.friends[p.kakaoId_].imageUrl_);
-		else if(!p.facebookId_.IsNullOrEmpty())
-			p.UpdateImageUrl(FBController.FullPictureUrl(p.facebookId_, 120, 120));
-		else if(!p.twitterId_.IsNullOrEmpty() && tw.friends.ContainsKey(p.twitterId_))
-			p.UpdateImageUrl(tw.friends[p.twitterId_].profileImageUrl);
+		if(!p.WelsaRaId.IsNullOrEmpty() && BT != null && BT.UserCache.ContainsKey(p.WelsaRaId) 
+		   && BT.NextProvider == WelsaRaConstants.Provider.WelsaRa)
+			p.UpdateImageUrl(btController.UserCache[p.WelsaRaId].ImageUrl);
+		else if(!p.FacebookId.IsNullOrEmpty())
+			p.UpdateImageUrl(FBController.FullPictureUrl(p.FacebookId, 120, 120));
+		else if(!p.TwitterId.IsNullOrEmpty() && tw.friends.ContainsKey(p.TwitterId))
+			p.UpdateImageUrl(tw.friends[p.TwitterId].image);
 	}
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melvezo.UIHandlerBridge;
 using Melvezo;
 using WaterToss;
 
@@ -60,17 +59,17 @@ public class SNSUIController : SlidingPanelUIController
 		base.Update();
 	}
 	
-	[Melvezo.Handler(UIHandleTypeFor<UIELayerManager.Showed>.Value, "SNSUI")]
+	[Melvezo.Handler("SNSUI")]
 	private void Handler_SNSUI_Layer_Enable(UIELayerManager.Showed data)
 	{
-		if (data.Open) {
+		if (data.isVisible) {
 			RefreshSNSObjects ();
 
-			BeginPanelInnerTween (snsWindow);
+			BeginPanelInnerTween ();
 		}
 	}
 
-	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/WelsaRa_Button")]
+	[Melvezo.Handler("SNSUI_Panel/WelsaRa_Button")]
 	public void Handler_SNSUI_Panel_WelsaRaButton(Melvezo.UIEEventDispatcher.Clicked evt)
 	{
 		// Ignores taps made while two or more fingers are down.
@@ -82,11 +81,11 @@ public class SNSUIController : SlidingPanelUIController
 		// bind-finished refresh.
 		GameSystem.Dispatch (new WelsaRaController.RequestBindWelsaRa ());
 
-		welsaRaButton.IsOn = false;
+		welsaRaButton.isTurnOff = false;
 		welsaRaIndicator.SetActive (true);
 	}
 
-	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/Facebook_Button")]
+	[Melvezo.Handler("SNSUI_Panel/Facebook_Button")]
 	public void Handler_SNSUI_Panel_FacebookButton(Melvezo.UIEEventDispatcher.Clicked evt)
 	{
 		if (Input.touchCount >= 2) return;
@@ -101,11 +100,11 @@ public class SNSUIController : SlidingPanelUIController
 
 		// Disabling the button while the spinner shows blocks a second link request until Linked
 		// arrives.
-		facebookbutton.IsOn = false;
+		facebookbutton.isTurnOff = false;
 		facebookIndicator.SetActive (true);
 	}
 	
-	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/Twitter_Button")]
+	[Melvezo.Handler("SNSUI_Panel/Twitter_Button")]
 	public void Handler_SNSUI_Panel_TwitterButton(Melvezo.UIEEventDispatcher.Clicked evt)
 	{
 		if (Input.touchCount >= 2) return;
@@ -114,11 +113,11 @@ public class SNSUIController : SlidingPanelUIController
 
 		GameSystem.Dispatch (new SNSController.RequestLinkTwitter ());
 		
-		twitterButton.IsOn = false;
+		twitterButton.isTurnOff = false;
 		twitterIndicator.SetActive (true);
 	}
 
-	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/Exit_Button")]
+	[Melvezo.Handler("SNSUI_Panel/Exit_Button")]
 	private void Handler_SNSUIPanel_Panel_ExitButton(Melvezo.UIEEventDispatcher.Clicked data)
 	{
 		ClosePanel ();
@@ -128,10 +127,10 @@ public class SNSUIController : SlidingPanelUIController
 	/// Late priority lets other Linked handlers update SNSController and SocialData before this
 	/// panel reads them.
 	/// </summary>
-	[Melvezo.Handler(Melvezo.HandlerPriority.Late, UIHandleTypeFor<SNSController.Linked>.Value)]
+	[Melvezo.Handler(Melvezo.HandlerPriority.Late)]
 	private void Handler_SNSController_Linked(SNSController.Linked ev)
 	{
-		switch (ev.SNS) {
+		switch (ev.snsType) {
 		case SNSController.SNS.Facebook:
 			facebookIndicator.SetActive(false);
 
@@ -145,25 +144,25 @@ public class SNSUIController : SlidingPanelUIController
 		}
 	}
 	
-	[Melvezo.Handler(Melvezo.HandlerPriority.Late, UIHandleTypeFor<WelsaRaController.BindFinished>.Value)]
+	[Melvezo.Handler(Melvezo.HandlerPriority.Late)]
 	public void Handler_WelsaRaController_BindFinished(WelsaRaController.BindFinished ev)
 	{
 		RefreshSNSObjects();
 	}
 
-	[Melvezo.Handler(Melvezo.HandlerPriority.Late, UIHandleTypeFor<FBController.Initialized>.Value)]
+	[Melvezo.Handler(Melvezo.HandlerPriority.Late)]
 	public void Handler_FB_Initialized(FBController.Initialized ev)
 	{
 		RefreshFacebookObjects();
 	}
 
-	[Melvezo.Handler(Melvezo.HandlerPriority.Late, UIHandleTypeFor<Twitter.Initialized>.Value)]
+	[Melvezo.Handler(Melvezo.HandlerPriority.Late)]
 	private void Handler_Twitter_Initialized(Twitter.Initialized message)
 	{
 		RefreshTwitterObjects();
 	}
 
-	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/AskDontShowAgain_Button")]
+	[Melvezo.Handler("SNSUI_Panel/AskDontShowAgain_Button")]
 	public void Handler_SNSUIController_DontShowAgain_Button(Melvezo.UIEEventDispatcher.Clicked evt)
 	{
 		// The routing key ties the popup's close message back to the handler below, which listens
@@ -171,12 +170,12 @@ public class SNSUIController : SlidingPanelUIController
 		GameSystem.Dispatch (new SNSUIController.AskDontShowAgain (), "SNSUIController/AskDontShowAgain");
 	}
 	
-	[Melvezo.Handler(UIHandleTypeFor<PopupController.ClosedPopupMessage>.Value, "SNSUIController/AskDontShowAgain")]
+	[Melvezo.Handler("SNSUIController/AskDontShowAgain")]
 	public void Handler_PopupController_AskDontShowAgain(PopupController.ClosedPopupMessage message)
 	{
 		// The panel closes only when the player picks "don't show again"; any other close leaves
 		// it open.
-		if (message.DoNotShowAgain) {
+		if (message.m_isClose) {
 			ClosePanel();
 		}
 	}
@@ -191,7 +190,7 @@ public class SNSUIController : SlidingPanelUIController
 		WelsaRaController.QueryGetState ufidQuery;
 		ufidQuery = new WelsaRaController.QueryGetState ();
 		GameSystem.Dispatch (ufidQuery);
-		if (LocaleConfig.isWelsaRaAvailable == true) {
+		if (LocaleConfig.IsTwLocale == true) {
 			// Checking activeSelf first means the frame is moved only when visibility changes, not
 			// on every refresh.
 			if(welsaRaFrame.activeSelf == false) {
@@ -227,19 +226,19 @@ public class SNSUIController : SlidingPanelUIController
 		bool buttonActivation = false;
 		// All three flags stay false when the query is not completed, which shows the default
 		// label with the button off.
-		if (ufidQuery.IsCompletedQuery) {
+		if (ufidQuery.Success) {
 			labelIsText =
-				SocialData.isNetworkAvailableForWelsaRa != false
-				&& (int)ufidQuery.Provider == (int)WelsaRaConstants.Provider.None
-				&& ufidQuery.QueryLoginState == false;
+				Model.SNSInfo.WelsaRaLogged != false
+				&& (int)ufidQuery.NextProvider == (int)WelsaRaConstants.Provider.WelsaRa
+				&& ufidQuery._isChecking == false;
 			
 			labelIsWelsaRaID =
-				ufidQuery.Provider == WelsaRaConstants.Provider.Guest
-				&& (ufidQuery.Login == WelsaRaController.Login.Logging || ufidQuery.QueryLoginState == true);
+				ufidQuery.NextProvider == WelsaRaConstants.Provider.Guest
+				&& (ufidQuery._isLogin == WelsaRaController.Login.Logging || ufidQuery._isChecking == true);
 		
 			buttonActivation =
-				SocialData.isNetworkAvailableForWelsaRa != false
-				&& ufidQuery.Provider == WelsaRaConstants.Provider.Guest
+				Model.SNSInfo.WelsaRaLogged != false
+				&& ufidQuery.NextProvider == WelsaRaConstants.Provider.Guest
 				&& labelIsWelsaRaID == false;
 		}
 		
@@ -255,11 +254,11 @@ public class SNSUIController : SlidingPanelUIController
 		} else {
 			// Shows the WelsaRa nickname only when the network is available, no provider is set
 			// and the query reports no login.
-			welsaRaLabel.text = SocialData.welsaRaNickname;
+			welsaRaLabel.text = Model.UserInfo.MyNameToString;
 		}
 		
 		welsaRaIconSprite.gameObject.SetActive(buttonActivation);
-		welsaRaButton.IsOn = buttonActivation;
+		welsaRaButton.isTurnOff = buttonActivation;
 		// The spinner stays on while a guest account is logging in or logged in.
 		welsaRaIndicator.SetActive (labelIsWelsaRaID);
 	}
@@ -281,23 +280,23 @@ public class SNSUIController : SlidingPanelUIController
 		// Linking is offered only on device, with GPGS login, and when Facebook is neither logged
 		// in nor mid-link.
 		buttonActivation = !UnityEngine.Application.isEditor && loginController.IsGPGS &&
-			SocialData.isFbLogin == false && snsController.IsFbLinking == false;
+			Model.SNSInfo.FacebookLogged == false && snsController.isLinkingFacebook == false;
 
-		labelIsText = loginController.IsGPGS == true && SocialData.isFbLogin == true;
-		labelIndicator = snsController.IsFbLinking;
-		userFBNickname = SocialData.facebookUserName;
+		labelIsText = loginController.IsGPGS == true && Model.SNSInfo.FacebookLogged == true;
+		labelIndicator = snsController.isLinkingFacebook;
+		userFBNickname = Model.SNSInfo.FacebookName;
 
 		if (UnityEngine.Application.isEditor) {
 			facebookLabel.text = "Editor can't login";
 		} else if (labelIsText == false) {
 			// Localized default title is shown until a Facebook login exists.
-			facebookLabel.text = Localization.Get("config.Title9");
+			facebookLabel.text = Model.Localization.Format(514939985u);
 		} else {
 			facebookLabel.text = userFBNickname;
 		} 
 		
 		
-		facebookbutton.IsOn = buttonActivation;
+		facebookbutton.isTurnOff = buttonActivation;
 		facebookIndicator.SetActive (labelIndicator);
 	}
 
@@ -307,21 +306,21 @@ public class SNSUIController : SlidingPanelUIController
 		// Same rule as Facebook: only on device, with GPGS, not logged in and not currently
 		// linking.
 		bool buttonActive = !UnityEngine.Application.isEditor && loginController.IsGPGS &&
-			SocialData.isTwLogin == false &&
-				snsController.IsTwLinking == false;
+			Model.SNSInfo.TwitterLogged == false &&
+				snsController.isLinkingTwitter == false;
 
-		bool isTW = loginController.IsGPGS && SocialData.isTwLogin == true;
+		bool isTW = loginController.IsGPGS && Model.SNSInfo.TwitterLogged == true;
 
 		if (UnityEngine.Application.isEditor) {
 			twitterLabel.text = "Editor can't login";
 		} else if (isTW == false) {
-			twitterLabel.text = Localization.Get("config.Title11");
+			twitterLabel.text = Model.Localization.Format(3169873654u);
 		} else {
-			twitterLabel.text = Twitter.instance.UserName;
+			twitterLabel.text = Twitter.Instance.screen_name;
 		}
 
-		twitterButton.IsOn = buttonActive;
-		twitterIndicator.SetActive (snsController.IsTwLinking);
+		twitterButton.isTurnOff = buttonActive;
+		twitterIndicator.SetActive (snsController.isLinkingTwitter);
 	}
 	
 	/// <summary>

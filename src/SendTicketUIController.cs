@@ -177,11 +177,11 @@ public class SendTicketUIController : SlidingPanelUIController
         ReadOnlyCollection<Person> heartSentFriends;
         if (CurrentSendTicketType == Type.Heart)
         {
-            heartSentFriends = mDelayedRequestController.HeartSentFriends;
+            heartSentFriends = mDelayedRequestController.RelatedHearts;
         }
         else
         {
-            heartSentFriends = mDelayedRequestController.PermitSentFriends;
+            heartSentFriends = mDelayedRequestController.Permits;
         }
 
         mUIScrollView.SetData(friends, heartSentFriends, CurrentSendTicketType, PermitedUIDcodeList);
@@ -230,17 +230,17 @@ public class SendTicketUIController : SlidingPanelUIController
     private void SetMyFriendCode()
     {
         // A missing profile, a null token and an empty token all show the same placeholder.
-        if (WaterToss.Model.Controller.Profile == null || WaterToss.Model.Controller.Profile.myDeviceToken == null)
+        if (WaterToss.Model.UserInfo.MyMe == null || WaterToss.Model.UserInfo.MyMe.Id == null)
         {
             mMyFriendCodeLabel.text = "---,---,---";
         }
-        else if (string.IsNullOrEmpty(WaterToss.Model.Controller.Profile.myDeviceToken))
+        else if (string.IsNullOrEmpty(WaterToss.Model.UserInfo.MyMe.Id))
         {
             mMyFriendCodeLabel.text = "---,---,---";
         }
         else
         {
-            string myCode = WaterToss.Model.Controller.Profile.myDeviceToken;
+            string myCode = WaterToss.Model.UserInfo.MyMe.Id;
             // Inserts at 6 before 3, so the first insert does not shift the second position; a
             // nine-character code such as 123456789 becomes 123,456,789. A token shorter than six
             // characters throws here, since Insert rejects an index past the string length.
@@ -265,23 +265,23 @@ public class SendTicketUIController : SlidingPanelUIController
 
     private void SetMyNickname()
     {
-        if (WaterToss.Model.Controller.Profile == null)
+        if (WaterToss.Model.UserInfo.MyMe == null)
         {
             mMyNameInput.text = string.Empty;
         }
-        else if (WaterToss.Model.Controller.Profile.nickname.IsNullOrEmpty() && !mLoginController.IsLoggedIn)
+        else if (WaterToss.Model.UserInfo.MyMe.Name.IsNullOrEmpty() && !mLoginController.IsLoggedIn)
         {
             mMyNameInput.text = string.Empty;
         }
         else
         {
-            mMyNameInput.text = WaterToss.Model.Controller.Profile.inGameNickname;
+            mMyNameInput.text = WaterToss.Model.UserInfo.MyMe.DisplayName;
         }
 
         // The name popup only opens for a logged-in player without a nickname. Its close and input
         // messages come back through the "SetMyNamePopup" handlers.
-        if (WaterToss.Model.Controller.Profile != null &&
-            WaterToss.Model.Controller.Profile.nickname.IsNullOrEmpty() &&
+        if (WaterToss.Model.UserInfo.MyMe != null &&
+            WaterToss.Model.UserInfo.MyMe.Name.IsNullOrEmpty() &&
             mLoginController.IsLoggedIn)
         {
             SetMyNamePopup message = new SetMyNamePopup();
@@ -291,10 +291,10 @@ public class SendTicketUIController : SlidingPanelUIController
 
     private void SetFriendsList()
     {
-        if (WaterToss.Model.Controller.Profile == null) return;
+        if (WaterToss.Model.UserInfo.MyMe == null) return;
 
         List<Person> friendList =
-            mDelayedRequestController.ExcludeWillBeRemoved(WaterToss.Model.Controller.FriendList);
+            mDelayedRequestController.ExcludeWillBeRemoved(WaterToss.Model.UserInfo.ActiveFriends);
 
         UpdateScrollItems(friendList);
 
@@ -306,18 +306,18 @@ public class SendTicketUIController : SlidingPanelUIController
 	{	
 		// The check runs only after friends have synced, and it flags the disconnect once. The
 		// flag is persisted so the notice is not repeated.
-		if(WaterToss.Model.Controller.Profile == null) return;
-		if(WaterToss.Model.Controller.isSyncedFriends == false) return;
-		if(WaterToss.Model.Controller.isDisconnectSNS) return;
+		if(WaterToss.Model.UserInfo.MyMe == null) return;
+		if(WaterToss.Model.UserInfo.HasMyUserInfo == false) return;
+		if(WaterToss.Model.UserInfo.SNSDisconnectAnnounced) return;
 
 		bool disconnect = false;
 		// Facebook takes precedence. A linked Facebook account that is no longer signed in counts
 		// as disconnected even if Game Center is fine.
-		if (!WaterToss.Model.Controller.Profile.facebookAccountID.IsNullOrEmpty() && !WaterToss.Model.Platform.IsFacebookLoggedIn)
+		if (!WaterToss.Model.UserInfo.MyMe.FacebookId.IsNullOrEmpty() && !WaterToss.Model.SNSInfo.FacebookLogged)
 		{
 			disconnect = true;
 		}
-		else if (!WaterToss.Model.Controller.Profile.appleGameCenterAccountID.IsNullOrEmpty() && !WaterToss.Model.Platform.IsGameCenterAuthenticated)
+		else if (!WaterToss.Model.UserInfo.MyMe.WelsaRaId.IsNullOrEmpty() && !LocaleConfig.IsAvailableGameCenter)
 		{
 			disconnect = true;
 		}		
@@ -327,7 +327,7 @@ public class SendTicketUIController : SlidingPanelUIController
 
 			GameSystem.Dispatch(new SNSDisconnected());
 
-			WaterToss.Model.Controller.isDisconnectSNS = true;
+			WaterToss.Model.UserInfo.SNSDisconnectAnnounced = true;
 			GameSystem.Dispatch(new StorageController.RequestSave());
 		}
 	}
@@ -351,7 +351,7 @@ public class SendTicketUIController : SlidingPanelUIController
     [Melvezo.Handler("SendTicketUI")]
     private void Handler_TicketUI_Layer_Enable(UIELayerManager.Showing message)
     {
-        if (message.active == true)
+        if (message.isVisible == true)
         {
             BeginPanelInnerTween_SendTicket();
         }
@@ -369,7 +369,7 @@ public class SendTicketUIController : SlidingPanelUIController
 	private void Handler_TicketUI_Layer_Enabled(UIELayerManager.Showed message)
     {
         // Contents are filled only on a real show, not on other Showed events.
-        if (message.real == true)
+        if (message.isVisible == true)
         {
             SetMyNickname();
             SetFriendsList();
@@ -377,7 +377,7 @@ public class SendTicketUIController : SlidingPanelUIController
             SetEnableObjectsFromType();
 			CheckSNSDisconnected();
 		
-			if (WaterToss.Model.Config.CanRefreshStatusManually())
+			if (WaterToss.Model.ServerInfo.CanRefreshStatusManually())
 			{
 				Cloud.Call call = Cloud.QueryStatusEx.CallAsync(
 					WaterToss.Model.Controller.SSID,
@@ -397,20 +397,20 @@ public class SendTicketUIController : SlidingPanelUIController
         string linkAddress = string.Empty;
         string message1 = string.Empty;
 
-        if (LocaleConfig.IsWelsaRa)
+        if (LocaleConfig.IsTwLocale)
         {
             WelsaRaController.QueryGetState query = new WelsaRaController.QueryGetState();
             GameSystem.Dispatch(query);
 
             // In the editor the messenger is treated as open so that the share panel path can be
             // exercised. When it is not open, the native share sheet is used instead.
-            if (UnityEngine.Application.isEditor || query.sampleState == WelsaRaController.WelsaRaState.Open)
+            if (UnityEngine.Application.isEditor || query._isLogin == WelsaRaController.Login.Success)
             {
                 // The share panel is loaded on first use. Its load-completed handler then hides
                 // the loading indicator and shows it.
-                if (!mLoadingController.ContinueDownloadSharePanel)
+                if (!mLoadingController.IsLoadedShare)
                 {
-                    GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator() { waitingIndicator = true });
+                    GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator() { mShowIndicator = true });
                     mLoadingController.LoadWelsaRaSharePanel();
                 }
                 else
@@ -421,7 +421,7 @@ public class SendTicketUIController : SlidingPanelUIController
             else
             {
                 Helper.GetShareMessage(out linkAddress, out message1);
-                NativeCall.Share(WaterToss.Model.Locale.Format(3125318454u), WaterToss.Model.Locale.Format(2347912760u), linkAddress);
+                NativeCall.Share(WaterToss.Model.Localization.Format(3125318454u), WaterToss.Model.Localization.Format(2347912760u), linkAddress);
             }
 
             return;
@@ -430,7 +430,7 @@ public class SendTicketUIController : SlidingPanelUIController
         Helper.GetShareMessage(out linkAddress, out message1);
 
         WELVIVIKController.RequestShare request = new WELVIVIKController.RequestShare();
-        request.title = WaterToss.Model.Locale.Format(3125318454u);
+        request.title = WaterToss.Model.Localization.Format(3125318454u);
         request.link = linkAddress;
         request.message = message1;
         GameSystem.Dispatch(request);
@@ -453,13 +453,13 @@ public class SendTicketUIController : SlidingPanelUIController
 		
 		MasterAudio.PlaySound("ButtonPressed");
 
-        UIEEventDispatcher dispatcher = message.Sender as UIEEventDispatcher;
+        UIEEventDispatcher dispatcher = message.Subject as UIEEventDispatcher;
         if (dispatcher == null) return;
 
         UISendTicketListCustomCell customCell = dispatcher.transform.parent.GetComponent<UISendTicketListCustomCell>();
         if (customCell == null) return;
 
-        DateTime? lastSendTime = WaterToss.Model.Controller.GetHeartSentTime(customCell.Person.code);
+        DateTime? lastSendTime = WaterToss.Model.UserInfo.GetHeartSentTime(customCell.Person.Id);
 
         int restTime = 0;
         if (lastSendTime != null)
@@ -467,17 +467,17 @@ public class SendTicketUIController : SlidingPanelUIController
             DateTime nowTime = DateTime.UtcNow;
             TimeSpan sub = nowTime.Subtract(lastSendTime.Value);
             // The elapsed minutes are truncated toward zero, so 59.9 minutes counts as 59. With
-            // AllowRemainMinute at 60, the player then sees a rest time of 1 minute.
+            // DayMinutes at 60, the player then sees a rest time of 1 minute.
             int subTime = (int)sub.TotalMinutes;
 
-            // A heart can be sent only once the full AllowRemainMinute interval has passed since
+            // A heart can be sent only once the full DayMinutes interval has passed since
             // the last send to this friend. A friend with no recorded send time can receive one at
             // once.
-            if (subTime < WaterToss.Model.Config.AllowRemainMinute)
+            if (subTime < WaterToss.Model.ServerInfo.DayMinutes)
             {
                 // The rest time is always at least 1 here, because subTime is strictly below the
                 // limit.
-                restTime = WaterToss.Model.Config.AllowRemainMinute - subTime;
+                restTime = WaterToss.Model.ServerInfo.DayMinutes - subTime;
 
                 IsNotValidGiveTimePopup show = new IsNotValidGiveTimePopup();
                 show.restTime = restTime;
@@ -505,7 +505,7 @@ public class SendTicketUIController : SlidingPanelUIController
 		
 		MasterAudio.PlaySound("ButtonPressed");
 
-        UIEEventDispatcher dispatcher = message.Sender as UIEEventDispatcher;
+        UIEEventDispatcher dispatcher = message.Subject as UIEEventDispatcher;
         if (dispatcher == null) return;
 
         UISendTicketListCustomCell customCell = dispatcher.transform.parent.GetComponent<UISendTicketListCustomCell>();
@@ -520,7 +520,7 @@ public class SendTicketUIController : SlidingPanelUIController
 
         // The code is recorded locally first, so a rebuilt list can show this friend as already
         // asked.
-        PermitedUIDcodeList.AddIfNotExist(customCell.Person.code);
+        PermitedUIDcodeList.AddIfNotExist(customCell.Person.Id);
         mDelayedRequestController.AddPermits(customCell.Person);
 
         MasterAudio.PlaySound("Stage_Stamp", delay: 0.2f);
@@ -538,19 +538,19 @@ public class SendTicketUIController : SlidingPanelUIController
     [Melvezo.Handler]
     private void Handler_SendTicketUI_CustomCell_DownloadImage(Person.ProfileLoaded message)
     {
-        List<UIBaseScrollView.BaseScrollItem> items = mUIScrollView.Scrollitems;
+        List<UIBaseScrollView.BaseScrollItem> items = mUIScrollView.ScrollItems;
         for (int i = 0; i < items.Count; ++i)
         {
-            // The cast uses "as", so an item of another type yields null, and reading its Data
+            // The cast uses "as", so an item of another type yields null, and reading its person
             // would throw. Every item in this list is therefore expected to be a send-ticket
             // ScrollItem.
             UISendTicketScrollView.ScrollItem scrollItem = items[i] as UISendTicketScrollView.ScrollItem;
-            // This compares references, so an item matches only when its Data is the same Person
+            // This compares references, so an item matches only when its person is the same Person
             // instance that raised the event. An equal but separate copy will not match.
-            if ((object)scrollItem.Data == (object)message.person && scrollItem.cell != null)
+            if ((object)scrollItem.person == (object)message.Profile && scrollItem.uiBaseCustomCell != null)
             {
-                UISendTicketListCustomCell customCell = scrollItem.cell as UISendTicketListCustomCell;
-                customCell.UpdateLoadedImage(message.person.GetProfileTexture());
+                UISendTicketListCustomCell customCell = scrollItem.uiBaseCustomCell as UISendTicketListCustomCell;
+                customCell.UpdateLoadedImage(message.Profile.GetProfileTexture());
             }
         }
     }
@@ -558,16 +558,16 @@ public class SendTicketUIController : SlidingPanelUIController
     [Melvezo.Handler]
     private void Handler_ParseController_SentHeart(ParseController.HeartSent message)
     {
-        List<UIBaseScrollView.BaseScrollItem> items = mUIScrollView.Scrollitems;
+        List<UIBaseScrollView.BaseScrollItem> items = mUIScrollView.ScrollItems;
         for (int i = 0; i < items.Count; ++i)
         {
             UISendTicketScrollView.ScrollItem scrollItem = items[i] as UISendTicketScrollView.ScrollItem;
-            // This compares the Data reference against the message's uidcode. An item matches only
-            // if its Data is that exact object, so items whose Data is a Person never match here.
-            if ((object)scrollItem.Data == (object)message.uidcode && scrollItem.cell != null)
+            // This compares the item's Person reference against the message's target, so only the
+            // row of that exact Person matches.
+            if ((object)scrollItem.person == (object)message.target && scrollItem.uiBaseCustomCell != null)
             {
-                UISendTicketListCustomCell customCell = scrollItem.cell as UISendTicketListCustomCell;
-                if (message.result == true)
+                UISendTicketListCustomCell customCell = scrollItem.uiBaseCustomCell as UISendTicketListCustomCell;
+                if (message.success == true)
                 {
                     MasterAudio.PlaySound("Stage_Stamp", delay: 0.2f);
                     customCell.PlayStampTween();
@@ -602,14 +602,14 @@ public class SendTicketUIController : SlidingPanelUIController
 
         // An empty entry, or one equal to the current name, sends no request and restores the
         // shown name.
-        if (string.IsNullOrEmpty(message.inputText) || message.inputText == WaterToss.Model.Controller.Profile.inGameNickname)
+        if (string.IsNullOrEmpty(message.current) || message.current == WaterToss.Model.UserInfo.MyMe.DisplayName)
         {
             SetMyNickname();
             return;
         }
 
         ParseController.RequestQueryChangeNickname request = new ParseController.RequestQueryChangeNickname();
-        request.newNickname = message.inputText;
+        request.nickname = message.current;
 
         GameSystem.Dispatch(request);
         mSystemMessageController.ShowWaitingIndicator(true, false);
@@ -628,7 +628,7 @@ public class SendTicketUIController : SlidingPanelUIController
         // as done. The field is refreshed either way, so a rejected name reverts.
         if (message.isOk == true && message.errorCode >= 0)
         {
-            GameSystem.Dispatch(new PopupController.ClosePopupFromOutside() { result = true });
+            GameSystem.Dispatch(new PopupController.ClosePopupFromOutside() { m_isClose = true });
         }
 
         SetMyNickname();
@@ -638,7 +638,7 @@ public class SendTicketUIController : SlidingPanelUIController
     private void Handler_PopupController_ClosePopupMessage(PopupController.ClosedPopupMessage message)
     {
         // Closing the name popup any way other than its close button also closes this panel.
-        if (!message.isCloseButtonPressed)
+        if (!message.m_isClose)
         {
             ClosePanel();
         }
@@ -648,7 +648,7 @@ public class SendTicketUIController : SlidingPanelUIController
     private void Handler_PopupController_SetMyNamePopup(PopupController.InputPopupMessage message)
     {
         ParseController.RequestQueryChangeNickname request = new ParseController.RequestQueryChangeNickname();
-        request.newNickname = message.inputText;
+        request.nickname = message.inputText;
 
         GameSystem.Dispatch(request, "SendTicketUIController", this);
         mSystemMessageController.ShowWaitingIndicator(true, false);
@@ -661,19 +661,19 @@ public class SendTicketUIController : SlidingPanelUIController
     [Melvezo.Handler(Melvezo.HandlerPriority.Early)]
     private void Handler_DelayedRequestController_RequestRelatedFriends(DelayedRequestController.RequestRelatedFriends messge)
     {
-        mAddFriendButton.IsInteractive = false;
+        mAddFriendButton.isTurnOff = false;
     }
 
     [Melvezo.Handler(Melvezo.HandlerPriority.Early)]
     private void Handler_DelayedRequestController_RequestRelatedFriends(DelayedRequestController.RequestPermits message)
     {
-        mAddFriendButton.IsInteractive = false;
+        mAddFriendButton.isTurnOff = false;
     }
 
     [Melvezo.Handler]
     private void Handler_DelayedRequestController_Release(DelayedRequestController.CompletedAll message)
     {
-        mAddFriendButton.IsInteractive = true;
+        mAddFriendButton.isTurnOff = true;
     }
 
     [Melvezo.Handler("SlidingPanel/Background_Input", HandlerPriority.Early)]

@@ -39,21 +39,32 @@ public class Twitter
 		public string friends;
 	}
 
-	private const string REQUEST_TOKEN_URL = "https://api.twitter.com/oauth/request_token";
+	private const string REQUEST_TOKEN_URL = "/oauth/request_token";
 
-	private const string AUTH_URL = "https://api.twitter.com/oauth/authenticate";
+	private const string AUTH_URL = "/oauth/authenticate";
 
-	private const string ACCESS_TOKEN_URL = "https://api.twitter.com/oauth/access_token";
+	private const string ACCESS_TOKEN_URL = "/oauth/access_token";
 
-	private const string USER_DATA_URL = "https://api.twitter.com/1.1/users/show.json";
+	private const string USER_DATA_URL = "/1.1/users/show.json";
 
-	private const string GET_FRIENDS = "https://api.twitter.com/1.1/friends/list.json";
+	private const string GET_FRIENDS = "/1.1/friends/list.json";
 
 	private const string CALLBACK = "ringtosstwitteroauth://";
 
 	private const int MAX_FRIENDS = 150;
 
 	private static Twitter instance;
+
+	/// <summary>
+	/// The API host comes from the "TwitterApi" setting, so a run or a test points it at this machine.
+	/// </summary>
+	private static string Api
+	{
+		get
+		{
+			return GameSystem.Config.Get("TwitterApi");
+		}
+	}
 
 	public string access_token;
 
@@ -198,8 +209,8 @@ public class Twitter
 		// The callback is signed into the request-token header, so it must match what the app is
 		// registered to receive.
 		string text = "ringtosstwitteroauth://" + LocaleConfig.CallbackPath;
-		string signature = GetSignature("POST", OAuth.OAuthRequestType.RequestToken, "https://api.twitter.com/oauth/request_token", null, null, null, text);
-		HTTPRequest hTTPRequest = new HTTPRequest(new Uri("https://api.twitter.com/oauth/request_token"), HTTPMethods.Post, OnRequestTokenCalled);
+		string signature = GetSignature("POST", OAuth.OAuthRequestType.RequestToken, Api + REQUEST_TOKEN_URL, null, null, null, text);
+		HTTPRequest hTTPRequest = new HTTPRequest(new Uri(Api + REQUEST_TOKEN_URL), HTTPMethods.Post, OnRequestTokenCalled);
 		hTTPRequest.AddHeader("Authorization", signature);
 		hTTPRequest.Send();
 	}
@@ -208,8 +219,8 @@ public class Twitter
 	{
 		// Signed with the temporary token pair from the request-token step, so it only works after
 		// OnRequestTokenCalled has filled them.
-		string signature = GetSignature("POST", OAuth.OAuthRequestType.AccessToken, "https://api.twitter.com/oauth/access_token", oauth_token, oauth_token_secret, verifier);
-		HTTPRequest hTTPRequest = new HTTPRequest(new Uri("https://api.twitter.com/oauth/access_token"), HTTPMethods.Post, OnAccessTokenCalled);
+		string signature = GetSignature("POST", OAuth.OAuthRequestType.AccessToken, Api + ACCESS_TOKEN_URL, oauth_token, oauth_token_secret, verifier);
+		HTTPRequest hTTPRequest = new HTTPRequest(new Uri(Api + ACCESS_TOKEN_URL), HTTPMethods.Post, OnAccessTokenCalled);
 		hTTPRequest.AddHeader("Authorization", signature);
 		hTTPRequest.Send();
 	}
@@ -220,9 +231,9 @@ public class Twitter
 		// dictionary and the URL must carry the same keys and values.
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("user_id", twitter_id);
-		OAuth.OAuthRequest authorizationRequest = GetAuthorizationRequest("GET", OAuth.OAuthRequestType.ProtectedResource, "https://api.twitter.com/1.1/users/show.json", access_token, access_token_secret);
+		OAuth.OAuthRequest authorizationRequest = GetAuthorizationRequest("GET", OAuth.OAuthRequestType.ProtectedResource, Api + USER_DATA_URL, access_token, access_token_secret);
 		string authorizationHeader = authorizationRequest.GetAuthorizationHeader(dictionary);
-		string url = string.Format("{0}?user_id={1}", "https://api.twitter.com/1.1/users/show.json", twitter_id);
+		string url = string.Format("{0}?user_id={1}", Api + USER_DATA_URL, twitter_id);
 		HTTPRequest hTTPRequest = new HTTPRequest(new Uri(url), HTTPMethods.Get, OnUserFetched);
 		hTTPRequest.AddHeader("Authorization", authorizationHeader);
 		hTTPRequest.Send();
@@ -235,9 +246,9 @@ public class Twitter
 		// Keep this in step with the count in the URL below, or the signature will not match the
 		// request.
 		dictionary.Add("count", 150.ToString());
-		OAuth.OAuthRequest authorizationRequest = GetAuthorizationRequest("GET", OAuth.OAuthRequestType.ProtectedResource, "https://api.twitter.com/1.1/friends/list.json", access_token, access_token_secret);
+		OAuth.OAuthRequest authorizationRequest = GetAuthorizationRequest("GET", OAuth.OAuthRequestType.ProtectedResource, Api + GET_FRIENDS, access_token, access_token_secret);
 		string authorizationHeader = authorizationRequest.GetAuthorizationHeader(dictionary);
-		string url = string.Format("{0}?user_id={1}&count={2}", "https://api.twitter.com/1.1/friends/list.json", twitter_id, 150);
+		string url = string.Format("{0}?user_id={1}&count={2}", Api + GET_FRIENDS, twitter_id, 150);
 		HTTPRequest hTTPRequest = new HTTPRequest(new Uri(url), HTTPMethods.Get, OnFriendsLoaded);
 		hTTPRequest.AddHeader("Authorization", authorizationHeader);
 		hTTPRequest.Send();
@@ -262,7 +273,7 @@ public class Twitter
 		{
 			// Outside the editor this hands off to the browser; completion arrives later through
 			// the app callback and CallAccessToken.
-			UnityEngine.Application.OpenURL(string.Format("{0}?oauth_token={1}", "https://api.twitter.com/oauth/authenticate", oauth_token));
+			UnityEngine.Application.OpenURL(string.Format("{0}?oauth_token={1}", Api + AUTH_URL, oauth_token));
 		}
 	}
 

@@ -76,7 +76,7 @@ public class TwitterController : Module
         }
         else
         {
-            Model.lotusLink.twitterLinked = false;
+            Model.SNSInfo.TwitterLogged = false;
             if (Twitter.Instance.IsAuthed())
                 Twitter.Instance.Logout();
         }
@@ -85,13 +85,13 @@ public class TwitterController : Module
     [Handler]
     public void Handler_TwitterListener_Verified(TwitterListener.Verified message)
     {
-        if (!Twitter.Instance.isInitialized)
+        if (!Twitter.Instance.IsInitialized)
             return;
 
         // The verification came through, so a later NotVerified must not send a second Completed.
         linkProcess = false;
 
-        Twitter.Instance.CallAccessToken(message.code);
+        Twitter.Instance.CallAccessToken(message.access_token);
     }
 
     [Handler]
@@ -113,7 +113,7 @@ public class TwitterController : Module
         // Every way out of this handler sends exactly one Completed, either here on failure or
         // after the users and friends loads finish.
         linkProcess = false;
-        if (!message.success)
+        if (!message.result)
         {
             GameSystem.Dispatch(new Completed());
             return;
@@ -125,21 +125,21 @@ public class TwitterController : Module
     [Handler]
     public void Handler_UsersFetched(Twitter.UsersFetched message)
     {
-        if (!message.success)
+        if (!message.result)
         {
             GameSystem.Dispatch(new Completed());
             return;
         }
 
         // DeserializeMe gives null when the payload has no id.
-        me = DeserializeMe(message._data);
+        me = DeserializeMe(message.user);
         LoadFriends();
     }
 
     [Handler]
     public void Handler_FriendsLoaded(Twitter.FriendsLoaded message)
     {
-        if (!message.success)
+        if (!message.result)
         {
             GameSystem.Dispatch(new Completed());
             return;
@@ -149,7 +149,7 @@ public class TwitterController : Module
         // the player too.
         friends.Clear();
         friends.Add(me.id, me);
-        var lstUsers = DeserializeFriendsToUsers(message.result);
+        var lstUsers = DeserializeFriendsToUsers(message.friends);
         for (int i = 0; i < lstUsers.Count; i++)
         {
             var user = lstUsers[i];
@@ -176,11 +176,11 @@ public class TwitterController : Module
     {
         // Only the first call has any effect, so the linkOnLogin value from a later call is
         // ignored.
-        if (Twitter.Instance.isInitialized)
+        if (Twitter.Instance.IsInitialized)
             return;
 
         this.linkOnLogin = linkOnLogin;
-        Twitter.Instance.Init(LocaleConfig.API_KEY_TWITTER, LocaleConfig.API_SECRET_KEY_TWITTER);
+        Twitter.Instance.Init(LocaleConfig.TWITTER_CLIENT_ID, LocaleConfig.TWITTER_CLIENT_SECRET);
     }
 
     /// <summary>
@@ -188,7 +188,7 @@ public class TwitterController : Module
     /// </summary>
     public void Login(bool isLogin)
     {
-        if (!Twitter.Instance.isInitialized)
+        if (!Twitter.Instance.IsInitialized)
         {
             Debug.LogError("You must init() call first.");
             return;

@@ -4,7 +4,7 @@ using UnityEngine;
 using WaterToss;
 
 /// <summary>
-/// List of friends showing name and profile picture, sorted by kakaoMessageTime.
+/// List of friends showing name and profile picture, sorted by the time a heart was last sent to each.
 /// </summary>
 public class UIFriendScrollView : UIBaseScrollView {
 
@@ -24,11 +24,11 @@ public class UIFriendScrollView : UIBaseScrollView {
         ScrollItem item = i_cellData as ScrollItem;
         
         if (customCell != null) {
-            customCell.user = item.person;
+            customCell.Person = item.person;
             
-            // Sets the name label to the localized text loaded in SetData; the user setter on the
-            // cell may also write a label.
-            customCell.textUserName.text = this.textFailKakaoName;
+            // The Person setter writes the name label; the second label gets the localized text
+            // loaded in SetData.
+            customCell.lblChatWarningPlayer.text = this.textFailKakaoName;
             
             customCell.UpdateLoadedImage(item.person.GetProfileTexture());
 
@@ -65,7 +65,7 @@ public class UIFriendScrollView : UIBaseScrollView {
         this.friends = i_friends;
 
         // Must run before RefreshScrollView, because the item count and the bindings read friends.
-        this.textFailKakaoName = LocalText.Format(1580303u);
+        this.textFailKakaoName = Model.Localization.Format(1580303u);
     }
 
     public class Comparer : IComparer<BaseScrollItem> 
@@ -75,8 +75,8 @@ public class UIFriendScrollView : UIBaseScrollView {
             ScrollItem first = a as ScrollItem;
             ScrollItem second = b as ScrollItem;
 
-            // Ascending, so the oldest kakaoMessageTime comes first.
-            return first.person.kakaoMessageTime.CompareTo(second.person.kakaoMessageTime);
+            // Ascending, so the friend whose last heart is oldest comes first.
+            return Model.UserInfo.GetHeartSentTime(first.person.Id).CompareTo(Model.UserInfo.GetHeartSentTime(second.person.Id));
         }
     }
 }

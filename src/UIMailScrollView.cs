@@ -52,8 +52,8 @@ public class UIMailScrollView : UIBaseScrollView {
                 customCell.SetHeartMail(heartMail);
             }
             else if (permitMail != null) {
-                MapController.Stage stage = m_mapController.GetStage(permitMail.fromStageNumber);
-                customCell.SetPermitRequestMail(permitMail, stage, permitMail.fromStageNumber);
+                MapController.Stage stage = m_mapController.GetStage(permitMail.requestStage);
+                customCell.SetPermitRequestMail(permitMail, stage, permitMail.requestStage);
             }
             else if (messageMail != null) {
                 customCell.SetMessageMail(messageMail);
@@ -69,10 +69,10 @@ public class UIMailScrollView : UIBaseScrollView {
             // The check box is always set from checkedTickets, because a reused row may still show
             // the state of another mail.
             if (checkedTickets.ContainsKey(mail)) {
-                customCell.checkBox.isChecked = true;
+                customCell.Toggle_Toggle.value = true;
             }
             else {
-                customCell.checkBox.isChecked = false;
+                customCell.Toggle_Toggle.value = false;
             }
         }
     }
@@ -86,9 +86,9 @@ public class UIMailScrollView : UIBaseScrollView {
     }
 
     protected override void LinkScrollItems() {
-        // Binds items to SocialData.mails by index; the count comes from the same list in
+        // Binds items to Model.UserInfo.Mails by index; the count comes from the same list in
         // GetItemCount.
-        List<Mail> mails = SocialData.mails;
+        List<Mail> mails = Model.UserInfo.Mails;
 
         for (int i = 0; i < ScrollItems.Count; i++) {
             ScrollItem scrollItem = ScrollItems[i] as ScrollItem;
@@ -103,7 +103,7 @@ public class UIMailScrollView : UIBaseScrollView {
     }
 
     protected override int GetItemCount() {
-        List<Mail> mails = SocialData.mails;
+        List<Mail> mails = Model.UserInfo.Mails;
         return mails.Count;
     }
 
@@ -123,7 +123,7 @@ public class UIMailScrollView : UIBaseScrollView {
             var cell = item.uiBaseCustomCell as WaterToss.UITicketListCustomCell;
 
             if (cell != null) {
-                cell.checkBox.isChecked = true;
+                cell.Toggle_Toggle.value = true;
             }
 
             this.Check(item.ticket, true);
@@ -135,7 +135,7 @@ public class UIMailScrollView : UIBaseScrollView {
             var cell = item.uiBaseCustomCell as WaterToss.UITicketListCustomCell;
 
             if (cell != null) {
-                cell.checkBox.isChecked = false;
+                cell.Toggle_Toggle.value = false;
             }
         }
 
@@ -177,18 +177,18 @@ public class UIMailScrollView : UIBaseScrollView {
             bool secondPinned = false;
 
             if (firstMessage != null) {
-                firstPinned = firstMessage.isPinned;
+                firstPinned = firstMessage.notice;
             }
 
             if (secondMessage != null) {
-                secondPinned = secondMessage.isPinned;
+                secondPinned = secondMessage.notice;
             }
 
             if (firstPinned != secondPinned) {
                 return secondPinned.CompareTo(firstPinned);
             }
 
-            return second.ticket.time.CompareTo(first.ticket.time);
+            return second.ticket.createTime.CompareTo(first.ticket.createTime);
         }
     }
 }

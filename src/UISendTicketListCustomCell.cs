@@ -39,12 +39,12 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
     public void SetPerson(Person person)
     {
         m_Person = person;
-        playerName.text = m_Person.name;
+        playerName.text = m_Person.DisplayName;
 
         var profileTexture = m_Person.GetProfileTexture();
         if (profileTexture != null)
         {
-            this.uitexture.texture = profileTexture;
+            this.profileImage.mainTexture = profileTexture;
             return;
         }
     }
@@ -63,7 +63,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
             if (m_Person == null)
                 return;
 
-            playerName.text = m_Person.name;
+            playerName.text = m_Person.DisplayName;
         }
     }
 
@@ -86,9 +86,9 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
         ShowState(State.Stamp, false);
 
         this.stampTweenScale.ResetToBeginning();
-        // The stamp comes from the hash of userId, so the same user gets the same stamp here and
+        // The stamp comes from the hash of the Id, so the same user gets the same stamp here and
         // in ShowState.
-        RandomStampMaker.Instance.ApplyRandomStamp(this.stampSprite, Person.userId.GetHashCode());
+        RandomStampMaker.instance.ApplyRandomStamp(this.stampSprite, Person.Id.GetHashCode());
 
         // The handler is added as one-shot, so replaying the tween does not stack extra calls.
         EventDelegate.Add(this.stampTweenScale.onFinished, OnFinishStampTween, true);
@@ -142,7 +142,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
                 break;
         }
 
-        if (this.type == SendTicketUIController.Type.Send)
+        if (this.type == SendTicketUIController.Type.Heart)
             this.buttonSend.gameObject.SetActive(showButtons);
         else
             this.buttonClaim.gameObject.SetActive(showButtons);
@@ -152,7 +152,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
 
         // Showing the stamp requires Person to be set.
         if (showStamp && updateSprite)
-            RandomStampMaker.Instance.ApplyRandomStamp(this.stampSprite, this.Person.userId.GetHashCode());
+            RandomStampMaker.instance.ApplyRandomStamp(this.stampSprite, this.Person.Id.GetHashCode());
     }
 
     protected override void StartLoadImage()

@@ -34,32 +34,32 @@ public class UISendTicketScrollView : UIBaseScrollView {
         ScrollItem item = i_cellData as ScrollItem;
 
         if (customCell != null) {
-            customCell.Type = m_type;
-            customCell.person = item.person;
+            customCell.type = m_type;
+            customCell.Person = item.person;
             
-            customCell.textRenewHeart.text = textFailSend;
-            customCell.textRequestPermission.text = textFailReqPmn;
+            customCell.buttonLabel.text = textFailSend;
+            customCell.progressLabel.text = textFailReqPmn;
 
             // 이미지 로딩중 상태 비활성
             customCell.UpdateLoadedImage(item.person.GetProfileTexture());
             // Every state control is hidden first, because a reused row may still show the last
             // row's state; ShowState then turns on the one needed.
-            customCell.buttonRenewHeart.gameObject.SetActive(false);
-            customCell.buttonRequestPermission.gameObject.SetActive(false);
-            customCell.imageReflect.gameObject.SetActive(false);
+            customCell.buttonSend.gameObject.SetActive(false);
+            customCell.buttonClaim.gameObject.SetActive(false);
+            customCell.stampSprite.gameObject.SetActive(false);
 
             // 하트 보내기
-            if (sendTicketedFriend.Contains(customCell.person)) {
+            if (sendTicketedFriend.Contains(customCell.Person)) {
                 customCell.ShowState(UISendTicketListCustomCell.State.Stamp);
             }
-            else if (m_type == SendTicketUIController.Type.Hearts) {
-                var sendTime = SocialData.GetHeartSentTime(customCell.person.uuid);
+            else if (m_type == SendTicketUIController.Type.Heart) {
+                var sendTime = Model.UserInfo.GetHeartSentTime(customCell.Person.Id);
                 
                 // Whole minutes since the last heart; a heart can be sent again once
-                // GameRule.SendIntervalMinutes has passed.
+                // Model.ServerInfo.DayMinutes has passed.
                 int dt = (int)DateTime.UtcNow.Subtract(sendTime).TotalMinutes;
 
-                if (dt < GameRule.SendIntervalMinutes) {
+                if (dt < Model.ServerInfo.DayMinutes) {
                     customCell.ShowState(UISendTicketListCustomCell.State.Stamp);
                 }
                 else {
@@ -74,7 +74,7 @@ public class UISendTicketScrollView : UIBaseScrollView {
                 {
                     customCell.ShowState(UISendTicketListCustomCell.State.Button);
                 }
-                else if (!requestedPermissionIDs.Contains(customCell.person.uuid))
+                else if (!requestedPermissionIDs.Contains(customCell.Person.Id))
                 {
                     customCell.ShowState(UISendTicketListCustomCell.State.Button);
                 }
@@ -119,11 +119,11 @@ public class UISendTicketScrollView : UIBaseScrollView {
         this.m_type = type;
 
         // Only the text for the current type is loaded; the other keeps its earlier value.
-        if (m_type == SendTicketUIController.Type.Hearts) {
-            this.textFailSend = LocalText.Format(3269716198u);
+        if (m_type == SendTicketUIController.Type.Heart) {
+            this.textFailSend = Model.Localization.Format(3269716198u);
             this.requestedPermissionIDs = null;
         } else {         // ticket.Type.Permits
-            this.textFailReqPmn = LocalText.Format(2860931561u);
+            this.textFailReqPmn = Model.Localization.Format(2860931561u);
             this.requestedPermissionIDs = i_requestedPermissionIDs;
         }
     }
@@ -134,7 +134,7 @@ public class UISendTicketScrollView : UIBaseScrollView {
             ScrollItem first = a as ScrollItem;
             ScrollItem second = b as ScrollItem;
 
-            return first.person.kakaoMessageTime.CompareTo(second.person.kakaoMessageTime);
+            return Model.UserInfo.GetHeartSentTime(first.person.Id).CompareTo(Model.UserInfo.GetHeartSentTime(second.person.Id));
         }
     }
 }

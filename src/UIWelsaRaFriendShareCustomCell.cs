@@ -42,7 +42,7 @@ public class UIWelsaRaFriendShareCustomCell : UIImageBaseCustomCell {
     
     public void SetPerson(WelsaRaController.User i_user) {
         m_user = i_user;
-        textUserName.text = m_user.displayName;
+        textUserName.text = m_user.Nickname;
 
         var t = m_user.GetProfileTexture();
 
@@ -63,7 +63,7 @@ public class UIWelsaRaFriendShareCustomCell : UIImageBaseCustomCell {
                 return;
             }
 
-            this.textUserName.text = m_user.displayName;
+            this.textUserName.text = m_user.Nickname;
         }
     }
 
@@ -91,7 +91,7 @@ public class UIWelsaRaFriendShareCustomCell : UIImageBaseCustomCell {
         this.mTweenStampScale.ResetToBeginning();
 
         // Seeded from the user id hash, so the same user gets the same stamp each time.
-        RandomStampMaker.Instance.ApplyRandomStamp(this.stamp, this.m_user.welsaraId.GetHashCode());
+        RandomStampMaker.instance.ApplyRandomStamp(this.stamp, this.m_user.Id.GetHashCode());
         // Registered as a one-shot so repeated plays do not stack handlers.
         EventDelegate.Add(this.mTweenStampScale.onFinished, OnFinishStampTween, true);
         this.mTweenStampScale.PlayForward();
@@ -154,7 +154,7 @@ public class UIWelsaRaFriendShareCustomCell : UIImageBaseCustomCell {
         if (isStamp) {
             if (i_initRandomSeed) {
                 // Uses user, so calling this with a stamp needs a user already set.
-                RandomStampMaker.Instance.ApplyRandomStamp(this.stamp, this.user.welsaraId.GetHashCode());
+                RandomStampMaker.instance.ApplyRandomStamp(this.stamp, this.user.Id.GetHashCode());
             }
         }
     }

@@ -38,16 +38,16 @@ public class UIWelsaRaFriendShareScrollView : UIBaseScrollView {
 
             // Stamped when the user is in the sent list. The time check below can still override
             // this with the button.
-            if (this.sentUserIds.Contains(customCell.user.welsaraId)) {
+            if (this.sentUserIds.Contains(customCell.user.Id)) {
                 customCell.ShowState(UIWelsaRaFriendShareCustomCell.State.Stamp);
             }
 
             // 하트 신청 버튼 설정
-            DateTime sendTime = SocialData.GetWelsaRaShareSentTime(customCell.user.welsaraId);
+            DateTime sendTime = Model.UserInfo.GetWelsaRaShareSentTime(customCell.user.Id);
             // Whole minutes since the last share; the int cast drops any fraction.
             int dt = (int)DateTime.UtcNow.Subtract(sendTime).TotalMinutes;
 
-            if (dt < GameRule.SendIntervalMinutes) {
+            if (dt < Model.ServerInfo.DayMinutes) {
                 customCell.ShowState(UIWelsaRaFriendShareCustomCell.State.Stamp);
             } else {
                 customCell.ShowState(UIWelsaRaFriendShareCustomCell.State.Button);
@@ -87,7 +87,7 @@ public class UIWelsaRaFriendShareScrollView : UIBaseScrollView {
         this.users = i_users;
         this.sentUserIds = i_sentUserIds;
 
-        this.textEmpty = LocalText.Format(4013233925u);
+        this.textEmpty = Model.Localization.Format(4013233925u);
     }
 
     public class Comparer : IComparer<BaseScrollItem> {
@@ -96,7 +96,7 @@ public class UIWelsaRaFriendShareScrollView : UIBaseScrollView {
             ScrollItem second = b as ScrollItem;
 
             // Sorts alphabetically by display name with the culture-aware string comparison.
-            return first.user.displayName.CompareTo(second.user.displayName);
+            return first.user.Nickname.CompareTo(second.user.Nickname);
         }
     }
 }

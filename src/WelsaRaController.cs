@@ -6,7 +6,6 @@ using MiniJSON;
 using UnityEngine;
 using WaterToss;
 using static WaterToss.GameData;
-using WaterToss.GlobalData;
 
 public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 {
@@ -61,11 +60,11 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 				downloadingProfile = true;
 				
 				var request = new Melvezo.WebModule.DownloadRequest();
-				request.URL = ImageUrl;
+				request.url = ImageUrl;
 				// The file is saved as "<Id>.png", so two users with the same Id share one cached
 				// file.
-				request.LocalPath = this.Id + ".png";
-				request.Callback = this.DownloadFinished;
+				request.cacheFileName = this.Id + ".png";
+				request.cbCompleted = this.DownloadFinished;
 				
 				GameSystem.Dispatch(request);
 			}
@@ -239,7 +238,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_OnApplicationFocused(Melvezo.InitialExecution.Focused message)
 	{
-		if(message.Focused == true && _isChecking == true)
+		if(message.focus == true && _isChecking == true)
 		{
 			_isChecking = false;
 			Cloud.RefreshCalsariaPoint.CallAsync();
@@ -250,7 +249,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_WelsaRaLogged(WelsaRaListener.WelsaRaLogged message)
 	{
-		if(!Handle_Logged(message.Param1))
+		if(!Handle_Logged(message.json))
 		{
 			GameSystem.Dispatch(new LoginFinished(){Err=WelsaRaConstants.LoginErrorCode.WELSARA_LOGIN});
 			return;
@@ -262,7 +261,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_FacebookLogged(WelsaRaListener.FacebookLogged message)
 	{
-		if(!Handle_Logged(message.Param1))
+		if(!Handle_Logged(message.json))
 		{
 			GameSystem.Dispatch(new LoginFinished(){Err=WelsaRaConstants.LoginErrorCode.WELSARA_FACEBOOK_LOGIN});
 			return;
@@ -274,7 +273,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_GuestLogged(WelsaRaListener.GuestLogged message)
 	{
-		if(!Handle_Logged(message.Param1))
+		if(!Handle_Logged(message.json))
 		{
 			GameSystem.Dispatch(new LoginFinished(){Err=WelsaRaConstants.LoginErrorCode.GUEST_LOGIN});
 			return;
@@ -308,7 +307,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_UserInfoLoaded(WelsaRaListener.UserInfoLoaded message)
 	{
-		var ret = Json.Deserialize(message.Param1) as Dictionary<string, object>;
+		var ret = Json.Deserialize(message.json) as Dictionary<string, object>;
 		
 		bool success = System.Convert.ToBoolean(ret["Success"]);
 		// IsBinding is sent back by the SDK on each step of the chain. It decides whether the
@@ -361,7 +360,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_FriendIdsLoaded(WelsaRaListener.FriendIdsLoaded message)
 	{
-		var ret = Json.Deserialize(message.Param1) as Dictionary<string, object>;
+		var ret = Json.Deserialize(message.json) as Dictionary<string, object>;
 		
 		bool success = System.Convert.ToBoolean(ret["Success"]);
 		bool bBinding = System.Convert.ToBoolean(ret["IsBinding"]);
@@ -408,7 +407,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_FriendInfoesLoaded(WelsaRaListener.FriendInfoesLoaded message)
 	{
-		var ret = Json.Deserialize(message.Param1) as Dictionary<string, object>;
+		var ret = Json.Deserialize(message.json) as Dictionary<string, object>;
 		
 		bool success = System.Convert.ToBoolean(ret["Success"]);
 		bool bBinding = System.Convert.ToBoolean(ret["IsBinding"]);
@@ -458,7 +457,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_AppFriendIdsLoaded(WelsaRaListener.AppFriendIdsLoaded message)
 	{
-		var ret = Json.Deserialize(message.Param1) as Dictionary<string, object>;
+		var ret = Json.Deserialize(message.json) as Dictionary<string, object>;
 		
 		bool success = System.Convert.ToBoolean(ret["Success"]);
 		bool bBinding = System.Convert.ToBoolean(ret["IsBinding"]);
@@ -512,7 +511,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	public void Handler_LoggedIn(LoginFinished message)
 	{
 		_isLogin = (message.Success) ? Login.Success : Login.NotYet;
-		GlobalData.Environment.IsLogined = message.Success;
+		Model.SNSInfo.WelsaRaLogged = message.Success;
 		
 		if(message.Success)
 		{
@@ -521,7 +520,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 			{
 			case WelsaRaConstants.Provider.WelsaRa:
 			case WelsaRaConstants.Provider.Facebook:
-				GlobalData.Environment.UserName = NextLogin.Nickname;
+				Model.UserInfo.MyMe.Name = NextLogin.Nickname;
 				break;
 			}
 		}
@@ -536,13 +535,13 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		{
 			if(message.Provider == WelsaRaConstants.Provider.WelsaRa)
 			{
-				GlobalData.Environment.UserName = NextLogin.Nickname;
-				GameSystem.Dispatch(new SNSController.Registered(){Target = SNSController.SNS.WelsaRa});
+				Model.UserInfo.MyMe.Name = NextLogin.Nickname;
+				GameSystem.Dispatch(new SNSController.Registered(){snsType = SNSController.SNS.WelsaRa});
 			}
 			else
 			{
-				GlobalData.Environment.UserName = NextLogin.Nickname;
-				GameSystem.Dispatch(new FBController.LoggedIn{IsLinked = true});
+				Model.UserInfo.MyMe.Name = NextLogin.Nickname;
+				GameSystem.Dispatch(new FBController.LoggedIn{isLoggedIn = true});
 			}
 		}
 	}
@@ -591,8 +590,8 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	{
 		if(message.Success == true)
 		{
-			GameSystem.Dispatch(new SNSController.Registered(){Target = SNSController.SNS.WelsaRa});
-			GameSystem.Dispatch(new AppsFlyerController.LoggedIn(){loginType = NextProvider});
+			GameSystem.Dispatch(new SNSController.Registered(){snsType = SNSController.SNS.WelsaRa});
+			GameSystem.Dispatch(new AppsFlyerController.LoggedIn(){provider = NextProvider});
 		}
 	}
 
@@ -600,7 +599,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_OpenCalsariaShop(OpenCalsariaShop message)
 	{
-		GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator(){bShow = true});
+		GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator(){mShowIndicator = true});
 		
 		PurchaseAndroid();
 	}
@@ -610,7 +609,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	{
 		_isChecking = true;
 		
-		GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator(){bShow = true});
+		GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator(){mShowIndicator = true});
 		OpenMShop();
 	}
 
@@ -623,7 +622,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_Purchased(WelsaRaListener.Purchased message)
 	{
-		var ret = Json.Deserialize(message.Param1) as Dictionary<string, object>;
+		var ret = Json.Deserialize(message.json) as Dictionary<string, object>;
 		
 		bool success = System.Convert.ToBoolean(ret["Success"]);
 		
@@ -654,7 +653,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_WelsaRaBound(WelsaRaListener.WelsaRaBound message)
 	{
-		var ret = Json.Deserialize(message.Param1) as Dictionary<string, object>;
+		var ret = Json.Deserialize(message.json) as Dictionary<string, object>;
 		
 		bool success = System.Convert.ToBoolean(ret["Success"]);
 		
@@ -680,7 +679,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_WelsaRaListener_FacebookBound(WelsaRaListener.FacebookBound message)
 	{
-		var ret = Json.Deserialize(message.Param1) as Dictionary<string, object>;
+		var ret = Json.Deserialize(message.json) as Dictionary<string, object>;
 		
 		bool success = System.Convert.ToBoolean(ret["Success"]);
 		
@@ -715,7 +714,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 			{
 			case 0:
 				ResetGuest();
-				Environment.CalsariaBindingInfo = WelsaRaConstants.Provider.Guest;
+				Model.RestoreInfo.CurrentProvider = WelsaRaConstants.Provider.Guest;
 				
 				GameSystem.Dispatch(new StorageController.RequestCalsariaBindingSave());
 				
@@ -724,7 +723,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 				
 			case 1:
 				ResetGuest();
-				Environment.CalsariaBindingInfo = WelsaRaConstants.Provider.Guest;
+				Model.RestoreInfo.CurrentProvider = WelsaRaConstants.Provider.Guest;
 				
 				GameSystem.Dispatch(new StorageController.RequestCalsariaBindingSave());
 				GameSystem.Dispatch(new WelsaRaController.DuplicatedSNSAccount(), "DuplicatedSNSAccount");
@@ -739,7 +738,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		{
 			// When the server call fails, the provider that was attempted is saved as the binding
 			// info.
-			Environment.CalsariaBindingInfo = NextProvider;
+			Model.RestoreInfo.CurrentProvider = NextProvider;
 			GameSystem.Dispatch(new StorageController.RequestCalsariaBindingSave());
 			
 			GameSystem.Dispatch(new BindFinished());
@@ -757,7 +756,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		// A negative Err counts as failure even when Success is true.
 		if(message.Success == true && message.Err >= 0)
 		{
-			WaterToss.Environment.CalsariaPoint = message.CalsariaPoint;
+			Model.GameInfo.gem = message.CalsariaPoint;
 			GameSystem.Dispatch(new StorageController.RequestSave());
 		}
 		else if("Purchase".Equals(message.From))
@@ -776,16 +775,16 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 
 		// Only MessageType.Heart, Ticket and Share set a body. Any other type sends an empty
 		// comment.
-		title = Singleton.Format(1071743091u);
+		title = Model.Localization.Format(1071743091u);
 		
 		switch(message.MessageType)
 		{
 		case MessageType.Heart:
-			comment = Singleton.Format(2912981069u);
+			comment = Model.Localization.Format(2912981069u);
 			break;
 			
 		case MessageType.Ticket:
-			comment = Singleton.Format(1489686150u);
+			comment = Model.Localization.Format(1489686150u);
 			break;
 			
 		case MessageType.Share:
@@ -794,7 +793,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 			break;
 		}
 		
-		SendToGameFriends(message.FriendIds, title, comment, LocaleConfig.AppURL);
+		SendToGameFriends(message.FriendIds, title, comment, LocaleConfig.GOOGLE_PLAY_URL);
 	}
 	#endregion Share
 	
@@ -834,13 +833,13 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		var go = new UnityEngine.GameObject("WelsaRaListener");
 		go.AddComponent<WelsaRaListener>();
 		
-		Init(LocaleConfig.GameID, LocaleConfig.GameKey, true);
+		Init(LocaleConfig.GameID, LocaleConfig.WI_GLOBAL_SEARCH_MULTI_GAME_KEY, true);
 
 		var countryCode = NativeCall.GetDeviceCountry();
 		
 		// The result looks like, for example, "region:TH,language:English", built from the device
 		// country and the configured language.
-		var rawNativeAppInfo = "region:" + countryCode + ",language:" + LocaleConfig.Language.ToString();
+		var rawNativeAppInfo = "region:" + countryCode + ",language:" + LocaleConfig.CurrentLanguageType.ToString();
 		InitBeePost(LocaleConfig.BeePostCustomKey, LocaleConfig.BeePostParameter, rawNativeAppInfo);
 	}
 	
@@ -952,7 +951,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	void LoginCompleted()
 	{
 		GameSystem.Dispatch(new LoginFinished(){Success=true});
-		Environment.CalsariaBindingInfo = WelsaRaConstants.Provider.Guest;
+		Model.RestoreInfo.CurrentProvider = WelsaRaConstants.Provider.Guest;
 		GameSystem.Dispatch(new StorageController.RequestCalsariaBindingSave());
 	}
 

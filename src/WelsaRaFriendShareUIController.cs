@@ -116,7 +116,7 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
   private void Handler_WelsaRaFriendShareUI_Layer_Enabled(UIELayerManager.Showed info)
   {
     // Only the show event fills the list. The hide event is ignored.
-    if (info.IsOn)
+    if (info.isVisible)
     {
       BeginPanelInnerTween();
       SetFriendsList();
@@ -137,7 +137,7 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
     if (!CheckLoggedIn()) return;
     MasterAudio.PlaySound("ButtonPressed");
     
-    UIEEventDispatcher buttonDispatcher = handler.sender as UIEEventDispatcher;
+    UIEEventDispatcher buttonDispatcher = handler.Subject as UIEEventDispatcher;
     if (buttonDispatcher == null) return;    
 
     // The button is a child of the row, so the row component is read from its parent.
@@ -145,7 +145,7 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
     if (customCell == null) return;
 
     // Null means this friend was never shared to, so the share goes through at once.
-    DateTime? time = Model.DataContainer.GetWelsaRaShareSentTime(customCell.listItem.userId);
+    DateTime? time = Model.UserInfo.GetWelsaRaShareSentTime(customCell.user.Id);
     int term = 0;
     if (time != null)
     {
@@ -155,26 +155,26 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
       // little late rather than early.
       int totalMinutes = (int)ts.TotalMinutes;
 
-      // NowSendTime is the cooldown length in minutes. A share before it ends shows a popup
+      // DayMinutes is the cooldown length in minutes. A share before it ends shows a popup
       // instead of sending.
-      if (totalMinutes < Model.GiveTime.NowSendTime)
+      if (totalMinutes < Model.ServerInfo.DayMinutes)
       {
-        int minute = Model.GiveTime.NowSendTime - term;
-        SendTicketUIController.IsNotValidGiveTimePopup popup = new SendTicketUIController.IsNotValidGiveTimePopup() { Minute = minute };
+        int minute = Model.ServerInfo.DayMinutes - totalMinutes;
+        SendTicketUIController.IsNotValidGiveTimePopup popup = new SendTicketUIController.IsNotValidGiveTimePopup() { restTime = minute };
         GameSystem.Dispatch(popup);
       }
       else
       {
         MasterAudio.PlaySound("Stage_Stamp", 1f, null, 0.2f);
         customCell.PlayStampTween();
-        _delayedRequestController.AddShares(customCell.listItem.userId);
+        _delayedRequestController.AddShares(customCell.user.Id);
       }
     }
     else
     {
       MasterAudio.PlaySound("Stage_Stamp", 1f, null, 0.2f);
       customCell.PlayStampTween();
-      _delayedRequestController.AddShares(customCell.listItem.userId);
+      _delayedRequestController.AddShares(customCell.user.Id);
     }
   }
 
@@ -184,18 +184,18 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
   [Handler]
   public void Handler_WelsaRaController_ProfileLoaded(WelsaRaController.User.ProfileLoaded handler)
   {
-    List<UIBaseScrollView.BaseScrollItem> cachedList = _welsaRaFriendShareScrollView.ListItems;
+    List<UIBaseScrollView.BaseScrollItem> cachedList = _welsaRaFriendShareScrollView.ScrollItems;
     for (int i=0; i<cachedList.Count; i++)
     {
       UIWelsaRaFriendShareScrollView.ScrollItem scrollItem = cachedList[i] as UIWelsaRaFriendShareScrollView.ScrollItem;
       // Matches by reference against the same user objects the list was built from.
-      if (scrollItem.listItem == handler.user)
+      if (scrollItem.user == handler.Target)
       {
         // Only rows that currently have a bound cell get the texture.
-        if (scrollItem.customView != null)
+        if (scrollItem.uiBaseCustomCell != null)
         {
-          UIWelsaRaFriendShareCustomCell cell = scrollItem.customView as UIWelsaRaFriendShareCustomCell;
-          cell.UpdateLoadedImage(handler.user.GetProfileTexture());
+          UIWelsaRaFriendShareCustomCell cell = scrollItem.uiBaseCustomCell as UIWelsaRaFriendShareCustomCell;
+          cell.UpdateLoadedImage(handler.Target.GetProfileTexture());
         }
       }
     }
@@ -206,7 +206,7 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
   #region Private Method
   private void SetFriendsList()
   {
-    UpdateScrollItems(_welsaRaController.friendBTUsers);
+    UpdateScrollItems(_welsaRaController.Friends);
 
     // Flags the scroll view so the next Update rebuilds it from the new data.
     _uiObjectsInitializer.RefreshReady(_welsaRaFriendShareList_ScrollView);
@@ -214,7 +214,7 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
 
   private void UpdateScrollItems(List<WelsaRaController.User> aList)
   {
-    _welsaRaFriendShareScrollView.SetData(aList, _delayedRequestController.shareInfos);
+    _welsaRaFriendShareScrollView.SetData(aList, _delayedRequestController.Shares);
     _welsaRaFriendShareScrollView.RefreshScrollView();
 
     // The empty-list message shows only when there are zero friends.

@@ -64,7 +64,7 @@ public class WelsaRaShareUIController : SlidingPanelUIController
   [Handler("WelsaRaShareUI")]
   private void Handler_AccountDropUIController_Layer_Enabled(UIELayerManager.Showed info)
   {
-    if (info.IsOn)
+    if (info.isVisible)
     {
       BeginPanelInnerTween();
     }

@@ -31,7 +31,7 @@ namespace WaterToss
                 if (m_Person == null)
                     return;
 
-                lblPlayerName.text = m_Person.name;
+                lblPlayerName.text = m_Person.DisplayName;
             }
         }
 

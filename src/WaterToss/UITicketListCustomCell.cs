@@ -24,7 +24,7 @@ namespace WaterToss
             get
             {
                 // Throws when mail is null; StartLoadImage reaches this when no mail has been set.
-                return mail.person;
+                return mail.sender;
             }
         }
 
@@ -70,30 +70,30 @@ namespace WaterToss
         public void SetHeartMail(Mail mailData)
         {
             mail = mailData;
-            if (mail == null || mail.person == null)
+            if (mail == null || mail.sender == null)
             {
                 Title_Label.text = string.Empty;
                 Message_Label.text = string.Empty;
             }
             else
             {
-                // This facebookId gets its own title and message, built from a localized string
+                // This id gets its own title and message, built from a localized string
                 // instead of a nickname.
-                if (mail.person.facebookId == "321654987")
+                if (mail.sender.Id == "321654987")
                 {
-                    string str = Model.localization.Format(0x161300);
-                    Title_Label.text = Model.localization.Format(0x54205A81,str);
-                    Message_Label.text = Model.localization.Format(0xB496495A,str);
+                    string str = Model.Localization.Format(0x161300);
+                    Title_Label.text = Model.Localization.Format(0x54205A81,str);
+                    Message_Label.text = Model.Localization.Format(0xB496495A,str);
                 }
-                else if (Model.userData.userList.ContainsKey(mail.person.facebookId) == false)
+                else if (Model.UserInfo.OtherPersons.ContainsKey(mail.sender.Id) == false)
                 {
-                    Title_Label.text = Model.localization.Format(0xF72DA9D0, mail.person.NickName);
-                    Message_Label.text = Model.localization.Format(0x4FBA312C,mail.person.NickName);
+                    Title_Label.text = Model.Localization.Format(0xF72DA9D0, mail.sender.DisplayName);
+                    Message_Label.text = Model.Localization.Format(0x4FBA312C,mail.sender.DisplayName);
                 }
                 else
                 {
-                    Title_Label.text = Model.localization.Format(0x54205A81, mail.person.NickName);
-                    Message_Label.text = Model.localization.Format(0xB496495A, mail.person.NickName);
+                    Title_Label.text = Model.Localization.Format(0x54205A81, mail.sender.DisplayName);
+                    Message_Label.text = Model.Localization.Format(0xB496495A, mail.sender.DisplayName);
                 }
             }
 
@@ -115,40 +115,40 @@ namespace WaterToss
                 Message_Label.text += "\n" + GetGiftString(mailData);
             }
 
-            string spriteName = Model.giftData.GetSpriteName(giftTypeCount, mailData);
+            string spriteName = Model.ResInfo.GetSpriteName(giftTypeCount, mailData);
             ChangeItemImage(spriteName);
         }
 
         public void SetPermitRequestMail(PermitRequestMail mailData, MapController.Stage tStageData, int tClearedStageNumber)
         {
             mail = mailData;
-            Title_Label.text = Model.localization.Format(0x9F87874E);
+            Title_Label.text = Model.Localization.Format(0x9F87874E);
 
             string stageName = null;
             // With no stage data, the name falls back to a localized label followed by the cleared
             // stage number.
             if (tStageData == null)
             {
-                stageName = string.Format("{0} {1}", Model.localization.Format(0xC49C5542), tClearedStageNumber);
+                stageName = string.Format("{0} {1}", Model.Localization.Format(0xC49C5542), tClearedStageNumber);
                    
             }
-            else if(string.IsNullOrEmpty(tStageData.gameUsedTableData.data.Name) == false)
+            else if(string.IsNullOrEmpty(tStageData.City.name) == false)
             {
-                stageName = tStageData.gameUsedTableData.data.Name;
+                stageName = tStageData.City.name;
             }
             else
             {
-                stageName = tStageData.gameUsedTableData.data.MagnetName;
+                stageName = tStageData.City.countryName;
             }
 
-            if (mail == null || mail.person == null)
+            if (mail == null || mail.sender == null)
             {
                 Message_Label.text = string.Empty;
             }
             else
             {
 
-                Message_Label.text = Model.localization.Format(0x39BB4838, new System.Object[] { mail.person.NickName, stageName });
+                Message_Label.text = Model.Localization.Format(0x39BB4838, new System.Object[] { mail.sender.DisplayName, stageName });
 
 
             }
@@ -190,31 +190,31 @@ namespace WaterToss
         private int GetGiftTypeCount(MessageMail data)
         {
             int count = 0;
-            if (data.heart > 0)
+            if (data.cash > 0)
             {
                 count++;
             }
-            if (data.stamina > 0)
+            if (data.mileage > 0)
             {
                 count++;
             }
-            if (data.map > 0)
+            if (data.magnet > 0)
             {
                 count++;
             }
-            if (data.city > 0)
+            if (data.vortex > 0)
             {
                 count++;
             }
-            if (data.spin > 0)
+            if (data.clock > 0)
             {
                 count++;
             }
-            if (data.randomGacha > 0)
+            if (data.gold > 0)
             {
                 count++;
             }
-            if (data.socialcoin > 0)
+            if (data.bstaff > 0)
             {
                 count++;
             }
@@ -226,50 +226,50 @@ namespace WaterToss
             StringBuilder sb = new StringBuilder();
 
             int works = 0;
-            if (data.heart > 0)
+            if (data.cash > 0)
             {
-                sb.Append(Model.localization.Format(0xCB19856E, Model.localization.Format(0x17A2A9), data.heart));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Localization.Format(0x17A2A9), data.cash));
                 works++;
             }
 
-            if (data.stamina> 0)
+            if (data.mileage> 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.localization.Format(0xCB19856E, Model.localization.Format(0x9DD4C5C6), data.stamina));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Localization.Format(0x9DD4C5C6), data.mileage));
                 works++;
             }
 
-            if (data.map > 0)
+            if (data.magnet > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.localization.Format(0xCB19856E, Model.dynamicData.mapKey.Name, data.map));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.pump.name, data.magnet));
                 works++;
             }
 
-            if (data.city > 0)
+            if (data.vortex > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.localization.Format(0xCB19856E, Model.dynamicData.passBooK.Name, data.city));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.trap.name, data.vortex));
                 works++;
             }
 
-            if (data.spin > 0)
+            if (data.clock > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.localization.Format(0xCB19856E, Model.dynamicData.whiteFeather.Name, data.spin)); 
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.presto.name, data.clock)); 
                 works++;
             }
             
-            if(data.randomGacha > 0)
+            if(data.gold > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.localization.Format(0xCB19856E, Model.dynamicData.randomCostumeStamp.Name, data.randomGacha));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.spray.name, data.gold));
                 works++;
             }
-            if(data.socialcoin > 0)
+            if(data.bstaff > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.localization.Format(0xCB19856E, Model.dynamicData.socialCoin.Name, data.socialcoin));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.fan.name, data.bstaff));
                 works++;
             }
             return sb.ToString();

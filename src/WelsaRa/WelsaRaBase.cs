@@ -40,7 +40,7 @@ namespace WelsaRa
 		{
 			// Fixed login answer built from the local user id; Provider is always "4" and Success
 			// always "true".
-			string loggedInfoes = "{\"Success\":\"true\",\"Id\":\"CalsariaId" + WaterToss.Model.m_userStatus.m_userId + "\",\"SessionToken\":\"CalsariaAccessToken" + WaterToss.Model.m_userStatus.m_userId + "\",\"Provider\":\"4\",}";
+			string loggedInfoes = "{\"Success\":\"true\",\"Id\":\"CalsariaId" + WaterToss.Model.UserInfo.MyId + "\",\"SessionToken\":\"CalsariaAccessToken" + WaterToss.Model.UserInfo.MyId + "\",\"Provider\":\"4\",}";
 			return loggedInfoes;
 		}
 		
@@ -91,7 +91,7 @@ namespace WelsaRa
 			}
 			else
 			{
-				if(LocaleConfig.Current == LocaleConfig.LanguageType.TW)
+				if(LocaleConfig.CurrentLanguageType == LocaleConfig.LanguageType.TW)
 					Application.OpenURL(REAL_URL_TW);
 				else
 					Application.OpenURL(REAL_URL);
@@ -102,7 +102,7 @@ namespace WelsaRa
 		{
 			// Device id is derived from the user id, so it stays the same for a user across
 			// devices.
-			return "CalsariaDeviceId" + WaterToss.Model.m_userStatus.m_userId;
+			return "CalsariaDeviceId" + WaterToss.Model.UserInfo.MyId;
 		}
 
 		public virtual void ResetGuest()

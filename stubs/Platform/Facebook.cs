@@ -1,7 +1,7 @@
 // Stand-in for the Facebook Unity SDK (FB, FBSettings): nobody is signed in to Facebook here, so there is no session to end.
 using System.Collections.Generic;
 
-public static class FB
+public static partial class FB
 {
 	// No Facebook session is ever opened by this stand-in, so logging out has nothing to end.
 	public static void Logout() { }
