@@ -87,7 +87,7 @@ public class FriendUIController : SlidingPanelUIController
         base.Update();
 
         // 오브젝트 초기화
-        if (!_uiObjectInitializeChecker.IsPanelReady)
+        if (!_uiObjectInitializeChecker.Done)
         {
             _uiObjectInitializeChecker.UpdatePanel(_panelFriend);
         }
@@ -311,7 +311,7 @@ public class FriendUIController : SlidingPanelUIController
             return;
         }
 
-        UIEEventDispatcher eventDispatcher = msg.Subject as UIEEventDispatcher;
+        UIEEventDispatcher eventDispatcher = msg.Property as UIEEventDispatcher;
         // Expects the button to be a direct child of the cell object.
         UIFriendListCustomCell uiFriendListCustomCell = eventDispatcher.transform.parent.GetComponent<UIFriendListCustomCell>();
 

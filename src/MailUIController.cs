@@ -107,7 +107,7 @@ public class MailUIController : SlidingPanelUIController
 		
 		// Panel setup runs first; the scroll view is refreshed only on later frames, once it is
 		// ready.
-		if (!ObjectInitializer.isPanelUpdated) {
+		if (!ObjectInitializer.Done) {
 			ObjectInitializer.UpdatePanel(panel);
 		}
 		else if (ObjectInitializer.IsRefreshReady(scrollView)) {
@@ -242,7 +242,7 @@ public class MailUIController : SlidingPanelUIController
 	[Handler("TicketList_ScrollView/Select_Toggle")]
 	void Handler_TicketListScrollView_SelectToggle(UIEEventDispatcher.StateChanged msg)
 	{
-		UIEEventDispatcher ed = msg.Subject as UIEEventDispatcher;
+		UIEEventDispatcher ed = msg.Property as UIEEventDispatcher;
 		
 		UITicketListCustomCell cell = ed.transform.parent.GetComponent<UITicketListCustomCell>();
 		

@@ -78,7 +78,7 @@ public class SendTicketUIController : SlidingPanelUIController
 		if (UIELayerManager.GetVisible("Map") == false)
 			return;
 
-		if (false == mUIDrawInitializer.IsPanelRefreshed)
+		if (false == mUIDrawInitializer.Done)
 		{
 			mUIDrawInitializer.UpdatePanel(mPanelLayer);
 		}
@@ -453,7 +453,7 @@ public class SendTicketUIController : SlidingPanelUIController
 		
 		MasterAudio.PlaySound("ButtonPressed");
 
-        UIEEventDispatcher dispatcher = message.Subject as UIEEventDispatcher;
+        UIEEventDispatcher dispatcher = message.Property as UIEEventDispatcher;
         if (dispatcher == null) return;
 
         UISendTicketListCustomCell customCell = dispatcher.transform.parent.GetComponent<UISendTicketListCustomCell>();
@@ -505,7 +505,7 @@ public class SendTicketUIController : SlidingPanelUIController
 		
 		MasterAudio.PlaySound("ButtonPressed");
 
-        UIEEventDispatcher dispatcher = message.Subject as UIEEventDispatcher;
+        UIEEventDispatcher dispatcher = message.Property as UIEEventDispatcher;
         if (dispatcher == null) return;
 
         UISendTicketListCustomCell customCell = dispatcher.transform.parent.GetComponent<UISendTicketListCustomCell>();

@@ -78,7 +78,7 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
     if (!UIELayerManager.GetVisible("Map")) return;
     // Until the initializer reports finished it keeps working on the panel. After that, the scroll
     // view is rebuilt only on frames where SetFriendsList has flagged it ready.
-    if (!_uiObjectsInitializer.isFin) _uiObjectsInitializer.UpdatePanel(_welsaRaFriendShareUI_Panel);
+    if (!_uiObjectsInitializer.Done) _uiObjectsInitializer.UpdatePanel(_welsaRaFriendShareUI_Panel);
     else if (_uiObjectsInitializer.IsRefreshReady(_welsaRaFriendShareList_ScrollView)) 
       _uiObjectsInitializer.UpdateScrollView(_welsaRaFriendShareList_ScrollView, _welsaRaFriendShareList_Grid);
   }
@@ -137,7 +137,7 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
     if (!CheckLoggedIn()) return;
     MasterAudio.PlaySound("ButtonPressed");
     
-    UIEEventDispatcher buttonDispatcher = handler.Subject as UIEEventDispatcher;
+    UIEEventDispatcher buttonDispatcher = handler.Property as UIEEventDispatcher;
     if (buttonDispatcher == null) return;    
 
     // The button is a child of the row, so the row component is read from its parent.
