@@ -387,7 +387,7 @@ public class FriendUIController : SlidingPanelUIController
         _systemMessageController.ShowWaitingIndicator(false, false);
 
         // A failure or a negative response code keeps the typed text so it can be retried.
-        if (!msg._bSucceeded || msg._nResponse < 0)
+        if (!msg.hasNoError || msg.response < 0)
         {
             return;
         }
@@ -401,7 +401,7 @@ public class FriendUIController : SlidingPanelUIController
     {
         _systemMessageController.ShowWaitingIndicator(false, false);
 
-        if (!msg._bSucceeded || msg._nResponse < 0)
+        if (!msg.hasNoError || msg.response < 0)
         {
             return;
         }
@@ -517,7 +517,7 @@ public class FriendUIController : SlidingPanelUIController
         {
             _inputChangeNickname.value = string.Empty;
         }
-        else if (string.IsNullOrEmpty(Model.UserInfo.MyMe.Name) && !_loginController.IsLogin)
+        else if (string.IsNullOrEmpty(Model.UserInfo.MyMe.Name) && !_loginController.IsLoggedIn)
         {
             _inputChangeNickname.value = string.Empty;
         }
@@ -576,7 +576,7 @@ public class FriendUIController : SlidingPanelUIController
         {
             controllerState = false;
         }
-        else if (string.IsNullOrEmpty(Model.UserInfo.MyMe.Name) && !_loginController.IsLogin)
+        else if (string.IsNullOrEmpty(Model.UserInfo.MyMe.Name) && !_loginController.IsLoggedIn)
         {
             controllerState = false;
         }
@@ -591,13 +591,13 @@ public class FriendUIController : SlidingPanelUIController
     //로그인 됐는지 체크
     private bool CheckLoggedIn()
     {
-        if (_loginController.IsLogin == false)
+        if (_loginController.IsLoggedIn == false)
         {
             GameSystem.Dispatch(new PopupController.NotLoggedIn());
         }
 
         // Reads IsLogin again rather than using the value checked above.
-        return _loginController.IsLogin;
+        return _loginController.IsLoggedIn;
     }
 
     // 친구목록 스크롤뷰를 다시 만듬(콜백함수 부를 필요 없을때)

@@ -164,8 +164,8 @@ public class MailUIController : SlidingPanelUIController
 			}
 			
 			systemMessageController.ShowWaitingIndicator(true);
-			var call = Cloud.QueryStatusEx.CallAsync(Setting.userId, Setting.gameKey, Fns.getLocale());
-			call.request.callbackMessageForCaller = "TicketUI/RefreshMessages";
+			var call = Cloud.QueryStatusEx.CallAsync(GameSystem.Config["Version"], Model.ServerInfo.LastRefreshStatusTime, Model.UserInfo.Friends.Keys);
+			call.Response.ResponseMessageId = "TicketUI/RefreshMessages";
 		}
 	}
 	
@@ -192,7 +192,7 @@ public class MailUIController : SlidingPanelUIController
 	{
 		systemMessageController.ShowWaitingIndicator(false);
 
-		if (!msg.success) {
+		if (!msg.hasNoError) {
 			return;
 		}
 		
@@ -476,10 +476,10 @@ public class MailUIController : SlidingPanelUIController
 	
 	bool CheckLoggedIn()
 	{
-		if (!loginController.isLoggedIn) {
+		if (!loginController.IsLoggedIn) {
 			GameSystem.Dispatch(new PopupController.NotLoggedIn());
 		}
-		return loginController.isLoggedIn;
+		return loginController.IsLoggedIn;
 	}
 	
 	void UpdateButtonState() {

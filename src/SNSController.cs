@@ -90,7 +90,7 @@ public class SNSController : Module
 	[Handler]
 	void Handler_LoginController_LoginFinished(LoginController.LoginFinished m)
 	{
-		if(!m.newlyLogIn)
+		if(!m.firstLogged)
 			return;
 
 		if(!LocaleConfig.IsUSLocale)
@@ -152,7 +152,7 @@ public class SNSController : Module
 	[Handler]
 	public void Handler_ForceLinkFacebook_Response(Cloud.ForceLinkFacebook.Response r)
 	{
-		if (r.success && r.userFlag >= 0)
+		if (r.hasNoError && r.response >= 0)
 		{
 			UpdateFacebookInfoes();
 			RequestUpdateSNSInfoes(SNS.Facebook, fb.me.Name);
@@ -194,9 +194,9 @@ public class SNSController : Module
 	{
 		// The server echoes back the snsType that FindAllSnsFriends set on the call, so Linked is
 		// reported for the network that started the query.
-		SNS snsType = (SNS)r.snsType;
+		SNS snsType = (SNS)r.cookie;
 		
-		if (r.failed)
+		if (r.isError)
 		{
 			GameSystem.Dispatch(new Linked{snsType = snsType});
 		}
@@ -259,14 +259,14 @@ public class SNSController : Module
 	[Handler]
 	public void Handler_LinkFacebook_Response(Cloud.LinkFacebook.Response r)
 	{
-		if (r.failed)
+		if (r.isError)
 			GameSystem.Dispatch(new Linked());
-		else if (r.userFlag >= 0)
+		else if (r.response >= 0)
 		{
 			Registered m = new Registered();
 			GameSystem.Dispatch(m);
 		}
-		else if (r.userFlag == -1)
+		else if (r.response == -1)
 			GameSystem.Dispatch(new AskUnlinkPopup(), "AskUnlinkPopup_Facebook", this);
 		else
 			GameSystem.Dispatch(new Linked());
@@ -277,7 +277,7 @@ public class SNSController : Module
 	{
 		// Cleared first, even on failure, so a later link can request a name change again.
 		facebookChangeNameRequested = false;
-		if(!r.success || r.userFlag < 0)
+		if(!r.hasNoError || r.response < 0)
 			return;
 
 		FindAllSnsFriends(SNS.Facebook);
@@ -295,7 +295,7 @@ public class SNSController : Module
 		}
 
 		Cloud.Call call = Cloud.ChangeNickname.CallAsync(m.sns_id, true);
-		call.param.nickname = m.snsType.ToString();
+		call.Response.ResponseMessageId = m.snsType.ToString();
 		// Set after the call so that RequestUpdateSNSInfoes and Handler_ChangeName do not start a
 		// second rename before the response arrives.
 		facebookChangeNameRequested = true;
@@ -304,21 +304,21 @@ public class SNSController : Module
 	[Handler("Facebook")]
 	public void Handler_ChangeNickname_Facebook(Cloud.ChangeNickname.Response r)
 	{
-		if(r.success && r.userFlag >= 0)
+		if(r.hasNoError && r.response >= 0)
 			FindAllSnsFriends(SNS.Facebook);
 	}
 	
 	[Handler("Twitter")]
 	public void Handler_ChangeNickname_Twitter(Cloud.ChangeNickname.Response r)
 	{
-		if(r.success && r.userFlag >= 0)
+		if(r.hasNoError && r.response >= 0)
 			FindAllSnsFriends(SNS.Twitter);
 	}
 	
 	[Handler("WelsaRa")]
 	public void Handler_ChangeNickname_WelsaRa(Cloud.ChangeNickname.Response r)
 	{
-		if(r.success && r.userFlag >= 0)
+		if(r.hasNoError && r.response >= 0)
 			FindAllSnsFriends(SNS.WelsaRa);
 	}
 
@@ -395,15 +395,15 @@ public class SNSController : Module
 	[Handler]
 	public void Handler_LinkTwitter_Response(Cloud.LinkTwitter.Response r)
 	{
-		if (r.failed)
+		if (r.isError)
 			GameSystem.Dispatch(new Linked{snsType = SNS.Twitter});
-		else if (r.userFlag >= 0)
+		else if (r.response >= 0)
 		{
 			Registered m = new Registered();
 			m.snsType = SNS.Twitter;
 			GameSystem.Dispatch(m);
 		}
-		else if (r.userFlag == -1)
+		else if (r.response == -1)
 			GameSystem.Dispatch(new AskUnlinkPopup{snsType = SNS.Twitter}, "AskUnlinkPopup_Twitter", this);
 		else
 			GameSystem.Dispatch(new Linked{snsType = SNS.Twitter});
@@ -412,7 +412,7 @@ public class SNSController : Module
 	[Handler]
 	public void Handler_ForceLinkTwitter_Response(Cloud.ForceLinkTwitter.Response r)
 	{
-		if (r.success && r.userFlag >= 0)
+		if (r.hasNoError && r.response >= 0)
 		{
 			UpdateTwitterInfoes();
 			RequestUpdateSNSInfoes(SNS.Twitter, tw.me.name);
@@ -434,7 +434,7 @@ public class SNSController : Module
 	[Handler]
 	public void Handler_Cloud_AccountDeleted(Cloud.DropOutAccount.Response r)
 	{
-		if(!r.success)
+		if(!r.hasNoError)
 			return;
 		
 		fb.Logout();
@@ -517,7 +517,7 @@ public class SNSController : Module
 
 		Cloud.Call call = Cloud.QuerySnsUsers.CallAsync(facebookList, twitterList, welsaraList);
 		// Set on the call so the response can tell which network started the search.
-		call.param.snsType = snsType;
+		call.Response.cookie = snsType;
 	}
 	
 	// help method

@@ -279,10 +279,10 @@ public class SNSUIController : SlidingPanelUIController
 		
 		// Linking is offered only on device, with GPGS login, and when Facebook is neither logged
 		// in nor mid-link.
-		buttonActivation = !UnityEngine.Application.isEditor && loginController.IsGPGS &&
+		buttonActivation = !UnityEngine.Application.isEditor && loginController.IsLoggedIn &&
 			Model.SNSInfo.FacebookLogged == false && snsController.isLinkingFacebook == false;
 
-		labelIsText = loginController.IsGPGS == true && Model.SNSInfo.FacebookLogged == true;
+		labelIsText = loginController.IsLoggedIn == true && Model.SNSInfo.FacebookLogged == true;
 		labelIndicator = snsController.isLinkingFacebook;
 		userFBNickname = Model.SNSInfo.FacebookName;
 
@@ -305,11 +305,11 @@ public class SNSUIController : SlidingPanelUIController
 	{
 		// Same rule as Facebook: only on device, with GPGS, not logged in and not currently
 		// linking.
-		bool buttonActive = !UnityEngine.Application.isEditor && loginController.IsGPGS &&
+		bool buttonActive = !UnityEngine.Application.isEditor && loginController.IsLoggedIn &&
 			Model.SNSInfo.TwitterLogged == false &&
 				snsController.isLinkingTwitter == false;
 
-		bool isTW = loginController.IsGPGS && Model.SNSInfo.TwitterLogged == true;
+		bool isTW = loginController.IsLoggedIn && Model.SNSInfo.TwitterLogged == true;
 
 		if (UnityEngine.Application.isEditor) {
 			twitterLabel.text = "Editor can't login";

@@ -380,11 +380,11 @@ public class SendTicketUIController : SlidingPanelUIController
 			if (WaterToss.Model.ServerInfo.CanRefreshStatusManually())
 			{
 				Cloud.Call call = Cloud.QueryStatusEx.CallAsync(
-					WaterToss.Model.Controller.SSID,
-					WaterToss.Model.Controller.UIDcode,
-					WaterToss.Model.Controller.BundleIdentifier);
+					GameSystem.Config["Version"],
+					WaterToss.Model.ServerInfo.LastRefreshStatusTime,
+					WaterToss.Model.UserInfo.Friends.Keys);
 
-				call.Responder.Scene = "SendTicketUI";
+				call.Response.ResponseMessageId = "SendTicketUI";
 			}
         }
     }
@@ -626,7 +626,7 @@ public class SendTicketUIController : SlidingPanelUIController
 
         // Both the ok flag and a non-negative error code are required before the popup is treated
         // as done. The field is refreshed either way, so a rejected name reverts.
-        if (message.isOk == true && message.errorCode >= 0)
+        if (message.hasNoError == true && message.response >= 0)
         {
             GameSystem.Dispatch(new PopupController.ClosePopupFromOutside() { m_isClose = true });
         }

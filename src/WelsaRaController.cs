@@ -636,7 +636,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 			// refreshes that follow a purchase.
 			var Call = Cloud.RefreshCalsariaPoint.CallAsync();
 			
-			Call._sentParam.From = "Purchase";
+			Call.Response.cookie = "Purchase";
 		}
 		else
 		{
@@ -666,7 +666,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 			// device's id to the server. NextProvider is recorded so a later failure or completion
 			// can report which provider was being bound.
 			var call = Cloud.BindCalsariaGuestToSns.CallAsync(NextLogin.Id, id, token, GetDeviceId(), "Welsara");
-			call._sentParam.From = WelsaRaConstants.Provider.WelsaRa.ToString();
+			call.Response.cookie = WelsaRaConstants.Provider.WelsaRa.ToString();
 			
 			NextProvider = WelsaRaConstants.Provider.WelsaRa;
 		}
@@ -689,7 +689,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 			var token = System.Convert.ToString(ret["AccessToken"]);
 			
 			var call = Cloud.BindCalsariaGuestToSns.CallAsync(NextLogin.Id, id, token, GetDeviceId(), "Facebook");
-			call._sentParam.From = WelsaRaConstants.Provider.Facebook.ToString();
+			call.Response.cookie = WelsaRaConstants.Provider.Facebook.ToString();
 			
 			NextProvider = WelsaRaConstants.Provider.Facebook;
 		}
@@ -702,15 +702,15 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	public void Handler_Cloud_BindCalsariaGuestToSns(Cloud.BindCalsariaGuestToSns.Response message)
 	{
-		Debug.Log("BindCalsariaGuestToSns.Response : " + message.Success + " / " + message.Err);
+		Debug.Log("BindCalsariaGuestToSns.Response : " + message.hasNoError + " / " + message.response);
 		
-		if(message.Success)
+		if(message.hasNoError)
 		{
-			// Err values: 0 means bound, 1 means the social account is already used elsewhere, -1
+			// response values: 0 means bound, 1 means the social account is already used elsewhere, -1
 			// means failure. For 0 and 1 the guest is reset and the binding info is saved as
 			// Guest. For 0, user info is then reloaded with bBinding true, so the chain ends in
-			// BindCompleted. Any other Err value sends nothing.
-			switch(message.Err)
+			// BindCompleted. Any other response value sends nothing.
+			switch(message.response)
 			{
 			case 0:
 				ResetGuest();
@@ -753,13 +753,13 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		// The loading indicator is hidden on every response, whether or not it succeeded.
 		GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator());
 		
-		// A negative Err counts as failure even when Success is true.
-		if(message.Success == true && message.Err >= 0)
+		// A negative response code counts as failure even when hasNoError is true.
+		if(message.hasNoError == true && message.response >= 0)
 		{
 			Model.GameInfo.gem = message.CalsariaPoint;
 			GameSystem.Dispatch(new StorageController.RequestSave());
 		}
-		else if("Purchase".Equals(message.From))
+		else if("Purchase".Equals(message.cookie))
 		{
 			GameSystem.Dispatch(new PurchaseFailed());
 		}
@@ -810,7 +810,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 	[Handler]
 	private void Handler_Cloud_AccountDeleted(Cloud.DropOutAccount.Response result)
 	{
-		if(!result.Success) return;
+		if(!result.hasNoError) return;
 		
 		welsara.Logout();
 	}

@@ -231,10 +231,10 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
   /// </summary>
   private bool CheckLoggedIn()
   {
-    if (!_loginController.isLoggedIn)
+    if (!_loginController.IsLoggedIn)
       GameSystem.Dispatch(new PopupController.NotLoggedIn());
 
-    return _loginController.isLoggedIn;
+    return _loginController.IsLoggedIn;
   }
   #endregion
 }
