@@ -51,29 +51,29 @@ public class AdjustController : Module
 	{
 		// Only paid, successful purchases whose store id is found in the shop info are reported as
 		// revenue.
-		if (message.isPaid && message.paymentResult == Payment.PaymentResult.Success)
+		if (message.purchase_succeed && message.result == PurchaseCode.Success)
 		{
-			ShopItemInfo itemInfo = Model.shopInfo.FindByStoreId(message.storeItemId);
+			ShopItemInfo itemInfo = Model.ShopInfo.FindByStoreId(message.productId);
 			if (itemInfo != null)
 			{
 				float price = 0;
 				if (itemInfo.currency == "USD")
 				{
 					// USD is sent in cents, e.g. 0.99 becomes 99.
-					price = itemInfo.priceCash * 100;
+					price = itemInfo.price * 100;
 				}
 				else if (itemInfo.currency == "KRW")
 				{
 					// KRW is scaled by 0.1, e.g. 1200 won becomes 120.
-					price = itemInfo.priceCash * 0.1f;
+					price = itemInfo.price * 0.1f;
 				}
 				else
 				{
 					// Any other currency is treated like USD and multiplied by 100.
-					price = itemInfo.priceCash * 100;
+					price = itemInfo.price * 100;
 				}
 
-				Adjust.trackRevenue(price, message.storeItemId);
+				Adjust.trackRevenue(price, message.productId);
 			}
 		}
 	}
@@ -99,10 +99,10 @@ public class AdjustController : Module
 		Adjust.appDidLaunch(adjust.appToken, adjust.environment, adjust.logLevel, adjust.sendInBackground);
 
 		// Google Play builds report the Google launch token, all others the Facebook one.
-		var eventToken = LocaleConfig.useGooglePlay ? LaunchToken_For_Google : LaunchToken_For_Faceboook;
+		var eventToken = LocaleConfig.IsAndroidBuild ? LaunchToken_For_Google : LaunchToken_For_Faceboook;
 		var properties = new Dictionary<string, string>()
 		{
-			 { "user", Model.setting.userId },
+			 { "user", Model.UserInfo.MyId },
 			 { "api_key", LocaleConfig.adjustApiKey }
 		};
 

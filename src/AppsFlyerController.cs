@@ -50,11 +50,11 @@ public class AppsFlyerController : Module
 	{
 		// 추가한 친구에 대하여 이벤트를 전송한다
 		if (Application.isEditor) return;
-		if (message.result == false) return;
+		if (message.hasNoError == false) return;
 		// Ids that are null or empty are skipped; each remaining id is sent as its own event.
-		for (int i = 0; i < message.userIds.Count; i++)
+		for (int i = 0; i < message.Request.IdsToAdd.Count; i++)
 		{
-			string userId = message.userIds[i] as string;
+			string userId = message.Request.IdsToAdd[i] as string;
 			if (!userId.IsNullOrEmpty())
 			{
 				TrackEvent("FriendAdded", userId);
@@ -67,18 +67,18 @@ public class AppsFlyerController : Module
 	{
 		if (Application.isEditor) return;
 
-		if (message.isPurchasedFromStore == false) return;
+		if (message.success == false) return;
 
-		TrackEvent("CashPurchased", message.receipt);
+		TrackEvent("CashPurchased", message.receiptData);
 	}
 
 	[Handler]
 	public void Handler_ParseController_ItemPurchased(ParseController.ItemPurchased message)
 	{
 		if (Application.isEditor) return;
-		if (message.isPurchasedFromStore == false) return;
+		if (message.success == false) return;
 
-		TrackEvent("ItemPurchased", message.receipt);
+		TrackEvent("ItemPurchased", message.itemId);
 	}
 	
 	[Handler]
@@ -88,7 +88,7 @@ public class AppsFlyerController : Module
 
 		// Store purchases are reported from ParseController as well, so a WelsaRa purchase is
 		// counted here on its own.
-		TrackEvent("CashPurchased", message.productId.ToString());
+		TrackEvent("CashPurchased", message.Points.ToString());
 	}
 
 	[Handler]
@@ -116,13 +116,13 @@ public class AppsFlyerController : Module
 	public void Handler_WelsaRaController_BindFinished(WelsaRaController.BindFinished message)
 	{
 		if (Application.isEditor) return;
-		if (message.result == false) return;
+		if (message.Success == false) return;
 		
 		Debug.Log("AppsFlyer BindFinished");
 		
 		// Only binds from a guest to WelsaRa or Facebook are tracked; other source providers send
 		// nothing, although the second log still runs.
-		switch (message.sourceProvider)
+		switch (message.Provider)
 		{
 			case WelsaRaConstants.Provider.WelsaRa:
 				TrackEvent("guestToWelsara", string.Empty);
@@ -132,7 +132,7 @@ public class AppsFlyerController : Module
 				break;
 		}
 		
-		Debug.Log("AppsFlyer BindFinished Sended : " + message.sourceProvider);
+		Debug.Log("AppsFlyer BindFinished Sended : " + message.Provider);
 	}
 
 	#endregion
@@ -148,9 +148,9 @@ public class AppsFlyerController : Module
 
 		// The customer id is set only when a WelsaRa id is already stored, so a first launch
 		// before login goes without it.
-		if (!Model.setting.welsaraId.IsNullOrEmpty())
+		if (!Model.UserInfo.MyId.IsNullOrEmpty())
 		{
-			AppsFlyer.setCustomerUserID(Model.setting.welsaraId);
+			AppsFlyer.setCustomerUserID(Model.UserInfo.MyId);
 		}
 
 		// Offline launches are never reported, and the install event below is skipped along with

@@ -124,6 +124,6 @@ public class IAPController : Module
         //=========================
         // Android
         //=========================
-        _iab.Purchased(msg.cash_succeed, msg.playerfab_errorcode, msg.receipt);                      
+        _iab.Purchased(msg.success, msg.errCode, msg.receiptData);                      
     }
 }

@@ -126,7 +126,7 @@ public class IAP_Google : IAPBase
         // The receipt is saved before it is reported, so a crash before consume can be recovered
         // later.
         Model.IAPInfo.AddIAPRecord( purchase.productId, purchase.originalJson, purchase.signature );
-        Model.UserData.Save();
+        Model.Storage.Save();
 
         GameSystem.Dispatch(new IAPController.PurchaseResponse { purchase_request_ok = true, product_id = purchase.productId, signature = purchase.signature, receit = purchase.originalJson });
     }
@@ -192,7 +192,7 @@ public class IAP_Google : IAPBase
         string _signature = (_iap_record != null) ? _iap_record.signature : string.Empty;
 
         Model.IAPInfo.RemoveIAPRecord(productInfo.productId);
-        Model.UserData.Save();
+        Model.Storage.Save();
 
         // Both Success and DuplicateReceipt count as a successful purchase for the game.
         GameSystem.Dispatch(new IAPController.Purchased { purchase_succeed = (code == PurchaseCode.Success || code == PurchaseCode.DuplicateReceipt), result = code, productId = _copied_productInfo.productId, signature = _signature });

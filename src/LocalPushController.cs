@@ -46,7 +46,7 @@ public class LocalPushController : Melvezo.Module
 			UnregisterPush(PushType.Heart);
 			return ;
 		}
-		TimeSpan nextHeartTime = Model.GameInfo.NextHeartTime;
+		TimeSpan nextHeartTime = Model.GameInfo.TimeToNextHeart;
 		if (nextHeartTime <= TimeSpan.Zero)
         {
 			UnregisterPush(PushType.Heart);
@@ -77,26 +77,26 @@ public class LocalPushController : Melvezo.Module
         {
             return ;
         }
-        int permitPrice = Model.RingInfo.GetPermitPrice(message.ticketType);
+        int permitPrice = Model.ShopInfo.GetPermitPrice(message.stageno);
         int num2 = permitPrice;
         if (num2 == 0) 
         {
             return ;
         }
         TimeSpan TimeSpanMine = TimeSpan.Zero;
-		// The ticket is ready again three cooltimes after PermitStart.
+		// The ticket is ready again three cooltimes after dateget.
 		for (int i = 0; i < 3; i++)
         {
-			TimeSpanMine += message.PermitCooltime;
+			TimeSpanMine += message.tickettime;
 		}
-        DateTime dateTime = message.PermitStart.Add(TimeSpanMine);
+        DateTime dateTime = message.dateget.Add(TimeSpanMine);
         
-		TimeSpan timeSpan = dateTime.Subtract(message.CurrentTime);
-		// Each entry in RingDatas takes one cooltime off the wait. With a 10-minute cooltime, 25
+		TimeSpan timeSpan = dateTime.Subtract(message.current);
+		// Each entry in permitpersons takes one cooltime off the wait. With a 10-minute cooltime, 25
 		// minutes left and one entry, the reminder comes in 15 minutes.
-		for (int i = 0; i < message.RingDatas.Count; i++)
+		for (int i = 0; i < message.permitpersons.Count; i++)
         {
-			timeSpan -= message.PermitCooltime;
+			timeSpan -= message.tickettime;
 		}
 		if (timeSpan <= TimeSpan.Zero)
         {
@@ -122,7 +122,7 @@ public class LocalPushController : Melvezo.Module
     {
         // Switching a reminder on schedules nothing by itself; the next matching game event
         // registers it.
-        if (!message.PushMessageHeart)
+        if (!message.Enabled)
         {
             UnregisterPush(PushType.Heart);
             return ;
@@ -132,7 +132,7 @@ public class LocalPushController : Melvezo.Module
     [Melvezo.Handler]
     public void Handler_OptionInfo_PushMessageTicket_Changed(OptionInfo.PushMessageTicketChanged message)
     {
-        if (!message.PushMessageTicket)
+        if (!message.Enabled)
         {
             UnregisterPush(PushType.Ticket);
             return ;
@@ -146,11 +146,11 @@ public class LocalPushController : Melvezo.Module
         {
             // The message text comes from the language table by key, so it follows the current
             // language.
-            message = Model.LanguageStrTable.Format(1218023067u, new object[0]);
+            message = Model.Localization.Format(1218023067u, new object[0]);
 		}
         else
         {
-            message = Model.LanguageStrTable.Format(408418430u, new object[0]);
+            message = Model.Localization.Format(408418430u, new object[0]);
 		}
 		localPushRegister.RegisterPush(pushType, message, time);
 	}
