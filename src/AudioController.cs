@@ -40,17 +40,17 @@ public class AudioController : Module
 	[Handler("GameStartUI")]
 	public void Handler_GameStartUI_Layer_Enabled(UIELayerManager.Showed showed)
 	{
-		if (!showed.enabled)
+		if (!showed.isVisible)
 			return;
 
-		if (Model.m_userStatus.m_isFirst)
+		if (Model.OptionInfo.Bgm)
 			PlayBGM("BGM_Title");
 	}
 
 	[Handler("Map")]
 	public void Handler_UIELayerManager_Enabled(UIELayerManager.Showed showed)
 	{
-		if (showed.enabled)
+		if (showed.isVisible)
 		{
 			PlayBGM("BGM_Map");
 			PlaySound("Map_Start");
@@ -60,10 +60,10 @@ public class AudioController : Module
 	[Handler]
 	public void Handler_MapUIController(MapUIController.StageSelected info)
 	{
-		City selectedStage = Model.m_gameData.FindCity(info.stageIndex);
+		City selectedStage = Model.Data.FindCity(info.m_stage_num);
 
-		if (selectedStage != null && selectedStage.bossStage)
-			PlayStageBGM(selectedStage.background);
+		if (selectedStage != null && selectedStage.isMajorCity)
+			PlayStageBGM(selectedStage.stageNumber);
 	}
 
 	[Handler]
@@ -90,7 +90,7 @@ public class AudioController : Module
 	[Handler]
 	public void Handler_WaterTank(WaterTossController.StageStarted stageStarted)
 	{
-		if (stageStarted.simulationType == WaterTank.SimulationType.Pinball)
+		if (stageStarted.mode == WaterTank.SimulationType.Pinball)
 		{
 			PlayBGM("BGM_Pinball");
 		}
@@ -103,7 +103,7 @@ public class AudioController : Module
 	[Handler]
 	public void Handler_WaterTank(WaterTossController.StageFinished finished)
 	{
-		if (finished.isSuccess)
+		if (finished.clear)
 		{
 			StopBGM();
 			PlaySound("Stage_Success");
@@ -159,7 +159,7 @@ public class AudioController : Module
 	public void Handler_OptionInfo(OptionInfo.BGMChanged info)
 	{
 		// Only starts music when nothing is playing, replaying the last name.
-		if (Model.m_userStatus.m_isFirst)
+		if (Model.OptionInfo.Bgm)
 		{
 			if (m_bgmPlaySoundResult == null)
 				PlayBGM(m_bgm);
@@ -174,7 +174,7 @@ public class AudioController : Module
 
 	void PlayStageBGM()
 	{
-		PlayStageBGM(Model.m_currentStageSettings.level);
+		PlayStageBGM(Model.StageInfo.stageId);
 	}
 
 	void PlayStageBGM(int stageNumber)
@@ -186,15 +186,15 @@ public class AudioController : Module
 		if (_stage == null)
 			return;
 
-		if (_stage.ms.kind == MapStageSetup.StageKind.Major)
+		if (_stage.Setup.Type == MapStageSetup.StageKind.Major)
 		{
 			PlayBGM("BGM_Stage_City");
 		}
-		else if (_stage.city != null)
+		else if (_stage.City != null)
 		{
 			// Non-major stages alternate by city parity: city 3 gives 3 % 2 + 1 = 2, so
 			// "BGM_Stage_02".
-			PlayBGM(string.Format("BGM_Stage_{0:D02}", _stage.city.number % 2 + 1));
+			PlayBGM(string.Format("BGM_Stage_{0:D02}", _stage.City.stageNumber % 2 + 1));
 		}
 	}
 
@@ -237,13 +237,13 @@ public class AudioController : Module
 
 	private void FadeOutBGM()
 	{
-		if (m_bgmPlaySoundResult != null && m_bgmPlaySoundResult.ActingVariation != null)
+		if (m_bgmPlaySoundResult != null && m_bgmPlaySoundResult.Variation != null)
 		{
-			m_bgmPlaySoundResult.ActingVariation.StopAllCoroutines();
-			m_bgmPlaySoundResult.ActingVariation.FadeOutNow(FADE_TIME);
+			m_bgmPlaySoundResult.Variation.StopAllCoroutines();
+			m_bgmPlaySoundResult.Variation.FadeOutNow(FADE_TIME);
 
 			//-- Sound variation property updater 활성화
-			var _updater = m_bgmPlaySoundResult.ActingVariation.myTransform.GetComponent<SoundGroupVariationUpdater>();
+			var _updater = m_bgmPlaySoundResult.Variation.myTransform.GetComponent<SoundGroupVariationUpdater>();
 			if (_updater != null)
 				_updater.enabled = true;
 		}
@@ -270,7 +270,7 @@ public class AudioController : Module
 
 		//-- 최초 pause 시만
 		if (m_bgmPauseDepth == 1 && !string.IsNullOrEmpty(m_bgm))
-			gameSystem.StartCoroutine(Coroutine_PauseBGM());
+			componentProc.StartCoroutine(Coroutine_PauseBGM());
 	}
 
 	/// <summary>
@@ -312,7 +312,7 @@ public class AudioController : Module
 
 		// Looping is done here rather than by MasterAudio: a stopped track restarts, or the
 		// reserved one takes over.
-		if (m_bgmPlaySoundResult.ActingVariation == null || !m_bgmPlaySoundResult.ActingVariation.isPlaying)
+		if (m_bgmPlaySoundResult.Variation == null || !m_bgmPlaySoundResult.Variation.isPlaying)
 		{
 			//-- 끊겼으면 다시 재생, 예약된 것 체크, MasterAudio 의 Loop 옵션으로는
 			//-- 재생간 간극이 일어나는 문제가 있어서 pause 옵션에서 걸리면 정지시키고

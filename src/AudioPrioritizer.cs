@@ -22,7 +22,7 @@ public static class AudioPrioritizer {
         // Priority is based on the following:
         // proximity (closer = louder = priority)
 
-        var distFromSpeaker = UnityEngine.Vector3.Distance(source.transform.position, MasterAudio.ind.position);
+        var distFromSpeaker = UnityEngine.Vector3.Distance(source.transform.position, MasterAudio.ListenerTrans.position);
 
         float volume;
         if (source.rolloffMode == UnityEngine.AudioRolloffMode.Logarithmic) {

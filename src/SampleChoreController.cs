@@ -39,9 +39,9 @@ public class SampleChoreController : Melvezo.Module {
     [Melvezo.Handler("Map")]
     public void Handler_UIELayerManager_Enabled(Melvezo.UIELayerManager.Showed a)
     {
-        // Only the show transition starts the sample; a hide event with m_bShowed false is
+        // Only the show transition starts the sample; a hide event with isVisible false is
         // ignored, so hiding the panel never starts a second run.
-        if( a.m_bShowed ) {
+        if( a.isVisible ) {
             StartSample();
         }
     }

@@ -36,6 +36,16 @@ public class MasterAudio : MonoBehaviour
 
     public static MasterAudio AudioInstance { get { return Instance; } }
 
+    /// <summary>Where sounds are heard from: the main camera's transform (the game's listener sits on it); null without a main camera.</summary>
+    public static Transform ListenerTrans
+    {
+        get
+        {
+            var cam = Camera.main;
+            return cam != null ? cam.transform : null;
+        }
+    }
+
     /// <summary>The music group playing now (see musicBusName), or null.</summary>
     public string CurrentMusic
     {
