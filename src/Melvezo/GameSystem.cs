@@ -649,12 +649,14 @@ public static class GameSystem {
         SceneInjector.InjectModule( module, s_modules.updateList );
         s_modules.Add( module, (int)priority );
         s_instance.RegisterMethods( module );
+        DebugSystem.devCommandManager.RegisterMethods( module );
         module.OnRegistered();
     }
 
     public static void UnregisterModule(IModule module) {
         module.OnUnregistering();
         s_instance.UnregisterMethods( module );
+        DebugSystem.devCommandManager.UnregisterMethods( module );
         s_modules.Remove( module );
     }
 
