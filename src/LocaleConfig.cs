@@ -181,6 +181,12 @@ public class LocaleConfig
     {
         get
         {
+            // A CDN named in config (key "CDN") takes the place of the build's own.
+            string cdn = Melvezo.GameSystem.Config["CDN"];
+            if (!string.IsNullOrEmpty(cdn))
+            {
+                return cdn;
+            }
             if (IsDevServer)
             {
                 return "http://cdn.example/RingToss/DevDLC";

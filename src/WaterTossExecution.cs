@@ -169,7 +169,7 @@ public class WaterTossExecution : InitialExecution
 	{
         var dlcModule = new DLCModule()
         {
-            Config = LocaleConfig.DlcConfig,
+            WebBasePath = LocaleConfig.IAP_PATCH_URL,
         };
 
         GameSystem.RegisterModule(dlcModule);
