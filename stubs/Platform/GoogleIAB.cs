@@ -21,6 +21,15 @@ public static class GoogleIAB
 	// Test hook, for a test's own call only: with true, purchaseProduct pays; the default is unpaid.
 	public static void SetPaidForTest(bool paid) { paidForTest = paid; }
 
+	// Test hook: a fresh device (unpaid, nothing owned, no answers pending, no listeners left from an earlier start).
+	public static void Reset()
+	{
+		paidForTest = false;
+		orders = 0;
+		owned.Clear();
+		GoogleIABManager.Clear();
+	}
+
 	public static void enableLogging(bool shouldLog) { logging = shouldLog; }
 
 	public static void init(string publicKey)
@@ -104,6 +113,15 @@ public class GoogleIABManager : MonoBehaviour
 			DontDestroyOnLoad(go);
 			instance = go.AddComponent<GoogleIABManager>();
 		}
+	}
+
+	internal static void Clear()
+	{
+		pending.Clear();
+		billingSupportedEvent = null; billingNotSupportedEvent = null;
+		queryInventorySucceededEvent = null; queryInventoryFailedEvent = null;
+		purchaseCompleteAwaitingVerificationEvent = null; purchaseSucceededEvent = null; purchaseFailedEvent = null;
+		consumePurchaseSucceededEvent = null; consumePurchaseFailedEvent = null;
 	}
 
 	internal static void RaiseBillingSupported() { billingSupportedEvent?.Invoke(); }
