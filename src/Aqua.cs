@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using PathologicalGames;
+using Melvezo;
 
 public class Aqua
 {

@@ -12,6 +12,7 @@ public class UILabel : UIWidget
     [SerializeField] Overflow mOverflow = Overflow.ShrinkContent;
     public UIFont bitmapFont;
     public int maxLineWidth;
+    public int spacingX;
 
     public string text { get { return mText; } set { mText = value ?? ""; Resize(); } }
     public int fontSize { get { return mFontSize; } set { mFontSize = value; Resize(); } }

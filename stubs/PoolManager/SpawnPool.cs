@@ -32,6 +32,26 @@ namespace PathologicalGames
 
         void OnDestroy() { PoolManager.Pools.Remove(this); }
 
+        // Despawned instances left idle longer than this many seconds are destroyed; 0 keeps them.
+        public float IdleTimeout;
+        readonly Dictionary<Transform, float> despawnedAt = new Dictionary<Transform, float>();
+
+        void Update()
+        {
+            if (IdleTimeout <= 0f) return;
+            foreach (var prefab in new List<Transform>(despawned.Keys))
+            {
+                var kept = new List<Transform>();
+                foreach (var inst in despawned[prefab])
+                {
+                    if (inst != null && Time.time - despawnedAt[inst] > IdleTimeout) { despawnedAt.Remove(inst); Destroy(inst.gameObject); }
+                    else if (inst != null) kept.Add(inst);
+                }
+                kept.Reverse();
+                despawned[prefab] = new Stack<Transform>(kept);
+            }
+        }
+
         public Transform Spawn(Transform prefab) { return Spawn(prefab, prefab.position, prefab.rotation, transform); }
         public Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot) { return Spawn(prefab, pos, rot, transform); }
 
@@ -92,6 +112,7 @@ namespace PathologicalGames
             Stack<Transform> free;
             if (!despawned.TryGetValue(prefab, out free)) despawned[prefab] = free = new Stack<Transform>();
             free.Push(instance);
+            despawnedAt[instance] = Time.time;
         }
     }
 

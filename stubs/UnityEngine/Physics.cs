@@ -65,6 +65,7 @@ namespace UnityEngine
     {
         [NonSerialized] Vector3 pendingForce, pendingVelocity;
         public Vector3 velocity { get; set; }
+        public float drag, angularDrag;
         public Vector3 angularVelocity { get; set; }
         [SerializeField] float mass = 1f;
         public bool isKinematic { get; set; }
@@ -93,6 +94,8 @@ namespace UnityEngine
                 if (rb.isKinematic) { rb.pendingForce = rb.pendingVelocity = Vector3.zero; continue; }
                 Vector3 v = rb.velocity + rb.pendingVelocity + rb.pendingForce * dt;
                 if (rb.useGravity) v += Physics.gravity * dt;
+                v *= Mathf.Clamp01(1f - rb.drag * dt);
+                rb.angularVelocity *= Mathf.Clamp01(1f - rb.angularDrag * dt);
                 var c = rb.constraints;
                 if ((c & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
                 if ((c & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
