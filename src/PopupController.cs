@@ -862,7 +862,7 @@ public class PopupController : Module
         string popupMsg;
         var type = PopupType.AlertOk;
 
-		var productName = Model.ShopInfo.itemInfoMap[msg.buyValue].name;
+		var productName = Model.ShopInfo.itemInfoMap[msg.message].name;
 
 		if (msg.success)
         {
@@ -871,7 +871,7 @@ public class PopupController : Module
         }
 		else if (msg.illegal)
 		{
-			var needValue = Model.ShopInfo.itemInfoMap[msg.buyValue];
+			var needValue = Model.ShopInfo.itemInfoMap[msg.message];
 			var needPrice = (int)needValue.price;
 			if (needValue.type == "permit")
 			{

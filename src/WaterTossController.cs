@@ -212,7 +212,7 @@ public class WaterTossController : Module
   [Handler]
   public void Handler_StageTimeOver(WaterToss.StageInfo.TimeOvering e)
   {
-    var bonus = WaterToss.Model.GameInfo.GetUnlimitedItem(WaterToss.Model.Data.TimeBonus);
+    var bonus = WaterToss.Model.GameInfo.GetUnlimitedItem(WaterToss.Model.Data.presto);
     // When time runs out, a TimeBonus is spent only if the player holds the unlimited time-bonus
     // item.
     if (bonus != null)
@@ -1043,7 +1043,7 @@ public class WaterTossController : Module
                                         ? WaterToss.Model.StageInfo.overTime
                                         : 999.0f
       ,
-      user_level = WaterToss.Model.CurrentCharacter.Level
+      user_level = WaterToss.Model.GameInfo.NextStage
       ,
       records = WaterToss.Model.GameInfo.localRecord.missionArriveCityMap
     };

@@ -186,13 +186,13 @@ public class WaterTossExecution : InitialExecution
 
 		// Regional services are added on top of the shared set; a build in none of these regions
 		// registers only the shared network modules.
-		if (LocaleConfig.IsKR || LocaleConfig.IsGlobal)
+		if (LocaleConfig.IsKRLocale || LocaleConfig.IsUSLocale)
 		{
 			GameSystem.RegisterModule(new WELVIVIKController());
 			GameSystem.RegisterModule(new GAController());
 		}
 
-		if (LocaleConfig.IsGlobal)
+		if (LocaleConfig.IsUSLocale)
 		{
 			GameSystem.RegisterModule(new OmniataController());
 			// Adjust is registered only on device builds.
@@ -201,13 +201,13 @@ public class WaterTossExecution : InitialExecution
 				GameSystem.RegisterModule(new AdjustController());
 			}
 
-			if (LocaleConfig.IsIOS)
+			if (LocaleConfig.IsIOSBuild)
 			{
 				GameSystem.RegisterModule(new GameCenterController());
 			}
 		}
 
-		if (LocaleConfig.IsSEA)
+		if (LocaleConfig.IsTwLocale)
 		{
 			GameSystem.RegisterModule(new WelsaRaController());
 			GameSystem.RegisterModule(new AppsFlyerController());

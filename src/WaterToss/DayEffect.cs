@@ -148,7 +148,7 @@ namespace WaterToss
                         // used only when the login query is handled and reports a migration.
                         LoginController.QueryLoggedIn query = new LoginController.QueryLoggedIn();
                         GameSystem.Dispatch(query);
-                        if (!query.Handled || !query.IsMigration)
+                        if (!query.Success || !query.IsLoggedIn)
                         {
                             return Model.Localization.Format(923425052U);
                         }

@@ -27,6 +27,7 @@ namespace WaterToss {
 		public bool						isRewardAdExpendTime;
 		public bool						isReplayUsed;
 		public bool						newRec;
+		public bool						isItemUsedInThisEpisode;
 		public int						nearlyPlayCount;
 		public int						addPoint;
 		public int						harvestedPoint;
@@ -175,11 +176,13 @@ namespace WaterToss {
 			this.isTimeOvered				= false;
 			this.isTimeWarning				= false;
 			this.isReplayUsed				= false;
+			this.isClearAnimationPlayed		= false;
+			this.isItemUsedInThisEpisode	= false;
 			this.consecutiveInGarbbageCount	= cityGameData.fGarbbageCount;
 
 			LoginController.QueryLoggedIn ctlr = new LoginController.QueryLoggedIn ();
 			GameSystem.Dispatch(ctlr);
-			this.isRewardAdExpendTime	= ctlr.isNetworkGamer && ctlr.isGameObjectExist;
+			this.isRewardAdExpendTime	= ctlr.Success && ctlr.IsLoggedIn;
 			this.mileageRatioIncreaseTimeBonus = 1f;
 			this.harvestedPoint = 0;
 			this.tossableParaboraSpeedAmongAngle = cityGameData.tossableParaboraSpeedAmongAngle;
