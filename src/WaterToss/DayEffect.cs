@@ -145,10 +145,10 @@ namespace WaterToss
                 default:
                     {
                         // With no effect active, the text depends on login: the second string is
-                        // used only when the login query is handled and reports a migration.
+                        // used only when the login query is answered and reports a logged-in player.
                         LoginController.QueryLoggedIn query = new LoginController.QueryLoggedIn();
                         GameSystem.Dispatch(query);
-                        if (!query.Handled || !query.IsMigration)
+                        if (!query.Success || !query.IsLoggedIn)
                         {
                             return Model.Localization.Format(923425052U);
                         }

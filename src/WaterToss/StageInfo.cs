@@ -179,7 +179,7 @@ namespace WaterToss {
 
 			LoginController.QueryLoggedIn ctlr = new LoginController.QueryLoggedIn ();
 			GameSystem.Dispatch(ctlr);
-			this.isRewardAdExpendTime	= ctlr.isNetworkGamer && ctlr.isGameObjectExist;
+			this.isRewardAdExpendTime	= ctlr.Success && ctlr.IsLoggedIn;
 			this.mileageRatioIncreaseTimeBonus = 1f;
 			this.harvestedPoint = 0;
 			this.tossableParaboraSpeedAmongAngle = cityGameData.tossableParaboraSpeedAmongAngle;
