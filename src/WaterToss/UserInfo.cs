@@ -84,6 +84,11 @@ namespace WaterToss
         public int Attendance = 0;
 
         /**
+         * このログインで新しい出席スタンプが付いたか
+         */
+        public bool isUpdateStamp = false;
+
+        /**
 		 * 自分の情報
 		 * @features 1.0
 		 */
