@@ -145,7 +145,7 @@ namespace WaterToss
                 default:
                     {
                         // With no effect active, the text depends on login: the second string is
-                        // used only when the login query is handled and reports a migration.
+                        // used only when the login query is answered and reports a logged-in player.
                         LoginController.QueryLoggedIn query = new LoginController.QueryLoggedIn();
                         GameSystem.Dispatch(query);
                         if (!query.Success || !query.IsLoggedIn)
