@@ -1,3 +1,4 @@
+using WaterToss.View;
 using System.Collections.Generic;
 using Melvezo;
 using UnityEngine;
@@ -105,7 +106,7 @@ namespace WaterToss.Tests
         public void J34_the_time_bonus_holds_the_clock_for_its_gauge_then_it_runs_again()
         {
             Play(1);
-            GameData.Item bonus = Model.Data.TimeBonus;
+            GameData.Item bonus = Model.Data.presto;
             Model.GameInfo.UnlockItem(bonus);
             Model.GameInfo.AddOrUpdate(bonus.id, new GameInfo.ItemInfo(2));
 

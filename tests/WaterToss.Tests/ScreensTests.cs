@@ -1,3 +1,4 @@
+using WaterToss.View;
 using System.Collections.Generic;
 using Melvezo;
 using UnityEngine;
