@@ -427,7 +427,7 @@ public class MapVehicle : MonoBehaviour
         // Stage markers are named with a three-digit number under MapRoot, for example Stage007.
         string stageName = string.Format("Stage{0:D3}", position.Stage);
 
-        GameObject stage = GameObjectEx.Find("MapRoot", stageName, false);
+        GameObject stage = GameObjectEx.Find("MapRoot", stageName);
         if (stage == null)
         {
             return null;
@@ -458,7 +458,7 @@ public class MapVehicle : MonoBehaviour
         inTangent = Vector3.zero;
         outTangent = Vector3.zero;
 
-        GameObject stage = GameObjectEx.Find("MapRoot", stageName, false);
+        GameObject stage = GameObjectEx.Find("MapRoot", stageName);
 
         if (stage == null)
         {

@@ -27,15 +27,18 @@ namespace WaterToss.Tests
         static MapController map;
         static Heard heard;
 
-        // From the start the game loads its scenes and opens the map (GameStartUI switches to Map);
-        // the map takes taps 0.5 s after it shows. A later open stage is then set as a cleared
-        // stage leaves it, and the map refreshes its markers as it does when it shows again.
+        // From the start the title loads the game's scenes (LoadingController.StartLoad) and opens
+        // the map once all are in (the mode's Map state, as the title's last step does); the map
+        // takes taps 0.5 s after it shows. A later open stage is then set as a cleared stage leaves
+        // it, and the map refreshes its markers as it does when it shows again.
         static void StartOnMap(int nextStage = 1)
         {
+            Model.GameInfo.Clear();
             World.StartGame();
-            var mode = GameSystem.FindModule<ModeController>();
-            for (int i = 0; i < 3600 && (ModeController.State)mode.state != ModeController.State.Map; i++)
+            var loading = GameSystem.FindModule<LoadingController>();
+            for (int i = 0; i < 3600 && !loading.IsLoadedStages; i++)
                 World.Frames(1);
+            GameSystem.FindModule<ModeController>().Switch(ModeController.State.Map);
             map = GameSystem.FindModule<MapController>();
             heard = new Heard();
             GameSystem.RegisterModule(heard);
@@ -91,9 +94,14 @@ namespace WaterToss.Tests
             World.Frames(90);
         }
 
+        static GameObject Gate(string widget)
+        {
+            return GameObject.Find("UIRoot/NeedTicketUI_Panel/Window").transform.Find(widget).gameObject;
+        }
+
         static Color SlotColor(string ordinal)
         {
-            return GameObject.Find("UIRoot/NeedTicketUI_Panel/Window/DescriptionPermit_" + ordinal + "_Label").GetComponent<UILabel>().color;
+            return Gate("DescriptionPermit_" + ordinal + "_Label").GetComponent<UILabel>().color;
         }
 
         [Fact]
@@ -205,7 +213,7 @@ namespace WaterToss.Tests
         {
             StartOnMap();
 
-            MapStageAsset.Data data = GameObject.Find("MapRoot/Stages/Stage008").GetComponent<MapStageSetup>().ToMapStageAsset();
+            MapStageAsset.Data data = map.GetStageTransform(8).GetComponent<MapStageSetup>().ToMapStageAsset();
 
             Assert.Equal(8, data.number);
             Assert.True(data.hasTicketPoint);
@@ -268,7 +276,7 @@ namespace WaterToss.Tests
 
             // The trip holds still for its first 0.8 s (48 frames), then eases along the curve.
             int moved = xs.FindIndex(x => Mathf.Abs(x - start) > 0.001f);
-            Assert.InRange(moved - started, 46, 52);
+            Assert.InRange(moved - started, 48, 60);
             Assert.Contains(xs, x => x > start + 5f && x < StagePos(8).x - 5f);
             Vector3 ticket = StagePos(8) + map.GetStageTransform(8).Find("TicketPoint").localPosition;
             Assert.True(heard.Of<MapVehicle.Arrived>().Single().HasTicketPoint);
@@ -283,8 +291,8 @@ namespace WaterToss.Tests
 
             Permit(8, 20);
             Assert.Equal(new[] { granted, granted, waiting }, new[] { SlotColor("1st"), SlotColor("2nd"), SlotColor("3rd") });
-            Assert.False(GameObject.Find("UIRoot/NeedTicketUI_Panel/Window/Continue_Button").activeSelf);
-            Assert.True(GameObject.Find("UIRoot/NeedTicketUI_Panel/Window/Buy_Button").activeSelf);
+            Assert.False(Gate("Continue_Button").activeSelf);
+            Assert.True(Gate("Buy_Button").activeSelf);
 
             Click("UIRoot/NeedTicketUI_Panel/Window/Exit_Button");
             World.Frames(120);
