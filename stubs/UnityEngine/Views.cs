@@ -15,7 +15,8 @@
 //   vectors/colors/rects as (x,y[,z[,w]]) given to the type's float (or byte) constructor, null,
 //   @PATH = the GameObject at PATH of the same view (or, for a component-typed field, that object's
 //   component of the field's type), a bare name for an asset-typed field (Texture, Font, Material, UIAtlas...)
-//   = Resources.Load(name, fieldType), [a, b, c] for arrays and List<T>, and JSON for any other type.
+//   = Resources.Load(name, fieldType) (TYPE:NAME for another asset type, e.g. Material:Path00_Mat in a List<Object>),
+//   [a, b, c] for arrays and List<T>, and JSON for any other type.
 // - Levels: all objects are built, then Awake/OnEnable run object by object in line order (Start comes
 //   with the next frame). Prefabs are built outside the scene and never woken; Instantiate clones them.
 // - A Resources file loaded without a type is a prefab when its first line starts with "# view".
@@ -210,7 +211,13 @@ namespace UnityEngine
                 }
                 throw new ArgumentException(t.Name + " has no constructor taking " + parts.Length + " numbers");
             }
-            if (typeof(Object).IsAssignableFrom(t)) return Resources.Load(Unquote(raw), t);
+            if (typeof(Object).IsAssignableFrom(t))
+            {
+                // TYPE:NAME loads an asset of that type where the field holds any Object (e.g. "Material:Path00_Mat").
+                var typed = System.Text.RegularExpressions.Regex.Match(Unquote(raw), @"^(\w+):(.+)$");
+                Type at2 = typed.Success ? typeof(Object).Assembly.GetTypes().FirstOrDefault(x => x.Name == typed.Groups[1].Value && t.IsAssignableFrom(x)) : null;
+                return at2 != null ? Resources.Load(typed.Groups[2].Value, at2) : Resources.Load(Unquote(raw), t);
+            }
             return JsonConvert.DeserializeObject(raw, t, Resources.JsonSettings);
         }
 
