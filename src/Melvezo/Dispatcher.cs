@@ -50,10 +50,9 @@ namespace Melvezo {
 			// above, filtered by this request, is the one a later Reply(request) reaches.
 			var handled = DoDispatch(request, request, null, DispatchDirection.Request);
 			// Nobody took the request, so the temporary reply handler is removed here; otherwise
-			// it would stay registered. Removal uses Both, while registration used Reply; the
-			// group's matching decides whether these agree.
+			// it would stay registered. Removal names the Reply direction it was registered with.
 			if(!handled && reply != null) {
-				UnregisterHandler(reply, request, HandlerPriority.Default, DispatchDirection.Both);
+				UnregisterHandler(reply, request, HandlerPriority.Default, DispatchDirection.Reply);
 			}
 			return handled;
 		}
@@ -70,7 +69,7 @@ namespace Melvezo {
 
 		public bool CancelReplyHandler<T>(T filter, Action<T> action) where T : RequestBase {
 			return UnregisterHandler(action, filter,
-				HandlerPriority.Default, DispatchDirection.Both);
+				HandlerPriority.Default, DispatchDirection.Reply);
 		}
 
 		public bool CancelReplyHandler<T>(T filter) where T : RequestBase {
