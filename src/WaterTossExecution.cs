@@ -54,13 +54,13 @@ public class WaterTossExecution : InitialExecution
 		base.InitializeModule();
 
 		// Layers are made visible while modules register and hidden again once all are in.
-		UIELayerManager.SetAllVisible(true);
+		UIELayerManager.SetAllVisible(true, isSilent: true);
 		this.ConfigureInputModules();
 		this.ConfigureNetworkModules();
 		this.ConfigureLogicModules();
 		this.ConfigureViewModules();
 		this.ConfigurePersonalDevModules();
-		UIELayerManager.SetAllVisible(false);
+		UIELayerManager.SetAllVisible(false, isSilent: true);
 	}
 
 	private void InstallLogHandler()
