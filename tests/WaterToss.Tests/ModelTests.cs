@@ -10,23 +10,22 @@ namespace WaterToss.Tests
     public class ModelTests
     {
         /// <summary>
-        /// The model as WaterTossExecution sets it up (config assets, LocaleConfig, Model.Initialize),
-        /// on the framework alone, with the storage and language modules registered.
+        /// Boots the game (WaterTossExecution: config assets, LocaleConfig, Model.Initialize, modules)
+        /// on the given save folder, with the model emptied as in a fresh process. Another locale is
+        /// set up the way a build for it starts: LocaleConfig and Model initialized again.
         /// </summary>
         static void StartModel(string data, string locale = "US")
         {
-            World.StartView("Main : Melvezo.InitialExecution\n");
-            Application.persistentDataPath = data;
-            GameSystem.Config.Load(Resources.Load<ConfigAsset>("CommonConfig"));
-            GameSystem.Config.Load(Resources.Load<ConfigAsset>("LocaleUSConfig"));
+            Model.GameInfo.Clear();
+            World.StartGame(data);
+            if (locale == "US")
+                return;
             GameSystem.Config.Set("Locale", locale);
-            GameSystem.Config.Load(Resources.Load<ConfigAsset>("VariantRetailConfig"));
             LocaleConfig.Initialize();
+            Model.Localization.Active = false;
+            Model.Data.cityTable.Clear();
             Model.GameInfo.Clear();
             Model.Initialize();
-            GameSystem.RegisterModule(new StorageController());
-            GameSystem.RegisterModule(new LanguageController());
-            World.Frames(1);
         }
 
         static void SaveAll()
@@ -40,7 +39,7 @@ namespace WaterToss.Tests
         [Fact]
         public void Game_start_loads_the_US_retail_configuration_and_the_table()
         {
-            World.StartGame();
+            StartModel(World.NewDataFolder());
 
             Assert.Equal("Retail", GameSystem.Config["Variant"]);
             Assert.True(LocaleConfig.IsUSLocale);
@@ -55,7 +54,7 @@ namespace WaterToss.Tests
         public void A_second_start_reads_back_what_the_first_saved()
         {
             string data = World.NewDataFolder();
-            World.StartGame(data);
+            StartModel(data);
             Model.GameInfo.SetupStage(1);
             bool first, record;
             Model.GameInfo.SetStageClear(1, 30f, 3, out first, out record);
@@ -64,9 +63,8 @@ namespace WaterToss.Tests
             foreach (var file in new[] { "WaterTossStorage.json", "WaterTossIAPStorage.json", "WaterTossLanguageStorage.json", "WaterTossRestoreStorage.json" })
                 Assert.True(File.Exists(Path.Combine(data, file)), file);
 
-            Model.GameInfo.Clear();
             Model.OptionInfo.Bgm = true;
-            World.StartGame(data);
+            StartModel(data);
 
             Assert.Equal(2, Model.GameInfo.NextStage);
             Assert.Equal(30f, Model.GameInfo.DictReadOnlyClearRecordInfo[1].time);
@@ -78,8 +76,6 @@ namespace WaterToss.Tests
         public void Choosing_a_language_is_stored_and_loads_the_game_at_the_next_start()
         {
             string data = World.NewDataFolder();
-            Model.Localization.Active = false;
-            Model.Data.cityTable.Clear();
             StartModel(data, "TW");
             Assert.Empty(Model.Data.cityTable);
 
@@ -88,8 +84,6 @@ namespace WaterToss.Tests
             Assert.True(Model.Localization.Active);
             Assert.Equal(20, Model.Data.cityTable.Count);
             Assert.Equal("DE7C3C15", Model.Localization.Format(3732683797u));
-            Model.Localization.Active = false;
-            Model.Data.cityTable.Clear();
             StartModel(data, "TW");
             Assert.True(Model.Localization.Active);
             Assert.Equal(20, Model.Data.cityTable.Count);
