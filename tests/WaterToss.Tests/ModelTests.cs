@@ -11,11 +11,13 @@ namespace WaterToss.Tests
     {
         /// <summary>
         /// Boots the game (WaterTossExecution: config assets, LocaleConfig, Model.Initialize, modules)
-        /// on the given save folder, with the model emptied as in a fresh process. Another locale is
-        /// set up the way a build for it starts: LocaleConfig and Model initialized again.
+        /// on the given save folder, with the model emptied as in a fresh process and the server
+        /// stand-in holding no progress of earlier tests. Another locale is set up the way a build for
+        /// it starts: LocaleConfig and Model initialized again.
         /// </summary>
         static void StartModel(string data, string locale = "US")
         {
+            Parse.CloudFunctions.Reset();
             Model.GameInfo.Clear();
             World.StartGame(data);
             if (locale == "US")
