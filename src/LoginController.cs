@@ -1,13 +1,15 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using Parse;
 using Melvezo;
 using WaterToss;
 
 /// <summary>
 /// Logs the player in to the game server. A saved account signs in (PreLogin), otherwise the device
 /// is registered (RegisterUser: a new account, or the session of the one the device already has).
-/// LoginEx then hands over the server's side of the player (money, items, shop, events,
+/// A session that comes back instead of a new player signs the client in as that player (its row
+/// becomes Me). LoginEx then hands over the server's side of the player (money, items, shop, events,
 /// attendance), the unsynced progress is synced and the stage records the server keeps come back.
 /// LoginFinished tells how it went.
 /// </summary>
@@ -74,6 +76,14 @@ public class LoginController : Module
 
     public class ServerChanged : MessageBase
     {}
+
+    /// <summary>
+    /// The server's row of the player whose session the client took (null: the session was refused).
+    /// </summary>
+    class Became : MessageBase
+    {
+        public ParseUser User;
+    }
 
     public Login state = Login.None;
 
@@ -154,7 +164,7 @@ public class LoginController : Module
         }
         else
         {
-            RequestLoginEx();
+            Become(res.AccessToken);
         }
     }
 
@@ -168,16 +178,42 @@ public class LoginController : Module
         }
 
         // -1: the device already has an account, whose session comes back instead of a new user.
-        if (res.response >= 0)
+        if (res.response == -1)
         {
-            newAccount = true;
-            var me = Me.From(res.User);
-            Model.UserInfo.MyMe = me;
-            Model.UserInfo.MyId = me.Id;
-            Model.UserInfo.HasMyUserInfo = true;
+            Become(res.AccessToken);
+            return;
         }
 
+        newAccount = true;
+        TakeUser(res.User);
         RequestLoginEx();
+    }
+
+    void Become(string session)
+    {
+        ParseUser.BecomeAsync(session).ContinueWithCatch(task =>
+            GameSystem.ReserveSyncDispatch(new Became { User = task.IsFaulted ? null : task.Result }));
+    }
+
+    [Handler]
+    void Handler_Became(Became msg)
+    {
+        if (msg.User == null)
+        {
+            Finish(false);
+            return;
+        }
+
+        TakeUser(msg.User);
+        RequestLoginEx();
+    }
+
+    void TakeUser(ParseUser user)
+    {
+        var me = Me.From(user);
+        Model.UserInfo.MyMe = me;
+        Model.UserInfo.MyId = me.Id;
+        Model.UserInfo.HasMyUserInfo = true;
     }
 
     void RequestLoginEx()

@@ -46,6 +46,15 @@ namespace Parse
             return function(p);
         }
 
+        /// <summary>The player a session token was given for becomes this client's player; answers its row.</summary>
+        internal static ParseUser Become(string session)
+        {
+            var me = session == null ? null : players.Find(o => o.Session == session);
+            if (me == null) throw new ParseException(ParseException.ErrorCode.InvalidSessionToken, "Invalid session token");
+            current = me;
+            return me.User;
+        }
+
         /// <summary>Forgets every player, record and report (a fresh server).</summary>
         public static void Reset()
         {

@@ -44,7 +44,7 @@ namespace Parse
         }
     }
 
-    public class ParseUser : ParseObject
+    public partial class ParseUser : ParseObject
     {
         public ParseUser() : base("_User") { }
     }

@@ -125,6 +125,7 @@ namespace WaterToss.Tests
 
             Assert.True(heard.syncs.Last().Success);
             Assert.Empty(Model.GameInfo.ReadOnlyLocalRecords);
+            string id = Model.UserInfo.MyId;
 
             Restart();
             Assert.Empty(Model.GameInfo.DictReadOnlyClearRecordInfo);
@@ -132,6 +133,7 @@ namespace WaterToss.Tests
 
             Assert.True(finished.Success);
             Assert.False(finished.ElseCase);
+            Assert.Equal(id, Model.UserInfo.MyMe.Id);
             Assert.Equal(3, Model.GameInfo.DictReadOnlyClearRecordInfo[1].star);
             Assert.Equal(12.5f, Model.GameInfo.DictReadOnlyClearRecordInfo[1].time);
         }
