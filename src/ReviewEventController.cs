@@ -39,15 +39,15 @@ public class ReviewEventController : Module
     void Handler_RequestReviewEvent(RequestReviewEvent message)
     {
         // 로그인 통과 일급 후 호출.
-        if (!loginController.allLoginCompleted)
+        if (!loginController.IsLoggedIn)
             return;
 
         // One request per flag; it is cleared again only after a network failure, so the player
         // can retry then.
-        if (Model.reviewTemp.requested)
+        if (Model.UserInfo.HasReviewEvent)
             return;
 
-        Model.reviewTemp.requested = true;
+        Model.UserInfo.HasReviewEvent = true;
 
         GameSystem.Dispatch(new AskReviewEventPopup(), "ReviewEventController/AskReviewEventPopup", this);
     }
@@ -55,20 +55,20 @@ public class ReviewEventController : Module
     [Handler("ReviewEventController/AskReviewEventPopup")]
     void Handler_PopupController_AskReviewEventPopup(PopupController.ClosedPopupMessage message)
     {
-        if (message.selected)
+        if (message.m_isClose)
         {
             // 앱마켓 열어서 리뷰 이벤트 참여.
-            Application.OpenURL(LocaleConfig.REVIEW_EVENT_URL);
+            Application.OpenURL(LocaleConfig.GOOGLE_PLAY_URL);
 
             // When certification is turned off, the store still opens but no reward request goes
             // to the server.
-            if (!LocaleConfig.DISABLED_CERTIFICATION)
+            if (!LocaleConfig.IsDevServer)
             {
-                GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator() { on = true });
+                GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator() { mShowIndicator = true });
 
                 // 리뷰 요청 서버 전송.
                 Call call = ParticipateEvent.CallAsync("Review");
-                call.callee.tag = "Review";
+                call.Response.ResponseMessageId = "Review";
             }
         }
         else
@@ -81,25 +81,25 @@ public class ReviewEventController : Module
     [Handler("Review")]
     void Handler_SendRewardEvent(ParticipateEvent.Response message)
     {
-        // Sent without on set, which hides the loading indicator shown before the server call.
+        // Sent without mShowIndicator set, which hides the loading indicator shown before the server call.
         GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator());
 
-        if (!message.success)
+        if (!message.hasNoError)
         {
             // Code -1 means the reward was already claimed; the requested flag stays set.
-            if (message.exceptionKind == -1)
+            if (message.response == -1)
             {
                 GameSystem.Dispatch(new DuplicatedRewardPopup());
             }
             else
             {
-                Model.reviewTemp.requested = false;
+                Model.UserInfo.HasReviewEvent = false;
                 GameSystem.Dispatch(new PopupController.NetworkFailed());
             }
         }
         else
         {
-            Model.settingData.money += message.amount;
+            Model.GameInfo.gem += message.amount;
 
             SuccessEventPopup success = new SuccessEventPopup()
             {

@@ -54,13 +54,13 @@ public class WaterTossExecution : InitialExecution
 		base.InitializeModule();
 
 		// Layers are made visible while modules register and hidden again once all are in.
-		UIELayerManager.SetAllVisible(true, include_debug_layer: true);
+		UIELayerManager.SetAllVisible(true);
 		this.ConfigureInputModules();
 		this.ConfigureNetworkModules();
 		this.ConfigureLogicModules();
 		this.ConfigureViewModules();
 		this.ConfigurePersonalDevModules();
-		UIELayerManager.SetAllVisible(false, include_debug_layer: true);
+		UIELayerManager.SetAllVisible(false);
 	}
 
 	private void InstallLogHandler()
@@ -80,7 +80,7 @@ public class WaterTossExecution : InitialExecution
 		if (type == LogType.Exception)
 		{
 			// A null Instance means the exception came before the screens were set up.
-			if (UIELayerManager.Instance != null)
+			if (UIELayerManager.instance != null)
 			{
 				if (GameSystem.Config.GetBool("DebugMenu"))
 				{
@@ -169,7 +169,7 @@ public class WaterTossExecution : InitialExecution
 	{
         var dlcModule = new DLCModule()
         {
-            Config = LocaleConfig.DlcConfig,
+            WebBasePath = LocaleConfig.IAP_PATCH_URL,
         };
 
         GameSystem.RegisterModule(dlcModule);
@@ -186,13 +186,13 @@ public class WaterTossExecution : InitialExecution
 
 		// Regional services are added on top of the shared set; a build in none of these regions
 		// registers only the shared network modules.
-		if (LocaleConfig.IsKR || LocaleConfig.IsGlobal)
+		if (LocaleConfig.IsKRLocale || LocaleConfig.IsUSLocale)
 		{
 			GameSystem.RegisterModule(new WELVIVIKController());
 			GameSystem.RegisterModule(new GAController());
 		}
 
-		if (LocaleConfig.IsGlobal)
+		if (LocaleConfig.IsUSLocale)
 		{
 			GameSystem.RegisterModule(new OmniataController());
 			// Adjust is registered only on device builds.
@@ -201,13 +201,13 @@ public class WaterTossExecution : InitialExecution
 				GameSystem.RegisterModule(new AdjustController());
 			}
 
-			if (LocaleConfig.IsIOS)
+			if (LocaleConfig.IsIOSBuild)
 			{
 				GameSystem.RegisterModule(new GameCenterController());
 			}
 		}
 
-		if (LocaleConfig.IsSEA)
+		if (LocaleConfig.IsTwLocale)
 		{
 			GameSystem.RegisterModule(new WelsaRaController());
 			GameSystem.RegisterModule(new AppsFlyerController());
