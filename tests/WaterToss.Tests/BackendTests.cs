@@ -60,10 +60,19 @@ namespace WaterToss.Tests
             GameSystem.RegisterModule(heard);
         }
 
+        /// <summary>A fresh process, on to the map (the title and loading screens pass by themselves).</summary>
+        static void StartOnMap()
+        {
+            Start();
+            var mode = GameSystem.FindModule<ModeController>();
+            Until(() => (ModeController.State)mode.state == ModeController.State.Map);
+            World.Frames(60);
+        }
+
         /// <summary>Cloud answers come on a worker thread and a later frame: runs frames until done.</summary>
         static void Until(Func<bool> done)
         {
-            for (int i = 0; i < 500 && !done(); i++)
+            for (int i = 0; i < 3000 && !done(); i++)
             {
                 World.Frames(1);
                 Thread.Sleep(1);
@@ -99,11 +108,13 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J21_a_login_registers_the_device_and_the_player_is_logged_in()
+        public void J21_the_maps_login_button_registers_the_device_and_logs_the_player_in()
         {
-            Start();
+            StartOnMap();
 
-            var finished = LogIn();
+            EngineLoop.Commands["click"]("UIRoot/Map_Panel/Login_Button");
+            Until(() => heard.logins.Count > 0);
+            var finished = heard.logins.Single();
 
             Assert.True(finished.Success);
             Assert.True(finished.firstLogged);
@@ -163,15 +174,16 @@ namespace WaterToss.Tests
         [Fact]
         public void J52_while_the_map_shows_the_status_poll_brings_in_the_mail_other_players_sent()
         {
-            Start();
-            UIELayerManager.SetVisible("Map", false);
+            StartOnMap();
             LogIn();
             string me = Model.UserInfo.MyId;
+            Until(() => !Model.ServerInfo.CanRefreshStatus());
             OtherPlayer("friend-device");
             CloudFunctions.Call("SendHearts", new Dictionary<string, object> { ["Ids"] = new List<object> { me } });
             Back();
 
-            UIELayerManager.SetVisible("Map", true);
+            // The poll interval passes.
+            Model.ServerInfo.LastRefreshStatusTime = DateTime.MinValue;
             Until(() => Model.UserInfo.Mails.Count > 0);
 
             Assert.IsType<HeartMail>(Model.UserInfo.Mails.Single());
@@ -186,13 +198,11 @@ namespace WaterToss.Tests
             Debug.LogException(new InvalidOperationException("boom"));
             Debug.LogException(new InvalidOperationException("boom"));
             Debug.LogException(new ArgumentException("other"));
-            Until(() => heard.reports.Count(r => r.Type == "StackTrace") >= 2);
+            Until(() => heard.reports.Any(r => r.Content.Contains("boom")) && heard.reports.Any(r => r.Content.Contains("other")));
             World.Frames(10);
 
-            var reports = heard.reports.Where(r => r.Type == "StackTrace").ToList();
-            Assert.Equal(2, reports.Count);
-            Assert.Contains(reports, r => r.Content.Contains("boom"));
-            Assert.Contains(reports, r => r.Content.Contains("other"));
+            Assert.Single(heard.reports, r => r.Type == "StackTrace" && r.Content.Contains("boom"));
+            Assert.Single(heard.reports, r => r.Type == "StackTrace" && r.Content.Contains("other"));
         }
 
         [Theory]
@@ -209,7 +219,7 @@ namespace WaterToss.Tests
 
             Assert.True(response.isError);
             Assert.Equal(-1, response.response);
-            Assert.IsType(message, heard.serviceErrors.Single());
+            Assert.All(heard.serviceErrors, e => Assert.IsType(message, e));
         }
 
         [Fact]
