@@ -29,8 +29,8 @@ namespace Melvezo
 
         private DownloadTask(string localPath, string url, Action<DownloadTask, HTTPRequest, HTTPResponse> callback)
         {
-            this.LocalPath = PathEx.UnifySeperator(localPath);
-            this.WebUri = new Uri(PathEx.UnifySeperator(url));
+            this.LocalPath = PathEx.UnifySeperator(localPath, false);
+            this.WebUri = new Uri(PathEx.UnifySeperator(url, false));
             this.Callback = callback;
         }
 
