@@ -1,3 +1,4 @@
+using WaterToss.View;
 using Melvezo;
 using WaterToss;
 using Xunit;
