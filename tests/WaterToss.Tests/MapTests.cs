@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Melvezo;
+using Parse;
 using UnityEngine;
 using Xunit;
 
@@ -87,8 +88,13 @@ namespace WaterToss.Tests
         static Transform Camera { get { return GameObject.Find("MapRoot/tk2dCamera").transform; } }
         static Vector3 StagePos(int n) { return map.GetStageTransform(n).localPosition; }
 
+        // The server's answer to the permit query; its shop (empty in the stand-in) sells the permit.
         static void Permit(int stage, double hoursWaited)
         {
+            var permit = new ParseObject("ShopItem");
+            permit["Id"] = ShopInfo.ITEM_TICKET;
+            permit["Price"] = 5f;
+            Model.ShopInfo.SetShopInfoFromParse(new List<ParseObject> { permit });
             var now = DateTime.UtcNow;
             GameSystem.Dispatch(new ParseController.StagePermitted { success = true, stageIndex = stage, joinTime = now.AddHours(-hoursWaited), publishTime = now, friendIds = new List<object>() });
             World.Frames(90);
