@@ -574,7 +574,7 @@ public class ShopUIController : SlidingPanelUIController {
 			return;
 		
 		string bannerFileName = "DefaultBanner_" + LocaleConfig.CurrentLanguageType;
-		mDefaultTexture = Resources.Load(bannerFileName) as UnityEngine.Texture;
+		mDefaultTexture = Resources.Load(bannerFileName, typeof(UnityEngine.Texture)) as UnityEngine.Texture;
 
 		mBannerTexture.mainTexture = mDefaultTexture;
 		mBannerTexture.gameObject.SetActive(true);
