@@ -47,15 +47,25 @@ namespace WaterToss.Tests
             World.StartGame();
             heard = new Heard();
             GameSystem.RegisterModule(heard);
-            // The social panels come with UIPanel_Friend and UIPanel_Setting, which the loading loads.
-            Until(() => GameSystem.FindModule<SendTicketUIController>() != null && GameSystem.FindModule<SNSUIController>() != null);
+            // The title loads the game's scenes (the social panels with them), then opens the map, as
+            // its last step does.
+            Until(() => GameSystem.FindModule<LoadingController>().IsLoadedStages, 3600);
+            GameSystem.FindModule<ModeController>().Switch(ModeController.State.Map);
             GameSystem.Dispatch(new LoginController.RequestLogin());
             Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
         }
 
-        static void Until(Func<bool> done)
+        /// <summary>Logged in and named, so no name prompt stands in front of the other popups.</summary>
+        static void StartNamed()
         {
-            for (int i = 0; i < 600 && !done(); i++)
+            Start();
+            GameSystem.Dispatch(new ParseController.RequestQueryChangeNickname { nickname = "Bea" });
+            Until(() => Model.UserInfo.MyMe.Name == "Bea");
+        }
+
+        static void Until(Func<bool> done, int frames = 600)
+        {
+            for (int i = 0; i < frames && !done(); i++)
             {
                 World.Frames(1);
                 Thread.Sleep(1);
@@ -128,6 +138,137 @@ namespace WaterToss.Tests
         static string Label(string path)
         {
             return GameObject.Find(path).GetComponent<UILabel>().text;
+        }
+
+        /// <summary>The row of the list whose name label reads name.</summary>
+        static int Row(string grid, string name)
+        {
+            Transform g = GameObject.Find(grid).transform;
+            for (int i = 0; i < g.childCount; i++)
+            {
+                var label = g.GetChild(i).Find("Name_Label");
+                if (label != null && label.gameObject.activeInHierarchy && label.GetComponent<UILabel>().text == name)
+                    return int.Parse(g.GetChild(i).name);
+            }
+            return -1;
+        }
+
+        const string FriendGrid = Friend + "FriendList_ScrollView/FriendList_Grid";
+        const string SendTicketGrid = SendTicket + "SendTicketList_ScrollView/SendTicketList_Grid";
+        const string MailGrid = Mailbox + "TicketList_ScrollView/TicketList_Grid";
+
+        static void RemoveFromList(string name)
+        {
+            Click(Cell(FriendGrid, Row(FriendGrid, name), "RemoveFriend_Button"));
+            Popup<FriendUIController.AskRemoveFriendPopup>();
+            World.Frames(30);
+            Click("UIRoot/Popup_Panel/Popup_Window/Yes_Button");
+            Until(() => Row(FriendGrid, name) < 0);
+        }
+
+        /// <summary>Back from the friend list to the send-ticket list, and that closed (its requests go out).</summary>
+        static void CloseFriendPanels()
+        {
+            Click(Friend + "TicketCount_Button");
+            Until(() => UIELayerManager.GetVisible("SendTicketUI") && !UIELayerManager.GetVisible("FriendUI"));
+            World.Frames(60);
+            Click(SendTicket + "Exit_Button");
+            Until(() => heard.completed > 0);
+        }
+
+        [Fact]
+        public void J49_removal_waits_in_the_batch_until_the_panel_closes_and_a_facebook_friend_is_ignored_instead()
+        {
+            StartNamed();
+            string ann = OtherPlayer("Ann"), cid = OtherPlayer("Cid");
+            AddFriend(ann);
+            Type(Friend + "SearchFriend_Input", cid);
+            Click(Friend + "AddFriend_Button");
+            Until(() => Model.UserInfo.FindFriend(cid) != null);
+            Model.UserInfo.FacebookFriends.Add(cid);
+            World.Frames(5);
+
+            RemoveFromList("Ann");
+            RemoveFromList("Cid");
+
+            // Out of the list at once, but nothing has gone to the server yet.
+            Assert.Contains(ann, Model.UserInfo.MyMe.friendIds);
+            Assert.Empty(Model.UserInfo.MyMe.ignoredFriendIds);
+
+            CloseFriendPanels();
+
+            Assert.DoesNotContain(ann, Model.UserInfo.MyMe.friendIds);
+            Assert.Contains(cid, Model.UserInfo.MyMe.friendIds);
+            Assert.Equal(new[] { cid }, Model.UserInfo.MyMe.ignoredFriendIds);
+            Assert.DoesNotContain(Model.UserInfo.ActiveFriends, p => p.Id == cid);
+
+            // The list opened again a while later refreshes the persons from the server.
+            Model.ServerInfo.LastRefreshStatusTime = DateTime.MinValue;
+            OpenSendTicket();
+            Until(() => !Model.UserInfo.ActiveFriends.Any(p => p.Id == ann));
+        }
+
+        [Fact]
+        public void J49_a_friend_waiting_for_removal_is_kept_when_added_again()
+        {
+            StartNamed();
+            string ann = OtherPlayer("Ann");
+            AddFriend(ann);
+            World.Frames(5);
+            RemoveFromList("Ann");
+
+            Type(Friend + "SearchFriend_Input", ann);
+            Click(Friend + "AddFriend_Button");
+            World.Frames(5);
+            CloseFriendPanels();
+
+            Assert.Contains(ann, Model.UserInfo.MyMe.friendIds);
+            Assert.Contains(Model.UserInfo.ActiveFriends, p => p.Id == ann);
+        }
+
+        [Fact]
+        public void J50_a_heart_sent_from_the_list_reaches_the_friend_when_the_list_closes()
+        {
+            StartNamed();
+            string ann = OtherPlayer("Ann");
+            AddFriend(ann);
+            Click(Friend + "TicketCount_Button");
+            Until(() => UIELayerManager.GetVisible("SendTicketUI"));
+            World.Frames(60);
+
+            Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "SendTicket_Button"));
+            Assert.Contains(GameSystem.FindModule<DelayedRequestController>().RelatedHearts, p => p.Id == ann);
+            Assert.True(GameObject.Find(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "Stamp_Sprite")) != null);
+            Click(SendTicket + "Exit_Button");
+            Until(() => heard.completed > 0);
+
+            Assert.True(Model.UserInfo.GetHeartSentTime(ann) > DateTime.UtcNow.AddMinutes(-1));
+            var mails = (System.Collections.IList)As("Ann", "QueryStatusEx", new Dictionary<string, object>())["Mails"];
+            Assert.Equal(1, mails.Count);
+            Assert.Equal("heart", ((ParseObject)mails[0])["Type"]);
+        }
+
+        [Theory]
+        [InlineData(100, 1340)]
+        [InlineData(1439, 1)]
+        [InlineData(1440, 0)]
+        public void J50_a_heart_to_the_same_friend_waits_a_day(int minutesAgo, int minutesLeft)
+        {
+            StartNamed();
+            string ann = OtherPlayer("Ann");
+            AddFriend(ann);
+            Click(Friend + "TicketCount_Button");
+            Until(() => UIELayerManager.GetVisible("SendTicketUI"));
+            World.Frames(60);
+            // As if the status refresh brought a heart sent from another device while the list is open.
+            Model.UserInfo.MyMe.heartSentTimeById[ann] = DateTime.UtcNow.AddMinutes(-minutesAgo).AddSeconds(-1);
+
+            Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "SendTicket_Button"));
+
+            bool queued = GameSystem.FindModule<DelayedRequestController>().RelatedHearts.Any(p => p.Id == ann);
+            Assert.Equal(minutesLeft == 0, queued);
+            if (minutesLeft > 0)
+                Assert.Equal(minutesLeft, Popup<SendTicketUIController.IsNotValidGiveTimePopup>().restTime);
         }
 
         [Fact]
