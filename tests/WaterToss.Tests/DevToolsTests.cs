@@ -68,19 +68,18 @@ namespace WaterToss.Tests
             DebugSystem.logger.Cleanup();
             World.StartGame();
             var storage = DebugSystem.logger.FindLogger<StorageLogger>();
-            for (int i = 0; i < 250; i++) Debug.Log("line " + i);
-            DebugSystem.LogWarning("from the debug system");
+            for (int i = 0; i < 250; i++) DebugSystem.Log("line " + i);
+            Debug.LogWarning("from the engine");   // a retail build takes in no engine lines
 
-            // The debug system's line comes back through the engine's log too: twice.
             Assert.Equal(200, storage.Logs.EnableCount);
-            Assert.Equal("line 52", storage.Logs[0]);
-            Assert.Equal("from the debug system", storage.Logs[198]);
-            Assert.Equal("from the debug system", storage.Logs[199]);
+            Assert.Equal("line 50", storage.Logs[0]);
+            Assert.Equal("line 249", storage.Logs[199]);
 
             UIELayerManager.SetVisible("Log", true);
             World.Frames(1);
             var list = UnityEngine.Object.FindObjectOfType<UITextList>();
-            Assert.Equal("from the debug system", list.lines.Last());
+            Assert.Equal(200, list.lines.Count);
+            Assert.Equal("line 249", list.lines.Last());
         }
 
         // The debug link: a tool connected to the game's debug server channel.

@@ -22,6 +22,11 @@ namespace WaterToss.Tests
             cdn.Put("DLC/Costume/1.png", "nana", Noon);
         }
 
+        static int PackGets(LoopbackCdn cdn)
+        {
+            return cdn.Count("GET /DLC/Background/") + cdn.Count("GET /DLC/Tutorial/") + cdn.Count("GET /DLC/Costume/");
+        }
+
         static bool HttpDownload(string url, string localPath)
         {
             bool? success = null;
@@ -43,14 +48,14 @@ namespace WaterToss.Tests
                 Assert.Equal("bg2", File.ReadAllText(Path.Combine(data, "DLC", "Background", "Background002.png")));
                 Assert.Equal("tut", File.ReadAllText(Path.Combine(data, "DLC", "Tutorial", "Tutorial_Image_01.png")));
                 Assert.Equal("nana", File.ReadAllText(Path.Combine(data, "DLC", "Costume", "1.png")));
-                Assert.Equal(7, cdn.Count("GET"));
+                Assert.Equal(7, PackGets(cdn));
 
                 ServicesWorld.StartGame(data, "CDN", cdn.Url);
                 World.Frames(60);
                 var loading = GameSystem.FindModule<LoadingController>();
                 Assert.True(loading.IsLoadAllDLC);
                 Assert.True(loading.DLCCostume.IsLoaded);
-                Assert.Equal(7, cdn.Count("GET"));
+                Assert.Equal(7, PackGets(cdn));
             }
         }
 
@@ -105,8 +110,8 @@ namespace WaterToss.Tests
 
                 // Same Last-Modified: a HEAD only.
                 Assert.True(HttpDownload(url, local));
-                Assert.Equal(1, cdn.Count("GET"));
-                Assert.Equal(1, cdn.Count("HEAD"));
+                Assert.Equal(1, cdn.Count("GET "));
+                Assert.Equal(1, cdn.Count("HEAD "));
 
                 // Within the two seconds' tolerance the copy counts as current.
                 cdn.Put("Banner/EN/Banner.png", "two", Noon.AddSeconds(2));
@@ -117,7 +122,7 @@ namespace WaterToss.Tests
                 Assert.True(HttpDownload(url, local));
                 Assert.Equal("three", File.ReadAllText(local));
                 Assert.Equal(Noon.AddHours(1), File.GetLastWriteTimeUtc(local));
-                Assert.Equal(2, cdn.Count("GET"));
+                Assert.Equal(2, cdn.Count("GET "));
 
                 Assert.False(HttpDownload(cdn.Url + "/Banner/EN/None.png", local + ".none"));
                 Assert.False(File.Exists(local + ".none"));
@@ -149,11 +154,11 @@ namespace WaterToss.Tests
                 File.SetLastWriteTime(cache, DateTime.Now.AddDays(-7).AddHours(-1));
                 download();
                 Assert.StartsWith("file:", from);
-                Assert.Equal(1, cdn.Count("GET"));
+                Assert.Equal(1, cdn.Count("GET "));
 
                 File.SetLastWriteTime(cache, DateTime.Now.AddDays(-8).AddHours(-1));
                 download();
-                Assert.Equal(2, cdn.Count("GET"));
+                Assert.Equal(2, cdn.Count("GET "));
                 Assert.True(File.GetLastWriteTime(cache) > DateTime.Now.AddMinutes(-1));
             }
         }

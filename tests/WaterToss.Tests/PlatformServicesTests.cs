@@ -22,10 +22,10 @@ namespace WaterToss.Tests
             World.StartGame();
             purchased.Clear();
             responses.Clear();
-            GameSystem.s_instance.RegisterHandler<IAPController.Purchased>(m => purchased.Add(m));
-            GameSystem.s_instance.RegisterHandler<IAPController.PurchaseResponse>(m => responses.Add(m));
+            GameSystem.s_instance.RegisterHandler<IAPController.Purchased>(m => purchased.Add(m), null, HandlerPriority.Initial);
+            GameSystem.s_instance.RegisterHandler<IAPController.PurchaseResponse>(m => responses.Add(m), null, HandlerPriority.Initial);
             bool ready = false;
-            GameSystem.s_instance.RegisterHandler<IAPController.Initialized>(m => ready = m.is_succeededd);
+            GameSystem.s_instance.RegisterHandler<IAPController.Initialized>(m => ready = m.is_succeededd, null, HandlerPriority.Initial);
 
             var gems = new ParseObject("ShopItem");
             gems["Id"] = "gem_100";
@@ -188,7 +188,7 @@ namespace WaterToss.Tests
         {
             World.StartGame();
             bool logged = false;
-            GameSystem.s_instance.RegisterHandler<GameCenterController.GameCenterLogged>(m => logged = true);
+            GameSystem.s_instance.RegisterHandler<GameCenterController.GameCenterLogged>(m => logged = true, null, HandlerPriority.Initial);
             var screens = new List<string>();
             EngineLoop.Logged += (text, trace, type) => { if (text.StartsWith("Social:")) screens.Add(text); };
             // As WaterTossExecution registers it on iOS.

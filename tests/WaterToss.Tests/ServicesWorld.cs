@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -29,8 +30,13 @@ namespace WaterToss.Tests
                 }
             string config = Path.Combine(root, "Assets", "Resources", "CommonConfig.json");
             var json = JObject.Parse(File.ReadAllText(config));
+            var values = (JArray)json["valueList"];
             for (int i = 0; i + 1 < keyValues.Length; i += 2)
-                ((JArray)json["valueList"]).Add(new JObject { ["key"] = keyValues[i], ["value"] = keyValues[i + 1] });
+            {
+                var entry = values.FirstOrDefault(v => (string)v["key"] == keyValues[i]);
+                if (entry != null) entry["value"] = keyValues[i + 1];
+                else values.Add(new JObject { ["key"] = keyValues[i], ["value"] = keyValues[i + 1] });
+            }
             File.WriteAllText(config, json.ToString());
 
             Environment.SetEnvironmentVariable("WATERTOSS_QUIET_LOG", "1");
@@ -93,9 +99,10 @@ namespace WaterToss.Tests
             File.SetLastWriteTimeUtc(file, modifiedUtc);
         }
 
-        public int Count(string method)
+        /// <summary>Requests whose line starts so ("GET ", "HEAD /DLC/").</summary>
+        public int Count(string start)
         {
-            lock (Requests) return Requests.FindAll(r => r.StartsWith(method + " ")).Count;
+            lock (Requests) return Requests.FindAll(r => r.StartsWith(start)).Count;
         }
 
         async Task Serve()

@@ -1,16 +1,18 @@
 using Melvezo;
 using WaterToss;
+using WaterToss.View;
 using Xunit;
 
 namespace WaterToss.Tests
 {
     public class SoundTests
     {
-        /// <summary>Starts the game and waits for its sound view (Audioes) and the title music.</summary>
+        /// <summary>Starts the game and waits for its views (the sound view Audioes and the screens) and the title music.</summary>
         static ModeController StartWithSound()
         {
             World.StartGame();
-            Assert.True(ServicesWorld.FramesUntil(() => MasterAudio.Instance != null && MasterAudio.Instance.CurrentMusic != null));
+            var loading = GameSystem.FindModule<LoadingController>();
+            Assert.True(ServicesWorld.FramesUntil(() => loading.IsLoadedInGameUI && MasterAudio.Instance != null && MasterAudio.Instance.CurrentMusic != null));
             return GameSystem.FindModule<ModeController>();
         }
 
