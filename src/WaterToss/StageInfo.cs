@@ -26,6 +26,8 @@ namespace WaterToss {
 		public bool						isTimeWarning;
 		public bool						isRewardAdExpendTime;
 		public bool						isReplayUsed;
+		public bool						newRec;
+		public bool						isItemUsedInThisEpisode;
 		public int						nearlyPlayCount;
 		public int						addPoint;
 		public int						harvestedPoint;
@@ -70,6 +72,14 @@ namespace WaterToss {
 				}
 				return result;
 			}
+		}
+
+		/// <summary>
+		/// Items can be used only while the stage runs: not cleared and not timed out.
+		/// </summary>
+		public bool CanItemUse
+		{
+			get { return !this.isClearAnimationPlayed && !this.isTimeOvered; }
 		}
 
 		public float overTime
@@ -166,11 +176,13 @@ namespace WaterToss {
 			this.isTimeOvered				= false;
 			this.isTimeWarning				= false;
 			this.isReplayUsed				= false;
+			this.isClearAnimationPlayed		= false;
+			this.isItemUsedInThisEpisode	= false;
 			this.consecutiveInGarbbageCount	= cityGameData.fGarbbageCount;
 
 			LoginController.QueryLoggedIn ctlr = new LoginController.QueryLoggedIn ();
 			GameSystem.Dispatch(ctlr);
-			this.isRewardAdExpendTime	= ctlr.isNetworkGamer && ctlr.isGameObjectExist;
+			this.isRewardAdExpendTime	= ctlr.Success && ctlr.IsLoggedIn;
 			this.mileageRatioIncreaseTimeBonus = 1f;
 			this.harvestedPoint = 0;
 			this.tossableParaboraSpeedAmongAngle = cityGameData.tossableParaboraSpeedAmongAngle;
