@@ -66,6 +66,17 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void A_south_east_asian_start_reports_the_launch_to_apps_flyer()
+        {
+            AppsFlyer.Tracked.Clear();
+            ServicesWorld.StartGame(null, "Locale", "TW");
+
+            Assert.NotNull(GameSystem.FindModule<AppsFlyerController>());
+            Assert.Null(GameSystem.FindModule<AdjustController>());
+            Assert.Equal(new[] { "setAppsFlyerKey APPSFLYER_DEV_KEY", "setAppID APPSFLYER_APP_ID", "trackAppLaunch", "trackEvent GooglePlay " }, AppsFlyer.Tracked);
+        }
+
+        [Fact]
         public void Buying_gems_on_the_unpaid_store_fails_and_adds_no_gems()
         {
             StartWithShop();
