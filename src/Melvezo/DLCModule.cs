@@ -191,7 +191,7 @@ namespace Melvezo
 		{
 			for (int i = 0; i < m_dlcs.Count; i++)
 			{
-				if (m_dlcs[i].WebPath == dlcPath)
+				if (m_dlcs[i].Name == dlcPath)
 				{
 					return m_dlcs[i];
 				}

@@ -56,6 +56,7 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             MainThreadPump.Ensure();
+            Exception = null;
             Task.Run(async () =>
             {
                 HTTPResponse response = null;

@@ -38,7 +38,8 @@ namespace UnityEngine
             try
             {
                 var uri = new Uri(address);
-                if (uri.IsFile) { data = File.ReadAllBytes(uri.LocalPath); return; }
+                // file:/// followed by an absolute path reads as a share path here; the engine takes it as that path.
+                if (uri.IsFile) { data = File.ReadAllBytes(uri.IsUnc ? "/" + uri.Host + Uri.UnescapeDataString(uri.AbsolutePath) : uri.LocalPath); return; }
                 if (!uri.IsLoopback) { failure = "Couldn't resolve host '" + uri.Host + "' (this player reaches loopback only)"; return; }
                 var req = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, uri);
                 if (postData != null) req.Content = new ByteArrayContent(postData);
