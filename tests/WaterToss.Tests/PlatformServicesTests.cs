@@ -22,10 +22,10 @@ namespace WaterToss.Tests
             World.StartGame();
             purchased.Clear();
             responses.Clear();
-            GameSystem.s_instance.RegisterHandler<IAPController.Purchased>(m => purchased.Add(m));
-            GameSystem.s_instance.RegisterHandler<IAPController.PurchaseResponse>(m => responses.Add(m));
+            GameSystem.s_instance.RegisterHandler<IAPController.Purchased>(m => purchased.Add(m), null, HandlerPriority.Initial);
+            GameSystem.s_instance.RegisterHandler<IAPController.PurchaseResponse>(m => responses.Add(m), null, HandlerPriority.Initial);
             bool ready = false;
-            GameSystem.s_instance.RegisterHandler<IAPController.Initialized>(m => ready = m.is_succeededd);
+            GameSystem.s_instance.RegisterHandler<IAPController.Initialized>(m => ready = m.is_succeededd, null, HandlerPriority.Initial);
 
             var gems = new ParseObject("ShopItem");
             gems["Id"] = "gem_100";
@@ -63,6 +63,17 @@ namespace WaterToss.Tests
             Assert.True(GameObject.Find("Code/Adjust").activeSelf);
             Assert.Equal("appDidLaunch " + LocaleConfig.adjustToken + " Production Info sendInBackground=True", Adjust.Tracked[0]);
             Assert.Equal("trackEvent ADJUST_EVENT_TOKEN_GOOGLE {user=" + Model.UserInfo.MyId + ", api_key=" + LocaleConfig.adjustApiKey + "}", Adjust.Tracked[1]);
+        }
+
+        [Fact]
+        public void A_south_east_asian_start_reports_the_launch_to_apps_flyer()
+        {
+            AppsFlyer.Tracked.Clear();
+            ServicesWorld.StartGame(null, "Locale", "TW");
+
+            Assert.NotNull(GameSystem.FindModule<AppsFlyerController>());
+            Assert.Null(GameSystem.FindModule<AdjustController>());
+            Assert.Equal(new[] { "setAppsFlyerKey APPSFLYER_DEV_KEY", "setAppID APPSFLYER_APP_ID", "trackAppLaunch", "trackEvent GooglePlay " }, AppsFlyer.Tracked);
         }
 
         [Fact]
@@ -188,7 +199,7 @@ namespace WaterToss.Tests
         {
             World.StartGame();
             bool logged = false;
-            GameSystem.s_instance.RegisterHandler<GameCenterController.GameCenterLogged>(m => logged = true);
+            GameSystem.s_instance.RegisterHandler<GameCenterController.GameCenterLogged>(m => logged = true, null, HandlerPriority.Initial);
             var screens = new List<string>();
             EngineLoop.Logged += (text, trace, type) => { if (text.StartsWith("Social:")) screens.Add(text); };
             // As WaterTossExecution registers it on iOS.
