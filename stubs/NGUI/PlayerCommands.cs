@@ -31,6 +31,7 @@ static class PlayerCommands
         string[] parts = arg.Split(new[] { ' ', '\t' }, 2, StringSplitOptions.RemoveEmptyEntries);
         GameObject go = Find(parts.Length > 0 ? parts[0] : "");
         string text = parts.Length > 1 ? parts[1] : "";
+        EngineLoop.StartPending();
         UIInput input = go.GetComponent<UIInput>();
         UIPopupList popup = go.GetComponent<UIPopupList>();
         if (input != null) { input.value = text; input.Submit(); }
@@ -66,6 +67,7 @@ static class PlayerCommands
 
     static void Press(GameObject go, Vector2 pos)
     {
+        EngineLoop.StartPending();
         UICamera.currentTouch = UICamera.last_event = new UICamera.MouseOrTouch { pos = pos, lastPos = pos, current = go, pressed = go };
         UICamera.Notify(go, "OnPress", true);
     }
