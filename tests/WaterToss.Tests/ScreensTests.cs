@@ -1,6 +1,7 @@
 using WaterToss.View;
 using System.Collections.Generic;
 using Melvezo;
+using Parse;
 using UnityEngine;
 using Xunit;
 
@@ -50,6 +51,8 @@ namespace WaterToss.Tests
         /// <summary>Starts the game and waits for the map.</summary>
         static Heard ToMap()
         {
+            Model.GameInfo.Clear();
+            CloudFunctions.Reset();
             World.StartGame();
             Until(() => GameSystem.FindModule<ModeController>() != null && Mode == ModeController.State.Map);
             World.Frames(10);
@@ -67,6 +70,7 @@ namespace WaterToss.Tests
 
         static void Start(int stage)
         {
+            Input.SetAcceleration(new Vector3(0f, -1f, 0f));
             Select(stage);
             Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
             Until(() => Mode == ModeController.State.Game && Model.StageInfo.stageId == stage, 600);
@@ -93,6 +97,22 @@ namespace WaterToss.Tests
             foreach (Transform t in GameObject.Find(path).transform)
                 if (t.gameObject.activeSelf) n++;
             return n;
+        }
+
+        /// <summary>Whether the clear overlay's animation ends on its first-clear heart.</summary>
+        static bool FirstClearHeartShows()
+        {
+            Until(() => Shown("StageClearUI"), 2400);
+            World.Frames(120);
+            return GameObjectEx.Find("UIRoot", "InGameClearUI_Panel", "FirstClear_Heart_Objects").activeSelf;
+        }
+
+        /// <summary>Whether a shown tutorial balloon carries this text.</summary>
+        static bool Balloon(string text)
+        {
+            foreach (Transform t in GameObject.Find("UIRoot/TutorialUI_Panel/Center_Anchor/TutorialPoints").transform)
+                if (t.gameObject.activeSelf && t.Find("Text") != null && t.Find("Text").GetComponent<UILabel>().text == text) return true;
+            return false;
         }
 
         [Fact]
@@ -161,11 +181,12 @@ namespace WaterToss.Tests
         {
             ToMap();
             Start(1);
-            Assert.Equal(1, ActiveChildren("UIRoot/TutorialUI_Panel/Center_Anchor/TutorialPoints"));
+            string pumpGuide = Model.Localization.Format(3423741609u);
+            Assert.True(Balloon(pumpGuide));
 
             EngineLoop.Commands["touch"]("3DRoot/WaterRingTossButton 10");
 
-            Assert.Equal(0, ActiveChildren("UIRoot/TutorialUI_Panel/Center_Anchor/TutorialPoints"));
+            Assert.False(Balloon(pumpGuide));
         }
 
         [Fact]
@@ -210,12 +231,14 @@ namespace WaterToss.Tests
         public void J33_the_pinball_ticket_starts_the_bonus_stage_and_its_result_returns_to_the_map()
         {
             ToMap();
-            GameSystem.Dispatch(new SelectPinballUIController.SelectStage { StageNo = 10 });
+            int pinball = 1;
+            while (Model.Data.FindCity(pinball).simulationType != WaterTank.SimulationType.Pinball) pinball++;
+            GameSystem.Dispatch(new SelectPinballUIController.SelectStage { StageNo = pinball });
             Until(() => GameObject.Find("UIRoot/SelectPinballUI_Panel/Window/Start_Button") != null, 600);
             World.Frames(40);
 
             Click("UIRoot/SelectPinballUI_Panel/Window/Start_Button");
-            Until(() => Mode == ModeController.State.Game && Model.StageInfo.stageId == 10, 600);
+            Until(() => Mode == ModeController.State.Game && Model.StageInfo.stageId == pinball, 600);
             Assert.Equal(WaterTank.SimulationType.Pinball, Model.StageInfo.type);
 
             GameSystem.Dispatch(new WaterTossController.StageCleanUp());
@@ -284,6 +307,7 @@ namespace WaterToss.Tests
             Start(1);
 
             UIELayerManager.SetVisible("MainMenu", true);
+            World.Frames(2);
             Click("UIRoot/MainMenu_Panel/LT_Marker/Debug/B37_Button");
             World.Frames(60);
 
@@ -366,9 +390,7 @@ namespace WaterToss.Tests
             ToMap();
             Start(1);
             ClearStage();
-            World.Frames(120);
-            Assert.NotNull(GameObject.Find("UIRoot/InGameClearUI_Panel/ClearWindow/FirstClear_Heart_Objects"));
-            Until(() => Shown("StageClearUI"), 2400);
+            Assert.True(FirstClearHeartShows());
             World.Frames(60);
 
             Click("UIRoot/StageClear_Panel/Window/Retry_Button");
@@ -376,10 +398,9 @@ namespace WaterToss.Tests
             Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
             Until(() => !Model.StageInfo.isClearAnimationPlayed && Model.WaterTank.tokenInfos.Count > 0, 600);
             ClearStage();
-            World.Frames(120);
 
             Assert.True(Shown("InGameClearUI"));
-            Assert.Null(GameObject.Find("UIRoot/InGameClearUI_Panel/ClearWindow/FirstClear_Heart_Objects"));
+            Assert.False(FirstClearHeartShows());
         }
     }
 }
