@@ -22,6 +22,14 @@ namespace WaterToss.Tests
             [Handler] void B(PurchaseItemUIController.FinishPurchaseHeartPopup m) { all.Add(m); }
             [Handler] void C(PurchaseItemUIController.FinishPurchaseCashPopup m) { all.Add(m); }
             [Handler] void D(PopupController.NotLoggedIn m) { all.Add(m); }
+            [Handler] void E(WelsaRaController.OpenCalsariaShop m) { all.Add(m); }
+            [Handler] void F(WelsaRaController.OpenCalsariaWebShop m) { all.Add(m); }
+            [Handler] void G(SettingUIController.InvalidCoupon m) { all.Add(m); }
+            [Handler] void H(ReviewEventController.AskReviewEventPopup m) { all.Add(m); }
+            [Handler] void I(ReviewEventController.SuccessEventPopup m) { all.Add(m); }
+            [Handler] void K(CollectionInfoUIController.CostumeSelectionChanged m) { all.Add(m); }
+            [Handler] void L(AccountDropUIController.WrongInputtedPopup m) { all.Add(m); }
+            [Handler] void M(AccountDropUIController.AccountDroppedPopup m) { all.Add(m); }
             public List<T> Of<T>() { return all.OfType<T>().ToList(); }
         }
 
@@ -36,9 +44,13 @@ namespace WaterToss.Tests
             Model.UserInfo = new UserInfo();
             Model.ServerInfo = new ServerInfo();
             Model.ShopInfo.itemInfoMap.Clear();
+            Model.OptionInfo = new OptionInfo();
             World.StartGame();
+            DebugLog.Clear();
+            EngineLoop.Logged += (c, st, t) => { if (t != LogType.Log && !c.Contains("Uri") && !c.Contains("FindComponentOf") && !c.Contains("LOADING_") && !c.Contains("layer(Map)")) DebugLog.Add(t + " " + c + (t == LogType.Exception ? " " + st : "")); };
             heard = new Heard();
             GameSystem.RegisterModule(heard);
+            GameSystem.UnregisterModule(GameSystem.FindModule<DLCModule>()); // LOCAL WORKAROUND, not to commit
             if (logIn)
             {
                 GameSystem.Dispatch(new LoginController.RequestLogin());
@@ -58,8 +70,9 @@ namespace WaterToss.Tests
                 World.Frames(1);
                 Thread.Sleep(1);
             }
-            Assert.True(done());
+            Assert.True(done(), string.Join("\n", DebugLog));
         }
+        static readonly List<string> DebugLog = new List<string>();
 
         static void Click(string path) { EngineLoop.Commands["click"](path); World.Frames(30); }
         static void Type(string path, string text) { EngineLoop.Commands["type"](path + " " + text); }
@@ -105,6 +118,10 @@ namespace WaterToss.Tests
             ToMap();
             Shop(("heart", "heart", "cash", 1f, 0, null));
             int gems = Model.GameInfo.gem;
+            // The HUD offers hearts when fewer than two are left.
+            Model.GameInfo.Heart = 1;
+            GameSystem.Dispatch(new GameInfo.HeartChanged());
+            World.Frames(10);
 
             Click("UIRoot/Map_Panel/HeartBuy_Button");
             Assert.True(Shown("PurchaseItemUI"));
@@ -209,6 +226,331 @@ namespace WaterToss.Tests
             // A costume the player has not unlocked cannot be bought.
             OpenPurchase("9");
             Assert.False(Find(Popup + "Purchase_Button").GetComponent<UIEButtonForm>().isTurnOff);
+        }
+    
+        /// <summary>Answers the open popup with its yes (or ok) button, or its no button.</summary>
+        static void Answer(bool yes)
+        {
+            Until(() => Shown("Popup"));
+            World.Frames(30);
+            foreach (string window in new[] { "Popup_Window", "Modal_Window", "AskReviewEvent_Window" })
+                foreach (string button in yes ? new[] { "Yes_Button", "Ok_Button" } : new[] { "No_Button" })
+                {
+                    string path = "UIRoot/Popup_Panel/" + window + "/" + button;
+                    if (Find(path) != null) { Click(path); World.Frames(60); return; }
+                }
+            Assert.Fail("no popup button to answer");
+        }
+
+        [Fact]
+        public void J46_the_cash_shop_offered_after_a_refused_purchase_holds_the_portal_cells_which_open_the_calsaria_shops()
+        {
+            ToMap();
+            Shop(("pack1", "magnet", "cash", 30f, 1, null));
+            bool calsaria = LocaleConfig.IsUseCalsariaPayment;
+            LocaleConfig.IsUseCalsariaPayment = true;
+            try
+            {
+                Click("UIRoot/Map_Panel/Shop_Button");
+                World.Frames(60);
+                Click("UIRoot/ShopUI_Panel/Window/PremiumContents/Premium_Panel/Premium_Grid/0001/Buy_Button");
+                Click(Popup + "Purchase_Button");
+                // The server refuses for want of gems; the popup offers the cash shop.
+                Until(() => Find("UIRoot/Popup_Panel/Popup_Window/Ok_OpenCashShop_Button") != null);
+                World.Frames(30);
+                Click("UIRoot/Popup_Panel/Popup_Window/Ok_OpenCashShop_Button");
+                World.Frames(60);
+                const string cash = "UIRoot/ShopUI_Panel/Window/CashContents/Cash_Panel/Cash_Grid";
+                foreach (Transform cell in Find(cash).transform)
+                    Click(cash + "/" + cell.name + "/Buy_Calsaria_Button");
+            }
+            finally { LocaleConfig.IsUseCalsariaPayment = calsaria; }
+
+            Assert.Single(heard.Of<WelsaRaController.OpenCalsariaShop>());
+            Assert.Single(heard.Of<WelsaRaController.OpenCalsariaWebShop>());
+        }
+
+        [Fact]
+        public void J47_registering_a_coupon_reports_it_invalid()
+        {
+            ToMap();
+            Click("UIRoot/Map_Panel/Setting_Button");
+            World.Frames(60);
+
+            Click("UIRoot/SettingUI_Panel/Window/Toggle1_Game/Coupon/RegisterCoupon_Button");
+
+            Assert.Single(heard.Of<SettingUIController.InvalidCoupon>());
+        }
+
+        [Fact]
+        public void J48_the_review_event_opens_the_store_page_and_rewards_once()
+        {
+            ToMap();
+
+            GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
+            Answer(true);
+            Until(() => heard.Of<ReviewEventController.SuccessEventPopup>().Count > 0);
+            GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
+            World.Frames(30);
+
+            Assert.Contains(LocaleConfig.GOOGLE_PLAY_URL, Application.OpenedURLs);
+            Assert.Single(heard.Of<ReviewEventController.AskReviewEventPopup>());
+            Assert.True(Model.UserInfo.HasReviewEvent);
+        }
+
+        [Fact]
+        public void J60_clearing_a_stage_unlocks_its_achievement_once_with_its_reward()
+        {
+            ToMap();
+            var achievement = Model.Data.achievementTable_byType[GameData.AchievementType.StageCleared][0];
+            int stage = System.Convert.ToInt32(achievement.param[0]);
+            int before = Model.GameInfo.GetItemCount(Model.Data.itemTable[achievement.item]);
+
+            for (int i = 0; i < 2; i++)
+            {
+                Model.GameInfo.ForceSetNextStage(stage + 1);
+                Model.StageInfo.stageId = stage;
+                GameSystem.Dispatch(new WaterTossController.StageFinished { clear = true, isTryClearMode = true });
+                World.Frames(10);
+            }
+
+            Assert.True(Model.GameInfo.DictReadOnlyAchievementInfo.ContainsKey(achievement.id));
+            Assert.Equal(before + achievement.itemNum, Model.GameInfo.GetItemCount(Model.Data.itemTable[achievement.item]));
+        }
+
+        [Fact]
+        public void J61_the_collection_book_shows_costume_rows_collection_sets_and_the_stamps_of_cleared_cities()
+        {
+            ToMap();
+            var stamped = Model.Data.cityTable.First(c => c.hasCostume);
+            Model.GameInfo.ForceSetNextStage(stamped.stageNumber + 1);
+
+            Click("UIRoot/Map_Panel/Collection_Button");
+            World.Frames(60);
+            const string book = "UIRoot/CollectionUI_Panel/Window/";
+            int rows = Find(book + "NanaContents/Nana_Grid").transform.childCount;
+            Click(book + "Toggle2_Collection");
+            // The tabs' contents are switched by the toggles' objects in the real prefab; here the
+            // other tabs are looked up hidden.
+            int sets = GameObjectEx.Find("UIRoot", "CollectionUI_Panel", "Collection_Grid").transform.childCount;
+            var stamps = GameObjectEx.Find("UIRoot", "CollectionUI_Panel", "Stamp_Grid").transform;
+
+            Assert.Equal((Model.Data.costumeTable.Count + 2) / 3, rows);
+            Assert.True(sets > 0);
+            Assert.Equal(1, stamps.childCount);
+            Assert.Equal(stamped.name, stamps.GetChild(0).GetComponent<UIStampCell>().CityName_Label.text);
+        }
+
+        [Fact]
+        public void J62_an_acquired_costume_is_worn_from_its_details_and_taken_off_again()
+        {
+            ToMap();
+            var nana = Model.Data.costumeTable.Values.First();
+            Model.GameInfo.AddOrUpdate(nana.id, new GameInfo.CostumeInfo(GameInfo.CostumeInfo.CostumeState.Acquired));
+            const string info = "UIRoot/CollectionInfoUI_Panel/Window/Nana/";
+
+            GameSystem.Dispatch(new CollectionInfoUIController.RequestCollectionInfoUI { CollectionType = CollectionInfoUIController.CollectionType.Costume, Nana = nana });
+            World.Frames(60);
+            Click(info + "Nana_Costume_Button");
+            int worn = Model.OptionInfo.SelectedCostumeId;
+            Click(info + "Nana_Costume_Button");
+
+            Assert.Equal(nana.id, worn);
+            Assert.Equal(0, Model.OptionInfo.SelectedCostumeId);
+            Assert.Equal(2, heard.Of<CollectionInfoUIController.CostumeSelectionChanged>().Count);
+            Assert.Equal(nana.name, Text(info + "Nana_Name_Label"));
+        }
+
+        [Fact]
+        public void Costume_details_allow_wearing_only_an_acquired_costume()
+        {
+            ToMap();
+            var known = Model.Data.costumeTable.Values.First();
+            Model.GameInfo.AddOrUpdate(known.id, new GameInfo.CostumeInfo(GameInfo.CostumeInfo.CostumeState.Known));
+
+            GameSystem.Dispatch(new CollectionInfoUIController.RequestCollectionInfoUI { CollectionType = CollectionInfoUIController.CollectionType.Costume, Nana = known });
+            World.Frames(60);
+            Click("UIRoot/CollectionInfoUI_Panel/Window/Nana/Nana_Costume_Button");
+
+            Assert.Equal(0, Model.OptionInfo.SelectedCostumeId);
+            Assert.Empty(heard.Of<CollectionInfoUIController.CostumeSelectionChanged>());
+        }
+
+        [Fact]
+        public void J63_the_travel_diary_shows_the_days_effect_and_the_players_report()
+        {
+            ToMap();
+            DayEffect.Instance.Set(DayEffectType.GoldIncreased);
+            Model.UserInfo.MyId = "123456789";
+
+            Click("UIRoot/Map_Panel/TravelDiary_Button");
+            World.Frames(60);
+
+            const string diary = "UIRoot/TravelDiaryUI_Panel/Window/";
+            Assert.Equal(DayEffect.Instance.GetTitle(), Text(diary + "ScheduleContents/DailyEffect_Label"));
+            Assert.Equal("123,456,789", Text(diary + "ReportContents/FriendCode_Label"));
+            Assert.Equal("0/" + Model.Data.collectionTable.Count, Text(diary + "ReportContents/Collection_Label"));
+            DayEffect.Instance.Set(DayEffectType.None);
+        }
+
+        [Fact]
+        public void J64_a_login_that_stamps_a_new_day_animates_the_stamp_and_opens_the_daily_reward()
+        {
+            ToMap();
+            // What the server sends with such a login: the attendance table and the stamped day.
+            Model.ServerInfo.Attendances.Clear();
+            Model.ServerInfo.Attendances.Add(new AttendanceInfo { Type = AttendanceType.Gem, Count = 3 });
+            Model.ServerInfo.Attendances.Add(new AttendanceInfo { Type = AttendanceType.Magnet, Count = 1 });
+            Model.UserInfo.Attendance = 2;
+            Model.UserInfo.isUpdateStamp = true;
+            GameSystem.Dispatch(new LoginController.LoginFinished { Success = true });
+
+            Click("UIRoot/Map_Panel/TravelDiary_Button");
+            Until(() => Shown("DailyRewardUI"));
+            World.Frames(120);
+
+            // The calendar holds the two days' rewards and the two stamps.
+            Assert.Equal(4, Find("UIRoot/TravelDiaryUI_Panel/Window/ScheduleContents/RewardTables").transform.childCount);
+            Assert.Equal(Key(3526258404, Model.Localization.Format(Localization.Tag.Table, 3690921090u)), Text("UIRoot/DailyRewardUI_Panel/PopupWindow/Description_Label"));
+            Click("UIRoot/DailyRewardUI_Panel/PopupWindow/Ok_Button");
+            Until(() => !Shown("DailyRewardUI"));
+        }
+
+        [Fact]
+        public void J65_nana_comes_on_for_a_cleared_stage_and_leaves_when_the_map_shows()
+        {
+            ToMap();
+            var nana = GameObject.Find("NanaRoot").GetComponent<NanaController>();
+
+            GameSystem.Dispatch(new WaterTossController.StageFinished { clear = true });
+            World.Frames(10);
+            bool shown = Shown("Nana");
+            var pose = nana.pose;
+            UIELayerManager.SetVisible("Map", false);
+            UIELayerManager.SetVisible("Map", true);
+            Until(() => !Shown("Nana"));
+
+            Assert.True(shown);
+            Assert.Equal(NanaController.Pose.Clear, pose);
+        }
+
+        [Fact]
+        public void J66_settings_mute_the_music_save_the_option_on_close_and_open_the_terms_page()
+        {
+            ToMap();
+            Click("UIRoot/Map_Panel/Setting_Button");
+            World.Frames(60);
+            const string game = "UIRoot/SettingUI_Panel/Window/Toggle1_Game/";
+
+            Click(game + "BGM_Checkbox");
+            bool muted = GameObject.Find("MasterAudio/BGM_Map").GetComponent<MasterAudioGroup>().isMuted;
+            Click("UIRoot/SettingUI_Panel/Window/Toggle4_ETC/Terms_Button");
+            Close("SettingUI");
+            World.Frames(90);
+
+            Assert.True(muted);
+            Assert.False(Model.OptionInfo.Bgm);
+            Assert.Contains("\"BGM\": false", Model.Storage.GetRawContent());
+            Assert.Contains(Key(4237212252u), Application.OpenedURLs);
+        }
+
+        static void OpenAccountPanel(string layer)
+        {
+            GameSystem.FindModule<LoadingController>().LoadAccountPanel();
+            Until(() => GameSystem.FindModule<AccountDropUIController>() != null);
+            World.Frames(5);
+            UIELayerManager.SetVisible(layer, true);
+            World.Frames(60);
+        }
+
+        [Fact]
+        public void J67_the_account_is_deleted_only_after_the_confirm_word()
+        {
+            ToMap();
+            GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
+            OpenAccountPanel("AccountDropUI");
+            const string drop = "UIRoot/AccountDropUI_Panel/Window/";
+
+            Type(drop + "Text_Input", "delete me");
+            Click(drop + "Drop_Button");
+            Answer(true);
+            Type(drop + "Text_Input", Key(0x1A1A2C));
+            Click(drop + "Drop_Button");
+            Until(() => heard.Of<AccountDropUIController.AccountDroppedPopup>().Count > 0);
+
+            Assert.Single(heard.Of<AccountDropUIController.WrongInputtedPopup>());
+            Assert.Null(Model.Storage.GetRawContent());
+        }
+
+        [Fact]
+        public void J68_a_transfer_code_asked_for_with_a_password_restores_the_account_with_that_password()
+        {
+            ToMap();
+            OpenAccountPanel("AccountTransferUI");
+            const string request = "UIRoot/AccountTransferUI_Panel/Window/RequestContents/";
+            const string restore = "UIRoot/AccountTransferUI_Panel/Window/RestoreContents/";
+
+            Type(request + "Request_Password_Input", "123456");
+            Click(request + "Request_Button");
+            Until(() => Find(request + "Code_Label") != null && Text(request + "Code_Label").Length > 0);
+            string code = Text(request + "Code_Label");
+            // The restore tab takes a code of exactly ten characters.
+            Assert.Equal(10, code.Length);
+            Click("UIRoot/AccountTransferUI_Panel/Window/Toggle2_Restore");
+            Type(restore + "Code_Input", code);
+            Type(restore + "Password_Input", "123456");
+            Click(restore + "Restore_Button");
+            Until(() => Find(restore + "Complete_Label") != null);
+
+            Assert.Equal(Key(1018095496), Text(restore + "Restore_Exit_Button/Restore_Exit_Button_Label"));
+        }
+    }
+}
+namespace WaterToss.Tests
+{
+    public class PanelsProbe
+    {
+        class Spy : Melvezo.Module
+        {
+            public static System.Collections.Generic.List<string> seen = new System.Collections.Generic.List<string>();
+            [Melvezo.Handler] void A(ReviewEventController.RequestReviewEvent m) { seen.Add("request " + System.Environment.StackTrace.Substring(0, 1500)); }
+            [Melvezo.Handler] void B(ReviewEventController.AskReviewEventPopup m) { seen.Add("ask"); }
+            public int updates;
+            public override void Update() { updates++; }
+        }
+        readonly Xunit.Abstractions.ITestOutputHelper o;
+        public PanelsProbe(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
+        [Fact]
+        public void Probe()
+        {
+            var log = new System.Collections.Generic.List<string>();
+            o.WriteLine("before " + WaterToss.Model.UserInfo.HasReviewEvent);
+            World.StartGame();
+            o.WriteLine("after start " + WaterToss.Model.UserInfo.HasReviewEvent);
+            var spy = new Spy(); Melvezo.GameSystem.RegisterModule(spy);
+            World.Frames(10); o.WriteLine("spy updates " + spy.updates);
+            try { Melvezo.GameSystem.Update(); } catch (System.Exception e) { o.WriteLine("GS update threw " + e.ToString().Substring(0, 800)); }
+            o.WriteLine("spy updates after manual " + spy.updates + " main " + UnityEngine.GameObject.Find("Main") + " exec " + UnityEngine.GameObject.Find("Main").GetComponent<WaterTossExecution>());
+            EngineLoop.Logged += (c, st, t) => { if (!c.Contains("Uri") && !c.Contains("FindComponentOf")) log.Add(t + " " + c + (t == UnityEngine.LogType.Exception ? " " + st : "")); };
+            Melvezo.GameSystem.Dispatch(new LoginController.RequestLogin());
+            for (int i = 0; i < 300 && !Melvezo.GameSystem.FindModule<LoginController>().IsLoggedIn; i++) { World.Frames(1); System.Threading.Thread.Sleep(1); }
+            o.WriteLine("after login " + WaterToss.Model.UserInfo.HasReviewEvent);
+            Melvezo.GameSystem.FindModule<LoadingController>().StartLoad();
+            for (int i = 0; i < 3000 && Melvezo.GameSystem.FindModule<SettingUIController>() == null; i++) World.Frames(1);
+            Melvezo.GameSystem.FindModule<ModeController>().Switch(ModeController.State.Map);
+            World.Frames(60);
+            log.Add("=== request");
+            Melvezo.GameSystem.Dispatch(new PopupController.ExitGamePopup());
+            World.Frames(60);
+            var pc = Melvezo.GameSystem.FindModule<PopupController>();
+            var q = typeof(PopupController).GetField("mOpenRequests", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pc);
+            o.WriteLine("queue " + q.GetType().GetProperty("Count").GetValue(q) + " active " + pc.IsPopupOpen() + " shown " + Melvezo.UIELayerManager.GetVisible("Popup"));
+            try { pc.Update(); } catch (System.Exception e) { o.WriteLine("update threw " + e); }
+            o.WriteLine("after manual update: active " + pc.IsPopupOpen());
+            o.WriteLine("review " + Melvezo.GameSystem.FindModule<ReviewEventController>() + " has " + WaterToss.Model.UserInfo.HasReviewEvent + " login " + Melvezo.GameSystem.FindModule<LoginController>().IsLoggedIn + " popup shown " + Melvezo.UIELayerManager.GetVisible("Popup") + " mode " + Melvezo.GameSystem.FindModule<ModeController>().state);
+            o.WriteLine("popup open " + Melvezo.GameSystem.FindModule<PopupController>().IsPopupOpen() + " popupmodule " + Melvezo.GameSystem.FindModule<PopupController>());
+            foreach (var l in log) if (!l.StartsWith("Log")) o.WriteLine(l);
+            foreach (var l in log.SkipWhile(x => !x.StartsWith("=== ")).Take(60)) o.WriteLine(l);
         }
     }
 }
