@@ -46,11 +46,8 @@ namespace WaterToss.Tests
             Model.ShopInfo.itemInfoMap.Clear();
             Model.OptionInfo = new OptionInfo();
             World.StartGame();
-            DebugLog.Clear();
-            EngineLoop.Logged += (c, st, t) => { if (t != LogType.Log && !c.Contains("Uri") && !c.Contains("FindComponentOf") && !c.Contains("LOADING_") && !c.Contains("layer(Map)")) DebugLog.Add(t + " " + c + (t == LogType.Exception ? " " + st : "")); };
             heard = new Heard();
             GameSystem.RegisterModule(heard);
-            GameSystem.UnregisterModule(GameSystem.FindModule<DLCModule>()); // LOCAL WORKAROUND, not to commit
             if (logIn)
             {
                 GameSystem.Dispatch(new LoginController.RequestLogin());
@@ -70,9 +67,8 @@ namespace WaterToss.Tests
                 World.Frames(1);
                 Thread.Sleep(1);
             }
-            Assert.True(done(), string.Join("\n", DebugLog));
+            Assert.True(done());
         }
-        static readonly List<string> DebugLog = new List<string>();
 
         static void Click(string path) { EngineLoop.Commands["click"](path); World.Frames(30); }
         static void Type(string path, string text) { EngineLoop.Commands["type"](path + " " + text); }
@@ -503,54 +499,6 @@ namespace WaterToss.Tests
             Until(() => Find(restore + "Complete_Label") != null);
 
             Assert.Equal(Key(1018095496), Text(restore + "Restore_Exit_Button/Restore_Exit_Button_Label"));
-        }
-    }
-}
-namespace WaterToss.Tests
-{
-    public class PanelsProbe
-    {
-        class Spy : Melvezo.Module
-        {
-            public static System.Collections.Generic.List<string> seen = new System.Collections.Generic.List<string>();
-            [Melvezo.Handler] void A(ReviewEventController.RequestReviewEvent m) { seen.Add("request " + System.Environment.StackTrace.Substring(0, 1500)); }
-            [Melvezo.Handler] void B(ReviewEventController.AskReviewEventPopup m) { seen.Add("ask"); }
-            public int updates;
-            public override void Update() { updates++; }
-        }
-        readonly Xunit.Abstractions.ITestOutputHelper o;
-        public PanelsProbe(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
-        [Fact]
-        public void Probe()
-        {
-            var log = new System.Collections.Generic.List<string>();
-            o.WriteLine("before " + WaterToss.Model.UserInfo.HasReviewEvent);
-            World.StartGame();
-            o.WriteLine("after start " + WaterToss.Model.UserInfo.HasReviewEvent);
-            var spy = new Spy(); Melvezo.GameSystem.RegisterModule(spy);
-            World.Frames(10); o.WriteLine("spy updates " + spy.updates);
-            try { Melvezo.GameSystem.Update(); } catch (System.Exception e) { o.WriteLine("GS update threw " + e.ToString().Substring(0, 800)); }
-            o.WriteLine("spy updates after manual " + spy.updates + " main " + UnityEngine.GameObject.Find("Main") + " exec " + UnityEngine.GameObject.Find("Main").GetComponent<WaterTossExecution>());
-            EngineLoop.Logged += (c, st, t) => { if (!c.Contains("Uri") && !c.Contains("FindComponentOf")) log.Add(t + " " + c + (t == UnityEngine.LogType.Exception ? " " + st : "")); };
-            Melvezo.GameSystem.Dispatch(new LoginController.RequestLogin());
-            for (int i = 0; i < 300 && !Melvezo.GameSystem.FindModule<LoginController>().IsLoggedIn; i++) { World.Frames(1); System.Threading.Thread.Sleep(1); }
-            o.WriteLine("after login " + WaterToss.Model.UserInfo.HasReviewEvent);
-            Melvezo.GameSystem.FindModule<LoadingController>().StartLoad();
-            for (int i = 0; i < 3000 && Melvezo.GameSystem.FindModule<SettingUIController>() == null; i++) World.Frames(1);
-            Melvezo.GameSystem.FindModule<ModeController>().Switch(ModeController.State.Map);
-            World.Frames(60);
-            log.Add("=== request");
-            Melvezo.GameSystem.Dispatch(new PopupController.ExitGamePopup());
-            World.Frames(60);
-            var pc = Melvezo.GameSystem.FindModule<PopupController>();
-            var q = typeof(PopupController).GetField("mOpenRequests", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pc);
-            o.WriteLine("queue " + q.GetType().GetProperty("Count").GetValue(q) + " active " + pc.IsPopupOpen() + " shown " + Melvezo.UIELayerManager.GetVisible("Popup"));
-            try { pc.Update(); } catch (System.Exception e) { o.WriteLine("update threw " + e); }
-            o.WriteLine("after manual update: active " + pc.IsPopupOpen());
-            o.WriteLine("review " + Melvezo.GameSystem.FindModule<ReviewEventController>() + " has " + WaterToss.Model.UserInfo.HasReviewEvent + " login " + Melvezo.GameSystem.FindModule<LoginController>().IsLoggedIn + " popup shown " + Melvezo.UIELayerManager.GetVisible("Popup") + " mode " + Melvezo.GameSystem.FindModule<ModeController>().state);
-            o.WriteLine("popup open " + Melvezo.GameSystem.FindModule<PopupController>().IsPopupOpen() + " popupmodule " + Melvezo.GameSystem.FindModule<PopupController>());
-            foreach (var l in log) if (!l.StartsWith("Log")) o.WriteLine(l);
-            foreach (var l in log.SkipWhile(x => !x.StartsWith("=== ")).Take(60)) o.WriteLine(l);
         }
     }
 }
