@@ -46,16 +46,16 @@ namespace WaterToss.Tests
             Model.ShopInfo.itemInfoMap.Clear();
             Model.OptionInfo = new OptionInfo();
             World.StartGame();
+            Until(() => GameSystem.FindModule<ModeController>() != null
+                && (ModeController.State)GameSystem.FindModule<ModeController>().state == ModeController.State.Map, 3000);
             heard = new Heard();
             GameSystem.RegisterModule(heard);
-            if (logIn)
+            var login = GameSystem.FindModule<LoginController>();
+            if (logIn && !login.IsLoggedIn)
             {
                 GameSystem.Dispatch(new LoginController.RequestLogin());
-                Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
+                Until(() => login.IsLoggedIn);
             }
-            GameSystem.FindModule<LoadingController>().StartLoad();
-            Until(() => GameSystem.FindModule<SettingUIController>() != null);
-            GameSystem.FindModule<ModeController>().Switch(ModeController.State.Map);
             World.Frames(60);
         }
 
