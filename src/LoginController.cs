@@ -272,6 +272,8 @@ public class LoginController : Module
         }
         Model.ServerInfo.UpdateReloginTime();
         Model.UserInfo.Attendance = res.Attendance;
+        // The first login of the day stamps a new attendance day (the travel diary animates it).
+        Model.UserInfo.isUpdateStamp = res.DailyLogin;
         DayEffect.Instance.Set(res.DayEffect);
         if (me != null)
         {
