@@ -21,7 +21,6 @@ namespace WaterToss.Tests
             [Handler] void A(PurchaseItemUIController.FinishPurchaseItemPopup m) { all.Add(m); }
             [Handler] void B(PurchaseItemUIController.FinishPurchaseHeartPopup m) { all.Add(m); }
             [Handler] void C(PurchaseItemUIController.FinishPurchaseCashPopup m) { all.Add(m); }
-            [Handler] void D(PopupController.NotLoggedIn m) { all.Add(m); }
             [Handler] void E(WelsaRaController.OpenCalsariaShop m) { all.Add(m); }
             [Handler] void F(WelsaRaController.OpenCalsariaWebShop m) { all.Add(m); }
             [Handler] void G(SettingUIController.InvalidCoupon m) { all.Add(m); }
@@ -106,6 +105,20 @@ namespace WaterToss.Tests
         {
             Click("UIRoot/" + layer + "_Panel/Window/Exit_Button");
             Until(() => !Shown(layer));
+        }
+
+        /// <summary>Answers the open popup with its yes (or ok) button, or its no button.</summary>
+        static void Answer(bool yes)
+        {
+            Until(() => Shown("Popup"));
+            World.Frames(30);
+            foreach (string window in new[] { "Popup_Window", "Modal_Window", "AskReviewEvent_Window" })
+                foreach (string button in yes ? new[] { "Yes_Button", "Ok_Button" } : new[] { "No_Button" })
+                {
+                    string path = "UIRoot/Popup_Panel/" + window + "/" + button;
+                    if (Find(path) != null) { Click(path); World.Frames(60); return; }
+                }
+            Assert.Fail("no popup button to answer");
         }
 
         [Fact]
@@ -222,20 +235,6 @@ namespace WaterToss.Tests
             // A costume the player has not unlocked cannot be bought.
             OpenPurchase("9");
             Assert.False(Find(Popup + "Purchase_Button").GetComponent<UIEButtonForm>().isTurnOff);
-        }
-    
-        /// <summary>Answers the open popup with its yes (or ok) button, or its no button.</summary>
-        static void Answer(bool yes)
-        {
-            Until(() => Shown("Popup"));
-            World.Frames(30);
-            foreach (string window in new[] { "Popup_Window", "Modal_Window", "AskReviewEvent_Window" })
-                foreach (string button in yes ? new[] { "Yes_Button", "Ok_Button" } : new[] { "No_Button" })
-                {
-                    string path = "UIRoot/Popup_Panel/" + window + "/" + button;
-                    if (Find(path) != null) { Click(path); World.Frames(60); return; }
-                }
-            Assert.Fail("no popup button to answer");
         }
 
         [Fact]
