@@ -271,6 +271,74 @@ namespace WaterToss.Tests
                 Assert.Equal(minutesLeft, Popup<SendTicketUIController.IsNotValidGiveTimePopup>().restTime);
         }
 
+        /// <summary>Waits for the popup of that message and presses its Yes or No (the modal window for YesNo popups).</summary>
+        static void Answer<T>(bool yes, string window = "Popup_Window") where T : MessageBase
+        {
+            Popup<T>();
+            World.Frames(30);
+            Click("UIRoot/Popup_Panel/" + window + "/" + (yes ? "Yes_Button" : "No_Button"));
+            World.Frames(30);
+        }
+
+        /// <summary>The mailbox opened from the map a little while after the last status refresh (a manual
+        /// refresh may run, the periodic one not yet), its mails in.</summary>
+        static void OpenMailbox(int mails)
+        {
+            Model.ServerInfo.LastRefreshStatusTime = DateTime.UtcNow.AddSeconds(-Model.ServerInfo.ManualRefreshInterval - 1);
+            GameSystem.Dispatch(new SlidingPanelUIController.OpenPanel { panelName = "TicketUI" });
+            Until(() => Model.UserInfo.MailCount == mails && GameObject.Find(MailGrid) != null && GameObject.Find(MailGrid).transform.childCount == mails);
+            World.Frames(30);
+        }
+
+        static Dictionary<string, object> Ids(params string[] ids)
+        {
+            return new Dictionary<string, object> { ["Ids"] = ids.Cast<object>().ToList() };
+        }
+
+        [Fact]
+        public void J51_taking_a_heart_from_a_stranger_answers_with_friendship_and_empties_the_mailbox()
+        {
+            StartNamed();
+            string ann = OtherPlayer("Ann");
+            As("Ann", "SendHearts", Ids(Model.UserInfo.MyId));
+            OpenMailbox(1);
+
+            Assert.Equal("HeartMail", Model.UserInfo.Mails[0].GetType().Name);
+            Click(Mailbox + "TakeAll_Button");
+            Click(Mailbox + "Accept_Button");
+            Assert.Equal(1, Popup<MailUIController.IsTakeMessagesPopup>().takeCount);
+            Answer<MailUIController.IsTakeMessagesPopup>(true);
+            Assert.Equal("Ann", Popup<MailUIController.TicketAutoResponsePopup>().message);
+            Answer<MailUIController.TicketAutoResponsePopup>(true, "Modal_Window");
+
+            Until(() => Model.UserInfo.MailCount == 0 && !UIELayerManager.GetVisible("TicketUI"));
+            Assert.Contains(ann, Model.UserInfo.MyMe.friendIds);
+            Assert.Equal(0, ((System.Collections.IList)CloudFunctions.Call("QueryStatusEx", new Dictionary<string, object>())["Mails"]).Count);
+        }
+
+        [Fact]
+        public void J51_a_friends_mail_is_taken_without_asking_and_a_declined_stranger_is_ignored()
+        {
+            StartNamed();
+            string ann = OtherPlayer("Ann"), bob = OtherPlayer("Bob");
+            AddFriend(bob);
+            Click(Friend + "Exit_Button");
+            Until(() => !UIELayerManager.GetVisible("FriendUI"));
+            As("Ann", "SendHearts", Ids(Model.UserInfo.MyId));
+            As("Bob", "SendHearts", Ids(Model.UserInfo.MyId));
+            OpenMailbox(2);
+
+            Click(Mailbox + "TakeAll_Button");
+            Click(Mailbox + "Accept_Button");
+            Answer<MailUIController.IsTakeMessagesPopup>(true);
+            Answer<MailUIController.TicketAutoResponsePopup>(false, "Modal_Window");
+
+            Until(() => Model.UserInfo.MailCount == 0);
+            Assert.Single(heard.popups.OfType<MailUIController.TicketAutoResponsePopup>());
+            Assert.Equal(new[] { ann }, Model.UserInfo.MyMe.ignoredFriendIds);
+            Assert.DoesNotContain(ann, Model.UserInfo.MyMe.friendIds);
+        }
+
         [Fact]
         public void J49_a_friend_added_by_code_joins_the_friend_list()
         {
