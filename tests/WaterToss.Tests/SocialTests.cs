@@ -340,6 +340,200 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void J53_a_player_without_a_name_is_asked_for_one_when_the_list_opens()
+        {
+            Start();
+            OpenSendTicket();
+
+            Popup<SendTicketUIController.SetMyNamePopup>();
+            World.Frames(30);
+            Type("UIRoot/Popup_Panel/Input_Window/Text_Input", "Nina");
+            Click("UIRoot/Popup_Panel/Input_Window/Input_Ok_Button");
+            Until(() => Model.UserInfo.MyMe.Name == "Nina" && !UIELayerManager.GetVisible("Popup"));
+
+            Assert.Equal("Nina", GameObject.Find(SendTicket + "ChangeNickname_Input").GetComponent<UIInput>().value);
+            Assert.True(UIELayerManager.GetVisible("SendTicketUI"));
+        }
+
+        const string SNS = "UIRoot/SNSUI_Panel/Window/";
+
+        static void OpenSNS()
+        {
+            GameSystem.Dispatch(new SlidingPanelUIController.OpenPanel { panelName = "SNSUI" });
+            Until(() => UIELayerManager.GetVisible("SNSUI"));
+            World.Frames(60);
+        }
+
+        static void AssertLinkFailed(SNSController.SNS sns, string row)
+        {
+            Until(() => heard.linked.Any(l => l.snsType == sns));
+            World.Frames(5);
+            Assert.False(heard.linked.Single(l => l.snsType == sns).success);
+            Assert.False(GameObject.Find("UIRoot/SNSUI_Panel").transform.Find("Window/2_SNSs/" + row + "_Indicator").gameObject.activeSelf);
+            Assert.True(GameObject.Find(SNS + "2_SNSs/" + row + "_Button").GetComponent<UIButton>().isEnabled);
+        }
+
+        [Fact]
+        public void J54_linking_facebook_ends_not_signed_in_and_the_panel_offers_it_again()
+        {
+            Start();
+            OpenSNS();
+
+            Click(SNS + "2_SNSs/Facebook_Button");
+
+            AssertLinkFailed(SNSController.SNS.Facebook, "Facebook");
+            Assert.False(Model.SNSInfo.FacebookLogged);
+            Assert.False(GameSystem.FindModule<FBController>().isLinked);
+            Assert.Equal(Model.Localization.Format(514939985u), Label(SNS + "2_SNSs/Facebook_Label"));
+        }
+
+        static string Encode(string s) { return Uri.EscapeDataString(s); }
+
+        [Fact]
+        public void J55_linking_twitter_signs_the_request_token_call_and_fails_when_the_server_refuses()
+        {
+            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            int free = ((IPEndPoint)port.LocalEndpoint).Port;
+            port.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add("http://localhost:" + free + "/");
+            server.Start();
+            string method = null, path = null, authorization = null;
+            var answered = server.GetContextAsync().ContinueWith(t =>
+            {
+                method = t.Result.Request.HttpMethod;
+                path = t.Result.Request.Url.AbsolutePath;
+                authorization = t.Result.Request.Headers["Authorization"];
+                t.Result.Response.StatusCode = 401;
+                t.Result.Response.Close();
+            });
+            try
+            {
+                Start();
+                GameSystem.Config.Set("TwitterApi", "http://localhost:" + free);
+                OpenSNS();
+
+                Click(SNS + "2_SNSs/Twitter_Button");
+                AssertLinkFailed(SNSController.SNS.Twitter, "Twitter");
+                Assert.True(answered.Wait(1000));
+            }
+            finally { server.Stop(); }
+
+            Assert.False(Model.SNSInfo.TwitterLogged);
+            Assert.Equal("POST", method);
+            Assert.Equal("/oauth/request_token", path);
+            // The signature of this request, worked out by RFC 5849 from its own parameters.
+            var header = authorization.Substring("OAuth ".Length).Split(", ")
+                .ToDictionary(kv => kv.Substring(0, kv.IndexOf('=')), kv => Uri.UnescapeDataString(kv.Substring(kv.IndexOf('=') + 2).TrimEnd('"')));
+            Assert.Equal(LocaleConfig.TWITTER_CLIENT_ID, header["oauth_consumer_key"]);
+            Assert.Equal("ringtosstwitteroauth://" + LocaleConfig.CallbackPath, header["oauth_callback"]);
+            Assert.Equal("HMAC-SHA1", header["oauth_signature_method"]);
+            string parameters = string.Join("&", header.Where(kv => kv.Key != "oauth_signature").OrderBy(kv => kv.Key, StringComparer.Ordinal)
+                .Select(kv => Encode(kv.Key) + "=" + Encode(kv.Value)));
+            string baseString = "POST&" + Encode("http://localhost:" + free + "/oauth/request_token") + "&" + Encode(parameters);
+            using (var hmac = new HMACSHA1(Encoding.ASCII.GetBytes(Encode(LocaleConfig.TWITTER_CLIENT_SECRET) + "&")))
+                Assert.Equal(Convert.ToBase64String(hmac.ComputeHash(Encoding.ASCII.GetBytes(baseString))), header["oauth_signature"]);
+        }
+
+        [Fact]
+        public void J56_dont_ask_again_keeps_the_choice_and_closes_the_sns_panel()
+        {
+            Start();
+            OpenSNS();
+
+            Click(SNS + "AskDontShowAgain_Button");
+            Answer<SNSUIController.AskDontShowAgain>(true);
+
+            Until(() => !UIELayerManager.GetVisible("SNSUI"));
+            Assert.True(Model.UserInfo.DontShowSnsLogin);
+        }
+
+        [Fact]
+        public void J57_share_hands_the_share_text_to_the_android_share_sheet()
+        {
+            StartNamed();
+            OpenSendTicket();
+            AndroidJavaObject.Calls.Clear();
+
+            Click(SendTicket + "Share_Button");
+
+            string text, url;
+            Helper.GetShareMessage(out text, out url);
+            Assert.Contains("com.cyletix.melvezo.ringtoss.NativeCall.Share(" + Model.Localization.Format(3125318454u) + ", " + url + ", " + text + ")", AndroidJavaObject.Calls);
+        }
+
+        /// <summary>The portal's controller of the SEA build, joined to the running game as that build registers it.</summary>
+        static WelsaRaController Portal()
+        {
+            var portal = new WelsaRaController();
+            GameSystem.RegisterModule(portal);
+            return portal;
+        }
+
+        [Fact]
+        public void J22_a_portal_guest_login_goes_to_the_portal_sdk_and_a_cancel_there_fails_the_login()
+        {
+            Start();
+            AndroidJavaObject.Calls.Clear();
+            var portal = Portal();
+
+            portal.WelsaRaLogin(WelsaRaConstants.Provider.Guest);
+            World.Frames(30);
+
+            Assert.Contains("com.cyletix.melvezo.ringtoss.RingtossUnityActivity.welsaRaGuestLogin()", AndroidJavaObject.Calls);
+            Assert.Equal(WelsaRaController.Login.Logging, portal._isLogin);
+            Assert.Empty(heard.portalLogins);
+
+            // The SDK answers through the listener object, as UnitySendMessage does: the player cancelled.
+            GameObject.Find("WelsaRaListener").SendMessage("OnGuestLogged", "{\"Success\":false,\"ErrorCode\":2002}");
+
+            Assert.False(heard.portalLogins.Single().Success);
+            Assert.Equal(WelsaRaConstants.LoginErrorCode.GUEST_LOGIN, heard.portalLogins.Single().Err);
+            Assert.Equal(WelsaRaController.Login.NotYet, portal._isLogin);
+            Assert.False(Model.SNSInfo.WelsaRaLogged);
+        }
+
+        [Fact]
+        public void J59_a_profile_picture_falls_back_to_a_default_when_none_can_be_had()
+        {
+            StartNamed();
+            string ann = OtherPlayer("Ann");
+            AddFriend(ann);
+            Person friend = Model.UserInfo.FindFriend(ann);
+
+            // No image: a cat picked by the id.
+            Assert.StartsWith("Cat_", friend.GetProfileTexture().name);
+
+            // An image on a host that cannot be reached: the download fails and the same default comes.
+            string cat = friend.GetProfileTexture().name;
+            friend.UpdateImageUrl("https://graph.facebook.com/" + ann + "/picture");
+            Assert.Null(friend.GetProfileTexture());
+            Until(() => heard.profiles.Any(p => p.Profile == friend));
+            Assert.Equal(cat, friend.GetProfileTexture().name);
+        }
+
+        [Fact]
+        public void J77_the_portal_developer_commands_drive_the_portal_sdk()
+        {
+            Start();
+            Portal();
+            LocaleConfig.IsTwLocale = true;
+            try { GameSystem.RegisterModule(new BrarotecDevController()); }
+            finally { LocaleConfig.IsTwLocale = false; }
+            AndroidJavaObject.Calls.Clear();
+
+            DebugSystem.devCommandManager.Execute("WelsaRa_Login");
+            DebugSystem.devCommandManager.Execute("WelsaRa_SendGameToSession");
+            DebugSystem.devCommandManager.Execute("WelsaRa_OpenMShop");
+
+            Assert.Contains("com.cyletix.melvezo.ringtoss.RingtossUnityActivity.welsaRaLogin()", AndroidJavaObject.Calls);
+            Assert.Contains("com.cyletix.melvezo.ringtoss.RingtossUnityActivity.welsaRaSendGameToSession(RingToss World Tour, Test Message)", AndroidJavaObject.Calls);
+            // The portal starts in its test mode (WelsaRaController.Init), so the test shop opens.
+            Assert.Equal("http://testmshop.example", Application.OpenedURLs.Last());
+        }
+
+        [Fact]
         public void J49_a_friend_added_by_code_joins_the_friend_list()
         {
             Start();
