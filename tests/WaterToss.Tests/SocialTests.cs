@@ -113,7 +113,7 @@ namespace WaterToss.Tests
 
         static void OpenSendTicket()
         {
-            GameSystem.Dispatch(new SendTicketUIController.OpenSendTicketUI());
+            Click("UIRoot/Map_Panel/Friend_Button");
             Until(() => UIELayerManager.GetVisible("SendTicketUI"));
             World.Frames(60);
         }
@@ -285,6 +285,7 @@ namespace WaterToss.Tests
         static void OpenMailbox(int mails)
         {
             Model.ServerInfo.LastRefreshStatusTime = DateTime.UtcNow.AddSeconds(-Model.ServerInfo.ManualRefreshInterval - 1);
+            // What the map's mail button sends (it shows once the HUD sees mail).
             GameSystem.Dispatch(new SlidingPanelUIController.OpenPanel { panelName = "TicketUI" });
             Until(() => Model.UserInfo.MailCount == mails && GameObject.Find(MailGrid) != null && GameObject.Find(MailGrid).transform.childCount == mails);
             World.Frames(30);
@@ -359,6 +360,7 @@ namespace WaterToss.Tests
 
         static void OpenSNS()
         {
+            // What the map's SNS button sends.
             GameSystem.Dispatch(new SlidingPanelUIController.OpenPanel { panelName = "SNSUI" });
             Until(() => UIELayerManager.GetVisible("SNSUI"));
             World.Frames(60);
