@@ -86,15 +86,14 @@ namespace WaterToss.Tests
         [Fact]
         public void J33_a_pinball_stage_clears_when_every_ball_has_left_the_table()
         {
-            var heard = Play(10);
+            var heard = Play(12);
             Assert.Equal(WaterTank.SimulationType.Pinball, Model.WaterTank.mode);
 
-            // Tilted left, then right: the balls roll past the shark into the pockets.
+            // Held upright the balls drop past the multipliers, the outer ones into the pockets;
+            // tilted left, the others roll past the shark into the left pocket.
+            World.Frames(1200);
             Input.SetAcceleration(new Vector3(-1f, -1f, 0f));
             World.Frames(900);
-            Input.SetAcceleration(new Vector3(1f, -1f, 0f));
-            World.Frames(900);
-            World.Frames(400);
 
             Assert.Empty(Model.WaterTank.tokenInfos);
             Assert.NotEmpty(heard.halves);
