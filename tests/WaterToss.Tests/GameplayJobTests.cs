@@ -108,6 +108,8 @@ namespace WaterToss.Tests
             GameData.Item bonus = Model.Data.presto;
             Model.GameInfo.UnlockItem(bonus);
             Model.GameInfo.AddOrUpdate(bonus.id, new GameInfo.ItemInfo(2));
+            // Bought in the stage: the purchase refreshes the item's button.
+            GameSystem.Dispatch(new UIController.RefreshGameItem { item_id = bonus.id });
 
             GameSystem.Dispatch(new UIEEventDispatcher.Pressed { isDown = true }, "UI_Panel/Item_TimeBonus_Button");
             float held = Model.StageInfo.remainTime;
