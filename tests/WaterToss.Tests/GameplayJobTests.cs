@@ -157,6 +157,8 @@ namespace WaterToss.Tests
         [Fact]
         public void J76_F8_puts_the_tank_back_as_the_stage_began()
         {
+            // The command list is static: games booted before in this process left theirs in it.
+            DebugSystem.devCommandManager.commands.Clear();
             Play(1);
             Vector3 start = Ring().position;
             Touch("3DRoot/WaterRingTossButton", 20);
