@@ -86,15 +86,14 @@ namespace WaterToss.Tests
         [Fact]
         public void J33_a_pinball_stage_clears_when_every_ball_has_left_the_table()
         {
-            var heard = Play(10);
+            var heard = Play(12);
             Assert.Equal(WaterTank.SimulationType.Pinball, Model.WaterTank.mode);
 
-            // Tilted left, then right: the balls roll past the shark into the pockets.
+            // Held upright the balls drop past the multipliers, the outer ones into the pockets;
+            // tilted left, the others roll past the shark into the left pocket.
+            World.Frames(1200);
             Input.SetAcceleration(new Vector3(-1f, -1f, 0f));
             World.Frames(900);
-            Input.SetAcceleration(new Vector3(1f, -1f, 0f));
-            World.Frames(900);
-            World.Frames(400);
 
             Assert.Empty(Model.WaterTank.tokenInfos);
             Assert.NotEmpty(heard.halves);
@@ -109,6 +108,8 @@ namespace WaterToss.Tests
             GameData.Item bonus = Model.Data.presto;
             Model.GameInfo.UnlockItem(bonus);
             Model.GameInfo.AddOrUpdate(bonus.id, new GameInfo.ItemInfo(2));
+            // Bought in the stage: the purchase refreshes the item's button.
+            GameSystem.Dispatch(new UIController.RefreshGameItem { item_id = bonus.id });
 
             GameSystem.Dispatch(new UIEEventDispatcher.Pressed { isDown = true }, "UI_Panel/Item_TimeBonus_Button");
             float held = Model.StageInfo.remainTime;
@@ -156,6 +157,8 @@ namespace WaterToss.Tests
         [Fact]
         public void J76_F8_puts_the_tank_back_as_the_stage_began()
         {
+            // The command list is static: games booted before in this process left theirs in it.
+            DebugSystem.devCommandManager.commands.Clear();
             Play(1);
             Vector3 start = Ring().position;
             Touch("3DRoot/WaterRingTossButton", 20);
