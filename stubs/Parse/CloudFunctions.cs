@@ -140,7 +140,8 @@ namespace Parse
             ["RequestAccountTransfer"] = p =>
             {
                 var me = Caller(p);
-                string code = NewCode();
+                // The game's restore tab takes exactly ten characters.
+                string code = NewCode() + Random.Shared.Next(10);
                 transfers[code] = (me, Str(p, "Password"));
                 return Reply(0, "TransferCode", code);
             },

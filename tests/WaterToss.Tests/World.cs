@@ -28,7 +28,7 @@ namespace WaterToss.Tests
 
         static void Start(string scene, string root, string data = null)
         {
-            Environment.SetEnvironmentVariable("WATERTOSS_QUIET_LOG", "1");
+            Environment.SetEnvironmentVariable("WATERTOSS_QUIET_LOG", Environment.GetEnvironmentVariable("TEST_LOG") == null ? "1" : "0");
             Environment.SetEnvironmentVariable("WATERTOSS_ROOT", root);
             EngineLoop.Reset();
             Application.persistentDataPath = data ?? NewDataFolder();
