@@ -248,6 +248,29 @@ namespace WaterToss.Tests
             Assert.Equal("heart", ((ParseObject)mails[0])["Type"]);
         }
 
+        [Fact]
+        public void J50_a_ticket_request_from_the_list_reaches_the_friend_when_the_list_closes()
+        {
+            StartNamed();
+            string ann = OtherPlayer("Ann");
+            AddFriend(ann);
+            CloseFriendPanels();
+            Until(() => !UIELayerManager.GetVisible("SendTicketUI"));
+            heard.completed = 0;
+            // What the ticket gate sends to ask friends for a pass.
+            GameSystem.Dispatch(new SendTicketUIController.OpenSendTicketUI { type = SendTicketUIController.Type.Permits, PermitedUIDcodeList = new List<object>() });
+            Until(() => UIELayerManager.GetVisible("SendTicketUI"));
+            World.Frames(60);
+
+            Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "RequestTicket_Button"));
+            Click(SendTicket + "Exit_Button");
+            Until(() => heard.completed > 0);
+
+            var mails = (System.Collections.IList)As("Ann", "QueryStatusEx", new Dictionary<string, object>())["Mails"];
+            Assert.Equal(1, mails.Count);
+            Assert.Equal("permitRequest", ((ParseObject)mails[0])["Type"]);
+        }
+
         [Theory]
         [InlineData(100, 1340)]
         [InlineData(1439, 1)]
