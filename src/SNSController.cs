@@ -192,8 +192,8 @@ public class SNSController : Module
 	[Handler]
 	public void Handler_QuerySnsUsers_Response(Cloud.QuerySnsUsers.Response r)
 	{
-		// The server echoes back the snsType that FindAllSnsFriends set on the call, so Linked is
-		// reported for the network that started the query.
+		// The snsType that FindAllSnsFriends hung on the call comes back with the response, so
+		// Linked is reported for the network that started the query.
 		SNS snsType = (SNS)r.cookie;
 		
 		if (r.isError)

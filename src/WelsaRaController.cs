@@ -640,7 +640,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		}
 		else
 		{
-			// Dispatching ShowLoadingIndicator with bShow left at its default hides the indicator
+			// Dispatching ShowLoadingIndicator with mShowIndicator left at its default hides the indicator
 			// that was shown when the shop opened.
 			GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator());
 			GameSystem.Dispatch(new PurchaseFailed());
