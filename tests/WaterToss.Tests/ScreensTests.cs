@@ -298,6 +298,11 @@ namespace WaterToss.Tests
 
             Assert.True(GameObject.Find("UIRoot/SystemMessage_Panel/WaitingIndicator_Marker") != null);
             Assert.False(Shown("Popup"));
+
+            GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator { mShowIndicator = false });
+            Input.SimulateKey(KeyCode.Escape);
+            World.Frames(5);
+            Assert.True(Shown("Popup"));
         }
 
         [Fact]
