@@ -28,6 +28,8 @@ namespace WaterToss.Tests
             World.Frames(120);
             var finished = new Finished();
             GameSystem.RegisterModule(finished);
+            // Held upright; the tilt filters are static: no earlier game's readings in them.
+            Model.Gyro = new Gyro();
             Input.SetAcceleration(new Vector3(0f, -1f, 0f));
             GameSystem.FindModule<LoadingController>().LoadStage(stage);
             World.Frames(10);

@@ -42,7 +42,9 @@ namespace WaterToss.Tests
             World.StartView(Tank + tokens);
             heard = new Heard();
             GameSystem.RegisterModule(heard);
-            // Held upright: gravity points down the tank.
+            // Held upright: gravity points down the tank. The tilt filters are static: no earlier
+            // game's readings in them.
+            Model.Gyro = new Gyro();
             Input.SetAcceleration(new Vector3(0f, -1f, 0f));
             Model.StageInfo.type = mode;
             var tank = new WaterTank();
