@@ -35,9 +35,9 @@ namespace WaterToss.Tests
         static Heard heard;
 
         /// <summary>A fresh player on a fresh server; the game's scenes loaded and the map shown.</summary>
-        static void ToMap(bool logIn = true)
+        static void ToMap(bool logIn = true, bool newServer = true)
         {
-            CloudFunctions.Reset();
+            if (newServer) CloudFunctions.Reset();
             GoogleIAB.Reset();
             Model.GameInfo.Clear();
             Model.UserInfo = new UserInfo();
@@ -491,6 +491,9 @@ namespace WaterToss.Tests
             string code = Text(request + "Code_Label");
             // The restore tab takes a code of exactly ten characters.
             Assert.Equal(10, code.Length);
+            // A request ends the panel's work on this device (its exit quits): the code is taken on another one.
+            ToMap(newServer: false);
+            OpenAccountPanel("AccountTransferUI");
             Click("UIRoot/AccountTransferUI_Panel/Window/Toggle2_Restore");
             Type(restore + "Code_Input", code);
             Type(restore + "Password_Input", "123456");
