@@ -69,6 +69,7 @@ namespace WaterToss.Tests
         public void A_south_east_asian_start_reports_the_launch_to_apps_flyer()
         {
             AppsFlyer.Tracked.Clear();
+            Model.UserInfo = new UserInfo();   // a first launch: no player id from an earlier start
             ServicesWorld.StartGame(null, "Locale", "TW");
 
             Assert.NotNull(GameSystem.FindModule<AppsFlyerController>());
