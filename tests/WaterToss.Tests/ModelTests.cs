@@ -19,6 +19,7 @@ namespace WaterToss.Tests
         {
             Parse.CloudFunctions.Reset();
             Model.GameInfo.Clear();
+            Model.StageInfo = new StageInfo();   // no stage of an earlier game (a pinball clear sets no record)
             World.StartGame(data);
             if (locale == "US")
                 return;
