@@ -474,9 +474,9 @@ public class DelayedRequestController : Module
 			string text = removedByRelationship[i] as string;
 			if (text != null)
 			{
-				// Relationship removals are dropped from the active ids before the refresh so the
-				// rebuilt list excludes them.
-				Model.UserInfo.MyMe.friendIds.Remove(text);
+				// Relationship removals are dropped from the friends before the refresh so the
+				// rebuilt active list excludes them.
+				Model.UserInfo.Friends.Remove(text);
 			}
 		}
 

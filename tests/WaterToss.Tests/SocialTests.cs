@@ -201,11 +201,8 @@ namespace WaterToss.Tests
             Assert.Contains(cid, Model.UserInfo.MyMe.friendIds);
             Assert.Equal(new[] { cid }, Model.UserInfo.MyMe.ignoredFriendIds);
             Assert.DoesNotContain(Model.UserInfo.ActiveFriends, p => p.Id == cid);
-
-            // The list opened again a while later refreshes the persons from the server.
-            Model.ServerInfo.LastRefreshStatusTime = DateTime.MinValue;
-            OpenSendTicket();
-            Until(() => !Model.UserInfo.ActiveFriends.Any(p => p.Id == ann));
+            Assert.Null(Model.UserInfo.FindFriend(ann));
+            Assert.DoesNotContain(Model.UserInfo.ActiveFriends, p => p.Id == ann);
         }
 
         [Fact]
