@@ -34,7 +34,7 @@ namespace WaterToss.Tests
 
         static Heard heard;
 
-        /// <summary>A fresh player on a fresh server; the game's scenes loaded and the map shown.</summary>
+        /// <summary>A fresh player (on a fresh server unless newServer is false); the game's scenes loaded and the map shown.</summary>
         static void ToMap(bool logIn = true, bool newServer = true)
         {
             if (newServer) CloudFunctions.Reset();
