@@ -65,25 +65,15 @@ namespace WaterToss.Tests
         {
             Start();
             var mode = GameSystem.FindModule<ModeController>();
-            Until(() => (ModeController.State)mode.state == ModeController.State.Map);
+            World.Until(() => (ModeController.State)mode.state == ModeController.State.Map);
             World.Frames(60);
         }
 
-        /// <summary>Cloud answers come on a worker thread and a later frame: runs frames until done.</summary>
-        static void Until(Func<bool> done)
-        {
-            for (int i = 0; i < 3000 && !done(); i++)
-            {
-                World.Frames(1);
-                Thread.Sleep(1);
-            }
-            Assert.True(done());
-        }
 
         static LoginController.LoginFinished LogIn()
         {
             GameSystem.Dispatch(new LoginController.RequestLogin());
-            Until(() => heard.logins.Count > 0);
+            World.Until(() => heard.logins.Count > 0);
             // What the tests look for comes after the login's own calls.
             heard.calls.Clear();
             heard.syncs.Clear();
@@ -113,7 +103,7 @@ namespace WaterToss.Tests
             StartOnMap();
 
             EngineLoop.Commands["click"]("UIRoot/Map_Panel/Login_Button");
-            Until(() => heard.logins.Count > 0);
+            World.Until(() => heard.logins.Count > 0);
             var finished = heard.logins.Single();
 
             Assert.True(finished.Success);
@@ -132,7 +122,7 @@ namespace WaterToss.Tests
             Model.GameInfo.AddOrUpdate(1, Record(1), false);
 
             GameSystem.Dispatch(new WaterTossController.StageClearRecord());
-            Until(() => heard.syncs.Any(s => s.Uploaded));
+            World.Until(() => heard.syncs.Any(s => s.Uploaded));
 
             Assert.True(heard.syncs.Last().Success);
             Assert.Empty(Model.GameInfo.ReadOnlyLocalRecords);
@@ -162,7 +152,7 @@ namespace WaterToss.Tests
             Back();
 
             Cloud.QueryFriendsStageClear.CallAsync(4, new List<string> { friend });
-            Until(() => heard.stageRecords.Count > 0);
+            World.Until(() => heard.stageRecords.Count > 0);
 
             Assert.True(heard.stageRecords[0].success);
             Assert.Equal(4, heard.stageRecords[0].stageIndex);
@@ -177,14 +167,14 @@ namespace WaterToss.Tests
             StartOnMap();
             LogIn();
             string me = Model.UserInfo.MyId;
-            Until(() => !Model.ServerInfo.CanRefreshStatus());
+            World.Until(() => !Model.ServerInfo.CanRefreshStatus());
             OtherPlayer("friend-device");
             CloudFunctions.Call("SendHearts", new Dictionary<string, object> { ["Ids"] = new List<object> { me } });
             Back();
 
             // The poll interval passes.
             Model.ServerInfo.LastRefreshStatusTime = DateTime.MinValue;
-            Until(() => Model.UserInfo.Mails.Count > 0);
+            World.Until(() => Model.UserInfo.Mails.Count > 0);
 
             Assert.IsType<HeartMail>(Model.UserInfo.Mails.Single());
             Assert.False(Model.ServerInfo.CanRefreshStatus());
@@ -198,7 +188,7 @@ namespace WaterToss.Tests
             Debug.LogException(new InvalidOperationException("boom"));
             Debug.LogException(new InvalidOperationException("boom"));
             Debug.LogException(new ArgumentException("other"));
-            Until(() => heard.reports.Any(r => r.Content.Contains("boom")) && heard.reports.Any(r => r.Content.Contains("other")));
+            World.Until(() => heard.reports.Any(r => r.Content.Contains("boom")) && heard.reports.Any(r => r.Content.Contains("other")));
             World.Frames(10);
 
             Assert.Single(heard.reports, r => r.Type == "StackTrace" && r.Content.Contains("boom"));
@@ -215,7 +205,7 @@ namespace WaterToss.Tests
             CloudFunctions.ServiceError = code;
 
             var response = Cloud.IsOnline.CallAsync().Response;
-            Until(() => heard.serviceErrors.Count > 0);
+            World.Until(() => heard.serviceErrors.Count > 0);
 
             Assert.True(response.isError);
             Assert.Equal(-1, response.response);
@@ -231,7 +221,7 @@ namespace WaterToss.Tests
             CloudFunctions.ServiceError = -110;
 
             Cloud.IsOnline.CallAsync();
-            Until(() => heard.serviceErrors.Count > 0);
+            World.Until(() => heard.serviceErrors.Count > 0);
             World.Frames(2);
             Assert.Empty(Model.GameInfo.ReadOnlyLocalRecords);
 
@@ -262,7 +252,7 @@ namespace WaterToss.Tests
             Model.GameInfo.AddOrUpdate(1, Record(1), false);
 
             GameSystem.Dispatch(new SyncController.RequestSync(), "Test");
-            Until(() => heard.syncs.Count > 0);
+            World.Until(() => heard.syncs.Count > 0);
 
             Assert.Equal(new[] { "UploadAchievement", "RecordStageClears" }, heard.calls);
             Assert.True(heard.syncs[0].Success);
@@ -270,7 +260,7 @@ namespace WaterToss.Tests
             Model.GameInfo.AddOrUpdate(2, Record(2), false);
             CloudFunctions.ServiceError = -7;
             GameSystem.Dispatch(new SyncController.RequestSync(), "Test");
-            Until(() => heard.syncs.Count > 1);
+            World.Until(() => heard.syncs.Count > 1);
 
             Assert.False(heard.syncs[1].Success);
             Assert.Equal(SyncController.SyncError.Failed, heard.syncs[1].Error);
@@ -291,7 +281,7 @@ namespace WaterToss.Tests
             delayed.AddFriend(b.Id);
 
             GameSystem.Dispatch(new DelayedRequestController.RequestRelatedFriends());
-            Until(() => heard.completed > 0);
+            World.Until(() => heard.completed > 0);
 
             Assert.Equal(new[] { "RemoveFriends", "SendHearts" }, heard.calls);
             Assert.Equal(new[] { b.Id, c.Id }, heard.heartsSentTo);

@@ -38,10 +38,6 @@ namespace WaterToss.Tests
             return finished;
         }
 
-        static void Touch(string path, int frames)
-        {
-            EngineLoop.Commands["touch"](path + " " + frames);
-        }
 
         static Transform Ring()
         {
@@ -65,7 +61,7 @@ namespace WaterToss.Tests
         {
             var heard = Play(1);
 
-            Touch("3DRoot/WaterRingTossButton", 30);
+            World.Touch("3DRoot/WaterRingTossButton", 30);
             World.Frames(400);
 
             Assert.Single(heard.finished);
@@ -128,7 +124,7 @@ namespace WaterToss.Tests
         public void J35_the_pause_window_stops_the_tokens_and_continue_resumes_them()
         {
             Play(1);
-            Touch("3DRoot/WaterRingTossButton", 20);
+            World.Touch("3DRoot/WaterRingTossButton", 20);
 
             EngineLoop.Commands["click"]("UIRoot/UI_Panel/Pause_Button");
             World.Frames(30);
@@ -163,7 +159,7 @@ namespace WaterToss.Tests
             DebugSystem.devCommandManager.commands.Clear();
             Play(1);
             Vector3 start = Ring().position;
-            Touch("3DRoot/WaterRingTossButton", 20);
+            World.Touch("3DRoot/WaterRingTossButton", 20);
             Assert.NotEqual(start, Ring().position);
 
             Input.SimulateKey(KeyCode.F8);

@@ -83,8 +83,6 @@ namespace WaterToss.Tests
             return xs;
         }
 
-        static void Touch(string path, int frames) { EngineLoop.Commands["touch"](path + " " + frames); }
-        static void Click(string path) { EngineLoop.Commands["click"](path); }
         static Transform Camera { get { return GameObject.Find("MapRoot/tk2dCamera").transform; } }
         static Vector3 StagePos(int n) { return map.GetStageTransform(n).localPosition; }
 
@@ -133,7 +131,7 @@ namespace WaterToss.Tests
             World.Frames(60);
             Assert.True(Camera.localPosition.x > StagePos(1).x + 0.3f);
 
-            Click("UIRoot/Map_Panel/WhereAmI_Button");
+            World.Click("UIRoot/Map_Panel/WhereAmI_Button");
             World.Frames(60);
             Assert.Equal(StagePos(1).x, Camera.localPosition.x, 2);
 
@@ -146,7 +144,7 @@ namespace WaterToss.Tests
         {
             StartOnMap();
 
-            Touch("MapRoot/Stages/Stage001", 2);
+            World.Touch("MapRoot/Stages/Stage001", 2);
             World.Frames(120);
 
             Assert.Equal(1, heard.Of<SelectStageUIController.SelectStage>().Single().stageNumber);
@@ -178,7 +176,7 @@ namespace WaterToss.Tests
 
             Permit(8, 25);
             Assert.True(UIELayerManager.GetVisible("NeedTicketUI"));
-            Click("UIRoot/NeedTicketUI_Panel/Window/Continue_Button");
+            World.Click("UIRoot/NeedTicketUI_Panel/Window/Continue_Button");
             World.Frames(120);
 
             Assert.True(Model.GameInfo.DictReadyonlyPassedTicket.ContainsKey(8));
@@ -191,9 +189,9 @@ namespace WaterToss.Tests
         {
             StartOnMap();
 
-            Click("UIRoot/Map_Panel/Shop_Button");
-            Click("UIRoot/Map_Panel/Setting_Button");
-            Click("UIRoot/Map_Panel/Collection_Button");
+            World.Click("UIRoot/Map_Panel/Shop_Button");
+            World.Click("UIRoot/Map_Panel/Setting_Button");
+            World.Click("UIRoot/Map_Panel/Collection_Button");
 
             Assert.Equal(new[] { "ShopUI", "SettingUI", "CollectionUI" }, heard.Of<SlidingPanelUIController.OpenPanel>().Select(m => m.panelName));
         }
@@ -300,7 +298,7 @@ namespace WaterToss.Tests
             Assert.False(Gate("Continue_Button").activeSelf);
             Assert.True(Gate("Buy_Button").activeSelf);
 
-            Click("UIRoot/NeedTicketUI_Panel/Window/Exit_Button");
+            World.Click("UIRoot/NeedTicketUI_Panel/Window/Exit_Button");
             World.Frames(120);
             Permit(8, 5);
             Assert.Equal(new[] { waiting, waiting, waiting }, new[] { SlotColor("1st"), SlotColor("2nd"), SlotColor("3rd") });

@@ -45,7 +45,7 @@ namespace WaterToss.Tests
             Model.ShopInfo.itemInfoMap.Clear();
             Model.OptionInfo = new OptionInfo();
             World.StartGame();
-            Until(() => GameSystem.FindModule<ModeController>() != null
+            World.Until(() => GameSystem.FindModule<ModeController>() != null
                 && (ModeController.State)GameSystem.FindModule<ModeController>().state == ModeController.State.Map, 3000);
             heard = new Heard();
             GameSystem.RegisterModule(heard);
@@ -53,24 +53,13 @@ namespace WaterToss.Tests
             if (logIn && !login.IsLoggedIn)
             {
                 GameSystem.Dispatch(new LoginController.RequestLogin());
-                Until(() => login.IsLoggedIn);
+                World.Until(() => login.IsLoggedIn);
             }
             World.Frames(60);
         }
 
-        /// <summary>Cloud and billing answers come on a later frame: runs frames until done.</summary>
-        static void Until(Func<bool> done, int frames = 600)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                World.Frames(1);
-                Thread.Sleep(1);
-            }
-            Assert.True(done());
-        }
 
-        static void Click(string path) { EngineLoop.Commands["click"](path); World.Frames(30); }
-        static void Type(string path, string text) { EngineLoop.Commands["type"](path + " " + text); }
+        static void Click(string path) { World.Click(path); World.Frames(30); }
         static bool Shown(string layer) { return UIELayerManager.GetVisible(layer); }
         static GameObject Find(string path) { return GameObject.Find(path); }
         static string Text(string path) { return Find(path).GetComponent<UILabel>().text; }
@@ -104,13 +93,13 @@ namespace WaterToss.Tests
         static void Close(string layer)
         {
             Click("UIRoot/" + layer + "_Panel/Window/Exit_Button");
-            Until(() => !Shown(layer));
+            World.Until(() => !Shown(layer));
         }
 
         /// <summary>Answers the open popup with its yes (or ok) button, or its no button.</summary>
         static void Answer(bool yes)
         {
-            Until(() => Shown("Popup"));
+            World.Until(() => Shown("Popup"));
             World.Frames(30);
             foreach (string window in new[] { "Popup_Window", "Modal_Window", "AskReviewEvent_Window" })
                 foreach (string button in yes ? new[] { "Yes_Button", "Ok_Button" } : new[] { "No_Button" })
@@ -136,7 +125,7 @@ namespace WaterToss.Tests
             Assert.True(Shown("PurchaseItemUI"));
             Assert.Equal("heart name", Text(Popup + "ItemTitle_Label"));
             Click(Popup + "Purchase_Button");
-            Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Count > 0);
+            World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Count > 0);
 
             // The server stand-in keeps no cash, so it refuses (-1): the heart popup reports it.
             var result = heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Single();
@@ -180,7 +169,7 @@ namespace WaterToss.Tests
             Click("UIRoot/ShopUI_Panel/Window/PremiumContents/Premium_Panel/Premium_Grid/0001/Buy_Button");
             Assert.True(Shown("PurchaseItemUI"));
             Click(Popup + "Purchase_Button");
-            Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Count > 0);
+            World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Count > 0);
 
             var result = heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Single();
             Assert.False(result.success);
@@ -197,7 +186,7 @@ namespace WaterToss.Tests
             OpenPurchase("gem10");
 
             Click(Popup + "Purchase_Button");
-            Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseCashPopup>().Count > 0);
+            World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseCashPopup>().Count > 0);
 
             var result = heard.Of<PurchaseItemUIController.FinishPurchaseCashPopup>().Single();
             Assert.False(result.success);
@@ -218,7 +207,7 @@ namespace WaterToss.Tests
             Close("PurchaseItemUI");
 
             GameSystem.Dispatch(new LoginController.RequestLogin());
-            Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
+            World.Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
             Shop(("pack1", "magnet", "cash", 1200f, 1, null), ("clock", "clock", "mileage", 500f, 2, null), ("9", "costume", "cash", 50f, 1, null));
 
             // Gems: the gem sign and the grouped price. Mileage: the mileage unit, no gem sign.
@@ -251,7 +240,7 @@ namespace WaterToss.Tests
                 Click("UIRoot/ShopUI_Panel/Window/PremiumContents/Premium_Panel/Premium_Grid/0001/Buy_Button");
                 Click(Popup + "Purchase_Button");
                 // The server refuses for want of gems; the popup offers the cash shop.
-                Until(() => Find("UIRoot/Popup_Panel/Popup_Window/Ok_OpenCashShop_Button") != null);
+                World.Until(() => Find("UIRoot/Popup_Panel/Popup_Window/Ok_OpenCashShop_Button") != null);
                 World.Frames(30);
                 Click("UIRoot/Popup_Panel/Popup_Window/Ok_OpenCashShop_Button");
                 World.Frames(60);
@@ -284,7 +273,7 @@ namespace WaterToss.Tests
 
             GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
             Answer(true);
-            Until(() => heard.Of<ReviewEventController.SuccessEventPopup>().Count > 0);
+            World.Until(() => heard.Of<ReviewEventController.SuccessEventPopup>().Count > 0);
             GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
             World.Frames(30);
 
@@ -401,14 +390,14 @@ namespace WaterToss.Tests
             GameSystem.Dispatch(new LoginController.LoginFinished { Success = true });
 
             Click("UIRoot/Map_Panel/TravelDiary_Button");
-            Until(() => Shown("DailyRewardUI"));
+            World.Until(() => Shown("DailyRewardUI"));
             World.Frames(120);
 
             // The calendar holds the two days' rewards and the two stamps.
             Assert.Equal(4, Find("UIRoot/TravelDiaryUI_Panel/Window/ScheduleContents/RewardTables").transform.childCount);
             Assert.Equal(Key(3526258404, Model.Localization.Format(Localization.Tag.Table, 3690921090u)), Text("UIRoot/DailyRewardUI_Panel/PopupWindow/Description_Label"));
             Click("UIRoot/DailyRewardUI_Panel/PopupWindow/Ok_Button");
-            Until(() => !Shown("DailyRewardUI"));
+            World.Until(() => !Shown("DailyRewardUI"));
         }
 
         [Fact]
@@ -423,7 +412,7 @@ namespace WaterToss.Tests
             var pose = nana.pose;
             UIELayerManager.SetVisible("Map", false);
             UIELayerManager.SetVisible("Map", true);
-            Until(() => !Shown("Nana"));
+            World.Until(() => !Shown("Nana"));
 
             Assert.True(shown);
             Assert.Equal(NanaController.Pose.Clear, pose);
@@ -452,7 +441,7 @@ namespace WaterToss.Tests
         static void OpenAccountPanel(string layer)
         {
             GameSystem.FindModule<LoadingController>().LoadAccountPanel();
-            Until(() => GameSystem.FindModule<AccountDropUIController>() != null);
+            World.Until(() => GameSystem.FindModule<AccountDropUIController>() != null);
             World.Frames(5);
             UIELayerManager.SetVisible(layer, true);
             World.Frames(60);
@@ -466,12 +455,12 @@ namespace WaterToss.Tests
             OpenAccountPanel("AccountDropUI");
             const string drop = "UIRoot/AccountDropUI_Panel/Window/";
 
-            Type(drop + "Text_Input", "delete me");
+            World.Type(drop + "Text_Input", "delete me");
             Click(drop + "Drop_Button");
             Answer(true);
-            Type(drop + "Text_Input", Key(0x1A1A2C));
+            World.Type(drop + "Text_Input", Key(0x1A1A2C));
             Click(drop + "Drop_Button");
-            Until(() => heard.Of<AccountDropUIController.AccountDroppedPopup>().Count > 0);
+            World.Until(() => heard.Of<AccountDropUIController.AccountDroppedPopup>().Count > 0);
 
             Assert.Single(heard.Of<AccountDropUIController.WrongInputtedPopup>());
             Assert.Null(Model.Storage.GetRawContent());
@@ -485,9 +474,9 @@ namespace WaterToss.Tests
             const string request = "UIRoot/AccountTransferUI_Panel/Window/RequestContents/";
             const string restore = "UIRoot/AccountTransferUI_Panel/Window/RestoreContents/";
 
-            Type(request + "Request_Password_Input", "123456");
+            World.Type(request + "Request_Password_Input", "123456");
             Click(request + "Request_Button");
-            Until(() => Find(request + "Code_Label") != null && Text(request + "Code_Label").Length > 0);
+            World.Until(() => Find(request + "Code_Label") != null && Text(request + "Code_Label").Length > 0);
             string code = Text(request + "Code_Label");
             // The restore tab takes a code of exactly ten characters.
             Assert.Equal(10, code.Length);
@@ -495,10 +484,10 @@ namespace WaterToss.Tests
             ToMap(newServer: false);
             OpenAccountPanel("AccountTransferUI");
             Click("UIRoot/AccountTransferUI_Panel/Window/Toggle2_Restore");
-            Type(restore + "Code_Input", code);
-            Type(restore + "Password_Input", "123456");
+            World.Type(restore + "Code_Input", code);
+            World.Type(restore + "Password_Input", "123456");
             Click(restore + "Restore_Button");
-            Until(() => Find(restore + "Complete_Label") != null);
+            World.Until(() => Find(restore + "Complete_Label") != null);
 
             Assert.Equal(Key(1018095496), Text(restore + "Restore_Exit_Button/Restore_Exit_Button_Label"));
         }

@@ -32,10 +32,6 @@ namespace WaterToss.Tests
             get { return (ModeController.State)GameSystem.FindModule<ModeController>().state; }
         }
 
-        static void Click(string path)
-        {
-            EngineLoop.Commands["click"](path);
-        }
 
         static bool Shown(string layer)
         {
@@ -72,7 +68,7 @@ namespace WaterToss.Tests
         {
             Input.SetAcceleration(new Vector3(0f, -1f, 0f));
             Select(stage);
-            Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
+            World.Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
             Until(() => Mode == ModeController.State.Game && Model.StageInfo.stageId == stage, 600);
             World.Frames(10);
         }
@@ -137,7 +133,7 @@ namespace WaterToss.Tests
             Assert.True(Shown("SelectStageUI"));
             Assert.Equal(MapController.GetStageName(1), GameObject.Find("UIRoot/SelectStageUI_Panel/Window/StageTitle_Label").GetComponent<UILabel>().text);
 
-            Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
+            World.Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
             Until(() => Mode == ModeController.State.Game, 600);
 
             Assert.Equal(hearts - 1, Model.GameInfo.Heart);
@@ -151,7 +147,7 @@ namespace WaterToss.Tests
             var heard = ToMap();
             Select(1);
 
-            Click("UIRoot/SelectStageUI_Panel/Window/Exit_Button");
+            World.Click("UIRoot/SelectStageUI_Panel/Window/Exit_Button");
             World.Frames(60);
 
             Assert.False(Shown("SelectStageUI"));
@@ -165,11 +161,11 @@ namespace WaterToss.Tests
             ToMap();
             Start(1);
 
-            Click("UIRoot/UI_Panel/Pause_Button");
+            World.Click("UIRoot/UI_Panel/Pause_Button");
             World.Frames(40);
             Assert.True(GameObject.Find("UIRoot/UI_Panel/PauseWindow") != null);
 
-            Click("UIRoot/UI_Panel/PauseWindow/BackToMap_Button");
+            World.Click("UIRoot/UI_Panel/PauseWindow/BackToMap_Button");
             World.Frames(60);
 
             Assert.Equal(ModeController.State.Map, Mode);
@@ -202,7 +198,7 @@ namespace WaterToss.Tests
             Assert.Equal(Model.StageInfo.achievedStar, Stars("UIRoot/StageClear_Panel/Window"));
             Assert.Equal(1, ActiveChildren("UIRoot/StageClear_Panel/Window/StageRecordList_ScrollView/StageRecordList_Grid"));
 
-            Click("UIRoot/StageClear_Panel/Window/Retry_Button");
+            World.Click("UIRoot/StageClear_Panel/Window/Retry_Button");
             World.Frames(60);
 
             Assert.False(Shown("StageClearUI"));
@@ -221,7 +217,7 @@ namespace WaterToss.Tests
 
             Assert.Equal(string.Format("{0:00}m {1:00}s", (int)(Model.StageInfo.maxTime / 60), (int)(Model.StageInfo.maxTime % 60)), GameObject.Find("UIRoot/StageFailed_Panel/Window/LimitedTime_Label").GetComponent<UILabel>().text);
 
-            Click("UIRoot/StageFailed_Panel/Window/GoToMap_Button");
+            World.Click("UIRoot/StageFailed_Panel/Window/GoToMap_Button");
             World.Frames(60);
 
             Assert.Equal(ModeController.State.Map, Mode);
@@ -237,7 +233,7 @@ namespace WaterToss.Tests
             Until(() => GameObject.Find("UIRoot/SelectPinballUI_Panel/Window/Start_Button") != null, 600);
             World.Frames(40);
 
-            Click("UIRoot/SelectPinballUI_Panel/Window/Start_Button");
+            World.Click("UIRoot/SelectPinballUI_Panel/Window/Start_Button");
             Until(() => Mode == ModeController.State.Game && Model.StageInfo.stageId == pinball, 600);
             Assert.Equal(WaterTank.SimulationType.Pinball, Model.StageInfo.type);
 
@@ -246,7 +242,7 @@ namespace WaterToss.Tests
             Assert.True(Shown("PinballClearUI"));
             Assert.Equal(Helper.CommaString(Model.StageInfo.addPoint), GameObject.Find("UIRoot/PinballClearUI_Panel/Window/MyGold/MyGold_Label").GetComponent<UILabel>().text);
 
-            Click("UIRoot/PinballClearUI_Panel/Window/NextStage_Button");
+            World.Click("UIRoot/PinballClearUI_Panel/Window/NextStage_Button");
             World.Frames(60);
             Assert.Equal(ModeController.State.Map, Mode);
         }
@@ -262,7 +258,7 @@ namespace WaterToss.Tests
                 World.Frames(40);
                 Assert.True(Shown("IntroduceUI"));
 
-                Click("UIRoot/IntroduceUI_Panel/ParentObject/Introduce_Window/Ok_Button");
+                World.Click("UIRoot/IntroduceUI_Panel/ParentObject/Introduce_Window/Ok_Button");
                 World.Frames(40);
 
                 Assert.False(Shown("IntroduceUI"));
@@ -279,7 +275,7 @@ namespace WaterToss.Tests
             GameSystem.Dispatch(new PopupController.ExitGamePopup(), "ScreensTests/Ask");
             Until(() => GameObject.Find("UIRoot/Popup_Panel/Popup_Window/No_Button") != null, 120);
             World.Frames(40);
-            Click("UIRoot/Popup_Panel/Popup_Window/No_Button");
+            World.Click("UIRoot/Popup_Panel/Popup_Window/No_Button");
             World.Frames(40);
 
             Assert.Single(heard.closedHere);
@@ -313,7 +309,7 @@ namespace WaterToss.Tests
 
             UIELayerManager.SetVisible("MainMenu", true);
             World.Frames(2);
-            Click("UIRoot/MainMenu_Panel/LT_Marker/Debug/B37_Button");
+            World.Click("UIRoot/MainMenu_Panel/LT_Marker/Debug/B37_Button");
             World.Frames(60);
 
             Assert.False(Shown("MainMenu"));
@@ -329,7 +325,7 @@ namespace WaterToss.Tests
 
             GameSystem.Dispatch(new PopupController.ExitGamePopup(), "SomeoneElse/Ask");
             World.Frames(40);
-            Click("UIRoot/Popup_Panel/Popup_Window/Yes_Button");
+            World.Click("UIRoot/Popup_Panel/Popup_Window/Yes_Button");
             World.Frames(40);
 
             Assert.Empty(heard.closedHere);
@@ -348,7 +344,7 @@ namespace WaterToss.Tests
             World.Frames(120);
             Assert.Empty(heard.idle);
 
-            Click("UIRoot/Popup_Panel/Popup_Window/No_Button");
+            World.Click("UIRoot/Popup_Panel/Popup_Window/No_Button");
             World.Frames(120);
             Assert.Equal(new[] { "later" }, heard.idle);
         }
@@ -398,9 +394,9 @@ namespace WaterToss.Tests
             Assert.True(FirstClearHeartShows());
             World.Frames(60);
 
-            Click("UIRoot/StageClear_Panel/Window/Retry_Button");
+            World.Click("UIRoot/StageClear_Panel/Window/Retry_Button");
             World.Frames(60);
-            Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
+            World.Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
             Until(() => !Model.StageInfo.isClearAnimationPlayed && Model.WaterTank.tokenInfos.Count > 0, 600);
             ClearStage();
 

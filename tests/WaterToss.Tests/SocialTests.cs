@@ -49,10 +49,10 @@ namespace WaterToss.Tests
             GameSystem.RegisterModule(heard);
             // The title loads the game's scenes (the social panels with them), then opens the map, as
             // its last step does.
-            Until(() => GameSystem.FindModule<LoadingController>().IsLoadedStages, 3600);
+            World.Until(() => GameSystem.FindModule<LoadingController>().IsLoadedStages, 3600);
             GameSystem.FindModule<ModeController>().Switch(ModeController.State.Map);
             GameSystem.Dispatch(new LoginController.RequestLogin());
-            Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
+            World.Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
         }
 
         /// <summary>Logged in and named, so no name prompt stands in front of the other popups.</summary>
@@ -60,26 +60,15 @@ namespace WaterToss.Tests
         {
             Start();
             GameSystem.Dispatch(new ParseController.RequestQueryChangeNickname { nickname = "Bea" });
-            Until(() => Model.UserInfo.MyMe.Name == "Bea");
+            World.Until(() => Model.UserInfo.MyMe.Name == "Bea");
         }
 
-        static void Until(Func<bool> done, int frames = 600)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                World.Frames(1);
-                Thread.Sleep(1);
-            }
-            Assert.True(done());
-        }
 
-        static void Click(string path) { EngineLoop.Commands["click"](path); }
 
-        static void Type(string path, string text) { EngineLoop.Commands["type"](path + " " + text); }
 
         static T Popup<T>() where T : MessageBase
         {
-            Until(() => heard.popups.OfType<T>().Any());
+            World.Until(() => heard.popups.OfType<T>().Any());
             return heard.popups.OfType<T>().Last();
         }
 
@@ -113,8 +102,8 @@ namespace WaterToss.Tests
 
         static void OpenSendTicket()
         {
-            Click("UIRoot/Map_Panel/Friend_Button");
-            Until(() => UIELayerManager.GetVisible("SendTicketUI"));
+            World.Click("UIRoot/Map_Panel/Friend_Button");
+            World.Until(() => UIELayerManager.GetVisible("SendTicketUI"));
             World.Frames(60);
         }
 
@@ -122,12 +111,12 @@ namespace WaterToss.Tests
         static void AddFriend(string code)
         {
             OpenSendTicket();
-            Click(SendTicket + "AddFriend_Button");
-            Until(() => UIELayerManager.GetVisible("FriendUI"));
+            World.Click(SendTicket + "AddFriend_Button");
+            World.Until(() => UIELayerManager.GetVisible("FriendUI"));
             World.Frames(60);
-            Type(Friend + "SearchFriend_Input", code);
-            Click(Friend + "AddFriend_Button");
-            Until(() => Model.UserInfo.FindFriend(code) != null);
+            World.Type(Friend + "SearchFriend_Input", code);
+            World.Click(Friend + "AddFriend_Button");
+            World.Until(() => Model.UserInfo.FindFriend(code) != null);
         }
 
         static string Cell(string grid, int row, string child)
@@ -159,21 +148,21 @@ namespace WaterToss.Tests
 
         static void RemoveFromList(string name)
         {
-            Click(Cell(FriendGrid, Row(FriendGrid, name), "RemoveFriend_Button"));
+            World.Click(Cell(FriendGrid, Row(FriendGrid, name), "RemoveFriend_Button"));
             Popup<FriendUIController.AskRemoveFriendPopup>();
             World.Frames(30);
-            Click("UIRoot/Popup_Panel/Popup_Window/Yes_Button");
-            Until(() => Row(FriendGrid, name) < 0);
+            World.Click("UIRoot/Popup_Panel/Popup_Window/Yes_Button");
+            World.Until(() => Row(FriendGrid, name) < 0);
         }
 
         /// <summary>Back from the friend list to the send-ticket list, and that closed (its requests go out).</summary>
         static void CloseFriendPanels()
         {
-            Click(Friend + "TicketCount_Button");
-            Until(() => UIELayerManager.GetVisible("SendTicketUI") && !UIELayerManager.GetVisible("FriendUI"));
+            World.Click(Friend + "TicketCount_Button");
+            World.Until(() => UIELayerManager.GetVisible("SendTicketUI") && !UIELayerManager.GetVisible("FriendUI"));
             World.Frames(60);
-            Click(SendTicket + "Exit_Button");
-            Until(() => heard.completed > 0);
+            World.Click(SendTicket + "Exit_Button");
+            World.Until(() => heard.completed > 0);
         }
 
         [Fact]
@@ -182,9 +171,9 @@ namespace WaterToss.Tests
             StartNamed();
             string ann = OtherPlayer("Ann"), cid = OtherPlayer("Cid");
             AddFriend(ann);
-            Type(Friend + "SearchFriend_Input", cid);
-            Click(Friend + "AddFriend_Button");
-            Until(() => Model.UserInfo.FindFriend(cid) != null);
+            World.Type(Friend + "SearchFriend_Input", cid);
+            World.Click(Friend + "AddFriend_Button");
+            World.Until(() => Model.UserInfo.FindFriend(cid) != null);
             Model.UserInfo.FacebookFriends.Add(cid);
             World.Frames(5);
 
@@ -214,8 +203,8 @@ namespace WaterToss.Tests
             World.Frames(5);
             RemoveFromList("Ann");
 
-            Type(Friend + "SearchFriend_Input", ann);
-            Click(Friend + "AddFriend_Button");
+            World.Type(Friend + "SearchFriend_Input", ann);
+            World.Click(Friend + "AddFriend_Button");
             World.Frames(5);
             CloseFriendPanels();
 
@@ -229,15 +218,15 @@ namespace WaterToss.Tests
             StartNamed();
             string ann = OtherPlayer("Ann");
             AddFriend(ann);
-            Click(Friend + "TicketCount_Button");
-            Until(() => UIELayerManager.GetVisible("SendTicketUI"));
+            World.Click(Friend + "TicketCount_Button");
+            World.Until(() => UIELayerManager.GetVisible("SendTicketUI"));
             World.Frames(60);
 
-            Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "SendTicket_Button"));
+            World.Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "SendTicket_Button"));
             Assert.Contains(GameSystem.FindModule<DelayedRequestController>().RelatedHearts, p => p.Id == ann);
             Assert.True(GameObject.Find(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "Stamp_Sprite")) != null);
-            Click(SendTicket + "Exit_Button");
-            Until(() => heard.completed > 0);
+            World.Click(SendTicket + "Exit_Button");
+            World.Until(() => heard.completed > 0);
 
             Assert.True(Model.UserInfo.GetHeartSentTime(ann) > DateTime.UtcNow.AddMinutes(-1));
             var mails = (System.Collections.IList)As("Ann", "QueryStatusEx", new Dictionary<string, object>())["Mails"];
@@ -252,16 +241,16 @@ namespace WaterToss.Tests
             string ann = OtherPlayer("Ann");
             AddFriend(ann);
             CloseFriendPanels();
-            Until(() => !UIELayerManager.GetVisible("SendTicketUI"));
+            World.Until(() => !UIELayerManager.GetVisible("SendTicketUI"));
             heard.completed = 0;
             // What the ticket gate sends to ask friends for a pass.
             GameSystem.Dispatch(new SendTicketUIController.OpenSendTicketUI { type = SendTicketUIController.Type.Permits, PermitedUIDcodeList = new List<object>() });
-            Until(() => UIELayerManager.GetVisible("SendTicketUI"));
+            World.Until(() => UIELayerManager.GetVisible("SendTicketUI"));
             World.Frames(60);
 
-            Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "RequestTicket_Button"));
-            Click(SendTicket + "Exit_Button");
-            Until(() => heard.completed > 0);
+            World.Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "RequestTicket_Button"));
+            World.Click(SendTicket + "Exit_Button");
+            World.Until(() => heard.completed > 0);
 
             var mails = (System.Collections.IList)As("Ann", "QueryStatusEx", new Dictionary<string, object>())["Mails"];
             Assert.Equal(1, mails.Count);
@@ -277,13 +266,13 @@ namespace WaterToss.Tests
             StartNamed();
             string ann = OtherPlayer("Ann");
             AddFriend(ann);
-            Click(Friend + "TicketCount_Button");
-            Until(() => UIELayerManager.GetVisible("SendTicketUI"));
+            World.Click(Friend + "TicketCount_Button");
+            World.Until(() => UIELayerManager.GetVisible("SendTicketUI"));
             World.Frames(60);
             // As if the status refresh brought a heart sent from another device while the list is open.
             Model.UserInfo.MyMe.heartSentTimeById[ann] = DateTime.UtcNow.AddMinutes(-minutesAgo).AddSeconds(-1);
 
-            Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "SendTicket_Button"));
+            World.Click(Cell(SendTicketGrid, Row(SendTicketGrid, "Ann"), "SendTicket_Button"));
 
             bool queued = GameSystem.FindModule<DelayedRequestController>().RelatedHearts.Any(p => p.Id == ann);
             Assert.Equal(minutesLeft == 0, queued);
@@ -296,7 +285,7 @@ namespace WaterToss.Tests
         {
             Popup<T>();
             World.Frames(30);
-            Click("UIRoot/Popup_Panel/" + window + "/" + (yes ? "Yes_Button" : "No_Button"));
+            World.Click("UIRoot/Popup_Panel/" + window + "/" + (yes ? "Yes_Button" : "No_Button"));
             World.Frames(30);
         }
 
@@ -307,7 +296,7 @@ namespace WaterToss.Tests
             Model.ServerInfo.LastRefreshStatusTime = DateTime.UtcNow.AddSeconds(-Model.ServerInfo.ManualRefreshInterval - 1);
             // What the map's mail button sends (it shows once the HUD sees mail).
             GameSystem.Dispatch(new SlidingPanelUIController.OpenPanel { panelName = "TicketUI" });
-            Until(() => Model.UserInfo.MailCount == mails && GameObject.Find(MailGrid) != null && GameObject.Find(MailGrid).transform.childCount == mails);
+            World.Until(() => Model.UserInfo.MailCount == mails && GameObject.Find(MailGrid) != null && GameObject.Find(MailGrid).transform.childCount == mails);
             World.Frames(30);
         }
 
@@ -325,14 +314,14 @@ namespace WaterToss.Tests
             OpenMailbox(1);
 
             Assert.Equal("HeartMail", Model.UserInfo.Mails[0].GetType().Name);
-            Click(Mailbox + "TakeAll_Button");
-            Click(Mailbox + "Accept_Button");
+            World.Click(Mailbox + "TakeAll_Button");
+            World.Click(Mailbox + "Accept_Button");
             Assert.Equal(1, Popup<MailUIController.IsTakeMessagesPopup>().takeCount);
             Answer<MailUIController.IsTakeMessagesPopup>(true);
             Assert.Equal("Ann", Popup<MailUIController.TicketAutoResponsePopup>().message);
             Answer<MailUIController.TicketAutoResponsePopup>(true, "Modal_Window");
 
-            Until(() => Model.UserInfo.MailCount == 0 && !UIELayerManager.GetVisible("TicketUI"));
+            World.Until(() => Model.UserInfo.MailCount == 0 && !UIELayerManager.GetVisible("TicketUI"));
             Assert.Contains(ann, Model.UserInfo.MyMe.friendIds);
             Assert.Equal(0, ((System.Collections.IList)CloudFunctions.Call("QueryStatusEx", new Dictionary<string, object>())["Mails"]).Count);
         }
@@ -343,18 +332,18 @@ namespace WaterToss.Tests
             StartNamed();
             string ann = OtherPlayer("Ann"), bob = OtherPlayer("Bob");
             AddFriend(bob);
-            Click(Friend + "Exit_Button");
-            Until(() => !UIELayerManager.GetVisible("FriendUI"));
+            World.Click(Friend + "Exit_Button");
+            World.Until(() => !UIELayerManager.GetVisible("FriendUI"));
             As("Ann", "SendHearts", Ids(Model.UserInfo.MyId));
             As("Bob", "SendHearts", Ids(Model.UserInfo.MyId));
             OpenMailbox(2);
 
-            Click(Mailbox + "TakeAll_Button");
-            Click(Mailbox + "Accept_Button");
+            World.Click(Mailbox + "TakeAll_Button");
+            World.Click(Mailbox + "Accept_Button");
             Answer<MailUIController.IsTakeMessagesPopup>(true);
             Answer<MailUIController.TicketAutoResponsePopup>(false, "Modal_Window");
 
-            Until(() => Model.UserInfo.MailCount == 0);
+            World.Until(() => Model.UserInfo.MailCount == 0);
             Assert.Single(heard.popups.OfType<MailUIController.TicketAutoResponsePopup>());
             Assert.Equal(new[] { ann }, Model.UserInfo.MyMe.ignoredFriendIds);
             Assert.DoesNotContain(ann, Model.UserInfo.MyMe.friendIds);
@@ -368,9 +357,9 @@ namespace WaterToss.Tests
 
             Popup<SendTicketUIController.SetMyNamePopup>();
             World.Frames(30);
-            Type("UIRoot/Popup_Panel/Input_Window/Text_Input", "Nina");
-            Click("UIRoot/Popup_Panel/Input_Window/Input_Ok_Button");
-            Until(() => Model.UserInfo.MyMe.Name == "Nina" && !UIELayerManager.GetVisible("Popup"));
+            World.Type("UIRoot/Popup_Panel/Input_Window/Text_Input", "Nina");
+            World.Click("UIRoot/Popup_Panel/Input_Window/Input_Ok_Button");
+            World.Until(() => Model.UserInfo.MyMe.Name == "Nina" && !UIELayerManager.GetVisible("Popup"));
 
             Assert.Equal("Nina", GameObject.Find(SendTicket + "ChangeNickname_Input").GetComponent<UIInput>().value);
             Assert.True(UIELayerManager.GetVisible("SendTicketUI"));
@@ -382,13 +371,13 @@ namespace WaterToss.Tests
         {
             // What the map's SNS button sends.
             GameSystem.Dispatch(new SlidingPanelUIController.OpenPanel { panelName = "SNSUI" });
-            Until(() => UIELayerManager.GetVisible("SNSUI"));
+            World.Until(() => UIELayerManager.GetVisible("SNSUI"));
             World.Frames(60);
         }
 
         static void AssertLinkFailed(SNSController.SNS sns, string row)
         {
-            Until(() => heard.linked.Any(l => l.snsType == sns));
+            World.Until(() => heard.linked.Any(l => l.snsType == sns));
             World.Frames(5);
             Assert.False(heard.linked.Single(l => l.snsType == sns).success);
             Assert.False(GameObject.Find("UIRoot/SNSUI_Panel").transform.Find("Window/2_SNSs/" + row + "_Indicator").gameObject.activeSelf);
@@ -401,7 +390,7 @@ namespace WaterToss.Tests
             Start();
             OpenSNS();
 
-            Click(SNS + "2_SNSs/Facebook_Button");
+            World.Click(SNS + "2_SNSs/Facebook_Button");
 
             AssertLinkFailed(SNSController.SNS.Facebook, "Facebook");
             Assert.False(Model.SNSInfo.FacebookLogged);
@@ -436,7 +425,7 @@ namespace WaterToss.Tests
                 GameSystem.Config.Set("TwitterApi", "http://localhost:" + free);
                 OpenSNS();
 
-                Click(SNS + "2_SNSs/Twitter_Button");
+                World.Click(SNS + "2_SNSs/Twitter_Button");
                 AssertLinkFailed(SNSController.SNS.Twitter, "Twitter");
                 Assert.True(answered.Wait(1000));
             }
@@ -464,10 +453,10 @@ namespace WaterToss.Tests
             Start();
             OpenSNS();
 
-            Click(SNS + "AskDontShowAgain_Button");
+            World.Click(SNS + "AskDontShowAgain_Button");
             Answer<SNSUIController.AskDontShowAgain>(true);
 
-            Until(() => !UIELayerManager.GetVisible("SNSUI"));
+            World.Until(() => !UIELayerManager.GetVisible("SNSUI"));
             Assert.True(Model.UserInfo.DontShowSnsLogin);
         }
 
@@ -478,7 +467,7 @@ namespace WaterToss.Tests
             OpenSendTicket();
             AndroidJavaObject.Calls.Clear();
 
-            Click(SendTicket + "Share_Button");
+            World.Click(SendTicket + "Share_Button");
 
             string text, url;
             Helper.GetShareMessage(out text, out url);
@@ -531,7 +520,7 @@ namespace WaterToss.Tests
             string cat = friend.GetProfileTexture().name;
             friend.UpdateImageUrl("https://graph.facebook.com/" + ann + "/picture");
             Assert.Null(friend.GetProfileTexture());
-            Until(() => heard.profiles.Any(p => p.Profile == friend));
+            World.Until(() => heard.profiles.Any(p => p.Profile == friend));
             Assert.Equal(cat, friend.GetProfileTexture().name);
         }
 

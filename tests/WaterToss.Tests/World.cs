@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using Xunit;
 using UnityEngine;
 
 namespace WaterToss.Tests
@@ -47,5 +49,23 @@ namespace WaterToss.Tests
         {
             EngineLoop.Frames(n);
         }
+
+        /// <summary>Runs frames until done holds (cloud answers come on a worker thread and a later frame), then asserts it.</summary>
+        public static void Until(Func<bool> done, int frames = 3000)
+        {
+            for (int i = 0; i < frames && !done(); i++)
+            {
+                EngineLoop.Frames(1);
+                Thread.Sleep(1);
+            }
+            Assert.True(done());
+        }
+
+        /// <summary>The player's commands, as a person types them.</summary>
+        public static void Click(string path) { EngineLoop.Commands["click"](path); }
+
+        public static void Type(string path, string text) { EngineLoop.Commands["type"](path + " " + text); }
+
+        public static void Touch(string path, int frames) { EngineLoop.Commands["touch"](path + " " + frames); }
     }
 }
