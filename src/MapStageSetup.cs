@@ -725,8 +725,9 @@ public class MapStageSetup : MonoBehaviour
             return;
         if( Type != MapStageSetup.StageKind.Pinball )
             return;
-        // The lookup runs until all three labels are cached. It throws if "Enabled" is missing.
-        if( _label_disabled == null || _label_enabled == null || _label_goldText == null )
+        // The lookup reruns whenever the gold text is already cached, so it repeats on most calls.
+        // It throws if "Enabled" is missing.
+        if( _label_disabled == null || _label_enabled == null || _label_goldText != null )
         {
             _label_disabled = gameObject.FindChildByName("Disabled", false);
             _label_enabled = gameObject.FindChildByName("Enabled", false);

@@ -99,9 +99,4 @@ public class WaterToken : MonoBehaviour
     {
         get { return GetComponent<Rigidbody>(); }
     }
-
-    public bool isMoving
-    {
-        get { return kind == Kind.Ring || kind == Kind.Gold; }
-    }
 }
