@@ -612,7 +612,8 @@ public class PurchaseItemUIController : SlidingPanelUIController
                     {
                         StringBuilder buff = new StringBuilder();
 
-                        // effectParams is indexed in step with effects; both hold six slots.
+                        // effectParams is indexed in step with effects, so it needs at
+                        // least as many entries.
                         for (int k = 0; k < nana.effects.Length; ++k)
                         {
                             var type = nana.effects[k];
