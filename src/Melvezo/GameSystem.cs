@@ -539,8 +539,9 @@ public class WaitForTime : System.Collections.IEnumerator {
     private float   expiredTime;
 
     public WaitForTime( float seconds ) {
-        // The deadline and MoveNext both use realtimeSinceStartup.
-        this.expiredTime = UnityEngine.Time.realtimeSinceStartup + seconds;
+        // The deadline comes from TimeEx.currentTime but MoveNext compares against
+        // realtimeSinceStartup, so both must use the same time base for the delay to be exact.
+        this.expiredTime = TimeEx.currentTime + seconds;
     }
 
     public bool MoveNext() {

@@ -403,7 +403,7 @@ namespace WaterToss
          */
         public void RefreshActiveFriends ( bool _SendMessage = true )
         {
-            // Without the player's own data there is no FriendsForceViewedById to filter with, so
+            // Without the player's own data there is no ignoredFriendIds to filter with, so
             // the active list is left as it was.
             if ( myMe == null ) {
                 return;
@@ -413,7 +413,7 @@ namespace WaterToss
             activeFriends.Clear();
             foreach ( var kvp in Friends ) {
                 var friend = kvp.Value;
-                // Facebook or Twitter friends listed in FriendsForceViewedById are left out;
+                // Facebook or Twitter friends listed in ignoredFriendIds are left out;
                 // friends from neither list are always active.
                 if(IsFacebookFriend(friend.Id)) {
                     if(myMe.ignoredFriendIds.Contains(friend.Id)) {
