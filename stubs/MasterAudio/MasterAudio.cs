@@ -115,11 +115,6 @@ public class MasterAudio : MonoBehaviour
         return PlaySound(sType).SoundPlayed;
     }
 
-    public static void StopAllOfSound(string sType)
-    {
-        var g = GrabGroup(sType);
-        if (g != null) foreach (var v in g.Variations) v.Stop();
-    }
 
     /// <summary>Silences the group: its playing variations stop and it plays nothing until unmuted.</summary>
     public static void MuteGroup(string sType)
@@ -148,27 +143,7 @@ public class MasterAudio : MonoBehaviour
         if (g != null) foreach (var v in g.Variations) v.Unpause();
     }
 
-    /// <summary>Moves the group's volume linearly to newVolume over fadeTime seconds (at once for 0).</summary>
-    public static void FadeSoundGroupToVolume(string sType, float newVolume, float fadeTime)
-    {
-        var g = GrabGroup(sType);
-        if (g == null) return;
-        var ma = Instance;
-        ma.groupFades.RemoveAll(f => f.group == g);
-        if (fadeTime <= 0f) { g.groupMasterVolume = newVolume; return; }
-        ma.groupFades.Add(new GroupFadeInfo { group = g, groupName = sType, targetVolume = newVolume, time = fadeTime });
-    }
 
-    /// <summary>Moves the bus's volume linearly to newVolume over fadeTime seconds (at once for 0).</summary>
-    public static void FadeBusToVolume(string busName, float newVolume, float fadeTime)
-    {
-        var bus = GrabBusByName(busName);
-        if (bus == null) return;
-        var ma = Instance;
-        ma.busFades.RemoveAll(f => f.bus == bus);
-        if (fadeTime <= 0f) { bus.volume = newVolume; return; }
-        ma.busFades.Add(new BusFadeInfo { bus = bus, busName = busName, targetVolume = newVolume, time = fadeTime });
-    }
 
     void Update()
     {

@@ -28,6 +28,5 @@ public class UIButton : MonoBehaviour
         if (sp != null && !string.IsNullOrEmpty(spriteName)) sp.spriteName = spriteName;
     }
 
-    void OnHover(bool isOver) { if (isEnabled) Show(isOver ? hoverSprite : normalSprite); }
     void OnPress(bool isPressed) { if (isEnabled) Show(isPressed ? pressedSprite : normalSprite); }
 }

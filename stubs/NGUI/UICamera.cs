@@ -8,7 +8,6 @@ public class UICamera : MonoBehaviour
     {
         public Vector2 pos;
         public Vector2 lastPos;
-        public Vector2 delta;
         public GameObject current;
         public GameObject pressed;
     }

@@ -9,9 +9,4 @@ public class UIEventListener : MonoBehaviour
 
     void OnClick() { if (onClick != null) onClick(gameObject); }
 
-    public static UIEventListener Get(GameObject go)
-    {
-        UIEventListener listener = go.GetComponent<UIEventListener>();
-        return listener != null ? listener : go.AddComponent<UIEventListener>();
-    }
 }

@@ -25,7 +25,6 @@ namespace PathologicalGames
             }
         }
 
-        public bool ContainsKey(string key) { SpawnPool p; return pools.TryGetValue(key, out p) && p != null; }
 
         internal void Add(SpawnPool pool) { pools[pool.poolName] = pool; }
         internal void Remove(SpawnPool pool) { SpawnPool p; if (pools.TryGetValue(pool.poolName, out p) && ReferenceEquals(p, pool)) pools.Remove(pool.poolName); }

@@ -121,7 +121,6 @@ namespace PathologicalGames
     {
         readonly Dictionary<string, Transform> byName = new Dictionary<string, Transform>();
 
-        public Transform this[string name] { get { return byName[name]; } }
         public bool TryGetValue(string name, out Transform prefab) { return byName.TryGetValue(name, out prefab); }
         internal void Set(Transform prefab) { byName[prefab.name] = prefab; }
     }

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public partial class AndroidJavaException : Exception
     {
-        public AndroidJavaException(string message) : base(message) { }
     }
 
     public partial struct jvalue

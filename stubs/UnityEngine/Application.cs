@@ -56,7 +56,6 @@ namespace UnityEngine
         }
 
         public static void LoadLevel(string name) { Scenes.Load(name, false); }
-        public static void LoadLevelAdditive(string name) { Scenes.Load(name, true); }
         public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Scenes.LoadAsync(name); }
     }
 

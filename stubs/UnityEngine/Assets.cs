@@ -97,10 +97,8 @@ namespace UnityEngine
             foreach (var kv in source.props) props[kv.Key] = kv.Value;
         }
         public void SetFloat(string propertyName, float value) { props[propertyName] = value; }
-        public float GetFloat(string propertyName) { object v; return props.TryGetValue(propertyName, out v) && v is float ? (float)v : 0f; }
         public void SetTexture(string propertyName, Texture value) { props[propertyName] = value; }
         public Texture GetTexture(string propertyName) { object v; return props.TryGetValue(propertyName, out v) ? v as Texture : null; }
         public void SetVector(string propertyName, Vector4 value) { props[propertyName] = value; }
-        public Vector4 GetVector(string propertyName) { object v; return props.TryGetValue(propertyName, out v) && v is Vector4 ? (Vector4)v : new Vector4(0, 0, 0, 0); }
     }
 }

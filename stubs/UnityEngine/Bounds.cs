@@ -20,26 +20,5 @@ namespace UnityEngine
 
         public bool Intersects(Bounds b) =>
             min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
-
-        // Slab test; distance is along the ray from its origin (0 when the origin is inside).
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-            Vector3 lo = min, hi = max;
-            for (int i = 0; i < 3; i++)
-            {
-                float o = i == 0 ? ray.origin.x : i == 1 ? ray.origin.y : ray.origin.z;
-                float d = i == 0 ? ray.direction.x : i == 1 ? ray.direction.y : ray.direction.z;
-                float a = i == 0 ? lo.x : i == 1 ? lo.y : lo.z, b = i == 0 ? hi.x : i == 1 ? hi.y : hi.z;
-                if (d == 0f) { if (o < a || o > b) { distance = 0f; return false; } continue; }
-                float t1 = (a - o) / d, t2 = (b - o) / d;
-                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
-                if (t1 > tMin) tMin = t1;
-                if (t2 < tMax) tMax = t2;
-            }
-            bool hit = tMax >= tMin && tMax >= 0f;
-            distance = hit ? Mathf.Max(tMin, 0f) : 0f;
-            return hit;
-        }
     }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
 
     public partial struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
@@ -48,17 +47,8 @@ namespace UnityEngine
 
         /// <summary>Feeder: the key goes down this frame (GetKeyDown, GetKey) and up the next (GetKeyUp).</summary>
         public static void SimulateKey(KeyCode key) { if (held.Add(key)) down.Add(key); releaseNext.Add(key); }
-        /// <summary>Feeder: holds a key down (true) until released (false).</summary>
-        public static void SetKey(KeyCode key, bool pressed)
-        {
-            if (pressed) { if (held.Add(key)) down.Add(key); releaseNext.Remove(key); }
-            else if (held.Remove(key)) up.Add(key);
-        }
         /// <summary>Feeder: the accelerometer reading (device lying flat is (0, 0, -1)).</summary>
         public static void SetAcceleration(Vector3 value) { accel = value; }
-        /// <summary>Feeder: the touches current from now on, until set again or cleared.</summary>
-        public static void SetTouches(params Touch[] value) { touchList = value != null ? value.ToArray() : new Touch[0]; }
-        public static void ClearTouches() { touchList = new Touch[0]; }
 
         /// <summary>End of frame: this frame's key edges are spent; simulated keys release.</summary>
         internal static void EndFrame()

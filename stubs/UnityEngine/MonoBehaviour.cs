@@ -18,24 +18,11 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine(this, routine, null);
+            var co = new Coroutine(this, routine);
             EngineLoop.coroutines.Add(co);
             co.Advance();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = Messages.Find(GetType(), methodName);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            var co = StartCoroutine(e);
-            if (co != null) co.methodName = methodName;
-            return co;
-        }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineLoop.coroutines) if (c.owner == this && c.root == routine) c.Stop(); }
-        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.Stop(); }
-        public void StopCoroutine(string methodName) { foreach (var c in EngineLoop.coroutines) if (c.owner == this && c.methodName == methodName) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in EngineLoop.coroutines) if (c.owner == this) c.Stop(); }
     }
 
@@ -48,15 +35,13 @@ namespace UnityEngine
     public sealed partial class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
-        internal string methodName;
         internal bool done;
         readonly List<IEnumerator> stack = new List<IEnumerator>();
         object wait;
         int waitFrame;
         float waitUntil;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName) { this.owner = owner; root = routine; stack.Add(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Add(routine); }
 
         internal void Stop() { done = true; stack.Clear(); }
 

@@ -16,7 +16,6 @@ namespace UnityEngine
         public Object() { if (!(this is GameObject) && !(this is Component)) EngineLoop.RegisterAsset(this); }
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
-        public int GetInstanceID() { return instanceId; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other)
@@ -48,7 +47,6 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true; else if (target != null) target.dontDestroyOnLoad = true;
         }
 
-        public static Object Instantiate(Object original) { return Cloner.Clone(original, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, Tuple.Create(position, rotation)); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null); }
 

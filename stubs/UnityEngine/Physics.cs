@@ -28,21 +28,6 @@ namespace UnityEngine
         public override Bounds bounds { get { return Physics.WorldBox(transform, center, size); } }
     }
 
-    public partial class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 s = transform.lossyScale;
-                float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-                return new Bounds(transform.TransformPoint(center), new Vector3(2 * r, 2 * r, 2 * r));
-            }
-        }
-    }
-
     public partial class CapsuleCollider : Collider
     {
         public Vector3 center { get; set; }
@@ -73,7 +58,6 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(Vector3 force, ForceMode mode)
         {
             float m = mass > 0f ? mass : 1f;

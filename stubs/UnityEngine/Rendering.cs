@@ -25,7 +25,6 @@ namespace UnityEngine
             get { Instance(); return m_Materials[0]; }
             set { sharedMaterial = value; }
         }
-        public Material[] materials { get { Instance(); return m_Materials.ToArray(); } set { sharedMaterials = value; } }
         void Instance()
         {
             if (m_Materials.Length == 0) m_Materials = new Material[] { new Material { name = name } };

@@ -15,7 +15,6 @@ namespace UnityEngine
         Vector3 m_LocalScale = Vector3.one;
 
         public Transform parent { get { return parentT; } set { SetParent(value, true); } }
-        public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if ((object)p == parentT) return;
@@ -68,11 +67,8 @@ namespace UnityEngine
             get { return parentT != null ? parentT.rotation * m_LocalRotation : m_LocalRotation; }
             set { m_LocalRotation = parentT != null ? Rot.Inverse(parentT.rotation) * value : value; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { return parentT != null ? Vector3.Scale(parentT.lossyScale, m_LocalScale) : m_LocalScale; } }
 
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
         public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -86,7 +82,6 @@ namespace UnityEngine
             q = Rot.Inverse(m_LocalRotation) * (q - m_LocalPosition);
             return new Vector3(Div(q.x, m_LocalScale.x), Div(q.y, m_LocalScale.y), Div(q.z, m_LocalScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
         /// <summary>Turns by Euler angles (degrees) about the object's own axes.</summary>
         public void Rotate(Vector3 eulerAngles) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulerAngles); }

@@ -28,7 +28,6 @@ namespace UnityEngine
         public bool isDone { get { return work.IsCompleted; } }
         public string error { get { return isDone ? failure : null; } }
         public byte[] bytes { get { return isDone ? data : new byte[0]; } }
-        public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
         public Texture2D texture { get { var t = new Texture2D(); t.LoadImage(bytes); return t; } }
         public Texture2D textureNonReadable { get { return texture; } }
         public void Dispose() { cancel.Cancel(); }
