@@ -27,7 +27,6 @@ namespace Parse
 
         static readonly List<Player> players = new List<Player>();
         static readonly Dictionary<string, (Player player, string password)> transfers = new Dictionary<string, (Player, string)>();
-        static readonly List<Dictionary<string, object>> crashReports = new List<Dictionary<string, object>>();
         static Player current;   // the signed-in player of this client (Parse's session)
 
         /// <summary>
@@ -55,17 +54,17 @@ namespace Parse
             return me.User;
         }
 
-        /// <summary>Forgets every player, record and report (a fresh server).</summary>
+        /// <summary>Forgets every player and record (a fresh server).</summary>
         public static void Reset()
         {
-            players.Clear(); transfers.Clear(); crashReports.Clear(); current = null; ServiceError = 0;
+            players.Clear(); transfers.Clear(); current = null; ServiceError = 0;
         }
 
         static readonly Dictionary<string, Func<Dictionary<string, object>, Dictionary<string, object>>> Table =
             new Dictionary<string, Func<Dictionary<string, object>, Dictionary<string, object>>>
         {
             ["IsOnline"] = p => Reply(0),
-            ["ReportCrash"] = p => { crashReports.Add(p); return Reply(0); },
+            ["ReportCrash"] = p => Reply(0),
             ["RegisterUser"] = p =>
             {
                 // A device that already has an account gets -1 and that account's session token.
@@ -173,11 +172,8 @@ namespace Parse
                 Keep(p, me, "CalsariaAccessToken", "CalsariaDeviceId", "CalsariaSnsType");
                 return Reply(0);
             },
-            ["RefreshCalsariaPoint"] = p =>
-            {
-                var me = Caller(p);
-                return Reply(0, "CalsariaPoint", me.Sent.GetValueOrDefault("CalsariaPoint") ?? 0L, "Gem", me.Sent.GetValueOrDefault("Gem") ?? 0L);
-            },
+            // The server keeps no portal points for a player here: none.
+            ["RefreshCalsariaPoint"] = p => { Caller(p); return Reply(0, "CalsariaPoint", 0L, "Gem", 0L); },
             ["InviteWelsaraFriends"] = p =>
             {
                 var me = Caller(p);
@@ -408,7 +404,7 @@ namespace Parse
         {
             string code;
             do code = Random.Shared.Next(100000000, 1000000000).ToString();
-            while (code == "321654987" || players.Any(o => o.Id == code) || transfers.ContainsKey(code));
+            while (code == Person.NanaId || players.Any(o => o.Id == code) || transfers.ContainsKey(code));
             return code;
         }
     }

@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public sealed partial class WWW : IDisposable
     {
-        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false, AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(30) };
         readonly CancellationTokenSource cancel = new CancellationTokenSource();
         readonly Task work;
         byte[] data = new byte[0];
