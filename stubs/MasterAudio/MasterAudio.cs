@@ -15,13 +15,11 @@ public class MasterAudio : MonoBehaviour
 
     /// <summary>Groups routed to this bus (MasterAudioGroup.busName) are music: starting a different one is logged as a music switch.</summary>
     public string musicBusName = "Music";
-    /// <summary>Buses are made on first use by the name a group or a fade gives.</summary>
+    /// <summary>Buses are made on first use by the name a group gives.</summary>
     public List<GroupBus> groupBuses = new List<GroupBus>();
 
     static MasterAudio instance;
     static readonly HashSet<string> reportedMissing = new HashSet<string>();
-    readonly List<GroupFadeInfo> groupFades = new List<GroupFadeInfo>();
-    readonly List<BusFadeInfo> busFades = new List<BusFadeInfo>();
     string lastMusic;
 
     /// <summary>The live MasterAudio object (the one that woke first, else the first one found), or null when none is loaded.</summary>
@@ -115,7 +113,6 @@ public class MasterAudio : MonoBehaviour
         return PlaySound(sType).SoundPlayed;
     }
 
-
     /// <summary>Silences the group: its playing variations stop and it plays nothing until unmuted.</summary>
     public static void MuteGroup(string sType)
     {
@@ -141,34 +138,5 @@ public class MasterAudio : MonoBehaviour
     {
         var g = GrabGroup(sType);
         if (g != null) foreach (var v in g.Variations) v.Unpause();
-    }
-
-
-
-    void Update()
-    {
-        float dt = Time.deltaTime;
-        foreach (var f in groupFades)
-        {
-            if (f.group == null) { f.IsFading = false; continue; }
-            f.group.groupMasterVolume = Step(f.group.groupMasterVolume, f.targetVolume, ref f.time, dt);
-            if (f.time <= 0f) { f.IsFading = false; if (f.fadeEndAction != null) f.fadeEndAction(); }
-        }
-        groupFades.RemoveAll(f => !f.IsFading);
-        foreach (var f in busFades)
-        {
-            f.bus.volume = Step(f.bus.volume, f.targetVolume, ref f.time, dt);
-            if (f.time <= 0f) { f.isFading = false; if (f.fadeEndAction != null) f.fadeEndAction(); }
-        }
-        busFades.RemoveAll(f => !f.isFading);
-    }
-
-    /// <summary>One frame of a linear fade with timeLeft seconds to go.</summary>
-    static float Step(float current, float target, ref float timeLeft, float dt)
-    {
-        if (dt >= timeLeft) { timeLeft = 0f; return target; }
-        float next = current + (target - current) * dt / timeLeft;
-        timeLeft -= dt;
-        return next;
     }
 }
