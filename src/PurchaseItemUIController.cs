@@ -920,12 +920,11 @@ public class PurchaseItemUIController : SlidingPanelUIController
         // is bought in-game through Cloud.PurchaseItem.
         if (!Melvezo.StringExtMethod.IsNullOrEmpty(lastShopItemInfo.storeId))
         {
-            // Store purchases go through Google billing (IAPController), so only an iOS device,
-            // which has no store here, stops at this point, leaving PurchaseItem's waiting
-            // indicator on.
-            if (Application.isEditor == false && LocaleConfig.IsIOSBuild)
+            // On an Android device this branch returns without hiding the waiting indicator that
+            // PurchaseItem turned on.
+            if (Application.isEditor == false && LocaleConfig.IsAndroidBuild)
             {
-                Debug.LogError("Don't call this method from iOS!! It's bug.");
+                Debug.LogError("Don't call this method from Android!! It's bug.");
                 return;
             }
 

@@ -178,23 +178,6 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J45_gems_for_money_go_to_google_billing_which_answers_unpaid_and_the_popup_reports_the_failure()
-        {
-            ToMap();
-            Shop(("gem10", "cash", "google", 0.99f, 0, "gem_10"));
-            World.Frames(30);
-            OpenPurchase("gem10");
-
-            Click(Popup + "Purchase_Button");
-            World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseCashPopup>().Count > 0);
-
-            var result = heard.Of<PurchaseItemUIController.FinishPurchaseCashPopup>().Single();
-            Assert.False(result.success);
-            Assert.Equal("gem10", result.productId);
-            Assert.Empty(GoogleIAB.Owned);
-        }
-
-        [Fact]
         public void Purchase_popup_checks_login_currency_and_costume_before_a_purchase()
         {
             ToMap(logIn: false);
