@@ -69,7 +69,7 @@ public class SNSUIController : SlidingPanelUIController
 		}
 	}
 
-	[Melvezo.Handler("SNSUI_Panel/WelsaRa_Button")]
+	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/WelsaRa_Button")]
 	public void Handler_SNSUI_Panel_WelsaRaButton(Melvezo.UIEEventDispatcher.Clicked evt)
 	{
 		// Ignores taps made while two or more fingers are down.
@@ -85,7 +85,7 @@ public class SNSUIController : SlidingPanelUIController
 		welsaRaIndicator.SetActive (true);
 	}
 
-	[Melvezo.Handler("SNSUI_Panel/Facebook_Button")]
+	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/Facebook_Button")]
 	public void Handler_SNSUI_Panel_FacebookButton(Melvezo.UIEEventDispatcher.Clicked evt)
 	{
 		if (Input.touchCount >= 2) return;
@@ -104,7 +104,7 @@ public class SNSUIController : SlidingPanelUIController
 		facebookIndicator.SetActive (true);
 	}
 	
-	[Melvezo.Handler("SNSUI_Panel/Twitter_Button")]
+	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/Twitter_Button")]
 	public void Handler_SNSUI_Panel_TwitterButton(Melvezo.UIEEventDispatcher.Clicked evt)
 	{
 		if (Input.touchCount >= 2) return;
@@ -117,7 +117,7 @@ public class SNSUIController : SlidingPanelUIController
 		twitterIndicator.SetActive (true);
 	}
 
-	[Melvezo.Handler("SNSUI_Panel/Exit_Button")]
+	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/Exit_Button")]
 	private void Handler_SNSUIPanel_Panel_ExitButton(Melvezo.UIEEventDispatcher.Clicked data)
 	{
 		ClosePanel ();
@@ -162,7 +162,7 @@ public class SNSUIController : SlidingPanelUIController
 		RefreshTwitterObjects();
 	}
 
-	[Melvezo.Handler("SNSUI_Panel/AskDontShowAgain_Button")]
+	[Melvezo.Handler<Melvezo.UIEEventDispatcher.Clicked>("SNSUI_Panel/AskDontShowAgain_Button")]
 	public void Handler_SNSUIController_DontShowAgain_Button(Melvezo.UIEEventDispatcher.Clicked evt)
 	{
 		// The routing key ties the popup's close message back to the handler below, which listens

@@ -97,10 +97,10 @@ namespace WaterToss.Tests
             GameSystem.s_instance.RegisterHandler<TcpChannelListener.Accepted>(m => accepted = m.TheChannel, "DebugServer");
 
             Assert.True(server.InitiateListen(port));
-            Assert.True(ServicesWorld.FramesUntil(() => server.IsNotificationCapable));
+            World.Until(() => server.IsNotificationCapable);
             tool = new TcpClient();
             tool.Connect(server.Address, server.Port);
-            Assert.True(ServicesWorld.FramesUntil(() => accepted != null));
+            World.Until(() => accepted != null);
             return accepted;
         }
 
@@ -108,7 +108,7 @@ namespace WaterToss.Tests
         {
             TcpChannel.Closed closed = null;
             GameSystem.s_instance.RegisterHandler<TcpChannel.Closed>(m => closed = m, channel);
-            Assert.True(ServicesWorld.FramesUntil(() => closed != null));
+            World.Until(() => closed != null);
             return closed;
         }
 

@@ -31,7 +31,7 @@ namespace WaterToss.Tests
         {
             bool? success = null;
             GameSystem.Request(new HttpModule.DownloadRequest { url = url, localPath = localPath }, r => success = r.success);
-            Assert.True(ServicesWorld.FramesUntil(() => success != null));
+            World.Until(() => success != null);
             return success.Value;
         }
 
@@ -43,7 +43,7 @@ namespace WaterToss.Tests
                 PutPacks(cdn);
                 string data = World.NewDataFolder();
                 ServicesWorld.StartGame(data, "CDN", cdn.Url);
-                Assert.True(ServicesWorld.FramesUntil(() => GameSystem.FindModule<LoadingController>().IsLoadAllDLC));
+                World.Until(() => GameSystem.FindModule<LoadingController>().IsLoadAllDLC);
 
                 Assert.Equal("bg2", File.ReadAllText(Path.Combine(data, "DLC", "Background", "Background002.png")));
                 Assert.Equal("tut", File.ReadAllText(Path.Combine(data, "DLC", "Tutorial", "Tutorial_Image_01.png")));
@@ -81,7 +81,7 @@ namespace WaterToss.Tests
 
                 dlcs.Load("Stage", true);
                 dlcs.Load("Broken", true);
-                Assert.True(ServicesWorld.FramesUntil(() => broken != null));
+                World.Until(() => broken != null);
 
                 Assert.True(stage.Result);
                 Assert.Equal(new[] { "a.txt", "b.txt" }, stage.Dlc.Files);
@@ -144,7 +144,7 @@ namespace WaterToss.Tests
                 {
                     from = null;
                     web.Download(cdn.Url + "/Notice/notice.txt", done, cacheFileName: "notice.txt");
-                    Assert.True(ServicesWorld.FramesUntil(() => from != null));
+                    World.Until(() => from != null);
                 };
 
                 download();

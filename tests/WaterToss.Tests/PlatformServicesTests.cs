@@ -34,7 +34,7 @@ namespace WaterToss.Tests
             gems["Price"] = 0.99f;
             gems["Currency"] = "USD";
             Model.ShopInfo.SetShopInfoFromParse(new List<ParseObject> { gems });
-            Assert.True(ServicesWorld.FramesUntil(() => ready));
+            World.Until(() => ready);
         }
 
         static void Buy(string product)

@@ -47,16 +47,6 @@ namespace WaterToss.Tests
             EngineLoop.Frame();
         }
 
-        /// <summary>Runs frames, giving the loopback peers time to answer, until done or about five seconds.</summary>
-        public static bool FramesUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 1000 && !done(); i++)
-            {
-                World.Frames(1);
-                Thread.Sleep(5);
-            }
-            return done();
-        }
 
         static string ProjectRoot()
         {

@@ -13,14 +13,14 @@ namespace WaterToss.Tests
         {
             World.StartGame();
             var loading = GameSystem.FindModule<LoadingController>();
-            Assert.True(ServicesWorld.FramesUntil(() => loading.IsLoadedInGameUI && MasterAudio.Instance != null && MasterAudio.Instance.CurrentMusic != null));
+            World.Until(() => loading.IsLoadedInGameUI && MasterAudio.Instance != null && MasterAudio.Instance.CurrentMusic != null);
             return GameSystem.FindModule<ModeController>();
         }
 
         /// <summary>Runs until the music named plays (a switch fades the old track out over two seconds first).</summary>
         static void MusicBecomes(string music)
         {
-            ServicesWorld.FramesUntil(() => MasterAudio.Instance.CurrentMusic == music);
+            World.Until(() => MasterAudio.Instance.CurrentMusic == music);
             Assert.Equal(music, MasterAudio.Instance.CurrentMusic);
         }
 

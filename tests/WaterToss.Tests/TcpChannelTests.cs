@@ -9,14 +9,6 @@ namespace WaterToss.Tests
 {
     public class TcpChannelTests
     {
-        static void FramesUntil(System.Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                World.Frames(1);
-                Thread.Sleep(2);
-            }
-        }
 
         [Fact]
         public void Channels_carry_framed_packets_over_loopback()
@@ -32,12 +24,12 @@ namespace WaterToss.Tests
             new TcpChannelConnector("client").InitiateConnect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
             var server = new TcpChannel("server");
             server.Open(listener.AcceptTcpClient());
-            FramesUntil(() => client != null);
+            World.Until(() => client != null);
             var packet = new Packet();
             packet.Writer.Write("hello");
             packet.Writer.Write(42);
             Assert.True(client.Send(packet));
-            FramesUntil(() => received != null);
+            World.Until(() => received != null);
             listener.Stop();
 
             var reader = new BinaryReader(new MemoryStream(received));
