@@ -494,8 +494,8 @@ public class AchievementController : Module
 				break;
 
 			case AchievementType.StageArrived:
-				// The reached stage is taken from the achievement count minus one, floored at 1. A
-				// count of 6 gives stage 5.
+				// The reached stage is the next stage minus one, floored at 1. A next stage of 6
+				// gives stage 5.
 				int stageNum = Mathf.Max(1, Model.GameInfo.NextStage - 1);
 				int stageNum2 = Convert.ToInt32(achievement.param[0]);
 				var city = Model.Data.FindCity(stageNum);

@@ -317,7 +317,7 @@ public class SendTicketUIController : SlidingPanelUIController
 		{
 			disconnect = true;
 		}
-		else if (!WaterToss.Model.UserInfo.MyMe.WelsaRaId.IsNullOrEmpty() && !LocaleConfig.IsAvailableGameCenter)
+		else if (!WaterToss.Model.UserInfo.MyMe.WelsaRaId.IsNullOrEmpty() && !Social.localUser.authenticated)
 		{
 			disconnect = true;
 		}		
