@@ -643,7 +643,7 @@ public static class GameSystem {
     //-------------------------------------------------------------------------
     /// <summary>
     /// Fills the module's [Injection] and [SceneInjection] fields, adds it to the update list,
-    /// registers its [Handler] methods, then calls OnRegistered.
+    /// registers its [Handler] and [DevCommand] methods, then calls OnRegistered.
     /// </summary>
     public static void RegisterModule(IModule module, ModulePriority priority = ModulePriority.Default) {
         SceneInjector.Inject( module );
