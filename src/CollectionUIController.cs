@@ -321,7 +321,8 @@ public class CollectionUIController : SlidingPanelUIController
 
 		if (GameSystem.Config.GetBool("SideStage"))
 		{
-			// Side cities are added first. Cities without a stamp are skipped in AddStamps.
+			// Side cities are added first. Cities whose IsSideStage is false are skipped in
+			// AddStamps.
 			AddStamps(Model.Data.sideCityTable.Cast<WaterToss.GameData.City>().ToList<City>(), ref transform);
 		}
 
@@ -345,7 +346,7 @@ public class CollectionUIController : SlidingPanelUIController
 		{
 			City city = cities[index];
 
-			if (city.hasCostume == false)
+			if (Model.Data.IsSideStageNumber(city.stageNumber) == false)
 			{
 				continue;
 			}

@@ -286,11 +286,10 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J61_the_collection_book_shows_costume_rows_collection_sets_and_the_stamps_of_cleared_cities()
+        public void J61_the_collection_book_shows_costume_rows_collection_sets_and_stamps_only_for_side_stages()
         {
             ToMap();
-            var stamped = Model.Data.cityTable.First(c => c.hasCostume);
-            Model.GameInfo.ForceSetNextStage(stamped.stageNumber + 1);
+            Model.GameInfo.ForceSetNextStage(Model.Data.cityTable.Count + 1);
 
             Click("UIRoot/Map_Panel/Collection_Button");
             World.Frames(60);
@@ -304,8 +303,8 @@ namespace WaterToss.Tests
 
             Assert.Equal((Model.Data.costumeTable.Count + 2) / 3, rows);
             Assert.True(sets > 0);
-            Assert.Equal(1, stamps.childCount);
-            Assert.Equal(stamped.name, stamps.GetChild(0).GetComponent<UIStampCell>().CityName_Label.text);
+            // Every main city is cleared, and the US build loads no side cities: no stamp.
+            Assert.Equal(0, stamps.childCount);
         }
 
         [Fact]
