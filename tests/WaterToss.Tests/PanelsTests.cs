@@ -135,7 +135,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J43_the_shop_fills_its_three_tabs_from_the_catalogue_and_shows_the_default_banner()
+        public void J43_the_shop_fills_its_three_tabs_from_the_catalogue_switches_them_and_shows_the_default_banner()
         {
             ToMap();
             Shop(("pack1", "magnet", "cash", 30f, 1, null), ("pack2", "vortex", "cash", 40f, 1, null),
@@ -153,6 +153,10 @@ namespace WaterToss.Tests
             // The first tab is the one shown once the panel has slid in.
             Assert.NotNull(Find(shop + "PremiumContents"));
             Assert.Null(Find(shop + "CashContents"));
+            // A tab shows its contents and hides the others'.
+            Click(shop + "Toggle3_Mileage");
+            Assert.Null(Find(shop + "PremiumContents"));
+            Assert.Equal(1, Find(shop + "MileageContents/Mileage_Panel/Mileage_Grid").transform.childCount);
 
             Close("ShopUI");
         }
@@ -296,10 +300,11 @@ namespace WaterToss.Tests
             const string book = "UIRoot/CollectionUI_Panel/Window/";
             int rows = Find(book + "NanaContents/Nana_Grid").transform.childCount;
             Click(book + "Toggle2_Collection");
-            // The tabs' contents are switched by the toggles' objects in the real prefab; here the
-            // other tabs are looked up hidden.
-            int sets = GameObjectEx.Find("UIRoot", "CollectionUI_Panel", "Collection_Grid").transform.childCount;
-            var stamps = GameObjectEx.Find("UIRoot", "CollectionUI_Panel", "Stamp_Grid").transform;
+            // A tab shows its contents and hides the others'.
+            Assert.Null(Find(book + "NanaContents"));
+            int sets = Find(book + "CollectionContents/Collection_Grid").transform.childCount;
+            Click(book + "Toggle3_Stamp");
+            var stamps = Find(book + "StampContents/Stamp_Panel/Stamp_Grid").transform;
 
             Assert.Equal((Model.Data.costumeTable.Count + 2) / 3, rows);
             Assert.True(sets > 0);
@@ -466,6 +471,7 @@ namespace WaterToss.Tests
             ToMap(newServer: false);
             OpenAccountPanel("AccountTransferUI");
             Click("UIRoot/AccountTransferUI_Panel/Window/Toggle2_Restore");
+            Assert.Null(Find(request + "Request_Button"));
             World.Type(restore + "Code_Input", code);
             World.Type(restore + "Password_Input", "123456");
             Click(restore + "Restore_Button");
