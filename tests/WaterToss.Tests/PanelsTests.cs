@@ -127,10 +127,10 @@ namespace WaterToss.Tests
             Click(Popup + "Purchase_Button");
             World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Count > 0);
 
-            // The server stand-in keeps no cash, so it refuses (-1): the heart popup reports it.
+            // The server stand-in keeps no cash, so it refuses: a failure, not "hearts full".
             var result = heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Single();
             Assert.False(result.success);
-            Assert.True(result.full);
+            Assert.False(result.full);
             Assert.Equal(gems, Model.GameInfo.gem);
         }
 
