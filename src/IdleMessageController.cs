@@ -91,7 +91,9 @@ public class IdleMessageController : Melvezo.Module
 
     private bool CanProcessIdleMessages()
     {
-        if (mapController != null && Melvezo.GameSystem.FindModule<MapUIController>().IsLockedMap == true)
+        // The map's node selection: a stage picked on the map, its select panel open. (The map's stage
+        // lock is no such state: a first clear holds it until the vehicle, moved from an idle message, starts.)
+        if (mapController != null && (Melvezo.UIELayerManager.GetVisible("SelectStageUI") || Melvezo.UIELayerManager.GetVisible("SelectPinballUI")))
         {
             return false;
         }

@@ -167,6 +167,29 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void A_first_clear_of_the_open_stage_holds_the_map_until_the_airplane_sets_off_for_the_next()
+        {
+            StartOnMap();
+            // Stage 1 played (the map hidden) and cleared for the first time: stage 2 opens; back to the map.
+            UIELayerManager.SetVisible("Map", false);
+            Model.GameInfo.AddOrUpdate(1, new StageRecord { stage = 1, star = 3 }, true);
+            Model.GameInfo.ForceSetNextStage(2);
+            Model.StageInfo.stageId = 1;
+            GameSystem.Dispatch(new WaterTossController.StageFinished { clear = true, new_record = true });
+            UIELayerManager.SetVisible("Map", true);
+            World.Frames(60);
+            var mapUI = GameSystem.FindModule<MapUIController>();
+            Assert.True(mapUI.IsLockedMap);
+
+            // The airplane's move comes from the idle queue, which runs while the map is held.
+            int started;
+            Fly(map.AirplaneVehicle, out started);
+
+            Assert.Equal(2, heard.Of<MapVehicle.Started>().Single().ToStage);
+            World.Until(() => !mapUI.IsLockedMap, 120);
+        }
+
+        [Fact]
         public void J27_at_a_boarding_point_three_passes_let_the_player_continue_past_the_ticket_gate()
         {
             StartOnMap(9);
