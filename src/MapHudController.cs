@@ -922,8 +922,8 @@ public class MapHudController : Melvezo.Module
         f_IndicatorObject.SetActive(loggingVisible);
 
         f_LoginButton.gameObject.SetActive(loginVisible);
-        f_LoginButton.isEnabled = loginInteractable;
-        f_FriendButton.isEnabled = friendInteractable;
+        f_LoginButton.isTurnOff = loginInteractable;
+        f_FriendButton.isTurnOff = friendInteractable;
 
         RepositionButtons();
     }

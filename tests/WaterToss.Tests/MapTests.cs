@@ -217,6 +217,8 @@ namespace WaterToss.Tests
             World.Click("UIRoot/Map_Panel/Collection_Button");
 
             Assert.Equal(new[] { "ShopUI", "SettingUI", "CollectionUI" }, heard.Of<SlidingPanelUIController.OpenPanel>().Select(m => m.panelName));
+            // The friends' button stays off until the player has logged in.
+            Assert.False(GameObject.Find("UIRoot/Map_Panel/Friend_Button").GetComponent<UIButton>().isEnabled);
         }
 
         [Fact]

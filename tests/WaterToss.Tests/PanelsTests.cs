@@ -406,7 +406,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J66_settings_mute_the_music_save_the_option_on_close_and_open_the_terms_page()
+        public void J66_settings_mute_the_music_save_the_option_on_close_and_open_the_terms_page_from_their_tab()
         {
             ToMap();
             Click("UIRoot/Map_Panel/Setting_Button");
@@ -415,6 +415,9 @@ namespace WaterToss.Tests
 
             Click(game + "BGM_Checkbox");
             bool muted = GameObject.Find("MasterAudio/BGM_Map").GetComponent<MasterAudioGroup>().isMuted;
+            // The ETC tab shows its buttons in place of the game options.
+            Click("UIRoot/SettingUI_Panel/Window/Toggle4_ETC/Toggle");
+            Assert.Null(Find(game + "BGM_Checkbox"));
             Click("UIRoot/SettingUI_Panel/Window/Toggle4_ETC/Terms_Button");
             Close("SettingUI");
             World.Frames(90);
