@@ -27,9 +27,7 @@ public class TraceCounter
     //계산 완료 상태?
     public bool IsFinished
     {
-        // Compares the current value with the distance rather than the target, so this only
-        // becomes true when those two happen to match, for example both 0.
-        get { return from == delta; }
+        get { return from == to; }
     }
 
     // 계산 진행중 현재 값

@@ -127,6 +127,7 @@ namespace WaterToss {
 						GameSystem.Dispatch(new TimeOvering());
 						if (this.isTimeExpandAnimation == false) {
 							this.remainTime = 0;
+							this.isTimeOvered = true;
 							GameSystem.Dispatch(new TimeOvered());
 						}
 					}

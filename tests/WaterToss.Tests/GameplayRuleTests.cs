@@ -177,6 +177,18 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void The_hud_counter_rolls_from_its_value_to_a_new_target()
+        {
+            var counter = new TraceCounter();
+            counter.Init(10, 10);
+            counter.TargetCount = 20;
+            for (int i = 0; i < 60; i++) counter.Update(1f / 60);
+
+            Assert.Equal(20, counter.Current);
+            Assert.True(counter.IsFinished);
+        }
+
+        [Fact]
         public void Pinball_ball_is_multiplied_and_the_shark_keeps_half_of_its_gold()
         {
             Heard heard;

@@ -216,6 +216,10 @@ namespace WaterToss.Tests
             World.Frames(60);
 
             Assert.Equal(string.Format("{0:00}m {1:00}s", (int)(Model.StageInfo.maxTime / 60), (int)(Model.StageInfo.maxTime % 60)), GameObject.Find("UIRoot/StageFailed_Panel/Window/LimitedTime_Label").GetComponent<UILabel>().text);
+            // The timed-out stage is over: its pause window no longer opens.
+            World.Click("UIRoot/UI_Panel/Pause_Button");
+            World.Frames(30);
+            Assert.Null(GameObject.Find("UIRoot/UI_Panel/PauseWindow"));
 
             World.Click("UIRoot/StageFailed_Panel/Window/GoToMap_Button");
             World.Frames(60);
