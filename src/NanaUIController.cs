@@ -190,6 +190,16 @@ public class NanaUIController : Module {
         }
     }
 
+    // The costume popup's scene ends with the reward popup that opened it (popups show one at a time).
+    [Handler]
+    public void Handler_Popup_Closing(PopupController.ClosingPopupMessage ev)
+    {
+        if (actionType == ActionType.CostumePopup)
+        {
+            CloseUI(ActionType.None);
+        }
+    }
+
     [Handler("DailyReward")]
     public void Handler_Popup_DailyReward(PopupController.ClosingPopupMessage ev)
     {

@@ -703,9 +703,10 @@ public class WaterTossController : Module
 
     // Keep waiting after clear while any token is still moving, as long as GetMaxMovingTokenLife
     // is zero or more, but never past 30 seconds after ProcessStageClear. Points are only settled
-    // once this wait ends.
+    // once this wait ends, and in Pinball not before its finished message, held back 5 seconds.
     if ((Time.timeSinceLevelLoad < processingClearStage + 30.0f)
-      && (0.0f <= waterTankModel.GetMaxMovingTokenLife()))
+      && (0.0f <= waterTankModel.GetMaxMovingTokenLife()
+        || (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Pinball && Time.timeSinceLevelLoad < processingClearStage + 5.0f)))
     { return; }
     else
     {

@@ -20,6 +20,8 @@ namespace WaterToss.Tests
             [Handler] void Started(WaterTossController.StageStarted m) { started++; }
             [Handler] void Done(WaterTossController.StageFinished m) { finished.Add(m); }
             [Handler] void Half(WaterTank.PinballSpentHalfGold m) { halves.Add(m.gold); }
+            public int finishedAtCleanUp = -1;
+            [Handler] void CleanUp(WaterTossController.StageCleanUp m) { finishedAtCleanUp = finished.Count; }
         }
 
         static Finished Play(int stage)
@@ -93,10 +95,14 @@ namespace WaterToss.Tests
             Input.SetAcceleration(new Vector3(-1f, -1f, 0f));
             World.Frames(900);
 
+            World.Until(() => heard.finishedAtCleanUp >= 0, 600);
+
             Assert.Empty(Model.WaterTank.tokenInfos);
             Assert.NotEmpty(heard.halves);
             Assert.Single(heard.finished);
             Assert.True(heard.finished[0].clear);
+            // The result screen (the clean-up) comes after the clear's finished message, held back 5 s.
+            Assert.Equal(1, heard.finishedAtCleanUp);
         }
 
         [Fact]

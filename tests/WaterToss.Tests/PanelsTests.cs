@@ -406,6 +406,19 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void A_costume_rewards_nana_scene_ends_with_its_popup()
+        {
+            ToMap();
+            var achievement = Model.Data.achievementTable.Values.First(a => a.costume > 0);
+            GameSystem.Dispatch(new AchievementController.AchievementUnlocked { achievement = achievement, rewardType = GameData.RewardType.Nana, achievedNumber = achievement.costume });
+            World.Until(() => Shown("Nana") && Find("UIRoot/Popup_Panel/GetPopup_Window/Get_Ok_Button") != null);
+            World.Frames(30);
+
+            Click("UIRoot/Popup_Panel/GetPopup_Window/Get_Ok_Button");
+            World.Until(() => !Shown("Nana"));
+        }
+
+        [Fact]
         public void J66_settings_mute_the_music_save_the_option_on_close_and_open_the_terms_page_from_their_tab()
         {
             ToMap();
