@@ -62,7 +62,7 @@ public class PinballClearUIController : SlidingPanelUIController
     #region UI
     private void SetMyGoldLabel()
     {
-        this.myGoldLabel.text = Helper.CommaString(WaterToss.Model.StageInfo.addPoint);
+        this.myGoldLabel.text = Helper.CommaString(WaterToss.Model.StageInfo.tempPoint);
     }
 
     private void SetMileageLabel()
@@ -78,7 +78,7 @@ public class PinballClearUIController : SlidingPanelUIController
     {
         // Gained mileage is converted from this round's gold. The total shown is the user's stored
         // total.
-        int gainedmileage = WaterToss.Model.StageInfo.ConvertPointToMileage(WaterToss.Model.StageInfo.addPoint);
+        int gainedmileage = WaterToss.Model.StageInfo.ConvertPointToMileage(WaterToss.Model.StageInfo.tempPoint);
         this.gainedMileageLabel.text = string.Format("+{0}", gainedmileage);
         this.totalMileageLabel.text = Helper.CommaString(WaterToss.Model.GameInfo.AccMileage);
     }

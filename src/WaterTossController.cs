@@ -1005,7 +1005,7 @@ public class WaterTossController : Module
     {
       // In Pinball the raw points are kept in tempPoint and point is replaced by the mileage
       // value. In Normal, tempPoint receives the already bonused points instead.
-      WaterToss.Model.StageInfo.addPoint = WaterToss.Model.StageInfo.harvestedPoint;
+      WaterToss.Model.StageInfo.tempPoint = WaterToss.Model.StageInfo.harvestedPoint;
       WaterToss.Model.StageInfo.harvestedPoint = WaterToss.Model.StageInfo.ConvertPointToMileage(WaterToss.Model.StageInfo.harvestedPoint);
     }
     else if (WaterToss.Model.StageInfo.type == WaterTank.SimulationType.Normal)
@@ -1015,7 +1015,7 @@ public class WaterTossController : Module
       // FloorToInt(188.4) = 188.
       var adjustCoin = (1.0f + (WaterToss.DayEffect.Instance.GoldIncreasePercent * 0.01f));
       WaterToss.Model.StageInfo.harvestedPoint = Mathf.FloorToInt(token*adjustCoin);
-      WaterToss.Model.StageInfo.addPoint = WaterToss.Model.StageInfo.harvestedPoint;
+      WaterToss.Model.StageInfo.tempPoint = WaterToss.Model.StageInfo.harvestedPoint;
     }
     WaterToss.Model.GameInfo.UpdatePointStats(
       WaterToss.Model.StageInfo.type

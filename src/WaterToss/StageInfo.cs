@@ -30,6 +30,8 @@ namespace WaterToss {
 		public bool						isItemUsedInThisEpisode;
 		public int						nearlyPlayCount;
 		public int						addPoint;
+		/// <summary>The points of the last settled stage (in Pinball its raw gold), kept past ClearPointStats.</summary>
+		public int						tempPoint;
 		public int						harvestedPoint;
 		public int						consecutiveInGarbbageCount;
 		public float					mileageRatioIncreaseTimeBonus;

@@ -241,10 +241,13 @@ namespace WaterToss.Tests
             Until(() => Mode == ModeController.State.Game && Model.StageInfo.stageId == pinball, 600);
             Assert.Equal(WaterTank.SimulationType.Pinball, Model.StageInfo.type);
 
-            GameSystem.Dispatch(new WaterTossController.StageCleanUp());
+            // The round's gold is settled with the clear and shown on the result screen.
+            Model.StageInfo.harvestedPoint = 40;
+            GameSystem.FindModule<WaterTossController>().ForceClearStage();
+            Until(() => Shown("PinballClearUI"), 900);
             World.Frames(60);
-            Assert.True(Shown("PinballClearUI"));
-            Assert.Equal(Helper.CommaString(Model.StageInfo.addPoint), GameObject.Find("UIRoot/PinballClearUI_Panel/Window/MyGold/MyGold_Label").GetComponent<UILabel>().text);
+            Assert.True(Model.StageInfo.tempPoint >= 40);
+            Assert.Equal(Helper.CommaString(Model.StageInfo.tempPoint), GameObject.Find("UIRoot/PinballClearUI_Panel/Window/MyGold/MyGold_Label").GetComponent<UILabel>().text);
 
             World.Click("UIRoot/PinballClearUI_Panel/Window/NextStage_Button");
             World.Frames(60);
