@@ -214,6 +214,8 @@ public class LoginController : Module
         Model.UserInfo.MyMe = me;
         Model.UserInfo.MyId = me.Id;
         Model.UserInfo.HasMyUserInfo = true;
+        // The player's own clear records are kept under this id.
+        Model.GameInfo.UpdateClearRecordsId();
     }
 
     void RequestLoginEx()

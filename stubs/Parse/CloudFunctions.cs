@@ -191,6 +191,8 @@ namespace Parse
                     long stage = Num(r, "Stage");
                     me.Gold += Num(r, "Gold");
                     me.Mileage += Num(r, "Mileage");
+                    // A try that did not clear (no star) is no clear record.
+                    if (Num(r, "Star") <= 0) continue;
                     ParseObject clear;
                     if (!me.Clears.TryGetValue(stage, out clear))
                     {
@@ -400,11 +402,14 @@ namespace Parse
         static long Num(Dictionary<string, object> p, string key) { return Convert.ToInt64(p.GetValueOrDefault(key) ?? 0L); }
         static List<object> ListOf(Dictionary<string, object> p, string key) { return p.GetValueOrDefault(key) as List<object> ?? new List<object>(); }
 
-        /// <summary>A new nine-digit code (player Id / friend code, transfer code), unused so far.</summary>
+        /// <summary>
+        /// A new nine-digit code (player Id / friend code, transfer code), unused so far; it begins with 3,
+        /// the digit of this (US) server that the client checks its id against.
+        /// </summary>
         static string NewCode()
         {
             string code;
-            do code = Random.Shared.Next(100000000, 1000000000).ToString();
+            do code = Random.Shared.Next(300000000, 400000000).ToString();
             while (code == Person.NanaId || players.Any(o => o.Id == code) || transfers.ContainsKey(code));
             return code;
         }

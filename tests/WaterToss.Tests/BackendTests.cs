@@ -101,6 +101,8 @@ namespace WaterToss.Tests
         public void J21_the_maps_login_button_registers_the_device_and_logs_the_player_in()
         {
             StartOnMap();
+            // A stage cleared before the first login.
+            Model.GameInfo.AddOrUpdate(1, new StageRecord { stage = 1, star = 3, time = 9f }, true);
 
             EngineLoop.Commands["click"]("UIRoot/Map_Panel/Login_Button");
             World.Until(() => heard.logins.Count > 0);
@@ -112,6 +114,8 @@ namespace WaterToss.Tests
             Assert.True(GameSystem.FindModule<LoginController>().IsLoggedIn);
             Assert.False(string.IsNullOrEmpty(Model.UserInfo.MyId));
             Assert.Equal(Model.UserInfo.MyId, Model.UserInfo.MyMe.Id);
+            // The player's own records now carry the player's id (the stage ranking names them).
+            Assert.Equal(Model.UserInfo.MyId, Model.GameInfo.DictReadOnlyClearRecordInfo[1].recordId);
         }
 
         [Fact]
