@@ -855,7 +855,7 @@ public class ParseController : Melvezo.Module
             // users에게 이전 관리대상 정보를 제거하고 새로운 정보를 추가함.
             foreach (var dic in Model.UserInfo.ParticipatingEvents.ToList())
             {
-                if (dic.Value == Model.GameInfo.NextStage - 2)
+                if (dic.Value == req.stageIndex)
                 {
                     Model.UserInfo.ParticipatingEvents.Remove(dic.Key);
                 }
@@ -864,7 +864,7 @@ public class ParseController : Melvezo.Module
             foreach (var user in response.users)
             {
                 Person person = Model.UserInfo.AddOrUpdatePerson(user, false);
-                Model.UserInfo.ParticipatingEvents.AddOrUpdate(person, Model.GameInfo.NextStage - 2);
+                Model.UserInfo.ParticipatingEvents.AddOrUpdate(person, req.stageIndex);
                 response.friendIds.Add(person.Id);
             }
             

@@ -257,6 +257,30 @@ namespace WaterToss.Tests
             Assert.Equal("permitRequest", ((ParseObject)mails[0])["Type"]);
         }
 
+        [Fact]
+        public void J27_a_friends_answer_to_a_permit_request_fills_a_slot_of_the_ticket_gate()
+        {
+            Start();
+            string ann = OtherPlayer("Ann");
+            AddFriend(ann);
+            CloseFriendPanels();
+            // At the gate after stage 8, with the server's permit item; Ann is asked and answers.
+            Model.GameInfo.ForceSetNextStage(9);
+            var permit = new ParseObject("ShopItem");
+            permit["Id"] = ShopInfo.ITEM_TICKET;
+            permit["Price"] = 5f;
+            Model.ShopInfo.SetShopInfoFromParse(new List<ParseObject> { permit });
+            CloudFunctions.Call("RequestPermits", new Dictionary<string, object> { ["Ids"] = new List<object> { ann }, ["MaxCount"] = 3L });
+            var mail = (ParseObject)((System.Collections.IList)As("Ann", "QueryStatusEx", new Dictionary<string, object>())["Mails"])[0];
+            As("Ann", "UseMessages", new Dictionary<string, object> { ["MessageIds"] = new List<object> { mail.ObjectId } });
+
+            GameSystem.Dispatch(new ParseController.QueryStagePermit { stageIndex = 8 });
+            World.Until(() => UIELayerManager.GetVisible("NeedTicketUI"));
+            World.Frames(90);
+
+            Assert.Equal("Ann", Label("UIRoot/NeedTicketUI_Panel/Window/DescriptionPermit_1st_Id_Label"));
+        }
+
         [Theory]
         [InlineData(100, 1340)]
         [InlineData(1439, 1)]
