@@ -15,7 +15,7 @@ namespace Melvezo
 
         private string name;    // __name
         public List<string> Files = new List<string>();    // List
-        public int m_index;    // the file being downloaded
+        public int m_index = -1;    // the file being downloaded (-1: none yet)
         public bool IsCompleted;    // the last download finished with every file
         private DateTime lastUpdateTime;    // lastUpdateTime
 
