@@ -1,5 +1,6 @@
 using WaterToss.View;
 using System.Collections.Generic;
+using System.Linq;
 using Melvezo;
 using UnityEngine;
 using Xunit;
@@ -81,6 +82,23 @@ namespace WaterToss.Tests
 
             Assert.Single(heard.finished);
             Assert.False(heard.finished[0].clear);
+        }
+
+        [Fact]
+        public void A_stages_dropped_collection_rides_on_its_gold_and_is_kept_when_harvested()
+        {
+            Model.GameInfo.Clear();
+            Play(4);
+            // Stage 4 drops collection 1 (its only drop while not owned) on its gold.
+            var gold = Model.WaterTank.tokenInfos.Single(i => i.token.effect == WaterToken.EffectType.Collection);
+            Assert.Equal(1, gold.token.collectionID);
+
+            var pocket = GameObject.Find("3DRoot").GetComponentsInChildren<WaterToken>().First(t => t.kind == WaterToken.Kind.Pocket);
+            gold.body.position = pocket.transform.position;
+            gold.token.transform.position = pocket.transform.position;
+            World.Frames(10);
+
+            Assert.Equal(1, Model.GameInfo.DictReadOnlyCollectionInfo[1].IsAcquired);
         }
 
         [Fact]
