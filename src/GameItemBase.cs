@@ -240,7 +240,10 @@ public abstract class GameItemBase
 	/// <returns></returns>
 	protected bool IsUnlimitedStageItem()
 	{
-		return (Model.Data.FindCity(Model.StageInfo.stageId).unlimitedItemId == this.data.id);
+		// The stage's item is an unlimited one, 100 above its base item's id (see GetUnlimitedItem);
+		// the base item stands for it while the player owns no unlimited one.
+		int stageItemId = Model.Data.FindCity(Model.StageInfo.stageId).unlimitedItemId;
+		return stageItemId != 0 && (stageItemId == this.data.id || stageItemId == this.data.id + 100);
 	}
 
 	/// <summary>

@@ -124,6 +124,22 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void J34_a_stages_own_unlimited_magnet_is_not_spent()
+        {
+            Play(10);
+            Assert.Equal(101, Model.Data.FindCity(10).unlimitedItemId);
+            GameData.Item magnet = Model.Data.itemTable[1];
+            Model.GameInfo.UnlockItem(magnet);
+            Model.GameInfo.AddOrUpdate(magnet.id, new GameInfo.ItemInfo(1));
+            GameSystem.Dispatch(new UIController.RefreshGameItem { item_id = magnet.id });
+
+            GameSystem.Dispatch(new UIEEventDispatcher.Pressed { isDown = true }, "UI_Panel/Item_Magnet_Button");
+            World.Frames(60);
+
+            Assert.Equal(1, Model.GameInfo.GetItemCount(magnet));
+        }
+
+        [Fact]
         public void J34_the_time_bonus_holds_the_clock_for_its_gauge_then_it_runs_again()
         {
             Play(1);
