@@ -84,14 +84,14 @@ public class LocalPushController : Melvezo.Module
             return ;
         }
         TimeSpan TimeSpanMine = TimeSpan.Zero;
-		// The ticket is ready again three cooltimes after dateget.
+		// The ticket is ready again three cooltimes after current (the join time).
 		for (int i = 0; i < 3; i++)
         {
 			TimeSpanMine += message.tickettime;
 		}
-        DateTime dateTime = message.dateget.Add(TimeSpanMine);
+        DateTime dateTime = message.current.Add(TimeSpanMine);
         
-		TimeSpan timeSpan = dateTime.Subtract(message.current);
+		TimeSpan timeSpan = dateTime.Subtract(message.dateget);
 		// Each entry in permitpersons takes one cooltime off the wait. With a 10-minute cooltime, 25
 		// minutes left and one entry, the reminder comes in 15 minutes.
 		for (int i = 0; i < message.permitpersons.Count; i++)

@@ -552,7 +552,7 @@ public class MapController : Module
         rangeOfCountSum = count * 3;
         clearStarsSum = num4;
         bonusRatio = Mathf.Pow((float)(num4 - num3) / (float)(2 * count), 2f) + 1f;
-        bonusRatio += BuffEffectBuffer.g_BuffEffectBuffer.GoldDoubleProbabilityValue * 0.01f;
+        bonusRatio += BuffEffectBuffer.g_BuffEffectBuffer.BonusGameMultiplierValue * 0.01f;
         bonusRatio = (float)Math.Round(bonusRatio, 2);
     }
 

@@ -558,20 +558,22 @@ public class MapHudController : Melvezo.Module
             // prompts, and shouldRequestNickName lets the "SetMyNamePopup" close handler know that
             // this prompt is the one being answered.
             Model.UserInfo.RequestedNickName = true;
-            Model.UserInfo.RequestedNickName = true;
+            shouldRequestNickName = true;
 
             GameSystem.Dispatch(new SendTicketUIController.OpenSendTicketUI());
         }
     }
+
+    bool shouldRequestNickName;
 
     [Melvezo.Handler("SetMyNamePopup")]
     private void Handler_IdleMessageController(PopupController.ClosedPopupMessage msg)
     {
         // The flag is cleared on close so that the reminder fires at most once for each prompt.
         // Declining the prompt dispatches NickNameReminder.
-        if (Model.UserInfo.RequestedNickName)
+        if (shouldRequestNickName)
         {
-            Model.UserInfo.RequestedNickName = false;
+            shouldRequestNickName = false;
 
             if (!msg.m_isClose)
             {

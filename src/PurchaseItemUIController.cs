@@ -720,9 +720,8 @@ public class PurchaseItemUIController : SlidingPanelUIController
         float currentPrice = shopItemInfo.price;
         if (shopItemInfo.type == "permit")
         {
-            // A permit's price depends on how many party slots the user already has. It is looked
-            // up by the current maximum slot count minus one.
-            currentPrice = Model.ShopInfo.GetPermitPrice(Model.GameInfo.Unlocked_FishPass - 1);
+            // A permit's price depends on the gate it opens: the one before the next stage.
+            currentPrice = Model.ShopInfo.GetPermitPrice(Model.GameInfo.NextStage - 1);
         }
 
         // Prices with a ".99" fraction are printed as-is. All other prices get thousands grouping
@@ -791,7 +790,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
             // 100%.
             if (shopItemInfo.type == "permit")
             {
-                int nextPrice = Model.ShopInfo.GetPermitPrice(Model.GameInfo.Unlocked_FishPass - 1);
+                int nextPrice = Model.ShopInfo.GetPermitPrice(Model.GameInfo.NextStage - 1);
                 if (nextPrice == 0)
                 {
                     current = shopItemInfo.price;

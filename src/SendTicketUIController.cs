@@ -638,7 +638,7 @@ public class SendTicketUIController : SlidingPanelUIController
     private void Handler_PopupController_ClosePopupMessage(PopupController.ClosedPopupMessage message)
     {
         // Closing the name popup any way other than its close button also closes this panel.
-        if (!message.m_isClose)
+        if (message.m_isClose)
         {
             ClosePanel();
         }

@@ -302,7 +302,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	[Handler]
 	public void Handler_WaterTossController_StageFinished(WaterTossController.StageFinished msg)
 	{
-		if (msg.new_badge)
+		if (msg.new_record)
 			m_IsReportUpdateNeed = true;
 	}
 

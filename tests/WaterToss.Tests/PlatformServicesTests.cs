@@ -176,11 +176,11 @@ namespace WaterToss.Tests
             Model.ShopInfo.SetShopInfoFromParse(new List<ParseObject> { permit });
             DateTime now = DateTime.Now;
 
-            // Ready three 10-minute cooltimes after it was taken 5 minutes ago (25 minutes left);
-            // one friend's ticket takes a cooltime off: 15 minutes.
+            // Ready three 10-minute cooltimes after the wait began 5 minutes ago (current: the join
+            // time; dateget: the server's now), 25 minutes left; one friend's ticket takes a cooltime off: 15 minutes.
             GameSystem.Dispatch(new NeedTicketUIController.OpenNeedTicketUI
             {
-                stageno = 15, current = now, dateget = now.AddMinutes(-5), tickettime = TimeSpan.FromMinutes(10),
+                stageno = 15, current = now.AddMinutes(-5), dateget = now, tickettime = TimeSpan.FromMinutes(10),
                 permitpersons = new List<object> { "friend" },
             });
             EngineLoop.Pause(true);

@@ -386,7 +386,8 @@ namespace WaterToss.Tests
             World.Until(() => Model.UserInfo.MyMe.Name == "Nina" && !UIELayerManager.GetVisible("Popup"));
 
             Assert.Equal("Nina", GameObject.Find(SendTicket + "ChangeNickname_Input").GetComponent<UIInput>().value);
-            Assert.True(UIELayerManager.GetVisible("SendTicketUI"));
+            // A name given (not the prompt's close button) closes the list too.
+            World.Until(() => !UIELayerManager.GetVisible("SendTicketUI"), 300);
         }
 
         const string SNS = "UIRoot/SNSUI_Panel/Window/";
