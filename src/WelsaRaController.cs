@@ -637,6 +637,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 			var Call = Cloud.RefreshCalsariaPoint.CallAsync();
 			
 			Call.Response.cookie = "Purchase";
+			Call.Response.ResponseMessageId = "Purchase";
 		}
 		else
 		{

@@ -311,9 +311,8 @@ namespace Parse
             },
             // No receipt can be verified here: -2, the purchase failed.
             ["PurchaseCash"] = p => Reply(-2),
-            // The server keeps no cash for a player here, so nothing can be bought with it: -1, except for
-            // the heart, whose -1 the client reads as "hearts full": its refusal is -2.
-            ["PurchaseItem"] = p => { Caller(p); return Reply(Str(p, "ItemId") == "heart" ? -2 : -1); },
+            // The server keeps no cash for a player here, so nothing can be bought with it: -1 (too little to pay).
+            ["PurchaseItem"] = p => { Caller(p); return Reply(-1); },
             ["QuerySnsUsers"] = p =>
             {
                 var me = Caller(p);

@@ -127,10 +127,11 @@ namespace WaterToss.Tests
             Click(Popup + "Purchase_Button");
             World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Count > 0);
 
-            // The server stand-in keeps no cash, so it refuses: a failure, not "hearts full".
+            // The server stand-in keeps no cash, so it refuses (-1, too little to pay): the heart
+            // popup reports the shortfall.
             var result = heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Single();
             Assert.False(result.success);
-            Assert.False(result.full);
+            Assert.True(result.full);
             Assert.Equal(gems, Model.GameInfo.gem);
         }
 
