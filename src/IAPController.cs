@@ -124,6 +124,8 @@ public class IAPController : Module
         //=========================
         // Android
         //=========================
-        _iab.Purchased(msg.success, msg.errCode, msg.receiptData);                      
+        // The store layer takes the purchase's product (store) id, as it consumes and reports by it.
+        var item = WaterToss.Model.ShopInfo.FindByItemId(msg.itemId);
+        _iab.Purchased(msg.success, msg.errCode, item != null ? item.storeId : msg.itemId);                      
     }
 }

@@ -727,7 +727,7 @@ public class ParseController : Melvezo.Module
                 ShopItemInfo shopItemInfo = Model.ShopInfo.itemInfoMap[response.Request.itemId];
                 if (shopItemInfo.type == "costume")
                 {
-                    int costumeTagIndex = Convert.ToInt32(shopItemInfo.itemId);
+                    int costumeTagIndex = Convert.ToInt32(shopItemInfo.imageKey);
                     CostumeInfo costumeState = new CostumeInfo(CostumeInfo.CostumeState.Acquired);
                     Model.GameInfo.AddOrUpdate(costumeTagIndex, costumeState);
                 }

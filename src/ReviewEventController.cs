@@ -84,10 +84,10 @@ public class ReviewEventController : Module
         // Sent without mShowIndicator set, which hides the loading indicator shown before the server call.
         GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator());
 
-        if (!message.hasNoError)
+        if (!message.hasNoError || message.response < 0)
         {
-            // Code -1 means the reward was already claimed; the requested flag stays set.
-            if (message.response == -1)
+            // The server's code -1 means the reward was already claimed; the requested flag stays set.
+            if (message.hasNoError && message.response == -1)
             {
                 GameSystem.Dispatch(new DuplicatedRewardPopup());
             }

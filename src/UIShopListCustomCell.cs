@@ -309,8 +309,8 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 			return;
 		}
 
-        // ItemId must parse as an integer; Convert.ToInt32 throws on text that is not a number.
-        int costumeID = System.Convert.ToInt32(UpdateCellWithItemInfo.itemId);
+        // The image key (the costume id) must parse as an integer; Convert.ToInt32 throws on other text.
+        int costumeID = System.Convert.ToInt32(UpdateCellWithItemInfo.imageKey);
 
         if (Model.GameInfo.DictReadyonlyCostumeInfo.ContainsKey(costumeID) == false)
         {
@@ -379,7 +379,7 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     // 코스튬 셀로서 초기화
     private void InitCellWhenCostume()
     {
-        int costumeNumber = System.Convert.ToInt32(itemInfo.itemId);
+        int costumeNumber = System.Convert.ToInt32(itemInfo.imageKey);
 
         // 유효한 코스튬 번호인가?
         if (Model.Data.costumeTable.ContainsKey(costumeNumber))

@@ -757,7 +757,7 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		// A negative response code counts as failure even when hasNoError is true.
 		if(message.hasNoError == true && message.response >= 0)
 		{
-			Model.GameInfo.gem = message.CalsariaPoint;
+			Model.GameInfo.gem = message.Gem;
 			GameSystem.Dispatch(new StorageController.RequestSave());
 		}
 		else if("Purchase".Equals(message.cookie))

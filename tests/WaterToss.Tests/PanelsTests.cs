@@ -26,6 +26,7 @@ namespace WaterToss.Tests
             [Handler] void G(SettingUIController.InvalidCoupon m) { all.Add(m); }
             [Handler] void H(ReviewEventController.AskReviewEventPopup m) { all.Add(m); }
             [Handler] void I(ReviewEventController.SuccessEventPopup m) { all.Add(m); }
+            [Handler] void J(ReviewEventController.DuplicatedRewardPopup m) { all.Add(m); }
             [Handler] void K(CollectionInfoUIController.CostumeSelectionChanged m) { all.Add(m); }
             [Handler] void L(AccountDropUIController.WrongInputtedPopup m) { all.Add(m); }
             [Handler] void M(AccountDropUIController.AccountDroppedPopup m) { all.Add(m); }
@@ -264,6 +265,10 @@ namespace WaterToss.Tests
             World.Until(() => heard.Of<ReviewEventController.SuccessEventPopup>().Count > 0);
             GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
             World.Frames(30);
+            // Taking part again: the server's -1 (already taken) is no second reward.
+            Cloud.ParticipateEvent.CallAsync("Review").Response.ResponseMessageId = "Review";
+            World.Until(() => heard.Of<ReviewEventController.DuplicatedRewardPopup>().Count > 0);
+            Assert.Single(heard.Of<ReviewEventController.SuccessEventPopup>());
 
             Assert.Contains(LocaleConfig.GOOGLE_PLAY_URL, Application.OpenedURLs);
             Assert.Single(heard.Of<ReviewEventController.AskReviewEventPopup>());

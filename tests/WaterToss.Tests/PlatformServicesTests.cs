@@ -134,7 +134,10 @@ namespace WaterToss.Tests
             GameSystem.Dispatch(new ParseController.CashPurchased { success = false, errCode = -2, itemId = "gem_100", receiptData = receipt });
             World.Frames(3);
 
-            Assert.Equal(PurchaseCode.Failed, Assert.Single(purchased).result);
+            var failed = Assert.Single(purchased);
+            Assert.Equal(PurchaseCode.Failed, failed.result);
+            // Reported by the product's store id, which the purchase popup looks the item up by.
+            Assert.Equal("gem_100", failed.productId);
             Assert.Single(Model.IAPInfo.IAPRecords);
             Assert.Single(GoogleIAB.Owned);
             GoogleIAB.Reset();
