@@ -290,12 +290,12 @@ public class MailUIController : SlidingPanelUIController
 		int index = -1;
 
 		/// <summary>
-		/// Moves to the next sender who needs a popup. Returns false when the list or InvitedFromIdList is
-		/// missing, the daily limit is reached, or no sender is left.
+		/// Moves to the next sender who needs a popup. Returns false when the list or the player's own data
+		/// is missing, the daily limit is reached, or no sender is left.
 		/// </summary>
 		public bool Advance()
 		{
-			if (this.friends==null || Model.UserInfo.InvitedFromIdList==null) {
+			if (this.friends==null || Model.UserInfo.MyMe==null) {
 				return false;
 			}
 			
@@ -323,9 +323,9 @@ public class MailUIController : SlidingPanelUIController
 				// to currentFriend.
 				isFriend = Model.UserInfo.FindFriend(currentFriend.Id) != null;
 				
-				// Only a sender who is neither a friend nor already in InvitedFromIdList stops the
+				// Only a sender who is neither a friend nor already declined (ignored) stops the
 				// search; everyone else is skipped without a popup.
-				if (!isFriend && !Model.UserInfo.InvitedFromIdList.Contains(currentFriend.Id)) {
+				if (!isFriend && !Model.UserInfo.MyMe.ignoredFriendIds.Contains(currentFriend.Id)) {
 					break;
 				}
 				++index;

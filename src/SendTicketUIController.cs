@@ -312,12 +312,12 @@ public class SendTicketUIController : SlidingPanelUIController
 
 		bool disconnect = false;
 		// Facebook takes precedence. A linked Facebook account that is no longer signed in counts
-		// as disconnected even if Game Center is fine.
+		// as disconnected even if the portal link is fine.
 		if (!WaterToss.Model.UserInfo.MyMe.FacebookId.IsNullOrEmpty() && !WaterToss.Model.SNSInfo.FacebookLogged)
 		{
 			disconnect = true;
 		}
-		else if (!WaterToss.Model.UserInfo.MyMe.WelsaRaId.IsNullOrEmpty() && !Social.localUser.authenticated)
+		else if (!WaterToss.Model.UserInfo.MyMe.WelsaRaId.IsNullOrEmpty() && !WaterToss.Model.SNSInfo.WelsaRaLogged)
 		{
 			disconnect = true;
 		}		

@@ -124,7 +124,14 @@ namespace Parse
                     var sent = p.GetValueOrDefault(key) as Dictionary<string, object>;
                     if (sent == null) continue;
                     if (!(me.Sent.GetValueOrDefault(key) is Dictionary<string, object> kept)) me.Sent[key] = kept = new Dictionary<string, object>();
-                    foreach (var kv in sent) kept[kv.Key] = kv.Value;
+                    foreach (var kv in sent)
+                    {
+                        // A newly reached achievement's mileage reward (the game table's) is credited here.
+                        if (key == "Achievement" && !kept.ContainsKey(kv.Key) && int.TryParse(kv.Key, out int id)
+                            && WaterToss.Model.Data.achievementTable.TryGetValue(id, out var achievement))
+                            me.Mileage += achievement.mileage;
+                        kept[kv.Key] = kv.Value;
+                    }
                 }
                 return Reply(0, "Mileage", me.Mileage, "RewardItems", new Dictionary<string, object>());
             },
