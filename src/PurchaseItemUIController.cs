@@ -382,8 +382,8 @@ public class PurchaseItemUIController : SlidingPanelUIController
         {
             FinishPurchaseHeartPopup msg = new FinishPurchaseHeartPopup();
             msg.success = a.success;
-            // A failure with code -1 (too little to pay) is reported as "full" for hearts (the
-            // popup then shows the shortfall) and as "illegal" for other items.
+            // For hearts, a failure with failedCode -1 is reported as "full". For other items, the
+            // same code is reported as "illegal".
             msg.full = !a.success && a.errCode == -1;
             Melvezo.GameSystem.Dispatch(msg);
         }
