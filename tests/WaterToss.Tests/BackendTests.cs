@@ -64,8 +64,7 @@ namespace WaterToss.Tests
         static void StartOnMap()
         {
             Start();
-            var mode = GameSystem.FindModule<ModeController>();
-            World.Until(() => (ModeController.State)mode.state == ModeController.State.Map);
+            World.UntilMap();
             World.Frames(60);
         }
 

@@ -28,7 +28,7 @@ namespace WaterToss.Tests
         static Finished Play(int stage)
         {
             World.StartGame();
-            World.Frames(120);
+            World.UntilMap();
             var finished = new Finished();
             GameSystem.RegisterModule(finished);
             // Held upright; the tilt filters are static: no earlier game's readings in them.

@@ -29,17 +29,14 @@ namespace WaterToss.Tests
         static Heard heard;
 
         // From the start the title loads the game's scenes (LoadingController.StartLoad) and opens
-        // the map once all are in (the mode's Map state, as the title's last step does); the map
+        // the map once all are in (its last step); the map
         // takes taps 0.5 s after it shows. A later open stage is then set as a cleared stage leaves
         // it, and the map refreshes its markers as it does when it shows again.
         static void StartOnMap(int nextStage = 1)
         {
             Model.GameInfo.Clear();
             World.StartGame();
-            var loading = GameSystem.FindModule<LoadingController>();
-            for (int i = 0; i < 3600 && !loading.IsLoadedStages; i++)
-                World.Frames(1);
-            GameSystem.FindModule<ModeController>().Switch(ModeController.State.Map);
+            World.UntilMap();
             map = GameSystem.FindModule<MapController>();
             heard = new Heard();
             GameSystem.RegisterModule(heard);

@@ -47,10 +47,9 @@ namespace WaterToss.Tests
             World.StartGame();
             heard = new Heard();
             GameSystem.RegisterModule(heard);
-            // The title loads the game's scenes (the social panels with them), then opens the map, as
-            // its last step does.
-            World.Until(() => GameSystem.FindModule<LoadingController>().IsLoadedStages, 3600);
-            GameSystem.FindModule<ModeController>().Switch(ModeController.State.Map);
+            // The title loads the game's scenes (the social panels with them), then opens the map as
+            // its last step.
+            World.UntilMap();
             GameSystem.Dispatch(new LoginController.RequestLogin());
             World.Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
         }

@@ -1,4 +1,3 @@
-using WaterToss.View;
 using Melvezo;
 using WaterToss;
 using WaterToss.View;
@@ -30,7 +29,7 @@ namespace WaterToss.Tests
             var mode = StartWithSound();
             Assert.Equal("BGM_Title", MasterAudio.Instance.CurrentMusic);
 
-            mode.Switch(ModeController.State.Map);
+            World.UntilMap();
             MusicBecomes("BGM_Map");
 
             mode.Switch(ModeController.State.Game);
@@ -42,6 +41,7 @@ namespace WaterToss.Tests
         public void Time_warning_switches_the_music_and_nested_pauses_hold_it_until_the_last_resume()
         {
             var mode = StartWithSound();
+            World.UntilMap();
             mode.Switch(ModeController.State.Game);
             GameSystem.Dispatch(new WaterTossController.StageStarted { mode = WaterTank.SimulationType.Pinball });
             MusicBecomes("BGM_Pinball");
@@ -67,12 +67,12 @@ namespace WaterToss.Tests
         [Fact]
         public void Muted_music_stays_silent_through_mode_changes_until_unmuted()
         {
-            var mode = StartWithSound();
+            StartWithSound();
             // What the settings' BGM checkbox does when it is cleared.
             foreach (var group in MasterAudio.Instance.GetComponentsInChildren<MasterAudioGroup>())
                 if (group.name.Contains("BGM")) MasterAudio.MuteGroup(group.name);
 
-            mode.Switch(ModeController.State.Map);
+            World.UntilMap();
             World.Frames(300);
             Assert.Null(MasterAudio.Instance.CurrentMusic);
             Assert.Equal(0, MasterAudio.GrabGroup("BGM_Map").ActiveVoices);

@@ -61,6 +61,14 @@ namespace WaterToss.Tests
             Assert.True(done());
         }
 
+        /// <summary>Runs until the title's last step opens the map, after its downloads and loading (a test that
+        /// switched modes before then would be switched back to the map).</summary>
+        public static void UntilMap()
+        {
+            var mode = Melvezo.GameSystem.FindModule<ModeController>();
+            Until(() => (ModeController.State)mode.state == ModeController.State.Map, 3600);
+        }
+
         /// <summary>The player's commands, as a person types them.</summary>
         public static void Click(string path) { EngineLoop.Commands["click"](path); }
 
