@@ -46,8 +46,7 @@ namespace WaterToss.Tests
             Model.ShopInfo.itemInfoMap.Clear();
             Model.OptionInfo = new OptionInfo();
             World.StartGame();
-            World.Until(() => GameSystem.FindModule<ModeController>() != null
-                && (ModeController.State)GameSystem.FindModule<ModeController>().state == ModeController.State.Map, 3000);
+            World.UntilMap();
             heard = new Heard();
             GameSystem.RegisterModule(heard);
             var login = GameSystem.FindModule<LoginController>();

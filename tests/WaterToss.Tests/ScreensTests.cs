@@ -50,7 +50,7 @@ namespace WaterToss.Tests
             Model.GameInfo.Clear();
             CloudFunctions.Reset();
             World.StartGame();
-            Until(() => GameSystem.FindModule<ModeController>() != null && Mode == ModeController.State.Map);
+            World.UntilMap();
             World.Frames(10);
             var heard = new Heard();
             GameSystem.RegisterModule(heard);

@@ -39,7 +39,7 @@ namespace WaterToss.Tests
             Assert.False(Registered(typeof(AppsFlyerController)));
             Assert.False(Registered(typeof(SelvirenDevController)));
 
-            World.Until(() => (ModeController.State)GameSystem.FindModule<ModeController>().state == ModeController.State.Map);
+            World.UntilMap();
             Assert.True(UIELayerManager.GetVisible("Map"));
         }
     }
