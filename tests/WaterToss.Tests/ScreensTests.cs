@@ -41,7 +41,10 @@ namespace WaterToss.Tests
         static void Until(System.Func<bool> done, int frames = 3000)
         {
             for (int i = 0; i < frames && !done(); i++)
+            {
                 World.Frames(1);
+                System.Threading.Thread.Sleep(1);
+            }
         }
 
         /// <summary>Starts the game and waits for the map.</summary>
@@ -366,6 +369,7 @@ namespace WaterToss.Tests
             for (int i = 0; i < 3000 && Mode != ModeController.State.Map; i++)
             {
                 World.Frames(1);
+                System.Threading.Thread.Sleep(1);
                 if (bar == null) break;
                 backwards |= bar.value < last;
                 last = bar.value;
