@@ -99,7 +99,9 @@ public class MasterAudio : MonoBehaviour
         result.Variation = variation;
 
         var ma = Instance;
-        if (!string.IsNullOrEmpty(group.busName) && group.busName == ma.musicBusName && sType != ma.lastMusic)
+        bool music = !string.IsNullOrEmpty(group.busName) && group.busName == ma.musicBusName;
+        if (!music) Debug.Log("MasterAudio: sound " + sType);
+        else if (sType != ma.lastMusic)
         {
             Debug.Log("MasterAudio: music " + (ma.lastMusic ?? "(none)") + " -> " + sType);
             ma.lastMusic = sType;

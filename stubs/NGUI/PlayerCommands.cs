@@ -1,4 +1,4 @@
-// Stand-in for a player's hand on the NGUI screen: the player's click, type, touch and screen commands, delivered through UICamera.
+// Stand-in for a player's hand on the NGUI screen: the player's click, type, touch, drag, scroll and screen commands, delivered through UICamera.
 using System;
 using System.Globalization;
 using System.Text;
@@ -58,6 +58,38 @@ static class PlayerCommands
         EngineLoop.Frame();
     }
 
+    // drag PATH DX DY: a finger pressed on the widget moves by DX,DY screen pixels in 10 OnDrag steps, one frame each, and lifts.
+    [EngineLoop.Command("drag")]
+    static void Drag(string arg)
+    {
+        string[] parts = arg.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+        GameObject go = Find(parts[0]);
+        Vector2 step = new Vector2(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture)) / 10f;
+        Rect r = ScreenRect(go);
+        Press(go, new Vector2(r.x + r.width / 2f, r.y + r.height / 2f));
+        for (int i = 0; i < 10; i++)
+        {
+            UICamera.currentTouch.lastPos = UICamera.currentTouch.pos;
+            UICamera.currentTouch.pos += step;
+            UICamera.Notify(go, "OnDrag", step);
+            EngineLoop.Frame();
+        }
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.currentTouch.pressed = null;
+        EngineLoop.Frame();
+    }
+
+    // scroll PATH DELTA: the mouse wheel over the widget, then one frame runs.
+    [EngineLoop.Command("scroll")]
+    static void Scroll(string arg)
+    {
+        string[] parts = arg.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+        GameObject go = Find(parts[0]);
+        EngineLoop.StartPending();
+        UICamera.Notify(go, "OnScroll", float.Parse(parts[1], CultureInfo.InvariantCulture));
+        EngineLoop.Frame();
+    }
+
     static GameObject Find(string path)
     {
         GameObject go = GameObject.Find(path);
@@ -111,7 +143,7 @@ static class PlayerCommands
         return new Rect(cx - sw / 2f, cy - sh / 2f, sw, sh);
     }
 
-    // screen: every active panel, and under it (indented by depth) its labels' texts, sprites' names and buttons.
+    // screen: every active panel, and under it (indented by depth) its labels' texts, sprites' and textures' names and buttons.
     [EngineLoop.Command("screen")]
     static void ShowScreen(string arg) { Console.Write(ScreenText()); }
 
@@ -135,6 +167,8 @@ static class PlayerCommands
         if (label != null && label.enabled) sb.Append(pad).Append("label ").Append(t.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
         UISprite sprite = go.GetComponent<UISprite>();
         if (sprite != null && sprite.enabled) sb.Append(pad).Append("sprite ").Append(t.name).Append(": ").Append(sprite.spriteName).Append('\n');
+        UITexture texture = go.GetComponent<UITexture>();
+        if (texture != null && texture.enabled) sb.Append(pad).Append("texture ").Append(t.name).Append(": ").Append(texture.mainTexture != null ? texture.mainTexture.name : "").Append('\n');
         UIButton button = go.GetComponent<UIButton>();
         Collider col = go.GetComponent<Collider>();
         if (button != null || (col != null && go.GetComponent("UIEEventDispatcher") != null))

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Android bridge (AndroidJavaClass/Object, AndroidJNI, AndroidJNIHelper, jvalue): no Java VM here; calls are recorded and answer default values.
+// Stand-in for UnityEngine's Android bridge (AndroidJavaClass/Object, AndroidJNI, AndroidJNIHelper, jvalue): no Java VM here; calls are recorded, printed and answer default values.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +22,7 @@ namespace UnityEngine
         internal readonly string className;
         internal AndroidJavaObject(string className) { this.className = className; }
 
-        internal static void Record(string what) { Calls.Add(what); }
+        internal static void Record(string what) { Calls.Add(what); Console.WriteLine("Android: " + what); }
         protected void Record(string method, object[] args)
         {
             Record(className + "." + method + "(" + string.Join(", ", (args ?? new object[0]).Select(a => a == null ? "null" : a.ToString())) + ")");
