@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// The engine's world and frame. Frame(): Time advances (1/60 s, or 1/captureFramerate); fixed steps
-    /// (rigidbodies, FixedUpdate on started behaviours, WaitForFixedUpdate); Start for enabled behaviours
+    /// (rigidbodies, FixedUpdate on started behaviours, trigger messages, WaitForFixedUpdate); Start for enabled behaviours
     /// not yet started; Update; async operations and coroutines (yield null, WaitForSeconds, waits on
     /// coroutines/AsyncOperation/WWW); LateUpdate; particle systems; WaitForEndOfFrame; deferred Destroy;
     /// this frame's input is cleared. Behaviours run in creation order; an exception from a message is
@@ -96,6 +96,7 @@ namespace UnityEngine
                     {
                         Rigidbody.Step(Components<Rigidbody>(), Time.fixedDeltaTime);
                         Each("FixedUpdate");
+                        Physics.Triggers();
                         Resume(1);
                     }
                     finally { Time.inFixed = false; }

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine's physics: colliders' world bounds, Physics.Raycast against them, Rigidbody integrated in the fixed step, layer names.
+// Stand-in for UnityEngine's physics: colliders' world bounds, Physics.Raycast against them, Rigidbody integrated in the fixed step, trigger messages, layer names.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -16,6 +17,8 @@ namespace UnityEngine
     public partial class Collider : Component
     {
         [SerializeField] bool m_Enabled = true;
+        /// <summary>A trigger collider tells of the colliders under a rigidbody that overlap it (Physics.Triggers).</summary>
+        [SerializeField] internal bool m_IsTrigger;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         /// <summary>World-space axis-aligned bounds of the collider's shape.</summary>
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
@@ -125,6 +128,36 @@ namespace UnityEngine
             }
             t = tmin;
             return true;
+        }
+
+        static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>
+        /// After a fixed step's FixedUpdate: an enabled trigger collider and an enabled collider under a rigidbody whose
+        /// world bounds overlap send OnTriggerEnter (newly), OnTriggerStay (still) or OnTriggerExit (apart now) to both
+        /// objects, each told the other's collider. A pair whose collider was disabled, deactivated or destroyed ends
+        /// with no message, as in Unity.
+        /// </summary>
+        internal static void Triggers()
+        {
+            var triggers = EngineLoop.Components<Collider>().Where(c => c.enabled && c.m_IsTrigger).ToArray();
+            var moving = EngineLoop.Components<Rigidbody>().SelectMany(rb => rb.GetComponentsInChildren<Collider>()).Where(c => c.enabled).Distinct().ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            foreach (var t in triggers)
+                foreach (var c in moving)
+                    if (c != t && !now.Contains((c, t)) && t.bounds.Intersects(c.bounds)) now.Add((t, c));
+            var live = new HashSet<Collider>(triggers.Concat(moving));
+            foreach (var p in touching.ToArray())
+                if (!now.Contains(p) && live.Contains(p.Item1) && live.Contains(p.Item2)) Send(p, "OnTriggerExit");
+            foreach (var p in now) Send(p, touching.Contains(p) ? "OnTriggerStay" : "OnTriggerEnter");
+            touching.Clear();
+            touching.UnionWith(now);
+        }
+
+        static void Send((Collider, Collider) pair, string message)
+        {
+            pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
+            pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
         }
 
         /// <summary>World axis-aligned bounds of a local box (center, size) under a transform.</summary>

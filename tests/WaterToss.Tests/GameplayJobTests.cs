@@ -193,6 +193,20 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void J37_a_ring_rising_into_the_tilt_guides_area_shows_the_tilt_guide()
+        {
+            Play(1);
+            string tiltGuide = Model.Localization.Format(233192756u);
+            Transform balloons = GameObject.Find("UIRoot/TutorialUI_Panel/Center_Anchor/TutorialPoints").transform;
+            System.Func<bool> shown = () => balloons.GetComponentsInChildren<UILabel>().Any(l => l.name == "Text" && l.text == tiltGuide);
+            Assert.False(shown());
+
+            World.Touch("3DRoot/WaterRingTossButton", 40);
+
+            World.Until(shown, 120);
+        }
+
+        [Fact]
         public void J76_F8_puts_the_tank_back_as_the_stage_began()
         {
             // The command list is static: games booted before in this process left theirs in it.
