@@ -84,7 +84,7 @@ public class DevCommandController : Module
         // On device the file goes under persistentDataPath; the full path is kept to poll for the
         // file and read it back.
         var fileName = ResourcesEx.AssureUniqueFilePath (Application.persistentDataPath, "Screenshot", ".png");
-		fileName = PathEx.UnifySeperator (fileName);
+		fileName = PathEx.UnifySeperator (fileName, false);
 	    var fileBaseName = Path.GetFileName (fileName);
         
 		// Only the base file name is passed to the capture call; the full path is used to wait for

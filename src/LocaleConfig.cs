@@ -484,6 +484,8 @@ public class LocaleConfig
         IsJapan = (locale == "JP");
         IsUSLocale = (locale == "US");
         IsTwLocale = (locale == "TW");
+        // The US Android build opens the Facebook page by its URL (NativeCall.OpenCalsariaFacebook).
+        UseFacebookUrl = IsUSLocale && IsAndroidBuild;
         IsUseCalsariaPayment = Melvezo.GameSystem.Config.GetBool("CalsariaPayment");
         // Only TW offers more than one language, so only it can need a different font.
         UseDifferentLanguage = IsTwLocale;

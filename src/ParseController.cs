@@ -350,7 +350,7 @@ public class ParseController : Melvezo.Module
         string [] splitNick = nickName.Split ( new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries );
         nickName        = splitNick[0];
         
-        ChangeNickname.CallAsync(nickName, false);
+        ChangeNickname.CallAsync(Helper.Escape(nickName), false);
     }
     #endregion QueryChangeNickname
 
@@ -908,7 +908,7 @@ public class ParseController : Melvezo.Module
         // unsync record들을 강제 제거해준 후에 저장.
         Model.GameInfo.ClearAllUnsyncedRecords();
         Melvezo.GameSystem.Dispatch( new StorageController.RequestSave { saveNow = true } ); // 강제 저장.
-        Melvezo.GameSystem.Dispatch( new StorageController.RequestLock() ); // 파일 잠금.
+        Melvezo.GameSystem.Dispatch( new StorageController.RequestLock { isLock = true } ); // 파일 잠금.
         Melvezo.GameSystem.Dispatch( new ParseController.ServiceErrorKicked() , "ServiceErrorKicked" ); // 팝업 출력 -> 타이틀로 이동
     }
     #endregion

@@ -123,6 +123,7 @@ public class SNSController : Module
 			// A bare Linked has snsType Facebook and success false, so Handler_Linked ends the
 			// Facebook linking state.
 			GameSystem.Dispatch(new Linked());
+			GameSystem.Dispatch(new MapHudController.FailedFBLoginPopup());
 		}
 	}
 	
@@ -294,7 +295,7 @@ public class SNSController : Module
 			return;
 		}
 
-		Cloud.Call call = Cloud.ChangeNickname.CallAsync(m.sns_id, true);
+		Cloud.Call call = Cloud.ChangeNickname.CallAsync(Helper.Escape(m.sns_id), true);
 		call.Response.ResponseMessageId = m.snsType.ToString();
 		// Set after the call so that RequestUpdateSNSInfoes and Handler_ChangeName do not start a
 		// second rename before the response arrives.

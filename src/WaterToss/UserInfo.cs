@@ -136,7 +136,7 @@ namespace WaterToss
 				{
 					return MyNameNull;
 				}
-				return MyMe.Name;
+				return MyMe.DisplayName;
 			}
 		}
 
