@@ -63,6 +63,24 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void J76_F12_writes_a_numbered_screenshot_into_the_save_folder_and_hands_on_its_bytes()
+        {
+            World.StartGame();
+            World.UntilMap();
+            var shots = new List<DevCommandManager.Screenshot>();
+            GameSystem.s_instance.RegisterHandler<DevCommandManager.Screenshot>(m => shots.Add(m), null, HandlerPriority.Initial);
+
+            Input.SimulateKey(KeyCode.F12);
+            World.Until(() => shots.Count == 1, 60);
+            Input.SimulateKey(KeyCode.F12);
+            World.Until(() => shots.Count == 2, 60);
+
+            Assert.Equal(new[] { "Screenshot0000.png", "Screenshot0001.png" }, shots.Select(s => s.fileName));
+            Assert.All(shots, s => Assert.NotNull(s.data));
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Screenshot0001.png")));
+        }
+
+        [Fact]
         public void Log_lines_are_kept_in_the_last_200_and_shown_by_the_log_layer()
         {
             DebugSystem.logger.Cleanup();

@@ -93,6 +93,27 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void J23_a_kicked_players_save_is_locked_after_the_last_save()
+        {
+            string data = World.NewDataFolder();
+            StartModel(data);
+            bool kicked = false;
+            GameSystem.s_instance.RegisterHandler<ParseController.ServiceErrorKicked>(m => kicked = true, "ServiceErrorKicked", HandlerPriority.Initial);
+            Model.OptionInfo.Bgm = true;
+            Parse.CloudFunctions.ServiceError = -110;
+
+            Cloud.IsOnline.CallAsync();
+            World.Until(() => kicked);
+            Parse.CloudFunctions.ServiceError = 0;
+            string file = Path.Combine(data, "WaterTossStorage.json");
+            Assert.Contains("\"BGM\": true", File.ReadAllText(file));
+
+            Model.OptionInfo.Bgm = false;
+            GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
+            Assert.Contains("\"BGM\": true", File.ReadAllText(file));
+        }
+
+        [Fact]
         public void Hearts_come_back_one_per_full_fifteen_minutes_up_to_five()
         {
             string data = World.NewDataFolder();

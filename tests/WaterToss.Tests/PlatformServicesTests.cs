@@ -199,6 +199,20 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void J66_the_settings_facebook_page_button_opens_the_page_by_its_url_on_the_US_android_build()
+        {
+            World.StartGame();
+            World.UntilMap();
+            World.Click("UIRoot/Map_Panel/Setting_Button");
+            World.Frames(60);
+
+            World.Click("UIRoot/SettingUI_Panel/Window/Toggle4_ETC/Toggle");
+            World.Click("UIRoot/SettingUI_Panel/Window/Toggle4_ETC/GoToFacebook_Button");
+
+            Assert.Equal(LocaleConfig.BT_APPSETTING__FACEBOOK_API_SHARE_URL, Application.OpenedURLs.Last());
+        }
+
+        [Fact]
         public void Game_center_buttons_show_nothing_while_nobody_is_signed_in()
         {
             World.StartGame();

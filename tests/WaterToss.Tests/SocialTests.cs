@@ -389,6 +389,44 @@ namespace WaterToss.Tests
             World.Until(() => !UIELayerManager.GetVisible("SendTicketUI"), 300);
         }
 
+        [Fact]
+        public void J49_a_nickname_with_a_hash_comes_back_as_typed_and_stays_at_the_next_start()
+        {
+            StartNamed();
+            string data = Application.persistentDataPath;
+            OpenSendTicket();
+            World.Click(SendTicket + "AddFriend_Button");
+            World.Until(() => UIELayerManager.GetVisible("FriendUI"));
+            World.Frames(60);
+
+            World.Type(Friend + "ChangeNickname_Input", "Nana#1");
+            World.Until(() => Model.UserInfo.MyMe.Name != "Bea");
+            World.Frames(5);
+
+            Assert.Equal("Nana#1", Model.UserInfo.MyMe.DisplayName);
+            Assert.Equal("Nana#1", GameObject.Find(Friend + "ChangeNickname_Input").GetComponent<UIInput>().value);
+            // The travel diary names a player linked to Facebook.
+            Model.UserInfo.MyMe.FacebookId = "100";
+            World.Click(Friend + "Exit_Button");
+            World.Until(() => !UIELayerManager.GetVisible("FriendUI"));
+            World.Click("UIRoot/Map_Panel/TravelDiary_Button");
+            World.Until(() => UIELayerManager.GetVisible("TravelDiaryUI"));
+            World.Frames(60);
+            Assert.Equal("Nana#1", Label("UIRoot/TravelDiaryUI_Panel/Window/ReportContents/Name_Label"));
+
+            // The next start on the same save and server (the model emptied as in a new process): the
+            // map, and the name after the login.
+            Model.GameInfo.Clear();
+            Model.UserInfo = new UserInfo();
+            Model.ServerInfo = new ServerInfo();
+            World.StartGame(data);
+            World.UntilMap();
+            Assert.Equal("Nana#1", Model.UserInfo.MyMe.DisplayName);
+            GameSystem.Dispatch(new LoginController.RequestLogin());
+            World.Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
+            Assert.Equal("Nana#1", Model.UserInfo.MyMe.DisplayName);
+        }
+
         const string SNS = "UIRoot/SNSUI_Panel/Window/";
 
         static void OpenSNS()
@@ -417,6 +455,7 @@ namespace WaterToss.Tests
             World.Click(SNS + "2_SNSs/Facebook_Button");
 
             AssertLinkFailed(SNSController.SNS.Facebook, "Facebook");
+            Popup<MapHudController.FailedFBLoginPopup>();
             Assert.False(Model.SNSInfo.FacebookLogged);
             Assert.False(GameSystem.FindModule<FBController>().isLinked);
             Assert.Equal(Model.Localization.Format(514939985u), Label(SNS + "2_SNSs/Facebook_Label"));
