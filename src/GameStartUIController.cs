@@ -397,6 +397,8 @@ public class GameStartUIController : Module
 			}
 		break;
 		case Loading.SelectLogin:
+		case Loading.ParseLogging:
+			// Both wait for LoginController.LoginFinished (the portal's answer moves to ParseLogging).
 		break;
 		case Loading.Complete:
 			// The map opens only after the displayed bar has caught up to 1. Going back to
@@ -764,6 +766,12 @@ public class GameStartUIController : Module
 		else if(_login.state == LoginController.Login.Logging)
 		{
 			ChangeState(Loading.ParseLogging);
+		}
+		// The portal is logged in but the game server is not (its login failed while loading).
+		else if(welsaRaController.IsLogin)
+		{
+			ChangeState(Loading.ParseLogging);
+			GameSystem.Dispatch(new LoginController.RequestLogin(), null, null);
 		}
 		// 이미 WelsaRa 로그인을 시도중 이라면
 		else if(welsaRaController._isLogin == WelsaRaController.Login.Logging)

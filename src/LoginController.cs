@@ -11,7 +11,8 @@ using WaterToss;
 /// A session that comes back instead of a new player signs the client in as that player (its row
 /// becomes Me). LoginEx then hands over the server's side of the player (money, items, shop, events,
 /// attendance), the unsynced progress is synced and the stage records the server keeps come back.
-/// LoginFinished tells how it went.
+/// LoginFinished tells how it went. In the TW/SEA builds the portal's login comes first: the game
+/// account is tied to the portal's account id (CalsariaId).
 /// </summary>
 public class LoginController : Module
 {
@@ -94,6 +95,9 @@ public class LoginController : Module
 
     bool loggedBefore;
     bool newAccount;
+    // The portal's account of this device (null without a portal login).
+    string calsariaId;
+    string calsariaDeviceId;
 
     [Handler]
     void Handler_RequestLogin(RequestLogin msg)
@@ -126,8 +130,25 @@ public class LoginController : Module
         else
         {
             // The device id is the account's password: the only secret this install keeps.
-            Cloud.PreLogin.CallAsync(user.DeviceId, user.DeviceId, null);
+            Cloud.PreLogin.CallAsync(user.DeviceId, user.DeviceId, calsariaId);
         }
+    }
+
+    /// <summary>
+    /// The portal's login is followed by the game server's, under the portal's account id.
+    /// </summary>
+    [Handler]
+    void Handler_WelsaRaController_LoginFinished(WelsaRaController.LoginFinished msg)
+    {
+        if (!msg.Success)
+        {
+            return;
+        }
+
+        var portal = GameSystem.FindModule<WelsaRaController>();
+        calsariaId = portal.NextLogin.Id;
+        calsariaDeviceId = portal.GetDeviceId();
+        GameSystem.Dispatch(new RequestLogin());
     }
 
     [Handler]
@@ -147,7 +168,7 @@ public class LoginController : Module
     {
         var user = Model.UserInfo;
         Cloud.RegisterUser.CallAsync(user.DeviceId, user.DeviceId, user.AgreementSignedTime,
-                                     GameSystem.Config["Version"], user.DeviceString, null, null, null);
+                                     GameSystem.Config["Version"], user.DeviceString, calsariaId, null, calsariaDeviceId);
     }
 
     [Handler]
@@ -205,6 +226,12 @@ public class LoginController : Module
         }
 
         TakeUser(msg.User);
+        // The device's account made before the portal's login is tied to the portal's account.
+        if (!calsariaId.IsNullOrEmpty() && Model.UserInfo.MyMe.WelsaRaId != calsariaId)
+        {
+            Cloud.RegisterCalsariaId.CallAsync(calsariaId, null, calsariaDeviceId);
+            Model.UserInfo.MyMe.WelsaRaId = calsariaId;
+        }
         RequestLoginEx();
     }
 

@@ -513,7 +513,8 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		_isLogin = (message.Success) ? Login.Success : Login.NotYet;
 		Model.SNSInfo.WelsaRaLogged = message.Success;
 		
-		if(message.Success)
+		// Before the first game-server login there is no player yet to name.
+		if(message.Success && Model.UserInfo.MyMe != null)
 		{
 			// Guest logins leave the stored user name unchanged.
 			switch(NextProvider)

@@ -568,6 +568,70 @@ namespace WaterToss.Tests
             Assert.False(Model.SNSInfo.WelsaRaLogged);
         }
 
+        /// <summary>
+        /// The SEA build's first start on a fresh server, up to its login window (after the language
+        /// choice); then beforeLogin, and a guest login that the portal answers with the account id
+        /// through its listener, as UnitySendMessage does. Runs until the map opens.
+        /// </summary>
+        static void PortalGuestLogin(string id, Action beforeLogin)
+        {
+            CloudFunctions.Reset();
+            Model.GameInfo.Clear();
+            Model.UserInfo = new UserInfo();
+            Model.ServerInfo = new ServerInfo();
+            Model.Localization.Active = false;
+            ServicesWorld.StartGame(null, "Locale", "TW");
+            AndroidJavaObject.Calls.Clear();
+
+            const string title = "UIRoot/GameStartUI_Panel/";
+            World.Until(() => GameObject.Find(title + "LanguageSelection/LanguageButtons/Button_EN") != null, 600);
+            World.Click(title + "LanguageSelection/LanguageButtons/Button_EN");
+            World.Until(() => GameObject.Find(title + "Bottom_Anchor/Login_Window(Clone)/Guest_Button") != null);
+            beforeLogin();
+            World.Click(title + "Bottom_Anchor/Login_Window(Clone)/Guest_Button");
+            Assert.Contains("com.cyletix.melvezo.ringtoss.RingtossUnityActivity.welsaRaGuestLogin()", AndroidJavaObject.Calls);
+
+            var listener = GameObject.Find("WelsaRaListener");
+            listener.SendMessage("OnGuestLogged", "{\"Success\":true,\"Id\":\"" + id + "\"}");
+            listener.SendMessage("OnUserInfoLoaded", "{\"Success\":true,\"IsBinding\":false,\"Id\":\"" + id + "\",\"Nickname\":\"\",\"ImageUrl\":\"\",\"Provider\":4}");
+            World.UntilMap();
+        }
+
+        /// <summary>Logged in to the game server, whose account holds the portal id: another player finds it by that id.</summary>
+        static void AssertLoggedInWithPortalId(string id)
+        {
+            Assert.True(GameSystem.FindModule<LoginController>().IsLoggedIn);
+            Assert.True(GameSystem.FindModule<WelsaRaController>().IsLogin);
+            Assert.Equal(id, Model.UserInfo.MyMe.WelsaRaId);
+            OtherPlayer("Ann");
+            var found = (List<object>)As("Ann", "QuerySnsUsers", new Dictionary<string, object> { ["WelsaraIds"] = new List<object> { id } })["Users"];
+            Assert.Equal(Model.UserInfo.MyId, (string)((ParseUser)Assert.Single(found))["Id"]);
+        }
+
+        [Fact]
+        public void J22_a_portal_guest_login_reaches_the_map_logged_in_to_the_game_server_with_the_portal_id()
+        {
+            PortalGuestLogin("G1001", () => { });
+
+            AssertLoggedInWithPortalId("G1001");
+        }
+
+        [Fact]
+        public void J22_the_devices_earlier_game_account_is_tied_to_the_portal_id()
+        {
+            // The server already holds an account of this device, made without the portal.
+            string earlier = null;
+            PortalGuestLogin("G1002", () =>
+            {
+                string device = Model.UserInfo.DeviceId;
+                var user = (ParseUser)CloudFunctions.Call("RegisterUser", new Dictionary<string, object> { ["DeviceId"] = device, ["Password"] = device })["Result"];
+                earlier = (string)user["Id"];
+            });
+
+            Assert.Equal(earlier, Model.UserInfo.MyId);
+            AssertLoggedInWithPortalId("G1002");
+        }
+
         [Fact]
         public void J59_a_profile_picture_falls_back_to_a_default_when_none_can_be_had()
         {
