@@ -389,6 +389,44 @@ namespace WaterToss.Tests
             World.Until(() => !UIELayerManager.GetVisible("SendTicketUI"), 300);
         }
 
+        [Fact]
+        public void J49_a_nickname_with_a_hash_comes_back_as_typed_and_stays_at_the_next_start()
+        {
+            StartNamed();
+            string data = Application.persistentDataPath;
+            OpenSendTicket();
+            World.Click(SendTicket + "AddFriend_Button");
+            World.Until(() => UIELayerManager.GetVisible("FriendUI"));
+            World.Frames(60);
+
+            World.Type(Friend + "ChangeNickname_Input", "Nana#1");
+            World.Until(() => Model.UserInfo.MyMe.Name != "Bea");
+            World.Frames(5);
+
+            Assert.Equal("Nana#1", Model.UserInfo.MyMe.DisplayName);
+            Assert.Equal("Nana#1", GameObject.Find(Friend + "ChangeNickname_Input").GetComponent<UIInput>().value);
+            // The travel diary names a player linked to Facebook.
+            Model.UserInfo.MyMe.FacebookId = "100";
+            World.Click(Friend + "Exit_Button");
+            World.Until(() => !UIELayerManager.GetVisible("FriendUI"));
+            World.Click("UIRoot/Map_Panel/TravelDiary_Button");
+            World.Until(() => UIELayerManager.GetVisible("TravelDiaryUI"));
+            World.Frames(60);
+            Assert.Equal("Nana#1", Label("UIRoot/TravelDiaryUI_Panel/Window/ReportContents/Name_Label"));
+
+            // The next start on the same save and server (the model emptied as in a new process): the
+            // map, and the name after the login.
+            Model.GameInfo.Clear();
+            Model.UserInfo = new UserInfo();
+            Model.ServerInfo = new ServerInfo();
+            World.StartGame(data);
+            World.UntilMap();
+            Assert.Equal("Nana#1", Model.UserInfo.MyMe.DisplayName);
+            GameSystem.Dispatch(new LoginController.RequestLogin());
+            World.Until(() => GameSystem.FindModule<LoginController>().IsLoggedIn);
+            Assert.Equal("Nana#1", Model.UserInfo.MyMe.DisplayName);
+        }
+
         const string SNS = "UIRoot/SNSUI_Panel/Window/";
 
         static void OpenSNS()
@@ -417,6 +455,7 @@ namespace WaterToss.Tests
             World.Click(SNS + "2_SNSs/Facebook_Button");
 
             AssertLinkFailed(SNSController.SNS.Facebook, "Facebook");
+            Popup<MapHudController.FailedFBLoginPopup>();
             Assert.False(Model.SNSInfo.FacebookLogged);
             Assert.False(GameSystem.FindModule<FBController>().isLinked);
             Assert.Equal(Model.Localization.Format(514939985u), Label(SNS + "2_SNSs/Facebook_Label"));
@@ -527,6 +566,70 @@ namespace WaterToss.Tests
             Assert.Equal(WelsaRaConstants.LoginErrorCode.GUEST_LOGIN, heard.portalLogins.Single().Err);
             Assert.Equal(WelsaRaController.Login.NotYet, portal._isLogin);
             Assert.False(Model.SNSInfo.WelsaRaLogged);
+        }
+
+        /// <summary>
+        /// The SEA build's first start on a fresh server, up to its login window (after the language
+        /// choice); then beforeLogin, and a guest login that the portal answers with the account id
+        /// through its listener, as UnitySendMessage does. Runs until the map opens.
+        /// </summary>
+        static void PortalGuestLogin(string id, Action beforeLogin)
+        {
+            CloudFunctions.Reset();
+            Model.GameInfo.Clear();
+            Model.UserInfo = new UserInfo();
+            Model.ServerInfo = new ServerInfo();
+            Model.Localization.Active = false;
+            ServicesWorld.StartGame(null, "Locale", "TW");
+            AndroidJavaObject.Calls.Clear();
+
+            const string title = "UIRoot/GameStartUI_Panel/";
+            World.Until(() => GameObject.Find(title + "LanguageSelection/LanguageButtons/Button_EN") != null, 600);
+            World.Click(title + "LanguageSelection/LanguageButtons/Button_EN");
+            World.Until(() => GameObject.Find(title + "Bottom_Anchor/Login_Window(Clone)/Guest_Button") != null);
+            beforeLogin();
+            World.Click(title + "Bottom_Anchor/Login_Window(Clone)/Guest_Button");
+            Assert.Contains("com.cyletix.melvezo.ringtoss.RingtossUnityActivity.welsaRaGuestLogin()", AndroidJavaObject.Calls);
+
+            var listener = GameObject.Find("WelsaRaListener");
+            listener.SendMessage("OnGuestLogged", "{\"Success\":true,\"Id\":\"" + id + "\"}");
+            listener.SendMessage("OnUserInfoLoaded", "{\"Success\":true,\"IsBinding\":false,\"Id\":\"" + id + "\",\"Nickname\":\"\",\"ImageUrl\":\"\",\"Provider\":4}");
+            World.UntilMap();
+        }
+
+        /// <summary>Logged in to the game server, whose account holds the portal id: another player finds it by that id.</summary>
+        static void AssertLoggedInWithPortalId(string id)
+        {
+            Assert.True(GameSystem.FindModule<LoginController>().IsLoggedIn);
+            Assert.True(GameSystem.FindModule<WelsaRaController>().IsLogin);
+            Assert.Equal(id, Model.UserInfo.MyMe.WelsaRaId);
+            OtherPlayer("Ann");
+            var found = (List<object>)As("Ann", "QuerySnsUsers", new Dictionary<string, object> { ["WelsaraIds"] = new List<object> { id } })["Users"];
+            Assert.Equal(Model.UserInfo.MyId, (string)((ParseUser)Assert.Single(found))["Id"]);
+        }
+
+        [Fact]
+        public void J22_a_portal_guest_login_reaches_the_map_logged_in_to_the_game_server_with_the_portal_id()
+        {
+            PortalGuestLogin("G1001", () => { });
+
+            AssertLoggedInWithPortalId("G1001");
+        }
+
+        [Fact]
+        public void J22_the_devices_earlier_game_account_is_tied_to_the_portal_id()
+        {
+            // The server already holds an account of this device, made without the portal.
+            string earlier = null;
+            PortalGuestLogin("G1002", () =>
+            {
+                string device = Model.UserInfo.DeviceId;
+                var user = (ParseUser)CloudFunctions.Call("RegisterUser", new Dictionary<string, object> { ["DeviceId"] = device, ["Password"] = device })["Result"];
+                earlier = (string)user["Id"];
+            });
+
+            Assert.Equal(earlier, Model.UserInfo.MyId);
+            AssertLoggedInWithPortalId("G1002");
         }
 
         [Fact]
