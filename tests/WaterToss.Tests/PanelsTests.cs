@@ -397,6 +397,14 @@ namespace WaterToss.Tests
         {
             ToMap();
             var nana = GameObject.Find("NanaRoot").GetComponent<NanaController>();
+            // A stage picked on the map: she walks in wearing the costume the player owns (a new player's first).
+            World.Touch("MapRoot/Stages/Stage001", 2);
+            World.Until(() => Shown("Nana"), 600);
+            Assert.Equal(Model.Data.costumeTable[Model.GameInfo.DictReadyonlyCostumeInfo.Keys.Single()].resourceName, nana.costumeName);
+            World.Until(() => Find("UIRoot/SelectStageUI_Panel/Window/Exit_Button") != null, 600);
+            World.Frames(40);
+            Click("UIRoot/SelectStageUI_Panel/Window/Exit_Button");
+            World.Until(() => !Shown("Nana"));
 
             GameSystem.Dispatch(new WaterTossController.StageFinished { clear = true });
             World.Frames(10);
