@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Melvezo;
+using WaterToss.View;
 using Parse;
 using UnityEngine;
 using Xunit;
@@ -324,6 +325,54 @@ namespace WaterToss.Tests
             World.Frames(120);
             Permit(8, 5);
             Assert.Equal(new[] { waiting, waiting, waiting }, new[] { SlotColor("1st"), SlotColor("2nd"), SlotColor("3rd") });
+        }
+
+        [Fact]
+        public void J26_once_the_side_start_stage_is_cleared_the_balloon_flies_to_the_next_side_stage_whose_pinball_plays()
+        {
+            // Past the first boarding point the balloon waits at the side start stage.
+            StartOnMap(10);
+            int side = Model.Data.GetFirstSideStageNumber();
+            var mode = GameSystem.FindModule<ModeController>();
+            // The player takes the rewards shown and closes a main stage's start that the airplane's arrival opens.
+            Action settle = () =>
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    World.Frames(60);
+                    if (UIELayerManager.GetVisible("Popup")) World.Click("UIRoot/Popup_Panel/GetPopup_Window/Get_Ok_Button");
+                    else if (UIELayerManager.GetVisible("SelectStageUI")) World.Click("UIRoot/SelectStageUI_Panel/Window/Exit_Button");
+                }
+            };
+            Action<int> play = stage =>
+            {
+                World.Until(() => GameObject.Find("UIRoot/SelectPinballUI_Panel/Window/Start_Button") != null, 600);
+                World.Frames(40);
+                World.Click("UIRoot/SelectPinballUI_Panel/Window/Start_Button");
+                World.Until(() => (ModeController.State)mode.state == ModeController.State.Game && Model.StageInfo.stageId == stage, 600);
+                Assert.Equal(WaterTank.SimulationType.Pinball, Model.StageInfo.type);
+                Assert.NotEmpty(Model.WaterTank.tokens);
+            };
+            settle();
+            Assert.Equal(StagePos(side).x + map.BalloonVehicle.Offset.x, map.BalloonVehicle.transform.localPosition.x, 3);
+
+            // The side start stage's pinball start, as a tap on a pinball marker opens it (the map keeps this one
+            // hidden: UpdateStageState shows a side range's last pinball stage only); played and cleared.
+            GameSystem.Dispatch(new SelectPinballUIController.SelectStage { StageNo = side });
+            play(side);
+            GameSystem.FindModule<WaterTossController>().ForceClearStage();
+            World.Until(() => UIELayerManager.GetVisible("PinballClearUI"), 900);
+            World.Frames(60);
+            heard.all.Clear();
+            World.Click("UIRoot/PinballClearUI_Panel/Window/NextStage_Button");
+
+            // Back on the map the balloon flies on; its arrival opens the next side stage.
+            settle();
+            int started;
+            Fly(map.BalloonVehicle, out started);
+            Assert.Equal(MapVehicle.VehicleType.Balloon, heard.Of<MapVehicle.Arrived>().Single().VehicleType);
+            Assert.Equal(side + 1, heard.Of<MapVehicle.Arrived>().Single().ToStage);
+            play(side + 1);
         }
 
         [Fact]

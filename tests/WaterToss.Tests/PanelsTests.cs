@@ -300,6 +300,9 @@ namespace WaterToss.Tests
             ToMap();
             Model.GameInfo.ForceSetNextStage(Model.Data.cityTable.Count + 1);
 
+            int side = Model.Data.GetFirstSideStageNumber();
+            Model.GameInfo.AddOrUpdate(side, new StageRecord { stage = side, star = 3 }, true);
+
             Click("UIRoot/Map_Panel/Collection_Button");
             World.Frames(60);
             const string book = "UIRoot/CollectionUI_Panel/Window/";
@@ -313,8 +316,9 @@ namespace WaterToss.Tests
 
             Assert.Equal((Model.Data.costumeTable.Count + 2) / 3, rows);
             Assert.True(sets > 0);
-            // Every main city is cleared, and the US build loads no side cities: no stamp.
-            Assert.Equal(0, stamps.childCount);
+            // Every main city is cleared, but only the cleared side city has a stamp.
+            Assert.Equal(1, stamps.childCount);
+            Assert.Equal("S.1", stamps.GetChild(0).GetComponent<UIStampCell>().CityNumber_Label.text);
         }
 
         [Fact]
