@@ -330,7 +330,9 @@ namespace WaterToss.Tests
         [Fact]
         public void J26_once_the_side_start_stage_is_cleared_the_balloon_flies_to_the_next_side_stage_whose_pinball_plays()
         {
-            // Past the first boarding point the balloon waits at the side start stage.
+            // Past the first boarding point the balloon waits at the side start stage. (A new GameInfo: Clear
+            // keeps the side stages that an earlier test cleared.)
+            Model.GameInfo = new GameInfo();
             StartOnMap(10);
             int side = Model.Data.GetFirstSideStageNumber();
             var mode = GameSystem.FindModule<ModeController>();
