@@ -336,12 +336,15 @@ namespace WaterToss.Tests
             StartOnMap(10);
             int side = Model.Data.GetFirstSideStageNumber();
             var mode = GameSystem.FindModule<ModeController>();
-            // The player takes the rewards shown and closes a main stage's start that the airplane's arrival opens.
+            // The player takes the rewards shown and closes a main stage's start that the airplane's arrival opens
+            // (20 s, yielding to the worker threads).
             Action settle = () =>
             {
-                for (int i = 0; i < 20; i++)
+                for (int i = 1; i <= 1200; i++)
                 {
-                    World.Frames(60);
+                    World.Frames(1);
+                    System.Threading.Thread.Sleep(1);
+                    if (i % 60 > 0) continue;
                     if (UIELayerManager.GetVisible("Popup")) World.Click("UIRoot/Popup_Panel/GetPopup_Window/Get_Ok_Button");
                     else if (UIELayerManager.GetVisible("SelectStageUI")) World.Click("UIRoot/SelectStageUI_Panel/Window/Exit_Button");
                 }
