@@ -66,6 +66,14 @@ namespace WaterToss.Tests
             UICamera.Notify(screen, "OnPress", false);
         }
 
+        // A drag that brings a map marker to the middle of the screen (the map moves about a fifth of a drag).
+        internal static void DragToMiddle(Transform marker)
+        {
+            Vector3 at = UnityEngine.Camera.main.WorldToScreenPoint(marker.position);
+            Drag(new Vector2(Screen.width / 2f - at.x, Screen.height / 2f - at.y) * 4.8f);
+            World.Frames(60);
+        }
+
         // Frames until the vehicle has arrived (at most 15 s), with its x each frame and the frame
         // its start was heard.
         static List<float> Fly(MapVehicle vehicle, out int started)
@@ -328,7 +336,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J26_once_the_side_start_stage_is_cleared_the_balloon_flies_to_the_next_side_stage_whose_pinball_plays()
+        public void J26_once_the_side_start_stage_is_cleared_the_balloon_flies_to_the_next_side_stage_which_plays()
         {
             // Past the first boarding point the balloon waits at the side start stage. (A new GameInfo: Clear
             // keeps the side stages that an earlier test cleared.)
@@ -336,6 +344,7 @@ namespace WaterToss.Tests
             StartOnMap(10);
             int side = Model.Data.GetFirstSideStageNumber();
             var mode = GameSystem.FindModule<ModeController>();
+            Func<int> selected = () => heard.Of<SelectStageUIController.SelectStage>().Select(m => m.stageNumber).LastOrDefault();
             // The player takes the rewards shown and closes a main stage's start that the airplane's arrival opens
             // (20 s, yielding to the worker threads).
             Action settle = () =>
@@ -346,30 +355,34 @@ namespace WaterToss.Tests
                     System.Threading.Thread.Sleep(1);
                     if (i % 60 > 0) continue;
                     if (UIELayerManager.GetVisible("Popup")) World.Click("UIRoot/Popup_Panel/GetPopup_Window/Get_Ok_Button");
-                    else if (UIELayerManager.GetVisible("SelectStageUI")) World.Click("UIRoot/SelectStageUI_Panel/Window/Exit_Button");
+                    else if (UIELayerManager.GetVisible("SelectStageUI") && selected() < side) World.Click("UIRoot/SelectStageUI_Panel/Window/Exit_Button");
                 }
             };
+            // A side stage's start opens and, started, its ring-toss stage plays.
             Action<int> play = stage =>
             {
-                World.Until(() => GameObject.Find("UIRoot/SelectPinballUI_Panel/Window/Start_Button") != null, 600);
+                World.Until(() => UIELayerManager.GetVisible("SelectStageUI") && selected() == stage, 600);
                 World.Frames(40);
-                World.Click("UIRoot/SelectPinballUI_Panel/Window/Start_Button");
+                World.Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
                 World.Until(() => (ModeController.State)mode.state == ModeController.State.Game && Model.StageInfo.stageId == stage, 600);
-                Assert.Equal(WaterTank.SimulationType.Pinball, Model.StageInfo.type);
-                Assert.NotEmpty(Model.WaterTank.tokens);
+                Assert.Equal(WaterTank.SimulationType.Default, Model.StageInfo.type);
+                Assert.NotEmpty(Model.WaterTank.tokenInfos);
             };
             settle();
             Assert.Equal(StagePos(side).x + map.BalloonVehicle.Offset.x, map.BalloonVehicle.transform.localPosition.x, 3);
 
-            // The side start stage's pinball start, as a tap on a pinball marker opens it (the map keeps this one
-            // hidden: UpdateStageState shows a side range's last pinball stage only); played and cleared.
-            GameSystem.Dispatch(new SelectPinballUIController.SelectStage { StageNo = side });
+            // The player drags the side start stage's marker to the middle of the screen and taps it: its start
+            // opens; played to a clear.
+            DragToMiddle(map.GetStageTransform(side));
+            World.Touch("MapRoot/Stages/Stage" + side, 2);
             play(side);
-            GameSystem.FindModule<WaterTossController>().ForceClearStage();
-            World.Until(() => UIELayerManager.GetVisible("PinballClearUI"), 900);
+            Model.Gyro = new Gyro();
+            Input.SetAcceleration(new Vector3(0f, -1f, 0f));
+            World.Touch("3DRoot/WaterRingTossButton", 40);
+            World.Until(() => UIELayerManager.GetVisible("StageClearUI"), 900);
             World.Frames(60);
             heard.all.Clear();
-            World.Click("UIRoot/PinballClearUI_Panel/Window/NextStage_Button");
+            World.Click("UIRoot/StageClear_Panel/Window/NextStage_Button");
 
             // Back on the map the balloon flies on; its arrival opens the next side stage.
             settle();
