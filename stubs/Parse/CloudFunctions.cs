@@ -1,13 +1,14 @@
 // Stand-in for the game's Parse cloud code (the server is not rebuilt): answers each function that
 // src/Cloud/Call.cs calls from the request and from an in-memory store of what the players sent before.
 // Replies carry "Code" (0 or more: success; below 0: the game-logic refusals the client tells apart).
+// With the setting WATERTOSS_SERVER naming a file, the store lasts in it between runs (CloudStore.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Parse
 {
-    public static class CloudFunctions
+    public static partial class CloudFunctions
     {
         sealed class Player
         {
@@ -42,13 +43,13 @@ namespace Parse
             if (!Table.TryGetValue(name, out function))
                 throw new ParseException(ParseException.ErrorCode.ScriptFailed, "Invalid function: \"" + name + "\"");
             if (ServiceError != 0) return new Dictionary<string, object> { ["ServiceErrorCode"] = ServiceError };
-            return function(p);
+            return Lasting(() => function(p));
         }
 
         /// <summary>The player a session token was given for becomes this client's player; answers its row.</summary>
         internal static ParseUser Become(string session)
         {
-            var me = session == null ? null : players.Find(o => o.Session == session);
+            var me = session == null ? null : Lasting(() => players.Find(o => o.Session == session));
             if (me == null) throw new ParseException(ParseException.ErrorCode.InvalidSessionToken, "Invalid session token");
             current = me;
             return me.User;

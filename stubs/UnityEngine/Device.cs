@@ -23,19 +23,16 @@ namespace UnityEngine
 
     public static partial class SystemInfo
     {
-        static string uid;
         public static string deviceModel { get { return "WaterToss Player (" + RuntimeInformation.OSArchitecture + ")"; } }
         public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
         public static bool supportsVibration { get { return false; } }
-        /// <summary>Stable per machine and user: a hash of the machine and user names.</summary>
+        /// <summary>Stable per machine, user and save folder (persistentDataPath): a hash of the three, so two save folders are two devices.</summary>
         public static string deviceUniqueIdentifier
         {
             get
             {
-                if (uid == null)
-                    using (var sha = SHA1.Create())
-                        uid = Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant();
-                return uid;
+                using (var sha = SHA1.Create())
+                    return Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName + "/" + Application.persistentDataPath))).ToLowerInvariant();
             }
         }
     }

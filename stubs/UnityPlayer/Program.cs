@@ -1,6 +1,7 @@
 // Stand-in for the Unity player executable: loads the boot view, runs frames and plays the commands read from standard input.
 using System;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 namespace UnityPlayer
@@ -15,6 +16,9 @@ namespace UnityPlayer
     {
         static int Main(string[] args)
         {
+            // The server stand-in keeps its store in a file beside the default save folder unless WATERTOSS_SERVER names one.
+            if (Environment.GetEnvironmentVariable("WATERTOSS_SERVER") == null)
+                Environment.SetEnvironmentVariable("WATERTOSS_SERVER", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WaterTossServer.json"));
             var cmds = EngineLoop.Commands;
             cmds.TryAdd("frames", a => EngineLoop.Frames(int.Parse(a, CultureInfo.InvariantCulture)));
             cmds.TryAdd("key", a => { Input.SimulateKey(ParseKey(a)); EngineLoop.Frame(); });

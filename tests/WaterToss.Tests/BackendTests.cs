@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Melvezo;
@@ -46,16 +47,17 @@ namespace WaterToss.Tests
         static void Start()
         {
             CloudFunctions.Reset();
-            Restart();
+            Restart(World.NewDataFolder());
         }
 
-        /// <summary>The game started again on this device with a fresh save; the server keeps what it has.</summary>
-        static void Restart()
+        /// <summary>The game started again on the device of a save folder (its device id) with the save deleted; the server keeps what it has.</summary>
+        static void Restart(string data)
         {
+            File.Delete(Path.Combine(data, "WaterTossStorage.json"));
             Model.GameInfo.Clear();
             Model.UserInfo = new UserInfo();
             Model.ServerInfo = new ServerInfo();
-            World.StartGame();
+            World.StartGame(data);
             heard = new Heard();
             GameSystem.RegisterModule(heard);
         }
@@ -131,7 +133,7 @@ namespace WaterToss.Tests
             Assert.Empty(Model.GameInfo.ReadOnlyLocalRecords);
             string id = Model.UserInfo.MyId;
 
-            Restart();
+            Restart(Application.persistentDataPath);
             Assert.Empty(Model.GameInfo.DictReadOnlyClearRecordInfo);
             var finished = LogIn();
 
@@ -290,6 +292,64 @@ namespace WaterToss.Tests
             Assert.Equal(new[] { b.Id, c.Id }, heard.heartsSentTo);
             Assert.Empty(delayed.RelatedHearts);
             Assert.True(Model.UserInfo.MyMe.heartSentTimeById.ContainsKey(c.Id));
+        }
+
+        [Fact]
+        public void With_a_server_file_each_call_reads_what_an_earlier_run_wrote_as_the_values_its_functions_cast_to()
+        {
+            Environment.SetEnvironmentVariable("WATERTOSS_SERVER", Path.Combine(World.NewDataFolder(), "server.json"));
+            try
+            {
+                // Each Reset below ends a run: the next call has only what the file holds.
+                CloudFunctions.Reset();
+                string a = (string)OtherPlayer("device-a")["Id"];
+                string b = (string)OtherPlayer("device-b")["Id"];
+                CloudFunctions.Call("RecordStageClears", new Dictionary<string, object>
+                {
+                    ["Records"] = new List<object> { new Dictionary<string, object> { ["Stage"] = 1L, ["Time"] = 9.5, ["Star"] = 2L, ["Gold"] = 10L } }
+                });
+                CloudFunctions.Call("AddFriend", new Dictionary<string, object> { ["Pin"] = a });
+                CloudFunctions.Call("SendHearts", new Dictionary<string, object> { ["Ids"] = new List<object> { a } });
+                string code = (string)CloudFunctions.Call("RequestAccountTransfer", new Dictionary<string, object> { ["Password"] = "123456" })["TransferCode"];
+
+                CloudFunctions.Reset();
+                Assert.Equal(0, CloudFunctions.Call("PreLogin", new Dictionary<string, object> { ["DeviceId"] = "device-a", ["Password"] = "device-a" })["Code"]);
+                var mail = (ParseObject)((List<ParseObject>)CloudFunctions.Call("QueryStatusEx", new Dictionary<string, object>())["Mails"]).Single();
+                Assert.Equal("heart", mail["Type"]);
+                CloudFunctions.Call("UseMessages", new Dictionary<string, object> { ["MessageIds"] = new List<object> { mail.ObjectId } });
+
+                CloudFunctions.Reset();
+                CloudFunctions.Call("PreLogin", new Dictionary<string, object> { ["DeviceId"] = "device-b", ["Password"] = "device-b" });
+                var login = CloudFunctions.Call("LoginEx", new Dictionary<string, object> { ["DeviceId"] = "device-b" });
+                Assert.Equal(10L, login["Gold"]);
+                Assert.IsType<DateTime>(((Dictionary<string, object>)login["HeartSentTime"])[a]);
+                // A better clear compares with the kept one's star and time.
+                CloudFunctions.Call("RecordStageClears", new Dictionary<string, object>
+                {
+                    ["Records"] = new List<object> { new Dictionary<string, object> { ["Stage"] = 1L, ["Time"] = 8.0, ["Star"] = 3L } }
+                });
+                var clear = ((List<ParseObject>)CloudFunctions.Call("QueryStageClear", new Dictionary<string, object>())["StageClears"]).Single();
+                Assert.Equal(1L, clear["Stage"]);
+                Assert.Equal(3L, clear["Star"]);
+                Assert.Equal(8.0, clear["Time"]);
+                Assert.IsType<DateTime>(clear["FirstClearTime"]);
+
+                CloudFunctions.Reset();
+                Assert.Empty((List<ParseObject>)CloudFunctions.Call("QueryStatusEx", new Dictionary<string, object> { ["DeviceId"] = "device-a" })["Mails"]);
+                Assert.Equal(0, CloudFunctions.Call("ReceiveAccountTransfer", new Dictionary<string, object>
+                {
+                    ["TransferCode"] = code, ["Password"] = "123456", ["DeviceId"] = "device-c"
+                })["Code"]);
+                CloudFunctions.Reset();
+                // The code's player now answers to the device that took it.
+                clear = ((List<ParseObject>)CloudFunctions.Call("QueryStageClear", new Dictionary<string, object> { ["DeviceId"] = "device-c" })["StageClears"]).Single();
+                Assert.Equal(b, clear["Id"]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WATERTOSS_SERVER", null);
+                CloudFunctions.Reset();
+            }
         }
     }
 }
