@@ -333,9 +333,13 @@ namespace WaterToss.Tests
                 Assert.Equal(3L, clear["Star"]);
                 Assert.Equal(8.0, clear["Time"]);
                 Assert.IsType<DateTime>(clear["FirstClearTime"]);
+                CloudFunctions.Call("RequestPermits", new Dictionary<string, object> { ["Ids"] = new List<object> { a }, ["MaxCount"] = 3L });
 
                 CloudFunctions.Reset();
-                Assert.Empty((List<ParseObject>)CloudFunctions.Call("QueryStatusEx", new Dictionary<string, object> { ["DeviceId"] = "device-a" })["Mails"]);
+                // The heart was used; the permit request asks for the stage after the sender's best.
+                mail = ((List<ParseObject>)CloudFunctions.Call("QueryStatusEx", new Dictionary<string, object> { ["DeviceId"] = "device-a" })["Mails"]).Single();
+                Assert.Equal("permitRequest", mail["Type"]);
+                Assert.Equal(2L, ((Dictionary<string, object>)mail["Content"])["Stage"]);
                 Assert.Equal(0, CloudFunctions.Call("ReceiveAccountTransfer", new Dictionary<string, object>
                 {
                     ["TransferCode"] = code, ["Password"] = "123456", ["DeviceId"] = "device-c"
