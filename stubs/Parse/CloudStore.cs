@@ -41,7 +41,8 @@ namespace Parse
             return new JObject
             {
                 ["Players"] = new JArray(players.Select(o => new JObject(PlayerFields.Select(f => new JProperty(f.Name, Encode(f.GetValue(o))))))),
-                ["Transfers"] = new JObject(transfers.Select(t => new JProperty(t.Key, new JObject { ["Player"] = players.IndexOf(t.Value.player), ["Password"] = t.Value.password }))),
+                // A code whose account is gone is refused as an unknown one: it is not kept.
+                ["Transfers"] = new JObject(transfers.Where(t => players.Contains(t.Value.player)).Select(t => new JProperty(t.Key, new JObject { ["Player"] = players.IndexOf(t.Value.player), ["Password"] = t.Value.password }))),
             };
         }
 
