@@ -1,7 +1,7 @@
 // Stand-in for the game's Parse cloud code (the server is not rebuilt): answers each function that
-// src/Cloud/Call.cs calls from the request and from an in-memory store of what the players sent before.
+// src/Cloud/Call.cs calls from the request and from a store of what the players sent before, kept in
+// memory or, when the setting WATERTOSS_SERVER names a file, in that file between runs (CloudStore.cs).
 // Replies carry "Code" (0 or more: success; below 0: the game-logic refusals the client tells apart).
-// With the setting WATERTOSS_SERVER naming a file, the store lasts in it between runs (CloudStore.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
