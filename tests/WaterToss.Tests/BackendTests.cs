@@ -50,9 +50,10 @@ namespace WaterToss.Tests
             Restart(World.NewDataFolder());
         }
 
-        /// <summary>The game started again on the device of a save folder (its device id) with the save deleted; the server keeps what it has.</summary>
-        static void Restart(string data)
+        /// <summary>The game started again on this device (its save folder, unless another is given) with the save deleted; the server keeps what it has.</summary>
+        static void Restart(string data = null)
         {
+            data = data ?? Application.persistentDataPath;
             File.Delete(Path.Combine(data, "WaterTossStorage.json"));
             Model.GameInfo.Clear();
             Model.UserInfo = new UserInfo();
@@ -133,7 +134,7 @@ namespace WaterToss.Tests
             Assert.Empty(Model.GameInfo.ReadOnlyLocalRecords);
             string id = Model.UserInfo.MyId;
 
-            Restart(Application.persistentDataPath);
+            Restart();
             Assert.Empty(Model.GameInfo.DictReadOnlyClearRecordInfo);
             var finished = LogIn();
 
