@@ -1,9 +1,13 @@
 // Stand-in for the game's Parse cloud code (the server is not rebuilt): answers each function that
 // src/Cloud/Call.cs calls from the request and from an in-memory store of what the players sent before.
 // Replies carry "Code" (0 or more: success; below 0: the game-logic refusals the client tells apart).
+// What only the server holds comes from plain data files beside it: the shop catalogue (ShopItems.json),
+// the attendance rewards (AttendanceTable.json) and the events' rewards (EventRewards.json).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace Parse
 {
@@ -14,6 +18,7 @@ namespace Parse
             public readonly ParseUser User = new ParseUser();   // the row the client reads (Me/Person fields)
             public string Password, Session;
             public long Gold, Mileage;                          // summed from the records the player sent
+            public long Gems;                                   // the client's "Cash": bought, or given as rewards
             public readonly HashSet<DateTime> LoginDays = new HashSet<DateTime>();
             public readonly Dictionary<string, object> Items = new Dictionary<string, object>();
             public readonly Dictionary<string, object> Sent = new Dictionary<string, object>();   // achievements, invites, reports...
@@ -95,17 +100,33 @@ namespace Parse
             {
                 var me = Caller(p);
                 var now = DateTime.UtcNow;
+                // -3: a client older than the oldest version served (the setting WATERTOSS_SERVER_MIN_VERSION; unset: any).
+                string oldest = Environment.GetEnvironmentVariable("WATERTOSS_SERVER_MIN_VERSION");
+                if (Version.TryParse(oldest, out var min) && Version.TryParse(Str(p, "Version"), out var version) && version < min)
+                    return Reply(-3, "Result", now, "Message", "Version " + oldest + " or later is needed.");
                 bool firstToday = me.LoginDays.Add(now.Date);
                 int combo = 0;
                 while (me.LoginDays.Contains(now.Date.AddDays(-combo))) combo++;
+                // The login day's place in the attendance cycle; the first login of a day is given that day's reward.
+                var attendances = Data<List<Dictionary<string, object>>>("AttendanceTable.json");
+                int attendance = (me.LoginDays.Count - 1) % attendances.Count + 1;
+                if (firstToday) Give(me, Str(attendances[attendance - 1], "reward"), Num(attendances[attendance - 1], "count"));
                 bool deviceChanged = me.Get("DeviceId") != Str(p, "DeviceId");
                 Keep(p, me, "DeviceId", "Version", "Heart", "GMTModifier", "Language", "Device");
                 me.User["DailyCombo"] = (long)combo;
                 me.User["AccPlayDay"] = (long)me.LoginDays.Count;
+                var catalogue = Data<List<Dictionary<string, object>>>("ShopItems.json").Select(row =>
+                {
+                    var item = new ParseObject("ItemInfo");
+                    foreach (var kv in row) item[kv.Key] = kv.Value;
+                    return (object)item;
+                }).ToList();
                 return Reply(0, "Result", now, "NowTime", now, "AccPlayDay", me.LoginDays.Count, "DailyCombo", combo,
-                    "DailyLogin", firstToday, "AttendanceTable", new List<object>(), "AccMileage", me.Mileage,
-                    "Mileage", me.Mileage, "Gold", me.Gold, "Items", me.Items, "HeartSentTime", me.User["HeartSentTime"],
-                    "ItemInfoes", new List<object>(), "EventInfoes", new List<object>(), "DeviceChanged", deviceChanged);
+                    "DailyLogin", firstToday, "Attendance", attendance, "AttendanceTable", attendances, "AccMileage", me.Mileage,
+                    "Cash", me.Gems, "Mileage", me.Mileage, "Gold", me.Gold, "Items", me.Items, "HeartSentTime", me.User["HeartSentTime"],
+                    // The day's effect goes round the kinds the client knows, one a weekday.
+                    "DayEffect", (int)now.DayOfWeek % 4 + 1,
+                    "ItemInfoes", catalogue, "EventInfoes", new List<object>(), "DeviceChanged", deviceChanged);
             },
             ["ChangeNickname"] = p =>
             {
@@ -129,7 +150,11 @@ namespace Parse
                         // A newly reached achievement's mileage reward (the game table's) is credited here.
                         if (key == "Achievement" && !kept.ContainsKey(kv.Key) && int.TryParse(kv.Key, out int id)
                             && WaterToss.Model.Data.achievementTable.TryGetValue(id, out var achievement))
+                        {
                             me.Mileage += achievement.mileage;
+                            // And its item reward, which the client adds to its own count.
+                            if (achievement.itemNum > 0) Give(me, WaterToss.Model.Data.ItemIdToServerName(achievement.item), achievement.itemNum);
+                        }
                         kept[kv.Key] = kv.Value;
                     }
                 }
@@ -198,6 +223,9 @@ namespace Parse
                     long stage = Num(r, "Stage");
                     me.Gold += Num(r, "Gold");
                     me.Mileage += Num(r, "Mileage");
+                    // The items used in the try are spent; an unlimited item is not.
+                    foreach (var used in r.GetValueOrDefault("UsedItems") as Dictionary<string, object> ?? new Dictionary<string, object>())
+                        if (!used.Key.Contains("unlimit")) me.Items[used.Key] = Math.Max(0, Num(me.Items, used.Key) - Convert.ToInt64(used.Value));
                     // A try that did not clear (no star) is no clear record.
                     if (Num(r, "Star") <= 0) continue;
                     ParseObject clear;
@@ -318,8 +346,26 @@ namespace Parse
             },
             // No receipt can be verified here: -2, the purchase failed.
             ["PurchaseCash"] = p => Reply(-2),
-            // The server keeps no cash for a player here, so nothing can be bought with it: -1 (too little to pay).
-            ["PurchaseItem"] = p => { Caller(p); return Reply(-1); },
+            ["PurchaseItem"] = p =>
+            {
+                // Charges the catalogue entry's price in its currency (gems: "cash", or mileage) and grants it;
+                // -1: too little to pay; -2: no such entry, or one sold through the store.
+                var me = Caller(p);
+                var entry = Data<List<Dictionary<string, object>>>("ShopItems.json").Find(o => Str(o, "Id") == Str(p, "ItemId"));
+                if (entry == null || Str(entry, "Purchase") != "cash" && Str(entry, "Purchase") != "mileage") return Reply(-2);
+                string type = Str(entry, "Type");
+                long price = Num(entry, "Price");
+                // A permit (the pass of the ticket gate the player stands at) costs one more for each gate past
+                // the first (the first is free), at most 20.
+                int gates = WaterToss.Model.Data.GetTicketPointCount((int)Num((Dictionary<string, object>)me.User["MaxStage"], "Stage"));
+                if (type == "permit") price = gates == 1 ? 0 : Math.Min(price + gates - 1, 20);
+                bool mileage = Str(entry, "Purchase") == "mileage";
+                if ((mileage ? me.Mileage : me.Gems) < price) return Reply(-1);
+                if (mileage) me.Mileage -= price; else me.Gems -= price;
+                if (type == "heart") me.User["Heart"] = Math.Max(5L, Num(me.User.fields, "Heart"));
+                else Give(me, type, Num(entry, "AddCount"));
+                return Reply(0, "Cash", me.Gems, "Gold", me.Gold, "Mileage", me.Mileage, "Items", me.Items);
+            },
             ["QuerySnsUsers"] = p =>
             {
                 var me = Caller(p);
@@ -330,12 +376,14 @@ namespace Parse
             ["IntroduceFriends"] = p => { Caller(p); return Reply(0); },
             ["ParticipateEvent"] = p =>
             {
-                // Each event once a player; -1: already taken part. No reward data is kept here.
+                // Each event once a player, for its reward in gems; -1: already taken part.
                 var me = Caller(p);
                 if (!(me.Sent.GetValueOrDefault("Events") is List<object> events)) me.Sent["Events"] = events = new List<object>();
                 if (events.Contains(Str(p, "EventId"))) return Reply(-1);
                 events.Add(Str(p, "EventId"));
-                return Reply(0);
+                long amount = Data<Dictionary<string, long>>("EventRewards.json").GetValueOrDefault(Str(p, "EventId"));
+                me.Gems += amount;
+                return Reply(0, "Amount", amount);
             },
             ["LinkFacebook"] = p => Link(p, "FacebookId", false),
             ["ForceLinkFacebook"] = p => Link(p, "FacebookId", true),
@@ -353,6 +401,21 @@ namespace Parse
             if (other != null) other.User.fields.Remove(key);
             me.User[key] = id;
             return Reply(0, "TotalMileage", me.Mileage);
+        }
+
+        /// <summary>Gives a player count of a reward or item by its server name: gems ("cash"), mileage, gold or a stage item.</summary>
+        static void Give(Player me, string name, long count)
+        {
+            if (name == "cash") me.Gems += count;
+            else if (name == "mileage") me.Mileage += count;
+            else if (name == "gold") me.Gold += count;
+            else if (WaterToss.Model.Data.ItemServerNameToId(name) != -1) me.Items[name] = Num(me.Items, name) + count;
+        }
+
+        /// <summary>One of the server's data files, which the build puts beside the assembly.</summary>
+        static T Data<T>(string file)
+        {
+            return JsonConvert.DeserializeObject<T>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, file)));
         }
 
         /// <summary>What other players see of a player (the row AddFriend and the person lists carry).</summary>
