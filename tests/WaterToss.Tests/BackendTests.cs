@@ -247,6 +247,48 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void A_client_older_than_the_server_serves_is_refused_and_the_update_popup_sends_the_player_to_the_store()
+        {
+            StartOnMap();
+            Environment.SetEnvironmentVariable("WATERTOSS_SERVER_MIN_VERSION", "1.0.1");
+            try { Assert.False(LogIn().Success); }
+            finally { Environment.SetEnvironmentVariable("WATERTOSS_SERVER_MIN_VERSION", null); }
+
+            World.Until(() => UIELayerManager.GetVisible("Popup"));
+            World.Frames(30);
+            Assert.Equal(Model.Localization.Format(4214721040u), GameObject.Find("UIRoot/Popup_Panel/Popup_Window/Description_Label").GetComponent<UILabel>().text);
+            World.Click("UIRoot/Popup_Panel/Popup_Window/Ok_Button");
+            World.Until(() => EngineLoop.HasQuit);
+            Assert.Contains(LocaleConfig.GOOGLE_PLAY_URL, Application.OpenedURLs);
+        }
+
+        [Fact]
+        public void The_days_attendance_reward_is_credited_once_a_day_and_items_used_in_a_synced_try_are_spent()
+        {
+            Start();
+            LogIn();
+            Assert.Equal(1, Model.UserInfo.Attendance);
+            Assert.Equal(30, Model.GameInfo.gem);
+
+            // Three magnets bought; one used in a try that is synced.
+            CloudFunctions.Call("PurchaseItem", new Dictionary<string, object> { ["ItemId"] = "magnet" });
+            var used = Record(1);
+            used.missionArriveCityMap["magnet"] = 1;
+            Model.GameInfo.AddOrUpdate(1, used, false);
+            GameSystem.Dispatch(new WaterTossController.StageClearRecord());
+            World.Until(() => heard.syncs.Any(s => s.Uploaded));
+
+            // The same day's next login: no second reward; the gems and items as the server keeps them.
+            Restart();
+            heard.logins.Clear();
+            LogIn();
+            Assert.Equal(1, Model.UserInfo.Attendance);
+            Assert.False(Model.UserInfo.isUpdateStamp);
+            Assert.Equal(20, Model.GameInfo.gem);
+            Assert.Equal(2, Model.GameInfo.GetItemCount(Model.Data.itemTable[Model.Data.ItemServerNameToId("magnet")]));
+        }
+
+        [Fact]
         public void The_sync_sends_achievements_before_records_and_a_failed_sync_keeps_the_records()
         {
             Start();

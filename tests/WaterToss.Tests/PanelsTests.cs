@@ -113,8 +113,9 @@ namespace WaterToss.Tests
         [Fact]
         public void J42_the_map_heart_button_opens_the_heart_and_the_purchase_ends_in_the_servers_answer()
         {
+            // The new player's first login of the day brought the day's gems and the server's catalogue.
             ToMap();
-            Shop(("heart", "heart", "cash", 1f, 0, null));
+            var heart = Model.ShopInfo.FindByType("heart");
             int gems = Model.GameInfo.gem;
             // The HUD offers hearts when fewer than two are left.
             Model.GameInfo.Heart = 1;
@@ -123,24 +124,20 @@ namespace WaterToss.Tests
 
             Click("UIRoot/Map_Panel/HeartBuy_Button");
             Assert.True(Shown("PurchaseItemUI"));
-            Assert.Equal("heart name", Text(Popup + "ItemTitle_Label"));
+            Assert.Equal(heart.name, Text(Popup + "ItemTitle_Label"));
             Click(Popup + "Purchase_Button");
             World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Count > 0);
 
-            // The server stand-in keeps no cash, so it refuses (-1, too little to pay): the heart
-            // popup reports the shortfall.
-            var result = heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Single();
-            Assert.False(result.success);
-            Assert.True(result.full);
-            Assert.Equal(gems, Model.GameInfo.gem);
+            // The server charges the heart's price in gems; the hearts are full again.
+            Assert.True(heard.Of<PurchaseItemUIController.FinishPurchaseHeartPopup>().Single().success);
+            Assert.Equal(gems - (int)heart.price, Model.GameInfo.gem);
+            Assert.Equal(5, Model.GameInfo.Heart);
         }
 
         [Fact]
         public void J43_the_shop_fills_its_three_tabs_from_the_catalogue_switches_them_and_shows_the_default_banner()
         {
             ToMap();
-            Shop(("pack1", "magnet", "cash", 30f, 1, null), ("pack2", "vortex", "cash", 40f, 1, null),
-                 ("gem10", "cash", "google", 0.99f, 0, "gem_10"), ("clock", "clock", "mileage", 500f, 2, null));
             Model.GameInfo.gem = 1234;
 
             Click("UIRoot/Map_Panel/Shop_Button");
@@ -148,7 +145,8 @@ namespace WaterToss.Tests
 
             const string shop = "UIRoot/ShopUI_Panel/Window/";
             Assert.True(Shown("ShopUI"));
-            Assert.Equal(2, Find(shop + "PremiumContents/Premium_Panel/Premium_Grid").transform.childCount);
+            // The server's catalogue: nine gem entries, and the permit the premium tab adds.
+            Assert.Equal(10, Find(shop + "PremiumContents/Premium_Panel/Premium_Grid").transform.childCount);
             Assert.Equal("1,234", Text(shop + "MyGemCount_Label"));
             Assert.Equal("DefaultBanner_EN", Find(shop + "Banner_Texture").GetComponent<UITexture>().mainTexture.name);
             // The first tab is the one shown once the panel has slid in.
@@ -157,29 +155,42 @@ namespace WaterToss.Tests
             // A tab shows its contents and hides the others'.
             Click(shop + "Toggle3_Mileage");
             Assert.Null(Find(shop + "PremiumContents"));
-            Assert.Equal(1, Find(shop + "MileageContents/Mileage_Panel/Mileage_Grid").transform.childCount);
+            Assert.Equal(2, Find(shop + "MileageContents/Mileage_Panel/Mileage_Grid").transform.childCount);
 
             Close("ShopUI");
         }
 
         [Fact]
-        public void J44_a_gem_item_bought_from_its_shop_cell_is_refused_by_the_server_and_the_gems_stay()
+        public void J44_a_gem_item_bought_from_its_shop_cell_is_charged_and_arrives_and_one_the_gems_do_not_cover_is_refused()
         {
             ToMap();
-            Shop(("pack1", "magnet", "cash", 30f, 1, null));
-            Model.GameInfo.gem = 100;
+            var magnet = Model.Data.itemTable[Model.Data.ItemServerNameToId("magnet")];
+            int gems = Model.GameInfo.gem, magnets = Model.GameInfo.GetItemCount(magnet);
             Click("UIRoot/Map_Panel/Shop_Button");
             World.Frames(60);
+            const string grid = "UIRoot/ShopUI_Panel/Window/PremiumContents/Premium_Panel/Premium_Grid/";
 
-            Click("UIRoot/ShopUI_Panel/Window/PremiumContents/Premium_Panel/Premium_Grid/0001/Buy_Button");
+            // The second cell: magnets for gems.
+            Click(grid + "0002/Buy_Button");
             Assert.True(Shown("PurchaseItemUI"));
             Click(Popup + "Purchase_Button");
             World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Count > 0);
+            Assert.True(heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Single().success);
+            var bought = Model.ShopInfo.itemInfoMap["magnet"];
+            Assert.Equal(gems - (int)bought.price, Model.GameInfo.gem);
+            Assert.Equal(magnets + bought.bundleCount, Model.GameInfo.GetItemCount(magnet));
+            Answer(true);
 
-            var result = heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Single();
-            Assert.False(result.success);
-            Assert.Equal("pack1", result.message);
-            Assert.Equal(100, Model.GameInfo.gem);
+            // The seventh: the unlimited magnet, dearer than the gems left: refused as too little to pay.
+            gems = Model.GameInfo.gem;
+            Click(grid + "0007/Buy_Button");
+            Click(Popup + "Purchase_Button");
+            World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Count > 1);
+            var refused = heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Last();
+            Assert.False(refused.success);
+            Assert.True(refused.illegal);
+            Assert.Equal("magnet_unlimit", refused.message);
+            Assert.Equal(gems, Model.GameInfo.gem);
         }
 
         [Fact]
@@ -218,14 +229,14 @@ namespace WaterToss.Tests
         public void J46_the_cash_shop_offered_after_a_refused_purchase_holds_the_portal_cells_which_open_the_calsaria_shops()
         {
             ToMap();
-            Shop(("pack1", "magnet", "cash", 30f, 1, null));
             bool calsaria = LocaleConfig.IsUseCalsariaPayment;
             LocaleConfig.IsUseCalsariaPayment = true;
             try
             {
                 Click("UIRoot/Map_Panel/Shop_Button");
                 World.Frames(60);
-                Click("UIRoot/ShopUI_Panel/Window/PremiumContents/Premium_Panel/Premium_Grid/0001/Buy_Button");
+                // The unlimited magnet, dearer than a new player's gems.
+                Click("UIRoot/ShopUI_Panel/Window/PremiumContents/Premium_Panel/Premium_Grid/0007/Buy_Button");
                 Click(Popup + "Purchase_Button");
                 // The server refuses for want of gems; the popup offers the cash shop.
                 World.Until(() => Find("UIRoot/Popup_Panel/Popup_Window/Ok_OpenCashShop_Button") != null);
@@ -258,10 +269,13 @@ namespace WaterToss.Tests
         public void J48_the_review_event_opens_the_store_page_and_rewards_once()
         {
             ToMap();
+            int gems = Model.GameInfo.gem;
 
             GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
             Answer(true);
             World.Until(() => heard.Of<ReviewEventController.SuccessEventPopup>().Count > 0);
+            // The server's reward for the event (EventRewards.json).
+            Assert.Equal(gems + 10, Model.GameInfo.gem);
             GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
             World.Frames(30);
             // Taking part again: the server's -1 (already taken) is no second reward.
@@ -372,22 +386,16 @@ namespace WaterToss.Tests
         [Fact]
         public void J64_a_login_that_stamps_a_new_day_animates_the_stamp_and_opens_the_daily_reward()
         {
+            // A new player's first login: the server's attendance table (AttendanceTable.json), day 1 stamped.
             ToMap();
-            // What the server sends with such a login: the attendance table and the stamped day.
-            Model.ServerInfo.Attendances.Clear();
-            Model.ServerInfo.Attendances.Add(new AttendanceInfo { Type = AttendanceType.Gem, Count = 3 });
-            Model.ServerInfo.Attendances.Add(new AttendanceInfo { Type = AttendanceType.Magnet, Count = 1 });
-            Model.UserInfo.Attendance = 2;
-            Model.UserInfo.isUpdateStamp = true;
-            GameSystem.Dispatch(new LoginController.LoginFinished { Success = true });
 
             Click("UIRoot/Map_Panel/TravelDiary_Button");
             World.Until(() => Shown("DailyRewardUI"));
             World.Frames(120);
 
-            // The calendar holds the two days' rewards and the two stamps.
-            Assert.Equal(4, Find("UIRoot/TravelDiaryUI_Panel/Window/ScheduleContents/RewardTables").transform.childCount);
-            Assert.Equal(Key(3526258404, Model.Localization.Format(Localization.Tag.Table, 3690921090u)), Text("UIRoot/DailyRewardUI_Panel/PopupWindow/Description_Label"));
+            // The calendar holds the 28 days' rewards and the one stamp; day 1 gives 30 gems.
+            Assert.Equal(29, Find("UIRoot/TravelDiaryUI_Panel/Window/ScheduleContents/RewardTables").transform.childCount);
+            Assert.Equal(Key(2475396270, Key(1548969), 30), Text("UIRoot/DailyRewardUI_Panel/PopupWindow/Description_Label"));
             Click("UIRoot/DailyRewardUI_Panel/PopupWindow/Ok_Button");
             World.Until(() => !Shown("DailyRewardUI"));
         }
