@@ -194,6 +194,39 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void A_permit_bought_at_the_ticket_gate_lets_the_player_past_free_at_the_first_gate_and_for_gems_at_a_later_one()
+        {
+            ToMap();
+            int gems = Model.GameInfo.gem;
+            var prices = new List<int>();
+            foreach (int gate in new[] { 8, 14 })
+            {
+                // The stages up to the gate cleared and synced: the server knows where the player stands.
+                for (int i = 1; i <= gate; i++)
+                    Model.GameInfo.AddOrUpdate(i, new StageRecord { recordId = Model.UserInfo.MyId, stage = i, time = 10f, star = 3 }, false);
+                Model.GameInfo.ForceSetNextStage(gate + 1);
+                GameSystem.Dispatch(new WaterTossController.StageClearRecord());
+                World.Until(() => Model.GameInfo.ReadOnlyLocalRecords.Count == 0);
+                var now = DateTime.UtcNow;
+                GameSystem.Dispatch(new ParseController.StagePermitted { success = true, stageIndex = gate, joinTime = now, publishTime = now, friendIds = new List<object>() });
+                World.Until(() => Shown("NeedTicketUI"));
+                World.Frames(60);
+                int price = Model.ShopInfo.GetPermitPrice(gate);
+                prices.Add(price);
+
+                Click("UIRoot/NeedTicketUI_Panel/Window/Buy_Button");
+                Click(Popup + "Purchase_Button");
+                World.Until(() => !Shown("NeedTicketUI"));
+                Assert.True(heard.Of<PurchaseItemUIController.FinishPurchaseItemPopup>().Last().success);
+                Assert.Equal(gems - price, Model.GameInfo.gem);
+                gems = Model.GameInfo.gem;
+            }
+            // The shown price is what the server charged: nothing at the first gate, at the second the permit's
+            // 10 gems and one more for the gate past the first.
+            Assert.Equal(new[] { 0, 11 }, prices);
+        }
+
+        [Fact]
         public void Purchase_popup_checks_login_currency_and_costume_before_a_purchase()
         {
             ToMap(logIn: false);
