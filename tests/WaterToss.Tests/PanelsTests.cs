@@ -145,8 +145,8 @@ namespace WaterToss.Tests
 
             const string shop = "UIRoot/ShopUI_Panel/Window/";
             Assert.True(Shown("ShopUI"));
-            // The server's catalogue: nine gem entries, and the permit the premium tab adds.
-            Assert.Equal(10, Find(shop + "PremiumContents/Premium_Panel/Premium_Grid").transform.childCount);
+            // The server's catalogue: ten gem entries (items, the heart, a costume), and the permit the premium tab adds.
+            Assert.Equal(11, Find(shop + "PremiumContents/Premium_Panel/Premium_Grid").transform.childCount);
             Assert.Equal("1,234", Text(shop + "MyGemCount_Label"));
             Assert.Equal("DefaultBanner_EN", Find(shop + "Banner_Texture").GetComponent<UITexture>().mainTexture.name);
             // The first tab is the one shown once the panel has slid in.
