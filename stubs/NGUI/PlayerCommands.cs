@@ -143,7 +143,7 @@ static class PlayerCommands
         return new Rect(cx - sw / 2f, cy - sh / 2f, sw, sh);
     }
 
-    // screen: every active panel, and under it (indented by depth) its labels' texts, sprites' and textures' names and buttons.
+    // screen: every active panel, and under it (indented by depth) its labels' texts, sprites' and textures' names, inputs' values and buttons.
     [EngineLoop.Command("screen")]
     static void ShowScreen(string arg) { Console.Write(ScreenText()); }
 
@@ -169,6 +169,8 @@ static class PlayerCommands
         if (sprite != null && sprite.enabled) sb.Append(pad).Append("sprite ").Append(t.name).Append(": ").Append(sprite.spriteName).Append('\n');
         UITexture texture = go.GetComponent<UITexture>();
         if (texture != null && texture.enabled) sb.Append(pad).Append("texture ").Append(t.name).Append(": ").Append(texture.mainTexture != null ? texture.mainTexture.name : "").Append('\n');
+        UIInput input = go.GetComponent<UIInput>();
+        if (input != null && input.enabled) sb.Append(pad).Append("input ").Append(t.name).Append(": ").Append(input.value).Append('\n');
         UIButton button = go.GetComponent<UIButton>();
         Collider col = go.GetComponent<Collider>();
         if (button != null || (col != null && go.GetComponent("UIEEventDispatcher") != null))
