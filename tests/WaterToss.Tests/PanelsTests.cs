@@ -344,11 +344,33 @@ namespace WaterToss.Tests
         [Fact]
         public void J61_the_collection_book_shows_costume_rows_collection_sets_and_stamps_only_for_side_stages()
         {
-            ToMap();
+            ToMap(false);
             Model.GameInfo.ForceSetNextStage(Model.Data.cityTable.Count + 1);
+            var map = GameSystem.FindModule<MapController>();
+            map.RefreshStageActiveStatus();
+            // The airplane flies to the last stage; the player takes the rewards shown and closes the start that
+            // its arrival opens.
+            const string ok = "UIRoot/Popup_Panel/GetPopup_Window/Get_Ok_Button";
+            World.Until(() => { if (Find(ok) != null) Click(ok); return Shown("SelectStageUI"); }, 1800);
+            World.Frames(40);
+            Click("UIRoot/SelectStageUI_Panel/Window/Exit_Button");
 
+            // The side start stage's marker, dragged to the middle of the screen and tapped; its stage started, held
+            // upright and pumped to a clear; back on the map.
             int side = Model.Data.GetFirstSideStageNumber();
-            Model.GameInfo.AddOrUpdate(side, new StageRecord { stage = side, star = 3 }, true);
+            MapTests.DragToMiddle(map.GetStageTransform(side));
+            World.Touch("MapRoot/Stages/Stage" + side, 2);
+            World.Until(() => Shown("SelectStageUI"), 600);
+            World.Frames(40);
+            Click("UIRoot/SelectStageUI_Panel/Window/Start_Button");
+            World.Until(() => Model.StageInfo.stageId == side && Shown("UI"), 600);
+            Model.Gyro = new Gyro();
+            Input.SetAcceleration(new Vector3(0f, -1f, 0f));
+            World.Touch("3DRoot/WaterRingTossButton", 40);
+            World.Until(() => Shown("StageClearUI"), 900);
+            World.Frames(60);
+            Click("UIRoot/StageClear_Panel/Window/NextStage_Button");
+            World.Until(() => Shown("Map"), 600);
 
             Click("UIRoot/Map_Panel/Collection_Button");
             World.Frames(60);
