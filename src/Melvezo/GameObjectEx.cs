@@ -72,6 +72,8 @@ namespace Melvezo
 
     /// <summary>
     /// Child lookups and attachment on a Transform; searches go depth first through all descendants.
+    /// Inactive children are found whatever bool the caller passes, as Unity's child lookups find them:
+    /// the callers look up objects that they hide and show themselves.
     /// </summary>
     public static class TransformExtMethod
     {
@@ -82,12 +84,12 @@ namespace Melvezo
 
         public static Transform FindChildByName(this Transform parent, string name, bool includeInactive = true)
         {
-            return FindChild(parent, c => c.name == name, includeInactive);
+            return FindChild(parent, c => c.name == name);
         }
 
         public static Transform FindChildByNamePrefix(this Transform parent, string prefix, bool includeInactive = true)
         {
-            return FindChild(parent, c => c.name.StartsWith(prefix), includeInactive);
+            return FindChild(parent, c => c.name.StartsWith(prefix));
         }
 
         public static T FindChildComponent<T>(this Transform parent, string name, bool includeInactive = true) where T : Component
@@ -104,16 +106,14 @@ namespace Melvezo
             return builder.ToString();
         }
 
-        static Transform FindChild(Transform parent, System.Func<Transform, bool> match, bool includeInactive)
+        static Transform FindChild(Transform parent, System.Func<Transform, bool> match)
         {
             for (int i = 0; i < parent.childCount; ++i)
             {
                 var child = parent.GetChild(i);
-                if (!includeInactive && !child.gameObject.activeSelf)
-                    continue;
                 if (match(child))
                     return child;
-                var found = FindChild(child, match, includeInactive);
+                var found = FindChild(child, match);
                 if (found != null)
                     return found;
             }

@@ -284,6 +284,22 @@ namespace WaterToss.Tests
         }
 
         [Fact]
+        public void A_start_after_the_pinball_stage_is_cleared_prepares_the_whole_map_with_its_label_hidden()
+        {
+            StartOnMap(13);
+            GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
+            Model.GameInfo.Clear();
+            World.StartGame(Application.persistentDataPath);
+            World.UntilMap();
+            map = GameSystem.FindModule<MapController>();
+
+            Transform label = map.GetStageTransform(12).Find("PinballStageLabel");
+            Assert.False(label.Find("Enabled").gameObject.activeSelf);
+            Assert.True(label.Find("Disabled").gameObject.activeSelf);
+            Assert.NotNull(map.AirplaneVehicle);
+        }
+
+        [Fact]
         public void Pinball_bonus_grows_with_the_stars_above_one_a_cleared_stage_since_the_last_pinball()
         {
             StartOnMap(12);
