@@ -37,9 +37,10 @@ namespace Parse
 
         /// <summary>
         /// A service state the server answers every call with instead of running it (a reply carrying
-        /// only ServiceErrorCode): -100 maintenance, -110 this client is kicked. 0: none. Set by a test.
+        /// only ServiceErrorCode): -100 maintenance, -110 this client is kicked. 0: none. Set by a test, or by
+        /// the setting WATERTOSS_SERVER_SERVICE_ERROR for a run.
         /// </summary>
-        public static int ServiceError;
+        public static int ServiceError = int.TryParse(Environment.GetEnvironmentVariable("WATERTOSS_SERVER_SERVICE_ERROR"), out var e) ? e : 0;
 
         /// <summary>Runs one cloud function; an unknown name fails as Parse's "Invalid function".</summary>
         public static Dictionary<string, object> Call(string name, Dictionary<string, object> p)
@@ -334,7 +335,7 @@ namespace Parse
                     var sender = Holder("Id", (string)mail["Sender"], me);
                     if ((string)mail["Type"] == "permitRequest" && sender != null && !sender.Permitters.Contains(me.Id)) sender.Permitters.Add(me.Id);
                 }
-                return Reply(0, "Gold", me.Gold, "Mileage", me.Mileage, "Items", me.Items);
+                return Reply(0, "Cash", me.Gems, "Gold", me.Gold, "Mileage", me.Mileage, "Items", me.Items);
             },
             ["QueryStagePermitted"] = p =>
             {

@@ -1,5 +1,6 @@
 // Stand-in for the Adjust Unity SDK (3.x API: appDidLaunch/trackEvent/trackRevenue/ResponseData): takes the calls and
-// keeps them, in order, in Adjust.Tracked; sends nothing, so no response ever comes back to the response delegate.
+// keeps them, in order, in Adjust.Tracked, printing each; sends nothing, so no response ever comes back to the response
+// delegate.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,25 +22,27 @@ namespace com.adjust.sdk
 
 		public static void appDidLaunch(string appToken, AdjustUtil.AdjustEnvironment environment, AdjustUtil.LogLevel logLevel, bool sendInBackground)
 		{
-			Tracked.Add("appDidLaunch " + appToken + " " + environment + " " + logLevel + " sendInBackground=" + sendInBackground);
+			Record("appDidLaunch " + appToken + " " + environment + " " + logLevel + " sendInBackground=" + sendInBackground);
 		}
 
 		public static void trackEvent(string eventToken, Dictionary<string, string> parameters = null)
 		{
 			string args = parameters == null ? "" : " {" + string.Join(", ", parameters.Select(p => p.Key + "=" + p.Value)) + "}";
-			Tracked.Add("trackEvent " + eventToken + args);
+			Record("trackEvent " + eventToken + args);
 		}
 
 		public static void trackRevenue(double cents, string eventToken = null)
 		{
-			Tracked.Add("trackRevenue " + cents.ToString(CultureInfo.InvariantCulture) + " " + eventToken);
+			Record("trackRevenue " + cents.ToString(CultureInfo.InvariantCulture) + " " + eventToken);
 		}
 
 		// Nothing is sent, so the delegate is never called; the call is recorded.
 		public static void setResponseDelegate(Action<ResponseData> responseDelegate, string sceneName)
 		{
-			Tracked.Add("setResponseDelegate " + sceneName);
+			Record("setResponseDelegate " + sceneName);
 		}
+
+		static void Record(string what) { Tracked.Add(what); Console.WriteLine("Adjust: " + what); }
 	}
 
 	public static class AdjustUtil

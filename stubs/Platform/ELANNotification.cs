@@ -1,5 +1,5 @@
 // Stand-in for ELAN (Easy Local Android Notifications)' ELANNotification component: send() records the scheduled
-// notification in ELANNotification.Scheduled, cancel() removes it; nothing reaches a device.
+// notification in ELANNotification.Scheduled, cancel() removes it; each call prints a line; nothing reaches a device.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -25,12 +25,14 @@ public class ELANNotification : MonoBehaviour
 	// Schedules this notification; one already scheduled under the same id is replaced.
 	public void send()
 	{
-		cancel();
+		Scheduled.RemoveAll(e => e.id == _idAndroid);
 		Scheduled.Add(new Entry(_idAndroid, _title, _message, _time_secs));
+		System.Console.WriteLine("ELANNotification: schedule " + _idAndroid + " \"" + _message + "\" in " + _time_secs + " s");
 	}
 
 	public void cancel()
 	{
 		Scheduled.RemoveAll(e => e.id == _idAndroid);
+		System.Console.WriteLine("ELANNotification: cancel " + _idAndroid);
 	}
 }

@@ -9,7 +9,8 @@ namespace UnityPlayer
     /// <summary>
     /// dotnet run --project stubs/UnityPlayer [-- SCENE]: loads SCENE (default Main), runs one frame, then runs
     /// one command a line from stdin: frames N · key KEYCODE (down for one frame, which runs) · tilt X Y Z ·
-    /// sleep SECONDS (real time passes, no frame runs) · quit · plus every command in EngineLoop.Commands.
+    /// sleep SECONDS (real time passes, no frame runs) · pause on|off (the app goes to the background and back) · quit ·
+    /// plus every command in EngineLoop.Commands.
     /// Blank lines and # comments are skipped; end of input quits.
     /// </summary>
     static class Program
@@ -28,6 +29,7 @@ namespace UnityPlayer
                 Input.SetAcceleration(new Vector3(F(v[0]), F(v[1]), F(v[2])));
             });
             cmds.TryAdd("sleep", a => System.Threading.Thread.Sleep(TimeSpan.FromSeconds(F(a))));
+            cmds.TryAdd("pause", a => EngineLoop.Pause(a == "on" ? true : a == "off" ? false : throw new ArgumentException("pause on or pause off")));
             cmds.TryAdd("quit", a => Application.Quit());
 
             EngineLoop.LoadFirstScene(args.Length > 0 ? args[0] : "Main");
