@@ -486,6 +486,8 @@ public class LocaleConfig
         IsTwLocale = (locale == "TW");
         // The US Android build opens the Facebook page by its URL (NativeCall.OpenCalsariaFacebook).
         UseFacebookUrl = IsUSLocale && IsAndroidBuild;
+        // Every locale runs the friend-introduction event (introduceFriend stages; ParseController's IntroduceFriends).
+        IsIntroduceSupported = true;
         IsUseCalsariaPayment = Melvezo.GameSystem.Config.GetBool("CalsariaPayment");
         // Only TW offers more than one language, so only it can need a different font.
         UseDifferentLanguage = IsTwLocale;

@@ -260,21 +260,17 @@ namespace WaterToss.Tests
         [Fact]
         public void J58_the_introduce_popup_opens_once_on_the_idle_map_and_ok_removes_it()
         {
-            LocaleConfig.IsIntroduceSupported = true;
-            try
-            {
-                ToMap();
-                Until(() => Shown("IntroduceUI"), 600);
-                World.Frames(40);
-                Assert.True(Shown("IntroduceUI"));
+            Model.GameInfo.Clear();
+            CloudFunctions.Reset();
+            World.StartGame();
+            Until(() => Shown("IntroduceUI"), 3600);
+            World.Frames(40);
 
-                World.Click("UIRoot/IntroduceUI_Panel/ParentObject/Introduce_Window/Ok_Button");
-                World.Frames(40);
+            World.Click("UIRoot/IntroduceUI_Panel/ParentObject/Introduce_Window/Ok_Button");
+            World.Frames(40);
 
-                Assert.False(Shown("IntroduceUI"));
-                Assert.Null(GameObjectEx.Find("UIRoot", "IntroduceUI_Panel", "ParentObject"));
-            }
-            finally { LocaleConfig.IsIntroduceSupported = false; }
+            Assert.False(Shown("IntroduceUI"));
+            Assert.Null(GameObjectEx.Find("UIRoot", "IntroduceUI_Panel", "ParentObject"));
         }
 
         [Fact]

@@ -67,6 +67,11 @@ namespace WaterToss.Tests
         {
             var mode = Melvezo.GameSystem.FindModule<ModeController>();
             Until(() => (ModeController.State)mode.state == ModeController.State.Map, 3600);
+            // A fresh start's one-time introduction opens on the idle map with Nana: its OK closes it, she bows out.
+            if (Melvezo.GameSystem.FindModule<IntroduceUIController>() == null) return;
+            Until(() => Melvezo.UIELayerManager.GetVisible("IntroduceUI") && !Melvezo.UIELayerManager.GetVisible("InputBlock"), 600);
+            Click("UIRoot/IntroduceUI_Panel/ParentObject/Introduce_Window/Ok_Button");
+            Until(() => !Melvezo.UIELayerManager.GetVisible("IntroduceUI") && !Melvezo.UIELayerManager.GetVisible("Nana"), 300);
         }
 
         /// <summary>The player's commands, as a person types them.</summary>
