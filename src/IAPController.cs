@@ -108,6 +108,14 @@ public class IAPController : Module
         //=========================      
         _iab.Purchase(msg.item_code);
     }
+
+    [Handler]
+    public void Handler_PurchaseItemUIController_PurchaseButtonPressed(PurchaseItemUIController.PurchaseButtonPressed msg)
+    {
+        // On the Android device build the purchase popup's store entry is bought here (the editor's goes by PurchaseRequest).
+        if (Application.isEditor == false && LocaleConfig.IsAndroidBuild && !StringExtMethod.IsNullOrEmpty(msg.shopItemInfo.storeId))
+            _iab.Purchase(msg.shopItemInfo.storeId);
+    }
     
 
 

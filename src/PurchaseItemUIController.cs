@@ -919,8 +919,8 @@ public class PurchaseItemUIController : SlidingPanelUIController
         // is bought in-game through Cloud.PurchaseItem.
         if (!Melvezo.StringExtMethod.IsNullOrEmpty(lastShopItemInfo.storeId))
         {
-            // On an Android device this branch returns without hiding the waiting indicator that
-            // PurchaseItem turned on.
+            // On an Android device IAPController has bought the entry from PurchaseButtonPressed, and
+            // the store's answer hides the waiting indicator that PurchaseItem turned on.
             if (Application.isEditor == false && LocaleConfig.IsAndroidBuild)
             {
                 Debug.LogError("Don't call this method from Android!! It's bug.");

@@ -1,6 +1,7 @@
 // Stand-in for Prime31's Google IAB plugin (GoogleIAB, GoogleIABManager, GooglePurchase, GoogleSkuInfo): answers UNPAID.
 // Every purchase ends in purchaseFailedEvent (user cancelled) unless a test itself calls GoogleIAB.SetPaidForTest(true).
 // Answers arrive through GoogleIABManager's events on the next frame, as the device's billing service answers later.
+// Each call taken prints a line ("GoogleIAB: purchaseProduct gem_100"), as the Android bridge stand-in does; the plugin's own log (enableLogging) is not kept.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -10,7 +11,6 @@ using UnityEngine;
 
 public static class GoogleIAB
 {
-	static bool logging;
 	static bool paidForTest;
 	static int orders;
 	static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
@@ -30,7 +30,7 @@ public static class GoogleIAB
 		GoogleIABManager.Clear();
 	}
 
-	public static void enableLogging(bool shouldLog) { logging = shouldLog; }
+	public static void enableLogging(bool shouldLog) { }
 
 	public static void init(string publicKey)
 	{
@@ -84,7 +84,7 @@ public static class GoogleIAB
 
 	static void Log(string text)
 	{
-		if (logging) Debug.Log("GoogleIAB: " + text);
+		Console.WriteLine("GoogleIAB: " + text);
 	}
 }
 

@@ -30,6 +30,7 @@ namespace WaterToss.Tests
             [Handler] void K(CollectionInfoUIController.CostumeSelectionChanged m) { all.Add(m); }
             [Handler] void L(AccountDropUIController.WrongInputtedPopup m) { all.Add(m); }
             [Handler] void M(AccountDropUIController.AccountDroppedPopup m) { all.Add(m); }
+            [Handler] void N(ParseController.CashPurchased m) { all.Add(m); }
             public List<T> Of<T>() { return all.OfType<T>().ToList(); }
         }
 
@@ -45,6 +46,7 @@ namespace WaterToss.Tests
             Model.ServerInfo = new ServerInfo();
             Model.ShopInfo.itemInfoMap.Clear();
             Model.OptionInfo = new OptionInfo();
+            Model.IAPInfo = new IAPInfo();
             World.StartGame();
             World.UntilMap();
             heard = new Heard();
@@ -191,6 +193,33 @@ namespace WaterToss.Tests
             Assert.True(refused.illegal);
             Assert.Equal("magnet_unlimit", refused.message);
             Assert.Equal(gems, Model.GameInfo.gem);
+        }
+
+        [Fact]
+        public void A_gem_pack_bought_in_the_cash_tab_goes_to_billing_and_fails_unpaid_and_when_the_server_refuses_the_paid_receipt()
+        {
+            ToMap();
+            int gems = Model.GameInfo.gem;
+            Click("UIRoot/Map_Panel/Shop_Button");
+            World.Frames(60);
+            Click("UIRoot/ShopUI_Panel/Window/Toggle2_Cash");
+            foreach (bool paid in new[] { false, true })
+            {
+                GoogleIAB.SetPaidForTest(paid);
+                Click("UIRoot/ShopUI_Panel/Window/CashContents/Cash_Panel/Cash_Grid/0001/Buy_Button");
+                Click(Popup + "Purchase_Button");
+                World.Until(() => heard.Of<PurchaseItemUIController.FinishPurchaseCashPopup>().Count == (paid ? 2 : 1));
+                var failed = heard.Of<PurchaseItemUIController.FinishPurchaseCashPopup>().Last();
+                Assert.Equal((false, PurchaseCode.Failed, "gem_100"), (failed.success, failed.purchaseCode, failed.productId));
+                Assert.Null(Find("UIRoot/SystemMessage_Panel/WaitingIndicator_Marker"));
+                Assert.Equal(gems, Model.GameInfo.gem);
+                Answer(true);
+                Close("PurchaseItemUI");
+            }
+            // The paid receipt reached the server, whose PurchaseCash refused it (-2).
+            var refused = heard.Of<ParseController.CashPurchased>().Single();
+            Assert.Equal((-2, GoogleIAB.Owned.Single().originalJson), (refused.errCode, refused.receiptData));
+            GoogleIAB.Reset();
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace WaterToss.Tests
         static void StartWithShop()
         {
             GoogleIAB.Reset();
+            Model.IAPInfo = new IAPInfo();
             World.StartGame();
             purchased.Clear();
             responses.Clear();
