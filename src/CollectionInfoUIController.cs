@@ -301,7 +301,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		Texture nanaTexture = backgroundController.GetCostumeTexture(mNana.resourceName, panelName);
 
 		// Uses Unity's implicit bool on Object, so a destroyed texture counts as missing as well
-		// as null. The object is only ever deactivated here and never reactivated.
+		// as null. The object is deactivated when the texture is missing and reactivated otherwise.
 		if (!nanaTexture)
 		{
 			mNanaTexture.cachedGameObject.SetActive(false);
@@ -309,6 +309,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		else
 		{
 			mNanaTexture.mainTexture = nanaTexture;
+			mNanaTexture.cachedGameObject.SetActive(true);
 		}
 		
 		mNanaNameLabel.text = mNana.name;

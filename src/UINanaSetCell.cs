@@ -79,8 +79,8 @@ public class UINanaSetCell : MonoBehaviour
 
     private void ChangeTexture(UINanaCell nanaCell, string imageName)
     {
-        // If the background controller or the texture is missing, the image is hidden. Note that
-        // it is never set active again in this class.
+        // If the background controller or the texture is missing, the image is hidden; a found
+        // texture shows it again.
         var bgController = Melvezo.GameSystem.FindModule<BackgroundController>();
         if (bgController == null)
         {
@@ -97,6 +97,7 @@ public class UINanaSetCell : MonoBehaviour
         }
 
         nanaCell.nanaImage.mainTexture = texture;
+        nanaCell.nanaImage.gameObject.SetActive(true);
     }
 
     private void SetSpritesColor(UINanaCell nanaCell)
