@@ -88,6 +88,9 @@ public class Fluid2 {
     }
 
     public float GetDensity(int x, int y) {
+        if (stepCount == 1) {
+            return density[x + 1 + (y + 1) * stride];
+        }
         return densityView[x + 1 + (y + 1) * stride];
     }
 
