@@ -164,6 +164,7 @@ public class Fluid2MT {
 		if (worker == null) {
 			worker = new Fluid2MT.Worker(config);
 			this.thread = new Thread(worker.DoWork);
+			this.thread.IsBackground = true;
 			this.thread.Start();
 		} else {
 			worker.TriggerReset();
@@ -564,10 +565,11 @@ public class Fluid2MT {
 			// This first pass classifies each cell, including the border ring. 0 means open, 1
 			// means an obstacle with an open side, 2 means all four sides are blocked, and 4 means
 			// all eight neighbours are blocked.
+			int[] direction = new int[config.fieldSize];
 			for (int i = -1; i < config.w + 1; i++) {
 				for (int j = -1; j < config.h + 1; j++) {
 					int id = Index(i, j);
-					obstacle_direction[id] = 0;
+					direction[id] = 0;
 					int center = oCenter(i, j);
 					if (center > 0) {
 						obstacle_shape[id] = 1;
@@ -621,14 +623,15 @@ public class Fluid2MT {
 					// and bottom side. For shape 2 a neighbour counts as open unless it is fully
 					// enclosed (shape 4).
 					if (shape == 1 || shape >= 4) {
-						obstacle_direction[id] =
+						direction[id] =
 							1 | (left <= 0 ? 2 : 0) | (top <= 0 ? 4 : 0) | (right <= 0 ? 8 : 0) | (bottom <= 0 ? 16 : 0);
 					} else if (shape > 1 && shape < 4) {
-						obstacle_direction[id] =
+						direction[id] =
 							1 | (left < 4 ? 2 : 0) | (top < 4 ? 4 : 0) | (right < 4 ? 8 : 0) | (bottom < 4 ? 16 : 0);
 					}
 				}
 			}
+			Interlocked.Exchange(ref obstacle_direction, direction);
 		}
 
 		public void TriggerReset() {
@@ -642,10 +645,12 @@ public class Fluid2MT {
 		public Fluid2MT.Step PopLastResult() {
 			if (batchCount > 0) {
 				lock (lastResults) {
-					Interlocked.Decrement(ref batchCount);
-					Fluid2MT.Step result = lastResults[0];
-					lastResults.RemoveAt(0);
-					return result;
+					if (lastResults.Count > 0) {
+						Interlocked.Decrement(ref batchCount);
+						Fluid2MT.Step result = lastResults[0];
+						lastResults.RemoveAt(0);
+						return result;
+					}
 				}
 			}
 
@@ -814,9 +819,8 @@ public class Fluid2MT {
 
 						deltaStep.ResetToZero();
 						workStep.ResetToZero();
-						Thread.VolatileWrite(ref batchCount, 0);
-
 						lock (lastResults) {
+							Thread.VolatileWrite(ref batchCount, 0);
 							lastResults.Clear();
 						}
 					}
