@@ -287,7 +287,7 @@ public static class Helper
 	public static string GetRelativePath(string refPath, string targetPath)
 	{
 		if (targetPath.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
-			targetPath += "//";
+			targetPath += Path.DirectorySeparatorChar.ToString();
 		
 		var refUri = new Uri(refPath);
 		var targetUri = new Uri(targetPath);
