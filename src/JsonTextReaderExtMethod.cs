@@ -125,14 +125,35 @@ public static class JsonTextReaderExtMethod
     public static bool FindObject(this JsonTextReader self, string _find_key, out float _result)
     {
         double _temp = 0;
-        bool _ret = FindObject<double>(self, _find_key, out _temp);
+        bool _ret = FindNumber(self, _find_key, out _temp);
         _result = Convert.ToSingle(_temp);
         return _ret;
     }
 
     public static bool FindObject(this JsonTextReader self, string _find_key, out double _result)
     {
-        return FindObject<double>(self, _find_key, out _result);
+        return FindNumber(self, _find_key, out _result);
+    }
+
+    // Accepts both integer (long) and decimal (double) tokens for floating-point fields.
+    static bool FindNumber(JsonTextReader self, string _find_key, out double _result)
+    {
+        object _temp = null;
+        bool _ret = FindObject<object>(self, _find_key, out _temp);
+        if (_temp is long)
+            _result = (long)_temp;
+        else if (_temp is double)
+            _result = (double)_temp;
+        else
+        {
+            _result = 0;
+            if (_temp != null)
+            {
+                Debug.LogError(string.Format("FindObject() - Not Found key : {0} / {1} Line, {2} Position", _find_key, self.LineNumber, self.LinePosition));
+                _ret = false;
+            }
+        }
+        return _ret;
     }
 
 
