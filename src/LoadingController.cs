@@ -81,6 +81,7 @@ public class LoadingController : Module
 	{
 		public DateTime DateLoaded;
 		public PackLoad LoadState;
+		public List<int> WaitingStages = new List<int>();
 	};
 	
 	//------------------------------------------------------------------------//
@@ -572,11 +573,13 @@ public class LoadingController : Module
 	}
 	
 	/// <summary>
-	/// On failure the pack keeps the Loading state and no StageLoaded message is sent.
+	/// On failure the pack returns to the NotLoaded state and no StageLoaded message is sent.
 	/// </summary>
 	private void StageLoadCompleted( int stageNumber, bool succeeded )
 	{
 		if( !succeeded ) {
+			m_StagePacks[ ToPackIndex( stageNumber ) ].LoadState = PackLoad.NotLoaded;
+			m_StagePacks[ ToPackIndex( stageNumber ) ].WaitingStages.Clear();
 			return;
 		}
 		
@@ -586,6 +589,13 @@ public class LoadingController : Module
 		
 		StagePack stagePack = m_StagePacks[ packIndex ];
 		stagePack.LoadState = PackLoad.Loaded;
+		List<int> waitingStages = new List<int>( stagePack.WaitingStages );
+		stagePack.WaitingStages.Clear();
+		for( var i = 0; i < waitingStages.Count; ++i ) {
+			if( waitingStages[ i ] != stageNumber ) {
+				GameSystem.Dispatch( new StageLoaded() { StageNumber = waitingStages[ i ] } );
+			}
+		}
 		// The pack is stamped as newest before the limit check, so the pack that just loaded is
 		// not the one evicted.
 		stagePack.DateLoaded = DateTime.Now;
@@ -743,6 +753,9 @@ public class LoadingController : Module
 				break;
 			}
 			case PackLoad.Loading:
+				if( !stagePack.WaitingStages.Contains( stageNumber ) ) {
+					stagePack.WaitingStages.Add( stageNumber );
+				}
 				break;
 			case PackLoad.Loaded:
 				return true;

@@ -23,6 +23,7 @@ namespace WaterToss.Tests
             [Handler] void B(SlidingPanelUIController.OpenPanel m) { all.Add(m); }
             [Handler] void C(MapVehicle.Started m) { all.Add(m); }
             [Handler] void D(MapVehicle.Arrived m) { all.Add(m); }
+            [Handler] void E(LoadingController.StageLoaded m) { all.Add(m); }
             public List<T> Of<T>() { return all.OfType<T>().ToList(); }
         }
 
@@ -425,9 +426,14 @@ namespace WaterToss.Tests
             var loading = new LoadingController();
             GameSystem.RegisterModule(loading);
             Transform root = GameObject.Find("3DRoot/StageRoot").transform;
+            heard = new Heard();
+            GameSystem.RegisterModule(heard);
 
             Assert.False(loading.LoadStage(1));
+            // A stage of the same pack asked for while it loads is told when the pack is in.
+            Assert.False(loading.LoadStage(2));
             World.Frames(5);
+            Assert.Equal(new[] { 1, 2 }, heard.Of<LoadingController.StageLoaded>().Select(m => m.StageNumber));
             Assert.True(loading.IsStageLoaded(20));
             loading.LoadStage(21);
             World.Frames(5);
