@@ -108,6 +108,7 @@ public class LocaleConfig
                 else return "https://itunes.apple.com/app/idYOUR_APP_STORE_ID_KR";
             }
             if (IsUSLocale) return "market://details?id=com.nexonm.bubbleringfling";
+            else if (IsTwLocale) return "market://details?id=com.welsara.game.ringtoss";
             else return "market://details?id=com.cyletix.melvezo.ringtoss";
         }
     }
