@@ -189,8 +189,10 @@ public class MapCloudController : Module
         // 0. 스테이지 맵 스크롤에 따른 구름 이동
         corners = GetWorldCorners(this.MapCamera.camera);
         Vector4 camera_bounds = new Vector4(corners[0].x, corners[0].y, corners[2].x, corners[2].y);
-        // Camera edge velocity in units per second. A zero deltaTime frame would divide by zero
-        // here.
+        // Camera edge velocity in units per second. A zero deltaTime frame is skipped so the
+        // camera motion is carried into the next running frame.
+        if (Time.deltaTime <= 0f)
+            return;
         Vector4 delta_bounds = (camera_bounds - old_camera_bounds_) / Time.deltaTime;
         Bounds b;
         b = new Bounds();

@@ -1513,6 +1513,8 @@ public class MapUIController : Module
 		Vector2 before_target_position = InterpolateFunction(before_time_factor) * length;
 		Vector2 target_position = InterpolateFunction(time_factor) * length;
 
+		if(Time.deltaTime <= 0f)
+			return Vector2.zero;
 		Vector2 distance_flow = (target_position - before_target_position) / Time.deltaTime;
 
 		return distance_flow;
