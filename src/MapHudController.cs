@@ -707,6 +707,7 @@ public class MapHudController : Melvezo.Module
         if (m_nCurrentCollectionCount != collectioncount) {
             if (collectioncount <= 0) {
                 f_CollectionCount.SetActive(false);
+                m_nCurrentCollectionCount = collectioncount;
             } else {
                 f_CollectionCount.SetActive(true);
                 f_CollectionCountLabel.text = collectioncount.ToString();
