@@ -147,6 +147,8 @@ public class MapInfoController : Melvezo.Module
             MapController.Stage mapFrame = this.ctrlMap.GetStage (kv.Key);
             // Records with no matching map stage are skipped and get no marker.
             if (mapFrame == null) continue;
+            // PINBALLは対象外
+            if (mapFrame.Setup.Type == MapStageSetup.StageKind.Pinball) continue;
 
             // 生成
             GameObject infoObject = Helper.SpawnPooledPrefabObject("UI", "MapStarInfo_Prefab", "MapController.AddMyStarObject()");
