@@ -78,11 +78,11 @@ public static class MapPath
         // 스플라인 만들기(포인트 집어넣기)
         MapController.Stage tempStage = null;
         for (int i = from; i <= to; i++) {
-            tempStage = stages[i];
-            // This fallback is reached only after stages[i] has already been indexed, so an i past
-            // the end throws before it applies.
+            // An i past the end falls back to the last stage before any indexing.
             if (i >= stages.Count) {
                 tempStage = stages[stages.Count - 1];
+            } else {
+                tempStage = stages[i];
             }
 
             // 출발 스테이지의 티켓 포인트 찍기
@@ -103,7 +103,7 @@ public static class MapPath
                 // That stage's point then lands at i - from = 1. With from == to this reads one
                 // stage past the range.
                 i++;
-                tempStage = stages[i];
+                tempStage = stages[Math.Min(i, stages.Count - 1)];
             }
 
             // 스테이지 지점 찍기
