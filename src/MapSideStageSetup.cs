@@ -11,8 +11,8 @@ public class MapSideStageSetup : MonoBehaviour
     }
 
     /// <summary>
-    /// This cache is static, so it is shared by every instance. The first instance to read
-    /// StageSetup fixes the parent component that all others return.
+    /// This cache is static, so it is shared by every instance. Reading StageSetup refreshes
+    /// it when it does not belong to the reading instance's parent.
     /// </summary>
     public static MapStageSetup stageSetup;
 
@@ -31,7 +31,7 @@ public class MapSideStageSetup : MonoBehaviour
     {
         get
         {
-            if (stageSetup == null)
+            if (stageSetup == null || stageSetup.transform != this.gameObject.transform.parent)
             {
                 // This looks up a MapStageSetup on the parent, so the component must sit under a
                 // stage object.
@@ -93,12 +93,10 @@ public class MapSideStageSetup : MonoBehaviour
             return;
         }
 
-        // The first call only caches the "Path" child and returns. Hiding it in a player build
-        // happens on a later call.
+        // The first call caches the "Path" child before it is used below.
         if (_pathContainer == null)
         {
             _pathContainer = SearchChildByName(this.gameObject, "Path");
-            return;
         }
 
         if (_pathContainer == null)
