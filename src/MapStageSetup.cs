@@ -701,7 +701,7 @@ public class MapStageSetup : MonoBehaviour
         if (bcollider.size != spr.renderer.bounds.size)
         {
             bcollider.size = spr.renderer.bounds.size;
-            bcollider.center = this.gameObject.transform.position - spr.renderer.bounds.center;
+            bcollider.center = spr.renderer.bounds.center - this.gameObject.transform.position;
         }
     }
 
