@@ -212,7 +212,10 @@ public class MapVehicle : MonoBehaviour
             (totalTime < 0.01f) ||
             (current.IsSame(new StageLocate(toStage, hasTicKetPoint))))
         {
+            StageLocate prevDestination = destiny_position_;
+            destiny_position_ = destination;
             InvokeArrivalEvent();
+            destiny_position_ = prevDestination;
             Locate(toStage, hasTicKetPoint);
             return;
         }
