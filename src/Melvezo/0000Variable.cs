@@ -32,9 +32,9 @@ namespace Melvezo
             get { return _rawValue; }
             set
             {
-                // Calls Equals on the incoming value, so with a reference type T, assigning null
-                // throws a NullReferenceException.
-                if ( false == value.Equals( _rawValue ) )
+                // Compares with the static Equals, so with a reference type T, assigning null
+                // is stored and reported like any other value.
+                if ( false == Equals( value, _rawValue ) )
                 {
                     // The old value is kept so handlers receive (previous, current) after the
                     // field is already updated.
