@@ -17,8 +17,9 @@ namespace Melvezo
 	        // the string length.
 	        byte[]	strBytes = lhs.ReadBytes( maxLength );
 			string strUTF8 = Encoding.ASCII.GetString( strBytes );
-			// Throws if the buffer contains no zero byte, because IndexOf returns -1.
-			return strUTF8.Substring( 0, strUTF8.IndexOf('\0') );
+			// If the buffer contains no zero byte, the whole buffer is the string.
+			int nullIndex = strUTF8.IndexOf('\0');
+			return nullIndex < 0 ? strUTF8 : strUTF8.Substring( 0, nullIndex );
 	    }
 
 		public static string ReadCCountedString ( this BinaryReader _lhs )
