@@ -40,7 +40,7 @@ namespace Melvezo
         {
             // The buffer is sized from source before the words are copied, so both end up the same
             // length.
-            if( n_Size!=source.n_Size ) Resize( source.n_Size );
+            if( n_Buffer==null || n_Size!=source.n_Size ) Resize( source.n_Size );
             source.n_Buffer.CopyTo( n_Buffer, 0 );
         }
 
