@@ -489,7 +489,13 @@ namespace Melvezo
                 return false;
             }
             
-            // Ordering is assumed. If the head task has not started yet, async is still null here.
+            // If the head task has not started yet, async is still null, so the load is marked to
+            // activate as soon as it starts.
+            if (task.async == null)
+            {
+                task.call.standBy = false;
+                return true;
+            }
             task.async.allowSceneActivation = true;
             return true;
         }
