@@ -84,9 +84,9 @@ public class Config
 		var value = dictionary.GetOrDefault(key);
 		if (value == null)
 			throw new Exception("No Such Key: " + key);
-		// float.Parse uses the current culture, so a decimal point can fail where the locale uses
-		// a comma.
-		return float.Parse(value);
+		// float.Parse uses the invariant culture, so a decimal point is read the same in every
+		// locale.
+		return float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>
@@ -127,7 +127,7 @@ public class Config
 		var value = dictionary.GetOrDefault(key);
 		if (value == null)
 			return defaultValue;
-		return float.Parse(value);
+		return float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>
