@@ -74,10 +74,10 @@ public static class DictionaryExtMethod
 		foreach ( var kPair in _lhs )
 		{
 			builder.Append( ' ' );
-			// A null value makes this throw.
+			// A null value is written as "null".
 			builder.Append( kPair.Key.ToString() );
 			builder.Append( " / " );
-			builder.AppendLine( kPair.Value.ToString() );
+			builder.AppendLine( kPair.Value != null ? kPair.Value.ToString() : "null" );
 		}
 		return builder.ToString();
 	}
