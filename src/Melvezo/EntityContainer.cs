@@ -32,7 +32,11 @@ namespace Melvezo {
             // Count is reread on each pass, so entities registered during Update are also updated
             // this frame.
             for (int i = 0; i < Items.Count; i++) {
-                Items[i].Update();
+                T current = Items[i];
+                current.Update();
+                if (i < Items.Count && Items[i] != current) {
+                    i--;
+                }
             }
         }
 
