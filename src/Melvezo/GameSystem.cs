@@ -179,7 +179,7 @@ public class ChoreSignalMessage<T> : ChoreSignal {
     public ChoreSignalMessage(object name, int priority) {
         this.name       = name;
         this.priority   = priority;
-        GameSystem.s_instance.RegisterHandler<T>( this.Handler, this.name, (HandlerPriority)this.priority );
+        GameSystem.s_instance.RegisterHandler<T>( this.Handler, this.name, (HandlerPriority)this.priority, DispatchDirection.Both, true );
     }
 
     //--------------------------------------------------------------------------
@@ -219,8 +219,8 @@ public class ChoreSignalMessages<T1, T2> : ChoreSignal {
     public ChoreSignalMessages(object name1, object name2) {
         this.name1 = name1;
         this.name2 = name2;
-        GameSystem.s_instance.RegisterHandler<T1>( this.Handler1, this.name1 );
-        GameSystem.s_instance.RegisterHandler<T2>( this.Handler2, this.name2 );
+        GameSystem.s_instance.RegisterHandler<T1>( this.Handler1, this.name1, HandlerPriority.Default, DispatchDirection.Both, true );
+        GameSystem.s_instance.RegisterHandler<T2>( this.Handler2, this.name2, HandlerPriority.Default, DispatchDirection.Both, true );
     }
 
     //--------------------------------------------------------------------------
@@ -268,9 +268,9 @@ public class ChoreSignalMessages<T1, T2, T3> : ChoreSignal {
         this.name1 = name1;
         this.name2 = name2;
         this.name3 = name3;
-        GameSystem.s_instance.RegisterHandler<T1>( this.Handler1, this.name1 );
-        GameSystem.s_instance.RegisterHandler<T2>( this.Handler2, this.name2 );
-        GameSystem.s_instance.RegisterHandler<T3>( this.Handler3, this.name3 );
+        GameSystem.s_instance.RegisterHandler<T1>( this.Handler1, this.name1, HandlerPriority.Default, DispatchDirection.Both, true );
+        GameSystem.s_instance.RegisterHandler<T2>( this.Handler2, this.name2, HandlerPriority.Default, DispatchDirection.Both, true );
+        GameSystem.s_instance.RegisterHandler<T3>( this.Handler3, this.name3, HandlerPriority.Default, DispatchDirection.Both, true );
     }
 
     //--------------------------------------------------------------------------
@@ -359,7 +359,7 @@ public class ChoreSignalMessages : ChoreSignal {
         this.entries.Add( entry );
         // Each Kind registers one more handler; all of them share Handler, so the first matching
         // message ends the wait.
-        GameSystem.s_instance.Register( entry.type, new Action<MessageBase>( this.Handler ), name, priority, ChoreScheme.Multiple );
+        GameSystem.s_instance.Register( entry.type, new Action<MessageBase>( this.Handler ), name, priority, ChoreScheme.Multiple, DispatchDirection.Both, true );
     }
 
     //--------------------------------------------------------------------------
@@ -570,8 +570,8 @@ public class WaitForMessage<T> : WaitForEnumerator {
     public WaitForMessage(object name, HandlerPriority priority) : this(name, (int)priority) {
     }
     public WaitForMessage(object name, int priority) {
-        // This handler is never unregistered, so it stays registered after the message arrives.
-        GameSystem.s_instance.Register(typeof(T), new Action<T>( this.Handler ), name, priority, ChoreScheme.Multiple );
+        // This handler is registered once, so it is removed when the message arrives.
+        GameSystem.s_instance.Register(typeof(T), new Action<T>( this.Handler ), name, priority, ChoreScheme.Multiple, DispatchDirection.Both, true );
     }
 
     private void Handler(T msg) {
