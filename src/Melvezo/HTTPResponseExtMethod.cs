@@ -15,8 +15,11 @@ namespace Melvezo
             if (lastModifiedString == null)
                 return DateTime.MinValue;
 
-            // DateTime.Parse throws on a malformed header value.
-            DateTime date = DateTime.Parse(lastModifiedString);
+            // The header's date is read in the invariant culture; a malformed value gives
+            // DateTime.MinValue.
+            DateTime date;
+            if (!DateTime.TryParse(lastModifiedString, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date))
+                return DateTime.MinValue;
             // Result is UTC; DateTime.MinValue marks a missing response or header.
             DateTime lastModified = date.ToUniversalTime();
             return lastModified;
