@@ -91,6 +91,7 @@ public class HandlerGroup <T>
 			generalHandler			= null;
 			generalChainHandler		= null;
 			choreHandler			= null;
+			chore					= null;
 
 			// These defaults match the attribute defaults (priority 3000, Multiple, Both), so a
 			// pooled entry that is reset compares as a fresh default entry.
