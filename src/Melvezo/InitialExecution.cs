@@ -20,6 +20,8 @@ public class InitialExecution : MonoBehaviour {
     MonoBehaviour DefaultCoroutineProcessor;
     Dictionary<string, MonoBehaviour> Coroutines = new Dictionary<string, MonoBehaviour>();
 
+    private class CoroutineProcessor : MonoBehaviour {}
+
     /// <summary>
     /// Coroutine hosts are added under one child named "Coroutines", created on first use.
     /// </summary>
@@ -27,7 +29,7 @@ public class InitialExecution : MonoBehaviour {
         if( CoroutineProcessorCenter == null ){
             CoroutineProcessorCenter = gameObject.CreateChild("Coroutines");
         }
-        return CoroutineProcessorCenter.AddComponent<MonoBehaviour>();
+        return CoroutineProcessorCenter.AddComponent<CoroutineProcessor>();
     }
     
     /// <summary>
@@ -44,7 +46,7 @@ public class InitialExecution : MonoBehaviour {
         MonoBehaviour proc = Coroutines.GetOrDefault(tag);
         if( proc == null ){
             proc = AllocateCoroutineProcessor();
-            Coroutines.Add( tag, proc );
+            Coroutines[tag] = proc;
         }
         return proc;
     }
