@@ -144,11 +144,11 @@ namespace Melvezo
         /// </summary>
         public void Update()
         {
-            // Cleared before the loop so that only changes made by modules during this pass are
-            // detected.
+            // A change made since the last pass (e.g. a Remove outside any update) triggers the
+            // sweep; dirty is then cleared so that only changes made by modules during this pass
+            // re-locate the current module.
+            bool removeCheck = dirty;
             dirty = false;
-
-            bool removeCheck = false;
             for (int i = 0; i < updateList.Count; ++i)
             {
                 var info = updateList[i];
@@ -185,9 +185,8 @@ namespace Melvezo
         /// </summary>
         public void FixedUpdate()
         {
+            bool removeCheck = dirty;
             dirty = false;
-
-            bool removeCheck = false;
             for (int i = 0; i < updateList.Count; ++i)
             {
                 var info = updateList[i];
@@ -217,9 +216,8 @@ namespace Melvezo
         /// </summary>
         public void LastUpdate()
         {
+            bool removeCheck = dirty;
             dirty = false;
-
-            bool removeCheck = false;
             // Walks the same list from the highest index down, so modules run in reverse priority
             // order.
             for (int i = updateList.Count - 1; 0 <= i; --i)
@@ -253,9 +251,8 @@ namespace Melvezo
         /// </summary>
         public void LateUpdate()
         {
+            bool removeCheck = dirty;
             dirty = false;
-
-            bool removeCheck = false;
             for (int i = 0; i < lateUpdateList.Count; ++i)
             {
                 var info = lateUpdateList[i];
