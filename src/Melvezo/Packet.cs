@@ -30,7 +30,7 @@ namespace Melvezo
         public Packet( byte[] buffer )
         {
             // A stream over a caller's array has a fixed capacity and writes into that array.
-            Stream = new MemoryStream( buffer );
+            Stream = new MemoryStream( buffer, 0, buffer.Length, true, true );
             Writer = new BinaryWriter( Stream );
             Reader = new BinaryReader( Stream );
         }
@@ -102,7 +102,7 @@ namespace Melvezo
             // 기존 스트림 비우기와 닫기가 선행되어야한다.
             Dispose();
 
-            Stream = new MemoryStream( buffer );
+            Stream = new MemoryStream( buffer, 0, buffer.Length, true, true );
             Writer = new BinaryWriter( Stream );
             Reader = new BinaryReader( Stream );
         }
