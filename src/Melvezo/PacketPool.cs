@@ -111,9 +111,11 @@ namespace Melvezo
         public void Despawn( Packet packet )
         {
             // Checks Capacity, not the requested size, so a pooled packet that grew past the limit
-            // is closed and drops out without being removed from the in-use list.
+            // is closed and removed from the in-use list.
             if ( packet.Capacity > MaxPoolablePacketByteSize )
             {
+                lock ( _lockobj )
+                    _displayables.Remove( packet );
                 packet.Close();
                 return;
             }
