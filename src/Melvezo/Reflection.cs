@@ -163,7 +163,7 @@ namespace Melvezo
 
             // Methods are also accepted here, so true does not mean the name can be used with Get
             // or Set.
-            var method = type.GetMethod(name, ALL_FLAGS);
+            var method = Array.Find(type.GetMethods(ALL_FLAGS), m => m.Name == name);
             if (method != null)
             {
                 return true;
@@ -191,7 +191,7 @@ namespace Melvezo
                 return true;
             }
 
-            var method = type.GetMethod(name, STATIC_FLAGS);
+            var method = Array.Find(type.GetMethods(STATIC_FLAGS), m => m.Name == name);
             if (method != null)
             {
                 return true;
@@ -239,8 +239,9 @@ namespace Melvezo
                         else
                         {
                             // With isSafe set, value must not be null. Only int or double into a
-                            // float member, and float or double into any other member, are
-                            // converted. Any other mismatch is silently ignored.
+                            // float member, float into a double member, and float or double into a
+                            // member that accepts an int or long, are converted. Any other mismatch
+                            // is silently ignored.
                             var valueType = value.GetType();
                             var propType = prop.PropertyType;
                             if (valueType == propType)
@@ -258,7 +259,14 @@ namespace Melvezo
                                     prop.SetValue(t, (float)(double)value, null);
                                 }
                             }
-                            else
+                            else if (propType == typeof(double))
+                            {
+                                if (value is float)
+                                {
+                                    prop.SetValue(t, (double)(float)value, null);
+                                }
+                            }
+                            else if (propType == typeof(long) || propType.IsAssignableFrom(typeof(int)))
                             {
                                 if (value is float)
                                 {
@@ -302,7 +310,14 @@ namespace Melvezo
                                     field.SetValue(t, (float)(double)value);
                                 }
                             }
-                            else
+                            else if (fieldType == typeof(double))
+                            {
+                                if (value is float)
+                                {
+                                    field.SetValue(t, (double)(float)value);
+                                }
+                            }
+                            else if (fieldType == typeof(long) || fieldType.IsAssignableFrom(typeof(int)))
                             {
                                 if (value is float)
                                 {
