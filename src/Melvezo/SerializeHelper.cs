@@ -14,8 +14,17 @@ namespace Melvezo
         {
             string temp = br.ReadString();
             // Type.GetType with a full name but no assembly name resolves only types in the
-            // calling assembly or mscorlib; otherwise type is null.
+            // calling assembly or mscorlib; otherwise the loaded assemblies are searched.
             type = Type.GetType( temp );
+            if( type == null )
+            {
+                foreach( var asm in AppDomain.CurrentDomain.GetAssemblies() )
+                {
+                    type = asm.GetType( temp );
+                    if( type != null )
+                        break;
+                }
+            }
         }
     }
 
