@@ -92,6 +92,10 @@ namespace Melvezo {
 					return;
 				}
 				lock(this.syncRoot) {
+					if(!IsOpened) {
+						this.channelName = name;
+						return;
+					}
 					this.closedMsg.Gracefully = true;
 					this.closedMsg.CloseString = "Name Changed";
 					GameSystem.Dispatch(this.closedMsg, (object)this.Name ?? this, this);
