@@ -115,6 +115,14 @@ namespace Melvezo {
 			} catch(Exception e) {
 				exception = e;
 				Debug.LogException(exception);
+				this.listenChore = null;
+				if(this.listener!=null) {
+					this.listener.Stop();
+					this.listener = null;
+				}
+				var failureMsg = new Listening();
+				failureMsg.To_Success = false;
+				GameSystem.Dispatch(failureMsg, (object)Name ?? this, this);
 				yield break;
 			}
 
