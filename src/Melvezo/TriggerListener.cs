@@ -21,17 +21,17 @@ public class TriggerListener : MonoBehaviour {
     void OnTriggerEnter( Collider other ){
 		TriggerEnter topic = new TriggerEnter{ Collider = other };		
 		// The key is EventName if set, else Name, else the GameObject name.
-		GameSystem.Dispatch( topic, EventName ?? Name ?? name, this );
+		GameSystem.Dispatch( topic, string.IsNullOrEmpty( EventName ) ? ( Name ?? name ) : EventName, this );
     }
 
     void OnTriggerStay( Collider other ){
 		TriggerStay topic = new TriggerStay{ Collider = other };		
-		GameSystem.Dispatch( topic, EventName ?? Name ?? name, this );
+		GameSystem.Dispatch( topic, string.IsNullOrEmpty( EventName ) ? ( Name ?? name ) : EventName, this );
     }
 	
 	void OnTriggerExit( Collider other ){
 		TriggerExit topic = new TriggerExit{ Collider = other };
-		GameSystem.Dispatch( topic, EventName ?? Name ?? name, this );
+		GameSystem.Dispatch( topic, string.IsNullOrEmpty( EventName ) ? ( Name ?? name ) : EventName, this );
 	}
 	
 	/// <summary>
