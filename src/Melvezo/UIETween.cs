@@ -87,7 +87,7 @@ public class UIETween : MonoBehaviour
         var tween = TweenScale.Begin (gameObject, action.toValue, action.to);
         // fromValue is used as the start delay, and toValue in Begin as the duration.
         tween.delay    = action.fromValue;
-        tween.value    = action.from;
+        tween.from     = action.from;
         // Linear is set here, but the curve from SetCurve shapes the motion.
         tween.method   = UITweener.Method.Linear;
         SetCurve(action, tween);
@@ -121,7 +121,7 @@ public class UIETween : MonoBehaviour
     {
         var tween = TweenAlpha.Begin (gameObject, action.toValue, action.alphaAlpha);
         tween.delay  = action.fromValue;
-        tween.value  = action.colorAlpha;
+        tween.from   = action.colorAlpha;
         tween.method = UITweener.Method.Linear;
         SetCurve(action, tween);
     }
