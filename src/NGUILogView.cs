@@ -6,6 +6,7 @@ using Logger = Melvezo.Logger;
 public class NGUILogView : MonoBehaviour {
     UITextList mTextList;
     UILabel mTemplate;
+    NGUILogger mListener;
    
     /// <summary>
     /// Both the text list and its template are required; without either no listener is added.
@@ -28,7 +29,13 @@ public class NGUILogView : MonoBehaviour {
             }
         }
 		
-		DebugSystem.logger.AddListener( new NGUILogger(this) );
+		mListener = new NGUILogger(this);
+		DebugSystem.logger.AddListener( mListener );
+	}
+
+	// The global logger outlives the view, so the listener is removed with it.
+	void OnDestroy(){
+		DebugSystem.logger.RemoveListener( mListener );
 	}
 	
 	class NGUILogger : Logger.IListener {
