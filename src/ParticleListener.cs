@@ -26,7 +26,7 @@ public class ParticleListener : MonoBehaviour {
         
         // Waits until the particle actually plays before checking for its end.
         if( IsMotionDetected == false ){
-            if ( mParticle.isPlaying ){
+            if ( mParticle.isPlaying && mParticle.time < mParticle.duration ){
                 IsMotionDetected = true;
             }
         } else {
