@@ -202,6 +202,7 @@ public class PopupController : Module
         }
 
         if (!mActiveElem && 
+            !mPanelTweening &&
             mOpenRequests.Count > 0)
         {
             OpenPopup(mOpenRequests.Dequeue());
