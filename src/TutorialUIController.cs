@@ -244,9 +244,9 @@ public class TutorialUIController : Melvezo.Module
 		{
 			Vector2 mousePos = UICamera.currentTouch.pos;
 			// Scales the reference rect from the 1280-high layout to the screen. For a screen 640
-			// high, ratio is 2 and the rect becomes (-350, -20, 240, 140), tested against the
+			// high, ratio is 0.5 and the rect becomes (-87.5, -5, 60, 35), tested against the
 			// mouse measured from the screen centre.
-			float ratio = BalloonViewSize.y / Screen.height;
+			float ratio = Screen.height / BalloonViewSize.y;
 
 			mousePos.x -= Screen.width / 2f;
 			mousePos.y -= Screen.height / 2f;
