@@ -184,12 +184,11 @@ public abstract class UIBaseScrollView {
     /// </summary>
     public void UpdateScroll() {
         // Logic
-        m_previousOffsetY = m_scrollViewTransform.localPosition.y;
-
         // 스크롤 했을 때, 스크롤 갱신을 한다.
         if (Scrolled()) {
-            // UpdateScroll stores the position before it calls Scrolled, so the position test
-            // always compares equal and only momentum can trigger a reposition here.
+            // The position is stored after Scrolled has compared it, and before the reposition
+            // that measures against it.
+            m_previousOffsetY = m_scrollViewTransform.localPosition.y;
             RepositionScrollItems();
         }
     }
@@ -284,9 +283,10 @@ public abstract class UIBaseScrollView {
 
         // action
         m_activeCount = activeCount;
-        // Together with the panel refresh, makes NGUI lay out the renamed children again; rows are
-        // sorted by the names set in AllocateCell.
+        // Makes NGUI lay out the renamed children again; rows are sorted by the names set in
+        // AllocateCell.
         m_grid.sorted = true;
+        m_grid.Reposition();
 
         m_panel.Refresh();
         m_panel.SetDirty();
