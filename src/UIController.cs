@@ -714,7 +714,7 @@ public class UIController :Module
 		Person friend = WaterToss.Model.UserInfo.FindFriend( records[index].recordId );
 		UITexture texture = record_infos[friend_index].friend_profile_texture;
 		GameObject friend_thumbnail_object = record_infos[friend_index].friend_thumbnail_gameobject;
-		record_infos[index].friend = friend;
+		record_infos[friend_index].friend = friend;
 
 		// The time is truncated, not rounded. Example: 125.7 s gives minutes 2 and seconds 5,
 		// shown as "2:05".
