@@ -111,7 +111,7 @@ public class UIEButtonForm : MonoBehaviour
         mButton = GetComponent<UIButton>();
 
         //레이블 작업을 위한 체크
-        if (labelList.Count < 0)
+        if (labelList.Count < 1)
         {
             UILabel aTxt = GetComponent<UILabel>();
             if (aTxt != null)
@@ -208,7 +208,7 @@ public class UIEButtonForm : MonoBehaviour
                 break;
 
             case StateType.Pressed:     // 클릭상태
-                mButton.normalSprite = mSprietDisabled;
+                mButton.normalSprite = mSprietPressed;
                 break;
 
             case StateType.Disabled:    // 비활성화 상태
