@@ -36,8 +36,7 @@ public class UIWelsaRaFriendShareScrollView : UIBaseScrollView {
             customCell.UpdateLoadedImage(item.user.GetProfileTexture());
             customCell.stamp.gameObject.SetActive(false);
 
-            // Stamped when the user is in the sent list. The time check below can still override
-            // this with the button.
+            // Stamped when the user is in the sent list. The time check below keeps this stamp.
             if (this.sentUserIds.Contains(customCell.user.Id)) {
                 customCell.ShowState(UIWelsaRaFriendShareCustomCell.State.Stamp);
             }
@@ -49,7 +48,7 @@ public class UIWelsaRaFriendShareScrollView : UIBaseScrollView {
 
             if (dt < Model.ServerInfo.DayMinutes) {
                 customCell.ShowState(UIWelsaRaFriendShareCustomCell.State.Stamp);
-            } else {
+            } else if (!this.sentUserIds.Contains(customCell.user.Id)) {
                 customCell.ShowState(UIWelsaRaFriendShareCustomCell.State.Button);
             }
             
