@@ -345,7 +345,7 @@ public class WaterTossController : Module
       waterTankModel.Resume();
 
       ResumePhysics();
-      ParticleSys_AirBlob.Pause(false);
+      ParticleSys_AirBlob.Play();
       return;
     }
   }
