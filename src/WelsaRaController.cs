@@ -316,7 +316,14 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		
 		if(!success)
 		{
-			GameSystem.Dispatch(new LoginFinished(){Err=WelsaRaConstants.LoginErrorCode.GET_USER_INFO});
+			if(bBinding)
+			{
+				GameSystem.Dispatch(new BindFinished());
+			}
+			else
+			{
+				GameSystem.Dispatch(new LoginFinished(){Err=WelsaRaConstants.LoginErrorCode.GET_USER_INFO});
+			}
 			return;
 		}
 		
