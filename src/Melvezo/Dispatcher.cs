@@ -82,53 +82,53 @@ namespace Melvezo {
 		public bool Register(Type type, object handler, object filter,
 				HandlerPriority priority = HandlerPriority.Default,
 				ChoreScheme chore = ChoreScheme.Multiple, DispatchDirection direction = DispatchDirection.Both,
-				bool onlyRequestedDispatching = false) {
+				bool once = false) {
 
-			return DoRegister(type, filter, handler, (int)priority, chore, direction, onlyRequestedDispatching);
+			return DoRegister(type, filter, handler, (int)priority, chore, direction, once);
 		}
 
 		public bool Register(Type type, object handler, object filter, int priority,
 				ChoreScheme chore = ChoreScheme.Multiple, DispatchDirection direction = DispatchDirection.Both,
-				bool onlyRequestedDispatching = false) {
+				bool once = false) {
 
-			return DoRegister(type, filter, handler, priority, chore, direction, onlyRequestedDispatching);
+			return DoRegister(type, filter, handler, priority, chore, direction, once);
 		}
 
 		public bool RegisterHandler<T>(Action<T> action,
 					object filter = null, HandlerPriority priority = HandlerPriority.Default,
-					DispatchDirection direction = DispatchDirection.Both, bool onlyRequestedDispatching = false) {
+					DispatchDirection direction = DispatchDirection.Both, bool once = false) {
 
-			return DoRegister(typeof(T), filter, action, (int)priority, ChoreScheme.Multiple, direction, onlyRequestedDispatching);
+			return DoRegister(typeof(T), filter, action, (int)priority, ChoreScheme.Multiple, direction, once);
 		}
 
-		public bool RegisterHandler<T>(Action<T> action, object filter, int priority, DispatchDirection direction, bool onlyRequestedDispatching) {
+		public bool RegisterHandler<T>(Action<T> action, object filter, int priority, DispatchDirection direction, bool once) {
 
-			return DoRegister(typeof(T), filter, action, priority, ChoreScheme.Multiple, direction, onlyRequestedDispatching);
+			return DoRegister(typeof(T), filter, action, priority, ChoreScheme.Multiple, direction, once);
 		}
 
 		public bool RegisterChainHandler<T>(Func<T, bool> action,
 					object filter = null, HandlerPriority priority = HandlerPriority.Default,
-					DispatchDirection direction = DispatchDirection.Both, bool onlyRequestedDispatching = false) {
+					DispatchDirection direction = DispatchDirection.Both, bool once = false) {
 
-			return DoRegister(typeof(T), filter, action, (int)priority, ChoreScheme.Multiple, direction, onlyRequestedDispatching);
+			return DoRegister(typeof(T), filter, action, (int)priority, ChoreScheme.Multiple, direction, once);
 		}
 
-		public bool RegisterChainHandler<T>(Func<T, bool> action, object filter, int priority, DispatchDirection direction, bool onlyRequestedDispatching) {
+		public bool RegisterChainHandler<T>(Func<T, bool> action, object filter, int priority, DispatchDirection direction, bool once) {
 
-			return DoRegister(typeof(T), filter, action, priority, ChoreScheme.Multiple, direction, onlyRequestedDispatching);
+			return DoRegister(typeof(T), filter, action, priority, ChoreScheme.Multiple, direction, once);
 		}
 
 		public bool RegisterChoreHandler<T>(Func<T, IEnumerator> action,
 					object filter = null, HandlerPriority priority = HandlerPriority.Default,
 					ChoreScheme chore = ChoreScheme.Multiple, DispatchDirection direction = DispatchDirection.Both,
-					bool onlyRequestedDispatching = false) {
+					bool once = false) {
 						
-			return DoRegister(typeof(T), filter, action, (int)priority, chore, direction, onlyRequestedDispatching);
+			return DoRegister(typeof(T), filter, action, (int)priority, chore, direction, once);
 		}
 
-		public bool RegisterChoreHandler<T>(Func<T, IEnumerator> action, object filter, int priority, ChoreScheme chore, DispatchDirection direction, bool onlyRequestedDispatching) {
+		public bool RegisterChoreHandler<T>(Func<T, IEnumerator> action, object filter, int priority, ChoreScheme chore, DispatchDirection direction, bool once) {
 
-			return DoRegister(typeof(T), filter, action, priority, chore, direction, onlyRequestedDispatching);
+			return DoRegister(typeof(T), filter, action, priority, chore, direction, once);
 		}
 		
 		public void RegisterMethods(object owner, object advertisedFilter = null) {
@@ -219,17 +219,17 @@ namespace Melvezo {
 			}
 		}
 
-		public bool Unregister(Type type, object filter, object handler,
+		public bool Unregister(Type type, object handler, object filter,
 				HandlerPriority priority = HandlerPriority.Default,
 				ChoreScheme chore = ChoreScheme.Multiple, DispatchDirection direction = DispatchDirection.Both) {
 
-			return DoUnregister(type, handler, filter, (int)priority, chore, direction);
+			return DoUnregister(type, filter, handler, (int)priority, chore, direction);
 		}
 
-		public bool Unregister(Type type, object filter, object handler, int priority,
+		public bool Unregister(Type type, object handler, object filter, int priority,
 				ChoreScheme chore = ChoreScheme.Multiple, DispatchDirection direction = DispatchDirection.Both) {
 
-			return DoUnregister(type, handler, filter, priority, chore, direction);
+			return DoUnregister(type, filter, handler, priority, chore, direction);
 		}
 
 		public bool UnregisterHandler<T>(Action<T> action,
@@ -405,7 +405,7 @@ namespace Melvezo {
 			}
 		}
 
-		bool DoRegister(Type parameterType, object filter, object handler, int priority, ChoreScheme chore, DispatchDirection direction, bool onlyRequestedDispatching) {
+		bool DoRegister(Type parameterType, object filter, object handler, int priority, ChoreScheme chore, DispatchDirection direction, bool once) {
 			
 			// A group is created on first registration and kept even after its last handler is
 			// removed, so DumpAllHandlers also lists empty types.
@@ -414,7 +414,7 @@ namespace Melvezo {
 				handlerGroup = CreateHandlerGroup(parameterType);
 				handlerGroups.Add(parameterType, handlerGroup);
 			}
-			return handlerGroup.Register(filter, handler, priority, chore, direction, onlyRequestedDispatching);
+			return handlerGroup.Register(filter, handler, priority, chore, direction, once);
 		}
 
 		bool IsRegistered(Type parameterType, object filter, object handler, int priority, ChoreScheme chore, DispatchDirection direction) {
@@ -497,18 +497,13 @@ namespace Melvezo {
 			return Delegate.CreateDelegate(actionType, method, false);
 		}
 
-		/// <summary>
-		/// Argument order is (handler, filter), but every caller passes (filter, handler). Keep
-		/// call sites consistent with how the group reads them.
-		/// </summary>
-		bool DoUnregister(Type type, object handler, object filter, int priority, ChoreScheme chore, DispatchDirection direction) {
+		bool DoUnregister(Type type, object filter, object handler, int priority, ChoreScheme chore, DispatchDirection direction) {
 			var handlerGroup = handlerGroups.GetOrDefault(type);
 			if(handlerGroup == null) {
 				return false;
 			}
 
-			bool unregistered = handlerGroup.Unregister(handler, filter, priority, chore, direction);
-			return unregistered;
+			return handlerGroup.Unregister(filter, handler, priority, chore, direction);
 		}
 	}
 	

@@ -19,15 +19,15 @@ namespace Melvezo
         int HandlersCount { get; }
         bool Handle(MessageBase msg, DispatchDirection direction);
 
-        bool Register(object handler, object filter, int priority, ChoreScheme scheme, DispatchDirection direction, bool once);
+        bool Register(object filter, object handler, int priority, ChoreScheme scheme, DispatchDirection direction, bool once);
 
         /// <summary>
         /// Unlike Register, IsRegistered and Unregister take no once flag, so it cannot narrow a
         /// lookup.
         /// </summary>
-        bool IsRegistered(object handler, object filter, int priority, ChoreScheme scheme, DispatchDirection direction);
+        bool IsRegistered(object filter, object handler, int priority, ChoreScheme scheme, DispatchDirection direction);
 
-        bool Unregister(object handler, object filter, int priority, ChoreScheme scheme, DispatchDirection direction);
+        bool Unregister(object filter, object handler, int priority, ChoreScheme scheme, DispatchDirection direction);
 
         /// <summary>
         /// Takes only the filter; none of the other registration keys are passed.
