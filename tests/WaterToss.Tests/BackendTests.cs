@@ -100,7 +100,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J21_the_maps_login_button_registers_the_device_and_logs_the_player_in()
+        public void The_maps_login_button_registers_the_device_and_logs_the_player_in()
         {
             StartOnMap();
             // A stage cleared before the first login.
@@ -121,7 +121,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J41_a_cleared_stage_is_synced_and_its_record_comes_back_to_a_fresh_save()
+        public void A_cleared_stage_is_synced_and_its_record_comes_back_to_a_fresh_save()
         {
             Start();
             LogIn();
@@ -146,7 +146,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J40_a_friends_stage_records_are_fetched_and_kept_per_stage()
+        public void A_friends_stage_records_are_fetched_and_kept_per_stage()
         {
             Start();
             LogIn();
@@ -168,7 +168,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J52_while_the_map_shows_the_status_poll_brings_in_the_mail_other_players_sent()
+        public void While_the_map_shows_the_status_poll_brings_in_the_mail_other_players_sent()
         {
             StartOnMap();
             LogIn();
@@ -187,7 +187,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J02_each_distinct_exception_is_reported_once()
+        public void Each_distinct_exception_is_reported_once()
         {
             Start();
 
@@ -219,7 +219,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J23_a_kicked_player_loses_the_unsynced_records_and_the_game_quits_after_the_popup()
+        public void A_kicked_player_loses_the_unsynced_records_and_the_game_quits_after_the_popup()
         {
             Start();
             LogIn();
@@ -236,7 +236,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J23_maintenance_during_a_login_fails_it_and_the_game_quits_after_the_popup()
+        public void Maintenance_during_a_login_fails_it_and_the_game_quits_after_the_popup()
         {
             Start();
             CloudFunctions.ServiceError = -100;

@@ -63,7 +63,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J76_F12_writes_a_numbered_screenshot_into_the_save_folder_and_hands_on_its_bytes()
+        public void F12_writes_a_numbered_screenshot_into_the_save_folder_and_hands_on_its_bytes()
         {
             DebugSystem.devCommandManager.commands.Clear();   // a fresh process's commands: none of an earlier start's controller
             World.StartGame();

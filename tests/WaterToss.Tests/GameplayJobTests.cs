@@ -48,7 +48,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J31_starting_a_stage_clones_its_template_into_the_tank_and_enters_the_game()
+        public void Starting_a_stage_clones_its_template_into_the_tank_and_enters_the_game()
         {
             var heard = Play(1);
 
@@ -60,7 +60,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J32_pumping_carries_the_ring_onto_the_pole_and_the_stage_clears()
+        public void Pumping_carries_the_ring_onto_the_pole_and_the_stage_clears()
         {
             var heard = Play(1);
 
@@ -73,7 +73,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J32_time_running_out_fails_the_stage()
+        public void Time_running_out_fails_the_stage()
         {
             var heard = Play(1);
 
@@ -102,7 +102,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J33_a_pinball_stage_clears_when_every_ball_has_left_the_table()
+        public void A_pinball_stage_clears_when_every_ball_has_left_the_table()
         {
             var heard = Play(12);
             Assert.Equal(WaterTank.SimulationType.Pinball, Model.WaterTank.mode);
@@ -124,7 +124,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J34_a_stages_own_unlimited_magnet_is_not_spent()
+        public void A_stages_own_unlimited_magnet_is_not_spent()
         {
             Play(10);
             Assert.Equal(101, Model.Data.FindCity(10).unlimitedItemId);
@@ -140,7 +140,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J34_the_time_bonus_holds_the_clock_for_its_gauge_then_it_runs_again()
+        public void The_time_bonus_holds_the_clock_for_its_gauge_then_it_runs_again()
         {
             Play(1);
             GameData.Item bonus = Model.Data.presto;
@@ -161,7 +161,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J35_the_pause_window_stops_the_tokens_and_continue_resumes_them()
+        public void The_pause_window_stops_the_tokens_and_continue_resumes_them()
         {
             Play(1);
             World.Touch("3DRoot/WaterRingTossButton", 20);
@@ -179,7 +179,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J36_the_pump_hole_hint_shows_while_a_gold_piece_runs_out_of_life()
+        public void The_pump_hole_hint_shows_while_a_gold_piece_runs_out_of_life()
         {
             Play(6);
             GameObject hint = GameObjectEx.Find("UIRoot", "Tutorial_PumpHole");
@@ -193,7 +193,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J37_a_ring_rising_into_the_tilt_guides_area_shows_the_tilt_guide()
+        public void A_ring_rising_into_the_tilt_guides_area_shows_the_tilt_guide()
         {
             Play(1);
             string tiltGuide = Model.Localization.Format(233192756u);
@@ -207,7 +207,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J76_F8_puts_the_tank_back_as_the_stage_began()
+        public void F8_puts_the_tank_back_as_the_stage_began()
         {
             // The command list is static: games booted before in this process left theirs in it.
             DebugSystem.devCommandManager.commands.Clear();

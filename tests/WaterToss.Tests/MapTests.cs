@@ -116,7 +116,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J11_the_start_loads_the_map_scenes_one_after_another_and_each_registers_its_modules()
+        public void The_start_loads_the_map_scenes_one_after_another_and_each_registers_its_modules()
         {
             StartOnMap();
 
@@ -130,7 +130,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J24_dragging_moves_the_map_and_where_am_i_brings_it_back_to_the_current_stage()
+        public void Dragging_moves_the_map_and_where_am_i_brings_it_back_to_the_current_stage()
         {
             StartOnMap();
 
@@ -147,7 +147,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J25_a_tap_on_a_reached_stage_marker_opens_its_stage_ui_and_a_locked_one_does_not()
+        public void A_tap_on_a_reached_stage_marker_opens_its_stage_ui_and_a_locked_one_does_not()
         {
             StartOnMap();
 
@@ -159,7 +159,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J26_the_airplane_flies_along_the_path_to_the_open_stage_and_arrives_there()
+        public void The_airplane_flies_along_the_path_to_the_open_stage_and_arrives_there()
         {
             StartOnMap(3);
             var airplane = map.AirplaneVehicle;
@@ -197,7 +197,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J27_at_a_boarding_point_three_passes_let_the_player_continue_past_the_ticket_gate()
+        public void At_a_boarding_point_three_passes_let_the_player_continue_past_the_ticket_gate()
         {
             StartOnMap(9);
             int started;
@@ -215,7 +215,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J28_the_hud_buttons_open_their_panels()
+        public void The_hud_buttons_open_their_panels()
         {
             StartOnMap();
 
@@ -229,7 +229,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J29_a_cleared_stage_gets_its_star_marker_and_moving_the_map_brings_clouds()
+        public void A_cleared_stage_gets_its_star_marker_and_moving_the_map_brings_clouds()
         {
             StartOnMap(2);
 
@@ -245,7 +245,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J30_a_stage_marker_writes_the_stage_asset_it_was_built_from()
+        public void A_stage_marker_writes_the_stage_asset_it_was_built_from()
         {
             StartOnMap();
 
@@ -353,7 +353,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J26_once_the_side_start_stage_is_cleared_the_balloon_flies_to_the_next_side_stage_which_plays()
+        public void Once_the_side_start_stage_is_cleared_the_balloon_flies_to_the_next_side_stage_which_plays()
         {
             // Past the first boarding point the balloon waits at the side start stage. (A new GameInfo: Clear
             // keeps the side stages that an earlier test cleared.)

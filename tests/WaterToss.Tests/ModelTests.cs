@@ -93,7 +93,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J23_a_kicked_players_save_is_locked_after_the_last_save()
+        public void A_kicked_players_save_is_locked_after_the_last_save()
         {
             string data = World.NewDataFolder();
             StartModel(data);

@@ -113,7 +113,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J42_the_map_heart_button_opens_the_heart_and_the_purchase_ends_in_the_servers_answer()
+        public void The_map_heart_button_opens_the_heart_and_the_purchase_ends_in_the_servers_answer()
         {
             // The new player's first login of the day brought the day's gems and the server's catalogue.
             ToMap();
@@ -137,7 +137,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J43_the_shop_fills_its_three_tabs_from_the_catalogue_switches_them_and_shows_the_default_banner()
+        public void The_shop_fills_its_three_tabs_from_the_catalogue_switches_them_and_shows_the_default_banner()
         {
             ToMap();
             Model.GameInfo.gem = 1234;
@@ -163,7 +163,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J44_a_gem_item_bought_from_its_shop_cell_is_charged_and_arrives_and_one_the_gems_do_not_cover_is_refused()
+        public void A_gem_item_bought_from_its_shop_cell_is_charged_and_arrives_and_one_the_gems_do_not_cover_is_refused()
         {
             ToMap();
             var magnet = Model.Data.itemTable[Model.Data.ItemServerNameToId("magnet")];
@@ -288,7 +288,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J46_the_cash_shop_offered_after_a_refused_purchase_holds_the_portal_cells_which_open_the_calsaria_shops()
+        public void The_cash_shop_offered_after_a_refused_purchase_holds_the_portal_cells_which_open_the_calsaria_shops()
         {
             ToMap();
             bool calsaria = LocaleConfig.IsUseCalsariaPayment;
@@ -316,7 +316,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J47_registering_a_coupon_reports_it_invalid()
+        public void Registering_a_coupon_reports_it_invalid()
         {
             ToMap();
             Click("UIRoot/Map_Panel/Setting_Button");
@@ -328,7 +328,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J48_the_review_event_opens_the_store_page_and_rewards_once()
+        public void The_review_event_opens_the_store_page_and_rewards_once()
         {
             ToMap();
             int gems = Model.GameInfo.gem;
@@ -351,7 +351,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J60_clearing_a_stage_unlocks_its_achievement_once_with_its_reward()
+        public void Clearing_a_stage_unlocks_its_achievement_once_with_its_reward()
         {
             ToMap();
             var achievement = Model.Data.achievementTable_byType[GameData.AchievementType.StageCleared][0];
@@ -371,7 +371,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J61_the_collection_book_shows_costume_rows_collection_sets_and_stamps_only_for_side_stages()
+        public void The_collection_book_shows_costume_rows_collection_sets_and_stamps_only_for_side_stages()
         {
             ToMap(false);
             Model.GameInfo.ForceSetNextStage(Model.Data.cityTable.Count + 1);
@@ -420,7 +420,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J62_an_acquired_costume_is_worn_from_its_details_and_taken_off_again()
+        public void An_acquired_costume_is_worn_from_its_details_and_taken_off_again()
         {
             ToMap();
             var nana = Model.Data.costumeTable.Values.First();
@@ -455,7 +455,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J63_the_travel_diary_shows_the_days_effect_and_the_players_report()
+        public void The_travel_diary_shows_the_days_effect_and_the_players_report()
         {
             ToMap();
             DayEffect.Instance.Set(DayEffectType.GoldIncreased);
@@ -472,7 +472,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J64_a_login_that_stamps_a_new_day_animates_the_stamp_and_opens_the_daily_reward()
+        public void A_login_that_stamps_a_new_day_animates_the_stamp_and_opens_the_daily_reward()
         {
             // A new player's first login: the server's attendance table (AttendanceTable.json), day 1 stamped.
             ToMap();
@@ -489,7 +489,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J65_nana_comes_on_for_a_cleared_stage_and_leaves_when_the_map_shows()
+        public void Nana_comes_on_for_a_cleared_stage_and_leaves_when_the_map_shows()
         {
             ToMap();
             var nana = GameObject.Find("NanaRoot").GetComponent<NanaController>();
@@ -528,7 +528,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J66_settings_mute_the_music_save_the_option_on_close_and_open_the_terms_page_from_their_tab()
+        public void Settings_mute_the_music_save_the_option_on_close_and_open_the_terms_page_from_their_tab()
         {
             ToMap();
             Click("UIRoot/Map_Panel/Setting_Button");
@@ -560,7 +560,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J67_the_account_is_deleted_only_after_the_confirm_word()
+        public void The_account_is_deleted_only_after_the_confirm_word()
         {
             ToMap();
             GameSystem.Dispatch(new StorageController.RequestSave { saveNow = true });
@@ -579,7 +579,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J68_a_transfer_code_asked_for_with_a_password_restores_the_account_with_that_password()
+        public void A_transfer_code_asked_for_with_a_password_restores_the_account_with_that_password()
         {
             ToMap();
             OpenAccountPanel("AccountTransferUI");

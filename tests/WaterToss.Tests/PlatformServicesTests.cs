@@ -200,7 +200,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J66_the_settings_facebook_page_button_opens_the_page_by_its_url_on_the_US_android_build()
+        public void The_settings_facebook_page_button_opens_the_page_by_its_url_on_the_US_android_build()
         {
             World.StartGame();
             World.UntilMap();

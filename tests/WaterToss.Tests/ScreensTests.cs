@@ -115,7 +115,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J19_the_title_loads_the_screens_and_opens_the_map()
+        public void The_title_loads_the_screens_and_opens_the_map()
         {
             ToMap();
 
@@ -127,7 +127,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J25_J31_a_picked_stage_opens_its_ticket_and_start_spends_a_heart_and_plays_it()
+        public void A_picked_stage_opens_its_ticket_and_start_spends_a_heart_and_plays_it()
         {
             ToMap();
             int hearts = Model.GameInfo.Heart;
@@ -145,7 +145,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J25_exit_closes_the_ticket_and_cancels_the_selection()
+        public void Exit_closes_the_ticket_and_cancels_the_selection()
         {
             var heard = ToMap();
             Select(1);
@@ -159,7 +159,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J35_the_pause_window_takes_the_player_back_to_the_map()
+        public void The_pause_window_takes_the_player_back_to_the_map()
         {
             ToMap();
             Start(1);
@@ -176,7 +176,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J37_the_first_stage_shows_the_pump_guide_until_the_pump_is_pushed()
+        public void The_first_stage_shows_the_pump_guide_until_the_pump_is_pushed()
         {
             ToMap();
             Start(1);
@@ -189,7 +189,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J38_a_cleared_stage_shows_the_clear_overlay_then_the_result_and_retry_reopens_the_ticket()
+        public void A_cleared_stage_shows_the_clear_overlay_then_the_result_and_retry_reopens_the_ticket()
         {
             ToMap();
             Start(1);
@@ -210,7 +210,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J39_a_failed_stage_shows_the_limit_time_and_goes_back_to_the_map()
+        public void A_failed_stage_shows_the_limit_time_and_goes_back_to_the_map()
         {
             ToMap();
             Start(1);
@@ -231,7 +231,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J33_the_pinball_ticket_starts_the_bonus_stage_and_its_result_returns_to_the_map()
+        public void The_pinball_ticket_starts_the_bonus_stage_and_its_result_returns_to_the_map()
         {
             ToMap();
             int pinball = 1;
@@ -258,7 +258,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J58_the_introduce_popup_opens_once_on_the_idle_map_and_ok_removes_it()
+        public void The_introduce_popup_opens_once_on_the_idle_map_and_ok_removes_it()
         {
             Model.GameInfo.Clear();
             CloudFunctions.Reset();
@@ -274,7 +274,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J74_a_popup_answers_the_callers_filter_with_the_players_choice()
+        public void A_popup_answers_the_callers_filter_with_the_players_choice()
         {
             var heard = ToMap();
 
@@ -290,7 +290,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J74_the_waiting_indicator_swallows_escape_while_it_shows()
+        public void The_waiting_indicator_swallows_escape_while_it_shows()
         {
             ToMap();
 
@@ -308,7 +308,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J75_the_debug_menu_goes_back_to_the_map()
+        public void The_debug_menu_goes_back_to_the_map()
         {
             ToMap();
             Start(1);

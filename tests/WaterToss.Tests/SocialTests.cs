@@ -165,7 +165,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J49_removal_waits_in_the_batch_until_the_panel_closes_and_a_facebook_friend_is_ignored_instead()
+        public void Removal_waits_in_the_batch_until_the_panel_closes_and_a_facebook_friend_is_ignored_instead()
         {
             StartNamed();
             string ann = OtherPlayer("Ann"), cid = OtherPlayer("Cid");
@@ -194,7 +194,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J49_a_friend_waiting_for_removal_is_kept_when_added_again()
+        public void A_friend_waiting_for_removal_is_kept_when_added_again()
         {
             StartNamed();
             string ann = OtherPlayer("Ann");
@@ -212,7 +212,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J50_a_heart_sent_from_the_list_reaches_the_friend_when_the_list_closes()
+        public void A_heart_sent_from_the_list_reaches_the_friend_when_the_list_closes()
         {
             StartNamed();
             string ann = OtherPlayer("Ann");
@@ -234,7 +234,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J50_a_ticket_request_from_the_list_reaches_the_friend_when_the_list_closes()
+        public void A_ticket_request_from_the_list_reaches_the_friend_when_the_list_closes()
         {
             StartNamed();
             string ann = OtherPlayer("Ann");
@@ -257,7 +257,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J27_a_friends_answer_to_a_permit_request_fills_a_slot_of_the_ticket_gate()
+        public void A_friends_answer_to_a_permit_request_fills_a_slot_of_the_ticket_gate()
         {
             Start();
             string ann = OtherPlayer("Ann");
@@ -284,7 +284,7 @@ namespace WaterToss.Tests
         [InlineData(100, 1340)]
         [InlineData(1439, 1)]
         [InlineData(1440, 0)]
-        public void J50_a_heart_to_the_same_friend_waits_a_day(int minutesAgo, int minutesLeft)
+        public void A_heart_to_the_same_friend_waits_a_day(int minutesAgo, int minutesLeft)
         {
             StartNamed();
             string ann = OtherPlayer("Ann");
@@ -329,7 +329,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J51_taking_a_heart_from_a_stranger_answers_with_friendship_and_empties_the_mailbox()
+        public void Taking_a_heart_from_a_stranger_answers_with_friendship_and_empties_the_mailbox()
         {
             StartNamed();
             string ann = OtherPlayer("Ann");
@@ -350,7 +350,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J51_a_friends_mail_is_taken_without_asking_and_a_declined_stranger_is_ignored()
+        public void A_friends_mail_is_taken_without_asking_and_a_declined_stranger_is_ignored()
         {
             StartNamed();
             string ann = OtherPlayer("Ann"), bob = OtherPlayer("Bob");
@@ -373,7 +373,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J53_a_player_without_a_name_is_asked_for_one_when_the_list_opens()
+        public void A_player_without_a_name_is_asked_for_one_when_the_list_opens()
         {
             Start();
             OpenSendTicket();
@@ -390,7 +390,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J49_a_nickname_with_a_hash_comes_back_as_typed_and_stays_at_the_next_start()
+        public void A_nickname_with_a_hash_comes_back_as_typed_and_stays_at_the_next_start()
         {
             StartNamed();
             string data = Application.persistentDataPath;
@@ -447,7 +447,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J54_linking_facebook_ends_not_signed_in_and_the_panel_offers_it_again()
+        public void Linking_facebook_ends_not_signed_in_and_the_panel_offers_it_again()
         {
             Start();
             OpenSNS();
@@ -464,7 +464,7 @@ namespace WaterToss.Tests
         static string Encode(string s) { return Uri.EscapeDataString(s); }
 
         [Fact]
-        public void J55_linking_twitter_signs_the_request_token_call_and_fails_when_the_server_refuses()
+        public void Linking_twitter_signs_the_request_token_call_and_fails_when_the_server_refuses()
         {
             var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             port.Start();
@@ -511,7 +511,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J56_dont_ask_again_keeps_the_choice_and_closes_the_sns_panel()
+        public void Dont_ask_again_keeps_the_choice_and_closes_the_sns_panel()
         {
             Start();
             OpenSNS();
@@ -524,7 +524,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J57_share_hands_the_share_text_to_the_android_share_sheet()
+        public void Share_hands_the_share_text_to_the_android_share_sheet()
         {
             StartNamed();
             OpenSendTicket();
@@ -546,7 +546,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J22_a_portal_guest_login_goes_to_the_portal_sdk_and_a_cancel_there_fails_the_login()
+        public void A_portal_guest_login_goes_to_the_portal_sdk_and_a_cancel_there_fails_the_login()
         {
             Start();
             AndroidJavaObject.Calls.Clear();
@@ -609,7 +609,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J22_a_portal_guest_login_reaches_the_map_logged_in_to_the_game_server_with_the_portal_id()
+        public void A_portal_guest_login_reaches_the_map_logged_in_to_the_game_server_with_the_portal_id()
         {
             PortalGuestLogin("G1001", () => { });
 
@@ -617,7 +617,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J22_the_devices_earlier_game_account_is_tied_to_the_portal_id()
+        public void The_devices_earlier_game_account_is_tied_to_the_portal_id()
         {
             // The server already holds an account of this device, made without the portal.
             string earlier = null;
@@ -633,7 +633,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J59_a_profile_picture_falls_back_to_a_default_when_none_can_be_had()
+        public void A_profile_picture_falls_back_to_a_default_when_none_can_be_had()
         {
             StartNamed();
             string ann = OtherPlayer("Ann");
@@ -652,7 +652,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J77_the_portal_developer_commands_drive_the_portal_sdk()
+        public void The_portal_developer_commands_drive_the_portal_sdk()
         {
             Start();
             Portal();
@@ -672,7 +672,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J49_a_friend_added_by_code_joins_the_friend_list()
+        public void A_friend_added_by_code_joins_the_friend_list()
         {
             Start();
             string code = OtherPlayer("Ann");

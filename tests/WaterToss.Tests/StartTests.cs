@@ -16,7 +16,7 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void J01_the_start_registers_the_modules_of_its_build_and_the_map_shows_after_loading()
+        public void The_start_registers_the_modules_of_its_build_and_the_map_shows_after_loading()
         {
             World.StartGame();
 
