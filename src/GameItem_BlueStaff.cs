@@ -12,7 +12,7 @@ public class GameItem_BlueStaff : GameItemBase, IGameItem
 
 	bool isStaffMode = false;
 
-	public GameItem_BlueStaff() : base(Model.Data.fan, BLUE_STAFF_ICON, BLUE_STAFF_EFFECT)
+	public GameItem_BlueStaff() : base(Model.Data.blueStaff, BLUE_STAFF_ICON, BLUE_STAFF_EFFECT)
 	{
 	}
 	public GameItemDurationType DurationType

@@ -15,7 +15,7 @@ public class GameItem_Magnet : GameItemBase, IGameItem
 
 	bool isMagnetMode = false;
 
-	public GameItem_Magnet() : base(Model.Data.pump, MAGNET_ICON, MAGNET_EFFECT)
+	public GameItem_Magnet() : base(Model.Data.magnet, MAGNET_ICON, MAGNET_EFFECT)
 	{
 	}
 	public GameItemDurationType DurationType

@@ -10,7 +10,7 @@ public class GameItem_PointBonus : GameItemBase, IGameItem
 	const string POINT_ICON = "Item_PointBonus_Button";
 	const string POINT_EFFECT = "Effect_Ring_ItemPoint_01";
 
-	public GameItem_PointBonus() : base(Model.Data.spray, POINT_ICON, POINT_EFFECT)
+	public GameItem_PointBonus() : base(Model.Data.pointBonus, POINT_ICON, POINT_EFFECT)
 	{
 	}
 	public GameItemDurationType DurationType

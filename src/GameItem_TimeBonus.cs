@@ -8,7 +8,7 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 	const string CLOCK_EFFECT = "Effect_Ring_ItemTimer_01";
 	
 	
-	public GameItem_TimeBonus() : base(Model.Data.presto, CLOCK_ICON, CLOCK_EFFECT)
+	public GameItem_TimeBonus() : base(Model.Data.timeBonus, CLOCK_ICON, CLOCK_EFFECT)
 	{
 	}
 	public GameItemDurationType DurationType

@@ -26,7 +26,7 @@ public class GameItem_Vortex : GameItemBase, IGameItem
 	int indicatorCount = 0;
 	bool isBuffedByPuzzle = false;
 
-	public GameItem_Vortex() : base(Model.Data.trap, VORTEX_ICON, VORTEX_INDICATOR)
+	public GameItem_Vortex() : base(Model.Data.vortex, VORTEX_ICON, VORTEX_INDICATOR)
 	{	
 		this.vortexPrefab = Repository.FindComponentOf<ParticleSystem>(VORTEX_EFFECT);		
 	}

@@ -1295,9 +1295,9 @@ public class PopupController : Module
                     imageName = rewardItem.spriteName;
                 }
                 
-                if (rewardItem == Model.Data.pump)
+                if (rewardItem == Model.Data.magnet)
                 {
-                    title = Model.Data.pump.name;
+                    title = Model.Data.magnet.name;
                     titleEng = Model.Localization.Format(tagSubscript, 1684978514u);
                     // Reaching exactly the unlock stage gives the bomb reward a different
                     // description.
@@ -1310,28 +1310,28 @@ public class PopupController : Module
                         stringToShow = Model.Localization.Format(2651668680u);
                     }
                 }
-                else if (rewardItem == Model.Data.trap)
+                else if (rewardItem == Model.Data.vortex)
                 {
-                    title = Model.Data.trap.name;
+                    title = Model.Data.vortex.name;
                     titleEng = Model.Localization.Format(tagSubscript, 483542251u);
                     stringToShow = Model.Localization.Format(2281625573u);
                 }
-                else if (rewardItem == Model.Data.presto)
+                else if (rewardItem == Model.Data.timeBonus)
                 {
                     
-                    title = Model.Data.presto.name;
+                    title = Model.Data.timeBonus.name;
                     titleEng = Model.Localization.Format(tagSubscript, 891498137u);
                     stringToShow = Model.Localization.Format(1738734615u);
                 }
-                else if (rewardItem == Model.Data.spray)
+                else if (rewardItem == Model.Data.pointBonus)
                 {
-                    title = Model.Data.spray.name;
+                    title = Model.Data.pointBonus.name;
                     titleEng = Model.Localization.Format(tagSubscript, 1234281443u);
                     stringToShow = Model.Localization.Format(1674681929u);
                 }
-                else if (rewardItem == Model.Data.fan)
+                else if (rewardItem == Model.Data.blueStaff)
                 {
-                    title = Model.Data.fan.name;
+                    title = Model.Data.blueStaff.name;
                     titleEng = Model.Localization.Format(tagSubscript, 2155808379u);
                     stringToShow = Model.Localization.Format(2998675778u);
                 }

@@ -521,7 +521,7 @@ public class SelectStageUIController : SlidingPanelUIController
 	{
 		// The balloon is only flagged here and opens the next time the panel tweens in.
 		if (msg.rewardType != RewardType.Item)    return;
-		if (msg.achievement.item != Model.Data.spray.id)     return;
+		if (msg.achievement.item != Model.Data.pointBonus.id)     return;
 
 		showDescriptionBalloon = true;
 	}
@@ -829,16 +829,16 @@ public class SelectStageUIController : SlidingPanelUIController
             switch (uiItem.type)
             {
                 case GameItemType.Magnet:
-                    item = Model.Data.pump;
+                    item = Model.Data.magnet;
                     break;
                 case GameItemType.Vortex:
-                    item = Model.Data.trap;
+                    item = Model.Data.vortex;
                     break;
                 case GameItemType.TimeBonus:
-                    item = Model.Data.presto;
+                    item = Model.Data.timeBonus;
                     break;
                 case GameItemType.PointBonus:
-                    item = Model.Data.spray;
+                    item = Model.Data.pointBonus;
                     break;
                 default:
                     item = null;

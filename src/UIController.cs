@@ -984,10 +984,10 @@ public class UIController :Module
 			int item_id = 0;
 			switch ( item_type )
 			{
-				case GameItemType.Magnet:    item_id = WaterToss.Model.Data.pump.id;     break;
-				case GameItemType.Vortex:    item_id = WaterToss.Model.Data.trap.id;     break;
-				case GameItemType.TimeBonus: item_id = WaterToss.Model.Data.presto.id; break;
-				case GameItemType.BlueStaff: item_id = WaterToss.Model.Data.fan.id; break;
+				case GameItemType.Magnet:    item_id = WaterToss.Model.Data.magnet.id;     break;
+				case GameItemType.Vortex:    item_id = WaterToss.Model.Data.vortex.id;     break;
+				case GameItemType.TimeBonus: item_id = WaterToss.Model.Data.timeBonus.id; break;
+				case GameItemType.BlueStaff: item_id = WaterToss.Model.Data.blueStaff.id; break;
 			}
 			name = WaterToss.Model.Data.ItemIdToServerName( item_id );
 			// If the item has no server name or no shop entry, the press does nothing, not even a

@@ -212,7 +212,7 @@ public class WaterTossController : Module
   [Handler]
   public void Handler_StageTimeOver(WaterToss.StageInfo.TimeOvering e)
   {
-    var bonus = WaterToss.Model.GameInfo.GetUnlimitedItem(WaterToss.Model.Data.presto);
+    var bonus = WaterToss.Model.GameInfo.GetUnlimitedItem(WaterToss.Model.Data.timeBonus);
     // When time runs out, a TimeBonus is spent only if the player holds the unlimited time-bonus
     // item.
     if (bonus != null)

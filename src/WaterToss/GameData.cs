@@ -568,17 +568,17 @@ namespace WaterToss
 		/// </summary>
 		public const int TutorialGuideStageId = 42; 
 
-		public Item pump;
+		public Item magnet;
 
-		public Item trap;
+		public Item vortex;
 
-		public Item presto;
+		public Item timeBonus;
 
-		public Item spray;
+		public Item pointBonus;
 
-		public Item fan;
+		public Item blueStaff;
 
-		public Item manager;
+		public Item heart;
 
 		private static Comparison<City> SortCityComparison1;
 
@@ -1049,12 +1049,12 @@ namespace WaterToss
 		{
 			// Item ids 1 through 6 must exist in the item table, or this throws
 			// KeyNotFoundException and aborts PostLoad.
-			pump = itemTable[1];
-			trap = itemTable[2];
-			presto = itemTable[3];
-			spray = itemTable[4];
-			fan = itemTable[5];
-			manager = itemTable[6];
+			magnet = itemTable[1];
+			vortex = itemTable[2];
+			timeBonus = itemTable[3];
+			pointBonus = itemTable[4];
+			blueStaff = itemTable[5];
+			heart = itemTable[6];
 
 			foreach (var collectionPair in collectionTable) {
 				for (int i = 0; i < collectionPair.Value.setIds.Length; ++i) {

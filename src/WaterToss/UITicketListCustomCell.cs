@@ -242,34 +242,34 @@ namespace WaterToss
             if (data.magnet > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.pump.name, data.magnet));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.magnet.name, data.magnet));
                 works++;
             }
 
             if (data.vortex > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.trap.name, data.vortex));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.vortex.name, data.vortex));
                 works++;
             }
 
             if (data.clock > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.presto.name, data.clock)); 
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.timeBonus.name, data.clock)); 
                 works++;
             }
             
             if(data.gold > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.spray.name, data.gold));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.pointBonus.name, data.gold));
                 works++;
             }
             if(data.bstaff > 0)
             {
                 sb.Append(GetSeperator(works));
-                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.fan.name, data.bstaff));
+                sb.Append(Model.Localization.Format(0xCB19856E, Model.Data.blueStaff.name, data.bstaff));
                 works++;
             }
             return sb.ToString();

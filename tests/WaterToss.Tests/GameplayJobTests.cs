@@ -143,7 +143,7 @@ namespace WaterToss.Tests
         public void The_time_bonus_holds_the_clock_for_its_gauge_then_it_runs_again()
         {
             Play(1);
-            GameData.Item bonus = Model.Data.presto;
+            GameData.Item bonus = Model.Data.timeBonus;
             Model.GameInfo.UnlockItem(bonus);
             Model.GameInfo.AddOrUpdate(bonus.id, new GameInfo.ItemInfo(2));
             // Bought in the stage: the purchase refreshes the item's button.
