@@ -107,7 +107,7 @@ namespace WaterToss
 			{
 				// Enum.Parse needs the exact member name and throws on an unknown or empty value.
 				// This differs from class and effect columns, which treat empty as a default.
-				type = (AchievementType)(int)Enum.Parse(typeof(AchievementType), (string)table["achievement"]);
+				type = (AchievementType)Enum.Parse(typeof(AchievementType), (string)table["achievement"]);
 				id = ToInt32(table["id"]);
 
 				for (int i = 0; i < param.Length; ++i) {
@@ -215,7 +215,7 @@ namespace WaterToss
 				string rawEffect = (string)table["set_effect"];
 				// With no set_effect, effectType keeps its default value.
 				if (!string.IsNullOrEmpty(rawEffect)) {
-					effectType = (BuffEffectType)(int)Enum.Parse(typeof(BuffEffectType), rawEffect);
+					effectType = (BuffEffectType)Enum.Parse(typeof(BuffEffectType), rawEffect);
 				}
 			}
 		};
@@ -254,7 +254,7 @@ namespace WaterToss
 				if (strClass.IsNullOrEmpty()) {
 					classType = CostumeClassType.General;
 				} else {
-					classType = (CostumeClassType)(int)Enum.Parse(typeof(CostumeClassType), strClass);
+					classType = (CostumeClassType)Enum.Parse(typeof(CostumeClassType), strClass);
 				}
 
                 string key;
@@ -267,7 +267,7 @@ namespace WaterToss
 					if (strEffect.IsNullOrEmpty()) {
 						effects[i] = BuffEffectType.None;
 					} else {
-						effects[i] = (BuffEffectType)(int)Enum.Parse(typeof(BuffEffectType), strEffect);
+						effects[i] = (BuffEffectType)Enum.Parse(typeof(BuffEffectType), strEffect);
 					}
 				}
 
@@ -494,7 +494,7 @@ namespace WaterToss
 
 			public GameCenterLeaderboard(Dictionary<string, object> table)
 			{
-				leaderboard = (GameCenterLeaderboardType)(int)Enum.Parse(typeof(GameCenterLeaderboardType), (string)table["leaderboard"]);
+				leaderboard = (GameCenterLeaderboardType)Enum.Parse(typeof(GameCenterLeaderboardType), (string)table["leaderboard"]);
 				id = ToInt32(table["id"]);
 				gameCenterId = table["game_center_id"] as string;
 			}
@@ -512,7 +512,7 @@ namespace WaterToss
 
 			public GameCenterAchievement(Dictionary<string, object> table)
 			{
-				type = (GameCenterAchievementType)(int)Enum.Parse(typeof(GameCenterAchievementType), (string)table["achievement"]);
+				type = (GameCenterAchievementType)Enum.Parse(typeof(GameCenterAchievementType), (string)table["achievement"]);
 				id = ToInt32(table["id"]);
 				gameCenterId = table["game_center_id"] as string;
 				valueParam = ToInt32(table["param"]);
