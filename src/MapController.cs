@@ -97,7 +97,7 @@ public class MapController : Module
         get { return MapCamera.zoomFactor; }
         set { MapCamera.zoomFactor = value; }
     }
-    public float jse { get { return 1.0f / zoom; } }
+    public float inverseZoom { get { return 1.0f / zoom; } }
 
     [SceneInjection("MapRoot", "tk2dCamera")]
     private Transform MapCameraTransform;

@@ -237,10 +237,10 @@ public class MapUIController : Module
     int m_cache_near_stage_number;
 
 
-	Vector2 m_virtual_leftbottom { get { return MapController.MapCoord_WorldMin + (ms_view_center + ms_view_margin) * m_map_controller.jse; } }
-	Vector2 m_virtual_righttop { get { return MapController.MapCoord_WorldMax - (ms_view_center + ms_view_margin) * m_map_controller.jse; } }
-	Vector2 m_real_lefttop { get { return m_virtual_leftbottom + ms_where_ami_gap*m_map_controller.jse; } }
-	Vector2 m_real_rightbottom { get { return m_virtual_righttop - ms_where_ami_gap*m_map_controller.jse; } }
+	Vector2 m_virtual_leftbottom { get { return MapController.MapCoord_WorldMin + (ms_view_center + ms_view_margin) * m_map_controller.inverseZoom; } }
+	Vector2 m_virtual_righttop { get { return MapController.MapCoord_WorldMax - (ms_view_center + ms_view_margin) * m_map_controller.inverseZoom; } }
+	Vector2 m_real_lefttop { get { return m_virtual_leftbottom + ms_where_ami_gap*m_map_controller.inverseZoom; } }
+	Vector2 m_real_rightbottom { get { return m_virtual_righttop - ms_where_ami_gap*m_map_controller.inverseZoom; } }
 
     static float easeOutBack(float start, float end, float value)
     {
@@ -1432,7 +1432,7 @@ public class MapUIController : Module
         m_center_stage_camera_manager.Update();
         m_camera_zoom_manager.Update();
 		
-        delta *= m_map_controller.jse;
+        delta *= m_map_controller.inverseZoom;
 
 		Vector2 camera_pos = m_map_controller.UnitToPixelCoord(m_map_root.localPosition);
         
