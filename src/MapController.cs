@@ -38,7 +38,7 @@ public class MapController : Module
     /// Unit extent = world extent / 1280. For example, 400 * 96 / 1280 = 30 units wide and 300 * 96
     /// / 1280 = 22.5 units high.
     /// </summary>
-    public static readonly Vector2 MapCoord_UnitMax = MapCoord_UnitMin + MapCoord_WorldDelta / 1280.0f;
+    public static readonly Vector2 MapCoord_UnitMax = MapCoord_UnitMin + MapCoord_WorldDelta / MAP_TILE_SIZE;
 
     public static readonly Vector2 MapCoord_UnitDelta = MapCoord_UnitMax - MapCoord_UnitMin;
 
