@@ -149,8 +149,8 @@ public class MapController : Module
 
     private List<MapPath.Path> MapPathList = new List<MapPath.Path>();
 
-    private List<Material> MapPathMaterialList_North = new List<Material>();
-    private List<Material> MapPathMaterialList_South = new List<Material>();
+    private List<Material> MapPathMaterialList_Static = new List<Material>();
+    private List<Material> MapPathMaterialList_Animated = new List<Material>();
 
     private bool NeedPreFogMap = false;
 
@@ -718,13 +718,13 @@ public class MapController : Module
     {
         if (kind == MapStageSetup.PathKind.DoNotNeedTicket)
         {
-            // Index 0 is the path without a ticket and index 1 is the path with a ticket. "North"
-            // holds the static materials and "South" the animated ones, as filled in PreparePath.
-            return (!animation) ? MapPathMaterialList_North[0] : MapPathMaterialList_South[0];
+            // Index 0 is the path without a ticket and index 1 is the path with a ticket. The static
+            // and animated lists are filled in PreparePath.
+            return (!animation) ? MapPathMaterialList_Static[0] : MapPathMaterialList_Animated[0];
         }
         if (kind == MapStageSetup.PathKind.NeedTicket)
         {
-            return (!animation) ? MapPathMaterialList_North[1] : MapPathMaterialList_South[1];
+            return (!animation) ? MapPathMaterialList_Static[1] : MapPathMaterialList_Animated[1];
         }
         return null;
     }
@@ -1028,16 +1028,16 @@ public class MapController : Module
     {
         Material item = Repository.Find("Path00_Mat") as Material;
         Material material = new Material(item);
-        MapPathMaterialList_North.Add(material);
+        MapPathMaterialList_Static.Add(material);
         Material item2 = Repository.Find("Path02_Mat") as Material;
         Material material2 = new Material(item2);
-        MapPathMaterialList_North.Add(material2);
+        MapPathMaterialList_Static.Add(material2);
         Material item3 = Repository.Find("AniPath01_Mat") as Material;
         Material material3 = new Material(item3);
-        MapPathMaterialList_South.Add(material3);
+        MapPathMaterialList_Animated.Add(material3);
         Material item4 = Repository.Find("AniPath03_Mat") as Material;
         Material material4 = new Material(item4);
-        MapPathMaterialList_South.Add(material4);
+        MapPathMaterialList_Animated.Add(material4);
     }
 
     /// <summary>
@@ -1211,9 +1211,9 @@ public class MapController : Module
         }
         BGOffsetX = 0f;
         // Only the animated path materials scroll. The static materials are left unchanged.
-        for (int i = 0; i < MapPathMaterialList_South.Count; ++i)
+        for (int i = 0; i < MapPathMaterialList_Animated.Count; ++i)
         {
-            Material material = MapPathMaterialList_South[i];
+            Material material = MapPathMaterialList_Animated[i];
             Vector2 mainTextureOffset = material.mainTextureOffset;
             mainTextureOffset.x -= num;
             // The offset is wrapped back into the 0..1 range so it does not drift without limit.
