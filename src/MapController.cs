@@ -1789,24 +1789,24 @@ public class MapController : Module
                 UpdateFog(overOpenStage);
             }
         }
-        ReadOnlyCollection<int> subwayStageList = Model.GameInfo.ReadyonlyClearedSideStages;
-        int totalFetusCount = subwayStageList.Count;
-        // Side stages are refreshed only when the subway list length has changed since the last
+        ReadOnlyCollection<int> clearedSideStages = Model.GameInfo.ReadyonlyClearedSideStages;
+        int clearedSideStageCount = clearedSideStages.Count;
+        // Side stages are refreshed only when the cleared list length has changed since the last
         // call. Each entry opens the stage right after it.
-        if (prevStageCount2 != totalFetusCount)
+        if (prevStageCount2 != clearedSideStageCount)
         {
-            for (int totalFetusIndex = 0; totalFetusIndex < totalFetusCount; totalFetusIndex++)
+            for (int i = 0; i < clearedSideStageCount; i++)
             {
-                int subwayOverStage = subwayStageList[totalFetusIndex] + 1;
-                Stage stage = GetStage(subwayOverStage);
+                int nextSideStage = clearedSideStages[i] + 1;
+                Stage stage = GetStage(nextSideStage);
                 if (stage != null)
                 {
-                    UpdateStageState(subwayOverStage, false, false);
-                    UpdateTicketPointState(subwayOverStage, false);
-                    UpdateFog(subwayOverStage);
+                    UpdateStageState(nextSideStage, false, false);
+                    UpdateTicketPointState(nextSideStage, false);
+                    UpdateFog(nextSideStage);
                 }
             }
-            prevStageCount2 = totalFetusCount;
+            prevStageCount2 = clearedSideStageCount;
         }
     }
 }
