@@ -537,21 +537,21 @@ public class MapController : Module
         // If two pinball stages are next to each other, count is 0. The division below then gives
         // NaN or infinity.
         int count = end - start + 1;
-        int num3 = 0;
-        int num4 = 0;
+        int clearedCount = 0;
+        int starSum = 0;
         for (int i = start; i <= end; i++)
         {
             StageRecord record;
             if (Model.GameInfo.DictReadOnlyClearRecordInfo.TryGetValue(i, out record))
             {
-                num3++;
-                num4 += record.star;
+                clearedCount++;
+                starSum += record.star;
             }
         }
         // Three stars is the maximum for each stage in the range.
         rangeOfCountSum = count * 3;
-        clearStarsSum = num4;
-        bonusRatio = Mathf.Pow((float)(num4 - num3) / (float)(2 * count), 2f) + 1f;
+        clearStarsSum = starSum;
+        bonusRatio = Mathf.Pow((float)(starSum - clearedCount) / (float)(2 * count), 2f) + 1f;
         bonusRatio += BuffEffectBuffer.g_BuffEffectBuffer.BonusGameMultiplierValue * 0.01f;
         bonusRatio = (float)Math.Round(bonusRatio, 2);
     }
@@ -924,20 +924,20 @@ public class MapController : Module
     public void GetNearestAreaInfoWithStage(int stageNumber, out string areaName, out int nearestRateOut, out int gainedStarOut)
     {
         areaName = MainStageList[stageNumber - 1].Setup.Info.countryLabelText;
-        int num = 0;
-        int num2 = 0;
-        int num3 = 0;
-        GetAreaInfoFromStage(stageNumber, out num, out num2, out gainedStarOut, out num3);
-        int num4;
-        if (0 < num)
+        int totalCount = 0;
+        int clearCount = 0;
+        int maxStar = 0;
+        GetAreaInfoFromStage(stageNumber, out totalCount, out clearCount, out gainedStarOut, out maxStar);
+        int nearestRate;
+        if (0 < totalCount)
         {
-            num4 = 100 * num2 / num;
+            nearestRate = 100 * clearCount / totalCount;
         }
         else
         {
-            num4 = 0;
+            nearestRate = 0;
         }
-        nearestRateOut = num4;
+        nearestRateOut = nearestRate;
     }
 
     /// <summary>
