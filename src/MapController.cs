@@ -1509,7 +1509,7 @@ public class MapController : Module
         Vehicles.gameObject.SetActive(isParts);
     }
 
-    [Handler((object)"Map")]
+    [Handler("Map")]
     public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed message)
     {
         ActivateMapParts(message.isVisible);
