@@ -318,7 +318,7 @@ public class MapController : Module
 
         public bool IsSideStage()
         {
-            return StageNumber >= 5000;
+            return StageNumber >= GameData.SideStageStartIndex;
         }
 
     }
