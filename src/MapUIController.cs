@@ -1613,7 +1613,7 @@ public class MapUIController : Module
 	{
         // Only stage numbers of 5000 or more are placed in this region; lower numbers give (0,0),
         // which GetViewingRegion never treats as inside.
-        if(m_cache_near_stage_number < 5000)
+        if(m_cache_near_stage_number < GameData.SideStageStartIndex)
 			return Vector2.zero;
 
 		Transform trans = m_map_controller.GetStageTransform(m_cache_near_stage_number);
