@@ -1617,9 +1617,7 @@ public class MapUIController : Module
 			return Vector2.zero;
 
 		Transform trans = m_map_controller.GetStageTransform(m_cache_near_stage_number);
-		Vector2 api = m_map_camera.camera.WorldToViewportPoint(trans.position);
-
-		return api;
+		return m_map_camera.camera.WorldToViewportPoint(trans.position);
 	}
 
 	float GetRealScreenWidth()
