@@ -48,15 +48,15 @@ public static class MapPath
 
     public static GameObject SpawnPathObject(Material material, Transform parent, string objectName)
     {
-        GameObject why_ObjectPathDo = Helper.SpawnPooledPrefabObject("UI", "Path_Prefab", "MapController.DeployPathSegment()");
-        why_ObjectPathDo.name = objectName;
+        GameObject pathObject = Helper.SpawnPooledPrefabObject("UI", "Path_Prefab", "MapController.DeployPathSegment()");
+        pathObject.name = objectName;
 
-        Transform objectTransform = why_ObjectPathDo.transform;
+        Transform objectTransform = pathObject.transform;
         objectTransform.parent = parent;
         objectTransform.localPosition = new Vector3(0, 0, 0.1f);
-        why_ObjectPathDo.renderer.material = material;
+        pathObject.renderer.material = material;
 
-        return why_ObjectPathDo;
+        return pathObject;
     }
 
     /// <summary>
