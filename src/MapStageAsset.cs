@@ -55,16 +55,16 @@ public class MapStageAsset : UnityEngine.ScriptableObject
 
     public static bool LoadMapStageAsset(out List<Data> data)
     {
-        MapStageAsset potion = Resources.Load(CONTAINER_NAME, typeof(MapStageAsset)) as MapStageAsset;
-        if (potion == null)
+        MapStageAsset asset = Resources.Load(CONTAINER_NAME, typeof(MapStageAsset)) as MapStageAsset;
+        if (asset == null)
         {
             data = null;
             return false;
         }
 
         // The returned list is the asset's own list, taken before the asset is unloaded.
-        data = potion._data;
-        Resources.UnloadAsset(potion);
+        data = asset._data;
+        Resources.UnloadAsset(asset);
 
         return true;
     }
