@@ -34,11 +34,11 @@ public class RandomRecordPicker
 
             // Picks evenly spaced positions. With 10 records and 3 wanted, the step is 0.25 and
             // the picks are indices 2, 5 and 7.
-            float detectDist = 1.0f / (realCount + 1);
+            float step = 1.0f / (realCount + 1);
             
             for (int i = 0; i < realCount; i++)
             {
-                float selectionPercent = detectDist * (i + 1);
+                float selectionPercent = step * (i + 1);
 
                 int selectedIndex = (int)(recordCount * selectionPercent);
                 // AddIfNotExist keeps the same record from showing twice.
