@@ -31,7 +31,7 @@ public class UICollectionSetCell : MonoBehaviour
         int cellCount = Cells.Length;
 
         int collectionCount = myCollectionList.Count;
-        int runningMeterInStage = Model.GameInfo.NextStage;
+        int nextStage = Model.GameInfo.NextStage;
 
         for (int i = 0; i < cellCount; ++i)
         {
@@ -56,7 +56,7 @@ public class UICollectionSetCell : MonoBehaviour
             {
                 cell.backgroundTexture.color = cellIconColor;
             }
-            else if (collection.dropStageEnd < runningMeterInStage)
+            else if (collection.dropStageEnd < nextStage)
             {
                 cell.backgroundTexture.color = hideCellBackgroundColor;
             }
