@@ -21,11 +21,11 @@ public class StageRecord
 	public int		EarnedGold;
 	public int		EarnedMileage;
 
-	public Dictionary<string, int>	missionArriveCityMap;
+	public Dictionary<string, int>	usedItems;
 
 	public StageRecord()
 	{
-		this.missionArriveCityMap = new Dictionary<string, int>();
+		this.usedItems = new Dictionary<string, int>();
 	}
 
 	public static StageRecord From(ParseObject tParseRes)

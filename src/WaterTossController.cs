@@ -1046,7 +1046,7 @@ public class WaterTossController : Module
       ,
       user_level = WaterToss.Model.GameInfo.NextStage
       ,
-      records = WaterToss.Model.GameInfo.localRecord.missionArriveCityMap
+      records = WaterToss.Model.GameInfo.localRecord.usedItems
     };
     GameSystem.Dispatch(scr);
 

@@ -921,7 +921,7 @@ namespace Cloud
                 data.Add("Mileage", record.EarnedMileage);
                 data.Add("Timestamp", record.lastPlayTime);
                 data.Add("TryUntilClear", record.replayCount);
-                data.Add("UsedItems", record.missionArriveCityMap);
+                data.Add("UsedItems", record.usedItems);
                 records.Add(data);
             }
 			_call.Parameters.Add("Records", records);

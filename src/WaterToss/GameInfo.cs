@@ -939,7 +939,7 @@ namespace WaterToss
                         record.firstClearTm = time_binary;
 
                         JsonTextReaderExtMethod.FindObject(json, "TryCount", out record.replayCount);
-                        record.missionArriveCityMap = new Dictionary<string, int>();
+                        record.usedItems = new Dictionary<string, int>();
 			            if (JsonTextReaderExtMethod.FindProperty(json, "UsedItems"))
 			            {
                             int	usedItemsCount = 0;
@@ -953,7 +953,7 @@ namespace WaterToss
                                     int usedItemCount = 0;
                                     JsonTextReaderExtMethod.FindObject(json, "Id", out issuedItemType);
                                     JsonTextReaderExtMethod.FindObject(json, "Count", out usedItemCount);
-                                    record.missionArriveCityMap.AddIfNotExist(issuedItemType, usedItemCount);
+                                    record.usedItems.AddIfNotExist(issuedItemType, usedItemCount);
                                 }
                             }
                         }
@@ -1217,7 +1217,7 @@ namespace WaterToss
                         record.firstClearTm = time_binary;
 
                         JsonTextReaderExtMethod.FindObject(json, "TryCount", out record.replayCount);
-                        record.missionArriveCityMap = new Dictionary<string, int>();
+                        record.usedItems = new Dictionary<string, int>();
 
                         if (JsonTextReaderExtMethod.FindProperty(json, "UsedItems"))
                         {
@@ -1232,7 +1232,7 @@ namespace WaterToss
                                     int usedItemCount = 0;
                                     JsonTextReaderExtMethod.FindObject(json, "Id", out issuedItemType);
                                     JsonTextReaderExtMethod.FindObject(json, "Count", out usedItemCount);
-                                    record.missionArriveCityMap.AddIfNotExist(issuedItemType, usedItemCount);
+                                    record.usedItems.AddIfNotExist(issuedItemType, usedItemCount);
                                 }
                             }
                         }
@@ -1360,11 +1360,11 @@ namespace WaterToss
                 JsonTextWriterExtMethod.WriteKeyValue(json, "FirstClearTime", value.firstClearTm.ToBinary().ToString());
                 JsonTextWriterExtMethod.WriteKeyValue(json, "TryCount", value.replayCount);
                 JsonTextWriterExtMethod.WriteStartObject(json, "UsedItems");
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Count", value.missionArriveCityMap.Count);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Count", value.usedItems.Count);
                 JsonTextWriterExtMethod.WriteStartArray(json, "UsedItem");
-                for (int i = 0; i < value.missionArriveCityMap.Count; ++i)
+                for (int i = 0; i < value.usedItems.Count; ++i)
                 {
-                    var pair = value.missionArriveCityMap.ElementAt(i);
+                    var pair = value.usedItems.ElementAt(i);
                     json.WriteStartObject();
                     JsonTextWriterExtMethod.WriteKeyValue(json, "Id", pair.Key);
                     JsonTextWriterExtMethod.WriteKeyValue(json, "Count", pair.Value);                                    
@@ -1394,11 +1394,11 @@ namespace WaterToss
                 JsonTextWriterExtMethod.WriteKeyValue(json, "FirstClearTime", value.firstClearTm.ToBinary().ToString());
                 JsonTextWriterExtMethod.WriteKeyValue(json, "TryCount", value.replayCount);
                 JsonTextWriterExtMethod.WriteStartObject(json, "UsedItems");
-                JsonTextWriterExtMethod.WriteKeyValue(json, "Count", value.missionArriveCityMap.Count);
+                JsonTextWriterExtMethod.WriteKeyValue(json, "Count", value.usedItems.Count);
                 JsonTextWriterExtMethod.WriteStartArray(json, "UsedItem");
-                for (int i = 0; i < value.missionArriveCityMap.Count; ++i)
+                for (int i = 0; i < value.usedItems.Count; ++i)
                 {
-                    var pair = value.missionArriveCityMap.ElementAt(i);
+                    var pair = value.usedItems.ElementAt(i);
                     json.WriteStartObject();
                     JsonTextWriterExtMethod.WriteKeyValue(json, "Id", pair.Key);
                     JsonTextWriterExtMethod.WriteKeyValue(json, "Count", pair.Value);                                    
@@ -1522,7 +1522,7 @@ namespace WaterToss
             // 999 is only a starting time. SetStageClear overwrites it with the real clear time.
             localRecord.time = 999.0f;
             localRecord.lastPlayTime = System.DateTime.UtcNow;
-            localRecord.missionArriveCityMap.Clear();
+            localRecord.usedItems.Clear();
             localRecord.firstClearTm = System.DateTime.UtcNow;
 
             StageRecord checkRecord = null;
@@ -1563,7 +1563,7 @@ namespace WaterToss
             record.EarnedGold = 0;
             record.EarnedMileage = 0;
             record.firstClearTm = System.DateTime.UtcNow;
-            record.missionArriveCityMap = localRecord.missionArriveCityMap;
+            record.usedItems = localRecord.usedItems;
 
             var prevRecord = this.dictClearRecordInfo.GetOrDefault(stageNumber);
             if (prevRecord != null)
@@ -1574,7 +1574,7 @@ namespace WaterToss
                 isNewRecord = (time < prevTime);
                 prevRecord.time = Math.Min(time, prevTime);
                 prevRecord.star = Math.Max(prevRecord.star, star);
-                prevRecord.missionArriveCityMap = localRecord.missionArriveCityMap;
+                prevRecord.usedItems = localRecord.usedItems;
             }
             else
             {
@@ -1955,13 +1955,13 @@ namespace WaterToss
                     AddOrUpdate(information.id, new ItemInfo(item.Count - 1));
                 }
 
-                if (this.localRecord.missionArriveCityMap.ContainsKey(information.serverName))
+                if (this.localRecord.usedItems.ContainsKey(information.serverName))
                 {
-                    this.localRecord.missionArriveCityMap[information.serverName]++;
+                    this.localRecord.usedItems[information.serverName]++;
                 }
                 else
                 {
-                    this.localRecord.missionArriveCityMap.Add(information.serverName, 1);
+                    this.localRecord.usedItems.Add(information.serverName, 1);
                 }
             }
             else
@@ -2004,7 +2004,7 @@ namespace WaterToss
                 record.replayCount = 1;
                 record.EarnedGold = 0;
                 record.EarnedMileage = 0;
-                record.missionArriveCityMap = new Dictionary<string, int>();
+                record.usedItems = new Dictionary<string, int>();
 
                 this.dictClearRecordInfo.Add(i, record);
             }
@@ -2088,7 +2088,7 @@ namespace WaterToss
             // count given.
             if (modeController != null && modeController.state.Equals(ModeController.State.Game))
             {
-                Dictionary<string, int> usedItems = Model.GameInfo.localRecord.missionArriveCityMap;
+                Dictionary<string, int> usedItems = Model.GameInfo.localRecord.usedItems;
                 if (usedItems.ContainsKey(stringKey))
                 {
                     int usedItemCount = usedItems[stringKey];

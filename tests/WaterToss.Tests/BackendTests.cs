@@ -276,7 +276,7 @@ namespace WaterToss.Tests
             // Three magnets bought; one used in a try that is synced.
             CloudFunctions.Call("PurchaseItem", new Dictionary<string, object> { ["ItemId"] = "magnet" });
             var used = Record(1);
-            used.missionArriveCityMap["magnet"] = 1;
+            used.usedItems["magnet"] = 1;
             Model.GameInfo.AddOrUpdate(1, used, false);
             GameSystem.Dispatch(new WaterTossController.StageClearRecord());
             World.Until(() => heard.syncs.Any(s => s.Uploaded));
