@@ -949,11 +949,11 @@ namespace WaterToss
                             {
                                 for (var j = 0; j < usedItemsCount; j++)
                                 {
-                                    string issuedItemType = string.Empty;
+                                    string itemId = string.Empty;
                                     int usedItemCount = 0;
-                                    JsonTextReaderExtMethod.FindObject(json, "Id", out issuedItemType);
+                                    JsonTextReaderExtMethod.FindObject(json, "Id", out itemId);
                                     JsonTextReaderExtMethod.FindObject(json, "Count", out usedItemCount);
-                                    record.usedItems.AddIfNotExist(issuedItemType, usedItemCount);
+                                    record.usedItems.AddIfNotExist(itemId, usedItemCount);
                                 }
                             }
                         }
@@ -1228,11 +1228,11 @@ namespace WaterToss
                             {
                                 for (int j = 0; j < usedItemsCount; j++)
                                 {
-                                    string issuedItemType = string.Empty;
+                                    string itemId = string.Empty;
                                     int usedItemCount = 0;
-                                    JsonTextReaderExtMethod.FindObject(json, "Id", out issuedItemType);
+                                    JsonTextReaderExtMethod.FindObject(json, "Id", out itemId);
                                     JsonTextReaderExtMethod.FindObject(json, "Count", out usedItemCount);
-                                    record.usedItems.AddIfNotExist(issuedItemType, usedItemCount);
+                                    record.usedItems.AddIfNotExist(itemId, usedItemCount);
                                 }
                             }
                         }
