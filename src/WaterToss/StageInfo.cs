@@ -183,9 +183,9 @@ namespace WaterToss {
 			this.isItemUsedInThisEpisode	= false;
 			this.consecutiveInGarbbageCount	= cityGameData.fGarbbageCount;
 
-			LoginController.QueryLoggedIn ctlr = new LoginController.QueryLoggedIn ();
-			GameSystem.Dispatch(ctlr);
-			this.isRewardAdExpendTime	= ctlr.Success && ctlr.IsLoggedIn;
+			LoginController.QueryLoggedIn query = new LoginController.QueryLoggedIn ();
+			GameSystem.Dispatch(query);
+			this.isRewardAdExpendTime	= query.Success && query.IsLoggedIn;
 			this.mileageRatioIncreaseTimeBonus = 1f;
 			this.harvestedPoint = 0;
 			this.tossableParaboraSpeedAmongAngle = cityGameData.tossableParaboraSpeedAmongAngle;
