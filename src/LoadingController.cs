@@ -524,14 +524,14 @@ public class LoadingController : Module
 		// Backgroud, Tutorial, Costume 3개의 DLC가 다운로드된 상태이어야
 		// 다운로드가 완료된다.
 		//================================================================//
-		int seed = ( ( m_DLCTutorial.IsLoaded ? 1 : 0 ) + ( m_DLCBackground.IsLoaded ? 1 : 0 ) );
+		int loadedDlcCount = ( ( m_DLCTutorial.IsLoaded ? 1 : 0 ) + ( m_DLCBackground.IsLoaded ? 1 : 0 ) );
 		
 		// Background and Tutorial that already have their DLC each count a full third. The pack
 		// being downloaded adds its byte fraction to the last third. For example, with one pack
 		// present and 50 of 200 bytes received, the result is 1/3 + 1/3 * 0.25 = 0.4167. TotalSize
 		// must be nonzero.
 		DownloadProgress =
-				( 1.0f / 3.0f ) * seed +
+				( 1.0f / 3.0f ) * loadedDlcCount +
 				( 1.0f / 3.0f ) * ( ( float )message.Cur / ( float )message.Total );
 	}
 	
