@@ -39,7 +39,7 @@ public class TimeGauge : MonoBehaviour
 		get { return this.isBuffing; }
 	}
 
-	public float remainTime
+	public float elapsedTime
 	{
 		get { return this.durationCounter; }
 	}
