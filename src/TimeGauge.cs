@@ -11,7 +11,7 @@ public class TimeGauge : MonoBehaviour
 	const float BUFF_TIME = 5f;	//TimeGauge 시간이 지나기 5초전에 깜빡합니다.
 	public UISprite gaugeAtlas;
 
-	Material textureCache;
+	Material gaugeMaterial;
 	UISprite backgroundSprite;
 	bool isStarted;
 
@@ -134,16 +134,16 @@ public class TimeGauge : MonoBehaviour
 
 		// Takes the first child Renderer's material instance; the shader is fed through _GaugeTex,
 		// _GaugeUV and _Gauge.
-		this.textureCache = this.GetComponentInChildren<Renderer>().material;
-		this.textureCache.SetTexture( "_GaugeTex", this.gaugeAtlas.mainTexture );
-		this.textureCache.SetVector( "_GaugeUV", new Vector4(uv.x, uv.y, uv.width, uv.height) );
+		this.gaugeMaterial = this.GetComponentInChildren<Renderer>().material;
+		this.gaugeMaterial.SetTexture( "_GaugeTex", this.gaugeAtlas.mainTexture );
+		this.gaugeMaterial.SetVector( "_GaugeUV", new Vector4(uv.x, uv.y, uv.width, uv.height) );
 	}
 
 	void SetGauge(float gaugeRatio)
 	{
-		if (this.textureCache == null)
+		if (this.gaugeMaterial == null)
 			return;
 		
-		this.textureCache.SetFloat( "_Gauge", gaugeRatio );
+		this.gaugeMaterial.SetFloat( "_Gauge", gaugeRatio );
 	}
 }
