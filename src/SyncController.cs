@@ -50,7 +50,7 @@ public class SyncController : Module
     Dictionary<string, object> bufferedNewAchievements;    // Buffered NewAchievements
     Dictionary<string, object> bufferedIncreasedAchievements;    // Buffered IncreasedAchievements
     Dictionary<string, object> bufferedMaxAchievements;    // Buffered MaxAchievements
-    int bufferedCoin;    // Buffered Coin
+    int bufferedSharkFeedingCount;    // Buffered SharkFeedingCount
 
 
     [Handler]
@@ -94,7 +94,7 @@ public class SyncController : Module
             bufferedNewAchievements = null;
             bufferedIncreasedAchievements = null;
             bufferedMaxAchievements = null;
-            bufferedCoin = 0;
+            bufferedSharkFeedingCount = 0;
         }
     }
 
@@ -226,11 +226,11 @@ public class SyncController : Module
                 costumes.AddIfNotExist(item.Key.ToString(), value);
             }
 
-        var coin = Model.GameInfo.SharkFeedingCount;
-        if (coin == 0 && bufferedCoin > 0)
-            coin = bufferedCoin;
+        var sharkFeedingCount = Model.GameInfo.SharkFeedingCount;
+        if (sharkFeedingCount == 0 && bufferedSharkFeedingCount > 0)
+            sharkFeedingCount = bufferedSharkFeedingCount;
 
-        UploadAchievement.CallAsync(achievements, collections, costumes, coin).Response.ResponseMessageId = arg;
+        UploadAchievement.CallAsync(achievements, collections, costumes, sharkFeedingCount).Response.ResponseMessageId = arg;
     }
 
     void UploadLocalRecord(object arg)
