@@ -30,8 +30,8 @@ public class SyncController : Module
         public bool Pending;
         public bool Uploaded;
         public SyncError Error = SyncError.Failed;
-        public int ServerValue1;
-        public int ServerValue2;
+        public int Gold;
+        public int Mileage;
         public Dictionary<string, object> MinItems;
     }
 
@@ -266,7 +266,7 @@ public class SyncController : Module
         return false;
     }
 
-    void ResponseSuccess(object arg, bool uploaded, int serverValue1 = 0, int serverValue2 = 0, Dictionary<string, object> minItems = null)
+    void ResponseSuccess(object arg, bool uploaded, int gold = 0, int mileage = 0, Dictionary<string, object> minItems = null)
     {
         if (uploaded && RemainRequests())
             UploadAchievements(arg);
@@ -275,7 +275,7 @@ public class SyncController : Module
             var res = new SyncResponse()
             {
                 Success = true, Uploaded = uploaded,
-                ServerValue1 = serverValue1, ServerValue2 = serverValue2,
+                Gold = gold, Mileage = mileage,
                 MinItems = minItems
             };
             GameSystem.Dispatch(res, arg);
