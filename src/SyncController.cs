@@ -240,7 +240,7 @@ public class SyncController : Module
 
         if (!GameSystem.Config.GetBool("SideStage"))
         {
-            recordList.RemoveAll(record => record.stage >= 5000);
+            recordList.RemoveAll(record => record.stage >= GameData.SideStageStartIndex);
         }
 
         if (isPlayingStage && recordList.Count > 0)
