@@ -424,16 +424,16 @@ public class StagePresentation : Melvezo.Module
 
         // The target alpha falls to 0 during the last second, so the popup has faded out before it
         // is reset.
-        float bv = ( curtime + 1 < m_TutorialPOP_FinishTime ) ? 1 : 0;
+        float targetAlpha = ( curtime + 1 < m_TutorialPOP_FinishTime ) ? 1 : 0;
 
         // 만약 골드 먹으면 3초 대기
         if (curtime <  m_PocketEffectExecTime + 3.0f )
         {
-            bv = 0;
+            targetAlpha = 0;
         }
 
         // for Transition Effect
-        m_TutorialPOP_Alpha += (bv - m_TutorialPOP_Alpha) * delta;
+        m_TutorialPOP_Alpha += (targetAlpha - m_TutorialPOP_Alpha) * delta;
 
 
         // Every child widget is fetched again each frame, so widgets added later pick up the alpha
