@@ -480,10 +480,10 @@ public class StagePresentation : Melvezo.Module
     // 골드 가이드 스테이지
     bool CanControlGoldMarker()
     {
-        int difficultyID = WaterToss.Model.StageInfo.stageId;
+        int stageId = WaterToss.Model.StageInfo.stageId;
 
-        if (WaterToss.Model.Data.IsGoldGuideStage(difficultyID) ||
-            WaterToss.Model.Data.IsBlockGoldStage(difficultyID))
+        if (WaterToss.Model.Data.IsGoldGuideStage(stageId) ||
+            WaterToss.Model.Data.IsBlockGoldStage(stageId))
         {
             return false;
         }
