@@ -196,19 +196,19 @@ public class SelectPinballUIController : SlidingPanelUIController
 
 	private void SetMileageBuffLabel()
 	{
-		int needByKeyCount = 0;
-		int myKeyCount = 0;
+		int maxStarCount = 0;
+		int myStarCount = 0;
 		float bonusRatio = 0f;
 
 		mapController.GetPinballBonusMultiplier (this.selectedStageNo,
-		                                        out needByKeyCount,
-		                                        out myKeyCount,
+		                                        out maxStarCount,
+		                                        out myStarCount,
 		                                        out bonusRatio);
 
 		// Ratio becomes a whole percent; e.g. 0.255 rounds to 26 and shows "26%".
 		int percentage = Mathf.RoundToInt(bonusRatio * 100f);
 		mileageBuffLabel.text = string.Format ("{0}%", percentage);
-		myStarLabel.text = string.Format ("{0}/{1}", myKeyCount, needByKeyCount);
+		myStarLabel.text = string.Format ("{0}/{1}", myStarCount, maxStarCount);
 	}
 
 	private void SetMyGoldLabel()
