@@ -556,9 +556,9 @@ public class SelectStageUIController : SlidingPanelUIController
     #region | Operations |
 
     //override ------------------------------------------    
-	protected override void BeginPanelInnerTween(bool useTween = true, bool in_call = true, float offset = -1500f)
+	protected override void BeginPanelInnerTween(bool playSound = true, bool isPlayBackgroundTween = true, float offset = -1500f)
 	{
-		base.BeginPanelInnerTween(useTween, in_call, offset);
+		base.BeginPanelInnerTween(playSound, isPlayBackgroundTween, offset);
 
         // 메이저 도시면 배경을 핑크 한장짜리로 표시한다.
         var city = Model.Data.FindCity(StageNumber);
