@@ -157,11 +157,11 @@ public class StageFailedUIController : SlidingPanelUIController
 	#endregion
 
 	#region Tween
-	protected override void BeginPanelInnerTween(bool outter = true, bool inner = true,float Pos = -1500f)
+	protected override void BeginPanelInnerTween(bool playSound = true, bool isPlayBackgroundTween = true,float offset = -1500f)
 	{
 		// Arguments are ignored in favour of fixed values, so this panel always slides its inner
 		// part in from -1500.
-		base.BeginPanelInnerTween(outter, true,- 1500f);
+		base.BeginPanelInnerTween(playSound, true,- 1500f);
 		MasterAudio.PlaySound("Notice", 1);
 	}
 
