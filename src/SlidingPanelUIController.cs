@@ -62,8 +62,7 @@ public class SlidingPanelUIController : Module
       MasterAudio.PlaySound("SelectStage_Beep");
     }
 
-    float outterOffset = offset;
-    InnerTween(outterOffset, isPlayBackgroundTween);
+    InnerTween(offset, isPlayBackgroundTween);
   }
   
   protected virtual void OnFinishPanelInnerTween()
