@@ -156,9 +156,9 @@ public class SelectPinballUIController : SlidingPanelUIController
 		}
 	}
 	
-	protected override void BeginPanelInnerTween(bool isFromLeft = true, bool isTweenBackground = true, float outerDistance = -1500)
+	protected override void BeginPanelInnerTween(bool playSound = true, bool isPlayBackgroundTween = true, float offset = -1500)
 	{
-		base.BeginPanelInnerTween(isFromLeft, isTweenBackground, outerDistance);
+		base.BeginPanelInnerTween(playSound, isPlayBackgroundTween, offset);
 		
 		// When starting a game the background is left as is so it stays during the transition.
 		if (needToStartGame == false) {
@@ -166,9 +166,9 @@ public class SelectPinballUIController : SlidingPanelUIController
 		}
 	}
 	
-	protected override void BeginPanelOuterTween(bool isToLeft = true, float outerDistance = 1500)
+	protected override void BeginPanelOuterTween(bool isPlayBackgroundTween = true, float outterOffset = 1500)
 	{
-		base.BeginPanelOuterTween(isToLeft, outerDistance);
+		base.BeginPanelOuterTween(isPlayBackgroundTween, outterOffset);
 		
 		if (needToStartGame == false) {
 			TweenMaker.BackgroundOuter(backgroundSprite);
