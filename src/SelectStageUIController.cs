@@ -589,9 +589,9 @@ public class SelectStageUIController : SlidingPanelUIController
 			showDescriptionBalloon = false;
 		}
 	}
-	protected override void BeginPanelOuterTween(bool useTween = true, float offset = 1500f)
+	protected override void BeginPanelOuterTween(bool isPlayBackgroundTween = true, float outterOffset = 1500f)
 	{
-		base.BeginPanelOuterTween(useTween, offset);
+		base.BeginPanelOuterTween(isPlayBackgroundTween, outterOffset);
 
 		if (!IsStartingGame)
 		{
