@@ -343,7 +343,7 @@ public class StageClearUIController : SlidingPanelUIController
 	private void UpdateRecordLabel()
 	{
 		// Whole minutes and leftover seconds, e.g. 125.7s gives 2 and 5, shown as "02m 05s".
-		var clearMinutes = (int)((float)Model.StageInfo.overTime/60f);
+		var clearMinutes = (int)(Model.StageInfo.overTime/60f);
 		var clearSeconds = (int)(Model.StageInfo.overTime - (clearMinutes*60));
 
 		mRecordLabel.text = string.Format(kClearTimeFormatString, clearMinutes, clearSeconds);
