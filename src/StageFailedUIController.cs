@@ -220,7 +220,7 @@ public class StageFailedUIController : SlidingPanelUIController
 
 	private void UpdateRecordLabel()
 	{
-		var clearMinutes = (int)((float)Model.StageInfo.maxTime/60f);
+		var clearMinutes = (int)(Model.StageInfo.maxTime/60f);
 		var clearSeconds = (int)(Model.StageInfo.maxTime - (clearMinutes*60));
 		
 		mLimitTimeLabel.text = string.Format(kClearTimeFormatString, clearMinutes, clearSeconds);
