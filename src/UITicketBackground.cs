@@ -172,7 +172,7 @@ public class UITicketBackground : MonoBehaviour
 
         // These decorations are direct children of this object, not of WithPattern, and are shown
         // only with reserveCutLine.
-        for (int i = 0; i < (int)transform.childCount; i++)
+        for (int i = 0; i < transform.childCount; i++)
         {
             GameObject child = transform.GetChild(i).gameObject;
             bool check = false;
