@@ -82,14 +82,14 @@ public class UITicketBackground : MonoBehaviour
                 {
                     cutLineContentsSprite = s;
                 }
-                else if (((int)Part.BottomLeft <= (int)part
-                        && (int)part <= (int)Part.BottomRight))
+                else if ((Part.BottomLeft <= part
+                        && part <= Part.BottomRight))
                 {
                     contentsList.Add(s);
                 }
                 // CutLine and CutLineContents are hidden when reserveCutLine is false; the other
                 // parts are always shown.
-                if (reserveCutLine || ((int)Part.CutLine <= (int)part) == false)
+                if (reserveCutLine || (Part.CutLine <= part) == false)
                 {
                     child.SetActive(true);
                 }
