@@ -18,9 +18,9 @@ public class TutorialUIController : Melvezo.Module
 
 	private readonly static Rect TapGuideRange = new Rect(-175f, -10f, 120f, 70f);
 
-	private readonly static Vector2 MarkerPos = new Vector2(300f, 136f);
+	private readonly static Vector2 MarkerBoxSize = new Vector2(300f, 136f);
 
-	private readonly static Vector2 GoldGuideMarkPos = new Vector2(200f, 136f);
+	private readonly static Vector2 GoldGuideMarkBoxSize = new Vector2(200f, 136f);
 
 	private const int MaxFrameBoxTapCount = 2;
 	private const int GuideBalloonDepth = 2;
@@ -417,8 +417,8 @@ public class TutorialUIController : Melvezo.Module
 		{
 			// Overrides the default box size of 300x136 that UpdateGuideObject set, giving the
 			// gold balloon a 200x136 box.
-			box.width = (int)GoldGuideMarkPos.x;
-			box.height = (int)GoldGuideMarkPos.y;
+			box.width = (int)GoldGuideMarkBoxSize.x;
+			box.height = (int)GoldGuideMarkBoxSize.y;
 		}
 
 		TweenScale innerTween_Gold = TweenMaker.GuideBalloonInnerScale(spawnedGuideBalloonGold);
@@ -783,8 +783,8 @@ public class TutorialUIController : Melvezo.Module
 		if(box)
 		{
 			box.depth = depth;
-			box.width = (int)MarkerPos.x;
-			box.height = (int)MarkerPos.y;
+			box.width = (int)MarkerBoxSize.x;
+			box.height = (int)MarkerBoxSize.y;
 		}
 
 		if(arrow)
