@@ -286,15 +286,15 @@ public class TweenMaker
     }
 
     /// <summary>
-    /// The int "type" is used directly as the delay in seconds, and the scale shrinks from 1 to 0
+    /// The int delay is in seconds, and the scale shrinks from 1 to 0
     /// over 0.2 s.
     /// </summary>
-    public static TweenScale BalloonOuter(GameObject obj, int type)
+    public static TweenScale BalloonOuter(GameObject obj, int delay)
     {
         TweenScale ts = TweenScale.Begin(obj, 0.2f, new Vector3(1f, 1f, 1f));
         ts.to = new Vector3(0f, 0f, 1f);
 
-        ts.delay = type;
+        ts.delay = delay;
         ts.method = UITweener.Method.Linear;
         ts.ignoreTimeScale = false;
 
