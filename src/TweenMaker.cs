@@ -508,13 +508,13 @@ public class TweenMaker
     }
 
     /// <summary>
-    /// Keyframe takes time, value, inTangent and outTangent. The int e is stored as the key's
+    /// Keyframe takes time, value, inTangent and outTangent. The last int is stored as the key's
     /// tangentMode.
     /// </summary>
-    private static Keyframe createKeyframe(float a, float b, float c, float d, int e)
+    private static Keyframe createKeyframe(float time, float value, float inTangent, float outTangent, int tangentMode)
     {
-        Keyframe kFrame = new Keyframe(a, b, c, d);
-        kFrame.tangentMode = e;
+        Keyframe kFrame = new Keyframe(time, value, inTangent, outTangent);
+        kFrame.tangentMode = tangentMode;
         return kFrame;
     }
 }
