@@ -87,7 +87,7 @@ public class TweenMaker
     /// Snaps the object to POSITION, then tweens from POSITION to POSITION.y + range. With the
     /// default range of -1500, the object ends 1500 units below POSITION.
     /// </summary>
-    public static TweenPosition PanelInner(GameObject obj, Vector3 POSITION, float range = -1500f)
+    public static TweenPosition PanelInner(GameObject obj, Vector3 POSITION, float range = POSITION_TWEEN_RANGE_REVERSE)
     {
         TweenPosition tp = TweenPosition.Begin(obj, POSITION_TWEEN_SPEED, POSITION);
 
@@ -111,7 +111,7 @@ public class TweenMaker
     /// No snap before tweening. The tween runs from POSITION to POSITION.y + range, which is 1500
     /// units above by default.
     /// </summary>
-    public static TweenPosition PanelOuter(GameObject obj, Vector3 POSITION, float range = 1500f)
+    public static TweenPosition PanelOuter(GameObject obj, Vector3 POSITION, float range = POSITION_TWEEN_RANGE)
     {
         TweenPosition tp = TweenPosition.Begin(obj, POSITION_TWEEN_SPEED, POSITION);
         Vector3 tweenFrom = new Vector3(POSITION.x, POSITION.y + range, POSITION.z);
