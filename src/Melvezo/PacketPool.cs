@@ -141,12 +141,12 @@ namespace Melvezo
             lock ( _lockobj )
             {
                 // Only tops up the free list to reserveCount; it never shrinks it.
-                int discri = reserveCount - _placeables.Count;
+                int shortfall = reserveCount - _placeables.Count;
 
-                if ( discri <= 0 )
+                if ( shortfall <= 0 )
                     return;
 
-                for ( int i = 0; i < discri; ++i )
+                for ( int i = 0; i < shortfall; ++i )
                 {
                     _placeables.Add( new Packet( DefaultPacketStartByteSize ) );
                 }
