@@ -7,7 +7,7 @@ namespace Melvezo {
 	/// </summary>
 	public class Util {
 		public const float Sqrt2 = 1.4142135f;
-		public const float Sqrt32 = 1.7320508f;
+		public const float Sqrt3 = 1.7320508f;
 
 		/// <summary>
 		/// For reference types only the references trade places.
