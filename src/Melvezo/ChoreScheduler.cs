@@ -46,7 +46,7 @@ namespace Melvezo
 
         private FrameQueue fixedQueue = new FrameQueue();
         private FrameQueue updateQueue = new FrameQueue();
-        private FrameQueue fumenQueue = new FrameQueue();
+        private FrameQueue displayingQueue = new FrameQueue();
         private PriorityQueue<float, Chore> sleepQueue = new PriorityQueue<float, Chore>();
         /// <summary>
         /// Holds tasks that went to sleep during the fixed-step phase; Update moves them into
@@ -77,7 +77,7 @@ namespace Melvezo
                 return
                     this.fixedQueue.queueCount +
                     this.updateQueue.queueCount +
-                    this.fumenQueue.queueCount +
+                    this.displayingQueue.queueCount +
                     this.sleepQueue.Count +
                     this.findSleepChoreTemp.Count +
                     this.GetSignalMapChoreCount() +
@@ -128,10 +128,10 @@ namespace Melvezo
             this.phase = Phase.OnDisplaying;
             this.now = TimeEx.now;
 
-            this.ExecuteQueue(this.fumenQueue.currentQueue);
+            this.ExecuteQueue(this.displayingQueue.currentQueue);
             // The swap happens right after the run, so tasks that yielded OnDisplaying during this
             // pass wait for the next one.
-            this.fumenQueue.Swap();
+            this.displayingQueue.Swap();
             this.phase = Phase.FixedUpdate;
         }
 
@@ -148,7 +148,7 @@ namespace Melvezo
             return
                 this.fixedQueue.Remove(chore) ||
                 this.updateQueue.Remove(chore) ||
-                this.fumenQueue.Remove(chore) ||
+                this.displayingQueue.Remove(chore) ||
                 this.findSleepChoreTemp.Remove(chore) ||
                 this.sleepQueue.Remove(chore) ||
                 this.RemoveFromSignalMap(chore) ||
@@ -222,11 +222,11 @@ namespace Melvezo
                     // this frame's pass and not a frame later.
                     if(this.phase == Phase.OnDisplaying)
                     {
-                        this.fumenQueue.nextQueue.Add(chore);
+                        this.displayingQueue.nextQueue.Add(chore);
                     }
                     else
                     {
-                        this.fumenQueue.currentQueue.Add(chore);
+                        this.displayingQueue.currentQueue.Add(chore);
                     }
                     break;
                 case Chore.YieldType.Time:
