@@ -16,10 +16,10 @@ namespace Melvezo
 	        // Always consumes maxLength bytes, so the reader ends after the fixed buffer whatever
 	        // the string length.
 	        byte[]	strBytes = lhs.ReadBytes( maxLength );
-			string strUTF8 = Encoding.ASCII.GetString( strBytes );
+			string text = Encoding.ASCII.GetString( strBytes );
 			// If the buffer contains no zero byte, the whole buffer is the string.
-			int nullIndex = strUTF8.IndexOf('\0');
-			return nullIndex < 0 ? strUTF8 : strUTF8.Substring( 0, nullIndex );
+			int nullIndex = text.IndexOf('\0');
+			return nullIndex < 0 ? text : text.Substring( 0, nullIndex );
 	    }
 
 		public static string ReadCCountedString ( this BinaryReader _lhs )
