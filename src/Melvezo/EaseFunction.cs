@@ -6,16 +6,16 @@ namespace Melvezo
     public static class NumberH
     {
         /// <summary>
-        /// Clamps a to the range b to c. If b is greater than c, the result is always c.
+        /// Clamps value to the range min to max. If min is greater than max, the result is always max.
         /// </summary>
-        public static int    Clamp( int   a, int   b,int c) { return Mathf.Min(Mathf.Max(a,b),c); }
-        public static float  Clamp( float a, float b,float c) { return Mathf.Min(Mathf.Max(a,b),c); }
+        public static int    Clamp( int   min, int   value,int max) { return Mathf.Min(Mathf.Max(min,value),max); }
+        public static float  Clamp( float min, float value,float max) { return Mathf.Min(Mathf.Max(min,value),max); }
         /// <summary>
-        /// Maps a1 from the range a..b onto b1..a2. For example, a=0, a1=5, b=10, b1=0, a2=100
-        /// gives 50. If a equals b, this divides by zero.
+        /// Maps value from the range fromMin..fromMax onto toMin..toMax. For example, fromMin=0, value=5, fromMax=10, toMin=0, toMax=100
+        /// gives 50. If fromMin equals fromMax, this divides by zero.
         /// </summary>
-        public static float  Proportion(float a, float a1, float b, float b1, float a2) { return b1+(a1-a) * (a2-b1) / (b-a); }
-        public static double Proportion(double a, double a1, double b, double b1, double a2) { return b1+(a1 - a) * (a2 - b1) / (b - a); }
+        public static float  Proportion(float fromMin, float value, float fromMax, float toMin, float toMax) { return toMin+(value-fromMin) * (toMax-toMin) / (fromMax-fromMin); }
+        public static double Proportion(double fromMin, double value, double fromMax, double toMin, double toMax) { return toMin+(value - fromMin) * (toMax - toMin) / (fromMax - fromMin); }
     }
 
     public static class EaseFunction
