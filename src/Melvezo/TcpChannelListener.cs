@@ -196,13 +196,13 @@ namespace Melvezo {
 		void DumpLocalAddresses() {
 			// get IP addresses
 			IPHostEntry localAddresses = Dns.GetHostEntry(this.MachineName);
-			var asrt = new StringBuilder();
-			asrt.Append(this.MachineName);
+			var text = new StringBuilder();
+			text.Append(this.MachineName);
 			for(int idx=0; idx<localAddresses.AddressList.Length; idx++) {
-				asrt.Append(" / ");
-				asrt.Append(localAddresses.AddressList[idx]);
+				text.Append(" / ");
+				text.Append(localAddresses.AddressList[idx]);
 			}
-			Debug.Log(asrt);
+			Debug.Log(text);
 		}
 
 		void Announce() {
