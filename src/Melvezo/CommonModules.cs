@@ -246,7 +246,7 @@ namespace Melvezo
             /// <summary>
             /// Set to true whenever the new state is anything other than NotReachable.
             /// </summary>
-            public bool noBackup;
+            public bool isReachable;
         }
 
         public class RequestSetSleepTimeout : MessageBase
@@ -353,7 +353,7 @@ namespace Melvezo
             {
                 networkReachabilityChanged.previous = netReachability;
                 networkReachabilityChanged.current = current;
-                networkReachabilityChanged.noBackup = current != NetworkReachability.NotReachable;
+                networkReachabilityChanged.isReachable = current != NetworkReachability.NotReachable;
                 GameSystem.Dispatch(networkReachabilityChanged, null);
 
                 // Updated after the dispatch, so handlers that run during it still see the old
