@@ -627,7 +627,7 @@ namespace Melvezo
             PostStep
         }
 
-		public Step startStep;
+		public Step currentStep;
  
 		public StepModule()
 		{
@@ -635,9 +635,9 @@ namespace Melvezo
  
 		void IModule.Update()
 		{
-            if (startStep == Step.Unregistered)
+            if (currentStep == Step.Unregistered)
             {
-                startStep = Step.PreStep;
+                currentStep = Step.PreStep;
                 PreStep_Enter();
             }
 
@@ -645,7 +645,7 @@ namespace Melvezo
             // only when a phase returns false or PostStep completes.
             while (true)
             {
-                switch (startStep)
+                switch (currentStep)
                 {
                 case Step.PreStep:
                     bool isNext = PreStep_Update();
@@ -653,7 +653,7 @@ namespace Melvezo
                         return;
 
                     PreStep_Exit();
-                    startStep = Step.PeriStep;
+                    currentStep = Step.PeriStep;
                     PeriStep_Enter();
                     break;
                 case Step.PeriStep:
@@ -662,7 +662,7 @@ namespace Melvezo
                         return;
 
                     PeriStep_Exit();
-                    startStep = Step.PostStep;
+                    currentStep = Step.PostStep;
                     PostStep_Enter();
                     break;
                 case Step.PostStep:
@@ -673,7 +673,7 @@ namespace Melvezo
                     PostStep_Exit();
                     // Reset before unregistering, so registering this module again starts over
                     // from PreStep_Enter.
-                    startStep = Step.Unregistered;
+                    currentStep = Step.Unregistered;
                     GameSystem.UnregisterModule(this);
                     return;
                 }
