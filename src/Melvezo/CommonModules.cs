@@ -502,15 +502,13 @@ namespace Melvezo
         
         private void Load(LoadCall call)
         {
-            LoadCall temp = call;
-            
             LoadTask task = new LoadTask();
-            task.call = temp;
+            task.call = call;
             task.update = false;
             // Inserts before the first task with a strictly lower priority, so tasks of equal
             // priority stay first-in, first-out. When no such task exists, index is -1, which
             // InsertOrAdd is expected to treat as append.
-            int index = tasks.FindIndex(t => { return t.call.priority < temp.priority; });
+            int index = tasks.FindIndex(t => { return t.call.priority < call.priority; });
 
             // A task that has already started must stay at the head, so a higher-priority call
             // goes in right behind it.
