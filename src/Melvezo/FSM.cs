@@ -16,8 +16,8 @@ namespace Melvezo
       : this(type, null, 3000)
     { }
 
-    public FSMInputAttribute(Type type, object cooperator)
-      : this(type, cooperator, 3000)
+    public FSMInputAttribute(Type type, object filter)
+      : this(type, filter, 3000)
     { }
 
     public FSMInputAttribute(Type type, HandlerPriority priority)
@@ -28,14 +28,14 @@ namespace Melvezo
       : this(type, null, priority)
     { }
 
-    public FSMInputAttribute(Type type, object cooperator, HandlerPriority priority)
-      : this(type, cooperator, (int)priority)
+    public FSMInputAttribute(Type type, object filter, HandlerPriority priority)
+      : this(type, filter, (int)priority)
     { }
 
-    public FSMInputAttribute(Type type, object cooperator, int priority)
+    public FSMInputAttribute(Type type, object filter, int priority)
     {
       this.MessageType = type;
-      this.Cooperator = cooperator;
+      this.Filter = filter;
       this.Priority = priority;
     }
 
@@ -46,7 +46,7 @@ namespace Melvezo
     /// </summary>
     public bool MessageType_IsValid { get { return MessageType != null && MessageType.IsSubclassOf(typeof(MessageBase)); } }
 
-    public object Cooperator { get; private set; }
+    public object Filter { get; private set; }
     public int Priority { get; private set; }
   }
 
@@ -57,16 +57,16 @@ namespace Melvezo
       : this(state, null)
     { }
 
-    public FSMHandlerAttribute(object state, object cooperator)
+    public FSMHandlerAttribute(object state, object filter)
     {
       // A non-enum argument becomes null, which places the handler under State.Null with the
       // stateless handlers.
       this.State = state as Enum;
-      this.Cooperator = cooperator;
+      this.Filter = filter;
     }
 
     public Enum State { get; private set; }
-    public object Cooperator { get; private set; }
+    public object Filter { get; private set; }
   }
 
 
@@ -244,7 +244,7 @@ namespace Melvezo
           continue;
         }
 
-        if (GameSystem.s_instance.Register(attr.MessageType, fsmInputDelegate, attr.Cooperator, attr.Priority) == false)
+        if (GameSystem.s_instance.Register(attr.MessageType, fsmInputDelegate, attr.Filter, attr.Priority) == false)
         {
           Debug.LogError("FSM.RegisterFSMInput(): Failed To Register: " + type.Name);
         }
@@ -265,7 +265,7 @@ namespace Melvezo
         if (attr.MessageType_IsValid == false)
           continue;
 
-        GameSystem.s_instance.Unregister(attr.MessageType, fsmInputDelegate, attr.Cooperator, attr.Priority);
+        GameSystem.s_instance.Unregister(attr.MessageType, fsmInputDelegate, attr.Filter, attr.Priority);
       }
     }
 
@@ -307,7 +307,7 @@ namespace Melvezo
         }
 
         // Per-state handlers always use the default priority, because the attribute carries none.
-        if (dispatcher.Register(messageType, handler, attribute.Cooperator, HandlerPriority.Default) == false)
+        if (dispatcher.Register(messageType, handler, attribute.Filter, HandlerPriority.Default) == false)
         {
           Debug.LogError("FSM.RegisterFSMHandler(): Register Fail: " + type.Name + "." + methodInfo.Name);  //등록 실패
           continue;
@@ -362,7 +362,7 @@ namespace Melvezo
         if(dispatcher == null)
           continue;
 
-        dispatcher.Unregister(messageType, handler, attribute.Cooperator, HandlerPriority.Default);
+        dispatcher.Unregister(messageType, handler, attribute.Filter, HandlerPriority.Default);
       }
     }
 
