@@ -481,8 +481,8 @@ namespace Melvezo
             int ed32 = esum >> BitField.BIT_DIVISOR;    // 必要になったら足すからいいか
             int smod = ssum%BitField.BIT_COUNT;
             int emod = (int)BitField.BIT_REMAINER - esum%BitField.BIT_COUNT;
-            uint smask = (uint)BitField.MAX_BUFFER>>smod;
-            uint emask = (uint)BitField.MAX_BUFFER<<emod;
+            uint smask = BitField.MAX_BUFFER>>smod;
+            uint emask = BitField.MAX_BUFFER<<emod;
             // Example with width 40, py 0, s 28, e 36: ssum is 28, esum 35 and smod 28. Word 0
             // gives its low 4 bits as the top 4, and word 1 gives its top 4 bits shifted down by
             // 4, for 8 bits in all. With at most 32 bits, a crossing span never starts on a word
@@ -515,8 +515,8 @@ namespace Melvezo
             int esum = ssum + e-s-1;  // -1で一応マタギに対応？…ｖ
             int smod = ssum%BitField.BIT_COUNT;
             int emod = (int)BitField.BIT_REMAINER - esum%BitField.BIT_COUNT;
-            uint smask = (uint)BitField.MAX_BUFFER>>smod;
-            uint emask = (uint)BitField.MAX_BUFFER<<emod;
+            uint smask = BitField.MAX_BUFFER>>smod;
+            uint emask = BitField.MAX_BUFFER<<emod;
             int sd32 = ssum >> BitField.BIT_DIVISOR;
             int ed32 = esum >> BitField.BIT_DIVISOR;
             if( sd32!=ed32 ){
