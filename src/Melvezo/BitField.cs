@@ -489,7 +489,7 @@ namespace Melvezo
             // boundary, so 32-smod stays between 1 and 31.
             if( sd32!=ed32 ){
                 uint st32 = (n_field.BitArray[sd32]&smask) << smod;
-                uint en32 = (n_field.BitArray[ed32]&emask) >> (32-smod);
+                uint en32 = (n_field.BitArray[ed32]&emask) >> (BitField.BIT_COUNT-smod);
                 return st32 | en32;
             }else{
                 // Example with width 40, py 1, s 30, e 36: ssum is 70 and esum 75, both in word 2.
@@ -521,7 +521,7 @@ namespace Melvezo
             int ed32 = esum >> BitField.BIT_DIVISOR;
             if( sd32!=ed32 ){
                 uint st32 = v >> smod;
-                uint en32 = v << (32-smod);
+                uint en32 = v << (BitField.BIT_COUNT-smod);
                 n_field.BitArray[sd32] = (n_field.BitArray[sd32] & ~smask) | st32;
                 n_field.BitArray[ed32] = (n_field.BitArray[ed32] & ~emask) | en32;
             }else{
