@@ -128,7 +128,7 @@ namespace Melvezo
             _temphead[0] = size;
             // Copies the int's 4 bytes in machine byte order into the header, e.g. 5 on a
             // little-endian platform gives 05 00 00 00.
-            Buffer.BlockCopy( _temphead, 0, _header, 0, 4 );
+            Buffer.BlockCopy( _temphead, 0, _header, 0, HeaderUsageByteSize );
         }
 
         /// <summary> 패킷에 헤더를 제외한 패킷 스트림의 길이를 설정한다. </summary>
