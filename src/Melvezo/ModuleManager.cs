@@ -310,15 +310,14 @@ namespace Melvezo
         /// </summary>
         private void AddModule(IModule module, int priority)
         {
-            var newPriority = priority;
             var info = new ModuleInfo();
             info.module = module;
             info.name = module.GetType().Name;
-            info.priority = newPriority;
+            info.priority = priority;
             // Inserts before the first entry with a strictly greater priority, so lower values run
             // first and equal priorities keep insertion order. For example, adding priority 5 to
             // [1, 5, 9] gives [1, 5, new 5, 9].
-            updateList.InsertOrAdd(info, (a) => { return newPriority < a.priority; });
+            updateList.InsertOrAdd(info, (a) => { return priority < a.priority; });
 
             dirty = true;
         }
