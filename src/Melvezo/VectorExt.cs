@@ -157,10 +157,9 @@ namespace Melvezo
         
         public static Vector3 XZVectorRotateNear(this Vector3 v, float rad, Vector3 target)
         {
-            Vector3 temp = v;
             // Rotates toward the target's side by rad; colinear targets count as positive.
             float angle = (XZVectorCross(v, target) >= 0f) ? rad : -rad;
-            return XZVectorRotate(temp, angle);           
+            return XZVectorRotate(v, angle);           
         }
         #endregion
     }
