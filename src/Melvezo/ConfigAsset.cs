@@ -50,13 +50,13 @@ namespace Melvezo
         }
 
 
-        public bool Add(string a, string b) {
-            return Add(new KeyValue(a, b));
+        public bool Add(string key, string value) {
+            return Add(new KeyValue(key, value));
         }
 
-        public bool Contain(string _key_)
+        public bool Contain(string key)
         {
-            string tKey = _key_;
+            string tKey = key;
             return (valueList.FindIndex(obj => obj.key == tKey) == -1) ? false : true;
         }
 
@@ -93,9 +93,9 @@ namespace Melvezo
         /// <summary>
         /// null is returned both for a missing key and for a stored null value.
         /// </summary>
-        public string Get(string _key_)
+        public string Get(string key)
         {
-            string tKey = _key_;
+            string tKey = key;
             KeyValue kv = valueList.Find(obj => obj.key == tKey);
             
             if (kv == null)
@@ -157,9 +157,9 @@ namespace Melvezo
         }
 
 
-        public bool Remove(string _key_)
+        public bool Remove(string key)
         {
-            string tKey = _key_;
+            string tKey = key;
             int idx = valueList.FindIndex(obj => obj.key == tKey);
             if (idx != -1)
             {
