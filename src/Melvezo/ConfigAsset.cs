@@ -56,28 +56,25 @@ namespace Melvezo
 
         public bool Contain(string key)
         {
-            string tKey = key;
-            return (valueList.FindIndex(obj => obj.key == tKey) == -1) ? false : true;
+            return (valueList.FindIndex(obj => obj.key == key) == -1) ? false : true;
         }
 
         public bool Rename(string key, string newKey)
         {
-            string tKey = key;
-            string tNewKey = newKey;
-            int idx = valueList.FindIndex(obj => obj.key == tKey);
+            int idx = valueList.FindIndex(obj => obj.key == key);
             if (idx == -1)
             {
                 return false;
             }
 
             // Refusing a taken newKey keeps keys unique.
-            int newidx = valueList.FindIndex(obj => obj.key == tNewKey);
+            int newidx = valueList.FindIndex(obj => obj.key == newKey);
             if (newidx != -1)
             {
                 return false;
             }
             KeyValue temp = valueList[idx];
-            temp.key = tNewKey;
+            temp.key = newKey;
 
             // Removed and reinserted because the new key may belong elsewhere in the order.
             valueList.RemoveAt(idx);
@@ -95,8 +92,7 @@ namespace Melvezo
         /// </summary>
         public string Get(string key)
         {
-            string tKey = key;
-            KeyValue kv = valueList.Find(obj => obj.key == tKey);
+            KeyValue kv = valueList.Find(obj => obj.key == key);
             
             if (kv == null)
             {               
@@ -110,8 +106,7 @@ namespace Melvezo
         /// </summary>
         public bool Set(string key, string value)
         {
-            string tKey = key;
-            KeyValue kv = valueList.Find(obj => obj.key == tKey);
+            KeyValue kv = valueList.Find(obj => obj.key == key);
 
             if (kv == null)
             {
@@ -128,8 +123,7 @@ namespace Melvezo
 
         public bool GetOverload(string key)
         {
-            string tKey = key;
-            KeyValue kv = valueList.Find(obj => obj.key == tKey);
+            KeyValue kv = valueList.Find(obj => obj.key == key);
 
             if (kv == null)
             {
@@ -142,8 +136,7 @@ namespace Melvezo
 
         public bool SetOverload(string key, bool overload)
         {
-            string tKey = key;
-            KeyValue kv = valueList.Find(obj => obj.key == tKey);
+            KeyValue kv = valueList.Find(obj => obj.key == key);
 
             if (kv == null)
             {
@@ -159,8 +152,7 @@ namespace Melvezo
 
         public bool Remove(string key)
         {
-            string tKey = key;
-            int idx = valueList.FindIndex(obj => obj.key == tKey);
+            int idx = valueList.FindIndex(obj => obj.key == key);
             if (idx != -1)
             {
                 valueList.RemoveAt(idx);              
