@@ -29,22 +29,21 @@ namespace Melvezo
 
         public bool Add(KeyValue kv)
         {
-            KeyValue temp = kv;
             // Marks the asset dirty before the lookup so both the replace and insert paths are
             // saved.
             EditorUtilityEx.SetDirty(this);
 
-            int idx = valueList.FindIndex(obj => obj.key == temp.key);
+            int idx = valueList.FindIndex(obj => obj.key == kv.key);
             if (idx != -1)
             {
                 // Replacing keeps the position, since the key and so the order are unchanged.
-                valueList[idx] = temp;
+                valueList[idx] = kv;
 
                 // false means an existing entry was replaced, not that nothing happened.
                 return false;
             }
 
-            AddSorted(temp);
+            AddSorted(kv);
 
             return true;
         }
@@ -167,18 +166,16 @@ namespace Melvezo
         // sorting
         void AddSorted (KeyValue kv)
         {
-            KeyValue temp = kv;
-
             // Inserts before the first greater key, using culture-aware CompareTo. With "a","c",
             // inserting "b" gives index 1.
-            int idx = valueList.FindIndex(obj => (obj.key.CompareTo(temp.key) > 0));
+            int idx = valueList.FindIndex(obj => (obj.key.CompareTo(kv.key) > 0));
             if (idx == -1)
             {
-                valueList.Add(temp);
+                valueList.Add(kv);
                 return;
             }
 
-            valueList.Insert(idx, temp);
+            valueList.Insert(idx, kv);
         }
     }
 }
