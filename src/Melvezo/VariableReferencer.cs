@@ -16,13 +16,11 @@ namespace Melvezo
         
         public VariableReferencer(object owner, FieldInfo field)
         {
-            // The field and owner are copied into locals that the getter and setter closures
-            // capture, binding the accessor to one owner for its lifetime.
-            FieldInfo field1    = field;
-            object o1           = owner;
-            VariableType             = field1.FieldType;
-            getter           = () => field1.GetValue(o1);
-            setter           = (object newValue) => field1.SetValue(o1, newValue);
+            // The getter and setter closures capture the field and owner, binding the accessor to
+            // one owner for its lifetime.
+            VariableType             = field.FieldType;
+            getter           = () => field.GetValue(owner);
+            setter           = (object newValue) => field.SetValue(owner, newValue);
         }
 
         public Type VariableType
