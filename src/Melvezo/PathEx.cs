@@ -5,12 +5,12 @@ namespace Melvezo
 {
 public static class PathEx 
 {
-	public static bool AssureDirectory( string _dir )
+	public static bool AssureDirectory( string _path )
 	{
 		// Takes a file path: only its parent directory is created. A bare directory path loses its
 		// last segment.
-		_dir = Path.GetDirectoryName( _dir );
-		var info = Directory.CreateDirectory( _dir );
+		_path = Path.GetDirectoryName( _path );
+		var info = Directory.CreateDirectory( _path );
 		return info.Exists;
 	}
 
