@@ -7,12 +7,12 @@ namespace Melvezo
     public class ResourcesEx
     {
         /// <summary>
-        /// Overwrites an existing target when c is true. Any failure is logged and reported as
+        /// Overwrites an existing target when overwrite is true. Any failure is logged and reported as
         /// false instead of thrown.
         /// </summary>
-        public static bool SafeCopy(string a, string b, bool c = true) {
+        public static bool SafeCopy(string sourcePath, string destPath, bool overwrite = true) {
             try {
-                File.Copy(a, b, c);
+                File.Copy(sourcePath, destPath, overwrite);
                 return true;
             }
             catch (System.Exception e) {
