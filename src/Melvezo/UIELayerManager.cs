@@ -143,13 +143,12 @@ public class UIELayerManager : MonoBehaviour, IFirstAwake
 
 	public static bool IsSuppressed(string layerId)
 	{
-		var id = layerId;
 		// The queue is sorted by ascending hierarchyOrder, so the loop below walks the layers
 		// ordered before this one.
-		int index = instance.layerQueue.FindIndex(c => c.id == id);
+		int index = instance.layerQueue.FindIndex(c => c.id == layerId);
 		if (index == -1)
 		{
-			Debug.LogError("UIELayerManager.IsSuppressed(): Can't find layer(" + id + ")");
+			Debug.LogError("UIELayerManager.IsSuppressed(): Can't find layer(" + layerId + ")");
 			// I do not know. For the time being, put it true safely .. ..
 			return true;
 		}
@@ -174,12 +173,11 @@ public class UIELayerManager : MonoBehaviour, IFirstAwake
 	/// <param name="layerId">layer identifier.</param>
 	public static GameObject FindGameObject(string layerId)
 	{
-		var id = layerId;
-		var uiPanel = Find(id);
+		var uiPanel = Find(layerId);
 		if (uiPanel != null)
 			return uiPanel.gameObject;
 
-		Debug.LogError("UIELayerManager.FindLayerVisible(): Can't find layer(" + id + ")");
+		Debug.LogError("UIELayerManager.FindLayerVisible(): Can't find layer(" + layerId + ")");
 		return null;
 	}
 
@@ -236,11 +234,10 @@ public class UIELayerManager : MonoBehaviour, IFirstAwake
 
 	public static void Debug_MakeLayerVisible(string layerId)
 	{
-		var id = layerId;
 		if (instance == null)
 			return;
 
-		var uiPanel = Find(id);
+		var uiPanel = Find(layerId);
 		if (uiPanel == null)
 			return;
 
