@@ -115,29 +115,29 @@ public static class Helper
 
 	
 	/// <summary>
-	/// The prefab must already be loaded into Repository; the pool is looked up by prefix and is
+	/// The prefab must already be loaded into Repository; the pool is looked up by poolName and is
 	/// expected to exist.
 	/// </summary>
-	public static GameObject SpawnPooledPrefabObject(string prefix, string name, string end)
+	public static GameObject SpawnPooledPrefabObject(string poolName, string prefabName, string caller)
 	{
 		// prefab 을 먼저 load 하여야 한다.
-		GameObject prefab = Repository.Find<GameObject>(name);
+		GameObject prefab = Repository.Find<GameObject>(prefabName);
 		if( prefab == null )
 		{
-			Debug.LogError(string.Format(end + " : prefab {0} not found", name));
+			Debug.LogError(string.Format(caller + " : prefab {0} not found", prefabName));
 			return null;
 		}
 		
-		Transform trans = PoolManager.Pools[prefix].Spawn(prefab.transform);
+		Transform trans = PoolManager.Pools[poolName].Spawn(prefab.transform);
 		// Spawned objects are activated here so callers always receive an active object.
 		trans.gameObject.SetActive(true);
 				
 		return trans.gameObject;
 	}
 	
-	public static void DespawnPooledPrefabObject( string prefix, GameObject obj )
+	public static void DespawnPooledPrefabObject( string poolName, GameObject obj )
 	{
-		SpawnPool pool = PoolManager.Pools[prefix];
+		SpawnPool pool = PoolManager.Pools[poolName];
 		// Reparents under the pool before despawning so the object leaves its current hierarchy.
 		obj.transform.parent = pool.transform;
 		pool.Despawn(obj.transform);
