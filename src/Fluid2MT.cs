@@ -14,8 +14,8 @@ public class Fluid2MT {
 	Fluid2MT.Worker worker;
 	Thread thread;
 
-	public Fluid2MT(int width, int height, int frameInterval, int pad) {
-		config = new Fluid2MT.Config(width, height, frameInterval, pad);
+	public Fluid2MT(int width, int height, int frameInterval, int iterations) {
+		config = new Fluid2MT.Config(width, height, frameInterval, iterations);
 
 		step = new Fluid2MT.Step(config);
 		prevStep = new Fluid2MT.Step(config);
@@ -213,12 +213,12 @@ public class Fluid2MT {
 		public int fieldSize;
 		public float dt;
 
-		public Config(int width, int height, int frameInterval, int padding) {
+		public Config(int width, int height, int frameInterval, int iterations) {
 			this.w = width;
 			this.h = height;
 			this.frameInterval = frameInterval;
-			// The value passed as padding is stored as the simulator's iteration count.
-			this.iter = padding;
+			// The value passed as iterations is stored as the simulator's iteration count.
+			this.iter = iterations;
 			this.dt = 0.1f;
 			stride = width + 2;
 			// Example: a 64x32 grid gives stride 66 and fieldSize 66 * 34 = 2244.
