@@ -450,9 +450,8 @@ public class AchievementController : Module
 		switch (achievement.type)
 		{
 			case AchievementType.FeedingShark:
-				var cleopatraSharkCount = Model.GameInfo.SharkFeedingCount;
 				rateText = Model.Localization.Format(2011360966u,
-					cleopatraSharkCount);
+					Model.GameInfo.SharkFeedingCount);
 				break;
 
 			case AchievementType.RegionClear:
