@@ -17,7 +17,6 @@ public class CollectionPicker
     public static Collection GetStageRandomCollection(int stage)
     {
         var stageNo = stage;
-        Collection picked = null;
         var candidates = Model.Data.collectionTable.Values.Where(collection => collection.dropStageBegin <= stageNo && stageNo <= collection.dropStageEnd && collection.dropLevel == 0).ToList();
 
         if (0 < candidates.Count)
@@ -69,15 +68,12 @@ public class CollectionPicker
             }
         }
 
-        picked = candidates[UnityEngine.Random.Range(0, candidates.Count)];
-
-        return picked;
+        return candidates[UnityEngine.Random.Range(0, candidates.Count)];
     }
 
 
     public static Collection GetRandomVoucherCollection(int minGrade)
     {
-        Collection picked = null;
         var candidates = new System.Collections.Generic.List<Collection>();
 
         var grade = 0;
@@ -113,8 +109,6 @@ public class CollectionPicker
         if (candidates.Count == 0)
             return null;
 
-        picked = candidates[UnityEngine.Random.Range(0, candidates.Count)];
-
-        return picked;
+        return candidates[UnityEngine.Random.Range(0, candidates.Count)];
     }
 }
