@@ -16,8 +16,7 @@ public class CollectionPicker
 
     public static Collection GetStageRandomCollection(int stage)
     {
-        var stageNo = stage;
-        var candidates = Model.Data.collectionTable.Values.Where(collection => collection.dropStageBegin <= stageNo && stageNo <= collection.dropStageEnd && collection.dropLevel == 0).ToList();
+        var candidates = Model.Data.collectionTable.Values.Where(collection => collection.dropStageBegin <= stage && stage <= collection.dropStageEnd && collection.dropLevel == 0).ToList();
 
         if (0 < candidates.Count)
         {
@@ -61,7 +60,7 @@ public class CollectionPicker
                 return null;
             }
 
-            candidates = Model.Data.collectionTable.Values.Where(collection => collection.dropStageBegin <= stageNo && stageNo <= collection.dropStageEnd && collection.dropLevel == grade).ToList();
+            candidates = Model.Data.collectionTable.Values.Where(collection => collection.dropStageBegin <= stage && stage <= collection.dropStageEnd && collection.dropLevel == grade).ToList();
             if (candidates.Count == 0)
             {
                 return null;
