@@ -49,21 +49,20 @@ public class SelvirenDevController : Module
     public void Handler_Request( Request01 request )
     {
         // 요청을 받았을 경우
-        Request01 req = request;
         
         // Dispatch 가 아닌 Request이므로 async, sync 모두 지원할 수 있음.
-        Debug.Log("SelvirenDevController.Handler_Request(): " + req.String01 );
+        Debug.Log("SelvirenDevController.Handler_Request(): " + request.String01 );
             
         // DPC 예약
         DPCModule.Reserve(3.0f, () =>
                                 {
                                     // Runs three seconds after the request arrives, so the reply
                                     // is deferred rather than sent within the handler call.
-                                    Debug.Log("Sending Reply: " + req.String01 );
+                                    Debug.Log("Sending Reply: " + request.String01 );
                                     
                                     // 예약된 리플라이 발송
                                     // 송신시 request 를 보존할 필요가 없으므로 수신한 것을 그대로 리턴해줄 수 있음.
-                                    GameSystem.Reply( req );
+                                    GameSystem.Reply( request );
                                 } );                        
     }
     
@@ -95,10 +94,9 @@ public class SelvirenDevController : Module
     {
         // The reply carries the same Request01 instance that was sent, so fields set before
         // sending, such as String01, are still readable here.
-        Request01 response = reply;
         
         // 보내진 request 가 남아있다.
-        Debug.Log("SelvirenDevController.Handler_Reply(): " + response.String01 );
+        Debug.Log("SelvirenDevController.Handler_Reply(): " + reply.String01 );
     }
     
     
