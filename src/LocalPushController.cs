@@ -54,10 +54,10 @@ public class LocalPushController : Melvezo.Module
 		}
 		// Time until all hearts are full: the next heart plus 15 minutes for each further missing
 		// one. With 2 hearts and 10 minutes to the next, that is 10 + 2 × 15 = 40 minutes.
-		int fullHeartCount = 5 - heartCount;
-		if (fullHeartCount > 1)
+		int missingHeartCount = 5 - heartCount;
+		if (missingHeartCount > 1)
         {
-			TimeSpan timeSpan2 = TimeSpan.FromMinutes((double)(15 * (fullHeartCount - 1)));
+			TimeSpan timeSpan2 = TimeSpan.FromMinutes((double)(15 * (missingHeartCount - 1)));
 			nextHeartTime = nextHeartTime.Add(timeSpan2);
 		}
 		// The test flag replaces the real delay with a fixed one so the reminder can be checked
