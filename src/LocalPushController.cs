@@ -83,13 +83,13 @@ public class LocalPushController : Melvezo.Module
         {
             return ;
         }
-        TimeSpan TimeSpanMine = TimeSpan.Zero;
+        TimeSpan totalCooltime = TimeSpan.Zero;
 		// The ticket is ready again three cooltimes after current (the join time).
 		for (int i = 0; i < 3; i++)
         {
-			TimeSpanMine += message.tickettime;
+			totalCooltime += message.tickettime;
 		}
-        DateTime dateTime = message.current.Add(TimeSpanMine);
+        DateTime dateTime = message.current.Add(totalCooltime);
         
 		TimeSpan timeSpan = dateTime.Subtract(message.dateget);
 		// Each entry in permitpersons takes one cooltime off the wait. With a 10-minute cooltime, 25
