@@ -23,12 +23,12 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	/// <summary>
 	/// 일정 - 달력 셀의 가로 정렬 시작좌표
 	/// </summary>
-	const float SAINT_CELL_POSX = 80F;
+	const float SCHEDULE_CELL_POSX = 80F;
 
 	/// <summary>
 	/// 일정 - 달력 셀의 세로 정렬 시작좌표
 	/// </summary>
-	const float SAINT_CELL_POSY = 220F;
+	const float SCHEDULE_CELL_POSY = 220F;
 
 	/// <summary>
 	/// 리포트, 일정 - 달력 셀의 격자 크기
@@ -126,19 +126,19 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	/// 월간 일정 셀 스프라이트 인스펙터
 	/// </summary>
 	[SceneInjection("UIRoot/TravelDiaryUI_Panel/ScheduleContents/MonthlySchedule_Back_Sprite")]
-	private UISprite m_googleCellSprite;
+	private UISprite m_monthlySchedule_Sprite;
 
 	/// <summary>
 	/// 월간 일정 텍스트 인스펙터
 	/// </summary>
 	[SceneInjection("UIRoot/TravelDiaryUI_Panel/ScheduleContents/MonthlySchedule_Desc_Label")]
-	private UILabel m_googleCell_Text;
+	private UILabel m_monthlyScheduleDesc_Text;
 
 	/// <summary>
 	/// 월간 일정 보조 텍스트 인스펙터
 	/// </summary>
 	[SceneInjection("UIRoot/TravelDiaryUI_Panel/ScheduleContents/MonthlySchedule_Subscript_Label")]
-	private UILabel m_googleCellSub_Text;
+	private UILabel m_monthlyScheduleSub_Text;
 
 
 	/// <summary>
@@ -169,7 +169,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	/// 아이템 텍스트 인스펙터
 	/// </summary>
 	[SceneInjection("UIRoot/TravelDiaryUI_Panel/ReportContents/Collection_Label")]
-	private UILabel m_dailyboard;
+	private UILabel m_collectionLabel;
 
 	/// <summary>
 	/// 나나 코스튬 텍스트 인스펙터
@@ -400,7 +400,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 		int collectionSets = Model.GameInfo.GetCollectionSetCount();
 		int maxCollectionSets = Model.GameInfo.GetMaxCollectionSetCount();
 
-		m_dailyboard.text = string.Format("{0}/{1}", collections, maxCollections);
+		m_collectionLabel.text = string.Format("{0}/{1}", collections, maxCollections);
 		m_nanaCostume.text = string.Format("{0}/{1}", costumes, maxCostumes);
 		m_collectionSet.text = string.Format("{0}/{1}", collectionSets, maxCollectionSets);
 
@@ -477,30 +477,30 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	private void UpdateMonthlyItem(int cellIndex)
 	{
 		// Cells are laid out in rows of 7. Index 9 goes to row 1, column 2.
-		int height = cellIndex / 7;
-		int weight = cellIndex % 7;
+		int row = cellIndex / 7;
+		int column = cellIndex % 7;
 		AttendanceInfo info = Model.ServerInfo.Attendances[cellIndex];
 
-		UISprite dailyboard = null;
+		UISprite itemSprite = null;
 		// Indices past the cached list take a pooled sprite, and lower indices reuse the cached
 		// one.
 		if (cellIndex >= m_childSprites.Count)
 		{
 			GameObject go = Helper.SpawnPooledPrefabObject("UI", "Monthly_Item_Sprite_Prefab", "TravelDiaryUIController.UpdateMonthlyItems()");
-			dailyboard = go.GetComponent<UISprite>();
+			itemSprite = go.GetComponent<UISprite>();
 		}
 		else
 		{
-			dailyboard = m_childSprites[cellIndex];
+			itemSprite = m_childSprites[cellIndex];
 		}
 
-		if (dailyboard != null)
+		if (itemSprite != null)
 		{
-			SetRewardTableCellPosition(dailyboard.transform, height, weight);
-			dailyboard.spriteName = Model.ResInfo.GetSpriteName(info);
-			m_report_bg.AttachChild(dailyboard.transform);
+			SetRewardTableCellPosition(itemSprite.transform, row, column);
+			itemSprite.spriteName = Model.ResInfo.GetSpriteName(info);
+			m_report_bg.AttachChild(itemSprite.transform);
 			// Added on every call, including the reuse path.
-			m_childSprites.Add(dailyboard);
+			m_childSprites.Add(itemSprite);
 		}
 	}
 
@@ -510,8 +510,8 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	/// <param name="cellIndex">도장 칸 번호</param>
 	private void UpdateMonthlyStamp(int cellIndex)
 	{
-		int height = cellIndex / 7;
-		int weight = cellIndex % 7;
+		int row = cellIndex / 7;
+		int column = cellIndex % 7;
 		UISprite sprite = null;
 		if (cellIndex < m_stampSprites.Count)
 		{
@@ -524,7 +524,7 @@ public class TravelDiaryUIController : SlidingPanelUIController
 			m_stampSprites.Add(sprite);
 		}
 
-		SetRewardTableCellPosition(sprite.transform, height, weight);
+		SetRewardTableCellPosition(sprite.transform, row, column);
 		sprite.spriteName = RandomStampMaker.instance.GetRandomStampName();
 		RandomStampMaker.instance.ApplyRandomStamp(sprite);
 		sprite.MakePixelPerfect();
@@ -572,13 +572,13 @@ public class TravelDiaryUIController : SlidingPanelUIController
 	/// <summary>
 	/// 보상표 셀 포지션 셋팅하기
 	/// </summary>
-	private void SetRewardTableCellPosition(Transform trans, int index_height, int index_weight)
+	private void SetRewardTableCellPosition(Transform trans, int row, int column)
 	{
 		Vector3 pos = trans.localPosition;
 		// The x origin comes from the report constant and the y origin from the schedule constant.
 		// Row 2, column 3 gives (-2, 60).
-		pos.x = REPORT_CELL_POSX + index_weight * CELL_GRID_SIZE;
-		pos.y = SAINT_CELL_POSY - index_height * CELL_GRID_SIZE;
+		pos.x = REPORT_CELL_POSX + column * CELL_GRID_SIZE;
+		pos.y = SCHEDULE_CELL_POSY - row * CELL_GRID_SIZE;
 		trans.localPosition = pos;
 	}
 
