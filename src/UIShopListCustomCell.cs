@@ -32,16 +32,16 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     private UnityEngine.GameObject enableBuyObject;
     private UnityEngine.GameObject disableBuyObject;
 
-    private UILabel _Label;
-    private UISprite _Sprite;
-    private UILabel _tLabel;
-    private UISprite _tSprite;
-    private const int margin = 75;
-    private const int width = 64;
-    private const int position = 3;
-    private const int well = -5;
-    private const int before = 50;
-    private const int adjust = 60;
+    private UILabel saleLabel;
+    private UISprite lineSprite;
+    private UILabel saleRateLabel;
+    private UISprite saleRateSprite;
+    private const int PREMIUM_EFFECT_WIDTH = 75;
+    private const int PREMIUM_EFFECT_HEIGHT = 64;
+    private const int PRICE_Y = 3;
+    private const int SALE_PRICE_Y = -5;
+    private const int BACKGROUND_HEIGHT = 50;
+    private const int SALE_BACKGROUND_HEIGHT = 60;
 
 
     /// <summary>
@@ -189,33 +189,33 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     /// </summary>
     private void SetSale(bool state)
 	{
-        float well_num = 0;
-        int before_num = 0;
+        float priceY = 0;
+        int backgroundHeight = 0;
 
         if (state == true && Button_GameObject.isEnabled == true)
         {
             InstantiateSaleObjects();
 
             // 결과가 .99 이면 소숫점이 발생하므로 포맷을 결과에 따라 변경
-            string ss = "{0:n0}";
-            string sss = itemInfo.price.ToString();
+            string format = "{0:n0}";
+            string priceText = itemInfo.price.ToString();
             // The format test reads the current price, so the struck-through price before the
             // sale uses the same format as the regular price.
-            if (sss.Contains(".99") == true)
+            if (priceText.Contains(".99") == true)
             {
-                ss = "{0}";
+                format = "{0}";
             }
 
-            _Label.text = string.Format(ss, itemInfo.prevPrice);
+            saleLabel.text = string.Format(format, itemInfo.prevPrice);
 
-            _tLabel.text = string.Format("{0}%", itemInfo.salePerecnt);
+            saleRateLabel.text = string.Format("{0}%", itemInfo.salePerecnt);
             
             // The strike-through line is 10 pixels wider than the sale text; e.g. text 40 wide
             // gives a line 50 wide.
-            _Sprite.width = (int)(_Label.relativeSize.x + 10);
+            lineSprite.width = (int)(saleLabel.relativeSize.x + 10);
 
-            well_num = -5f;
-            before_num = adjust;
+            priceY = SALE_PRICE_Y;
+            backgroundHeight = SALE_BACKGROUND_HEIGHT;
 
             ActiveSaleObjects(true);
         }
@@ -223,16 +223,16 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
         {
             ActiveSaleObjects(false);
 
-            well_num = 3f;
-            before_num = 50;
+            priceY = PRICE_Y;
+            backgroundHeight = BACKGROUND_HEIGHT;
         }
 
 
         Vector3 tLocalPosition = Price_Label.transform.localPosition;
-        tLocalPosition.y = well_num;
+        tLocalPosition.y = priceY;
         Price_Label.transform.localPosition = tLocalPosition;
 
-        Background_Sprite.height = before_num;
+        Background_Sprite.height = backgroundHeight;
     }
 
     /// <summary>
@@ -400,9 +400,9 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
                 Helper.InitTransform(tEffectGameobject.transform);
 
                 nana_premium_effect_sprite = tEffectGameobject.GetComponent<UISprite>();
-                // These take the values of the constants named margin and width.
-                nana_premium_effect_sprite.width = margin;
-                nana_premium_effect_sprite.height = width;
+                // These take the values of the constants PREMIUM_EFFECT_WIDTH and PREMIUM_EFFECT_HEIGHT.
+                nana_premium_effect_sprite.width = PREMIUM_EFFECT_WIDTH;
+                nana_premium_effect_sprite.height = PREMIUM_EFFECT_HEIGHT;
             }
 
             // 보유하지 않고 있는가?
@@ -516,16 +516,16 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
 
         order_value = itemInfo.price;
 
-        string ss = "{0:n0}";
-        string sss = order_value.ToString();
+        string format = "{0:n0}";
+        string priceText = order_value.ToString();
         // A price whose text contains ".99" is printed raw so its decimals stay; otherwise "n0"
         // groups thousands and drops decimals, e.g. 1200 becomes "1,200".
-        if (sss.Contains(".99") == true)
+        if (priceText.Contains(".99") == true)
         {
-            ss = "{0}";
+            format = "{0}";
         }
 
-        Price_Label.text = string.Format(ss, order_value);
+        Price_Label.text = string.Format(format, order_value);
 
         SetSale(itemInfo.salePerecnt > 0);
     }
@@ -547,42 +547,41 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     private void InstantiateSaleObjects()
     {
         // 세일 문구
-        if (_Label == null)
+        if (saleLabel == null)
         {
             GameObject asset = Melvezo.Repository.Instantiate("ShopList_SaleLabel_Prefab");
-            _Label = asset.GetComponent<UILabel>();
-            this.Button_GameObject.transform.AttachChild(this._Label.transform, false);
+            saleLabel = asset.GetComponent<UILabel>();
+            this.Button_GameObject.transform.AttachChild(this.saleLabel.transform, false);
         }
 
         // 사선문구
-        if (_Sprite == null)
+        if (lineSprite == null)
         {
             GameObject asset = Melvezo.Repository.Instantiate("ShopList_Line_Prefab");
-            _Sprite = asset.GetComponent<UISprite>();
-            this.Button_GameObject.transform.AttachChild(this._Sprite.transform, false);
+            lineSprite = asset.GetComponent<UISprite>();
+            this.Button_GameObject.transform.AttachChild(this.lineSprite.transform, false);
         }
 
-        // This local hides the constant margin; the sale-rate badge goes at half the background
-        // width.
+        // The sale-rate badge goes at half the background width.
         int margin = this.Background_Sprite.width / 2 ;
 
         //세일율
-        if (_tSprite == null)
+        if (saleRateSprite == null)
         {
             GameObject asset = Melvezo.Repository.Instantiate("ShopList_SaleRateSprite_Prefab");
-            _tSprite = asset.GetComponent<UISprite>();
-            this.Button_GameObject.transform.AttachChild(this._tSprite.transform, false);
+            saleRateSprite = asset.GetComponent<UISprite>();
+            this.Button_GameObject.transform.AttachChild(this.saleRateSprite.transform, false);
 
             Vector3 temp = asset.transform.localPosition;
             temp.x = margin;
             asset.transform.localPosition = temp;
         }
 
-        if (this._tLabel == null)
+        if (this.saleRateLabel == null)
         {
             GameObject asset = Melvezo.Repository.Instantiate("ShopList_SaleRateLabel_Prefab");
-            _tLabel = asset.GetComponent<UILabel>();
-            this.Button_GameObject.transform.AttachChild(this._tLabel.transform, false);
+            saleRateLabel = asset.GetComponent<UILabel>();
+            this.Button_GameObject.transform.AttachChild(this.saleRateLabel.transform, false);
 
             Vector3 temp = asset.transform.localPosition;
             temp.x = margin;
@@ -593,24 +592,24 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     // 세일 오브젝트 On/Off
     private void ActiveSaleObjects(bool setActive)
     {
-        if (this._Label != null)
+        if (this.saleLabel != null)
         {
-            this._Label.gameObject.SetActive(setActive);
+            this.saleLabel.gameObject.SetActive(setActive);
         }
 
-        if (this._Sprite != null)
+        if (this.lineSprite != null)
         {
-            this._Sprite.gameObject.SetActive(setActive);
+            this.lineSprite.gameObject.SetActive(setActive);
         }
 
-        if (this._tSprite != null)
+        if (this.saleRateSprite != null)
         {
-            this._tSprite.gameObject.SetActive(setActive);
+            this.saleRateSprite.gameObject.SetActive(setActive);
         }
 
-        if (this._tLabel != null)
+        if (this.saleRateLabel != null)
         {
-            this._tLabel.gameObject.SetActive(setActive);
+            this.saleRateLabel.gameObject.SetActive(setActive);
         }
     }
 }
