@@ -247,17 +247,16 @@ public class FriendUIController : SlidingPanelUIController
             return;
         }
 
-        string friendNickname = _inputSearchFriend.value;
-        if (string.IsNullOrEmpty(friendNickname))
+        string friendCode = _inputSearchFriend.value;
+        if (string.IsNullOrEmpty(friendCode))
         {
             NoFriendNamePopup popup = new NoFriendNamePopup();
             GameSystem.Dispatch(popup);
             return;
         }
 
-        // Compares against the friend code, so the input here is a code even though the variable
-        // says nickname.
-        if (friendNickname == Model.UserInfo.MyMe.Id)
+        // Compares against the friend code, so the input here is a code.
+        if (friendCode == Model.UserInfo.MyMe.Id)
         {
             IsFriendNameIsMePopup popup = new IsFriendNameIsMePopup { _sIsFriendName = _inputSearchFriend.value };
             GameSystem.Dispatch(popup);
@@ -266,22 +265,22 @@ public class FriendUIController : SlidingPanelUIController
 
         // A friend still waiting in the delayed removal queue is restored locally, and no server
         // call is made.
-        if (_delayedRequestController.ContainsFriend(friendNickname))
+        if (_delayedRequestController.ContainsFriend(friendCode))
         {
-            _delayedRequestController.RemoveFriend(friendNickname);
+            _delayedRequestController.RemoveFriend(friendCode);
             RefreshScrollView();
             return;
         }
 
         // Blocked users are unblocked, not added; an unblocked user is never sent AddFriend in the
         // same click.
-        if (Model.UserInfo.MyMe.ignoredFriendIds.Contains(friendNickname))
+        if (Model.UserInfo.MyMe.ignoredFriendIds.Contains(friendCode))
         {
             // 친구 닉네임이 친구차단 목록에 있는지 확인
             Cloud.RemoveIgnoredFriends.CallAsync(new List<string> { _inputSearchFriend.value });
             _systemMessageController.ShowWaitingIndicator(true, false);
         }
-        else if (Model.UserInfo.FindFriend(friendNickname) != null)
+        else if (Model.UserInfo.FindFriend(friendCode) != null)
         {
             // 이미 친구인 사람을 추가하려 했을 경우
             IsExistMyFriendPopup popup = new IsExistMyFriendPopup { _sNickname = _inputSearchFriend.value };
@@ -563,8 +562,8 @@ public class FriendUIController : SlidingPanelUIController
     private void SetFriendsList()
     {
         // Friends queued for deferred removal are left out of the list.
-        List<Person> listBlockFriends = _delayedRequestController.ExcludeWillBeRemoved(Model.UserInfo.ActiveFriends);
-        UpdateScrollItems(listBlockFriends);
+        List<Person> visibleFriends = _delayedRequestController.ExcludeWillBeRemoved(Model.UserInfo.ActiveFriends);
+        UpdateScrollItems(visibleFriends);
     }
     #endregion
     #region 기타 처리
