@@ -47,7 +47,7 @@ public class SNSController : Module
 	[Injection] FBController fb;
 	[Injection] TwitterController tw;
 	bool facebookChangeNameRequested = false;
-	WelsaRaController btController;
+	WelsaRaController welsaRaController;
 
 	public bool isLinkingFacebook
 	{
@@ -60,13 +60,13 @@ public class SNSController : Module
 		set;
 	}
 
-	public WelsaRaController BT
+	public WelsaRaController WelsaRaController
 	{
 		get
 		{
-			if(btController == null)
-				btController = GameSystem.FindModule<WelsaRaController>();
-			return btController;
+			if(welsaRaController == null)
+				welsaRaController = GameSystem.FindModule<WelsaRaController>();
+			return welsaRaController;
 		}
 	}
 	
@@ -144,7 +144,7 @@ public class SNSController : Module
 			
 			FindAllSnsFriends(SNS.Facebook);
 		}
-		else if(BT != null && BT.NextProvider == WelsaRaConstants.Provider.Facebook)
+		else if(WelsaRaController != null && WelsaRaController.NextProvider == WelsaRaConstants.Provider.Facebook)
 			Cloud.ForceLinkFacebook.CallAsync(fb.me.ID);
 		else
 			Cloud.LinkFacebook.CallAsync(fb.me.ID);
@@ -209,17 +209,17 @@ public class SNSController : Module
 				UpdateSnsImageUrl(person);
 				
 				// 친구추가.
-				string uid = person.FacebookId;
-				string kid = person.WelsaRaId;
-				string tid = person.TwitterId;
+				string facebookId = person.FacebookId;
+				string welsaRaId = person.WelsaRaId;
+				string twitterId = person.TwitterId;
 				
 				// The checks run in order WelsaRa, Facebook, Twitter, so a person who is a friend
 				// on several networks goes into only the first matching list.
-				if (!kid.IsNullOrEmpty() && BT != null && BT.UserCache.ContainsKey(kid))
+				if (!welsaRaId.IsNullOrEmpty() && WelsaRaController != null && WelsaRaController.UserCache.ContainsKey(welsaRaId))
 					Model.UserInfo.InvitedFromIdList.AddIfNotExist(person.Id);
-				else if (!uid.IsNullOrEmpty() && fb.friends.ContainsKey(uid))
+				else if (!facebookId.IsNullOrEmpty() && fb.friends.ContainsKey(facebookId))
 					Model.UserInfo.FacebookFriends.AddIfNotExist(person.Id);
-				else if (!tid.IsNullOrEmpty() && tw.friends.ContainsKey(tid))
+				else if (!twitterId.IsNullOrEmpty() && tw.friends.ContainsKey(twitterId))
 					Model.UserInfo.TwitterFriends.AddIfNotExist(person.Id);
 			}
 			
@@ -501,9 +501,9 @@ public class SNSController : Module
 		List<string> welsaraList = new List<string> ();
 		if(Model.SNSInfo.WelsaRaLogged)
 		{
-			foreach(KeyValuePair<string, WelsaRaController.User> user in BT.UserCache)
+			foreach(KeyValuePair<string, WelsaRaController.User> user in WelsaRaController.UserCache)
 			{
-				if(user.Value != BT.NextLogin)
+				if(user.Value != WelsaRaController.NextLogin)
 					welsaraList.Add(user.Key);
 			}
 		}
@@ -556,9 +556,9 @@ public class SNSController : Module
 		// A WelsaRa friend's own image is used only when WelsaRa did not sign in through another
 		// provider; otherwise Facebook builds a 120x120 picture URL from the ID, and Twitter needs
 		// the user among the loaded friends.
-		if(!p.WelsaRaId.IsNullOrEmpty() && BT != null && BT.UserCache.ContainsKey(p.WelsaRaId) 
-		   && BT.NextProvider == WelsaRaConstants.Provider.WelsaRa)
-			p.UpdateImageUrl(btController.UserCache[p.WelsaRaId].ImageUrl);
+		if(!p.WelsaRaId.IsNullOrEmpty() && WelsaRaController != null && WelsaRaController.UserCache.ContainsKey(p.WelsaRaId) 
+		   && WelsaRaController.NextProvider == WelsaRaConstants.Provider.WelsaRa)
+			p.UpdateImageUrl(welsaRaController.UserCache[p.WelsaRaId].ImageUrl);
 		else if(!p.FacebookId.IsNullOrEmpty())
 			p.UpdateImageUrl(FBController.FullPictureUrl(p.FacebookId, 120, 120));
 		else if(!p.TwitterId.IsNullOrEmpty() && tw.friends.ContainsKey(p.TwitterId))
