@@ -229,7 +229,7 @@ public class SNSUIController : SlidingPanelUIController
 		if (ufidQuery.Success) {
 			labelIsText =
 				Model.SNSInfo.WelsaRaLogged != false
-				&& (int)ufidQuery.NextProvider == (int)WelsaRaConstants.Provider.WelsaRa
+				&& ufidQuery.NextProvider == WelsaRaConstants.Provider.WelsaRa
 				&& ufidQuery._isChecking == false;
 			
 			labelIsWelsaRaID =
