@@ -55,7 +55,7 @@ public class LoginController : Module
         // The first successful login of this run.
         public bool firstLogged;
         // The account was made by this login: a new player, no records on the server.
-        public bool ElseCase;
+        public bool IsNewAccount;
     }
 
     public class AccountBlocked : MessageBase
@@ -373,7 +373,7 @@ public class LoginController : Module
         {
             Success = success,
             firstLogged = success && !loggedBefore,
-            ElseCase = success && newAccount,
+            IsNewAccount = success && newAccount,
         };
         loggedBefore |= success;
 

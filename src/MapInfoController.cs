@@ -44,8 +44,8 @@ public class MapInfoController : Melvezo.Module
     [Handler]
     public void Handler_ParseController_DidFinishLogin(LoginController.LoginFinished ev)
     {
-        // Only the else case rebuilds markers from the local records.
-        if (ev.ElseCase)
+        // Only a new account rebuilds markers from the local records.
+        if (ev.IsNewAccount)
         {
             // 新規ユーザーはサーバから転送されたステージデータはないので、調べ直す。
             AddMyStarsObjects (true);

@@ -112,7 +112,7 @@ namespace WaterToss.Tests
 
             Assert.True(finished.Success);
             Assert.True(finished.firstLogged);
-            Assert.True(finished.ElseCase);
+            Assert.True(finished.IsNewAccount);
             Assert.True(GameSystem.FindModule<LoginController>().IsLoggedIn);
             Assert.False(string.IsNullOrEmpty(Model.UserInfo.MyId));
             Assert.Equal(Model.UserInfo.MyId, Model.UserInfo.MyMe.Id);
@@ -139,7 +139,7 @@ namespace WaterToss.Tests
             var finished = LogIn();
 
             Assert.True(finished.Success);
-            Assert.False(finished.ElseCase);
+            Assert.False(finished.IsNewAccount);
             Assert.Equal(id, Model.UserInfo.MyMe.Id);
             Assert.Equal(3, Model.GameInfo.DictReadOnlyClearRecordInfo[1].star);
             Assert.Equal(12.5f, Model.GameInfo.DictReadOnlyClearRecordInfo[1].time);
