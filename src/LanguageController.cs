@@ -20,7 +20,7 @@ public class LanguageController : Melvezo.Module
     }
 
     [Melvezo.Handler("SettingUIController/AskChangeLanguage")]
-    public void Handler_PopupController_AskDontShowAgain(PopupController.ClosedPopupMessage msg)
+    public void Handler_PopupController_AskChangeLanguage(PopupController.ClosedPopupMessage msg)
     {
         // Only a confirmed popup whose caller is an AskChangeLanguage applies the change.
         if (msg.m_isClose == true)
