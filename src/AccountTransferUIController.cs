@@ -187,23 +187,23 @@ public class AccountTransferUIController : SlidingPanelUIController
 
   #region FROM SERVER 
   [Handler]
-  public void Handler_Cloud_RequestAccountTransfer_Response(Cloud.RequestAccountTransfer.Response handler)
+  public void Handler_Cloud_RequestAccountTransfer_Response(Cloud.RequestAccountTransfer.Response response)
   {
     _systemMessageController.ShowWaitingIndicator(false);
 
     // On failure only the indicator goes away. The inputs stay so the player can retry.
-    if (!handler.hasNoError || handler.response < 0)
+    if (!response.hasNoError || response.response < 0)
       return;
 
-    RequestComplete(handler.TransferCode);
+    RequestComplete(response.TransferCode);
   }
 
   [Handler]
-  public void Handler_Cloud_ReceiveAccountTransfer_Response(Cloud.ReceiveAccountTransfer.Response handler)
+  public void Handler_Cloud_ReceiveAccountTransfer_Response(Cloud.ReceiveAccountTransfer.Response response)
   {
     _systemMessageController.ShowWaitingIndicator(false);
 
-    if (!handler.hasNoError || handler.response < 0)
+    if (!response.hasNoError || response.response < 0)
       return;
 
     RestoreComplete();
