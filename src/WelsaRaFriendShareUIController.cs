@@ -124,20 +124,20 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
   }
 
   [Handler("WelsaRaFriendShareUI_Panel/Exit_Button")]
-  private void Handler_WelsaRaFriendShareUI_Panel_ExitButton(UIEEventDispatcher.Clicked handler)
+  private void Handler_WelsaRaFriendShareUI_Panel_ExitButton(UIEEventDispatcher.Clicked message)
   {
     ClosePanel();
   }
 
   [Handler("WelsaRaFriendShareList_ScrollView/Share_Button")]
-  private void Handler_WelsaRaFriendShareList_ScrollView_Share_Button(UIEEventDispatcher.Clicked handler)
+  private void Handler_WelsaRaFriendShareList_ScrollView_Share_Button(UIEEventDispatcher.Clicked message)
   {
     // The login check comes before the button sound, so a logged-out player gets only the
     // not-logged-in popup.
     if (!CheckLoggedIn()) return;
     MasterAudio.PlaySound("ButtonPressed");
     
-    UIEEventDispatcher buttonDispatcher = handler.Property as UIEEventDispatcher;
+    UIEEventDispatcher buttonDispatcher = message.Property as UIEEventDispatcher;
     if (buttonDispatcher == null) return;    
 
     // The button is a child of the row, so the row component is read from its parent.
@@ -182,20 +182,20 @@ public class WelsaRaFriendShareUIController : SlidingPanelUIController
   #region Handler
 
   [Handler]
-  public void Handler_WelsaRaController_ProfileLoaded(WelsaRaController.User.ProfileLoaded handler)
+  public void Handler_WelsaRaController_ProfileLoaded(WelsaRaController.User.ProfileLoaded message)
   {
     List<UIBaseScrollView.BaseScrollItem> cachedList = _welsaRaFriendShareScrollView.ScrollItems;
     for (int i=0; i<cachedList.Count; i++)
     {
       UIWelsaRaFriendShareScrollView.ScrollItem scrollItem = cachedList[i] as UIWelsaRaFriendShareScrollView.ScrollItem;
       // Matches by reference against the same user objects the list was built from.
-      if (scrollItem.user == handler.Target)
+      if (scrollItem.user == message.Target)
       {
         // Only rows that currently have a bound cell get the texture.
         if (scrollItem.uiBaseCustomCell != null)
         {
           UIWelsaRaFriendShareCustomCell cell = scrollItem.uiBaseCustomCell as UIWelsaRaFriendShareCustomCell;
-          cell.UpdateLoadedImage(handler.Target.GetProfileTexture());
+          cell.UpdateLoadedImage(message.Target.GetProfileTexture());
         }
       }
     }

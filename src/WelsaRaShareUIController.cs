@@ -71,13 +71,13 @@ public class WelsaRaShareUIController : SlidingPanelUIController
   }
 
   [Handler("WelsaRaShareUI_Panel/Exit_Button")]
-  public void Handler_ShareUIController_ExitButton(UIEEventDispatcher.Clicked handler)
+  public void Handler_ShareUIController_ExitButton(UIEEventDispatcher.Clicked msg)
   {
     BeginPanelOuterTween_WelsaRaShareUI(NextProcess.Close);
   }
 
   [Handler("WelsaRaShareUI_Panel/WelsaRa_Button")]
-  public void Handler_ShareUI_Panel_WelsaRa_Button(UIEEventDispatcher.Clicked handler)
+  public void Handler_ShareUI_Panel_WelsaRa_Button(UIEEventDispatcher.Clicked msg)
   {
     MasterAudio.PlaySound("ButtonPressed");
 
@@ -87,7 +87,7 @@ public class WelsaRaShareUIController : SlidingPanelUIController
   }
 
   [Handler("WelsaRaShareUI_Panel/Others_Button")]
-  public void Handler_ShareUI_Panel_Others_Button(UIEEventDispatcher.Clicked handler)
+  public void Handler_ShareUI_Panel_Others_Button(UIEEventDispatcher.Clicked msg)
   {
     string uri = string.Empty;
     string message = string.Empty;
