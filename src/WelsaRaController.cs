@@ -906,9 +906,9 @@ public class WelsaRaController : Module, WelsaRa.WelsaRaInterface
 		welsara.LoadFriendIds(bBinding);
 	}
 
-	public void LoadFriendInfoes(List<String> idlist, bool isAppFriend)
+	public void LoadFriendInfoes(List<String> idlist, bool isBinding)
 	{
-		welsara.LoadFriendInfoes(idlist, isAppFriend);
+		welsara.LoadFriendInfoes(idlist, isBinding);
 	}
 	
 	public void SendGameToSession(string title, string body)

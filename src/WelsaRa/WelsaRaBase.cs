@@ -14,12 +14,12 @@ namespace WelsaRa
 
 		public WelsaRaBase(){}
 		
-		public virtual void Init(string appId, string availableGateway, bool isTest = false)
+		public virtual void Init(string appId, string appKey, bool isTest = false)
 		{
 			m_isTest = isTest;
 		}
 
-		public virtual void InitBeePost(string sdkKey, string deviceGUID, string appPlatform)
+		public virtual void InitBeePost(string customKey, string parameter, string nativeAppInfo)
 		{
 		}
 
@@ -44,23 +44,23 @@ namespace WelsaRa
 			return loggedInfoes;
 		}
 		
-		public virtual void LoadUserInfo(bool loadImage)
+		public virtual void LoadUserInfo(bool isBinding)
 		{
 		}
 		
-		public virtual void LoadAppFriendIds(bool loadImagesAsWell)
+		public virtual void LoadAppFriendIds(bool isBinding)
 		{
 		}
 		
-		public virtual void LoadFriendIds(bool loadImagesAsWell)
+		public virtual void LoadFriendIds(bool isBinding)
 		{
 		}
 		
-		public virtual void LoadFriendInfoes(List<string> friendIds, bool loadImagesAsWell)
+		public virtual void LoadFriendInfoes(List<string> friendIds, bool isBinding)
 		{
 		}
 		
-		public virtual void SendGameToSession(string contents, string tag)
+		public virtual void SendGameToSession(string title, string message)
 		{
 		}
 		

@@ -5,7 +5,7 @@ namespace WelsaRa
     public interface WelsaRaInterface
     {
         void Init(string appId, string appKey, bool isTestMode);
-        void InitBeePost(string appId, string appKey, string tag);
+        void InitBeePost(string customKey, string parameter, string nativeAppInfo);
 
         void WelsaRaLogin(WelsaRaConstants.Provider provider);
 
@@ -28,7 +28,7 @@ namespace WelsaRa
 
         void SendGameToSession(string title, string message);
 
-        void SendToGameFriends(List<string> friendIds, string title, string message, string imageUrl);
+        void SendToGameFriends(List<string> friendIds, string title, string message, string url);
 
         void InitPayment();
 

@@ -24,9 +24,9 @@ namespace WelsaRa
 		/// Calls base.Init before the native init so shared state is set before any callback can
 		/// arrive.
 		/// </summary>
-		public override void Init(string modulePost, string moduleResult, bool isSandBox = false)
+		public override void Init(string appId, string appKey, bool isSandBox = false)
 		{
-			base.Init(modulePost, moduleResult, isSandBox);
+			base.Init(appId, appKey, isSandBox);
 
 			Debug.Log("WelsaRa_Android_Init()");
 
@@ -37,7 +37,7 @@ namespace WelsaRa
 				jo = new AndroidJavaClass("com.cyletix.melvezo.ringtoss.RingtossUnityActivity");
 			}
 
-			jo.CallStatic("welsaRaInit", modulePost, moduleResult, isSandBox);
+			jo.CallStatic("welsaRaInit", appId, appKey, isSandBox);
 		}
 		#endregion
 		#region InitBeePost
@@ -45,7 +45,7 @@ namespace WelsaRa
 		/// <summary>
 		/// Can create the class handle by itself, so it works whether or not Init ran first.
 		/// </summary>
-		public override void InitBeePost(string beePost, string beePostCallback, string moduleId)
+		public override void InitBeePost(string customKey, string parameter, string nativeAppInfo)
 		{
 			Debug.Log("WelsaRa_Android_InitBeePost()");
 
@@ -54,7 +54,7 @@ namespace WelsaRa
 				jo = new AndroidJavaClass("com.cyletix.melvezo.ringtoss.RingtossUnityActivity");
 			}
 
-			jo.CallStatic("welsaRaInitBeePost", beePost, beePostCallback, moduleId);
+			jo.CallStatic("welsaRaInitBeePost", customKey, parameter, nativeAppInfo);
 		}
 		#endregion
 		#region WelsaRaLogin
@@ -131,7 +131,7 @@ namespace WelsaRa
 		#endregion
 		#region LoadUserInfo
 
-		public override void LoadUserInfo(bool callback)
+		public override void LoadUserInfo(bool isBinding)
 		{
 			if (!HasInstance())
 			{
@@ -139,12 +139,12 @@ namespace WelsaRa
 				return;
 			}
 			
-			jo.CallStatic("welsaRaLoadUserInfo", callback);
+			jo.CallStatic("welsaRaLoadUserInfo", isBinding);
 		}
 		#endregion
 		#region LoadAppFriendIds
 
-		public override void LoadAppFriendIds(bool callback)
+		public override void LoadAppFriendIds(bool isBinding)
 		{
 			if (!HasInstance())
 			{
@@ -152,12 +152,12 @@ namespace WelsaRa
 				return;
 			}
 			
-			jo.CallStatic("welsaRaLoadAppFriendIds", callback);
+			jo.CallStatic("welsaRaLoadAppFriendIds", isBinding);
 		}
 		#endregion
 		#region LoadFriendIds
 
-		public override void LoadFriendIds(bool callback)
+		public override void LoadFriendIds(bool isBinding)
 		{
 			if (!HasInstance())
 			{
@@ -165,15 +165,15 @@ namespace WelsaRa
 				return;
 			}
 			
-			jo.CallStatic("welsaRaLoadFriendIds", callback);
+			jo.CallStatic("welsaRaLoadFriendIds", isBinding);
 		}
 		#endregion
 		#region LoadFriendInfoes
 
-		public override void LoadFriendInfoes(List<string> facebookIds, bool callbackAvailable)
+		public override void LoadFriendInfoes(List<string> friendIds, bool isBinding)
 		{
 			// Returns early on a null or empty list, before the instance check.
-			if (facebookIds == null || facebookIds.Count == 0)
+			if (friendIds == null || friendIds.Count == 0)
 			{
 				Debug.Log("LoadFriendInfoes() -> No Have Friends.");
 				return;
@@ -188,10 +188,10 @@ namespace WelsaRa
 			// Uses raw JNI because the Java method takes a String array, which the plain
 			// CallStatic helpers do not build here. The signature string must match the Java
 			// method exactly.
-			IntPtr strArray = AndroidJNIHelper.ConvertToJNIArray(facebookIds.ToArray());
+			IntPtr strArray = AndroidJNIHelper.ConvertToJNIArray(friendIds.ToArray());
 			jvalue[] parameter = new jvalue[2];
 			parameter[0].l = strArray;
-			parameter[1].z = callbackAvailable;
+			parameter[1].z = isBinding;
 
 			IntPtr method = AndroidJNI.GetStaticMethodID(jo.GetRawClass(), "welsaRaLoadFriendInfoes", "([Ljava/lang/String;Z)V");
 			AndroidJNI.CallStaticVoidMethod(jo.GetRawClass(), method, parameter);
@@ -199,7 +199,7 @@ namespace WelsaRa
 		#endregion
 		#region SendGameToSession
 
-		public override void SendGameToSession(string dataToSend, string customMessage)
+		public override void SendGameToSession(string title, string message)
 		{
 			if (!HasInstance())
 			{
@@ -207,12 +207,12 @@ namespace WelsaRa
 				return;
 			}
 
-			jo.CallStatic("welsaRaSendGameToSession", dataToSend, customMessage);
+			jo.CallStatic("welsaRaSendGameToSession", title, message);
 		}
 		#endregion
 		#region SendToGameFriends
 		
-		public override void SendToGameFriends(List<string> facebookIds, string dataToSend, string messageTitle, string messageBody)
+		public override void SendToGameFriends(List<string> friendIds, string title, string message, string url)
 		{
 			if (!HasInstance())
 			{
@@ -220,16 +220,16 @@ namespace WelsaRa
 				return;
 			}
 
-			// facebookIds is not checked for null here, unlike in LoadFriendInfoes, so a null list
+			// friendIds is not checked for null here, unlike in LoadFriendInfoes, so a null list
 			// throws.
-			IntPtr strArray = AndroidJNIHelper.ConvertToJNIArray(facebookIds.ToArray());
+			IntPtr strArray = AndroidJNIHelper.ConvertToJNIArray(friendIds.ToArray());
 			jvalue[] parameter = new jvalue[4];
 			parameter[0].l = strArray;
-			parameter[1].l = AndroidJNI.NewStringUTF(dataToSend);
-			parameter[2].l = AndroidJNI.NewStringUTF(messageTitle);
-			parameter[3].l = AndroidJNI.NewStringUTF(messageBody);
+			parameter[1].l = AndroidJNI.NewStringUTF(title);
+			parameter[2].l = AndroidJNI.NewStringUTF(message);
+			parameter[3].l = AndroidJNI.NewStringUTF(url);
 
-			// Argument order must match the signature: ids, data, title, body.
+			// Argument order must match the signature: ids, title, message, url.
 			IntPtr method = AndroidJNI.GetStaticMethodID(jo.GetRawClass(), "welsaRaSendToGameFriends", "([Ljava/lang/String;Ljava/lang/String;Ljava/lang/String;Ljava/lang/String;)V");
 			AndroidJNI.CallStaticVoidMethod(jo.GetRawClass(), method, parameter);
 		}
