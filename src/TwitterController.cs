@@ -186,7 +186,7 @@ public class TwitterController : Module
     /// <summary>
     /// 로그인.
     /// </summary>
-    public void Login(bool isLogin)
+    public void Login(bool withWelsaRa)
     {
         if (!Twitter.Instance.IsInitialized)
         {
