@@ -245,10 +245,10 @@ public class Twitter
 		dictionary.Add("user_id", twitter_id);
 		// Keep this in step with the count in the URL below, or the signature will not match the
 		// request.
-		dictionary.Add("count", 150.ToString());
+		dictionary.Add("count", MAX_FRIENDS.ToString());
 		OAuth.OAuthRequest authorizationRequest = GetAuthorizationRequest("GET", OAuth.OAuthRequestType.ProtectedResource, Api + GET_FRIENDS, access_token, access_token_secret);
 		string authorizationHeader = authorizationRequest.GetAuthorizationHeader(dictionary);
-		string url = string.Format("{0}?user_id={1}&count={2}", Api + GET_FRIENDS, twitter_id, 150);
+		string url = string.Format("{0}?user_id={1}&count={2}", Api + GET_FRIENDS, twitter_id, MAX_FRIENDS);
 		HTTPRequest hTTPRequest = new HTTPRequest(new Uri(url), HTTPMethods.Get, OnFriendsLoaded);
 		hTTPRequest.AddHeader("Authorization", authorizationHeader);
 		hTTPRequest.Send();
