@@ -178,8 +178,8 @@ public class MailUIController : SlidingPanelUIController
 			UIMailScrollView.ScrollItem item = items[i] as UIMailScrollView.ScrollItem;
 			
 			// Items with no sender are skipped; a cell exists only for visible rows.
-			if (item.ticket.sender != null) {
-				if (item.ticket.sender == msg.Profile && item.uiBaseCustomCell != null) {
+			if (item.mail.sender != null) {
+				if (item.mail.sender == msg.Profile && item.uiBaseCustomCell != null) {
 					UITicketListCustomCell cell = item.uiBaseCustomCell as UITicketListCustomCell;
 					cell.UpdateLoadedImage(msg.Profile.GetProfileTexture());
 				}

@@ -14,13 +14,13 @@ public class UIMailScrollView : UIBaseScrollView {
     /// <summary>
     /// Only the keys are used, as a set of the checked mails.
     /// </summary>
-    private Dictionary<Mail, bool> checkedTickets = new Dictionary<Mail, bool>();
+    private Dictionary<Mail, bool> checkedMails = new Dictionary<Mail, bool>();
 
 	public UIMailScrollView() {
 	}
 	
     public class ScrollItem : UIBaseScrollView.BaseScrollItem {
-        public Mail ticket;
+        public Mail mail;
     }
 
     public void Init(UIScrollView i_scrollView, UIPanel i_panel, UIGrid i_grid, UIWidget i_mask, MapController i_mapController) {
@@ -42,7 +42,7 @@ public class UIMailScrollView : UIBaseScrollView {
         ScrollItem item = i_cellData as ScrollItem;
 
         if (customCell != null) {
-            Mail mail = item.ticket;
+            Mail mail = item.mail;
 
             HeartMail heartMail = mail as HeartMail;
             PermitRequestMail permitMail = mail as PermitRequestMail;
@@ -60,15 +60,15 @@ public class UIMailScrollView : UIBaseScrollView {
             }
             
             // 프로필 이미지 갱신
-            if (item.ticket.sender != null) {
-                customCell.UpdateLoadedImage(item.ticket.sender.GetProfileTexture());
+            if (item.mail.sender != null) {
+                customCell.UpdateLoadedImage(item.mail.sender.GetProfileTexture());
             }
 
             customCell.ShowSeperateCellLine(ScrollItems[0] != i_cellData);
             
-            // The check box is always set from checkedTickets, because a reused row may still show
+            // The check box is always set from checkedMails, because a reused row may still show
             // the state of another mail.
-            if (checkedTickets.ContainsKey(mail)) {
+            if (checkedMails.ContainsKey(mail)) {
                 customCell.Toggle_Toggle.value = true;
             }
             else {
@@ -93,7 +93,7 @@ public class UIMailScrollView : UIBaseScrollView {
         for (int i = 0; i < ScrollItems.Count; i++) {
             ScrollItem scrollItem = ScrollItems[i] as ScrollItem;
             if (scrollItem != null) {
-                scrollItem.ticket = mails[i];
+                scrollItem.mail = mails[i];
             }
         }
     }
@@ -111,7 +111,7 @@ public class UIMailScrollView : UIBaseScrollView {
     /// Returns a copy, so callers may change it without touching the checked set.
     /// </summary>
     public List<Mail> CheckedMails() {
-        return new List<Mail>(this.checkedTickets.Keys);
+        return new List<Mail>(this.checkedMails.Keys);
     }
 
     public void CheckAll() {
@@ -126,7 +126,7 @@ public class UIMailScrollView : UIBaseScrollView {
                 cell.Toggle_Toggle.value = true;
             }
 
-            this.Check(item.ticket, true);
+            this.Check(item.mail, true);
         }
     }
 
@@ -139,7 +139,7 @@ public class UIMailScrollView : UIBaseScrollView {
             }
         }
 
-        this.checkedTickets.Clear();
+        this.checkedMails.Clear();
     }
 
     public void Check(Mail i_mail, bool isCheck) {
@@ -150,13 +150,13 @@ public class UIMailScrollView : UIBaseScrollView {
 
         // 체크 중이라면 체크박스 체크리스트에 추가
         if (isCheck) {
-            Melvezo.DictionaryExtMethod.AddIfNotExist(this.checkedTickets, i_mail, true);
+            Melvezo.DictionaryExtMethod.AddIfNotExist(this.checkedMails, i_mail, true);
         }
 
         // 체크중이 아니라면 체크리스트에서 끄기
         else {
-            if (checkedTickets.ContainsKey(i_mail)) {
-                checkedTickets.Remove(i_mail);
+            if (checkedMails.ContainsKey(i_mail)) {
+                checkedMails.Remove(i_mail);
             }
         }
     }
@@ -170,8 +170,8 @@ public class UIMailScrollView : UIBaseScrollView {
             ScrollItem first = a as ScrollItem;
             ScrollItem second = b as ScrollItem;
 
-            MessageMail firstMessage = first.ticket as MessageMail;
-            MessageMail secondMessage = second.ticket as MessageMail;
+            MessageMail firstMessage = first.mail as MessageMail;
+            MessageMail secondMessage = second.mail as MessageMail;
 
             bool firstPinned = false;
             bool secondPinned = false;
@@ -188,7 +188,7 @@ public class UIMailScrollView : UIBaseScrollView {
                 return secondPinned.CompareTo(firstPinned);
             }
 
-            return second.ticket.createTime.CompareTo(first.ticket.createTime);
+            return second.mail.createTime.CompareTo(first.mail.createTime);
         }
     }
 }
