@@ -103,8 +103,7 @@ public class UIMailScrollView : UIBaseScrollView {
     }
 
     protected override int GetItemCount() {
-        List<Mail> mails = Model.UserInfo.Mails;
-        return mails.Count;
+        return Model.UserInfo.Mails.Count;
     }
 
     /// <summary>
