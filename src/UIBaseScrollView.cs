@@ -56,7 +56,7 @@ public abstract class UIBaseScrollView {
     /// <summary>
     /// 사용하지 않는 스크롤 셀들의 데이터 
     /// </summary>
-    private List<GameObject> m_upCellList = new List<GameObject>();     // 사용하지 않는 셀들의 데이터 
+    private List<GameObject> m_emptyCellList = new List<GameObject>();     // 사용하지 않는 셀들의 데이터 
     
     /// <summary>
     /// Scroll view Y position saved by the last UpdateScroll; RepositionScrollItems measures item
@@ -100,13 +100,13 @@ public abstract class UIBaseScrollView {
             UnityEngine.Object.Destroy(m_cellList[i]);
         }
 
-        for (int i = 0; i < m_upCellList.Count; i++) {
-            UnityEngine.Object.Destroy(m_upCellList[i]);
+        for (int i = 0; i < m_emptyCellList.Count; i++) {
+            UnityEngine.Object.Destroy(m_emptyCellList[i]);
         }
 
         // List 초기화
         m_cellList.Clear();
-        m_upCellList.Clear();
+        m_emptyCellList.Clear();
         m_items.Clear();
     }
 
@@ -119,7 +119,7 @@ public abstract class UIBaseScrollView {
 
         // Separate cursors into the real-row list and the placeholder list; together they hand out
         // exactly one object per item.
-        int upCount = 0;
+        int emptyCount = 0;
         int cellCount = 0;
 
         Transform gridTransform = m_grid.transform;
@@ -133,7 +133,7 @@ public abstract class UIBaseScrollView {
                 AllocateCell(itemData, m_cellList[cellCount++]);
             }
             else {
-                AllocateCell(itemData, m_upCellList[upCount++]);
+                AllocateCell(itemData, m_emptyCellList[emptyCount++]);
             }
 
             // Configure after allocating, because ConfigureCell reads uiBaseCustomCell, which
@@ -345,16 +345,16 @@ public abstract class UIBaseScrollView {
     /// <param name="i_count"></param>
     protected void PrepareEmptyCell(int i_count) {
         // Check
-        if (m_upCellList.Count > i_count) {
-            for (int i = m_upCellList.Count - 1; i >= i_count; i--) {
-                UnityEngine.Object.Destroy(m_upCellList[i]);
-                m_upCellList.RemoveAt(i);
+        if (m_emptyCellList.Count > i_count) {
+            for (int i = m_emptyCellList.Count - 1; i >= i_count; i--) {
+                UnityEngine.Object.Destroy(m_emptyCellList[i]);
+                m_emptyCellList.RemoveAt(i);
             }
         }
         // 빈 껍데기 새로 생성 (빈 GameObject)
         else {
-            for (int i = m_upCellList.Count; i < i_count; i++) {
-                m_upCellList.Add(new GameObject());
+            for (int i = m_emptyCellList.Count; i < i_count; i++) {
+                m_emptyCellList.Add(new GameObject());
             }
         }
     }
