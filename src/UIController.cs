@@ -130,7 +130,7 @@ public class UIController :Module
 		ActivateToyParts( false );
 
 		jugement_gameobject.SetActive( false );
-		InitGainLabels(5);
+		InitGainLabels(GAIN_LABEL_COUNT);
 	}
 
 	public override void Update()
@@ -451,7 +451,7 @@ public class UIController :Module
 
 		var initialPos = friend_thumbnail_object.transform.localPosition;
 		// Each slide starts at x = -300 and keeps the slot's y and z.
-		initialPos.x = -300f;
+		initialPos.x = FRIEND_THUMBNAIL_START_X;
 		friend_thumbnail_object.transform.localPosition = initialPos;
 		TweenPosition t = TweenMaker.InGameRecordInner( friend_thumbnail_object, initialPos );
 
@@ -1088,7 +1088,7 @@ public class UIController :Module
 		// At most one "+N" pop-up starts every 0.1 seconds. DateTime.Now is wall-clock time, so
 		// Time.timeScale does not change this spacing. The field starts at DateTime.MinValue, so
 		// the first gain shows at once.
-		if ( gain_label_start_time.AddSeconds( 0.1f ) > DateTime.Now ) return;
+		if ( gain_label_start_time.AddSeconds( GAIN_LABEL_INTERVAL ) > DateTime.Now ) return;
 		UILabel target = GetIdleGainLabel();
 		// When all pooled labels are busy, the gain stays queued and is tried again next frame.
 		if ( target == null ) return;
@@ -1108,7 +1108,7 @@ public class UIController :Module
 
 		// The pop-up is centred on the counter label by taking half its width. Example: a label
 		// 120 units wide puts the pop-up at x = 60.
-		pos_x /= 2f;
+		pos_x /= GAIN_LABEL_POS_DIVISOR;
 
 		foreach ( UITweener tween in target.GetComponents<UITweener>() )
 		{
