@@ -100,7 +100,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
         // This shrinks the row to 0.97 over 0.06 seconds, and then OnFinishTicketTween1 grows it
         // back to 1.
         var tweenScale = TweenScale.Begin(this.gameObject, duration, new Vector3(targetScale, targetScale, 1.0f));
-        tweenScale.from = new Vector3(1.0f, 1.0f, 1.0f);
+        tweenScale.from = new Vector3(originalScale, originalScale, 1.0f);
         tweenScale.delay = 0.0f;
         tweenScale.method = UITweener.Method.EaseIn;
         tweenScale.ignoreTimeScale = false;
@@ -110,7 +110,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
 
     private void OnFinishTicketTween1()
     {
-        var tweenScale = TweenScale.Begin(this.gameObject, duration, new Vector3(1.0f, 1.0f, 1.0f));
+        var tweenScale = TweenScale.Begin(this.gameObject, duration, new Vector3(originalScale, originalScale, 1.0f));
         tweenScale.from = new Vector3(targetScale, targetScale, 1.0f);
         tweenScale.delay = 0.0f;
         tweenScale.method = UITweener.Method.EaseInOut;
