@@ -11,7 +11,7 @@ public class UIWelsaRaFriendShareCustomCell : UIImageBaseCustomCell {
     private const float TICKET_TWEEN_SEC = 0.06f;
     private const float TICKET_TWEEN_SCALE = 0.97f;
     
-    private const float MIN_TICKET_TWEEN_SCALE = 1.0f;
+    private const float TICKET_ORIGINAL_SCALE = 1.0f;
     
     public enum State {
         Button = 0,
@@ -104,7 +104,7 @@ public class UIWelsaRaFriendShareCustomCell : UIImageBaseCustomCell {
     private void OnFinishStampTween() {
         // 원상 복귀 트윈
         TweenScale tween = TweenScale.Begin(this.gameObject, TICKET_TWEEN_SEC, new Vector3(TICKET_TWEEN_SCALE, TICKET_TWEEN_SCALE, 1.0f));
-        tween.from = new Vector3(1.0f, 1.0f, 1.0f);
+        tween.from = new Vector3(TICKET_ORIGINAL_SCALE, TICKET_ORIGINAL_SCALE, 1.0f);
         tween.delay = 0;
         tween.method = UITweener.Method.EaseIn;
         tween.ignoreTimeScale = false;
@@ -116,7 +116,7 @@ public class UIWelsaRaFriendShareCustomCell : UIImageBaseCustomCell {
     /// </summary>
     private void OnFinishTicketTween1() {
         // 최대 트윈
-        TweenScale tween = TweenScale.Begin(this.gameObject, TICKET_TWEEN_SEC, new Vector3(1.0f, 1.0f, 1.0f));
+        TweenScale tween = TweenScale.Begin(this.gameObject, TICKET_TWEEN_SEC, new Vector3(TICKET_ORIGINAL_SCALE, TICKET_ORIGINAL_SCALE, 1.0f));
         tween.from = new Vector3(TICKET_TWEEN_SCALE, TICKET_TWEEN_SCALE, 1.0f);
         tween.delay = 0;
         tween.method = UITweener.Method.EaseInOut;
