@@ -153,11 +153,11 @@ namespace WaterToss
 			// Local time: the next 4:00 after now, e.g. 03:30 gives 04:00 today and 05:00 gives
 			// 04:00 tomorrow.
 			this.ReloginTime = new DateTime(now.Year, now.Month, now.Day);
-			if (now.Hour >= 4)
+			if (now.Hour >= ReloginHour)
 			{
 				this.ReloginTime = this.ReloginTime.AddDays(1.0);
 			}
-			this.ReloginTime = this.ReloginTime.AddHours(4.0);
+			this.ReloginTime = this.ReloginTime.AddHours(ReloginHour);
 		}
 
 		public bool IsNeedRelogin()
