@@ -29,7 +29,7 @@ public class UICollectionSetPage : UIBasePage
 
 	public UICollectionSetPage()
 	{
-		cellHeight = 600;
+		cellHeight = PAGE_HEIGHT;
 	}
 
 	public override void Init(UIPanel pPanel, UIGrid pGrid, UIEButtonForm pButtonToHome, UIEButtonForm pButtonLeft, UIEButtonForm pButtonRight, UIEButtonForm pButtonToLast, UILabel pLabel)
@@ -71,9 +71,9 @@ public class UICollectionSetPage : UIBasePage
 	{
 		// Height for num rows of 90 with 30 gaps plus the 85 footer; for 2 rows this is 180 + 30 +
 		// 85 = 295.
-		int num2 = num * 90;
-		num2 += (num - 1) * 30;
-		return num2 + 85;
+		int num2 = num * CELL_HEIGHT_OF_COLLECTION_SET;
+		num2 += (num - 1) * DEFAULT_CELL_GAP;
+		return num2 + BOTTOM_PAGINATION_HEIGHT;
 	}
 
 	private void MakeCollectionPageIndices()
@@ -97,7 +97,7 @@ public class UICollectionSetPage : UIBasePage
 			{
 				if (num2 != this.cellHeight)
 				{
-					num2 -= 40;
+					num2 -= DEFAULT_CELL_GAP_FOR_CELL;
 				}
 				num2 -= cellHeight;
 			}
