@@ -38,7 +38,7 @@ public class UICostumePage : UIBasePage
 
 	protected override int GetCellHeight(int num)
 	{
-		return 175;
+		return CELL_HEIGHT_OF_NANA_SET;
 	}
 
 	protected override void SetPage(int page)
@@ -105,7 +105,7 @@ public class UICostumePage : UIBasePage
 			bool isLastRow = count - 3 - i <= 0;
 			// 1-based overall index, which assumes every earlier page held 9 costumes; page 2, i 3
 			// gives 9 + 3 + 1 = 13.
-			int nanaIndex = (page - 1) * 9 + i + 1;
+			int nanaIndex = (page - 1) * NANA_COUNT_PER_PAGE + i + 1;
 			component.SetNanaInfo(nanaIndex, i, list, !isLastRow);
 			instances.Add(component.gameObject);
 		}
