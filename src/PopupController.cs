@@ -758,7 +758,7 @@ public class PopupController : Module
 	/// 내 이름을 보냄
 	/// </summary>
 	[Handler]
-    private void Handler_FriendUIController_NoTicketCountPopup(FriendUIController.IsFriendNameIsMePopup msg)
+    private void Handler_FriendUIController_IsFriendNameIsMePopup(FriendUIController.IsFriendNameIsMePopup msg)
 	{
         var text = Model.Localization.Format(1405782306u);
         RegisterPopup(PopupType.AlertOk, text, msg);
@@ -795,7 +795,7 @@ public class PopupController : Module
 	/// 응답 유효시간 아님
 	/// </summary>	
 	[Handler]
-    private void Handler_FriendUIController_IsNotValidGiveTime(SendTicketUIController.IsNotValidGiveTimePopup msg)
+    private void Handler_SendTicketUIController_IsNotValidGiveTimePopup(SendTicketUIController.IsNotValidGiveTimePopup msg)
 	{
         var text = Model.Localization.Format(2599444562u, msg.restTime);
         RegisterPopup(PopupType.AlertOk, text, msg);
@@ -820,7 +820,7 @@ public class PopupController : Module
 	/// 캐시 상점 : 구매 완료됨
 	/// </summary>
     [Handler]
-    private void Handler_PurchaseItemUIController_FinishPurchaseItem(PurchaseItemUIController.FinishPurchaseCashPopup msg)
+    private void Handler_PurchaseItemUIController_FinishPurchaseCash(PurchaseItemUIController.FinishPurchaseCashPopup msg)
     {
         string popupMsg = string.Empty;
         var type = PopupType.AlertOk;
@@ -977,7 +977,7 @@ public class PopupController : Module
 	/// SNS 연결 힐제를 물어봄
 	/// </summary>
 	[Handler]
-	private void Handler_ParseController_UnlinkFacebookInOtherDevice(SNSController.AskUnlinkPopup msg)
+	private void Handler_SNSController_AskUnlinkPopup(SNSController.AskUnlinkPopup msg)
 	{
         string popupMsg = string.Empty;
         if (msg.snsType == SNSController.SNS.Facebook)
@@ -995,7 +995,7 @@ public class PopupController : Module
 	/// 재접속 시 하트 수령하지 않음 SNS 연결 해제를 물어봄
 	/// </summary>
 	[Handler]
-	private void Handler_ParseController_UnlinkFacebookInOtherDevice(SNSUIController.AskDontShowAgain msg)
+	private void Handler_SNSUIController_AskDontShowAgain(SNSUIController.AskDontShowAgain msg)
 	{
 	    var popupMsg = Model.Localization.Format(2601311361u);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
@@ -1057,7 +1057,7 @@ public class PopupController : Module
 	/// 계정이 정지라고 판단됨.
 	/// </summary>
 	[Handler]
-	private void Handler_AccountBlocked_Popup(SyncController.NotSyncedForIdleMsg msg)
+	private void Handler_SyncController_NotSyncedForIdle(SyncController.NotSyncedForIdleMsg msg)
 	{
 		// Cheating always shows a popup. A plain sync failure shows one only in test builds. Other
 		// errors are ignored.
@@ -1098,7 +1098,7 @@ public class PopupController : Module
 	/// 연동 해제를 물음.
 	/// </summary>
 	[Handler]
-	private void Handler_AccountDropUI_WrongInputtedPopup(SettingUIController.AskDropOutAccountPopup msg)
+	private void Handler_SettingUIController_AskDropOutAccountPopup(SettingUIController.AskDropOutAccountPopup msg)
 	{
         var popupMsg = Model.Localization.Format(3702389604u);
         RegisterPopup(PopupType.AlertYesNo, popupMsg, msg);
@@ -1422,7 +1422,7 @@ public class PopupController : Module
         mOpenRequests.Enqueue(rewardMsg);
     }
     [Handler]
-    private void Handler_NeedTicketUI_Panel_ExitButton(NeedTicketUIController.CollectionGuideAfterClosed msg)
+    private void Handler_NeedTicketUIController_CollectionGuideAfterClosed(NeedTicketUIController.CollectionGuideAfterClosed msg)
     {
         var collecitonmsg = new CollectionGuidePopupMessage();
         collecitonmsg.Type = PopupType.CollectionGuide;
@@ -1431,7 +1431,7 @@ public class PopupController : Module
         
 	}
     [Handler]
-    private void Handler_AccountNotDropped_Popup(CollectionInfoUIController.CostumeSelectionChanged obj)
+    private void Handler_CollectionInfoUIController_CostumeSelectionChanged(CollectionInfoUIController.CostumeSelectionChanged obj)
     {
         string text;
         // Zero means no costume is selected, which has its own text. An id not found in the
@@ -1528,7 +1528,7 @@ public class PopupController : Module
 	/// 받기 결과
 	/// </summary>
 	[Handler]
-    private void Handler_Cloud_RequestAccountTransfer(Cloud.ReceiveAccountTransfer.Response msg)
+    private void Handler_Cloud_ReceiveAccountTransfer(Cloud.ReceiveAccountTransfer.Response msg)
     {
         // Nothing is shown for success with a non-negative code. Codes -1 to -4 each map to their
         // own text. A failed request uses the generic bind failure text.
