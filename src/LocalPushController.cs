@@ -54,10 +54,10 @@ public class LocalPushController : Melvezo.Module
 		}
 		// Time until all hearts are full: the next heart plus 15 minutes for each further missing
 		// one. With 2 hearts and 10 minutes to the next, that is 10 + 2 × 15 = 40 minutes.
-		int fullHeartCount = 5 - heartCount;
-		if (fullHeartCount > 1)
+		int missingHeartCount = 5 - heartCount;
+		if (missingHeartCount > 1)
         {
-			TimeSpan timeSpan2 = TimeSpan.FromMinutes((double)(15 * (fullHeartCount - 1)));
+			TimeSpan timeSpan2 = TimeSpan.FromMinutes((double)(15 * (missingHeartCount - 1)));
 			nextHeartTime = nextHeartTime.Add(timeSpan2);
 		}
 		// The test flag replaces the real delay with a fixed one so the reminder can be checked
@@ -83,13 +83,13 @@ public class LocalPushController : Melvezo.Module
         {
             return ;
         }
-        TimeSpan TimeSpanMine = TimeSpan.Zero;
+        TimeSpan totalCooltime = TimeSpan.Zero;
 		// The ticket is ready again three cooltimes after current (the join time).
 		for (int i = 0; i < 3; i++)
         {
-			TimeSpanMine += message.tickettime;
+			totalCooltime += message.tickettime;
 		}
-        DateTime dateTime = message.current.Add(TimeSpanMine);
+        DateTime dateTime = message.current.Add(totalCooltime);
         
 		TimeSpan timeSpan = dateTime.Subtract(message.dateget);
 		// Each entry in permitpersons takes one cooltime off the wait. With a 10-minute cooltime, 25

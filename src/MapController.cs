@@ -38,7 +38,7 @@ public class MapController : Module
     /// Unit extent = world extent / 1280. For example, 400 * 96 / 1280 = 30 units wide and 300 * 96
     /// / 1280 = 22.5 units high.
     /// </summary>
-    public static readonly Vector2 MapCoord_UnitMax = MapCoord_UnitMin + MapCoord_WorldDelta / 1280.0f;
+    public static readonly Vector2 MapCoord_UnitMax = MapCoord_UnitMin + MapCoord_WorldDelta / MAP_TILE_SIZE;
 
     public static readonly Vector2 MapCoord_UnitDelta = MapCoord_UnitMax - MapCoord_UnitMin;
 
@@ -97,7 +97,7 @@ public class MapController : Module
         get { return MapCamera.zoomFactor; }
         set { MapCamera.zoomFactor = value; }
     }
-    public float jse { get { return 1.0f / zoom; } }
+    public float inverseZoom { get { return 1.0f / zoom; } }
 
     [SceneInjection("MapRoot", "tk2dCamera")]
     private Transform MapCameraTransform;
@@ -149,8 +149,8 @@ public class MapController : Module
 
     private List<MapPath.Path> MapPathList = new List<MapPath.Path>();
 
-    private List<Material> MapPathMaterialList_North = new List<Material>();
-    private List<Material> MapPathMaterialList_South = new List<Material>();
+    private List<Material> MapPathMaterialList_Static = new List<Material>();
+    private List<Material> MapPathMaterialList_Animated = new List<Material>();
 
     private bool NeedPreFogMap = false;
 
@@ -318,7 +318,7 @@ public class MapController : Module
 
         public bool IsSideStage()
         {
-            return StageNumber >= 5000;
+            return StageNumber >= GameData.SideStageStartIndex;
         }
 
     }
@@ -537,21 +537,21 @@ public class MapController : Module
         // If two pinball stages are next to each other, count is 0. The division below then gives
         // NaN or infinity.
         int count = end - start + 1;
-        int num3 = 0;
-        int num4 = 0;
+        int clearedCount = 0;
+        int starSum = 0;
         for (int i = start; i <= end; i++)
         {
             StageRecord record;
             if (Model.GameInfo.DictReadOnlyClearRecordInfo.TryGetValue(i, out record))
             {
-                num3++;
-                num4 += record.star;
+                clearedCount++;
+                starSum += record.star;
             }
         }
         // Three stars is the maximum for each stage in the range.
         rangeOfCountSum = count * 3;
-        clearStarsSum = num4;
-        bonusRatio = Mathf.Pow((float)(num4 - num3) / (float)(2 * count), 2f) + 1f;
+        clearStarsSum = starSum;
+        bonusRatio = Mathf.Pow((float)(starSum - clearedCount) / (float)(2 * count), 2f) + 1f;
         bonusRatio += BuffEffectBuffer.g_BuffEffectBuffer.BonusGameMultiplierValue * 0.01f;
         bonusRatio = (float)Math.Round(bonusRatio, 2);
     }
@@ -718,13 +718,13 @@ public class MapController : Module
     {
         if (kind == MapStageSetup.PathKind.DoNotNeedTicket)
         {
-            // Index 0 is the path without a ticket and index 1 is the path with a ticket. "North"
-            // holds the static materials and "South" the animated ones, as filled in PreparePath.
-            return (!animation) ? MapPathMaterialList_North[0] : MapPathMaterialList_South[0];
+            // Index 0 is the path without a ticket and index 1 is the path with a ticket. The static
+            // and animated lists are filled in PreparePath.
+            return (!animation) ? MapPathMaterialList_Static[0] : MapPathMaterialList_Animated[0];
         }
         if (kind == MapStageSetup.PathKind.NeedTicket)
         {
-            return (!animation) ? MapPathMaterialList_North[1] : MapPathMaterialList_South[1];
+            return (!animation) ? MapPathMaterialList_Static[1] : MapPathMaterialList_Animated[1];
         }
         return null;
     }
@@ -924,20 +924,20 @@ public class MapController : Module
     public void GetNearestAreaInfoWithStage(int stageNumber, out string areaName, out int nearestRateOut, out int gainedStarOut)
     {
         areaName = MainStageList[stageNumber - 1].Setup.Info.countryLabelText;
-        int num = 0;
-        int num2 = 0;
-        int num3 = 0;
-        GetAreaInfoFromStage(stageNumber, out num, out num2, out gainedStarOut, out num3);
-        int num4;
-        if (0 < num)
+        int totalCount = 0;
+        int clearCount = 0;
+        int maxStar = 0;
+        GetAreaInfoFromStage(stageNumber, out totalCount, out clearCount, out gainedStarOut, out maxStar);
+        int nearestRate;
+        if (0 < totalCount)
         {
-            num4 = 100 * num2 / num;
+            nearestRate = 100 * clearCount / totalCount;
         }
         else
         {
-            num4 = 0;
+            nearestRate = 0;
         }
-        nearestRateOut = num4;
+        nearestRateOut = nearestRate;
     }
 
     /// <summary>
@@ -1028,16 +1028,16 @@ public class MapController : Module
     {
         Material item = Repository.Find("Path00_Mat") as Material;
         Material material = new Material(item);
-        MapPathMaterialList_North.Add(material);
+        MapPathMaterialList_Static.Add(material);
         Material item2 = Repository.Find("Path02_Mat") as Material;
         Material material2 = new Material(item2);
-        MapPathMaterialList_North.Add(material2);
+        MapPathMaterialList_Static.Add(material2);
         Material item3 = Repository.Find("AniPath01_Mat") as Material;
         Material material3 = new Material(item3);
-        MapPathMaterialList_South.Add(material3);
+        MapPathMaterialList_Animated.Add(material3);
         Material item4 = Repository.Find("AniPath03_Mat") as Material;
         Material material4 = new Material(item4);
-        MapPathMaterialList_South.Add(material4);
+        MapPathMaterialList_Animated.Add(material4);
     }
 
     /// <summary>
@@ -1211,9 +1211,9 @@ public class MapController : Module
         }
         BGOffsetX = 0f;
         // Only the animated path materials scroll. The static materials are left unchanged.
-        for (int i = 0; i < MapPathMaterialList_South.Count; ++i)
+        for (int i = 0; i < MapPathMaterialList_Animated.Count; ++i)
         {
-            Material material = MapPathMaterialList_South[i];
+            Material material = MapPathMaterialList_Animated[i];
             Vector2 mainTextureOffset = material.mainTextureOffset;
             mainTextureOffset.x -= num;
             // The offset is wrapped back into the 0..1 range so it does not drift without limit.
@@ -1509,7 +1509,7 @@ public class MapController : Module
         Vehicles.gameObject.SetActive(isParts);
     }
 
-    [Handler((object)"Map")]
+    [Handler("Map")]
     public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed message)
     {
         ActivateMapParts(message.isVisible);
@@ -1789,24 +1789,24 @@ public class MapController : Module
                 UpdateFog(overOpenStage);
             }
         }
-        ReadOnlyCollection<int> subwayStageList = Model.GameInfo.ReadyonlyClearedSideStages;
-        int totalFetusCount = subwayStageList.Count;
-        // Side stages are refreshed only when the subway list length has changed since the last
+        ReadOnlyCollection<int> clearedSideStages = Model.GameInfo.ReadyonlyClearedSideStages;
+        int clearedSideStageCount = clearedSideStages.Count;
+        // Side stages are refreshed only when the cleared list length has changed since the last
         // call. Each entry opens the stage right after it.
-        if (prevStageCount2 != totalFetusCount)
+        if (prevStageCount2 != clearedSideStageCount)
         {
-            for (int totalFetusIndex = 0; totalFetusIndex < totalFetusCount; totalFetusIndex++)
+            for (int i = 0; i < clearedSideStageCount; i++)
             {
-                int subwayOverStage = subwayStageList[totalFetusIndex] + 1;
-                Stage stage = GetStage(subwayOverStage);
+                int nextSideStage = clearedSideStages[i] + 1;
+                Stage stage = GetStage(nextSideStage);
                 if (stage != null)
                 {
-                    UpdateStageState(subwayOverStage, false, false);
-                    UpdateTicketPointState(subwayOverStage, false);
-                    UpdateFog(subwayOverStage);
+                    UpdateStageState(nextSideStage, false, false);
+                    UpdateTicketPointState(nextSideStage, false);
+                    UpdateFog(nextSideStage);
                 }
             }
-            prevStageCount2 = totalFetusCount;
+            prevStageCount2 = clearedSideStageCount;
         }
     }
 }

@@ -156,9 +156,9 @@ public class SelectPinballUIController : SlidingPanelUIController
 		}
 	}
 	
-	protected override void BeginPanelInnerTween(bool isFromLeft = true, bool isTweenBackground = true, float outerDistance = -1500)
+	protected override void BeginPanelInnerTween(bool playSound = true, bool isPlayBackgroundTween = true, float offset = -1500)
 	{
-		base.BeginPanelInnerTween(isFromLeft, isTweenBackground, outerDistance);
+		base.BeginPanelInnerTween(playSound, isPlayBackgroundTween, offset);
 		
 		// When starting a game the background is left as is so it stays during the transition.
 		if (needToStartGame == false) {
@@ -166,9 +166,9 @@ public class SelectPinballUIController : SlidingPanelUIController
 		}
 	}
 	
-	protected override void BeginPanelOuterTween(bool isToLeft = true, float outerDistance = 1500)
+	protected override void BeginPanelOuterTween(bool isPlayBackgroundTween = true, float outterOffset = 1500)
 	{
-		base.BeginPanelOuterTween(isToLeft, outerDistance);
+		base.BeginPanelOuterTween(isPlayBackgroundTween, outterOffset);
 		
 		if (needToStartGame == false) {
 			TweenMaker.BackgroundOuter(backgroundSprite);
@@ -196,19 +196,19 @@ public class SelectPinballUIController : SlidingPanelUIController
 
 	private void SetMileageBuffLabel()
 	{
-		int needByKeyCount = 0;
-		int myKeyCount = 0;
+		int maxStarCount = 0;
+		int myStarCount = 0;
 		float bonusRatio = 0f;
 
 		mapController.GetPinballBonusMultiplier (this.selectedStageNo,
-		                                        out needByKeyCount,
-		                                        out myKeyCount,
+		                                        out maxStarCount,
+		                                        out myStarCount,
 		                                        out bonusRatio);
 
 		// Ratio becomes a whole percent; e.g. 0.255 rounds to 26 and shows "26%".
 		int percentage = Mathf.RoundToInt(bonusRatio * 100f);
 		mileageBuffLabel.text = string.Format ("{0}%", percentage);
-		myStarLabel.text = string.Format ("{0}/{1}", myKeyCount, needByKeyCount);
+		myStarLabel.text = string.Format ("{0}/{1}", myStarCount, maxStarCount);
 	}
 
 	private void SetMyGoldLabel()

@@ -521,7 +521,7 @@ public class SelectStageUIController : SlidingPanelUIController
 	{
 		// The balloon is only flagged here and opens the next time the panel tweens in.
 		if (msg.rewardType != RewardType.Item)    return;
-		if (msg.achievement.item != Model.Data.spray.id)     return;
+		if (msg.achievement.item != Model.Data.pointBonus.id)     return;
 
 		showDescriptionBalloon = true;
 	}
@@ -556,9 +556,9 @@ public class SelectStageUIController : SlidingPanelUIController
     #region | Operations |
 
     //override ------------------------------------------    
-	protected override void BeginPanelInnerTween(bool useTween = true, bool in_call = true, float offset = -1500f)
+	protected override void BeginPanelInnerTween(bool playSound = true, bool isPlayBackgroundTween = true, float offset = -1500f)
 	{
-		base.BeginPanelInnerTween(useTween, in_call, offset);
+		base.BeginPanelInnerTween(playSound, isPlayBackgroundTween, offset);
 
         // 메이저 도시면 배경을 핑크 한장짜리로 표시한다.
         var city = Model.Data.FindCity(StageNumber);
@@ -589,9 +589,9 @@ public class SelectStageUIController : SlidingPanelUIController
 			showDescriptionBalloon = false;
 		}
 	}
-	protected override void BeginPanelOuterTween(bool useTween = true, float offset = 1500f)
+	protected override void BeginPanelOuterTween(bool isPlayBackgroundTween = true, float outterOffset = 1500f)
 	{
-		base.BeginPanelOuterTween(useTween, offset);
+		base.BeginPanelOuterTween(isPlayBackgroundTween, outterOffset);
 
 		if (!IsStartingGame)
 		{
@@ -829,16 +829,16 @@ public class SelectStageUIController : SlidingPanelUIController
             switch (uiItem.type)
             {
                 case GameItemType.Magnet:
-                    item = Model.Data.pump;
+                    item = Model.Data.magnet;
                     break;
                 case GameItemType.Vortex:
-                    item = Model.Data.trap;
+                    item = Model.Data.vortex;
                     break;
                 case GameItemType.TimeBonus:
-                    item = Model.Data.presto;
+                    item = Model.Data.timeBonus;
                     break;
                 case GameItemType.PointBonus:
-                    item = Model.Data.spray;
+                    item = Model.Data.pointBonus;
                     break;
                 default:
                     item = null;

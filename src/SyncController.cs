@@ -30,8 +30,8 @@ public class SyncController : Module
         public bool Pending;
         public bool Uploaded;
         public SyncError Error = SyncError.Failed;
-        public int ServerValue1;
-        public int ServerValue2;
+        public int Gold;
+        public int Mileage;
         public Dictionary<string, object> MinItems;
     }
 
@@ -50,7 +50,7 @@ public class SyncController : Module
     Dictionary<string, object> bufferedNewAchievements;    // Buffered NewAchievements
     Dictionary<string, object> bufferedIncreasedAchievements;    // Buffered IncreasedAchievements
     Dictionary<string, object> bufferedMaxAchievements;    // Buffered MaxAchievements
-    int bufferedCoin;    // Buffered Coin
+    int bufferedSharkFeedingCount;    // Buffered SharkFeedingCount
 
 
     [Handler]
@@ -94,7 +94,7 @@ public class SyncController : Module
             bufferedNewAchievements = null;
             bufferedIncreasedAchievements = null;
             bufferedMaxAchievements = null;
-            bufferedCoin = 0;
+            bufferedSharkFeedingCount = 0;
         }
     }
 
@@ -226,11 +226,11 @@ public class SyncController : Module
                 costumes.AddIfNotExist(item.Key.ToString(), value);
             }
 
-        var coin = Model.GameInfo.SharkFeedingCount;
-        if (coin == 0 && bufferedCoin > 0)
-            coin = bufferedCoin;
+        var sharkFeedingCount = Model.GameInfo.SharkFeedingCount;
+        if (sharkFeedingCount == 0 && bufferedSharkFeedingCount > 0)
+            sharkFeedingCount = bufferedSharkFeedingCount;
 
-        UploadAchievement.CallAsync(achievements, collections, costumes, coin).Response.ResponseMessageId = arg;
+        UploadAchievement.CallAsync(achievements, collections, costumes, sharkFeedingCount).Response.ResponseMessageId = arg;
     }
 
     void UploadLocalRecord(object arg)
@@ -240,7 +240,7 @@ public class SyncController : Module
 
         if (!GameSystem.Config.GetBool("SideStage"))
         {
-            recordList.RemoveAll(record => record.stage >= 5000);
+            recordList.RemoveAll(record => record.stage >= GameData.SideStageStartIndex);
         }
 
         if (isPlayingStage && recordList.Count > 0)
@@ -266,7 +266,7 @@ public class SyncController : Module
         return false;
     }
 
-    void ResponseSuccess(object arg, bool uploaded, int serverValue1 = 0, int serverValue2 = 0, Dictionary<string, object> minItems = null)
+    void ResponseSuccess(object arg, bool uploaded, int gold = 0, int mileage = 0, Dictionary<string, object> minItems = null)
     {
         if (uploaded && RemainRequests())
             UploadAchievements(arg);
@@ -275,7 +275,7 @@ public class SyncController : Module
             var res = new SyncResponse()
             {
                 Success = true, Uploaded = uploaded,
-                ServerValue1 = serverValue1, ServerValue2 = serverValue2,
+                Gold = gold, Mileage = mileage,
                 MinItems = minItems
             };
             GameSystem.Dispatch(res, arg);

@@ -87,7 +87,7 @@ public class TweenMaker
     /// Snaps the object to POSITION, then tweens from POSITION to POSITION.y + range. With the
     /// default range of -1500, the object ends 1500 units below POSITION.
     /// </summary>
-    public static TweenPosition PanelInner(GameObject obj, Vector3 POSITION, float range = -1500f)
+    public static TweenPosition PanelInner(GameObject obj, Vector3 POSITION, float range = POSITION_TWEEN_RANGE_REVERSE)
     {
         TweenPosition tp = TweenPosition.Begin(obj, POSITION_TWEEN_SPEED, POSITION);
 
@@ -111,7 +111,7 @@ public class TweenMaker
     /// No snap before tweening. The tween runs from POSITION to POSITION.y + range, which is 1500
     /// units above by default.
     /// </summary>
-    public static TweenPosition PanelOuter(GameObject obj, Vector3 POSITION, float range = 1500f)
+    public static TweenPosition PanelOuter(GameObject obj, Vector3 POSITION, float range = POSITION_TWEEN_RANGE)
     {
         TweenPosition tp = TweenPosition.Begin(obj, POSITION_TWEEN_SPEED, POSITION);
         Vector3 tweenFrom = new Vector3(POSITION.x, POSITION.y + range, POSITION.z);
@@ -286,15 +286,15 @@ public class TweenMaker
     }
 
     /// <summary>
-    /// The int "type" is used directly as the delay in seconds, and the scale shrinks from 1 to 0
+    /// The int delay is in seconds, and the scale shrinks from 1 to 0
     /// over 0.2 s.
     /// </summary>
-    public static TweenScale BalloonOuter(GameObject obj, int type)
+    public static TweenScale BalloonOuter(GameObject obj, int delay)
     {
         TweenScale ts = TweenScale.Begin(obj, 0.2f, new Vector3(1f, 1f, 1f));
         ts.to = new Vector3(0f, 0f, 1f);
 
-        ts.delay = type;
+        ts.delay = delay;
         ts.method = UITweener.Method.Linear;
         ts.ignoreTimeScale = false;
 
@@ -508,13 +508,13 @@ public class TweenMaker
     }
 
     /// <summary>
-    /// Keyframe takes time, value, inTangent and outTangent. The int e is stored as the key's
+    /// Keyframe takes time, value, inTangent and outTangent. The last int is stored as the key's
     /// tangentMode.
     /// </summary>
-    private static Keyframe createKeyframe(float a, float b, float c, float d, int e)
+    private static Keyframe createKeyframe(float time, float value, float inTangent, float outTangent, int tangentMode)
     {
-        Keyframe kFrame = new Keyframe(a, b, c, d);
-        kFrame.tangentMode = e;
+        Keyframe kFrame = new Keyframe(time, value, inTangent, outTangent);
+        kFrame.tangentMode = tangentMode;
         return kFrame;
     }
 }

@@ -481,15 +481,15 @@ namespace Melvezo
             int ed32 = esum >> BitField.BIT_DIVISOR;    // 必要になったら足すからいいか
             int smod = ssum%BitField.BIT_COUNT;
             int emod = (int)BitField.BIT_REMAINER - esum%BitField.BIT_COUNT;
-            uint smask = (uint)BitField.MAX_BUFFER>>smod;
-            uint emask = (uint)BitField.MAX_BUFFER<<emod;
+            uint smask = BitField.MAX_BUFFER>>smod;
+            uint emask = BitField.MAX_BUFFER<<emod;
             // Example with width 40, py 0, s 28, e 36: ssum is 28, esum 35 and smod 28. Word 0
             // gives its low 4 bits as the top 4, and word 1 gives its top 4 bits shifted down by
             // 4, for 8 bits in all. With at most 32 bits, a crossing span never starts on a word
             // boundary, so 32-smod stays between 1 and 31.
             if( sd32!=ed32 ){
                 uint st32 = (n_field.BitArray[sd32]&smask) << smod;
-                uint en32 = (n_field.BitArray[ed32]&emask) >> (32-smod);
+                uint en32 = (n_field.BitArray[ed32]&emask) >> (BitField.BIT_COUNT-smod);
                 return st32 | en32;
             }else{
                 // Example with width 40, py 1, s 30, e 36: ssum is 70 and esum 75, both in word 2.
@@ -515,13 +515,13 @@ namespace Melvezo
             int esum = ssum + e-s-1;  // -1で一応マタギに対応？…ｖ
             int smod = ssum%BitField.BIT_COUNT;
             int emod = (int)BitField.BIT_REMAINER - esum%BitField.BIT_COUNT;
-            uint smask = (uint)BitField.MAX_BUFFER>>smod;
-            uint emask = (uint)BitField.MAX_BUFFER<<emod;
+            uint smask = BitField.MAX_BUFFER>>smod;
+            uint emask = BitField.MAX_BUFFER<<emod;
             int sd32 = ssum >> BitField.BIT_DIVISOR;
             int ed32 = esum >> BitField.BIT_DIVISOR;
             if( sd32!=ed32 ){
                 uint st32 = v >> smod;
-                uint en32 = v << (32-smod);
+                uint en32 = v << (BitField.BIT_COUNT-smod);
                 n_field.BitArray[sd32] = (n_field.BitArray[sd32] & ~smask) | st32;
                 n_field.BitArray[ed32] = (n_field.BitArray[ed32] & ~emask) | en32;
             }else{

@@ -246,7 +246,7 @@ namespace Melvezo
             /// <summary>
             /// Set to true whenever the new state is anything other than NotReachable.
             /// </summary>
-            public bool noBackup;
+            public bool isReachable;
         }
 
         public class RequestSetSleepTimeout : MessageBase
@@ -353,7 +353,7 @@ namespace Melvezo
             {
                 networkReachabilityChanged.previous = netReachability;
                 networkReachabilityChanged.current = current;
-                networkReachabilityChanged.noBackup = current != NetworkReachability.NotReachable;
+                networkReachabilityChanged.isReachable = current != NetworkReachability.NotReachable;
                 GameSystem.Dispatch(networkReachabilityChanged, null);
 
                 // Updated after the dispatch, so handlers that run during it still see the old
@@ -502,15 +502,13 @@ namespace Melvezo
         
         private void Load(LoadCall call)
         {
-            LoadCall temp = call;
-            
             LoadTask task = new LoadTask();
-            task.call = temp;
+            task.call = call;
             task.update = false;
             // Inserts before the first task with a strictly lower priority, so tasks of equal
             // priority stay first-in, first-out. When no such task exists, index is -1, which
             // InsertOrAdd is expected to treat as append.
-            int index = tasks.FindIndex(t => { return t.call.priority < temp.priority; });
+            int index = tasks.FindIndex(t => { return t.call.priority < call.priority; });
 
             // A task that has already started must stay at the head, so a higher-priority call
             // goes in right behind it.
@@ -627,7 +625,7 @@ namespace Melvezo
             PostStep
         }
 
-		public Step startStep;
+		public Step currentStep;
  
 		public StepModule()
 		{
@@ -635,9 +633,9 @@ namespace Melvezo
  
 		void IModule.Update()
 		{
-            if (startStep == Step.Unregistered)
+            if (currentStep == Step.Unregistered)
             {
-                startStep = Step.PreStep;
+                currentStep = Step.PreStep;
                 PreStep_Enter();
             }
 
@@ -645,7 +643,7 @@ namespace Melvezo
             // only when a phase returns false or PostStep completes.
             while (true)
             {
-                switch (startStep)
+                switch (currentStep)
                 {
                 case Step.PreStep:
                     bool isNext = PreStep_Update();
@@ -653,7 +651,7 @@ namespace Melvezo
                         return;
 
                     PreStep_Exit();
-                    startStep = Step.PeriStep;
+                    currentStep = Step.PeriStep;
                     PeriStep_Enter();
                     break;
                 case Step.PeriStep:
@@ -662,7 +660,7 @@ namespace Melvezo
                         return;
 
                     PeriStep_Exit();
-                    startStep = Step.PostStep;
+                    currentStep = Step.PostStep;
                     PostStep_Enter();
                     break;
                 case Step.PostStep:
@@ -673,7 +671,7 @@ namespace Melvezo
                     PostStep_Exit();
                     // Reset before unregistering, so registering this module again starts over
                     // from PreStep_Enter.
-                    startStep = Step.Unregistered;
+                    currentStep = Step.Unregistered;
                     GameSystem.UnregisterModule(this);
                     return;
                 }

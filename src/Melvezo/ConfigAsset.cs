@@ -29,55 +29,51 @@ namespace Melvezo
 
         public bool Add(KeyValue kv)
         {
-            KeyValue temp = kv;
             // Marks the asset dirty before the lookup so both the replace and insert paths are
             // saved.
             EditorUtilityEx.SetDirty(this);
 
-            int idx = valueList.FindIndex(obj => obj.key == temp.key);
+            int idx = valueList.FindIndex(obj => obj.key == kv.key);
             if (idx != -1)
             {
                 // Replacing keeps the position, since the key and so the order are unchanged.
-                valueList[idx] = temp;
+                valueList[idx] = kv;
 
                 // false means an existing entry was replaced, not that nothing happened.
                 return false;
             }
 
-            AddSorted(temp);
+            AddSorted(kv);
 
             return true;
         }
 
 
-        public bool Add(string a, string b) {
-            return Add(new KeyValue(a, b));
+        public bool Add(string key, string value) {
+            return Add(new KeyValue(key, value));
         }
 
-        public bool Contain(string _key_)
+        public bool Contain(string key)
         {
-            string tKey = _key_;
-            return (valueList.FindIndex(obj => obj.key == tKey) == -1) ? false : true;
+            return (valueList.FindIndex(obj => obj.key == key) == -1) ? false : true;
         }
 
         public bool Rename(string key, string newKey)
         {
-            string tKey = key;
-            string tNewKey = newKey;
-            int idx = valueList.FindIndex(obj => obj.key == tKey);
+            int idx = valueList.FindIndex(obj => obj.key == key);
             if (idx == -1)
             {
                 return false;
             }
 
             // Refusing a taken newKey keeps keys unique.
-            int newidx = valueList.FindIndex(obj => obj.key == tNewKey);
+            int newidx = valueList.FindIndex(obj => obj.key == newKey);
             if (newidx != -1)
             {
                 return false;
             }
             KeyValue temp = valueList[idx];
-            temp.key = tNewKey;
+            temp.key = newKey;
 
             // Removed and reinserted because the new key may belong elsewhere in the order.
             valueList.RemoveAt(idx);
@@ -93,10 +89,9 @@ namespace Melvezo
         /// <summary>
         /// null is returned both for a missing key and for a stored null value.
         /// </summary>
-        public string Get(string _key_)
+        public string Get(string key)
         {
-            string tKey = _key_;
-            KeyValue kv = valueList.Find(obj => obj.key == tKey);
+            KeyValue kv = valueList.Find(obj => obj.key == key);
             
             if (kv == null)
             {               
@@ -110,8 +105,7 @@ namespace Melvezo
         /// </summary>
         public bool Set(string key, string value)
         {
-            string tKey = key;
-            KeyValue kv = valueList.Find(obj => obj.key == tKey);
+            KeyValue kv = valueList.Find(obj => obj.key == key);
 
             if (kv == null)
             {
@@ -128,8 +122,7 @@ namespace Melvezo
 
         public bool GetOverload(string key)
         {
-            string tKey = key;
-            KeyValue kv = valueList.Find(obj => obj.key == tKey);
+            KeyValue kv = valueList.Find(obj => obj.key == key);
 
             if (kv == null)
             {
@@ -142,8 +135,7 @@ namespace Melvezo
 
         public bool SetOverload(string key, bool overload)
         {
-            string tKey = key;
-            KeyValue kv = valueList.Find(obj => obj.key == tKey);
+            KeyValue kv = valueList.Find(obj => obj.key == key);
 
             if (kv == null)
             {
@@ -157,10 +149,9 @@ namespace Melvezo
         }
 
 
-        public bool Remove(string _key_)
+        public bool Remove(string key)
         {
-            string tKey = _key_;
-            int idx = valueList.FindIndex(obj => obj.key == tKey);
+            int idx = valueList.FindIndex(obj => obj.key == key);
             if (idx != -1)
             {
                 valueList.RemoveAt(idx);              
@@ -175,18 +166,16 @@ namespace Melvezo
         // sorting
         void AddSorted (KeyValue kv)
         {
-            KeyValue temp = kv;
-
             // Inserts before the first greater key, using culture-aware CompareTo. With "a","c",
             // inserting "b" gives index 1.
-            int idx = valueList.FindIndex(obj => (obj.key.CompareTo(temp.key) > 0));
+            int idx = valueList.FindIndex(obj => (obj.key.CompareTo(kv.key) > 0));
             if (idx == -1)
             {
-                valueList.Add(temp);
+                valueList.Add(kv);
                 return;
             }
 
-            valueList.Insert(idx, temp);
+            valueList.Insert(idx, kv);
         }
     }
 }
