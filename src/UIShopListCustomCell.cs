@@ -400,7 +400,6 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
                 Helper.InitTransform(tEffectGameobject.transform);
 
                 nana_premium_effect_sprite = tEffectGameobject.GetComponent<UISprite>();
-                // These take the values of the constants PREMIUM_EFFECT_WIDTH and PREMIUM_EFFECT_HEIGHT.
                 nana_premium_effect_sprite.width = PREMIUM_EFFECT_WIDTH;
                 nana_premium_effect_sprite.height = PREMIUM_EFFECT_HEIGHT;
             }

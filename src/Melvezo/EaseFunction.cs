@@ -6,13 +6,15 @@ namespace Melvezo
     public static class NumberH
     {
         /// <summary>
-        /// Clamps value to the range min to max. If min is greater than max, the result is always max.
+        /// Clamps value to the range min to max. If min is greater than max, the result is always
+        /// max.
         /// </summary>
         public static int    Clamp( int   min, int   value,int max) { return Mathf.Min(Mathf.Max(min,value),max); }
         public static float  Clamp( float min, float value,float max) { return Mathf.Min(Mathf.Max(min,value),max); }
         /// <summary>
-        /// Maps value from the range fromMin..fromMax onto toMin..toMax. For example, fromMin=0, value=5, fromMax=10, toMin=0, toMax=100
-        /// gives 50. If fromMin equals fromMax, this divides by zero.
+        /// Maps value from the range fromMin..fromMax onto toMin..toMax. For example, fromMin=0,
+        /// value=5, fromMax=10, toMin=0, toMax=100 gives 50. If fromMin equals fromMax, this
+        /// divides by zero.
         /// </summary>
         public static float  Proportion(float fromMin, float value, float fromMax, float toMin, float toMax) { return toMin+(value-fromMin) * (toMax-toMin) / (fromMax-fromMin); }
         public static double Proportion(double fromMin, double value, double fromMax, double toMin, double toMax) { return toMin+(value - fromMin) * (toMax - toMin) / (fromMax - fromMin); }
