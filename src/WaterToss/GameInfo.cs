@@ -443,7 +443,7 @@ namespace WaterToss
                 {
                     // 마지막 하트충전시간 정보가 올바르지 않다면 (ex. 현재시간을 역행한다면) 마지막 하트충전시간을 현재 시간으로 교체
                     TimeSpan timeSpentFromLastHeartCharge = DateTime.UtcNow - LastPlayTime;
-                    if ( timeSpentFromLastHeartCharge.Ticks < 0 || timeSpentFromLastHeartCharge.Minutes > HEART_CHARGE_TIME_MIN || (timeSpentFromLastHeartCharge.Minutes == HEART_CHARGE_TIME_MIN && timeSpentFromLastHeartCharge.Seconds > 0))
+                    if ( timeSpentFromLastHeartCharge.Ticks < 0 || timeSpentFromLastHeartCharge.TotalMinutes > HEART_CHARGE_TIME_MIN)
                     {
                         LastPlayTime = DateTime.UtcNow;
                         timeSpentFromLastHeartCharge = DateTime.UtcNow - LastPlayTime;

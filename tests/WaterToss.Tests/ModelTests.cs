@@ -135,6 +135,12 @@ namespace WaterToss.Tests
             Assert.InRange(Model.GameInfo.TimeToNextHeart.TotalMinutes, 4.9, 5.0);
             Model.GameInfo.UpdateHeartCount();
             Assert.Equal(4, Model.GameInfo.Heart);
+
+            // Hearts fill up with 65 minutes left over: the next one spent waits 15 minutes from now.
+            File.WriteAllText(file, text.Replace(saved, DateTime.UtcNow.AddMinutes(-110).ToBinary().ToString()));
+            StartModel(data);
+            Assert.True(Model.GameInfo.SpendHeart());
+            Assert.InRange(Model.GameInfo.TimeToNextHeart.TotalMinutes, 14.9, 15.0);
         }
 
         static int SeedRolling(Func<float, bool> wanted)
