@@ -190,19 +190,19 @@ public class LocaleConfig
             }
             if (IsDevServer)
             {
-                return "http://cdn.example/RingToss/DevDLC";
+                return "https://cdn.example/RingToss/DevDLC";
             }
             else if (IsUSLocale)
             {
-                return "http://us-cdn.example";
+                return "https://us-cdn.example";
             }
             else if (IsTwLocale)
             {
-                return "http://tw-cdn.example/mgames/ringtoss";
+                return "https://tw-cdn.example/mgames/ringtoss";
             }
             else
             {
-                return "http://cdn.example/RingToss";
+                return "https://cdn.example/RingToss";
             }
         }
     }

@@ -371,8 +371,8 @@ public class MailUIController : SlidingPanelUIController
 				ticketAutoResponseState.friends = new List<Person>();
 				for (int i=0; i<mails.Count; ++i) {
 					Person p = mails[i].sender;
-					// This one sender id never gets a response popup.
-					if (p.Id=="321654987") {
+					// A mail without a sender, and this one sender id, never get a response popup.
+					if (p==null || p.Id=="321654987") {
 						continue;
 					}
 					// A sender of several mails is asked only once.

@@ -534,8 +534,8 @@ public class MapController : Module
             end = stageList[0].StageNumber - 1;
         }
 
-        // If two pinball stages are next to each other, count is 0. The division below then gives
-        // NaN or infinity.
+        // If two pinball stages are next to each other, or stage 1 is one, count is 0 and the
+        // ratio below stays 1 before the occupation effect.
         int count = end - start + 1;
         int clearedCount = 0;
         int starSum = 0;
@@ -551,7 +551,7 @@ public class MapController : Module
         // Three stars is the maximum for each stage in the range.
         rangeOfCountSum = count * 3;
         clearStarsSum = starSum;
-        bonusRatio = Mathf.Pow((float)(starSum - clearedCount) / (float)(2 * count), 2f) + 1f;
+        bonusRatio = count > 0 ? Mathf.Pow((float)(starSum - clearedCount) / (float)(2 * count), 2f) + 1f : 1f;
         bonusRatio += BuffEffectBuffer.g_BuffEffectBuffer.BonusGameMultiplierValue * 0.01f;
         bonusRatio = (float)Math.Round(bonusRatio, 2);
     }
@@ -1612,9 +1612,13 @@ public class MapController : Module
                 // The stage gets the most recently added region, which is the one just matched.
                 stage.Region = RegionListProp[RegionListProp.Count - 1];
                 mapStageSetup.Info.countryLabelText = stage.Region.CodeName;
-                mapStageSetup.Info.dotExcelKey = stage.City.baseName;
-                mapStageSetup.Info.cityLabelText = stage.City.name;
-                mapStageSetup.Info.triviaText = stage.City.trivia;
+                // A stage without city data keeps no city texts (GetStageName names it by number).
+                if (stage.City != null)
+                {
+                    mapStageSetup.Info.dotExcelKey = stage.City.baseName;
+                    mapStageSetup.Info.cityLabelText = stage.City.name;
+                    mapStageSetup.Info.triviaText = stage.City.trivia;
+                }
             }
         }
         for (int j = 0; j < RegionListProp.Count; ++j)

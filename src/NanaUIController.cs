@@ -190,16 +190,6 @@ public class NanaUIController : Module {
         }
     }
 
-    // The costume popup's scene ends with the reward popup that opened it (popups show one at a time).
-    [Handler]
-    public void Handler_Popup_Closing(PopupController.ClosingPopupMessage ev)
-    {
-        if (actionType == ActionType.CostumePopup)
-        {
-            CloseUI(ActionType.None);
-        }
-    }
-
     [Handler("DailyReward")]
     public void Handler_Popup_DailyReward(PopupController.ClosingPopupMessage ev)
     {
@@ -436,10 +426,8 @@ public class NanaUIController : Module {
             yield return new WaitForSeconds(DIM_TIME);
         }
 
-        // A CostumePopup scene never times out here. It stays up until a later CloseUI stops this
-        // coroutine. A CostumeCollection scene ends 3.4 s after it started, so the 0.8 s fade-in
-        // counts toward that time.
-        while (newAction == ActionType.CostumePopup || Time.time < time + CLEAR_TIME)
+        // The scene ends 3.4 s after it started, so the 0.8 s fade-in counts toward that time.
+        while (Time.time < time + CLEAR_TIME)
         {
             yield return null;
         }

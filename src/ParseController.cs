@@ -348,6 +348,15 @@ public class ParseController : Melvezo.Module
         string nickName = data.nickname;
         nickName        = nickName.Trim();
         string [] splitNick = nickName.Split ( new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries );
+        // A name of blanks alone fails, answered on the next update as the server's answer would be.
+        if (splitNick.Length == 0)
+        {
+            ChangeNickname.Response response = new ChangeNickname.Response();
+            response.isError = true;
+            response.RealName = data.nickname;
+            Melvezo.GameSystem.ReserveDispatch( 0f, response );
+            return;
+        }
         nickName        = splitNick[0];
         
         ChangeNickname.CallAsync(Helper.Escape(nickName), false);

@@ -252,8 +252,8 @@ public class SNSUIController : SlidingPanelUIController
 			
 			welsaRaIconSprite.gameObject.SetActive (true);
 		} else {
-			// Shows the WelsaRa nickname only when the network is available, no provider is set
-			// and the query reports no login.
+			// Shows the player's name once WelsaRa is logged in as the provider and no bind check
+			// is running.
 			welsaRaLabel.text = Model.UserInfo.MyNameToString;
 		}
 		

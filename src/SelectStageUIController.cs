@@ -264,8 +264,8 @@ public class SelectStageUIController : SlidingPanelUIController
 			if (objectsInitializer.IsRefreshReady(recordScrollView))
 			{
 				objectsInitializer.UpdateScrollView(recordScrollView, recordGrid, recordScrollPanel);
-				// Only the clip position's x is left in place; it takes the scroll view's current
-				// position before the cells are checked against it.
+				// The clip position takes the scroll view's current position before the cells
+				// are checked (each cell judges its own clip area).
 				clipAreaChecker.initialPosition = recordScrollView.transform.localPosition;
 				UpdateClipArea();
 			}

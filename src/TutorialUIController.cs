@@ -283,6 +283,7 @@ public class TutorialUIController : Melvezo.Module
 	{
 		guideNeedleCount = 0;
 		frameBoxTapCount = 0;
+		trapGuideShown = false;
 
 		guideTexture.gameObject.SetActive(false);
 	}

@@ -131,8 +131,13 @@ public class TwitterController : Module
             return;
         }
 
-        // DeserializeMe gives null when the payload has no id.
+        // DeserializeMe gives null when the payload has no id; that ends the link as a failure.
         me = DeserializeMe(message.user);
+        if (me == null)
+        {
+            GameSystem.Dispatch(new Completed());
+            return;
+        }
         LoadFriends();
     }
 

@@ -120,8 +120,9 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
                             SetSprite(true, "null");
                         }
 
-                        // Unique state is applied again after SetEnableBuyButton(true), which
-                        // would otherwise re-enable a sold-out unique item.
+                        // Related-unlimited and unique states are applied again after
+                        // SetEnableBuyButton(true), which would otherwise re-enable a sold-out item.
+                        UpdateRelatedUnlimitState();
                         if (itemInfo.unique == true)
                         {
                             UpdateUniqueState();
@@ -147,7 +148,7 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
     // 셀 강제로 해제 (텍스쳐 언로드용)
     public void Dispose()
     {
-        if (itemInfo.type == "costume")
+        if (itemInfo != null && itemInfo.type == "costume")
         {
             ItemTexture_Texture.mainTexture = null;
 

@@ -54,10 +54,10 @@ namespace Melvezo
 					break;
 				}
 
-				// Dispatches before dequeuing, so the entry is still at the front while its
-				// handlers run.
-				GameSystem.Dispatch(args.message, args.sender, args.receiver);
+				// Dequeued before dispatching, so a message that a handler queues as already due
+				// cannot take its place at the front.
 				cachedQueuing.Dequeue();
+				GameSystem.Dispatch(args.message, args.sender, args.receiver);
 			}
 		}
 	}

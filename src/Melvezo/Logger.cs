@@ -318,6 +318,10 @@ namespace Melvezo
             if (!DebugSystem.logger.EnableUnityLogToConsole)
                 return;
 
+            // Capture is off while writing, so the engine callback does not hand this message to
+            // the other listeners a second time.
+            bool capture = DebugSystem.logger.EnableLogCapture;
+            DebugSystem.logger.EnableLogCapture = false;
             switch (level)
             {
                 case LogLevel.Info: Debug.Log(message);               break;
@@ -326,6 +330,7 @@ namespace Melvezo
                 // The engine console has no critical level, so Critical shows up as an error.
                 case LogLevel.Critical: Debug.LogError(message);      break;
             }
+            DebugSystem.logger.EnableLogCapture = capture;
         }
 
         public void LogException(LogSource source, object channel, Exception e)
@@ -333,7 +338,10 @@ namespace Melvezo
             if (source == LogSource.Unity)
             return;
 
+            bool capture = DebugSystem.logger.EnableLogCapture;
+            DebugSystem.logger.EnableLogCapture = false;
             Debug.LogException(e);
+            DebugSystem.logger.EnableLogCapture = capture;
         }
 
         public void Cleanup()

@@ -67,18 +67,20 @@ namespace Melvezo {
 			this.client = new TcpClient();
 
 			var asyncChore = WaitFor.AsyncCallback();
+			string errString = null;
 			try {
 				this.client.BeginConnect(server, port, asyncChore, null);
 			} catch(Exception e) {
 				Debug.LogException(e);
-				yield break;
+				errString = e.Message;
 			}
-			yield return asyncChore;
+			// A connect that could not start fails one step later, once InitiateConnect holds this chore.
+			yield return errString == null ? asyncChore : null;
 
-			string errString = null;
 			try
 			{
-				this.client.EndConnect(asyncChore.IAsyncResult);
+				if (errString == null)
+					this.client.EndConnect(asyncChore.IAsyncResult);
 			}
 			catch(Exception e)
 			{

@@ -1921,8 +1921,8 @@ namespace WaterToss
             if (item == null)
                 return;
 
-            // Uses eID as it is, without the unlimited offset that IsItemUnlocked subtracts.
-            int id = 1000100 + item.id;
+            // Unlimited items are unlocked under their base id, as IsItemUnlocked looks them up.
+            int id = 1000100 + item.id - (item.isInfinity ? 100 : 0);
             if (!dictAchievementInfo.ContainsKey(id))
                 dictAchievementInfo.Add(id, new AchievementInfo());
         }

@@ -34,10 +34,9 @@ namespace WaterToss
             {
                 return this.Toggle_Toggle.value;
             }
-            // The setter ignores value and always clears the toggle.
             set
             {
-                this.Toggle_Toggle.value = false;
+                this.Toggle_Toggle.value = value;
             }
         }
 

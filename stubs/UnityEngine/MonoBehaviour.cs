@@ -68,6 +68,7 @@ namespace UnityEngine
                 bool moved;
                 try { moved = e.MoveNext(); }
                 catch (Exception ex) { Debug.LogException(ex); Stop(); return; }
+                if (done) return;   // it stopped its owner's coroutines, itself among them
                 if (!moved) { stack.RemoveAt(stack.Count - 1); continue; }
                 object cur = e.Current;
                 if (cur is IEnumerator) { stack.Add((IEnumerator)cur); continue; }

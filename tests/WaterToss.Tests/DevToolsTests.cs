@@ -99,6 +99,13 @@ namespace WaterToss.Tests
             var list = UnityEngine.Object.FindObjectOfType<UITextList>();
             Assert.Equal(200, list.lines.Count);
             Assert.Equal("line 249", list.lines.Last());
+
+            // With the debug menu, lines also go to the engine console and engine lines are taken in: each is kept once.
+            DebugSystem.logger.EnableUnityLogToConsole = DebugSystem.logger.EnableLogCapture = true;
+            DebugSystem.Log("once");
+            Debug.LogWarning("from the engine");
+            DebugSystem.logger.EnableUnityLogToConsole = DebugSystem.logger.EnableLogCapture = false;
+            Assert.Equal(new[] { "line 249", "once", "from the engine" }, new[] { storage.Logs[197], storage.Logs[198], storage.Logs[199] });
         }
 
         // The debug link: a tool connected to the game's debug server channel.

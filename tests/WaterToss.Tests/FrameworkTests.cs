@@ -147,6 +147,15 @@ namespace WaterToss.Tests
             Assert.Empty(recorder.log);
             World.Frames(20);
             Assert.Equal(new[] { "any" }, recorder.log);
+
+            // A message a handler queues as already due comes next; the one being sent is not sent again.
+            var queue = new DelayedMessageQueue();
+            var sent = new List<string>();
+            GameSystem.s_instance.RegisterHandler<Ping>(m => { sent.Add("C"); if (sent.Count == 1) queue.EnqueueAt(TimeEx.now - 1f, new Ping(), "D"); }, "C");
+            GameSystem.s_instance.RegisterHandler<Ping>(m => sent.Add("D"), "D");
+            queue.EnqueueAt(TimeEx.now, new Ping(), "C");
+            queue.Dispatch();
+            Assert.Equal(new[] { "C", "D" }, sent);
         }
 
         [Fact]

@@ -129,6 +129,9 @@ namespace WaterToss.Tests
             Play(10);
             Assert.Equal(101, Model.Data.FindCity(10).unlimitedItemId);
             GameData.Item magnet = Model.Data.itemTable[1];
+            // An unlimited item unlocks under its base item, as the item's button looks it up.
+            Model.GameInfo.UnlockItem(Model.Data.itemTable[101]);
+            Assert.True(Model.GameInfo.IsItemUnlocked(magnet));
             Model.GameInfo.UnlockItem(magnet);
             Model.GameInfo.AddOrUpdate(magnet.id, new GameInfo.ItemInfo(1));
             GameSystem.Dispatch(new UIController.RefreshGameItem { item_id = magnet.id });

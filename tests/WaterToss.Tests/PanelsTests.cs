@@ -141,6 +141,7 @@ namespace WaterToss.Tests
         {
             ToMap();
             Model.GameInfo.gem = 1234;
+            Model.GameInfo.AddOrUpdate(101, new GameInfo.ItemInfo(1));
 
             Click("UIRoot/Map_Panel/Shop_Button");
             World.Frames(60);
@@ -149,6 +150,9 @@ namespace WaterToss.Tests
             Assert.True(Shown("ShopUI"));
             // The server's catalogue: ten gem entries (items, the heart, a costume), and the permit the premium tab adds.
             Assert.Equal(11, Find(shop + "PremiumContents/Premium_Panel/Premium_Grid").transform.childCount);
+            // The unlimited magnet is held: the magnets' cell is marked with ∞ and cannot be bought.
+            Assert.False(Find(shop + "PremiumContents/Premium_Panel/Premium_Grid/0002/Buy_Button").GetComponent<UIButton>().isEnabled);
+            Assert.Equal("∞", Text(shop + "PremiumContents/Premium_Panel/Premium_Grid/0002/Buy_Button/SoldOut_Label"));
             Assert.Equal("1,234", Text(shop + "MyGemCount_Label"));
             Assert.Equal("DefaultBanner_EN", Find(shop + "Banner_Texture").GetComponent<UITexture>().mainTexture.name);
             // The first tab is the one shown once the panel has slid in.
@@ -515,16 +519,19 @@ namespace WaterToss.Tests
         }
 
         [Fact]
-        public void A_costume_rewards_nana_scene_ends_with_its_popup()
+        public void A_costume_rewards_nana_scene_ends_on_its_own_then_plays_the_stage_picked_meanwhile()
         {
             ToMap();
+            var nana = GameObject.Find("NanaRoot").GetComponent<NanaController>();
             var achievement = Model.Data.achievementTable.Values.First(a => a.costume > 0);
             GameSystem.Dispatch(new AchievementController.AchievementUnlocked { achievement = achievement, rewardType = GameData.RewardType.Nana, achievedNumber = achievement.costume });
             World.Until(() => Shown("Nana") && Find("UIRoot/Popup_Panel/GetPopup_Window/Get_Ok_Button") != null);
             World.Frames(30);
+            GameSystem.Dispatch(new MapUIController.StageSelected { m_stage_num = 1 });
+            Assert.Equal(NanaController.Pose.ChangeCostume, nana.pose);
 
-            Click("UIRoot/Popup_Panel/GetPopup_Window/Get_Ok_Button");
-            World.Until(() => !Shown("Nana"));
+            // The popup is still open: the scene ends by its time, and the stage's walk-in follows.
+            World.Until(() => nana.pose == NanaController.Pose.Walk, 600);
         }
 
         [Fact]

@@ -399,6 +399,14 @@ namespace WaterToss.Tests
             World.Until(() => UIELayerManager.GetVisible("FriendUI"));
             World.Frames(60);
 
+            // A name of blanks alone is refused: the waiting mark goes and the name stays.
+            var field = GameObject.Find(Friend + "ChangeNickname_Input").GetComponent<UIInput>();
+            field.value = "  ";
+            field.Submit();
+            World.Frames(10);
+            Assert.Null(GameObject.Find("UIRoot/SystemMessage_Panel/WaitingIndicator_Marker"));
+            Assert.Equal("Bea", field.value);
+
             World.Type(Friend + "ChangeNickname_Input", "Nana#1");
             World.Until(() => Model.UserInfo.MyMe.Name != "Bea");
             World.Frames(5);

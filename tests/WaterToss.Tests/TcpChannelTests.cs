@@ -35,6 +35,15 @@ namespace WaterToss.Tests
             var reader = new BinaryReader(new MemoryStream(received));
             Assert.Equal("hello", reader.ReadString());
             Assert.Equal(42, reader.ReadInt32());
+
+            // A connect that cannot start (no such port) is reported failed, and the connector is free again.
+            var connector = new TcpChannelConnector("bad");
+            TcpChannelConnector.Connected failed = null;
+            GameSystem.s_instance.RegisterHandler<TcpChannelConnector.Connected>(m => failed = m, "bad");
+            Assert.True(connector.InitiateConnect("127.0.0.1", 70000));
+            World.Until(() => failed != null, 60);
+            Assert.False(failed.IsSuccess);
+            Assert.False(connector.IsConnecting);
         }
     }
 }
