@@ -83,6 +83,9 @@ public class UIShopListCustomCell : WaterToss.UIBaseCustomCell
             }
 			else
 			{
+                // A reused cell may have hidden its price for a sold-out item.
+                Price_Label.gameObject.SetActive(true);
+
                 // With five or more hearts a heart item cannot be bought, so it takes its own path
                 // and skips the sold-out and sale state.
                 if (itemInfo.type == "heart" && WaterToss.Model.GameInfo.Heart >= 5)

@@ -559,10 +559,10 @@ namespace WaterToss
                 }
             }
 
-            // Math.Min with 1 gives at most 1, and the NextStage setter raises anything below 1 to
-            // 1, so progress restarts at stage 1. This writes to Model.GameInfo rather than to this
-            // instance.
-            Model.GameInfo.NextStage = System.Math.Min(stageNumber, 1);
+            // Progress goes back to the first stage whose record was removed; a side stage number
+            // is above every main stage, so it leaves progress as it was. This writes to
+            // Model.GameInfo rather than to this instance.
+            Model.GameInfo.NextStage = System.Math.Min(stageNumber, Model.GameInfo.NextStage);
 
             // Removes the given record and every unsynced record queued after it. If it is not in
             // the list, nothing is removed.
@@ -1856,10 +1856,14 @@ namespace WaterToss
 
         public void AddOrUpdate(int keyValue, StageRecord itemValue, bool excludeFromLocalRecords)
         {
-            // A side stage clear is also added to the cleared side stage list.
+            // A side stage clear is also added to the cleared side stage list, which is kept
+            // sorted as IsPlayableStage needs.
             if (Model.Data.IsSideStageNumber( keyValue ))
             {
-                this.clearedSideStages.AddIfNotExist(keyValue);
+                if (this.clearedSideStages.AddIfNotExist(keyValue))
+                {
+                    this.clearedSideStages.Sort((x, y) => x - y);
+                }
             }
 
             if (this.dictClearRecordInfo.ContainsKey(keyValue))
@@ -2038,8 +2042,8 @@ namespace WaterToss
                 }
 
                 // Stops early on the first larger stage, which relies on the list being kept
-                // sorted ascending (UpdateClearStage sorts it). A side stage opens when the one
-                // before it is cleared.
+                // sorted ascending (UpdateClearStage and AddOrUpdate sort it). A side stage opens
+                // when the one before it is cleared.
                 foreach (var clearedStage in this.clearedSideStages)
                 {
                     if (clearedStage > stageNumber)

@@ -55,7 +55,7 @@ namespace WaterToss.Tests
         {
             data = data ?? Application.persistentDataPath;
             File.Delete(Path.Combine(data, "WaterTossStorage.json"));
-            Model.GameInfo.Clear();
+            Model.GameInfo = new GameInfo();
             Model.UserInfo = new UserInfo();
             Model.ServerInfo = new ServerInfo();
             World.StartGame(data);
@@ -126,6 +126,9 @@ namespace WaterToss.Tests
             Start();
             LogIn();
             Model.GameInfo.AddOrUpdate(1, Record(1), false);
+            // Side stages cleared out of order: the third, then the first.
+            Model.GameInfo.AddOrUpdate(5003, Record(5003), false);
+            Model.GameInfo.AddOrUpdate(5001, Record(5001), false);
 
             GameSystem.Dispatch(new WaterTossController.StageClearRecord());
             World.Until(() => heard.syncs.Any(s => s.Uploaded));
@@ -143,6 +146,8 @@ namespace WaterToss.Tests
             Assert.Equal(id, Model.UserInfo.MyMe.Id);
             Assert.Equal(3, Model.GameInfo.DictReadOnlyClearRecordInfo[1].star);
             Assert.Equal(12.5f, Model.GameInfo.DictReadOnlyClearRecordInfo[1].time);
+            // The first side stage's clear opens the second, whatever order the records came back in.
+            Assert.True(Model.GameInfo.IsPlayableStage(5002));
         }
 
         [Fact]

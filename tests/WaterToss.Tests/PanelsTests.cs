@@ -164,6 +164,12 @@ namespace WaterToss.Tests
             Assert.Equal(2, Find(shop + "MileageContents/Mileage_Panel/Mileage_Grid").transform.childCount);
 
             Close("ShopUI");
+            // Opened again, the pooled cells go to other items: only the magnets' cells, marked ∞ and sold out, hide their price.
+            Click("UIRoot/Map_Panel/Shop_Button");
+            World.Frames(60);
+            foreach (Transform cell in Find(shop + "PremiumContents/Premium_Panel/Premium_Grid").transform)
+                Assert.Equal(cell.name != "0002" && cell.name != "0007", cell.GetComponent<UIShopListCustomCell>().Price_Label.gameObject.activeSelf);
+            Close("ShopUI");
         }
 
         [Fact]
@@ -377,6 +383,8 @@ namespace WaterToss.Tests
         [Fact]
         public void The_collection_book_shows_costume_rows_collection_sets_and_stamps_only_for_side_stages()
         {
+            // A new GameInfo: Clear keeps the side stages that an earlier test cleared.
+            Model.GameInfo = new GameInfo();
             ToMap(false);
             Model.GameInfo.ForceSetNextStage(Model.Data.cityTable.Count + 1);
             var map = GameSystem.FindModule<MapController>();
