@@ -2042,8 +2042,8 @@ namespace WaterToss
                 }
 
                 // Stops early on the first larger stage, which relies on the list being kept
-                // sorted ascending (UpdateClearStage and AddOrUpdate sort it). A side stage opens
-                // when the one before it is cleared.
+                // sorted ascending (UpdateClearStage sorts it). A side stage opens when the one
+                // before it is cleared.
                 foreach (var clearedStage in this.clearedSideStages)
                 {
                     if (clearedStage > stageNumber)
